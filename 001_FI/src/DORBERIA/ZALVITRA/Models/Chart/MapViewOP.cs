@@ -1,0 +1,9 @@
+namespace DORBERIA.ZALVITRA.Models.Chart
+{
+    /// <summary>
+    /// Adds no members of its own. All behavior comes from CustomizableChartOP.
+    /// </summary>
+    internal class MapViewOP : CustomizableChartOP
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace DORBERIA.ZALVITRA.Models.Chart
+{
+    /// <summary>
+    /// Declares no members. Public counterpart of MapViewOP over CustomizableChartOP.
+    /// </summary>
+    public class WebFormOP : CustomizableChartOP
+    {
+        
+
+
+    }
+}

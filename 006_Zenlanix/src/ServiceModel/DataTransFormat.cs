@@ -1,0 +1,11 @@
+namespace Zenlanix.ServiceModel
+{
+    /// <summary>
+    /// Wire format chosen for a data transfer.
+    /// </summary>
+    public enum DataTransFormat
+    {
+        Binary,
+        Xml,
+    }
+}

@@ -1,0 +1,14 @@
+namespace WeltaVex.Contractor
+{
+	/// <summary>
+	/// Visible defaults to true so a column shows unless turned off.
+	/// </summary>
+	public class LayoutColumn
+	{
+		public string ColumnKey { get; set; }
+		public int Width { get; set; }
+		public bool Visible { get; set; } = true;
+		public int Sort { get; set; }
+	    public string Caption { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Zenlanix.Fleet.Services.Partner;
+
+namespace WeltaVex.Contractor.Site.Customer
+{
+    public class ContactInfoClient : ContactInfo
+    {
+        public string ContactPreferenceStr { get; set; }
+    }
+}
