@@ -51,7 +51,7 @@ namespace Zenlanix.Chart.Drawer
 							}
 						}
 					}
-					var yLabel = string.Format(Data.YAxisFormat, max);
+					var yLabel = string.Format(Data.YAxisFormat ?? "{0:#,##0.##}", max);
 					var font = new Font(Definitions.DEFAULT_FONT, Definitions.AXIS_FONT_SIZE);
 					var yLabelSize = g.MeasureString(yLabel, font);
 					// The 18 and 20 are fixed margins on either side of the widest y-axis label.
@@ -376,6 +376,7 @@ namespace Zenlanix.Chart.Drawer
                             {
                                 DrawPoints(g, pen, linePoints, serie.SeriesType == SeriesType.SmoothLine);
                             }
+                            linePoints.Clear();
                         }
                         else
                         {

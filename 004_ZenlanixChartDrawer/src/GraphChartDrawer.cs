@@ -233,7 +233,7 @@ namespace Zenlanix.Chart.Drawer
         /// Without a generator, Data.XAxis must hold at least count entries; a null XValue.Value
         /// falls back to the index.
         /// </summary>
-        protected AxisItem[] CreateXAxis(Graphics g, Font font, int count, out float padding, float angle, Func<int, AxisItem> generator = null)
+        protected AxisItem[] CreateXAxis(Graphics g, Font font, int count, out float padding, float angle = 0, Func<int, AxisItem> generator = null)
         {
             var arr = new AxisItem[count];
             padding = 0;

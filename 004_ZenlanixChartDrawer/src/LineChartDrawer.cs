@@ -82,6 +82,7 @@ namespace Zenlanix.Chart.Drawer
                             {
                                 DrawPoints(g, pen, linePoints, serie.SeriesType== SeriesType.SmoothLine);
                             }
+                            linePoints.Clear();
                         }
                         else
                         {

@@ -5,6 +5,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
+using Zenlanix.ServiceModel;
 
 namespace Zenlanix.Standard
 {

@@ -662,7 +662,7 @@ namespace Zenlanix.Standard
 			{
 				if (items[i] != null)
 				{
-					xe = items[i].ToXml();
+					xe = items[i].ToXml().Root;
 					bw.Write(xe.ToString(SaveOptions.DisableFormatting));
 				}
 				else

@@ -1,4 +1,4 @@
-namespace DORBERIA.FIC.Database
+namespace FI.FIC.Database
 {
     using System;
     using System.Collections.Generic;

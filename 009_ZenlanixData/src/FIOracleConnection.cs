@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using Oracle.DataAccess.Client;
-using Oracle.DataAccess.Types;
 
 namespace Zenlanix.Data
 {

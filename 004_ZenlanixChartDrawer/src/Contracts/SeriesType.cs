@@ -11,6 +11,10 @@ namespace Zenlanix.Chart.Drawer.Contracts
         Pie,
         Doughnut,
         Stack,
-        SmoothLine
+        SmoothLine,
+        // The e-mail chart provider (002) names these; the drawers stack columns as Stack and
+        // have no stacked line, so a stacked line is drawn as a plain line.
+        StackedColumn = Stack,
+        StackedLine = Line
     }
 }

@@ -35,5 +35,6 @@ namespace Zenlanix.ServiceModel
         DataTransObjectArray,
         Void = 200,
         Null,
+        Unknown,
     }
 }

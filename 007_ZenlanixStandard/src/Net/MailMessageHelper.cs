@@ -4,6 +4,7 @@ using Zenlanix.Standard;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using Zenlanix;
 
 namespace Zenlanix.Standard.Net
 {

@@ -1,11 +1,11 @@
-namespace DORBERIA.FIC.Database.FIC
+namespace FI.FIC.Database.FIC
 {
     using System;
     using System.Data;
     using System.Data.SqlClient;
-    using DORBERIA.FIC.Database.FIC.ExtDb;
-    using DORBERIA.FIC.Database.Frs;
-    using DORBERIA.FIC.Database.FICommon;
+    using FI.FIC.Database.FIC.ExtDb;
+    using FI.FIC.Database.Frs;
+    using FI.FIC.Database.FICommon;
 
     public class FICDbInitializer : FICoreDbInitializer
     {

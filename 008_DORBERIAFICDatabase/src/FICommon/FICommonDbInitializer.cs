@@ -1,4 +1,4 @@
-namespace DORBERIA.FIC.Database.FICommon
+namespace FI.FIC.Database.FICommon
 {
     using System;
     using System.Data;

@@ -1,4 +1,4 @@
-namespace DORBERIA.FIC.Database.Frs
+namespace FI.FIC.Database.Frs
 {
     using System;
 

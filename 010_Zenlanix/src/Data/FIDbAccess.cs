@@ -169,35 +169,35 @@ namespace Zenlanix.Data
             switch (Type.GetTypeCode(datatype))
             {
                 case TypeCode.Byte:
-                    return FIDataTableColumnTypes.FIDataTableColumnTypeByte;
+                    return FIDataTableColumnTypes.Byte;
                 case TypeCode.Boolean:
-                    return FIDataTableColumnTypes.FIDataTableColumnTypeBool;
+                    return FIDataTableColumnTypes.Boolean;
                 case TypeCode.DateTime:
-                    return FIDataTableColumnTypes.FIDataTableColumnTypeDateTime;
+                    return FIDataTableColumnTypes.DateTime;
                 case TypeCode.Decimal:
-                    return FIDataTableColumnTypes.FIDataTableColumnTypeDecimal;
+                    return FIDataTableColumnTypes.Decimal;
                 case TypeCode.Double:
-                    return FIDataTableColumnTypes.FIDataTableColumnTypeDouble;
+                    return FIDataTableColumnTypes.Double;
                 case TypeCode.Int16:
-                    return FIDataTableColumnTypes.FIDataTableColumnTypeInt16;
+                    return FIDataTableColumnTypes.Int16;
                 case TypeCode.Int32:
-                    return FIDataTableColumnTypes.FIDataTableColumnTypeInt32;
+                    return FIDataTableColumnTypes.Int32;
                 case TypeCode.Int64:
-                    return FIDataTableColumnTypes.FIDataTableColumnTypeInt64;
+                    return FIDataTableColumnTypes.Int64;
                 case TypeCode.Char:
                 case TypeCode.UInt16:
-                    return FIDataTableColumnTypes.FIDataTableColumnTypeUInt16;
+                    return FIDataTableColumnTypes.UInt16;
                 case TypeCode.UInt32:
-                    return FIDataTableColumnTypes.FIDataTableColumnTypeUInt32;
+                    return FIDataTableColumnTypes.UInt32;
                 case TypeCode.UInt64:
-                    return FIDataTableColumnTypes.FIDataTableColumnTypeUInt64;
+                    return FIDataTableColumnTypes.UInt64;
                 case TypeCode.Object:
                     if (datatype.Equals(typeof(byte[])))
-                        return FIDataTableColumnTypes.FIDataTableColumnTypeBytes;
+                        return FIDataTableColumnTypes.ByteArray;
                     else
-                        return FIDataTableColumnTypes.FIDataTableColumnTypeString; //object type as strings
+                        return FIDataTableColumnTypes.String; //object type as strings
                 default:
-                    return FIDataTableColumnTypes.FIDataTableColumnTypeString;
+                    return FIDataTableColumnTypes.String;
             }
         }
 
@@ -213,43 +213,43 @@ namespace Zenlanix.Data
             {
                 switch (c.DataType)
                 {
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeByte:
+                    case FIDataTableColumnTypes.Byte:
                         result.Columns.Add(c.Name, typeof(byte));
                         break;
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeBytes:
+                    case FIDataTableColumnTypes.ByteArray:
                         result.Columns.Add(c.Name, typeof(byte[]));
                         break;
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeDateTime:
+                    case FIDataTableColumnTypes.DateTime:
                         result.Columns.Add(c.Name, typeof(DateTime));
                         break;
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeDecimal:
+                    case FIDataTableColumnTypes.Decimal:
                         result.Columns.Add(c.Name, typeof(decimal));
                         break;
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeDouble:
+                    case FIDataTableColumnTypes.Double:
                         result.Columns.Add(c.Name, typeof(double));
                         break;
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeInt16:
+                    case FIDataTableColumnTypes.Int16:
                         result.Columns.Add(c.Name, typeof(short));
                         break;
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeInt32:
+                    case FIDataTableColumnTypes.Int32:
                         result.Columns.Add(c.Name, typeof(int));
                         break;
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeInt64:
+                    case FIDataTableColumnTypes.Int64:
                         result.Columns.Add(c.Name, typeof(long));
                         break;
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeString:
+                    case FIDataTableColumnTypes.String:
                         result.Columns.Add(c.Name, typeof(string));
                         break;
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeUInt16:
+                    case FIDataTableColumnTypes.UInt16:
                         result.Columns.Add(c.Name, typeof(ushort));
                         break;
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeUInt32:
+                    case FIDataTableColumnTypes.UInt32:
                         result.Columns.Add(c.Name, typeof(uint));
                         break;
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeUInt64:
+                    case FIDataTableColumnTypes.UInt64:
                         result.Columns.Add(c.Name, typeof(ulong));
                         break;
-                    case FIDataTableColumnTypes.FIDataTableColumnTypeBool:
+                    case FIDataTableColumnTypes.Boolean:
                         result.Columns.Add(c.Name, typeof(bool));
                         break;
                     default:

@@ -1,4 +1,4 @@
-namespace DORBERIA.FIC.Database.FIC.ExtDb
+namespace FI.FIC.Database.FIC.ExtDb
 {
     using System;
 

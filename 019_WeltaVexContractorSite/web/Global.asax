@@ -1,0 +1,1 @@
+<%@ Application Inherits="WeltaVex.Contractor.Site.Global" Language="C#" %>
