@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Zenlanix.Security;
-using FI.PF.Security;
 
 namespace FI.FIC
 {

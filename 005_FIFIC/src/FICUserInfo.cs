@@ -1,4 +1,3 @@
-using FI.PF.Security;
 using FI.FIC.Contracts.DataObjects.Enumeration;
 
 namespace FI.FIC

@@ -104,6 +104,7 @@ namespace FI.FIC
         private static XmlDocument LoadResource(string filename)
         {
             // First looks under BaseDirectory\Languages.
+            filename = filename.Replace('\\', Path.DirectorySeparatorChar); // the "\\" of GetResource is Windows-only; Mono on Linux needs '/'
             string f = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages", filename);
           
             
@@ -114,7 +115,7 @@ namespace FI.FIC
                 return doc;
             }
             // Then under bin\Languages, for hosts whose base directory is the site root.
-            f = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin\\Languages", filename);
+            f = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("bin", "Languages"), filename);
             
             //文件可能在子目录，需支持执行程序在bin目录运行
 

@@ -511,11 +511,11 @@ namespace Zenlanix.Standard
 		// Deserialize another DTO object.
 		private static DTO DeserializeDTO(XElement node)
 		{
-			// Get object class name.
-			string fullname = node.Attribute(NODE_ATTRIBUTE_OBJCLASS).Value;
 			bool isnull = IsTrue(node.Attribute(NODE_ATTRIBUTE_ISNULL).Value);
 			if (isnull)
 				return null;
+			// Get object class name. SerializeDTO writes none for a null DTO, so it is read after the null check.
+			string fullname = node.Attribute(NODE_ATTRIBUTE_OBJCLASS).Value;
 
 			// The class must have a public parameterless constructor, since CreateInstance is
 			// called with no arguments.

@@ -51,5 +51,16 @@ namespace Zenlanix.Standard
         {
             return Zenlanix.XmlHelper.AppendChildNode(parentnode, name, value);
         }
+
+        /// <summary>
+        /// The first child element of parentnode whose name matches, ignoring case; null if none.
+        /// </summary>
+        public static XmlNode FindChildNode(XmlNode parentnode, string name)
+        {
+            foreach (XmlNode node in parentnode.ChildNodes)
+                if (string.Equals(node.Name, name, StringComparison.OrdinalIgnoreCase))
+                    return node;
+            return null;
+        }
     }
 }

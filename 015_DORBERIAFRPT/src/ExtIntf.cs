@@ -2,7 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
 
-namespace DORBERIA.FRPT
+namespace FI.FRPT
 {
     [Serializable]
     [DataContract]

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace DORBERIA.FRPT
+namespace FI.FRPT
 {
     /// <summary>
     /// Result of a plug-in operation. ErrorCode and ErrorMessage are sent whatever Result holds, so

@@ -11,11 +11,10 @@ namespace Tests.ChartDrawer
     {
         private static readonly Color C0 = Definitions.COLORS[0], C1 = Definitions.COLORS[1], C2 = Definitions.COLORS[2];
 
-        private static Bitmap Draw(GraphChartDrawer drawer, int width, int height, string name)
+        private static Bitmap Draw(GraphChartDrawer drawer, int width, int height)
         {
             var bmp = new Bitmap(width, height);
             Assert.True(drawer.DrawChart(bmp));
-            bmp.Save("/tmp/chart_" + name + ".png");
             return bmp;
         }
 
@@ -31,7 +30,7 @@ namespace Tests.ChartDrawer
                     Series = new[] { Series("s0", 10, 20, 30), Series("s1", 30, null, 10) },
                 }
             };
-            var bmp = Draw(drawer, 600, 400, "bar");
+            var bmp = Draw(drawer, 600, 400);
 
             Assert.Equal(new Size(600, 400), bmp.Size);
             // Several series: every bar takes its series' colour, none the third palette colour.
@@ -59,7 +58,7 @@ namespace Tests.ChartDrawer
                     Series = new[] { Series("s0", 20, 40, -20) },
                 }
             };
-            var bmp = Draw(drawer, 600, 400, "column");
+            var bmp = Draw(drawer, 600, 400);
 
             var a = Bounds(bmp, C0);
             var b = Bounds(bmp, C1);
@@ -84,7 +83,7 @@ namespace Tests.ChartDrawer
                     DisplayDataPoints = true,
                 }
             };
-            var bmp = Draw(drawer, 600, 400, "line");
+            var bmp = Draw(drawer, 600, 400);
 
             Assert.Equal(new Size(600, 400), bmp.Size);
             var up = Bounds(bmp, C0);
@@ -109,7 +108,7 @@ namespace Tests.ChartDrawer
             var series = Series("p", 1, 1, 2);
             series.DataPoints[2].Color = Color.Purple;
             var drawer = new PieChartDrawer { Data = new ChartData { Series = new[] { series }, Doughnut = 1 } };
-            var bmp = Draw(drawer, 600, 400, "pie");
+            var bmp = Draw(drawer, 600, 400);
 
             // Centre (300, 200), radius min(600, 400) / 2 - 80 = 120; the hole is 80% of it.
             Assert.True(Is(bmp.GetPixel(376, 276), C0));          // 0..90 degrees, lower right
@@ -143,8 +142,8 @@ namespace Tests.ChartDrawer
                 Colors = new[] { Color.Green, Color.Yellow, Color.Red },
                 Labels = new[] { "0", "20", "40", "60", "80", "100" },
             };
-            var low = Draw(new GaugeChartDrawer { Data = Gauge(10) }, 640, 420, "gauge10");
-            var mid = Draw(new GaugeChartDrawer { Data = Gauge(50) }, 640, 420, "gauge50");
+            var low = Draw(new GaugeChartDrawer { Data = Gauge(10) }, 640, 420);
+            var mid = Draw(new GaugeChartDrawer { Data = Gauge(50) }, 640, 420);
 
             Assert.Equal(new Size(640, 420), low.Size);
             // The three arcs: green 0..30 on the left, yellow 30..70 on top, red 70..100 on the right.
@@ -174,7 +173,7 @@ namespace Tests.ChartDrawer
                     Targets = new[] { new DataTarget { AxisType = AxisType.AxisY, Value = 5, Visible = true, Color = Color.Magenta, Caption = "t", DisplayValue = "5" } },
                 }
             };
-            var bmp = Draw(drawer, 600, 400, "scatter");
+            var bmp = Draw(drawer, 600, 400);
 
             var lo = Bounds(bmp, Color.Green);
             var hi = Bounds(bmp, Color.Blue);
@@ -187,6 +186,65 @@ namespace Tests.ChartDrawer
             Assert.Single(target);
             Assert.True(target[0].Length > 500);
             Assert.InRange(target[0].Start, hi.Top, hi.Bottom);
+        }
+
+        [Fact]
+        public void ColumnChart_TwoStackSeries_ShareOneColumnPerCategory()
+        {
+            var a = Series("a", 10);
+            var b = Series("b", 20);
+            a.SeriesType = b.SeriesType = SeriesType.Stack;
+            var drawer = new ColumnChartDrawer { Data = new ChartData { XAxis = Categories("x"), Series = new[] { a, b } } };
+            var bmp = Draw(drawer, 600, 400);
+
+            var lower = Bounds(bmp, C0);
+            var upper = Bounds(bmp, C1);
+            Assert.Equal(lower.Left, upper.Left);
+            Assert.Equal(lower.Right, upper.Right);
+            Assert.InRange(lower.Top - upper.Bottom, -1, 1);
+            Assert.InRange(upper.Height / (double)lower.Height, 1.9, 2.1);
+        }
+
+        [Fact]
+        public void ColumnChart_ColumnLine_DrawsSecondAxisLineOnItsOwnScale_OtherwiseNoLine()
+        {
+            ChartData Data()
+            {
+                var line = Series("l", 100, 200);
+                line.SeriesType = SeriesType.Line;
+                line.IsSecondAxis = true;
+                return new ChartData { XAxis = Categories("a", "b"), Series = new[] { Series("c", 10, 20), line } };
+            }
+            var bmp = Draw(new ColumnChartDrawer { Data = Data(), IsColumnLine = true }, 600, 400);
+
+            // The line takes the colour after the columns'; 200 tops its own axis as 20 tops the
+            // columns' axis.
+            var columns = Blocks(bmp, C0, byRow: false);
+            var line = Bounds(bmp, C1);
+            Assert.Equal(2, columns.Count);
+            Assert.InRange(line.Top - Bounds(bmp, C0).Top, -3, 3);
+            Assert.True(MeanY(bmp, C1, line.Left + 4) > MeanY(bmp, C1, line.Right - 5));
+
+            bmp = Draw(new ColumnChartDrawer { Data = Data() }, 600, 400);
+            Assert.Equal(0, Count(bmp, C1));
+        }
+
+        [Fact]
+        public void ColumnChart_SizesCanvas_AtLeastA4_WiderWhenColumnsWouldBeThin()
+        {
+            var drawer = new ColumnChartDrawer { Data = new ChartData { XAxis = Categories("a"), Series = new[] { Series("s", 1) } } };
+            var image = drawer.DrawChart(out var ok, 100, 100);
+            Assert.True(ok);
+            Assert.Equal(new Size(Definitions.A4_WIDTH, Definitions.A4_HEIGHT), image.Size);
+
+            // 60 categories x (3 series + 1 gap) = 240 slots of at least 10 px, plus the y labels.
+            var labels = Enumerable.Range(0, 60).Select(i => "c" + i).ToArray();
+            var values = Enumerable.Range(0, 60).Select(i => (double?)i).ToArray();
+            drawer.Data = new ChartData { XAxis = Categories(labels), Series = new[] { Series("a", values), Series("b", values), Series("c", values) } };
+            image = drawer.DrawChart(out ok, 1000, 700);
+            Assert.True(ok);
+            Assert.Equal(700, image.Height);
+            Assert.InRange(image.Width, 2400 + 38, 2400 + 38 + 60);
         }
     }
 }

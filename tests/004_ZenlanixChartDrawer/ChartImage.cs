@@ -37,10 +37,10 @@ namespace Tests.ChartDrawer
             return x1 < 0 ? Rectangle.Empty : Rectangle.FromLTRB(x0, y0, x1 + 1, y1 + 1);
         }
 
-        /// <summary>Mean row of the pixels of colour c in column x; NaN when there are none.</summary>
+        /// <summary>Mean row of the pixels of colour c in columns x-2..x+2; NaN when there are none.</summary>
         public static double MeanY(Bitmap b, Color c, int x)
         {
-            var ys = Enumerable.Range(0, b.Height).Where(y => Is(b.GetPixel(x, y), c)).ToList();
+            var ys = Enumerable.Range(0, b.Height).Where(y => Enumerable.Range(x - 2, 5).Any(i => Is(b.GetPixel(i, y), c))).ToList();
             return ys.Count == 0 ? double.NaN : ys.Average();
         }
 

@@ -1150,13 +1150,11 @@ namespace Zenlanix.ServiceModel
 
         private static DataTransferObject2 DeserializeDTO(XElement node )
         {
-            string fulltypename = node.Attribute(NODE_ATTRIBUTE_OBJCLASS).Value;
-            // The class attribute is read before isNull is checked, so even null nodes must carry
-            // it. SerializeDTO omits it when the value is null, so reading a null DTO node written
-            // by SerializeDTO throws NullReferenceException.
+            // isNull is checked first: SerializeDTO writes no class attribute for a null DTO.
             bool isnull = IsTrue(node.Attribute(NODE_ATTRIBUTE_ISNULL).Value);
             if (isnull)
                 return null;
+            string fulltypename = node.Attribute(NODE_ATTRIBUTE_OBJCLASS).Value;
 
             Type tp = GetDTOType(fulltypename);
             DataTransferObject2 dto = (DataTransferObject2)(Activator.CreateInstance(tp));

@@ -194,7 +194,7 @@ namespace Zenlanix.Net.FileDownload
         {
             string fullPath = GetPathUnderRoot(rootfolder, af.FullName);
             //check file path notexist create
-            int index = af.FullName.LastIndexOf('\\');
+            int index = af.FullName.LastIndexOfAny(new[] { '\\', '/' });
             if (index > 0)
             {
                 string reldirpath = af.FullName.Substring(0, index);
