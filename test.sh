@@ -1,5 +1,5 @@
 #!/bin/bash
-# Installs what a fresh Debian machine lacks (Mono, nginx, fastcgi-mono-server4, libgdiplus),
+# Installs what a fresh Debian machine lacks (Mono, nginx, fastcgi-mono-server4, libgdiplus, fontconfig, a TrueType font),
 # builds the whole solution with the .NET SDK and runs every test under Mono's xunit console
 # runner. Ends with a line "N passed, N failed"; exits non-zero when the build breaks or a test
 # fails.
@@ -8,7 +8,7 @@ ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 cd "$ROOT"
 
 need=""
-for p in mono-complete nginx mono-fastcgi-server4 libgdiplus; do
+for p in mono-complete nginx mono-fastcgi-server4 libgdiplus fontconfig fonts-dejavu-core; do
     dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
 done
 if [ -n "$need" ]; then

@@ -404,5 +404,9 @@ namespace FI.FIC
         /// FI.IATC.运行环境
         /// </summary>
         IATC = 2,
+        ServerApp,
+        Finance,
+        PC,
+        WeltaVex,
     }
 }

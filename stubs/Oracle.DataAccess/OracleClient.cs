@@ -1,7 +1,7 @@
 // Stand-in for Oracle's ODP.NET (Oracle.DataAccess.Client), which NuGet does not serve and no
 // Oracle server can be reached here: only the members that Zenlanix.Data's FIOracleConnection and
-// FIOracleTransaction call. Opening a connection fails, so every command fails as it would with
-// the real client and no reachable server.
+// FIOracleTransaction and 001_FI's Oracle data table provider call. Opening a connection fails, so
+// every command fails as it would with the real client and no reachable server.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,6 +12,10 @@ namespace Oracle.DataAccess.Client
     public sealed class OracleConnection : DbConnection
     {
         ConnectionState _State = ConnectionState.Closed;
+
+        public OracleConnection()
+        {
+        }
 
         public OracleConnection(string connectionString)
         {
@@ -53,7 +57,7 @@ namespace Oracle.DataAccess.Client
 
         protected override DbCommand CreateDbCommand()
         {
-            throw new NotSupportedException();
+            return new OracleCommand { Connection = this };
         }
     }
 
@@ -74,23 +78,102 @@ namespace Oracle.DataAccess.Client
         public override void Rollback() { }
     }
 
-    public sealed class OracleParameter
+    /// <summary>Types of Oracle parameters (the ones callers name).</summary>
+    public enum OracleDbType
     {
-        public string ParameterName { get; set; }
-        public object Value { get; set; }
+        Int16,
+        Int32,
+        Int64,
+        Decimal,
+        Date,
+        TimeStamp,
+        Raw,
+        Varchar2,
+        NVarchar2,
+        Char,
+        Clob,
+        Blob
     }
 
-    public sealed class OracleParameterCollection : List<OracleParameter>
+    public sealed class OracleParameter : DbParameter
     {
+        public OracleParameter()
+        {
+        }
+
+        public OracleParameter(string parameterName, OracleDbType type)
+        {
+            ParameterName = parameterName;
+            OracleDbType = type;
+        }
+
+        public OracleDbType OracleDbType { get; set; }
+        public override DbType DbType { get; set; }
+        public override ParameterDirection Direction { get; set; } = ParameterDirection.Input;
+        public override bool IsNullable { get; set; }
+        public override string ParameterName { get; set; }
+        public override int Size { get; set; }
+        public override string SourceColumn { get; set; }
+        public override bool SourceColumnNullMapping { get; set; }
+        public override object Value { get; set; }
+        public override void ResetDbType() { DbType = DbType.String; }
     }
 
-    public sealed class OracleCommand
+    public sealed class OracleParameterCollection : DbParameterCollection, IEnumerable<OracleParameter>
     {
-        public string CommandText { get; set; }
-        public int CommandTimeout { get; set; }
-        public OracleConnection Connection { get; set; }
-        public OracleTransaction Transaction { get; set; }
-        public OracleParameterCollection Parameters { get; } = new OracleParameterCollection();
+        readonly List<OracleParameter> _Items = new List<OracleParameter>();
+
+        public OracleParameter Add(OracleParameter parameter)
+        {
+            _Items.Add(parameter);
+            return parameter;
+        }
+
+        public OracleParameter Add(string parameterName, OracleDbType type)
+        {
+            return Add(new OracleParameter(parameterName, type));
+        }
+
+        public new OracleParameter this[int index] { get { return _Items[index]; } set { _Items[index] = value; } }
+
+        public override int Count { get { return _Items.Count; } }
+        public override object SyncRoot { get { return ((System.Collections.ICollection)_Items).SyncRoot; } }
+        public override int Add(object value) { _Items.Add((OracleParameter)value); return _Items.Count - 1; }
+        public override void AddRange(Array values) { foreach (object v in values) Add(v); }
+        public override void Clear() { _Items.Clear(); }
+        public override bool Contains(object value) { return _Items.Contains(value as OracleParameter); }
+        public override bool Contains(string value) { return IndexOf(value) >= 0; }
+        public override void CopyTo(Array array, int index) { ((System.Collections.ICollection)_Items).CopyTo(array, index); }
+        public override System.Collections.IEnumerator GetEnumerator() { return _Items.GetEnumerator(); }
+        IEnumerator<OracleParameter> IEnumerable<OracleParameter>.GetEnumerator() { return _Items.GetEnumerator(); }
+        protected override DbParameter GetParameter(int index) { return _Items[index]; }
+        protected override DbParameter GetParameter(string parameterName) { return _Items[IndexOf(parameterName)]; }
+        public override int IndexOf(object value) { return _Items.IndexOf(value as OracleParameter); }
+        public override int IndexOf(string parameterName) { return _Items.FindIndex(p => string.Equals(p.ParameterName, parameterName, StringComparison.OrdinalIgnoreCase)); }
+        public override void Insert(int index, object value) { _Items.Insert(index, (OracleParameter)value); }
+        public override void Remove(object value) { _Items.Remove(value as OracleParameter); }
+        public override void RemoveAt(int index) { _Items.RemoveAt(index); }
+        public override void RemoveAt(string parameterName) { _Items.RemoveAt(IndexOf(parameterName)); }
+        protected override void SetParameter(int index, DbParameter value) { _Items[index] = (OracleParameter)value; }
+        protected override void SetParameter(string parameterName, DbParameter value) { _Items[IndexOf(parameterName)] = (OracleParameter)value; }
+    }
+
+    public sealed class OracleCommand : DbCommand
+    {
+        readonly OracleParameterCollection _Parameters = new OracleParameterCollection();
+
+        public override string CommandText { get; set; }
+        public override int CommandTimeout { get; set; }
+        public override CommandType CommandType { get; set; } = CommandType.Text;
+        public override bool DesignTimeVisible { get; set; }
+        public override UpdateRowSource UpdatedRowSource { get; set; }
+        public new OracleConnection Connection { get; set; }
+        public new OracleTransaction Transaction { get; set; }
+        public new OracleParameterCollection Parameters { get { return _Parameters; } }
+
+        protected override DbConnection DbConnection { get { return Connection; } set { Connection = (OracleConnection)value; } }
+        protected override DbParameterCollection DbParameterCollection { get { return _Parameters; } }
+        protected override DbTransaction DbTransaction { get { return Transaction; } set { Transaction = (OracleTransaction)value; } }
 
         internal void CheckConnection()
         {
@@ -98,43 +181,91 @@ namespace Oracle.DataAccess.Client
                 throw new InvalidOperationException("The connection is not open.");
         }
 
-        public int ExecuteNonQuery()
+        public override void Cancel() { }
+        public override void Prepare() { }
+        protected override DbParameter CreateDbParameter() { return new OracleParameter(); }
+
+        public override int ExecuteNonQuery()
         {
             CheckConnection();
             throw new NotSupportedException();
         }
 
-        public object ExecuteScalar()
+        public override object ExecuteScalar()
         {
             CheckConnection();
             throw new NotSupportedException();
         }
 
-        public IDataReader ExecuteReader(CommandBehavior behavior)
+        public new OracleDataReader ExecuteReader(CommandBehavior behavior)
         {
             CheckConnection();
             throw new NotSupportedException();
+        }
+
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
+        {
+            return ExecuteReader(behavior);
         }
     }
 
-    public sealed class OracleDataAdapter
+    /// <summary>A reader is never made: no command can run without a server.</summary>
+    public abstract class OracleDataReader : DbDataReader
     {
-        readonly OracleCommand _Command;
+    }
+
+    public sealed class OracleDataAdapter : DbDataAdapter
+    {
+        public OracleDataAdapter()
+        {
+        }
 
         public OracleDataAdapter(OracleCommand command)
         {
-            _Command = command;
+            SelectCommand = command;
         }
 
-        public int Fill(DataTable table)
+        public new OracleCommand SelectCommand
+        {
+            get { return (OracleCommand)base.SelectCommand; }
+            set { base.SelectCommand = value; }
+        }
+
+        public override int Fill(DataSet dataSet)
+        {
+            Check();
+            return base.Fill(dataSet);
+        }
+
+        public new int Fill(DataTable table)
         {
             return Fill(0, -1, table);
         }
 
         public int Fill(int startRecord, int maxRecords, DataTable table)
         {
-            _Command.CheckConnection();
+            Check();
             throw new NotSupportedException();
         }
+
+        void Check()
+        {
+            OracleCommand command = base.SelectCommand as OracleCommand;
+            if (command == null)
+                throw new InvalidOperationException("The adapter has no select command.");
+            command.CheckConnection();
+        }
+    }
+
+    public sealed class OracleException : DbException
+    {
+        public OracleException(int number, string message)
+            : base(message)
+        {
+            Number = number;
+        }
+
+        /// <summary>The ORA- error number.</summary>
+        public int Number { get; private set; }
     }
 }

@@ -45,7 +45,7 @@ namespace FRPTAccount
                     ret.Reports.Add(any);
                 }
 
-                return SerializerHelper.Serialize(ret);
+                return SerializerHelper.Serialize<DailySalesReportList>(ret);
             }
         }
         public String GetReportRows(RelationParameters parameter)
@@ -69,7 +69,7 @@ namespace FRPTAccount
                     ret.RCs.Add(any);
                 }
 
-                return SerializerHelper.Serialize(ret);
+                return SerializerHelper.Serialize<DailySalesRowColList>(ret);
             }
         }
         public String GetReportColumns(RelationParameters parameter)
@@ -89,7 +89,7 @@ namespace FRPTAccount
                     ret.RCs.Add(any);
                 }
 
-                return SerializerHelper.Serialize(ret);
+                return SerializerHelper.Serialize<DailySalesRowColList>(ret);
             }
         }
         private string IndexToLetter(int idx)
@@ -269,7 +269,7 @@ namespace FRPTAccount
                     reports.Reports.Add(arp);
                 }
             }
-            return SerializerHelper.Serialize(reports);
+            return SerializerHelper.Serialize<ReportList>(reports);
         }
 
         private string GetFRPTCellIID(string strCon, string strFRPTCell, string LicenseID, string languageCode)
@@ -295,7 +295,7 @@ namespace FRPTAccount
             {
                 throw ExtendExceptionHelper.CreateException(M_FRPTCellValueError);
             }
-            return SerializerHelper.Serialize(fRet);
+            return SerializerHelper.Serialize<FRPTCell>(fRet);
         }
 
         private int GetLetterIndex(string c)
@@ -343,7 +343,7 @@ namespace FRPTAccount
                 throw ExtendExceptionHelper.CreateException(M_FRPTCellValueError);
             }
 
-            return SerializerHelper.Serialize(fRet);
+            return SerializerHelper.Serialize<FRPTCell>(fRet);
         }
 
         private Guid ToGuid(string id)
@@ -387,7 +387,7 @@ namespace FRPTAccount
                 }
             }
 
-            return SerializerHelper.Serialize(fRets);
+            return SerializerHelper.Serialize<FRPTColumns>(fRets);
         }
 
         private string CheckFRPTCellNumber(string strCon, string strFRPTCell, string LicenseID)

@@ -10,5 +10,9 @@ namespace Zenlanix.ServiceModel
         iOS,
         Andriod,
         WindowsPhone,
+        Foresight_Desktop_Client,
+        Foresight_Mobile_HTML_Client,
+        Foresight_Mobile_Apple_Client,
+        Foresight_Mobile_Android_Client,
     }
 }

@@ -388,6 +388,11 @@ namespace Zenlanix.Data
         {
             return (obj == null || Convert.IsDBNull(obj)) ? defaultvalue : obj.ToString();
         }
+        /// <summary>One-argument form used by the FIC managers: null and DBNull give an empty string.</summary>
+        public static string GetFieldString(object obj)
+        {
+            return GetFieldString(obj, string.Empty);
+        }
         public static int GetFieldInt(object obj, int defaultvalue)
         {
             return (obj == null || Convert.IsDBNull(obj)) ? defaultvalue : Convert.ToInt32(obj);

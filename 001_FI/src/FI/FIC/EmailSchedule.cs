@@ -1,6 +1,4 @@
 using FI.FIC.Models;
-using FI.FIC.Models.SchedulerAdapter;
-using Zenlanix.Data.DAC.Objects;
 using System;
 
 namespace FI.FIC

@@ -1,7 +1,5 @@
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Models;
-using Zenlanix.Data.DAC.IO;
-using Zenlanix.Data.DAC.Objects;
 
 namespace FI.FIC
 {

@@ -1,6 +1,6 @@
 using Zenlanix.Data;
 using Zenlanix.ServiceModel;
-using Zenlanix.Standard;
+using Zenlanix;
 
 using FI.FIC.Contracts.DataObjects;
 using FI.FIC.Contracts.DataObjects.BaseObject;
@@ -19,7 +19,6 @@ using FI.FIC.Models;
 using FI.FIC.Models.FRPT;
 using FI.FIC.Models.Management;
 using FI.FIC.Models.Schedule;
-using FI.FIC.Models.WidgetModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -149,7 +148,7 @@ namespace FI.FIC
         {
             if (selectedItems == null)
             {
-                throw new FIException(0x6502781CU, "parameter can not be null.");
+                throw new FIException(0x6502781CU, "parameter can not be null.", null);
             }
 
             PackageManager manager = new PackageManager();
@@ -1733,7 +1732,7 @@ namespace FI.FIC
 
         public string SaveDatatableActive(DTActiveInfo[] activeInfos)
         {
-            FICUser user = FICHostEnvironment.GetUserByIID(CurrentUserIID);
+            FICUserInfo user = FICHostEnvironment.GetUserByIID(CurrentUserIID);
             if (user.UserType != FICUserTypes.Admin)
                 return null;
             DataTableManager mgr = new DataTableManager();
@@ -1862,7 +1861,7 @@ namespace FI.FIC
                         {
                             reportcellrowIID = new Guid(cell.RowNO);
 
-                            cell.Column = FormulaParser.IndexToLetter(FRPTService.GetReportColID(reportIID, reportcellcolIID));
+                            cell.Column = FrsCalculator.FormulaParser.IndexToLetter(FRPTService.GetReportColID(reportIID, reportcellcolIID));
                             cell.Row = FRPTService.GetReportRowID(reportIID, reportcellrowIID).ToString();
                             cell.Description = rs.GetCellContent(reportIID, reportcellrowIID, reportcellcolIID, languageCode);
                            
@@ -2589,14 +2588,14 @@ namespace FI.FIC
             });
             if (agent == null)
             {
-                throw new FIException(0x65200028U, "Agent does not exist or was disabled.");
+                throw new FIException(0x65200028U, "Agent does not exist or was disabled.", null);
             }
             var agentDb = mgr.GetConnectorAgentDb(agent.ID).FirstOrDefault(c => {
                 return String.Compare(c.ID, parts[1]) == 0;
             });
             if (agentDb == null)
             {
-                throw new FIException(0x65200016U, "Db Connection dose not exist.");
+                throw new FIException(0x65200016U, "Db Connection dose not exist.", null);
             }
             
             return $"Agent: {agent.Name}; AgentDB: {agentDb.Name}; AgentDB Type: {agentDb.ConnectionType.ToString()}";
@@ -3038,9 +3037,9 @@ namespace FI.FIC
         #endregion ChartWizard
 
         #region UrlGenerator
-        public UrlGenerator[] GetUrlGenerators()
+        public FI.FIC.DataProviders.UrlGenerator.UrlGenerator[] GetUrlGenerators()
         {
-            return ChartManager.GetUrlGenerators();
+            return OtherManager.GetUrlGenerators().ToArray();
         }
         #endregion
 

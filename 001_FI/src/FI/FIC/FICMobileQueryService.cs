@@ -5,8 +5,6 @@ using FI.FIC.Contracts.DataObjects.Parameter;
 using FI.FIC.Contracts.Interface.FICMobile;
 using FI.FIC.DataProviders;
 using FI.FIC.Models;
-using FI.FIC.Models.SchedulerAdapter;
-using Foresight.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,7 +51,7 @@ namespace FI.FIC
         {
             var boards = BoardManager.GetBoardByWSPIID(wspIID, this.CurrentUserIID, this.ClientLanguage);
             var users = FICHostEnvironment.GetSimpleUsers(true);
-            var retBoards = (from b in boards select new BoardInfo() { Description = b.BoardDescription, IID = b.IID, Level = b.Level, BoardName = b.BoardName, Creater = users.FirstOrDefault(u => string.Equals(u.IID, b.Creater, StringComparison.OrdinalIgnoreCase))?.DisplayName, CreateTime = b.CreateTime ,IsPersonal = b.IsPrivate}).ToArray();
+            var retBoards = (from b in boards select new FI.FIC.Contracts.DataObjects.Mobile.BoardInfo() { Description = b.BoardDescription, IID = b.IID, Level = b.Level, BoardName = b.BoardName, Creater = users.FirstOrDefault(u => string.Equals(u.IID, b.Creater, StringComparison.OrdinalIgnoreCase))?.DisplayName, CreateTime = b.CreateTime ,IsPersonal = b.IsPrivate}).ToArray();
             return retBoards;
         }
 

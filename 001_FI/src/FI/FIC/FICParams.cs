@@ -4,7 +4,6 @@ using System.IO;
 using Zenlanix.Data;
 using Zenlanix;
 using System.Data.SqlClient;
-using VALRITRA.FI.Fifrs.Dependent;
 
 namespace FI.FIC
 {

@@ -15,6 +15,7 @@ using System.Linq;
 using System.Web;
 using BLObject = FI.FIC.Contracts.DataObjects.BLObject;
 using Management = FI.FIC.Contracts.DataObjects.Management;
+using DataTableProvider = FI.FIC.DataProviders.DataTableProvider;
 
 namespace FI.FIC
 {

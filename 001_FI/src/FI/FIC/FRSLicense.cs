@@ -1,11 +1,8 @@
 using System;
 using System.Web;
-using Zenlanix.Data.DAC.Objects;
 using System.Security.Cryptography;
 
-using Foresight.Fic;
 using FI.FIC.Models;
-using Zenlanix.Data.DAC;
 using Zenlanix.Security.License;
 
 namespace FI.FIC

@@ -1,6 +1,5 @@
 using FI.FIC.Contracts;
 using FI.FIC.Contracts.DataObjects.BaseObject;
-using FI.FIC.Contracts.DataServices;
 using System;
 
 namespace FI.FIC

@@ -3,7 +3,6 @@ using System.IO;
 using System.Web;
 using System.Xml.Linq;
 using Zenlanix;
-using Foresight.RuntimeAPI;
 using Zenlanix.ServiceModel;
 using Zenlanix.Security;
 using System.Threading;

@@ -2,7 +2,6 @@ using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.Chart;
 using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.Models;
-using FIWinLib;
 using System;
 using System.Collections.Generic;
 using System.Data;

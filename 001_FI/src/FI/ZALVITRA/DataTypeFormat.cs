@@ -1,12 +1,12 @@
-using FI.ZALVITRA.Contracts.DataObjects.BLObject;
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-namespace FI.ZALVITRA
+namespace FI.FIC
 {
     /// <summary>
     /// Builds the sample lists shown for each field type's format choices; samples are rendered

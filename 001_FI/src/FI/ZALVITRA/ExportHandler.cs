@@ -1,11 +1,11 @@
-using FI.ZALVITRA.Contracts.DataObjects;
-using FI.ZALVITRA.Contracts.DataObjects.BLObject;
-using FI.ZALVITRA.Contracts.DataObjects.Chart;
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-using FI.ZALVITRA.DataProviders.ChartItems;
-using FI.ZALVITRA.Export;
-using FI.ZALVITRA.Models;
-using FI.ZALVITRA.Resources;
+using FI.FIC.Contracts.DataObjects;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Chart;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.DataProviders.ChartItems;
+using FI.FIC.Export;
+using FI.FIC.Models;
+using FI.FIC.Resources;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -16,7 +16,7 @@ using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 
-namespace FI.ZALVITRA
+namespace FI.FIC
 {
     /// <summary>
     /// 导出帮助类
@@ -99,12 +99,12 @@ namespace FI.ZALVITRA
                     string ext = ".xlsx";
                     // On ServerApp, the ext argument carries the chart name, "@Blank@" and the
                     // user name instead of a file extension.
-                    if (FI.ZALVITRA.ZALVITRAHostEnvironment.HostPlatForm == PlatForms.ServerApp)
+                    if (FI.FIC.FICHostEnvironment.HostPlatForm == PlatForms.ServerApp)
                     {
                         pivotInfo = ExportHandler.GeneratePivotInfo(cb.Pivots);
                         ext = cb.Name + "@Blank@" + userName;
                     }
-                    ZALVITRAHostEnvironment.WriteExportAuditTrail(userIid, "Chart", cb.IID, pivotInfo, destFileName, ext, cad.Data);
+                    FICHostEnvironment.WriteExportAuditTrail(userIid, "Chart", cb.IID, pivotInfo, destFileName, ext, cad.Data);
                 }
 
             }
@@ -115,7 +115,7 @@ namespace FI.ZALVITRA
                 cad.ErrorMessage = ex.Message;
                 //文件先临时放入缓存
                 SubscribeCacheManager.SetExcelData(uid, cad, 60 * 60 * 24);//24h
-                ZALVITRAHostEnvironment.WriteLogAsyc("Error", "ZALVITRA", "FI.ZALVITRA.ExportHandler.DoExprotToExcel()", ex.Message, ex.ToString());
+                FICHostEnvironment.WriteLogAsyc("Error", "ZALVITRA", "FI.ZALVITRA.ExportHandler.DoExprotToExcel()", ex.Message, ex.ToString());
             }
         }
 
@@ -157,7 +157,7 @@ namespace FI.ZALVITRA
         private static ExportLogFileConfig GetDesDirectory()
         {
             ExportLogFileConfig logFileConfigInfo = new ExportLogFileConfig();
-            string exportDir = ZALVITRAParams.ExportDirectory;
+            string exportDir = FICParams.ExportDirectory;
             if (!string.IsNullOrEmpty(exportDir))
             {
                 DCConnectionString dcConnectionString = DataTableSecurity.GetDCConnectionStringInfo(exportDir);
@@ -211,7 +211,7 @@ namespace FI.ZALVITRA
             // ExecSQL fills the placeholders in order with a new IID, the caller's values and the
             // current UTC time.
             string sql = @"insert into ExportLog(IID,UserIID,UserName,ChartIID,ChartName,ExportTime,ExportPivotInfo,FilePath,ExportType) values({0},{1},{2},{3},{4},{5},{6},{7},{8})";
-            Models.ManagerBase.ZALVITRADbAccess.ExecSQL(sql, Guid.NewGuid().ToString(), userIid, userName, chartIid, chartName, DateTime.UtcNow, pivotInfo, destPath, ext);
+            ManagerBase.FICDbAccess.ExecSQL(sql, Guid.NewGuid().ToString(), userIid, userName, chartIid, chartName, DateTime.UtcNow, pivotInfo, destPath, ext);
         }
 
         /// <summary>
@@ -404,7 +404,7 @@ namespace FI.ZALVITRA
         /// </summary>
         public static object ImportTargetData(XDocument xml)
         {
-            DataTable[] dtArray = ZALVITRAUtility.LoadFromExcel(xml);
+            DataTable[] dtArray = FICUtility.LoadFromExcel(xml);
             if (dtArray == null || dtArray.Length == 0)
             {
                 throw new Exception("Data table is null.");

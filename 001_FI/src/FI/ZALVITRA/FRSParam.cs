@@ -10,7 +10,7 @@ using System.Web;
 using Zenlanix;
 using Zenlanix.Data;
 
-namespace FI.ZALVITRA
+namespace FI.FIC
 {
     //將原來放在web.cs中的自定參數被移到了sysParams表中,這麼做的目的是為了讓自定參數 在web服務和datajob任務中都可以被訪問到
     public class FRSParam
@@ -24,9 +24,9 @@ namespace FI.ZALVITRA
         {
             // With no FRS connection string configured, every parameter reads as empty and each
             // typed property falls back to its own default.
-            if (!String.IsNullOrEmpty(ZALVITRAHostEnvironment.FrsDbConnectionString))
+            if (!String.IsNullOrEmpty(FICHostEnvironment.FrsDbConnectionString))
             {
-                FISqlConnection conn = new FISqlConnection(ZALVITRAHostEnvironment.FrsDbConnectionString);
+                FISqlConnection conn = new FISqlConnection(FICHostEnvironment.FrsDbConnectionString);
                 // Every getter runs this query, so each property read is a fresh database round
                 // trip; nothing here is cached except the data connection string.
                 object oTmp = conn.GetRC1BySQL("select Value from sysParams where Parameter={0}", paramname);
@@ -116,7 +116,7 @@ namespace FI.ZALVITRA
         {
             get
             {
-                var additionalParameter = ZALVITRAHostEnvironment.GetAdditionalParameter();
+                var additionalParameter = FICHostEnvironment.GetAdditionalParameter();
                 // This flag comes from the host's additional parameters, not from sysParams, so
                 // setting it in the table has no effect; Convert.ToBoolean throws if the stored
                 // value is not a boolean string.
@@ -388,7 +388,7 @@ namespace FI.ZALVITRA
         {
             get
             {
-                return ZALVITRAHostEnvironment.FrsDbConnectionString;
+                return FICHostEnvironment.FrsDbConnectionString;
             }
         }
         private static string _FrsDataDbConnectionString = string.Empty;
@@ -401,7 +401,7 @@ namespace FI.ZALVITRA
         {
             // Copies the server, credentials and options of the FRS database and only swaps the
             // catalog, so the data database must sit on the same server with the same login.
-            SqlConnectionStringBuilder sqlBuilder = new SqlConnectionStringBuilder(ZALVITRAHostEnvironment.FrsDbConnectionString);
+            SqlConnectionStringBuilder sqlBuilder = new SqlConnectionStringBuilder(FICHostEnvironment.FrsDbConnectionString);
             sqlBuilder.InitialCatalog = DBName;
             return sqlBuilder.ConnectionString;
         }
@@ -417,7 +417,7 @@ namespace FI.ZALVITRA
             {
                 // Writes go through FrsSettingManager rather than this class; the cached data
                 // connection string above is not refreshed by this setter.
-                FI.ZALVITRA.Models.FRPT.FrsSettingManager.SetFRPTParameter("DataDBName", value);
+                FI.FIC.Models.FRPT.FrsSettingManager.SetFRPTParameter("DataDBName", value);
             }
         }
 
@@ -434,7 +434,7 @@ namespace FI.ZALVITRA
             get { return GetFrsStringParameter("ExcelAgentIID");}
             set
             {
-                FI.ZALVITRA.Models.FRPT.FrsSettingManager.SetFRPTParameter("ExcelAgentIID", value);
+                FI.FIC.Models.FRPT.FrsSettingManager.SetFRPTParameter("ExcelAgentIID", value);
             }
         }
 
@@ -446,7 +446,7 @@ namespace FI.ZALVITRA
                 return GetFrsStringParameter("ExcelAgentDBIID");
             }
             set {
-                FI.ZALVITRA.Models.FRPT.FrsSettingManager.SetFRPTParameter("ExcelAgentDBIID", value);
+                FI.FIC.Models.FRPT.FrsSettingManager.SetFRPTParameter("ExcelAgentDBIID", value);
             }
         }
 
@@ -456,7 +456,7 @@ namespace FI.ZALVITRA
         public static string ExcelAgentToken {
             get { return GetFrsStringParameter("ExcelAgentToken"); }
             set {
-                FI.ZALVITRA.Models.FRPT.FrsSettingManager.SetFRPTParameter("ExcelAgentToken", value);
+                FI.FIC.Models.FRPT.FrsSettingManager.SetFRPTParameter("ExcelAgentToken", value);
             }
         }
 
@@ -468,7 +468,7 @@ namespace FI.ZALVITRA
                 return GetFrsStringParameter("DataProviderAgentToken");
             }
             set {
-                FI.ZALVITRA.Models.FRPT.FrsSettingManager.SetFRPTParameter("DataProviderAgentToken", value);
+                FI.FIC.Models.FRPT.FrsSettingManager.SetFRPTParameter("DataProviderAgentToken", value);
             }
         }
 
@@ -482,7 +482,7 @@ namespace FI.ZALVITRA
 
             }
             set {
-                FI.ZALVITRA.Models.FRPT.FrsSettingManager.SetFRPTParameter("DataProviderAgentDBIID", value);
+                FI.FIC.Models.FRPT.FrsSettingManager.SetFRPTParameter("DataProviderAgentDBIID", value);
             }
         }
 
@@ -492,7 +492,7 @@ namespace FI.ZALVITRA
         public static string DataProviderAgentIID {
             get { return GetFrsStringParameter("DataProviderAgentIID"); }
             set {
-                FI.ZALVITRA.Models.FRPT.FrsSettingManager.SetFRPTParameter("DataProviderAgentIID", value);
+                FI.FIC.Models.FRPT.FrsSettingManager.SetFRPTParameter("DataProviderAgentIID", value);
             }
         }
 
@@ -501,7 +501,7 @@ namespace FI.ZALVITRA
             set {
                 // bool.ToString writes "True"/"False", which the getter reads back through
                 // Boolean.TryParse.
-                FI.ZALVITRA.Models.FRPT.FrsSettingManager.SetFRPTParameter("TurnOffPrompt", value.ToString());
+                FI.FIC.Models.FRPT.FrsSettingManager.SetFRPTParameter("TurnOffPrompt", value.ToString());
             }
         }
 
@@ -511,7 +511,7 @@ namespace FI.ZALVITRA
         public static bool UseExcelConnector {
             get { return GetBooleanValue(GetFrsStringParameter("UseExcelConnector"), false); }
             set {
-                FI.ZALVITRA.Models.FRPT.FrsSettingManager.SetFRPTParameter("UseExcelConnector", value.ToString());
+                FI.FIC.Models.FRPT.FrsSettingManager.SetFRPTParameter("UseExcelConnector", value.ToString());
             }
         }
 
@@ -521,7 +521,7 @@ namespace FI.ZALVITRA
         public static int AutoImportExcelFailedCount {
             get { return GetIntValue(GetFrsStringParameter("AutoImportExcelFailedCount"), 0); }
             set {
-                FI.ZALVITRA.Models.FRPT.FrsSettingManager.SetFRPTParameter("AutoImportExcelFailedCount", value.ToString());
+                FI.FIC.Models.FRPT.FrsSettingManager.SetFRPTParameter("AutoImportExcelFailedCount", value.ToString());
             }
         }
 
@@ -531,7 +531,7 @@ namespace FI.ZALVITRA
         public static int CountToSendMailWhenImportExcelFailed {
             get { return GetIntValue(GetFrsStringParameter("CountToSendMailWhenImportExcelFailed"), 0); }
             set {
-                FI.ZALVITRA.Models.FRPT.FrsSettingManager.SetFRPTParameter("CountToSendMailWhenImportExcelFailed", value.ToString());
+                FI.FIC.Models.FRPT.FrsSettingManager.SetFRPTParameter("CountToSendMailWhenImportExcelFailed", value.ToString());
             }
         }
 
@@ -541,7 +541,7 @@ namespace FI.ZALVITRA
         public static bool MailWhenImportExcelFailed {
             get { return GetBooleanValue(GetFrsStringParameter("MailWhenImportExcelFailed"), false); }
             set {
-                FI.ZALVITRA.Models.FRPT.FrsSettingManager.SetFRPTParameter("MailWhenImportExcelFailed", value.ToString());
+                FI.FIC.Models.FRPT.FrsSettingManager.SetFRPTParameter("MailWhenImportExcelFailed", value.ToString());
             }
         }
 

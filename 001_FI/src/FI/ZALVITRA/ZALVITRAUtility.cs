@@ -1,16 +1,12 @@
-namespace FI.ZALVITRA
+namespace FI.FIC
 {
-    using BridgeNew.Common;
     using Zenlanix;
     using Zenlanix.Data;
-    using FI.ZALVITRA.CacheManager;
-    using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-    using FI.ZALVITRA.Contracts.DataObjects.BLObject;
-    using FI.ZALVITRA.Contracts.DataObjects.DataEntity;
-    using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-    using FI.ZALVITRA.DataProviders.DataTableProvider;
-    using FI.ZALVITRA.Models;
-    using FI.Fifrs.DataProviders.Common;
+    using FI.FIC.Contracts.DataObjects.BaseObject;
+    using FI.FIC.Contracts.DataObjects.BLObject;
+    using FI.FIC.Contracts.DataObjects.Enumeration;
+    using FI.FIC.DataProviders.DataTableProvider;
+    using FI.FIC.Models;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System;
@@ -31,7 +27,7 @@ namespace FI.ZALVITRA
     using System.Web.Configuration;
     using System.Xml.Linq;
 
-    public static class ZALVITRAUtility
+    public static class FICUtility
     {
         public static readonly Guid FifrsChartClassIID = new Guid("DFEB1C9A-10A3-4BA3-BAD1-DA5108C703EA");
 
@@ -47,7 +43,7 @@ namespace FI.ZALVITRA
 
         public static string DefaultLanguageCode
         {
-            get { return ZALVITRAHostEnvironment.DefaultLanguageId; }
+            get { return FICHostEnvironment.DefaultLanguageId; }
         }
 
         static public bool IsFifrsChart(Guid iid)
@@ -85,15 +81,15 @@ namespace FI.ZALVITRA
 
         public static string GetTimeZone(string userIID, string timezone)
         {
-            ZALVITRAUserInfo user;
+            FICUserInfo user;
             switch (timezone)
             {
                 case "@OrganizationTimeZone@":
-                    return ZALVITRAHostEnvironment.CustomerTimeZoneInfo.Id;
+                    return FICHostEnvironment.CustomerTimeZoneInfo.Id;
                 case "@UserTimeZone@":
-                    user = ZALVITRAHostEnvironment.GetUserByIID(userIID);
-                    if (user == null) return ZALVITRAHostEnvironment.CustomerTimeZoneInfo.Id;
-                    return string.IsNullOrEmpty(user.UserTimeZone) ? ZALVITRAHostEnvironment.CustomerTimeZoneInfo.Id : user.UserTimeZone;
+                    user = FICHostEnvironment.GetUserByIID(userIID);
+                    if (user == null) return FICHostEnvironment.CustomerTimeZoneInfo.Id;
+                    return string.IsNullOrEmpty(user.UserTimeZone) ? FICHostEnvironment.CustomerTimeZoneInfo.Id : user.UserTimeZone;
                 default:
                     return timezone;
             }
@@ -103,7 +99,7 @@ namespace FI.ZALVITRA
         {
             if (string.IsNullOrEmpty(timezone))
             {
-                return ZALVITRAHostEnvironment.CustomerTimeZoneInfo.Id;
+                return FICHostEnvironment.CustomerTimeZoneInfo.Id;
             }
 
             return timezone;
@@ -113,7 +109,7 @@ namespace FI.ZALVITRA
         {
             if (string.IsNullOrEmpty(timezone))
             {
-                timezone = ZALVITRAHostEnvironment.CustomerTimeZoneInfo.Id;
+                timezone = FICHostEnvironment.CustomerTimeZoneInfo.Id;
             }
 
             var t = TimeZoneInfo.FindSystemTimeZoneById(timezone);
@@ -153,14 +149,14 @@ namespace FI.ZALVITRA
             return list;
         }
 
-        public static List<ZALVITRADataColumn> ConvertToZALVITRADataColumns(DataTable dt)
+        public static List<FICDataColumn> ConvertToFICDataColumns(DataTable dt)
         {
-            List<ZALVITRADataColumn> rows = new List<ZALVITRADataColumn>();
+            List<FICDataColumn> rows = new List<FICDataColumn>();
             if (dt != null && dt.Rows.Count > 0)
             {
                 foreach (DataRow row in dt.Rows)
                 {
-                    ZALVITRADataColumn newRow = new ZALVITRADataColumn();
+                    FICDataColumn newRow = new FICDataColumn();
                     newRow.ColumnName = row["ColumnName"].ToString();
                     newRow.DataType = Type.GetType(row["DataType"].ToString());
                     newRow.ColumnSize = ConvertToInt(row["ColumnSize"], 0);
@@ -174,14 +170,14 @@ namespace FI.ZALVITRA
             return rows;
         }
         
-        public static List<ZALVITRADataColumn> ColumnsConvertToZALVITRADataColumns(DataTable dt)
+        public static List<FICDataColumn> ColumnsConvertToFICDataColumns(DataTable dt)
         {
-            List<ZALVITRADataColumn> rows = new List<ZALVITRADataColumn>();
+            List<FICDataColumn> rows = new List<FICDataColumn>();
             if (dt != null && dt.Columns.Count > 0)
             {
                 foreach (DataColumn column in dt.Columns)
                 {
-                    ZALVITRADataColumn newRow = new ZALVITRADataColumn();
+                    FICDataColumn newRow = new FICDataColumn();
                     newRow.ColumnName = column.ColumnName;
                     newRow.DataType = column.DataType;
                     newRow.ColumnSize = column.MaxLength < 0 ? 4000 : column.MaxLength;
@@ -205,7 +201,7 @@ namespace FI.ZALVITRA
             return value == null ? null : value.Replace("'", "''");
         }
 
-        public static string GetCreateTableSQL(string tbname, List<ZALVITRADataColumn> tb)
+        public static string GetCreateTableSQL(string tbname, List<FICDataColumn> tb)
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(string.Format("if exists(select 1 from sysobjects where type='U' and name='{0}') drop table [{1}] ", EscapeSqlLiteral(tbname), EscapeSqlIdentifier(tbname)));
@@ -284,7 +280,7 @@ namespace FI.ZALVITRA
             return sb.ToString();
         }
 
-        public static string GetColumn(ZALVITRADataColumn col)
+        public static string GetColumn(FICDataColumn col)
         {
             return GetColumn(col.ColumnName, col.DataType, col.ColumnSize, -1, col.NumericScale);
         }
@@ -381,7 +377,7 @@ namespace FI.ZALVITRA
                     }
                     break;
                 case TypeCode.DateTime:
-                    strSQLType = ZALVITRAParams.SQLServerVersion.Major >= 10 ? "datetime2" : "datetime";
+                    strSQLType = FICParams.SQLServerVersion.Major >= 10 ? "datetime2" : "datetime";
                     break;
                 case TypeCode.String:
                     strSQLType = string.Format("nvarchar({0})", colsize > 4000 ? "max" : colsize.ToString());
@@ -979,7 +975,7 @@ namespace FI.ZALVITRA
 
         public static KeyValuePair<string, string>[] GetSystemLanguages()
         {
-            var arr = ZALVITRAHostEnvironment.SupportedLanguages;
+            var arr = FICHostEnvironment.SupportedLanguages;
             if (arr == null || arr.Length == 0)
             {
                 return new KeyValuePair<string, string>[] {

@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Web.UI.HtmlControls;
-using DORBERIA.FIC.Contracts.DataObjects.FRS;
-using DORBERIA.FIC.Models.FRPT;
-using DORBERIA.FIC.PublicUtils;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.Models.FRPT;
 
-namespace DORBERIA.FIC.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     /// <summary>
     /// Renderer for regular reports. It marks drillable value cells and builds the expanded view of
@@ -185,7 +184,7 @@ namespace DORBERIA.FIC.FrsCalculator
                 ReportRow rw = Report.GetRow(rwid);
                 if (rw != null)
                 {
-                    CreateTableRow(ref rptTable, rw, isdetail: true, iscalcreport: true, deptsnames: deptnames, deptscb: deptscb, locscb: locscb, writemgment: false, filterStatus: ref filterStatus);
+                    CreateTableRow(ref rptTable, rw, true, true, deptnames, deptscb, locscb, false, ref filterStatus);
                 }
             }
 

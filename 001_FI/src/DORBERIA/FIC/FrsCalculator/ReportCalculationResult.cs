@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 
 
-namespace DORBERIA.FIC.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     /// <summary>
     /// One calculated cell: the numeric value, its display text and the department and location

@@ -5,10 +5,10 @@ using System.Linq;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using DORBERIA.FIC.Contracts.DataObjects.FRS;
-using DORBERIA.FIC.Models.FRPT;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.Models.FRPT;
 
-namespace DORBERIA.FIC.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     public abstract partial class ReportRender
     {

@@ -4,21 +4,13 @@ using System.Linq;
 using System.Data;
 using System.Web.UI.HtmlControls;
 using System.Web.UI;
-using FIWinLib;
-using DORBERIA.FIC.Contracts.DataObjects.FRS;
-using DORBERIA.FIC.Models.FRPT;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.Models.FRPT;
 
-namespace DORBERIA.FIC.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     public abstract partial class ReportRender
     {
-        /// <summary>
-        /// 设置HTML单元格属性
-        /// </summary>
-        /// <param name="cell">HTML表格单元</param>
-        /// <param name="row">当前行</param>
-        /// <param name="col">当前列</param>
-        protected abstract void SetCellProperties(HtmlTableCell cell, Models.FRPT.ReportRow row, Models.FRPT.ReportColumn col);
 
         /// <summary>
         /// 多线程创建行显示数据

@@ -1,18 +1,16 @@
-namespace DORBERIA.FIC.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     using System;
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using DORBERIA.FIC.Common;
-    using DORBERIA.FIC.Contracts.DataObjects.BaseObject;
-    using DORBERIA.FIC.Contracts.DataObjects.BLObject;
-    using DORBERIA.FIC.Contracts.DataObjects.FRPTPeriodDataTable;
-    using DORBERIA.FIC.Contracts.DataObjects.FRS;
-    using DORBERIA.FIC.DataProviders.DataTableProvider;
-    using DORBERIA.FIC.Models;
-    using DORBERIA.FIC.Models.FRPT;
-    using DORBERIA.Foresight.LangResource;
+    using FI.FIC.Contracts.DataObjects.BaseObject;
+    using FI.FIC.Contracts.DataObjects.BLObject;
+    using FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable;
+    using FI.FIC.Contracts.DataObjects.FRS;
+    using FI.FIC.DataProviders.DataTableProvider;
+    using FI.FIC.Models;
+    using FI.FIC.Models.FRPT;
     using Zenlanix.Data;
     public class ReportService
     {
@@ -773,11 +771,11 @@ namespace DORBERIA.FIC.FrsCalculator
         internal FRPTReportCellData GetReportDataNew(Guid rptInnerID, Guid rowInnerID, Guid colInnerID,
             IEnumerable<ReportQueryParam> lstParams, string UserID)
         {
-            List<DORBERIA.FIC.Contracts.DataObjects.FRPTPeriodDataTable.ReportDataParam> lstParam =
-                new List<DORBERIA.FIC.Contracts.DataObjects.FRPTPeriodDataTable.ReportDataParam>();
+            List<FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable.ReportDataParam> lstParam =
+                new List<FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable.ReportDataParam>();
             foreach (var param in lstParams)
             {
-                DORBERIA.FIC.Contracts.DataObjects.FRPTPeriodDataTable.ReportDataParam p = new  DORBERIA.FIC.Contracts.DataObjects.FRPTPeriodDataTable.ReportDataParam();
+                FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable.ReportDataParam p = new  FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable.ReportDataParam();
                 p.Department = param.Department;
                 p.Location = param.Location;
                 p.FromYear = param.FromYear;

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Zenlanix.Data;
-using DORBERIA.FIC.Contracts.DataObjects.BaseObject;
-using DORBERIA.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
 
-namespace DORBERIA.FIC.Models
+namespace FI.FIC.Models
 {
     /// <summary>
     /// Stores chart colour schemes as rows in ColorScheme, one row per colour, grouped by SchemeIID

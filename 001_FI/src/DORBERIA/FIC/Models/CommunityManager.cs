@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using DORBERIA.FIC.Contracts.DataObjects.BaseObject;
-using DORBERIA.FIC.Contracts.DataObjects.Chart;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Chart;
 using System.Data;
 
-namespace DORBERIA.FIC.Models
+namespace FI.FIC.Models
 {
     /// <summary>
     /// Lists, names and toggles sharing for four object kinds kept in the community area:

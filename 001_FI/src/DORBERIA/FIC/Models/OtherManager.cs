@@ -1,5 +1,5 @@
 using System.Linq;
-namespace DORBERIA.FIC.Models
+namespace FI.FIC.Models
 {
     public partial class OtherManager : ManagerBase
     {
@@ -8,11 +8,11 @@ namespace DORBERIA.FIC.Models
         /// that list this object. PackageList.PackageIID is matched against PackageInfo.PackageID
         /// here, not against PackageInfo.IID.
         /// </summary>
-        internal static System.Data.DataTable GetPackageInfoWithImportedObject(string iid, DORBERIA.FIC.Contracts.DataObjects.Enumeration.BusinessObjectType type)
+        internal static System.Data.DataTable GetPackageInfoWithImportedObject(string iid, FI.FIC.Contracts.DataObjects.Enumeration.BusinessObjectType type)
         {
-            return FICDbAccess.GetDataTableBySQL(" select * from PackageInfo where PackageID in (select PackageIID from PackageList where ObjectIID={0} and ObjectType={1}) and PackageType={2} and PackageClass={3} and PublishType={4}", iid, type, DORBERIA.FIC.Contracts.DataObjects.Enumeration.EMPackageDirection.Import, DORBERIA.FIC.Contracts.DataObjects.Enumeration.EMPackageType.Business,DORBERIA.FIC.Contracts.DataObjects.Enumeration.EMPackageValidateType.Normal);
+            return FICDbAccess.GetDataTableBySQL(" select * from PackageInfo where PackageID in (select PackageIID from PackageList where ObjectIID={0} and ObjectType={1}) and PackageType={2} and PackageClass={3} and PublishType={4}", iid, type, FI.FIC.Contracts.DataObjects.Enumeration.EMPackageDirection.Import, FI.FIC.Contracts.DataObjects.Enumeration.EMPackageType.Business,FI.FIC.Contracts.DataObjects.Enumeration.EMPackageValidateType.Normal);
         }
-        internal static System.Data.DataTable GetLicenseInfoWithImportedObject(string iid, DORBERIA.FIC.Contracts.DataObjects.Enumeration.BusinessObjectType type)
+        internal static System.Data.DataTable GetLicenseInfoWithImportedObject(string iid, FI.FIC.Contracts.DataObjects.Enumeration.BusinessObjectType type)
         {
             // Returns the licences attached to the same packages that
             // GetPackageInfoWithImportedObject selects. LicensePackage.PackageIID is joined to
@@ -24,7 +24,7 @@ namespace DORBERIA.FIC.Models
                                         (select PackageIID from PackageList where ObjectIID={0} and ObjectType={1})
                                         and PackageType={2} and PackageClass={3} and PublishType={4}
                                     )
-                                )", iid, type, DORBERIA.FIC.Contracts.DataObjects.Enumeration.EMPackageDirection.Import, DORBERIA.FIC.Contracts.DataObjects.Enumeration.EMPackageType.Business, DORBERIA.FIC.Contracts.DataObjects.Enumeration.EMPackageValidateType.Normal);
+                                )", iid, type, FI.FIC.Contracts.DataObjects.Enumeration.EMPackageDirection.Import, FI.FIC.Contracts.DataObjects.Enumeration.EMPackageType.Business, FI.FIC.Contracts.DataObjects.Enumeration.EMPackageValidateType.Normal);
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace DORBERIA.FIC.Models
         /// structure. The Y selected in the pivot decides the format, the figure type and which
         /// target is shown.
         /// </summary>
-        internal static void InitChartResult(DORBERIA.FIC.Contracts.DataObjects.Chart.ChartResult result, DORBERIA.FIC.Contracts.DataObjects.BaseObject.ChartItem chartItem, DORBERIA.FIC.DataProviders.ChartItems.ChartResultData data, string languageCode, string userIID)
+        internal static void InitChartResult(FI.FIC.Contracts.DataObjects.Chart.ChartResult result, FI.FIC.Contracts.DataObjects.BaseObject.ChartItem chartItem, FI.FIC.DataProviders.ChartItems.ChartResultData data, string languageCode, string userIID)
         {
             System.Data.DataTable table = data.Data as System.Data.DataTable;
             if (table == null)
@@ -48,16 +48,16 @@ namespace DORBERIA.FIC.Models
             // System units are read once here and passed down, so ConvertUnit does not fetch them
             // again for each cell.
             System.Collections.Generic.Dictionary<Zenlanix.Standard.Units.MeasureCategory, int> sysUnits = GetSystemUnits();
-            DORBERIA.FIC.Contracts.DataObjects.BLObject.BaseChartStructure chartStructrue = ChartManager.ToBaseChartStructure(chartItem);
+            FI.FIC.Contracts.DataObjects.BLObject.BaseChartStructure chartStructrue = ChartManager.ToBaseChartStructure(chartItem);
 
-            System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.Chart.ChartResultX> xValues = new System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.Chart.ChartResultX>();
-            System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.Chart.Series> series = new System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.Chart.Series>();
+            System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.Chart.ChartResultX> xValues = new System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.Chart.ChartResultX>();
+            System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.Chart.Series> series = new System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.Chart.Series>();
 
             bool isLine = false;
-            if (chartItem is DORBERIA.FIC.Contracts.DataObjects.BLObject.Line2D) isLine = true;
-            if (chartItem is DORBERIA.FIC.Contracts.DataObjects.BLObject.Line3D) isLine = true;
-            bool is3D = chartItem is DORBERIA.FIC.Contracts.DataObjects.BLObject.D3Chart;
-            bool isSingleColumnAsColorBar = chartItem is DORBERIA.FIC.Contracts.DataObjects.BLObject.Column2D || chartItem is DORBERIA.FIC.Contracts.DataObjects.BLObject.Bar2D;
+            if (chartItem is FI.FIC.Contracts.DataObjects.BLObject.Line2D) isLine = true;
+            if (chartItem is FI.FIC.Contracts.DataObjects.BLObject.Line3D) isLine = true;
+            bool is3D = chartItem is FI.FIC.Contracts.DataObjects.BLObject.D3Chart;
+            bool isSingleColumnAsColorBar = chartItem is FI.FIC.Contracts.DataObjects.BLObject.Column2D || chartItem is FI.FIC.Contracts.DataObjects.BLObject.Bar2D;
 
             bool hasTargetColor = false;
             string fieldNameForColorBarTarget = "";
@@ -73,9 +73,9 @@ namespace DORBERIA.FIC.Models
                 if (chartStructrue.YS != null && chartStructrue.YS.Count == 2)
                 {
                     int YCount = 0;
-                    foreach (DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartY cy in chartStructrue.YS)
+                    foreach (FI.FIC.Contracts.DataObjects.BLObject.ChartY cy in chartStructrue.YS)
                     {
-                        if (cy.YType == DORBERIA.FIC.Contracts.DataObjects.Enumeration.ChartYType.Value)
+                        if (cy.YType == FI.FIC.Contracts.DataObjects.Enumeration.ChartYType.Value)
                         {
                             YCount++;
                             fieldNameForColorBarTarget = cy.FieldName;
@@ -122,13 +122,13 @@ namespace DORBERIA.FIC.Models
 
             string zAxisFormat = string.Empty;
             string yCaption = string.Empty;
-            DORBERIA.FIC.Contracts.DataObjects.Chart.Pivot selectPivotY = result.Pivots.FirstOrDefault(m => m.Type == DORBERIA.FIC.Contracts.DataObjects.Chart.PivotType.Y);
-            DORBERIA.FIC.Contracts.DataObjects.Chart.FigureType type = DORBERIA.FIC.Contracts.DataObjects.Chart.FigureType.Line;
-            DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartY selectedY = null;
+            FI.FIC.Contracts.DataObjects.Chart.Pivot selectPivotY = result.Pivots.FirstOrDefault(m => m.Type == FI.FIC.Contracts.DataObjects.Chart.PivotType.Y);
+            FI.FIC.Contracts.DataObjects.Chart.FigureType type = FI.FIC.Contracts.DataObjects.Chart.FigureType.Line;
+            FI.FIC.Contracts.DataObjects.BLObject.ChartY selectedY = null;
             if (chartStructrue.YS != null && selectPivotY != null)
             {
                 // This assumes the Y pivot has at least one selected value.
-                DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartY Y = chartStructrue.YS.FirstOrDefault(m => m.IID.Equals(selectPivotY.SelectedValues[0], System.StringComparison.OrdinalIgnoreCase));
+                FI.FIC.Contracts.DataObjects.BLObject.ChartY Y = chartStructrue.YS.FirstOrDefault(m => m.IID.Equals(selectPivotY.SelectedValues[0], System.StringComparison.OrdinalIgnoreCase));
                 if (Y != null)
                 {
                     yCaption = Y.Caption;
@@ -138,7 +138,7 @@ namespace DORBERIA.FIC.Models
                     // keeps Line.
                     if (isLine)
                     {
-                        type = (Y.ColumnOrLine == DORBERIA.FIC.Contracts.DataObjects.BaseObject.FigureType.StackedColumn) ? DORBERIA.FIC.Contracts.DataObjects.Chart.FigureType.StackedColumn : DORBERIA.FIC.Contracts.DataObjects.Chart.FigureType.Line;
+                        type = (Y.ColumnOrLine == FI.FIC.Contracts.DataObjects.BaseObject.FigureType.StackedColumn) ? FI.FIC.Contracts.DataObjects.Chart.FigureType.StackedColumn : FI.FIC.Contracts.DataObjects.Chart.FigureType.Line;
                     }
                     selectedY = Y;
                 }
@@ -148,13 +148,13 @@ namespace DORBERIA.FIC.Models
             #region DataTable Fields
 
             DataTableManager dataTableManager = new DataTableManager();
-            DORBERIA.FIC.Contracts.DataObjects.BaseObject.TableField[] fields = dataTableManager.GetDataTableFields(chartStructrue.DataTableIID);
+            FI.FIC.Contracts.DataObjects.BaseObject.TableField[] fields = dataTableManager.GetDataTableFields(chartStructrue.DataTableIID);
             System.Collections.Generic.List<string> luX = new System.Collections.Generic.List<string>();
             if ((chartStructrue.TargetY != null) && (chartStructrue.TargetY.TargetYProportions != null))
             {
                 bool targetvisible = ChartTargetVisible(chartStructrue);
                 string templuX = string.Empty;
-                foreach (DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartDYPStructure ddp in chartStructrue.TargetY.TargetYProportions)
+                foreach (FI.FIC.Contracts.DataObjects.BLObject.ChartDYPStructure ddp in chartStructrue.TargetY.TargetYProportions)
                 {
                     // Target captions are collected into luX only when the proportion is hidden
                     // and ChartTargetVisible is false. The Value Ys whose captions are in luX are
@@ -189,11 +189,11 @@ namespace DORBERIA.FIC.Models
             }
             if (chartStructrue.XS != null)
             {
-                foreach (DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartX cx in chartStructrue.XS)
+                foreach (FI.FIC.Contracts.DataObjects.BLObject.ChartX cx in chartStructrue.XS)
                 {
                     int ColumnIndex = GetColumnIndexByColumnName(table, cx.FieldName);
-                    DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData[] values = new DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData[0];
-                    if (cx.UseDataSource == 1 && cx.ShowFlags == DORBERIA.FIC.Contracts.DataObjects.BaseObject.EShowFlags.Name)
+                    FI.FIC.Contracts.DataObjects.Chart.DisplayData[] values = new FI.FIC.Contracts.DataObjects.Chart.DisplayData[0];
+                    if (cx.UseDataSource == 1 && cx.ShowFlags == FI.FIC.Contracts.DataObjects.BaseObject.EShowFlags.Name)
                     {
                         int ColumnTextIndex = ColumnIndex;
                         // When a table column's caption equals the axis caption, that column
@@ -207,7 +207,7 @@ namespace DORBERIA.FIC.Models
                     }
                     else
                     {
-                        DORBERIA.FIC.Contracts.DataObjects.Enumeration.DBDataType type2 = DataFormat.GetFieldType(fields, cx.FieldName);
+                        FI.FIC.Contracts.DataObjects.Enumeration.DBDataType type2 = DataFormat.GetFieldType(fields, cx.FieldName);
                         string timezone = FICUtility.GetTimeZone(userIID, cx.UseTimeZone);
 
                         values = InitXValues(table,
@@ -221,7 +221,7 @@ namespace DORBERIA.FIC.Models
             }
             if (chartStructrue.Z != null)
             {
-                DORBERIA.FIC.Contracts.DataObjects.Enumeration.DBDataType type5 = DataFormat.GetFieldType(fields, chartStructrue.Z.FieldName);
+                FI.FIC.Contracts.DataObjects.Enumeration.DBDataType type5 = DataFormat.GetFieldType(fields, chartStructrue.Z.FieldName);
                 // The selected Y's Format overrides the Z field's own format.
                 string zformat = string.IsNullOrEmpty(zAxisFormat) ? DataFormat.GetCommonFormatString(chartStructrue.Z, type5) : zAxisFormat;
                 // One Z series is built per column that carries a "ZValue" extended property, in
@@ -231,12 +231,12 @@ namespace DORBERIA.FIC.Models
                     if (table.Columns[columnIndex].ExtendedProperties.ContainsKey("ZValue"))
                     {
                         string zvalue = table.Columns[columnIndex].ExtendedProperties["ZValue"].ToString();
-                        series.Add(new DORBERIA.FIC.Contracts.DataObjects.Chart.Series
+                        series.Add(new FI.FIC.Contracts.DataObjects.Chart.Series
                         {
                             Caption = GetZCaption(zvalue, data.ZNotLevel, chartStructrue.Z, type5, languageCode, userIID),//level name
                             Visible = true,
-                            Type = DORBERIA.FIC.Contracts.DataObjects.Chart.ChartXYZFlag.Z,
-                            Values = InitValues(table, columnIndex, zformat, DORBERIA.FIC.Contracts.DataObjects.Enumeration.DBDataType.Double, selectedY, sysUnits, languageCode),
+                            Type = FI.FIC.Contracts.DataObjects.Chart.ChartXYZFlag.Z,
+                            Values = InitValues(table, columnIndex, zformat, FI.FIC.Contracts.DataObjects.Enumeration.DBDataType.Double, selectedY, sysUnits, languageCode),
                             ColumnOrLine = type
                         });
                     }
@@ -245,11 +245,11 @@ namespace DORBERIA.FIC.Models
             }
 
 
-            DORBERIA.FIC.Contracts.DataObjects.BaseObject.TableField[] yFields = dataTableManager.GetDataTableFields(chartStructrue.DataTableIID);
+            FI.FIC.Contracts.DataObjects.BaseObject.TableField[] yFields = dataTableManager.GetDataTableFields(chartStructrue.DataTableIID);
 
             if (chartStructrue.YS != null)
             {
-                foreach (DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartY cy in chartStructrue.YS)
+                foreach (FI.FIC.Contracts.DataObjects.BLObject.ChartY cy in chartStructrue.YS)
                 {
                     // For this chart class, only the Y whose caption equals the selected pivot Y's
                     // caption is emitted. When no pivot Y was found, yCaption is empty and only a
@@ -261,20 +261,20 @@ namespace DORBERIA.FIC.Models
                     }
                     else if (is3D)
                     {
-                        if (cy.YType != DORBERIA.FIC.Contracts.DataObjects.Enumeration.ChartYType.Value)
+                        if (cy.YType != FI.FIC.Contracts.DataObjects.Enumeration.ChartYType.Value)
                             continue;
                     }
 
-                    if (cy.YType == DORBERIA.FIC.Contracts.DataObjects.Enumeration.ChartYType.Value)
+                    if (cy.YType == FI.FIC.Contracts.DataObjects.Enumeration.ChartYType.Value)
                     {
                         if (luX.Contains(cy.Caption))
                             continue;
                     }
                     if (cy.Visible)
                     {
-                        DORBERIA.FIC.Contracts.DataObjects.Enumeration.DBDataType type3 = DataFormat.GetFieldType(yFields, cy);
+                        FI.FIC.Contracts.DataObjects.Enumeration.DBDataType type3 = DataFormat.GetFieldType(yFields, cy);
                         string yformat = GetYFormat(zAxisFormat, cy, type3);
-                        if (cy.YType == DORBERIA.FIC.Contracts.DataObjects.Enumeration.ChartYType.Field)
+                        if (cy.YType == FI.FIC.Contracts.DataObjects.Enumeration.ChartYType.Field)
                         {
                             int ColumnIndex = GetColumnIndexByColumnName(table, cy.FieldName);
                             int ColumnIndex2 = GetColumnIndexByCaption(table, cy.Caption);
@@ -285,10 +285,10 @@ namespace DORBERIA.FIC.Models
                             // The first Field Y with an axis format supplies the Y axis format
                             // when the selected pivot Y gave none.
                             if (string.IsNullOrEmpty(yAxisFormat)) yAxisFormat = ChartManager.GetJSValueFormatString(cy.AxisFormat);
-                            if ((!hasTargetColor) || (hasTargetColor && cy.YType != DORBERIA.FIC.Contracts.DataObjects.Enumeration.ChartYType.Value))
+                            if ((!hasTargetColor) || (hasTargetColor && cy.YType != FI.FIC.Contracts.DataObjects.Enumeration.ChartYType.Value))
                             {
-                                DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData[] values = new DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData[0];
-                                if (cy.UseDataSource == 1 && cy.ShowFlags == DORBERIA.FIC.Contracts.DataObjects.BaseObject.EShowFlags.Name)
+                                FI.FIC.Contracts.DataObjects.Chart.DisplayData[] values = new FI.FIC.Contracts.DataObjects.Chart.DisplayData[0];
+                                if (cy.UseDataSource == 1 && cy.ShowFlags == FI.FIC.Contracts.DataObjects.BaseObject.EShowFlags.Name)
                                 {
                                     int ColumnTextIndex = ColumnIndex;
                                     if (tablecaption.Contains(cy.Caption))
@@ -317,7 +317,7 @@ namespace DORBERIA.FIC.Models
                         else
                         {
                             int ColumnIndex = GetColumnIndexByCaption(table, cy.Caption);
-                            DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData[] values = InitYValues(table, ColumnIndex, yformat, type3, cy, sysUnits, languageCode);
+                            FI.FIC.Contracts.DataObjects.Chart.DisplayData[] values = InitYValues(table, ColumnIndex, yformat, type3, cy, sysUnits, languageCode);
                             series.Add(ChartY2Chart_Series(cy, isLine, values));
                         }
                     }
@@ -337,7 +337,7 @@ namespace DORBERIA.FIC.Models
             // Line series therefore come first and column or stacked column series last. OrderBy
             // is stable, so each group keeps the order in which it was added.
             result.Series = chartItem.ChartClassIID.ToUpper() == "2254A334-3C12-4F1C-A12C-82FADA556BA4" ?
-                (from m in series orderby m.ColumnOrLine == DORBERIA.FIC.Contracts.DataObjects.Chart.FigureType.Column || m.ColumnOrLine == DORBERIA.FIC.Contracts.DataObjects.Chart.FigureType.StackedColumn ascending select m).ToArray() : series.ToArray();
+                (from m in series orderby m.ColumnOrLine == FI.FIC.Contracts.DataObjects.Chart.FigureType.Column || m.ColumnOrLine == FI.FIC.Contracts.DataObjects.Chart.FigureType.StackedColumn ascending select m).ToArray() : series.ToArray();
         }
 
         /// <summary>
@@ -361,7 +361,7 @@ namespace DORBERIA.FIC.Models
         /// of luX. For the first class group, the answer depends on the Y counts. Three Ys with one
         /// Value give two non-Value Ys, so the result is true. Two Ys with one Value give false.
         /// </summary>
-        private static bool ChartTargetVisible(DORBERIA.FIC.Contracts.DataObjects.BLObject.BaseChartStructure chartStructrue)
+        private static bool ChartTargetVisible(FI.FIC.Contracts.DataObjects.BLObject.BaseChartStructure chartStructrue)
         {
             string classIID = chartStructrue.ChartClassIID.ToUpper();
             if (new string[]
@@ -376,7 +376,7 @@ namespace DORBERIA.FIC.Models
             {
                 bool hasNotTarget = false;
                 bool hasTarget = false;
-                int targetCount = chartStructrue.YS != null ? chartStructrue.YS.Count(m => m.YType == DORBERIA.FIC.Contracts.DataObjects.Enumeration.ChartYType.Value) : 0;
+                int targetCount = chartStructrue.YS != null ? chartStructrue.YS.Count(m => m.YType == FI.FIC.Contracts.DataObjects.Enumeration.ChartYType.Value) : 0;
                 if (targetCount > 1)
                 {
                     hasTarget = true;
@@ -411,7 +411,7 @@ namespace DORBERIA.FIC.Models
         /// one pass, and the second pass exits. Only strictly greater values swap, so bands with
         /// equal MinValue keep their relative order.
         /// </summary>
-        private static void GetOrderByTargetColor(System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.BaseObject.ChartDynamicYColor> list)
+        private static void GetOrderByTargetColor(System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.BaseObject.ChartDynamicYColor> list)
         {
             int i, j;
             for (j = 1; j < list.Count; j++)
@@ -424,7 +424,7 @@ namespace DORBERIA.FIC.Models
                     if (list[i].MinValue > list[i + 1].MinValue)
                     {
                         flag = false;
-                        DORBERIA.FIC.Contracts.DataObjects.BaseObject.ChartDynamicYColor temp = list[i];
+                        FI.FIC.Contracts.DataObjects.BaseObject.ChartDynamicYColor temp = list[i];
                         list[i] = list[i + 1];
                         list[i + 1] = temp;
                     }
@@ -441,7 +441,7 @@ namespace DORBERIA.FIC.Models
         /// Uses the option table's Name for a Z value when a data source is set and IDs are hidden.
         /// Otherwise it formats the raw value in the user's time zone.
         /// </summary>
-        private static string GetZCaption(string zvalue, DORBERIA.FIC.DataProviders.ChartItems.OptionInfo optionInfo, DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartZ chartZ, DORBERIA.FIC.Contracts.DataObjects.Enumeration.DBDataType zDataType, string languageCode, string userIID)
+        private static string GetZCaption(string zvalue, FI.FIC.DataProviders.ChartItems.OptionInfo optionInfo, FI.FIC.Contracts.DataObjects.BLObject.ChartZ chartZ, FI.FIC.Contracts.DataObjects.Enumeration.DBDataType zDataType, string languageCode, string userIID)
         {
             if (chartZ.UseDataSource == 1 && (!chartZ.ShowID) && optionInfo != null && optionInfo.Table != null)
             {
@@ -459,15 +459,15 @@ namespace DORBERIA.FIC.Models
         /// <summary>
         /// A null list gives an empty array, never null.
         /// </summary>
-        private static DORBERIA.FIC.Contracts.DataObjects.Chart.ChartResultX[] ChartY2Chart_ChartX(System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartY> list)
+        private static FI.FIC.Contracts.DataObjects.Chart.ChartResultX[] ChartY2Chart_ChartX(System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.BLObject.ChartY> list)
         {
-            System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.Chart.ChartResultX> result = new System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.Chart.ChartResultX>();
+            System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.Chart.ChartResultX> result = new System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.Chart.ChartResultX>();
             if (list == null)
             {
                 return result.ToArray();
             }
             result.AddRange(from item in list
-                            select new DORBERIA.FIC.Contracts.DataObjects.Chart.ChartResultX
+                            select new FI.FIC.Contracts.DataObjects.Chart.ChartResultX
                             {
                                 IID = item.IID.ToString(),
                                 Caption = item.Caption,
@@ -480,19 +480,19 @@ namespace DORBERIA.FIC.Models
         /// Line charts map a Y to Column unless it is a stacked column. Other charts cast the Y's
         /// figure type straight across.
         /// </summary>
-        private static DORBERIA.FIC.Contracts.DataObjects.Chart.Series ChartY2Chart_Series(DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartY chartY, bool IsLine, DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData[] Values)
+        private static FI.FIC.Contracts.DataObjects.Chart.Series ChartY2Chart_Series(FI.FIC.Contracts.DataObjects.BLObject.ChartY chartY, bool IsLine, FI.FIC.Contracts.DataObjects.Chart.DisplayData[] Values)
         {
-            return new DORBERIA.FIC.Contracts.DataObjects.Chart.Series
+            return new FI.FIC.Contracts.DataObjects.Chart.Series
             {
                 IID = chartY.IID.ToString(),
                 Caption = chartY.CaptionbyLanguage,
                 FieldName = chartY.FieldName,
                 Visible = chartY.Visible,
                 YAxisType = chartY.YAxisType,
-                ColumnOrLine = IsLine ? (chartY.ColumnOrLine == DORBERIA.FIC.Contracts.DataObjects.BaseObject.FigureType.StackedColumn ? DORBERIA.FIC.Contracts.DataObjects.Chart.FigureType.StackedColumn : DORBERIA.FIC.Contracts.DataObjects.Chart.FigureType.Column) : (DORBERIA.FIC.Contracts.DataObjects.Chart.FigureType)chartY.ColumnOrLine,
+                ColumnOrLine = IsLine ? (chartY.ColumnOrLine == FI.FIC.Contracts.DataObjects.BaseObject.FigureType.StackedColumn ? FI.FIC.Contracts.DataObjects.Chart.FigureType.StackedColumn : FI.FIC.Contracts.DataObjects.Chart.FigureType.Column) : (FI.FIC.Contracts.DataObjects.Chart.FigureType)chartY.ColumnOrLine,
                 Type = chartY.XYZFlag,
                 Values = Values,
-                IsTarget = chartY.YType == DORBERIA.FIC.Contracts.DataObjects.Enumeration.ChartYType.Value,
+                IsTarget = chartY.YType == FI.FIC.Contracts.DataObjects.Enumeration.ChartYType.Value,
                 MultipleColors = chartY.MultipleColors
             };
         }
@@ -500,12 +500,12 @@ namespace DORBERIA.FIC.Models
         /// Builds one display entry per row, keeping the raw value and its text formatted in the
         /// given time zone.
         /// </summary>
-        private static DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData[] InitXValues(System.Data.DataTable table, string timezone, int ColumnIndex, string Format, DORBERIA.FIC.Contracts.DataObjects.Enumeration.DBDataType type, string languageCode)
+        private static FI.FIC.Contracts.DataObjects.Chart.DisplayData[] InitXValues(System.Data.DataTable table, string timezone, int ColumnIndex, string Format, FI.FIC.Contracts.DataObjects.Enumeration.DBDataType type, string languageCode)
         {
-            System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData> result = new System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData>();
+            System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.Chart.DisplayData> result = new System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.Chart.DisplayData>();
             foreach (System.Data.DataRow dr in table.Rows)
             {
-                DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData item = new DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData();
+                FI.FIC.Contracts.DataObjects.Chart.DisplayData item = new FI.FIC.Contracts.DataObjects.Chart.DisplayData();
                 item.Value = dr.ItemArray[ColumnIndex];
                 item.DisplayValue = DataFormat.FormatSingleValue(Format, item.Value, false, languageCode, timezone, type);
                 result.Add(item);
@@ -516,12 +516,12 @@ namespace DORBERIA.FIC.Models
         /// Like InitYValues, but y may be null, in which case unit conversion is skipped. No time
         /// zone is applied.
         /// </summary>
-        private static DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData[] InitValues(System.Data.DataTable table, int ColumnIndex, string Format, DORBERIA.FIC.Contracts.DataObjects.Enumeration.DBDataType dataType, DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartY y, System.Collections.Generic.Dictionary<Zenlanix.Standard.Units.MeasureCategory, int> sysUnits, string languageCode)
+        private static FI.FIC.Contracts.DataObjects.Chart.DisplayData[] InitValues(System.Data.DataTable table, int ColumnIndex, string Format, FI.FIC.Contracts.DataObjects.Enumeration.DBDataType dataType, FI.FIC.Contracts.DataObjects.BLObject.ChartY y, System.Collections.Generic.Dictionary<Zenlanix.Standard.Units.MeasureCategory, int> sysUnits, string languageCode)
         {
-            System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData> result = new System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData>();
+            System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.Chart.DisplayData> result = new System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.Chart.DisplayData>();
             foreach (System.Data.DataRow dr in table.Rows)
             {
-                DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData item = new DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData();
+                FI.FIC.Contracts.DataObjects.Chart.DisplayData item = new FI.FIC.Contracts.DataObjects.Chart.DisplayData();
                 item.Value = dr.ItemArray[ColumnIndex];
                 if (y != null)
                     item.Value = ConvertUnit(item.Value, dataType, sysUnits, y.MeasureCategory, y.OriginalUnit, y.DestinationUnit);
@@ -534,13 +534,13 @@ namespace DORBERIA.FIC.Models
         /// y must not be null. Values are unit-converted before formatting, so the displayed text
         /// shows the converted number.
         /// </summary>
-        private static DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData[] InitYValues(System.Data.DataTable table, int ColumnIndex, string Format, DORBERIA.FIC.Contracts.DataObjects.Enumeration.DBDataType dataType, DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartY y,
+        private static FI.FIC.Contracts.DataObjects.Chart.DisplayData[] InitYValues(System.Data.DataTable table, int ColumnIndex, string Format, FI.FIC.Contracts.DataObjects.Enumeration.DBDataType dataType, FI.FIC.Contracts.DataObjects.BLObject.ChartY y,
         System.Collections.Generic.Dictionary<Zenlanix.Standard.Units.MeasureCategory, int> sysUnits, string languageCode, int colorColumnIndex = -1)
         {
-            System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData> result = new System.Collections.Generic.List<DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData>();
+            System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.Chart.DisplayData> result = new System.Collections.Generic.List<FI.FIC.Contracts.DataObjects.Chart.DisplayData>();
             foreach (System.Data.DataRow dr in table.Rows)
             {
-                DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData item = new DORBERIA.FIC.Contracts.DataObjects.Chart.DisplayData();
+                FI.FIC.Contracts.DataObjects.Chart.DisplayData item = new FI.FIC.Contracts.DataObjects.Chart.DisplayData();
                 item.Value = dr.ItemArray[ColumnIndex];
                 item.Value = ConvertUnit(item.Value, dataType, sysUnits, y.MeasureCategory, y.OriginalUnit, y.DestinationUnit);
                 item.DisplayValue = DataFormat.FormatSingleValue(Format, item.Value, false, languageCode, "", dataType);
@@ -558,12 +558,12 @@ namespace DORBERIA.FIC.Models
         /// category. Non-numeric data types, negative category or destination, and unparsable text
         /// all return the input as it is.
         /// </summary>
-        public static object ConvertUnit(object value, DORBERIA.FIC.Contracts.DataObjects.Enumeration.DBDataType dataType, System.Collections.Generic.Dictionary<Zenlanix.Standard.Units.MeasureCategory, int> sysUnits, int measureCategory, int originalUnit, int destinationUnit)
+        public static object ConvertUnit(object value, FI.FIC.Contracts.DataObjects.Enumeration.DBDataType dataType, System.Collections.Generic.Dictionary<Zenlanix.Standard.Units.MeasureCategory, int> sysUnits, int measureCategory, int originalUnit, int destinationUnit)
         {
             // Only a real null maps to null here. DBNull goes on to the parse step below.
             if (value == null)
                 return null;
-            if (dataType != DORBERIA.FIC.Contracts.DataObjects.Enumeration.DBDataType.Integer && dataType != DORBERIA.FIC.Contracts.DataObjects.Enumeration.DBDataType.Double)
+            if (dataType != FI.FIC.Contracts.DataObjects.Enumeration.DBDataType.Integer && dataType != FI.FIC.Contracts.DataObjects.Enumeration.DBDataType.Double)
                 return value;
             if (measureCategory < 0 || measureCategory < 0 || destinationUnit < 0)
                 return value;
@@ -630,7 +630,7 @@ namespace DORBERIA.FIC.Models
                 // When the category is none of the five handled above, d is still the parsed
                 // number. The value is then still replaced by an int or double, although no
                 // conversion was done. The int cast truncates toward zero, so 2.9 becomes 2.
-                if (dataType == DORBERIA.FIC.Contracts.DataObjects.Enumeration.DBDataType.Integer)
+                if (dataType == FI.FIC.Contracts.DataObjects.Enumeration.DBDataType.Integer)
                     value = (int)d;
                 else
                     value = d;

@@ -1,8 +1,8 @@
-namespace DORBERIA.ZALVITRA.EquipService
+namespace FI.FIC.EquipService
 {
-    using DORBERIA.ZALVITRA;
-    using DORBERIA.ZALVITRA.DataProviders.Manager;
-    using DORBERIA.ZALVITRA.Models;
+    using FI.FIC;
+    using FI.FIC.DataProviders.Manager;
+    using FI.FIC.Models;
     using Zenlanix;
     using Zenlanix.Data;
     using System;
@@ -36,10 +36,10 @@ namespace DORBERIA.ZALVITRA.EquipService
                         if (_ServerInfo == null)
                         {
                             _ServerInfo = new ServerInfo();
-                            _ServerInfo.CompanyID = ZALVITRALicense.CompanyID;
-                            _ServerInfo.CompanyName = ZALVITRALicense.CompanyName;
-                            _ServerInfo.Edition = ZALVITRAHostEnvironment.ProductEdition;
-                            _ServerInfo.ZALVITRAVersion = "";
+                            _ServerInfo.CompanyID = FICLicense.CompanyID;
+                            _ServerInfo.CompanyName = FICLicense.CompanyName;
+                            _ServerInfo.Edition = FICHostEnvironment.ProductEdition;
+                            _ServerInfo.FICVersion = "";
                             _ServerInfo.FIVersion = "";
                         }
                     }
@@ -68,7 +68,7 @@ namespace DORBERIA.ZALVITRA.EquipService
 
         private static string GetDataConnectionString(string dcname)
         {
-            System.Data.DataTable tb_conn = ManagerBase.ZALVITRADbAccess.GetDataTableBySQL("select ConnectionString from DataConnection where ConnectionName={0}", dcname);
+            System.Data.DataTable tb_conn = ManagerBase.FICDbAccess.GetDataTableBySQL("select ConnectionString from DataConnection where ConnectionName={0}", dcname);
             if (tb_conn.Rows.Count == 0)
             {
                 return string.Empty;
@@ -78,7 +78,7 @@ namespace DORBERIA.ZALVITRA.EquipService
             {
                 return string.Empty;
             }
-            FIConnectionStringInfo a = DataTableSecurity.GetDCConnectionStringInfo(encstr);
+            DCConnectionString a = DataTableSecurity.GetDCConnectionStringInfo(encstr);
             return a.ConnectionString;
         }
 
@@ -133,7 +133,7 @@ namespace DORBERIA.ZALVITRA.EquipService
             {
                 if (_ClientContext != null)
                 {
-                    var userinfo = ZALVITRAHostEnvironment.GetUserByIID(_ClientContext.LoginIID);
+                    var userinfo = FICHostEnvironment.GetUserByIID(_ClientContext.LoginIID);
                     if (userinfo != null)
                     {
                         return userinfo.ID;
@@ -149,20 +149,20 @@ namespace DORBERIA.ZALVITRA.EquipService
             {
                 var userid = CurrentUserID;
                 string s = "insert into ScanLog(UserIID,UserID,Vin,Latitude,Longitude,LogTime) values ({0},{1},{2},{3},{4},{5})";               
-                ManagerBase.ZALVITRAExtDbAccess.ExecSQL(s, userIID,userid,vin,latitude, longitude, DateTime.UtcNow);
+                ManagerBase.FICExtDbAccess.ExecSQL(s, userIID,userid,vin,latitude, longitude, DateTime.UtcNow);
             }
             catch (Exception ex)
             {
-                ZALVITRAHostEnvironment.WriteLog(typeof(FIEquipService).Name, "Error", "WriteScanLog", userIID + ";" + vin + ";" + latitude + ";" + longitude + ";" + DateTime.UtcNow.ToString(), ex.ToString());
+                FICHostEnvironment.WriteLog(typeof(FIEquipService).Name, "Error", "WriteScanLog", userIID + ";" + vin + ";" + latitude + ";" + longitude + ";" + DateTime.UtcNow.ToString(), ex.ToString());
 
             }
         }
 
         public string GetEquipBaseInfoBySerialNumber(string serialnumber)
         {
-            if (!ZALVITRALicense.HasValidLicense())
+            if (!FICLicense.HasValidLicense())
             {
-                throw new Zenlanix.FIException(8, "Invalid license");
+                throw new Zenlanix.FIException(8, "Invalid license", null);
             }
             if (string.Equals(CurrentUserID, "ctest", StringComparison.OrdinalIgnoreCase)
                 && serialnumber != "1234")
@@ -256,7 +256,7 @@ namespace DORBERIA.ZALVITRA.EquipService
 
         public void WriteLog(string logtype, string source, string message, string detail)
         {
-            ZALVITRAHostEnvironment.WriteLog(typeof(FIEquipService).Name, logtype, source, message, detail);
+            FICHostEnvironment.WriteLog(typeof(FIEquipService).Name, logtype, source, message, detail);
         }
 
         public byte[] GetLoginLogo()
@@ -268,7 +268,7 @@ namespace DORBERIA.ZALVITRA.EquipService
         {
             try
             {
-                object obj = ManagerBase.ZALVITRADbAccess.GetRC1BySQL("select Data from ResourceData where Name={0}", resname);
+                object obj = ManagerBase.FICDbAccess.GetRC1BySQL("select Data from ResourceData where Name={0}", resname);
                 if (Convert.IsDBNull(obj) || obj == null)
                 {
                     return null;

@@ -5,18 +5,17 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Zenlanix.Data;
-using Foresight.SecServices;
-using DORBERIA.ZALVITRA.Models.FRPT;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.FRS;
+using FI.FIC.Models.FRPT;
+using FI.FIC.Contracts.DataObjects.FRS;
 
-namespace DORBERIA.ZALVITRA.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     class RegularCalculator : ReportCalculator
     {
         // 当前使用的线程数
         private int ThreadCount;
 
-        public RegularCalculator(Report rpt, ZALVITRAUserInfo user)
+        public RegularCalculator(Report rpt, FICUserInfo user)
             : base(rpt, user)
         { }
 
@@ -705,7 +704,7 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
                     (col.ColumnType == RPTColumnType.RemarkColumn) ||
                     (col.ColumnType == RPTColumnType.ExcelImportColumn))
                 {
-                    string sqlcond = ConvertDateFilterToSQLConditionForZALVITRA(col, fromYear, fromMonth, toYear, toMonth);
+                    string sqlcond = ConvertDateFilterToSQLConditionForFIC(col, fromYear, fromMonth, toYear, toMonth);
 
                     sqlcond = CalculatorHelper.ConcatSQLCondition(sqlcond, addtionalFilter);
 
@@ -726,19 +725,19 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
                 {
                     // Every operand of a formula column must be a cell reference; a plain constant
                     // cannot be broken down into ledger rows, so it is rejected.
-                    List<FormulaParamInfo> cols = FormulaParser.ConvertFormula(col.Formula);
+                    List<FormulaParamInfo_1> cols = FormulaParser.ConvertFormula(col.Formula);
 
                     if (cols.Count == 0)
                         throw new Exception("Invalid column formula: " + col.Formula);
 
-                    foreach (FormulaParamInfo f in cols)
+                    foreach (FormulaParamInfo_1 f in cols)
                     {
                         if (!f.IsFormula)
                             throw new Exception("Invalid column formula: " + col.Formula);
                     }
 
                     List<DataTable> calDtList = new List<DataTable>();
-                    foreach (FormulaParamInfo f in cols)
+                    foreach (FormulaParamInfo_1 f in cols)
                     {
                         ReportColumn tmpCol = _Report.GetColumn(f.ColumnIndex);
                         ReportRow tmpRow = null;
@@ -792,12 +791,12 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
                     if ((row.Formula.IndexOf('*') >= 0) || (row.Formula.IndexOf("/") >= 0))
                         throw new Exception("Invalid row formula: " + row.Formula);
 
-                    List<FormulaParamInfo> rows = FormulaParser.ConvertFormula(FormulaParser.ConvertAddDecFormula(row.Formula));
+                    List<FormulaParamInfo_1> rows = FormulaParser.ConvertFormula(FormulaParser.ConvertAddDecFormula(row.Formula));
                     if (rows.Count == 0)
                         throw new Exception("Invalid row formula: " + row.Formula);
 
                     List<DataTable> calDtList = new List<DataTable>();
-                    foreach (FormulaParamInfo f in rows)
+                    foreach (FormulaParamInfo_1 f in rows)
                     {
                         // Here each operand's value is a signed row number; a negative value means
                         // subtraction, so the child table is given a factor of -1.
@@ -830,12 +829,12 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
                 }
                 else
                 {
-                    List<FormulaParamInfo> cols = FormulaParser.ConvertFormula(col.Formula);
+                    List<FormulaParamInfo_1> cols = FormulaParser.ConvertFormula(col.Formula);
 
                     if (cols.Count == 0)
                         throw new Exception("Invalid column formula: " + col.Formula);
 
-                    foreach (FormulaParamInfo f in cols)
+                    foreach (FormulaParamInfo_1 f in cols)
                     {
                         if (!f.IsFormula)
                             throw new Exception("Invalid column formula: " + col.Formula);
@@ -843,7 +842,7 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
 
                     {
                         List<DataTable> calDtList = new List<DataTable>();
-                        foreach (FormulaParamInfo f in cols)
+                        foreach (FormulaParamInfo_1 f in cols)
                         {
                             ReportColumn tmpCol = _Report.GetColumn(f.ColumnIndex);
                             ReportRow tmpRow = null;
@@ -894,13 +893,13 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
             if (!row.Negative)
                 query_sql = String.Format(
                     "select LocationID,DepartmentID,sum({0}) as FVALUE from {1} with(NOLOCK)",
-                    CalculatorHelper.GetDataFieldNameForZALVITRA(col.ColumnType),
+                    CalculatorHelper.GetDataFieldNameForFIC(col.ColumnType),
                     GetDataTableName(col.LedgerID)
                 );
             else
                 query_sql = String.Format(
                     "select LocationID,DepartmentID,-1*sum({0}) as FVALUE from {1} with(NOLOCK)",
-                    CalculatorHelper.GetDataFieldNameForZALVITRA(col.ColumnType),
+                    CalculatorHelper.GetDataFieldNameForFIC(col.ColumnType),
                     GetDataTableName(col.LedgerID)
                 );
 
@@ -916,7 +915,7 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
 
         private string GetQueryCondition1(ReportRow row, ReportColumn col, string addtionalFilter)
         {
-            String retCondition = GetQueryConditionForZALVITRA(row, col, addtionalFilter);
+            String retCondition = GetQueryConditionForFIC(row, col, addtionalFilter);
 
             if (String.Compare(retCondition, FALSE_CONDITION, true) == 0)
                 return retCondition;
@@ -952,7 +951,7 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
             return retCondition;
         }
 
-        protected override String GetOneCellValueDetailSQLForZALVITRAOnly(Guid rowinnerid, Guid colinnerid, int fromYear, int toYear)
+        protected override String GetOneCellValueDetailSQLForFICOnly(Guid rowinnerid, Guid colinnerid, int fromYear, int toYear)
         {
             ReportRow row = _Report.GetRowByRowInnerID(rowinnerid);
             if (row == null)
@@ -976,22 +975,22 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
             {
                 if (col.ColumnType == RPTColumnType.FormulaColumn)
                 {
-                    return CalcFormulaColsDetailOnlyForZALVITRA(row, col, fromYear, toYear, "", "", ref callstack, 0, OprType.None);
+                    return CalcFormulaColsDetailOnlyForFIC(row, col, fromYear, toYear, "", "", ref callstack, 0, OprType.None);
                 }
                 else
-                    return GetAccountCellValueSQLOnlyForZALVITRA(row, col, fromYear, toYear, "", "","","");
+                    return GetAccountCellValueSQLOnlyForFIC(row, col, fromYear, toYear, "", "","","");
             }
             else if (row.RowType == RPTRowType.FormulaRow)
             {
                 if (String.IsNullOrEmpty(row.Formula) || row.Formula.Trim() == "")
                     return "";
 
-                return CalcFormulaRowsDetailOnlyForZALVITRA(row, col, fromYear, toYear, "", "", ref callstack, 0, OprType.None);
+                return CalcFormulaRowsDetailOnlyForFIC(row, col, fromYear, toYear, "", "", ref callstack, 0, OprType.None);
             }
             return "";
         }
 
-        private string CalcFormulaColsDetailOnlyForZALVITRA(
+        private string CalcFormulaColsDetailOnlyForFIC(
             ReportRow row, ReportColumn fmcol, int fromYear, int toYear, string department, string location, ref int callstack,
             decimal value, OprType opr)
         {
@@ -999,14 +998,14 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
             // SQL instead of an error when the limit is exceeded.
             callstack++;
             if (callstack > FORMULA_CALLSTACK_SIZE)
-                return EmptySQLForZALVITRA;
+                return EmptySQLForFIC;
 
             if (fmcol == null)
-                return EmptySQLForZALVITRA;
+                return EmptySQLForFIC;
 
             string fomula = fmcol.Formula;
             if (fomula.Trim() == "")
-                return EmptySQLForZALVITRA;
+                return EmptySQLForFIC;
             fomula = fomula.Replace(" ", "");
             // A factor from the caller is put around the whole column formula, so the parser
             // passes it on to each operand.
@@ -1019,15 +1018,15 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
                     fomula = "(" + value.ToString() + ")/(" + fomula + ")";
                     break;
             }
-            List<FormulaParamInfo> cols = FormulaParser.ConvertFormula(fomula);
+            List<FormulaParamInfo_1> cols = FormulaParser.ConvertFormula(fomula);
             if (cols.Count == 0)
-                return EmptySQLForZALVITRA;
+                return EmptySQLForFIC;
 
             StringBuilder sb = new StringBuilder();
-            foreach (FormulaParamInfo c in cols)
+            foreach (FormulaParamInfo_1 c in cols)
             {
                 if (c.ColumnIndex <= 0)
-                    return EmptySQLForZALVITRA;
+                    return EmptySQLForFIC;
 
                 // The SQL for each operand is joined with UNION ALL, and the outer query sums all
                 // parts per year, month, location and department.
@@ -1042,17 +1041,17 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
 
                 ReportColumn col1 = Report.GetColumn(ccol);
                 if (col1 == null)
-                    return EmptySQLForZALVITRA;
+                    return EmptySQLForFIC;
 
                 if (crow <= 0)
                     crow = row.OrderIndex;
 
                 ReportRow row1 = Report.GetRow(crow);
                 if (row1 == null)
-                    return EmptySQLForZALVITRA;
+                    return EmptySQLForFIC;
 
                 if ((row1.RowType != RPTRowType.AccountRow) && (row1.RowType != RPTRowType.FormulaRow))
-                    return EmptySQLForZALVITRA;
+                    return EmptySQLForFIC;
 
                 // 检查列类型
                 if ((col1.ColumnType != RPTColumnType.AccountMoneyColumn) &&
@@ -1067,14 +1066,14 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
                 {
                     if (col1.ColumnType == RPTColumnType.FormulaColumn)
                     {
-                        sb.AppendLine(CalcFormulaColsDetailOnlyForZALVITRA(row1, col1, fromYear, toYear, "", "", ref callstack1, c.Value, c.Opr));
+                        sb.AppendLine(CalcFormulaColsDetailOnlyForFIC(row1, col1, fromYear, toYear, "", "", ref callstack1, c.Value, c.Opr));
                     }
                     else
-                        sb.AppendLine(GetAccountCellValueSQLOnlyForZALVITRA(row1, col1, fromYear, toYear, "", "", "", "", c.Value, c.Opr));
+                        sb.AppendLine(GetAccountCellValueSQLOnlyForFIC(row1, col1, fromYear, toYear, "", "", "", "", c.Value, c.Opr));
                 }
                 else if (row1.RowType == RPTRowType.FormulaRow)
                 {
-                    sb.AppendLine(CalcFormulaRowsDetailOnlyForZALVITRA(row1, col1, fromYear, toYear, "", "", ref callstack1, c.Value, c.Opr));
+                    sb.AppendLine(CalcFormulaRowsDetailOnlyForFIC(row1, col1, fromYear, toYear, "", "", ref callstack1, c.Value, c.Opr));
                 }
             }
 
@@ -1082,18 +1081,18 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
                 " group by AYear,AMonth,LocationID,DepartmentID";
         }
 
-        private string CalcFormulaRowsDetailOnlyForZALVITRA(
+        private string CalcFormulaRowsDetailOnlyForFIC(
             ReportRow fmrow, ReportColumn col, int fromYear, int toYear, string department, string location, ref int callstack,
             decimal value, OprType opr)
         {
             callstack++;
             if (callstack > FORMULA_CALLSTACK_SIZE)
-                return EmptySQLForZALVITRA;
+                return EmptySQLForFIC;
 
             // Row formulas that contain "*" or "/" after the first character yield empty SQL,
             // since only sums of rows can be expressed as a UNION.
             if ((fmrow.Formula.IndexOf("/") > 0) || (fmrow.Formula.IndexOf("*") > 0))
-                return EmptySQLForZALVITRA;
+                return EmptySQLForFIC;
 
             string addstr = FormulaParser.ConvertAddDecFormula(fmrow.Formula);
             if (addstr == "")
@@ -1110,7 +1109,7 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
                     ReportRow row1 = Report.GetRow(crow);
                     if (row1 == null)
                     {
-                        scols[i] = EmptySQLForZALVITRA;
+                        scols[i] = EmptySQLForFIC;
                         continue;
                     }
 
@@ -1123,19 +1122,19 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
                         // An operand that follows a minus sign has its factor negated, so the rows
                         // it contributes are subtracted in the outer sum.
                         if (i > 0 && scols[i - 1] == "-") // 前面是一个减号
-                            scols[i] = GetAccountCellValueSQLOnlyForZALVITRA(row1, col, fromYear, toYear, department, location, "", "", -1 * value, opr);
+                            scols[i] = GetAccountCellValueSQLOnlyForFIC(row1, col, fromYear, toYear, department, location, "", "", -1 * value, opr);
                         else
-                            scols[i] = GetAccountCellValueSQLOnlyForZALVITRA(row1, col, fromYear, toYear, department, location, "", "", value, opr);
+                            scols[i] = GetAccountCellValueSQLOnlyForFIC(row1, col, fromYear, toYear, department, location, "", "", value, opr);
                     }
                     else if (row1.RowType == RPTRowType.FormulaRow)
                     {
                         if (String.IsNullOrEmpty(row1.Formula) || row1.Formula.Trim() == "")
                         {
-                            scols[i] = EmptySQLForZALVITRA;
+                            scols[i] = EmptySQLForFIC;
                             continue;
                         }
 
-                        string sqlstr = CalcFormulaRowsDetailOnlyForZALVITRA(row1, col, fromYear, toYear, department, location, ref callstack, value, opr);
+                        string sqlstr = CalcFormulaRowsDetailOnlyForFIC(row1, col, fromYear, toYear, department, location, ref callstack, value, opr);
                         // A subtracted nested formula row is negated in a wrapping query, because
                         // its SQL is a UNION that cannot take a single factor.
                         if (i > 0 && scols[i - 1] == "-") // 前面是一个减号
@@ -1146,7 +1145,7 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
                                 "group by AYear,AMonth,LocationID,DepartmentID";
                     }
                     else
-                        scols[i] = EmptySQLForZALVITRA;
+                        scols[i] = EmptySQLForFIC;
                 }
             }
 
@@ -1165,14 +1164,14 @@ namespace DORBERIA.ZALVITRA.FrsCalculator
                " group by AYear,AMonth,LocationID,DepartmentID";
         }
 
-        protected override DataTable GetConstCellDetailForZALVITRA(Guid rowinnerid, Guid colinnerid)
+        protected override DataTable GetConstCellDetailForFIC(Guid rowinnerid, Guid colinnerid)
         {
             ReportRow row = _Report.GetRowByRowInnerID(rowinnerid);
 
             if (row == null)
                 return null;
 
-            DataTable dt = GetConstCellDetailForZALVITRA(row.ConstID);
+            DataTable dt = GetConstCellDetailForFIC(row.ConstID);
 
             // Negative rows flip the sign of each detail value, matching how CalcConstCell negates
             // the cell.

@@ -1,24 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.TargetObject;
 using System.Data;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.EngObject;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.Chart;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.BLObject;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.Chart;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 using Zenlanix.Standard.Units;
-using DORBERIA.ZALVITRA.Models;
-using ZALVITRAHostEnvironment;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.BaseObject;
+using FI.FIC.Models;
+using FI.FIC.Contracts.DataObjects.BaseObject;
 using Zenlanix.Standard;
 using System.Drawing;
 using Newtonsoft.Json;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.LM;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.ICD;
 using System.Collections.Concurrent;
 
-namespace DORBERIA.ZALVITRA.Models
+namespace FI.FIC.Models
 {
     public partial class OtherManager : ManagerBase
     {
@@ -26,11 +21,11 @@ namespace DORBERIA.ZALVITRA.Models
         {
             return new Dictionary<MeasureCategory, int>
                          {
-                             {MeasureCategory.Distance, (int) ZALVITRAHostEnvironment.ZALVITRAHost.GetDistanceUnit()},
-                             {MeasureCategory.Volume, (int) ZALVITRAHostEnvironment.ZALVITRAHost.GetVolumnUnit()},
-                             {MeasureCategory.Speed, (int) ZALVITRAHostEnvironment.ZALVITRAHost.GetSpeedUnit()},
-                             {MeasureCategory.Area, (int) ZALVITRAHostEnvironment.ZALVITRAHost.GetAreaUnit()},
-                             {MeasureCategory.Weight, (int) ZALVITRAHostEnvironment.ZALVITRAHost.GetWeightUnit()}
+                             {MeasureCategory.Distance, (int) FICHostEnvironment.FICHost.GetDistanceUnit()},
+                             {MeasureCategory.Volume, (int) FICHostEnvironment.FICHost.GetVolumnUnit()},
+                             {MeasureCategory.Speed, (int) FICHostEnvironment.FICHost.GetSpeedUnit()},
+                             {MeasureCategory.Area, (int) FICHostEnvironment.FICHost.GetAreaUnit()},
+                             {MeasureCategory.Weight, (int) FICHostEnvironment.FICHost.GetWeightUnit()}
                          };
         }
 

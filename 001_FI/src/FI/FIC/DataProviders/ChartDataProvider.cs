@@ -1,10 +1,7 @@
 using FI.FIC.DataProviders.ChartItems;
-using FI.FIC.DataProviders.Result;
-using FI.FIC.Extensions.ChartExt;
 using FI.FIC.Models;
 using FI.FIC.Models.Chart;
 using FI.FIC.Models.Security;
-using FI.LangResource;
 using Zenlanix;
 using Zenlanix.Data;
 using System;

@@ -8,8 +8,6 @@ using System.Linq;
 using System.Globalization;
 using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.Contracts.DataObjects.BLObject;
-using FI.FIC.DataBaseAccess;
-using FI.FIC.DataProviders.DataProvider;
 
 namespace FI.FIC.DataProviders
 {

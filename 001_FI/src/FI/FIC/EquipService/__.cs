@@ -4,17 +4,9 @@ using System.Web;
 using System.Reflection;
 using System.IO;
 
-using Foresight.BusinessObjects;
-using Foresight.BusinessObjects.Fields;
 using Zenlanix.ServiceModel;
-using Foresight.Services.Forecasts;
 
-using VALRITRA.FI.FIFC.DataLib;
-using VALRITRA.FI.FIFC.TransLib;
-using VALRITRA.FI.FIFC.TransLib.FRS;
-using Foresight.FRP;
 using Newtonsoft.Json;
-using Foresight.Utility;
 
 namespace FI.FIC.EquipService
 {

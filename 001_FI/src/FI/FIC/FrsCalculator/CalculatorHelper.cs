@@ -7,7 +7,7 @@ using System.Data.SqlClient;
 
 namespace FI.FIC.FrsCalculator
 {
-    internal class CalculatorHelper
+    internal static class CalculatorHelper
     {
         public const string SpecialNodeID = "NullForAuto";
 
@@ -28,7 +28,7 @@ namespace FI.FIC.FrsCalculator
             return r * 10000 + c;
         }
 
-        public static decimal GetRoundValue(decimal value, int digits)
+        public static decimal GetRoundValue(this decimal value, int digits)
         {
             string strfmt;
             if (digits > 0)
@@ -180,7 +180,7 @@ namespace FI.FIC.FrsCalculator
         /// </summary>
         /// <param name="coltype"></param>
         /// <returns></returns>
-        public static string GetDataFieldName(FI.FIC.Contracts.DataObjects.FRS.RPTColumnType coltype, bool isDrillDownByPeriod = false)
+        public static string GetDataFieldName(this FI.FIC.Contracts.DataObjects.FRS.RPTColumnType coltype, bool isDrillDownByPeriod = false)
         {
             switch (coltype)
             {

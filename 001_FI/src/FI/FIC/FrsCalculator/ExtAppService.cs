@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using Zenlanix.Data;
-using FS.FI.Base.CommFunc;
-using Zenlanix.Data.Expression;
 using System.Text;
 using System;
 using Zenlanix;

@@ -1,4 +1,5 @@
 using System;
+using FI.Fifrs.DataProviders;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -10,19 +11,11 @@ using System.Data.SqlClient;
 using System.ServiceModel;
 using System.Security.Principal;
 
-using FIWinLib ;     
 
 using FI.FIC;
-using FI.FIC.client;
 using FI.FIC.Models;
-using FI.FIC.FML20;
 using FI.FIC.DataProviders;
 
-using FI.FIC.svrCommon;
-using FI.FIC.svrCommon.RPT;
-using FI.FIC.svrIntf.FICDataService;
-using FI.FIC.client.FICDataService;
-using FI.FIC.svrCommon.FICDataService;
 
 using FI.FIC.FrsCalculator;
 

@@ -170,7 +170,7 @@ namespace FI.FIC.FrsCalculator
                 string rowinnerid = RPTPubFun.GetFieldStringValue(row["RowInnerID"]);
                 string colinnerid = RPTPubFun.GetFieldStringValue(row["ColInnerID"]);
 
-                List<CellInnerIDInfo> rowcolcellinfos = rpt.GetAllAccountsCell(new Guid(rowinnerid), new Guid(colinnerid));
+                CellInnerIDInfo[] rowcolcellinfos = rpt.GetAllAccountsCell(new Guid(rowinnerid), new Guid(colinnerid));
                 foreach (CellInnerIDInfo rowcolcellinfo in rowcolcellinfos)
                 {
                     AddCellInnerIDInfo(allCells, rowcolcellinfo);
@@ -239,11 +239,11 @@ namespace FI.FIC.FrsCalculator
             }
             DataRow dr2 = dt2.Rows[0];
 
-            int colType = FIDbAccess.GetFieldInt(dr2["ColType"]);
+            int colType = FIDbAccess.GetFieldInt(dr2["ColType"], 0);
             string deptFilter = FIDbAccess.GetFieldString(dr2["DeptFilter"]);
             string locFilter = FIDbAccess.GetFieldString(dr2["BranchFilter"]);
-            int baseMonth = FIDbAccess.GetFieldInt(dr2["BaseMonth"]);
-            int ledgerId = FIDbAccess.GetFieldInt(dr2["LedgerID"]);
+            int baseMonth = FIDbAccess.GetFieldInt(dr2["BaseMonth"], 0);
+            int ledgerId = FIDbAccess.GetFieldInt(dr2["LedgerID"], 0);
 
 
             if (baseMonth > 100000)
@@ -270,7 +270,7 @@ namespace FI.FIC.FrsCalculator
                 dr2 = dt2.Rows[0];
                 deptFilter1 = FIDbAccess.GetFieldString(dr2["DeptFilter"]);
                 locFilter1 = FIDbAccess.GetFieldString(dr2["BranchFilter"]);
-                isNegative = FIDbAccess.GetFieldInt(dr2["IsNegative"]);
+                isNegative = FIDbAccess.GetFieldInt(dr2["IsNegative"], 0);
             }
             else
             {

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 
 using System.Data.SqlClient;
+using Zenlanix;
 using Zenlanix.Data;
 
 namespace FI.FIC.FrsCalculator

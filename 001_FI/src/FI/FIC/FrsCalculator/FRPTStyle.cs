@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data;
-using FI.FIC.BLC;
 using FI.FIC.Models;
-using FI.Common;
-using FI.Data;
 using Zenlanix.Data;
 using Newtonsoft.Json;
 using System.Web;
-using FS.Data;
-using FI.Fifrs.DataProviders.Common;
-using FI.WebServices;
 
 
 

@@ -2,13 +2,9 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using Zenlanix.Data;
-using FI.Common.Storage;
 using FI.FIC.Contracts.DataObjects.FRS;
-using FI.WebServices;
 using FI.FIC.Models;
-using FI.FIC.BLC;
 using FI.FIC.Contracts;
-using FRSCustomizedPrintIntf;
 
 namespace FI.FIC.FrsCalculator
 {

@@ -4,15 +4,12 @@ using System.Linq;
 using System.Text;
 using System.Data.OleDb;
 using System.Data;
-using FI.Data;
 using System.Collections;
 using System.Web.UI.HtmlControls;
 using System.Web.UI;
 using System.Data.SqlClient;
 using Zenlanix.Data;
 using FI.FIC.Contracts.DataObjects.FRS;
-using FI.FIC.Common;
-using FI.FIC.BLC;
 using FI.FIC.Models;
 using FI.FIC.Models.FRPT;
 using FI.FIC.FrsCalculator;
@@ -66,7 +63,7 @@ namespace FI.FIC.FrsCalculator
         /// <summary>
         /// Null, DBNull or an unconvertible value yields 0 rather than throwing.
         /// </summary>
-        public static decimal GetFieldDecimalValue(object obj)
+        public static decimal GetFieldDecimalValue(this object obj)
         {
             if (obj == null || Convert.IsDBNull(obj))
                 return 0;

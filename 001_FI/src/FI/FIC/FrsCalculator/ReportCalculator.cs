@@ -11,9 +11,7 @@ using FI.FIC.Contracts.DataObjects.FRS;
 using FI.FIC.Contracts;
 using FI.FIC.Models.FRPT;
 using System.Threading;
-using FIBDTools.DualFile.FBA;
 using N = Newtonsoft.Json.JsonConvert;
-using FIWinLib;
 
 namespace FI.FIC.FrsCalculator
 {
@@ -56,7 +54,7 @@ namespace FI.FIC.FrsCalculator
         protected object SycObj = new object();
 
         protected FI.FIC.Models.FRPT.Report _Report;
-        private FI.FIC.Models.FRPT.FrsACL _ACL;
+        private FrsACL _ACL;
         private ReportCalculationResult _CellResults;
         /// <summary>
         /// 要计算的报表
@@ -68,7 +66,7 @@ namespace FI.FIC.FrsCalculator
         /// <summary>
         /// 执行计算操作的用户权限
         /// </summary>
-        public FI.FIC.Models.FRPT.FrsACL ACL
+        public FrsACL ACL
         {
             get { return _ACL; }
         }
@@ -123,10 +121,10 @@ namespace FI.FIC.FrsCalculator
         /// </summary>
         /// <param name="rpt">Report object to be calculated</param>
         /// <param name="user">who calculate the report</param>
-        protected ReportCalculator(FI.FIC.Models.FRPT.Report rpt,FIBDTools.DualFile.FBA.FICUserInfo user)
+        protected ReportCalculator(FI.FIC.Models.FRPT.Report rpt,FICUserInfo user)
         {
             _Report = rpt;
-            _ACL = new FI.FIC.Models.FRPT.FrsACL(user.ID, rpt.InnerID.ToString());
+            _ACL = new FrsACL(user.ID, rpt.InnerID.ToString());
 
             FromYear = DateTime.Now.Year;
             FromMonth = DateTime.Now.Month;
@@ -147,7 +145,7 @@ namespace FI.FIC.FrsCalculator
         /// Create the calculator that fits the report
         /// </summary>
         public static ReportCalculator CreateInstance(FI.FIC.Models.FRPT.Report rpt,
-            FIBDTools.DualFile.FBA.FICUserInfo user, bool extend)
+            FICUserInfo user, bool extend)
         {
             if (rpt == null)
             {

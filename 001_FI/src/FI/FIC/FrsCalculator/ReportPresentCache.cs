@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Web.UI.HtmlControls;
-using FI.FIC.Bl;
 using FI.FIC.Contracts.DataObjects.FRS;
 using FI.FIC.FrsCalculator.FRTCache;
 using FI.FIC.Models.FRPT;

@@ -1,21 +1,14 @@
-using FRPTLibCS;
-using FRPTLibCS.DBAccess;
-using FRPTLibCS.Extensions;
-using FRPTPackageLib;
-using FlexCelCore;
-using FRPTXMLIntf;
-using FI.FIC.Common;
 using System;
+using FI.Fifrs.DataProviders;
+using FI.Fifrs.DataProviders.Common;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using FI.FIC.Contracts.DataObjects.FRS;
 using FI.FIC.Models.FRPT;
-using FI.Fifrs.DataProviders.Common;
 using System.Linq;
 using System.Data;
 using System.Collections.Generic;
 using System.Threading;
-using FI.VALRITRA.OpenApi.Models.Common;
 
 namespace FI.FIC.FrsCalculator
 {

@@ -1,4 +1,6 @@
 using System;
+using FI.Fifrs.DataProviders;
+using FI.Fifrs.DataProviders.Common;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -7,7 +9,6 @@ using System.Web.UI.HtmlControls;
 
 using FI.FIC.Models.FRPT;
 
-using FI.Fifrs.DataProviders.Common;
 
 namespace FI.FIC.FrsCalculator
 {
@@ -807,7 +808,7 @@ namespace FI.FIC.FrsCalculator
                }
             }catch(Exception ex)
             {
-               RPTPubFun.WriteToLog(LogLevel.Warning.ToString(),"GetGLTranDetailTable","Get gltran detail failed: " + ex.ToString());
+               RPTPubFun.WriteToLog("Warning","GetGLTranDetailTable","Get gltran detail failed: " + ex.ToString());
                return new System.Collections.Generic.List<GlTran>();
             }
         }
@@ -875,7 +876,7 @@ namespace FI.FIC.FrsCalculator
             }
             catch (Exception ex)
             {
-                RPTPubFun.WriteToLog(LogLevel.Warning.ToString(), "GetGLTranDetailTable", "Get gltran detail failed: " + ex.ToString());
+                RPTPubFun.WriteToLog("Warning", "GetGLTranDetailTable", "Get gltran detail failed: " + ex.ToString());
                 return new System.Collections.Generic.List<GlTran>();
             }
         }

@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using FI.FIC.BLC;
 using FI.FIC.Models;
 using System.Data;
 using System.Threading;
-using FI.Data;
 using Zenlanix.Data;
 using FI.FIC.FrsCalculator;
-using FI.FIC.Common;
-using FI.Common;
 
 namespace FI.FIC.FrsCalculator
 {
@@ -54,7 +50,7 @@ namespace FI.FIC.FrsCalculator
 
                 // Stops queueing after the first error, but cells already started still run to
                 // completion.
-                if (ErrorType != ReportCalcErrorTypes.NONE)
+                if (ErrorType != ReportCalcErrorTypes.None)
                     break;
             }
             // Waits for the running cell threads to finish.
@@ -66,7 +62,7 @@ namespace FI.FIC.FrsCalculator
             //关闭计算互斥
             CloseCalcMutex(mutex);
             //最后统一计算公式值
-            if (ErrorType != ReportCalcErrorTypes.NONE)
+            if (ErrorType != ReportCalcErrorTypes.None)
             {
                 AddPerformanceLog("SimpleBusinessLineCalculator - calc Account & Const cells failed", LastError, dt1, DateTime.Now);
                 return;
@@ -80,7 +76,7 @@ namespace FI.FIC.FrsCalculator
                 depth = 0;
 
                 CalcCellFormula(cell, ref depth, ref prestack, ref lastrow);
-                if (ErrorType != ReportCalcErrorTypes.NONE)
+                if (ErrorType != ReportCalcErrorTypes.None)
                     break;
             }
             while (_ThreadCount > 0)

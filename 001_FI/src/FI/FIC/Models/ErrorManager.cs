@@ -2,7 +2,6 @@ using Zenlanix;
 using System;
 using System.Reflection;
 using FI.FIC.Contracts.DataObjects.BaseObject;
-using FI.FIC.Contracts.Service;
 namespace FI.FIC.Models
 {
     /// <summary>

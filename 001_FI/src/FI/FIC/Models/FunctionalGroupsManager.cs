@@ -1,7 +1,6 @@
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using Zenlanix;
 using Zenlanix.Data;
-using FI.FIC.Models.FIC;
 using System;
 using System.Collections.Generic;
 using System.Data;

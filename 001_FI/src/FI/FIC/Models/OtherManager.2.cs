@@ -9,27 +9,14 @@ using FI.FIC.Contracts.DataObjects;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.Chart;
 using FI.FIC.Contracts.DataObjects.BLObject;
-using FI.FIC.Contracts.DataObjects.Collection;
-using FI.FIC.Contracts.DataObjects.CustomizedPrint;
-using FI.FIC.Contracts.DataObjects.DigitalStream;
 using FI.FIC.Contracts.DataObjects.Enumeration;
-using FI.FIC.Contracts.DataObjects.Filter;
-using FI.FIC.Contracts.DataObjects.Object;
-using FI.FIC.Contracts.DataObjects.Org;
-using FI.FIC.Contracts.DataObjects.Search;
 using FI.FIC.DataProviders;
 using FI.FIC.DataProviders.ChartItems;
 using FI.FIC.Models;
-using FI.Web;
 using System.Threading;
 using Zenlanix.Standard.Units;
-using FI.Web.BLL;
 using Newtonsoft.Json;
 using System.Web.SessionState;
-using FI.FIC.Contracts.DataObjects.Adhoc;
-using FI.FIC.Contracts.DataObjects.Event;
-using FI.FIC.Contracts.DataObjects.Api;
-using FI.Fifrs.UrlGenerator;
 
 namespace FI.FIC.Models
 {

@@ -2,8 +2,6 @@ using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Contracts.DataObjects.Chart;
 using FI.FIC.Contracts.DataObjects.Enumeration;
-using FI.FIC.Contracts.DataObjects.ExceptionObject;
-using FICLog;
 using Zenlanix;
 using Zenlanix.Data;
 using Newtonsoft.Json;

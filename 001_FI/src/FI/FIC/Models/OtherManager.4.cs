@@ -1,4 +1,3 @@
-using FI.FIC.Configuration.Framework;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Contracts.DataObjects.Chart;
@@ -6,7 +5,6 @@ using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.DataProviders.ChartItems;
 using Zenlanix;
 using Zenlanix.Data;
-using Foresight.FICore.Utilities;
 using Zenlanix.Standard.Units;
 using Newtonsoft.Json;
 using System;

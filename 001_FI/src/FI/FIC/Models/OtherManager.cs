@@ -1,30 +1,19 @@
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Contracts.DataObjects.Chart;
-using FI.FIC.Contracts.DataObjects.Dashboard;
-using FI.FIC.Contracts.DataObjects.DataObject;
-using FI.FIC.Contracts.DataObjects.DataTable.ExternalData;
-using FI.FIC.Contracts.DataObjects.DataTable.SQL;
 using FI.FIC.Contracts.DataObjects.Enumeration;
-using FI.FIC.Contracts.DataObjects.Param;
-using FI.FIC.DataProviders.DataFilter;
 using FI.FIC.DataProviders.DataTableProvider;
-using FI.FIC.DataProviders.DataTransform;
 using FI.FIC.DataProviders.HelpClass;
-using FI.FIC.DataProviders.HierarchicalData;
-using FI.FIC.DataProviders.LinkInfo;
-using FI.FIC.DataProviders.Net;
 using FI.FIC.DataProviders.UrlGenerator;
 using FI.FIC.DataProviders;
-using FI.LightSQLParser.SQLModels;
 using Zenlanix.Data;
-using Foresight.Json;
 using VALRITRA.FI.UrlGenerator;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using UrlGenerator = FI.FIC.DataProviders.UrlGenerator.UrlGenerator;
 
 namespace FI.FIC.Models {
     public partial class OtherManager : ManagerBase {

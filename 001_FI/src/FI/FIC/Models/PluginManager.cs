@@ -1,6 +1,7 @@
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.DataProviders;
+using DataTableProvider = FI.FIC.DataProviders.DataTableProvider;
 using Zenlanix.Data;
 using System;
 using System.Collections.Generic;
@@ -74,7 +75,7 @@ namespace FI.FIC.Models
                     var pluginGuid = new Guid(pluginIID);
                     _tdic = tabelFi.GetUserDTandGlobalFilter(userGuid, tableguid, pluginGuid);
 
-                    var ph = new HelpClass.PivotDataSourceHelper();
+                    var ph = new DataProviders.HelpClass.PivotDataSourceHelper();
                     data = ph.GetSourceData(data, _tdic);
                 }
             }
@@ -159,7 +160,7 @@ namespace FI.FIC.Models
         /// <param name="filterStr">过滤条件 用','分割</param>  
         /// <param name="fromLazy">是否数据源加载状态下</param>  
         /// <param name="idOrName">过滤条件参数 Id或者名称</param>  
-        public System.Data.DataTable GetSourceData(Guid plugIID, DataTableProvider.FDataTableProviderFilter filter, string filterStr = "", bool fromLazy = false, int idOrName = -1)
+        public System.Data.DataTable GetSourceData(Guid plugIID, DataTableProvider.FDataTableProviderFilter filter = null, string filterStr = "", bool fromLazy = false, int idOrName = -1)
         {
             bool IsInnerDS = false;
             PluginStructure dsStructure = null;

@@ -4,8 +4,6 @@ using FI.FIC.Contracts;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.Enumeration;
-using FI.FIC.Contracts.Interface;
-using FI.FIC.Contracts.Manage;
 using FI.FIC.DataProviders.Manager;
 using FI.FIC.Models.Package;
 using VALRITRA.FI.UrlGenerator;

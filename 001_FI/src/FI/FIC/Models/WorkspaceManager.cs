@@ -2293,7 +2293,7 @@ left join ChartLanguage cll on c.IID = cll.ChartIID and cll.LanguageCode = '{2}'
                     {
                         if (userAlertFilter.Filters != null)
                         {
-                            foreach (ChartFilter chartFilter in userAlertFilter.Filters)
+                            foreach (var chartFilter in userAlertFilter.Filters)
                             {
                                 chartFilter.IID = Guid.NewGuid().ToString();
                                 chartFilter.UserIID = userAlertFilter.UserIID;

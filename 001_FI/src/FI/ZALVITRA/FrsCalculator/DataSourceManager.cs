@@ -1,26 +1,12 @@
 using Zenlanix.Data;
-using Foresight.DataAccess;
-using Foresight.XMLStore;
 using Zenlanix.ServiceModel;
-using FI.ZALVITRA.Common;
-using FI.ZALVITRA.Contracts.DataObjects.FRS;
-using FI.Interface;
-using Foresight.DataService;
-using FIIS.FII.DataService;
-using FIQ.FIQ.Common;
+using FI.FIC.Contracts.DataObjects.FRS;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using FRPT.External.App.FR;
-using FI.ZALVITRA.Contracts.DataObjects.FRS.Tables;
-using FI.ZALVITRA.Common.comm_func;
-using FI.ZALVITRA.Common.Interface.FRS;
-using FI.ZALVITRA.DataAccess.BIS.BLL;
-using FI.ZALVITRA.Contracts.Fixture;
-using FI.ZALVITRA.Contracts.DataObjects.Notify;
 
-namespace FI.ZALVITRA.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     /// <summary>
     /// Lists, looks up and deletes DataSource definitions, and merges several sources into a new

@@ -6,12 +6,12 @@ using System.ServiceModel;
 using System.Web.UI.WebControls;
 using System;
 
-using FI.ZALVITRA.Models.FRPT;
+using FI.FIC.Models.FRPT;
 
-using FI.ZALVITRA.Contracts.DataObjects.FRS;
+using FI.FIC.Contracts.DataObjects.FRS;
 
 
-namespace FI.ZALVITRA.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     static class FRPTExtensions
     {
@@ -165,8 +165,8 @@ namespace FI.ZALVITRA.FrsCalculator
 
         public static string ReplaceAnycase(this string Expression, string Find, string Replacement)
         {
-            return ZALVITRAUtility.Replace(
-                Expression, Find, Replacement, 1, -1, ZALVITRAUtility.CompareMethod.Text);
+            return FICUtility.Replace(
+                Expression, Find, Replacement, 1, -1, FICUtility.CompareMethod.Text);
         }
 
         public static void VerticalAlign(this HtmlTableCell td, string align)

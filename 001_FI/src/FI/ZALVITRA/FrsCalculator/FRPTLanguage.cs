@@ -1,10 +1,10 @@
-namespace FI.ZALVITRA.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
-    public class FRPTLanguage
+    public static class FRPTLanguage
     {
         public const string DefaultLanguage = "en-us";
 
-        public static string GetResource(string lgid, string v)
+        public static string GetResource(this string lgid, string v)
         {
             return ResManager.GetLanguage(lgid, "FI_FRS_" + v);
         }

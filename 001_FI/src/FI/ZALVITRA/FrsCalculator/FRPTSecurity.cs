@@ -1,11 +1,11 @@
 using System.Security.Cryptography;
 using System.IO;
-using FI.ZALVITRA.Models.Security;
+using FI.FIC.Models.Security;
 using Zenlanix.Security;
 using System;
 using System.Collections.Generic;
 
-namespace FI.ZALVITRA.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     public class FRPTSecurity
     {

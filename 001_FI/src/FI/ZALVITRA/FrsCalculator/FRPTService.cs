@@ -1,14 +1,11 @@
 using Zenlanix.Data;
-using Foresight.IO.Compression;
-using FI.ZALVITRA.Common;
-using FI.ZALVITRA.Contracts.DataObjects;
-using FI.ZALVITRA.Contracts.DataObjects.Budget;
-using FI.ZALVITRA.Contracts.DataObjects.Chart;
-using FI.ZALVITRA.Contracts.DataObjects.FRPTPeriodDataTable;
-using FI.ZALVITRA.Contracts.DataObjects.FRS;
-using FI.ZALVITRA.Models.FRPT;
-using FI.ZALVITRA.Models.FRPT.Budget;
-using FI.ZALVITRA.Models;
+using FI.FIC.Contracts.DataObjects;
+using FI.FIC.Contracts.DataObjects.Chart;
+using FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.Models.FRPT;
+using FI.FIC.Models.FRPT.Budget;
+using FI.FIC.Models;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,7 +16,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 
-namespace FI.ZALVITRA.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     public static class FRPTService
     {
@@ -31,7 +28,7 @@ namespace FI.ZALVITRA.FrsCalculator
         }
         public static FIDbAccess FRSDB
         {
-            get { return new FISqlConnection(ZALVITRAHostEnvironment.FrsDbConnectionString); }
+            get { return new FISqlConnection(FICHostEnvironment.FrsDbConnectionString); }
         }
         public static DataTable GetDataTableBySQL(string sql)
         {
@@ -115,13 +112,13 @@ namespace FI.ZALVITRA.FrsCalculator
         /// 报表与总账表使用关系
         /// </summary>
         /// <returns></returns>
-        public static DataTable GetRptZALVITRAUseData(Guid rptInnerID)
+        public static DataTable GetRptFICUseData(Guid rptInnerID)
         {
             return GetDatatable("select * from EXTREFCELL where RptInnerID={0}", rptInnerID.ToString());
         }
-        public static ReportResultData GetReportBasePrivate(CellParamData param,string lgid,ZALVITRAUserInfo user)
+        public static ReportResultData GetReportBasePrivate(CellParamData param,string lgid,FICUserInfo user)
         {
-            FI.ZALVITRA.Models.FRPT.Report m_report;
+            FI.FIC.Models.FRPT.Report m_report;
             return GetReportBasePrivate(param, lgid, user, out m_report);
         }
         public static int GetCurrentReportCount()
@@ -132,10 +129,10 @@ namespace FI.ZALVITRA.FrsCalculator
         {
             return GetRC1Int("select count(*) from EXTREFCELL where RptInnerID={0}", rptInnerID.ToString()) > 0;
         }
-        public static ReportResultData GetReportBasePrivate(CellParamData param, string lgid, ZALVITRAUserInfo user, out FI.ZALVITRA.Models.FRPT.Report report)
+        public static ReportResultData GetReportBasePrivate(CellParamData param, string lgid, FICUserInfo user, out FI.FIC.Models.FRPT.Report report)
         {
             ReportResultData data = new ReportResultData();
-            var m_report = FI.ZALVITRA.Models.FRPT.ReportLoader.Load(param.RptID);
+            var m_report = FI.FIC.Models.FRPT.ReportLoader.Load(param.RptID);
             if (m_report == null)
                 throw new Exception("Report is null.");
             m_report.SetLGID(lgid);
@@ -270,7 +267,7 @@ namespace FI.ZALVITRA.FrsCalculator
         #endregion
         public static DataTable GetDatatable(string sql, params object[] values)
         {
-            return GetDatatableFromConnection(sql, ZALVITRAHostEnvironment.FrsDbConnectionString, values);
+            return GetDatatableFromConnection(sql, FICHostEnvironment.FrsDbConnectionString, values);
         }
         private static DataTable GetDatatableFromConnection(string sql, string connection,params object[] values)
         {
@@ -397,7 +394,7 @@ namespace FI.ZALVITRA.FrsCalculator
         }
         public static void ExecSQL(string sql, int timeout = 120)
         {
-            using (SqlConnection cnn = new SqlConnection(ZALVITRAHostEnvironment.FrsDbConnectionString))
+            using (SqlConnection cnn = new SqlConnection(FICHostEnvironment.FrsDbConnectionString))
             {
                 SqlCommand cmd = new SqlCommand(sql, cnn);
                 cmd.CommandTimeout = timeout;
@@ -407,7 +404,7 @@ namespace FI.ZALVITRA.FrsCalculator
         }
         public static FISqlTransaction BeginDbTransaction()
         {
-            return new FISqlTransaction(ZALVITRAHostEnvironment.FrsDbConnectionString);
+            return new FISqlTransaction(FICHostEnvironment.FrsDbConnectionString);
         }
         public static FISqlTransaction BeginDataDbTransaction()
         {
@@ -594,8 +591,8 @@ namespace FI.ZALVITRA.FrsCalculator
             DataTable table;
             try
             {
-                ZALVITRAUserInfo user = FI.ZALVITRA.Models.UserManager.GetHostUserByID("admin"); ;
-                var report = FI.ZALVITRA.Models.FRPT.ReportLoader.Load(rptInnerID.ToString());
+                FICUserInfo user = FI.FIC.Models.UserManager.GetHostUserByID("admin"); ;
+                var report = FI.FIC.Models.FRPT.ReportLoader.Load(rptInnerID.ToString());
                 table = ReportCalculator.CreateInstance(report, user, false).GetCellValueDetail_Old(rowInnerID, colInnerID, fromYear, toYear);
             }
             catch (Exception exception)
@@ -687,10 +684,10 @@ namespace FI.ZALVITRA.FrsCalculator
             {
                 Guid rptInnerID = new Guid((string)state);
                 //如果该报表已经计算过了，则再分析所有计算过的报表，看是否已经失效
-                if (ZALVITRACache.ReportByReferenced(rptInnerID))
+                if (FICCache.ReportByReferenced(rptInnerID))
                 {
-                    ZALVITRACache fcache = new ZALVITRACache();
-                    fcache.CalcZALVITRACache(rptInnerID);
+                    FICCache fcache = new FICCache();
+                    fcache.CalcFICCache(rptInnerID);
                 }
             }
             catch (Exception)
@@ -703,7 +700,7 @@ namespace FI.ZALVITRA.FrsCalculator
         /// A calculation error is only logged. The calc ID is still returned, without dashes, so
         /// the caller cannot tell from this value that it failed.
         /// </summary>
-        public static string CreateReport(CellParamData param, ZALVITRAUserInfo user, int timezoneoffset, string lgid)
+        public static string CreateReport(CellParamData param, FICUserInfo user, int timezoneoffset, string lgid)
         {
             ReportRender render = ReportRender.CreateInstance(param.RptID, user,lgid, true);
             render.FromYear = param.FromYear;
@@ -769,7 +766,7 @@ namespace FI.ZALVITRA.FrsCalculator
                 };
             }
 
-            ZALVITRAUserInfo user = FI.ZALVITRA.Models.UserManager.GetHostUserByID(userid);
+            FICUserInfo user = FI.FIC.Models.UserManager.GetHostUserByID(userid);
             ReportRender render = ReportRender.CreateInstance(param.rptInnerID.ToString(), user,lgid, true);
             if (render == null)
                 return new EReportDisplayData()
@@ -813,7 +810,7 @@ namespace FI.ZALVITRA.FrsCalculator
 
         internal static bool ExistsReport(Guid innerid)
         {
-            return FI.ZALVITRA.Models.FRPT.ReportManager.ExistsReport(innerid);
+            return FI.FIC.Models.FRPT.ReportManager.ExistsReport(innerid);
         }
 
         internal static void AddRefrence(Guid[] innerIds, Guid[] rptInnerIds, Guid[] rowInnerIds, Guid[] colInnerIds, bool[] calccaches)
@@ -877,8 +874,8 @@ namespace FI.ZALVITRA.FrsCalculator
             DataTable table;
             try
             {
-                ZALVITRAUserInfo user = FI.ZALVITRA.Models.UserManager.GetHostUserByID(userid);
-                var report = FI.ZALVITRA.Models.FRPT.ReportLoader.Load(rptInnerID.ToString());
+                FICUserInfo user = FI.FIC.Models.UserManager.GetHostUserByID(userid);
+                var report = FI.FIC.Models.FRPT.ReportLoader.Load(rptInnerID.ToString());
                 var reportCalc = ReportCalculator.CreateInstance(report, user, false);
                 reportCalc.InitFifrsDTACL();
                 table = reportCalc.GetCellValueDetail(rowInnerID, colInnerID, reportParam);
@@ -892,7 +889,7 @@ namespace FI.ZALVITRA.FrsCalculator
 
         internal static IEnumerable<FReportValueObjectClient> GetReportValueObjects(string lgid)
         {
-            return FI.ZALVITRA.Models.FRPT.ReportManager.GetReportValueObjects(lgid);
+            return FI.FIC.Models.FRPT.ReportManager.GetReportValueObjects(lgid);
         }
 
         internal static bool IsAutoExtendCell(Guid rptid, Guid rowid, Guid colid)
@@ -909,7 +906,7 @@ namespace FI.ZALVITRA.FrsCalculator
             FRSDB.ExecSQL("exec RemoveCellRefrence {0}", innerID.ToString());
         }
 
-        public static ReportResultData GetReportPresentCache(CellParamData param, string lgid, ZALVITRAUserInfo user, int utcoffset)
+        public static ReportResultData GetReportPresentCache(CellParamData param, string lgid, FICUserInfo user, int utcoffset)
         {
             ReportResultData data = new ReportResultData();
             DateTime pagebegin = DateTime.Now;
@@ -926,7 +923,7 @@ namespace FI.ZALVITRA.FrsCalculator
                     return data;
                 }
             }
-            FI.ZALVITRA.Models.FRPT.Report m_report = null; ReportRender render = null;
+            FI.FIC.Models.FRPT.Report m_report = null; ReportRender render = null;
             #region 只用了报表的属性判断
             bool isrecordlog = FRSParam.FrsRecordPerformanceLog;
             if (isrecordlog)
@@ -935,7 +932,7 @@ namespace FI.ZALVITRA.FrsCalculator
                 m_report = render.Report;
             }
             else
-                m_report = FI.ZALVITRA.Models.FRPT.ReportLoader.Load(param.RptID);
+                m_report = FI.FIC.Models.FRPT.ReportLoader.Load(param.RptID);
             #endregion
 
             List<string> cacheDeptIDList = new List<string>();
@@ -1044,7 +1041,7 @@ namespace FI.ZALVITRA.FrsCalculator
         }
         internal static string[] GetCellAccounts(Guid rptInnerID, Guid rowInnerID, Guid colInnerID)
         {
-            var reportValObj = FI.ZALVITRA.Models.FRPT.ReportManager.GetReportValueObject("en-us", rptInnerID);
+            var reportValObj = FI.FIC.Models.FRPT.ReportManager.GetReportValueObject("en-us", rptInnerID);
             if (reportValObj == null)
                 return null;
             string sql = "select FromAccount,FromSubAccount,ToAccount,ToSubAccount from accountsfilter with(NOLOCK) where RptInnerID={0} and RowInnerID={1} ";
@@ -1212,12 +1209,12 @@ namespace FI.ZALVITRA.FrsCalculator
         }
         #region 报表包
 
-        public static byte[] GetFRPTBinaryReportPackage(FI.ZALVITRA.Models.FRPT.CExportReportParameter exportParameter, Guid[] rptinnerids)
+        public static byte[] GetFRPTBinaryReportPackage(FI.FIC.Models.FRPT.CExportReportParameter exportParameter, Guid[] rptinnerids)
         {
             return ReportConvertor.GetFRPTBinaryReportPackage(exportParameter, rptinnerids);
         }
 
-        public static byte[] GetBudgetBinaryReportPackage(FI.ZALVITRA.Models.FRPT.CExportReportParameter exportParameter, Guid[] rptinnerids)
+        public static byte[] GetBudgetBinaryReportPackage(FI.FIC.Models.FRPT.CExportReportParameter exportParameter, Guid[] rptinnerids)
         {
             return BudgetConvertor.GetBudgetBinaryReportPackage(exportParameter, rptinnerids);
         }
@@ -1229,23 +1226,23 @@ namespace FI.ZALVITRA.FrsCalculator
         {
             T retItem = new T();
             // retItem is never used. The entity comes only from the DataTable mapping.
-            return ZALVITRAUtility.ExecuteEntityByDataTable<T>(GetDatatable(sql));
+            return FICUtility.ExecuteEntityByDataTable<T>(GetDatatable(sql));
         }
         public static T ExecuteEntityByAssembly<T>(string sql, params object[] p) where T : new()
         {
             T retItem = new T();
-            return ZALVITRAUtility.ExecuteEntityByDataTable<T>(GetDatatable(sql, p));
+            return FICUtility.ExecuteEntityByDataTable<T>(GetDatatable(sql, p));
         }
 
         public static List<T> ExecuteEntitysByAssembly<T>(string sql) where T : new()
         {
             List<T> retItem = new List<T>();
-            return ZALVITRAUtility.ExecuteEntitysByDataTable<T>(GetDatatable(sql));
+            return FICUtility.ExecuteEntitysByDataTable<T>(GetDatatable(sql));
         }   
         public static List<T> ExecuteEntitysByAssembly<T>(string sql,params object[] p) where T : new()
         {
             List<T> retItem = new List<T>();
-            return ZALVITRAUtility.ExecuteEntitysByDataTable<T>(GetDatatable(sql, p));
+            return FICUtility.ExecuteEntitysByDataTable<T>(GetDatatable(sql, p));
         }
         #endregion
     }

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using FI.ZALVITRA.Contracts.DataObjects.FRS;
+using FI.FIC.Contracts.DataObjects.FRS;
 
-namespace FI.ZALVITRA.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     public class FTreeNodeManager
     {

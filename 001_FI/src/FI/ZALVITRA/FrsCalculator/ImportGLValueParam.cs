@@ -1,8 +1,7 @@
 using System.Data;
-using Foresight.DataAccess;
 
 
-namespace FI.ZALVITRA.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     /// <summary>
     /// Carries a table plus GL type and a year range for an import.

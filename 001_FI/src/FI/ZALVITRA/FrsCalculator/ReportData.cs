@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
-namespace FI.ZALVITRA.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     /// <summary>
     /// 报表的计算结果数据,主要指资金数据的计算结果依据行,列分别组

@@ -3,19 +3,13 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.UI.HtmlControls;
 using System.Data;
-using FrsDefinition;
 using Oracle.DataAccess.Client;
-using FI.FrsWeb;
 using System.Linq;
 using System.Web.Script.Serialization;
-using FI.ZALVITRA.Interfaces.FRS;
-using FI.ZALVITRA.Contracts.DataObjects.FRS;
-using FI.ZALVITRA.Models.FRPT;
-using FI.Common;
-using FI.FrsWeb.DataProviders.OracleClient;
-using FI.FrsWeb.DataProviders.SQLClient;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.Models.FRPT;
 
-namespace FI.ZALVITRA.FrsCalculator
+namespace FI.FIC.FrsCalculator
 {
     /// <summary>
     /// 报表渲染

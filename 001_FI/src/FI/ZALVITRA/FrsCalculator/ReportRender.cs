@@ -2,15 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.UI.HtmlControls;
-using FI.ZALVITRA.Models.FRPT;
-using FI.ZALVITRA.CISB;
+using FI.FIC.Models.FRPT;
 using System.Data;
 using System.Web.UI;
-using FI.ZALVITRA.Contracts.DataObjects.FRS;
+using FI.FIC.Contracts.DataObjects.FRS;
 using System.Threading;
-using FI.ZALVITRA.Models;
-using FI.ZALVITRA.FrsCalculator.PerfomanceLogger;
-namespace FI.ZALVITRA.FrsCalculator
+using FI.FIC.Models;
+namespace FI.FIC.FrsCalculator
 {
     public abstract partial class ReportRender
     {
@@ -301,7 +299,7 @@ namespace FI.ZALVITRA.FrsCalculator
 
         #region general
        
-        public static ReportRender CreateInstance(string rptid,ZALVITRAUserInfo user, string lgid, bool extend)
+        public static ReportRender CreateInstance(string rptid,FICUserInfo user, string lgid, bool extend)
         {
 
             Report rpt = ReportLoader.Load(rptid);
@@ -318,7 +316,7 @@ namespace FI.ZALVITRA.FrsCalculator
         /// <summary>
         /// Any report that is not a RegularReportInfo is rendered as a business line report.
         /// </summary>
-        public static ReportRender CreateInstance(Report rpt,ZALVITRAUserInfo user,   bool extend)
+        public static ReportRender CreateInstance(Report rpt,FICUserInfo user,   bool extend)
         {
             if (rpt == null) { throw new Exception("Report is null."); }
 
@@ -349,7 +347,7 @@ namespace FI.ZALVITRA.FrsCalculator
             ReportRender ret;
             try
             {
-                ZALVITRAUserInfo user = UserManager.GetHostUserByID(uid);
+                FICUserInfo user = UserManager.GetHostUserByID(uid);
                 ret = ReportRender.CreateInstance(sid, user, lgid, true);
                 
 
@@ -386,7 +384,7 @@ namespace FI.ZALVITRA.FrsCalculator
         private int _threadcount;
         private Semaphore _pool;
 
-        protected ReportRender(Report rpt,ZALVITRAUserInfo user,  bool extend)
+        protected ReportRender(Report rpt,FICUserInfo user,  bool extend)
         {
             _Calc = ReportCalculator.CreateInstance(rpt,user ,extend);
             _Calc.PerformanceLogCallback = AddPerformanceLog;

@@ -5,13 +5,12 @@ using System.Data;
 using System.Data.SqlClient;
 using Zenlanix.Data;
 using System.Web.Script.Serialization;
-using FI.Fifrs.Data;
-using FI.ZALVITRA.Contracts.DataObjects.Management;
 using System.Web;
-using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-using FI.ZALVITRA.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 
-namespace FI.ZALVITRA.Models
+namespace FI.FIC.Models
 {
     public class DataConnectionManager : ManagerBase
 
@@ -36,7 +35,7 @@ namespace FI.ZALVITRA.Models
         {
             if (db == null)
             {
-                db = ZALVITRADbAccess;
+                db = FICDbAccess;
             }
             FDataConnection item;
             // Host-special IDs are served from the host configuration and are never looked up in
@@ -60,7 +59,7 @@ namespace FI.ZALVITRA.Models
 
         public static DataConnectionStructure GetDataConnecionStructrue(string key, bool HideConnectionString = false)
         {
-            DataConnectionStructure dataConection = ZALVITRADbAccess.GetObjectsBySQL<DataConnectionStructure>("select * from DataConnection where IID={0}", key).FirstOrDefault();
+            DataConnectionStructure dataConection = FICDbAccess.GetObjectsBySQL<DataConnectionStructure>("select * from DataConnection where IID={0}", key).FirstOrDefault();
             if (dataConection != null)
             {
                 string connectionString = dataConection.ConnectionString;
@@ -79,20 +78,20 @@ namespace FI.ZALVITRA.Models
 
                 if (dataConection.ConnectionType == DataConnectionType.External)
                 {
-                    dataConection.ExtendedInfo = ZALVITRADbAccess.GetObjectsBySQL<ExtendedDataConnection>("select * from ExtendedDC where DataConntionIID={0}", dataConection.IID).FirstOrDefault();
+                    dataConection.ExtendedInfo = FICDbAccess.GetObjectsBySQL<ExtendedDataConnection>("select * from ExtendedDC where DataConntionIID={0}", dataConection.IID).FirstOrDefault();
                     if (dataConection.ExtendedInfo != null)
                     {
-                        dataConection.ExtendedInfo.LoginInfo = ZALVITRADbAccess.GetObjectsBySQL<ExtendedDataConnectionLogin>("select * from ExtendedDCLogin where EDCIID={0}", dataConection.ExtendedInfo.IID).FirstOrDefault();
+                        dataConection.ExtendedInfo.LoginInfo = FICDbAccess.GetObjectsBySQL<ExtendedDataConnectionLogin>("select * from ExtendedDCLogin where EDCIID={0}", dataConection.ExtendedInfo.IID).FirstOrDefault();
                         if (dataConection.ExtendedInfo.LoginInfo != null)
                         {
                             JavaScriptSerializer js = new JavaScriptSerializer();
-                            dataConection.ExtendedInfo.LoginInfo.ClientKVValues = js.Deserialize<ZALVITRADictionaryEntry[]>(dataConection.ExtendedInfo.LoginInfo.KVValue);
+                            dataConection.ExtendedInfo.LoginInfo.ClientKVValues = js.Deserialize<FICDictionaryEntry[]>(dataConection.ExtendedInfo.LoginInfo.KVValue);
                         }
                     };
                 }
                 else if (dataConection.ConnectionType == DataConnectionType.Custom)
                 {
-                    dataConection.EmbedExtended = ZALVITRADbAccess.GetObjectsBySQL<EmbedExtendedDataConnection>("select * from EmbedExtendedDataConnection where IID={0}", dataConection.EmbedExtendedIID).FirstOrDefault();
+                    dataConection.EmbedExtended = FICDbAccess.GetObjectsBySQL<EmbedExtendedDataConnection>("select * from EmbedExtendedDataConnection where IID={0}", dataConection.EmbedExtendedIID).FirstOrDefault();
                 }
                 else if (dataConection.ConnectionType == DataConnectionType.MSSQL)
                 {
@@ -118,7 +117,7 @@ namespace FI.ZALVITRA.Models
             {
                 dataConection = new DataConnectionStructure();
 
-                SpecialDatabaseConnectionInfo[] dcinfos = ZALVITRAHostEnvironment.GetSpecialDatabaseConnections();
+                SpecialDatabaseConnectionInfo[] dcinfos = FICHostEnvironment.GetSpecialDatabaseConnections();
                 if (dcinfos != null)
                 {
                     SpecialDatabaseConnectionInfo di = dcinfos.Where(t => t.ID.Equals(key, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
@@ -175,11 +174,11 @@ namespace FI.ZALVITRA.Models
                 }
                 else if (tempItem.IID.Equals(ExternalDCIID, StringComparison.OrdinalIgnoreCase))
                 {
-                    tempItem.ConnectionString = ZALVITRAHostEnvironment.FIExternalDBConnectionString;
+                    tempItem.ConnectionString = FICHostEnvironment.FIExternalDBConnectionString;
                 }
                 else if (tempItem.IID.Equals(FrsFTGCacheDCIID, StringComparison.OrdinalIgnoreCase))
                 {
-                    tempItem.ConnectionString = ZALVITRAHostEnvironment.FrsDbConnectionString;
+                    tempItem.ConnectionString = FICHostEnvironment.FrsDbConnectionString;
                 }
                 else if (tempItem.IID.Equals(FrsDataDCIID, StringComparison.OrdinalIgnoreCase))
                 {
@@ -187,15 +186,15 @@ namespace FI.ZALVITRA.Models
                 }
                 else if (tempItem.IID.Equals(ExtDbDCIID, StringComparison.OrdinalIgnoreCase))
                 {
-                    tempItem.ConnectionString = ZALVITRAParams.ZALVITRAExtDbConnectionString;
+                    tempItem.ConnectionString = FICParams.FICExtDbConnectionString;
                 }
                 else if (tempItem.IID.Equals(UserAgentDCIID, StringComparison.OrdinalIgnoreCase))
                 {
-                    tempItem.ConnectionString = ZALVITRAParams.AgentDbConnectionString;
+                    tempItem.ConnectionString = FICParams.AgentDbConnectionString;
                 }
                 else if (DataConnectionManager.IsHostSpecialDC(tempItem.IID))
                 {
-                    SpecialDatabaseConnectionInfo[] dcinfos = ZALVITRAHostEnvironment.GetSpecialDatabaseConnections();
+                    SpecialDatabaseConnectionInfo[] dcinfos = FICHostEnvironment.GetSpecialDatabaseConnections();
                     if (dcinfos != null)
                     {
                         SpecialDatabaseConnectionInfo di = dcinfos.Where(t => t.ID.Equals(tempItem.IID, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
@@ -234,7 +233,7 @@ select distinct ConnectionID from datatable
 union
 select pdt.ConnectionIID from Plugin as p
 inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID is not null";
-                DataTable dt = ZALVITRADbAccess.GetDataTableBySQL(sql);
+                DataTable dt = FICDbAccess.GetDataTableBySQL(sql);
                 foreach (DataRow r in dt.Rows)
                 {
                     if (r[0] != null)
@@ -250,7 +249,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
                 {
                     // Times are converted to the requesting user's time zone. The user is looked
                     // up only when there is at least one row.
-                    string uzone = ZALVITRAUtility.GetUserTimeZone(ZALVITRAHostEnvironment.GetUserByIID(useriid).UserTimeZone);
+                    string uzone = FICUtility.GetUserTimeZone(FICHostEnvironment.GetUserByIID(useriid).UserTimeZone);
                     foreach (DataRow dr in dt.Rows)
                     {
                         FDataConnectionDefines dc = new FDataConnectionDefines
@@ -269,10 +268,10 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
                         };
                         // CreateTimeDisplay is first formatted from the raw stored time and then
                         // overwritten here with the time converted to the user's zone.
-                        DateTime udt = ZALVITRAUtility.GetUserDisplayDateTime(uzone, dc.CreateTime, false);
+                        DateTime udt = FICUtility.GetUserDisplayDateTime(uzone, dc.CreateTime, false);
                         dc.CreateTimeDisplay = udt.ToString("M/d/yyyy h:mm:ss tt");
                         dc.CreateTime = udt;
-                        udt = ZALVITRAUtility.GetUserDisplayDateTime(uzone, dc.ModifyTime, false);
+                        udt = FICUtility.GetUserDisplayDateTime(uzone, dc.ModifyTime, false);
                         dc.ModifyTime = udt;
                         dc.Userid = dc.Creater;
                         dc.UserName = UserManager.GetUserNameByIID(dc.Creater);
@@ -282,7 +281,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
                             // Custom connections built on the repository interface are shown only
                             // when the repository product is installed. Every other connection
                             // passes this check.
-                            if (ZALVITRAHostEnvironment.FRSInstalled || dc.ConnectionType != DataConnectionType.Custom ||
+                            if (FICHostEnvironment.FRSInstalled || dc.ConnectionType != DataConnectionType.Custom ||
                             !(dc.EmbedExtendedIID.ToUpper() == FrsRepositoryInterface))
                             {
                                 // This connection's stored string is cleared before parsing, so no
@@ -358,7 +357,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
         /// </summary>
         private static void InitSpecialDC(List<FDataConnectionDefines> result, HashSet<string> set)
         {
-            SpecialDatabaseConnectionInfo[] dcinfos = ZALVITRAHostEnvironment.GetSpecialDatabaseConnections();
+            SpecialDatabaseConnectionInfo[] dcinfos = FICHostEnvironment.GetSpecialDatabaseConnections();
             if (dcinfos != null)
             {
                 foreach (SpecialDatabaseConnectionInfo di in dcinfos)
@@ -389,7 +388,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
         /// </summary>
         private static void InitSpecialDC(List<FDataConnection> result)
         {
-            SpecialDatabaseConnectionInfo[] dcinfos = ZALVITRAHostEnvironment.GetSpecialDatabaseConnections();
+            SpecialDatabaseConnectionInfo[] dcinfos = FICHostEnvironment.GetSpecialDatabaseConnections();
             if (dcinfos != null)
             {
                 int index = 0;
@@ -418,7 +417,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
         /// </summary>
         private static FDataConnection GetSpecialDCByIID(string iid)
         {
-            SpecialDatabaseConnectionInfo[] dcinfos = ZALVITRAHostEnvironment.GetSpecialDatabaseConnections();
+            SpecialDatabaseConnectionInfo[] dcinfos = FICHostEnvironment.GetSpecialDatabaseConnections();
             if (dcinfos != null)
             {
                 foreach (SpecialDatabaseConnectionInfo di in dcinfos)
@@ -501,14 +500,14 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
             {
                 // Only the ADMIN type may see internal connections (InternalLevel 1). A super
                 // admin sees every creator's connections but not the internal ones.
-                if (user.UserType != Contracts.DataObjects.Enumeration.ZALVITRAUserTypes.ADMIN)
+                if (user.UserType != Contracts.DataObjects.Enumeration.FICUserTypes.ADMIN)
                 {
                     strWHERE += " And a.InternalLevel<>1 ";
                 }
             }
 
             sql = "select a.* from DataConnection a where 1=1 " + strWHERE + strWHERE_0 + " order by a.ConnectionName";
-            return ZALVITRADbAccess.GetDataTableBySQL(sql, useriid);
+            return FICDbAccess.GetDataTableBySQL(sql, useriid);
         }
 
         public static FDataConnection[] GetDataConnectionListByUser(string userIID)
@@ -520,7 +519,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
                 UserItem user = UserManager.GetUser(userIID);
                 // An unknown user falls through to the unfiltered query and so sees internal
                 // connections too. Only known non-ADMIN users have them hidden.
-                if (user != null && user.UserType != Contracts.DataObjects.Enumeration.ZALVITRAUserTypes.ADMIN)
+                if (user != null && user.UserType != Contracts.DataObjects.Enumeration.FICUserTypes.ADMIN)
                 {
                     sql = "select a.*,b.UserID,b.UserName from DataConnection a left join Users b on a.Creater=b.IID  where a.IID not in ('" + CacheDatabaseIID + "') and a.InternalLevel<>1 order by a.ConnectionName ";
                 }
@@ -529,7 +528,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
                     sql = "select a.*,b.UserID,b.UserName from DataConnection a left join Users b on a.Creater=b.IID  where a.IID not in ('" + CacheDatabaseIID + "') order by a.ConnectionName ";
                 }
 
-                DataTable list = ZALVITRADbAccess.GetDataTableBySQL(sql);
+                DataTable list = FICDbAccess.GetDataTableBySQL(sql);
                 DataConnectionManager.InitSpecialDC(result);
                 foreach (DataRow dr in list.Rows)
                 {
@@ -562,7 +561,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
             string sql = "select count(*) from DataConnection where IID={0}";
             // An existing IID leads to an update and any other IID to an insert. The check and the
             // write are not in the same transaction.
-            int rc = FIDbAccess.GetFieldInt(ZALVITRADbAccess.GetRC1BySQL(sql, entity.IID), 0);
+            int rc = FIDbAccess.GetFieldInt(FICDbAccess.GetRC1BySQL(sql, entity.IID), 0);
             if (rc > 0)
             { DataConnectionManager.UpdateDataConnection(null, entity); }
             else
@@ -571,7 +570,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
 
         public static void UpdateDataConnectionString(string dcs, string dcIID)
         {
-            using (FISqlTransaction stran = DataConnectionManager.BeginZALVITRADbTransaction())
+            using (FISqlTransaction stran = DataConnectionManager.BeginFICDbTransaction())
             {
                 stran.ExecSQL("update DataConnection set ConnectionString={0} where IID={1}", dcs, dcIID);
                 stran.Commit();
@@ -586,7 +585,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
         {
             if (tran == null)
             {
-                using (FISqlTransaction stran = DataConnectionManager.BeginZALVITRADbTransaction())
+                using (FISqlTransaction stran = DataConnectionManager.BeginFICDbTransaction())
                 {
                     AddDataConnection(stran, entity);
                     stran.Commit();
@@ -661,9 +660,9 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
             }
 
             //检查数据库连接名是否重复
-            if (FIDbAccess.GetFieldInt(ZALVITRADbAccess.GetRC1BySQL("select count(*) from DataConnection where IID!={0} and ConnectionName={1}", entity.IID, entity.ConnectionName), 0) > 0)
+            if (FIDbAccess.GetFieldInt(FICDbAccess.GetRC1BySQL("select count(*) from DataConnection where IID!={0} and ConnectionName={1}", entity.IID, entity.ConnectionName), 0) > 0)
             {
-                FIError.Properties[ZALVITRAProperty.DCName] = entity.ConnectionName;
+                FIError.Properties[FICProperty.DCName] = entity.ConnectionName;
                 throw FIError.Exception(DataConnectionNameDuplicateCode);
             }
 
@@ -680,7 +679,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
             // none is passed in.
             if (tran == null)
             {
-                using (FISqlTransaction stran = DataConnectionManager.BeginZALVITRADbTransaction())
+                using (FISqlTransaction stran = DataConnectionManager.BeginFICDbTransaction())
                 {
                     tran_DeleteDataConnection(stran, key, nocheck);
                     stran.Commit();
@@ -719,7 +718,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
             string sql = "select count(*) from DataTable where ConnectionID={0}";
             if (db == null)
             {
-                db = ZALVITRADbAccess;
+                db = FICDbAccess;
             }
             // Any data table that uses the connection blocks the delete. The check runs on the
             // transaction passed in, so rows added earlier in the same transaction are counted.
@@ -753,7 +752,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
             // transaction is responsible for committing it.
             if (tran == null)
             {
-                using (FISqlTransaction stran = DataConnectionManager.BeginZALVITRADbTransaction())
+                using (FISqlTransaction stran = DataConnectionManager.BeginFICDbTransaction())
                 {
                     tran_UpdateDataConnection(stran, entity);
                     stran.Commit();
@@ -776,7 +775,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
             {
                 // The stored row is read before this transaction rewrites it, so the old
                 // DetailProperties can be compared with the new ones after the update. The read
-                // goes through ZALVITRADbAccess, not through tran.
+                // goes through FICDbAccess, not through tran.
                 tempEntity = DataConnectionManager.GetDataConnecionStructrue(entity.IID.ToString());
             }
             
@@ -822,19 +821,19 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
         /// <returns></returns>
         public static EmbedExtendedDataConnection GetEmbedExtendedDataConnection(string iid)
         {
-            return ZALVITRADbAccess.GetObjectsBySQL<EmbedExtendedDataConnection>("select * from EmbedExtendedDataConnection where IID={0}", iid).FirstOrDefault();
+            return FICDbAccess.GetObjectsBySQL<EmbedExtendedDataConnection>("select * from EmbedExtendedDataConnection where IID={0}", iid).FirstOrDefault();
         }
 
         internal static EmbedExtendedDataTable GetEmbedExtendedDataTable(string iid)
         {
-            return ZALVITRADbAccess.GetObjectsBySQL<EmbedExtendedDataTable>("select * from EmbedExtendedDataTable where IID={0}", iid).FirstOrDefault();
+            return FICDbAccess.GetObjectsBySQL<EmbedExtendedDataTable>("select * from EmbedExtendedDataTable where IID={0}", iid).FirstOrDefault();
         }
 
         public static Dependencys GetDependencysByDCId(string dataconnectionid)
         {
             Dependencys dependencys = new Dependencys();
             List<DependencysItem> tables = new List<DependencysItem>();
-            DataTable dt = ZALVITRADbAccess.GetDataTableBySQL("select DataTableName,Description from datatable where ConnectionID={0}", dataconnectionid);
+            DataTable dt = FICDbAccess.GetDataTableBySQL("select DataTableName,Description from datatable where ConnectionID={0}", dataconnectionid);
             if (dt != null && dt.Rows.Count > 0)
             {
                 foreach (DataRow row in dt.Rows)
@@ -845,8 +844,8 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
                     {
                         Values = new Dependency
                         {
-                            Name = new FI.ZALVITRA.Contracts.DataObjects.Chart.DisplayData { Value = name, DisplayValue = name },
-                            Description = new FI.ZALVITRA.Contracts.DataObjects.Chart.DisplayData { Value = desc, DisplayValue = desc }
+                            Name = new FI.FIC.Contracts.DataObjects.Chart.DisplayData { Value = name, DisplayValue = name },
+                            Description = new FI.FIC.Contracts.DataObjects.Chart.DisplayData { Value = desc, DisplayValue = desc }
                         }
                     });
                 }
@@ -854,7 +853,7 @@ inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID i
             dependencys.DataTables = tables.ToArray();
 
             List<DependencysItem> filters = new List<DependencysItem>();
-            dt = ZALVITRADbAccess.GetDataTableBySQL(@"select p.IID,p.PluginName,Description,PluginCode,DataTableIID from Plugin as p 
+            dt = FICDbAccess.GetDataTableBySQL(@"select p.IID,p.PluginName,Description,PluginCode,DataTableIID from Plugin as p 
 inner join PluginDataTable as pdt on p.DataTableIID=pdt.IID and p.DataTableIID is not null 
 where pdt.ConnectionIID={0}", dataconnectionid);
             if (dt != null && dt.Rows.Count > 0)
@@ -867,8 +866,8 @@ where pdt.ConnectionIID={0}", dataconnectionid);
                     {
                         Values = new Dependency
                         {
-                            Name = new FI.ZALVITRA.Contracts.DataObjects.Chart.DisplayData { Value = name, DisplayValue = name },
-                            Description = new FI.ZALVITRA.Contracts.DataObjects.Chart.DisplayData { Value = desc, DisplayValue = desc }
+                            Name = new FI.FIC.Contracts.DataObjects.Chart.DisplayData { Value = name, DisplayValue = name },
+                            Description = new FI.FIC.Contracts.DataObjects.Chart.DisplayData { Value = desc, DisplayValue = desc }
                         }
                     });
                 }
@@ -884,7 +883,7 @@ where pdt.ConnectionIID={0}", dataconnectionid);
             {
                 // Leaves out the cache database, External and Custom connections. A null IID
                 // becomes Guid.Empty as text.
-                DataTable list = ZALVITRADbAccess.GetDataTableBySQL("select IID,ConnectionName,ConnectionType from DataConnection where IID not in ('" + CacheDatabaseIID + "') order by ConnectionName");
+                DataTable list = FICDbAccess.GetDataTableBySQL("select IID,ConnectionName,ConnectionType from DataConnection where IID not in ('" + CacheDatabaseIID + "') order by ConnectionName");
                 foreach (DataRow dr in list.Rows)
                 {
                     // Get Data
@@ -920,13 +919,13 @@ where pdt.ConnectionIID={0}", dataconnectionid);
                 string userFilter = "";
                 // Internal connections are hidden only from known users who are not ADMIN. An
                 // unknown user sees them all.
-                if (user != null && user.UserType != Contracts.DataObjects.Enumeration.ZALVITRAUserTypes.ADMIN)
+                if (user != null && user.UserType != Contracts.DataObjects.Enumeration.FICUserTypes.ADMIN)
                 {
                     userFilter = " and InternalLevel<>1";
                 }
                 string sql = string.Format("select * from DataConnection where IID not in ('" + CacheDatabaseIID + "') {0} order by ConnectionName",
                     userFilter);
-                result = ZALVITRADbAccess.GetObjectsBySQL<FDataConnection>(sql).ToList();
+                result = FICDbAccess.GetObjectsBySQL<FDataConnection>(sql).ToList();
                 DataConnectionManager.InitSpecialDC(result);
 
                 foreach (FDataConnection tempItem in result)
@@ -941,7 +940,7 @@ where pdt.ConnectionIID={0}", dataconnectionid);
                         bool isEmbededAndPackage = false;
                         // Packaged connections with SecretType 0 are hidden entirely. All others
                         // keep their structure and lose only the password.
-                        if (!ZALVITRAUtility.StringIsNullOrGuidEmpty(tempItem.PackageID)) 
+                        if (!FICUtility.StringIsNullOrGuidEmpty(tempItem.PackageID)) 
                         {
                             if (tempItem.SecretType == 0)
                             {
@@ -978,7 +977,7 @@ where pdt.ConnectionIID={0}", dataconnectionid);
             catch (System.Exception ex)
             {
                 uint exCode = ObjectCommon.GetExceptionCode(ex);
-                ZALVITRAHostEnvironment.WriteLogAsyc("Error", "ZALVITRA", "GetDataConnectionsInDTM", id + " " + ex.Message, ex.ToString());
+                FICHostEnvironment.WriteLogAsyc("Error", "ZALVITRA", "GetDataConnectionsInDTM", id + " " + ex.Message, ex.ToString());
                 ObjectCommon.DataBaseExceptionAnalyse(exCode, ex);
                 throw FIError.Exception(RepositoryErrorCode, ex);
             }
@@ -1004,11 +1003,11 @@ where pdt.ConnectionIID={0}", dataconnectionid);
                 }
                 else if (tempItem.IID.Equals(ExternalDCIID, StringComparison.OrdinalIgnoreCase))
                 {
-                    tempItem.ConnectionString = GetEncryptConnectionString(ZALVITRAHostEnvironment.FIExternalDBConnectionString);
+                    tempItem.ConnectionString = GetEncryptConnectionString(FICHostEnvironment.FIExternalDBConnectionString);
                 }
                 else if (tempItem.IID.Equals(FrsFTGCacheDCIID, StringComparison.OrdinalIgnoreCase))
                 {
-                    tempItem.ConnectionString = GetEncryptConnectionString(ZALVITRAHostEnvironment.FrsDbConnectionString);
+                    tempItem.ConnectionString = GetEncryptConnectionString(FICHostEnvironment.FrsDbConnectionString);
                 }
                 else if (tempItem.IID.Equals(FrsDataDCIID, StringComparison.OrdinalIgnoreCase))
                 {
@@ -1016,7 +1015,7 @@ where pdt.ConnectionIID={0}", dataconnectionid);
                 }
                 else if (tempItem.IID.Equals(ExtDbDCIID, StringComparison.OrdinalIgnoreCase))
                 {
-                    tempItem.ConnectionString = GetEncryptConnectionString(ZALVITRAParams.ZALVITRAExtDbConnectionString);
+                    tempItem.ConnectionString = GetEncryptConnectionString(FICParams.FICExtDbConnectionString);
                 }
                 else if (tempItem.IID.Equals(UserAgentDCIID, StringComparison.OrdinalIgnoreCase))
                 {

@@ -1,13 +1,13 @@
-namespace FI.ZALVITRA.Models;
+namespace FI.FIC.Models;
 
 using System.Net;
 
 using Zenlanix.Data;
 
-using FI.ZALVITRA.Contracts.DataObjects.BLObject;
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-using FI.ZALVITRA.Contracts.DataObjects.Chart;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Chart;
 
 using System;
 using System.Collections.Generic;
@@ -122,7 +122,7 @@ public partial class OtherManager : ManagerBase
                 }
                 url += siteURL;
                 // Stores the tested address so the error raised below can report it.
-                FIError.Properties[ZALVITRAProperty.DCURL] = url;
+                FIError.Properties[FICProperty.DCURL] = url;
                 //检查是否存在文件
                 if (!TestWebSite(url, connection.ExtendedInfo.IsCAAuthentication))
                 {
@@ -211,8 +211,8 @@ public partial class OtherManager : ManagerBase
         // pretreatment is applied only on the database path below.
         if (connection.ConnectionType == DataConnectionType.Connector)
         {
-            FI.ZALVITRA.DataProviders.Manager.ConnectorManager fConnectorManager = new FI.ZALVITRA.DataProviders.Manager.ConnectorManager();
-            FI.ZALVITRA.DataProviders.Manager.AgentInfoStruct agentInfo = FI.ZALVITRA.DataProviders.Manager.ConnectorManager.GetAgentInfoFromConnectionString(connection.ConnectionString);
+            FI.FIC.DataProviders.Manager.ConnectorManager fConnectorManager = new FI.FIC.DataProviders.Manager.ConnectorManager();
+            FI.FIC.DataProviders.Manager.AgentInfoStruct agentInfo = FI.FIC.DataProviders.Manager.ConnectorManager.GetAgentInfoFromConnectionString(connection.ConnectionString);
             Zenlanix.Data.Connector.DataObjects.QueryCommand queryCommand = fConnectorManager.CreateQueryCommand(sqlText, agentInfo.AgentIID, agentInfo.AgentDbIID, agentInfo.AgentToken, false);
             return fConnectorManager.GetConnectorDataTable(queryCommand);
         }
@@ -361,7 +361,7 @@ public partial class OtherManager : ManagerBase
             if (ObjectType == DBObjectType.User)//用户
             {
                 //找出用户所属于的组
-                List<string> GroupIIDs = ZALVITRAHostEnvironment.GetUserGroupIDByUserIID(ObjectID.ToString());
+                List<string> GroupIIDs = FICHostEnvironment.GetUserGroupIDByUserIID(ObjectID.ToString());
                 // Example: groups a and b join to "a','b", which the query wraps as in('a','b').
                 // With no groups the clause becomes in(''), which matches no group rows.
                 string groupIIDs = string.Join("','", GroupIIDs.Select(g => g == null ? null : g.Replace("'", "''")).ToArray());
@@ -399,7 +399,7 @@ public partial class OtherManager : ManagerBase
             // An unknown object type also ends here with an empty list.
             if (string.IsNullOrEmpty(sql))
                 return new List<string>();
-            return ManagerBase.ZALVITRADbAccess.GetDataTableBySQL(sql)
+            return ManagerBase.FICDbAccess.GetDataTableBySQL(sql)
                         .Rows.Cast<DataRow>()
                         .Select(r => r[0].ToString()).ToList();
         }
@@ -423,7 +423,7 @@ public partial class OtherManager : ManagerBase
             var sqlStr = "select * from dataRight where ObjectID={0} and ObjectType={1}";
             var DataTableType = DTGroup ? 1 : 0;
             //找出所有数据表的访问权限
-            DataTable dt = ManagerBase.ZALVITRADbAccess
+            DataTable dt = ManagerBase.FICDbAccess
                 .GetDataTableBySQL(sqlStr, ObjectID, (int)ObjectType);
 
             // The loop runs backwards so that RemoveAt does not shift rows that have not been
@@ -477,7 +477,7 @@ public partial class OtherManager : ManagerBase
         try
         {
             var DataTableType = DTGroup ? 1 : 0;
-            using (FISqlTransaction tran = BeginZALVITRADbTransaction())
+            using (FISqlTransaction tran = BeginFICDbTransaction())
             {
                 // The object's existing rows of this kind are deleted, then the new set is
                 // inserted, in one transaction. An empty list therefore clears all grants. A
@@ -786,7 +786,7 @@ public partial class OtherManager : ManagerBase
     public static int GetMaxLevelNumber()
     {
         string sqlStr = "select max(ID) from Levels";
-        object obj = ManagerBase.ZALVITRADbAccess.GetRC1BySQL(sqlStr);
+        object obj = ManagerBase.FICDbAccess.GetRC1BySQL(sqlStr);
         // With no levels, max returns DBNull, so the result is 0. The cast requires the column to
         // come back as an int.
         if (obj == null || obj == System.DBNull.Value)
@@ -804,7 +804,7 @@ public partial class OtherManager : ManagerBase
         List<SystemFavorite> retValue = new List<SystemFavorite>();
 
         string sqlStr = "select SystemName,URL,IcoURL,ParamString,FavoriteName from SystemFavorite order by SystemName";
-        DataTable dt = ManagerBase.ZALVITRADbAccess.GetDataTableBySQL(sqlStr);
+        DataTable dt = ManagerBase.FICDbAccess.GetDataTableBySQL(sqlStr);
 
         // An empty or null result gives an empty array, never null.
         if (dt != null && dt.Rows.Count > 0)

@@ -1,16 +1,11 @@
-using FI.ZALVITRA.Contracts.Bll;
-using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-using FI.ZALVITRA.Contracts.DataObjects.BLObject;
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-using FI.ZALVITRA.Contracts.DataObjects.Models.DataProcess;
-using FI.ZALVITRA.DataProviders.Manager;
-using FI.ZALVITRA.Express.Models;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.DataProviders.Manager;
 using Zenlanix;
 using Zenlanix.Data;
-using Foresight.Services.Configuration;
 using VALRITRA.FI.UrlGenerator;
 using Oracle.DataAccess.Client;
-using Oracle.DataAccess.Types;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -19,7 +14,7 @@ using System.Data.Odbc;
 using System.Linq;
 using System.Web;
 
-namespace FI.ZALVITRA.Models
+namespace FI.FIC.Models
 {
     public class SQLGeneratorManager : ManagerBase
     {
@@ -485,16 +480,15 @@ namespace FI.ZALVITRA.Models
                 }
                 // CloseConnection makes disposing the reader also close the connection that was
                 // opened just above.
-                using (DbDataReader de = SelectCommand.ExecuteReader(CommandBehavior.CloseConnection))
+                using (IDataReader de = SelectCommand.ExecuteReader(CommandBehavior.CloseConnection))
                 {
                     dt = de.GetSchemaTable();
                 }
             }
             else
             {
-                System.Data.Common.DbDataAdapter adapter = new Oracle.DataAccess.Client.OracleDataAdapter();
-                adapter.SelectCommand = SelectCommand;
-                int MaxRecord = Zenlanix.ZALVITRAParams.MAX_RECORDS_DT_ALLOWED;
+                var adapter = new Oracle.DataAccess.Client.OracleDataAdapter(SelectCommand);
+                int MaxRecord = FICParams.MAX_RECORDS_DT_ALLOWED;
                 if (MaxRecord <= 0)
                 {
                     // The adapter opens and closes the connection itself when the connection is

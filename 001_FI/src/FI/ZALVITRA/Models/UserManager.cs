@@ -13,33 +13,24 @@ using System.Text.RegularExpressions;
 
 using Zenlanix.Data;
 
-using FI.ZALVITRA.Contracts.DataObjects;
-using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-using FI.ZALVITRA.Contracts.DataObjects.WorkSpaceMaster;
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-using FI.ZALVITRA.Contracts.DataObjects.WorkSpace;
-
-using FI.ZALVITRA.Models.WorkSpace;
-
-
-using FI.Base.DALProvider.Sql;
-
-
-using FI.FuturesCenter.Contracts.DataObjects.ZALVITRAAnalyses;
-using FI.FuturesCenter.Contracts.DataObjects.CPP;
-using FI.Models.Domain;
-using FI.DataAccess.DataProviders;
-using FI.Models.Domain.ZALVITRAService;
+using FI.FIC.Contracts.DataObjects;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 
 
 
-namespace FI.ZALVITRA.Models
+
+
+
+
+
+namespace FI.FIC.Models
 {
     public class UserManager : ManagerBase
     {
 
         #region Host账户操作接口
-        public static List<ZALVITRAUserInfo> HostUsers
+        public static List<FICUserInfo> HostUsers
         {
             get
             {
@@ -50,11 +41,11 @@ namespace FI.ZALVITRA.Models
                         // The first read loads the host user list with GetUsers(true) and keeps it
                         // in a static field. Later reads return that same list and do not go back
                         // to the host.
-                        _hostUsers = ZALVITRAHostEnvironment.GetUsers(true).ToList();
+                        _hostUsers = FICHostEnvironment.GetUsers(true).ToList();
                     }
                 }
                 // Callers always receive a list, possibly empty, and never null.
-                _hostUsers = _hostUsers ?? new List<ZALVITRAUserInfo>();
+                _hostUsers = _hostUsers ?? new List<FICUserInfo>();
 
                 return _hostUsers;
             }
@@ -62,24 +53,24 @@ namespace FI.ZALVITRA.Models
 
         private static object hostLockObj = new object();
 
-        private static List<ZALVITRAUserInfo> _hostUsers = null;
+        private static List<FICUserInfo> _hostUsers = null;
         #endregion
 
 
 
-        public static ZALVITRAUserInfo GetHostUserByIID(string useriid)
+        public static FICUserInfo GetHostUserByIID(string useriid)
         {
-            return ZALVITRAHostEnvironment.GetUserByIID(useriid);
+            return FICHostEnvironment.GetUserByIID(useriid);
         }
 
-        public static ZALVITRAUserInfo GetHostUserByID(string userid)
+        public static FICUserInfo GetHostUserByID(string userid)
         {
-            return ZALVITRAHostEnvironment.GetUserByUserID(userid);
+            return FICHostEnvironment.GetUserByUserID(userid);
         }
 
         internal static string GetUserNameByIID(string useriid)
         {
-            ZALVITRAUserInfo fui = GetHostUserByIID(useriid);
+            FICUserInfo fui = GetHostUserByIID(useriid);
             if (fui != null)
             {
                 return fui.DisplayName;
@@ -94,7 +85,7 @@ namespace FI.ZALVITRA.Models
         /// <returns></returns>
         public static UserItem GetUser(string useriid)
         {
-            ZALVITRAUserInfo fui = GetHostUserByIID(useriid);
+            FICUserInfo fui = GetHostUserByIID(useriid);
             if (fui != null)
             {
                 return ConvertToUserItem(fui);
@@ -109,7 +100,7 @@ namespace FI.ZALVITRA.Models
         /// <returns></returns>
         public static List<UserItem> GetUsers()
         {
-            ZALVITRAUserInfo[] fuis = ZALVITRAHostEnvironment.GetSimpleUsers(true);
+            FICUserInfo[] fuis = FICHostEnvironment.GetSimpleUsers(true);
 
             List<UserItem> items = new List<UserItem>();
 
@@ -125,7 +116,7 @@ namespace FI.ZALVITRA.Models
 
         public static UserItem GetUserByUserIID(string userIID)
         {
-            ZALVITRAUserInfo fui = GetHostUserByIID(userIID);
+            FICUserInfo fui = GetHostUserByIID(userIID);
             if (fui != null)
             {
                 return ConvertToUserItem(fui);
@@ -141,7 +132,7 @@ namespace FI.ZALVITRA.Models
         /// <returns></returns>
         public static UserItem GetUserByUserId(string userid)
         {
-            ZALVITRAUserInfo fui = GetHostUserByID(userid);
+            FICUserInfo fui = GetHostUserByID(userid);
             if (fui != null)
             {
                 return ConvertToUserItem(fui);
@@ -158,7 +149,7 @@ namespace FI.ZALVITRA.Models
         /// <returns></returns>
         public static UserItem GetUserByUserIdFromFrs(string uid)
         {
-            ZALVITRAUserInfo fui = GetHostUserByID(uid);
+            FICUserInfo fui = GetHostUserByID(uid);
             return GetUserFromFrs(fui);
         }
 
@@ -169,7 +160,7 @@ namespace FI.ZALVITRA.Models
         /// <returns></returns>
         public static UserItem GetUserByIIDFromFrs(string iid)
         {
-            ZALVITRAUserInfo fui = GetHostUserByIID(iid);
+            FICUserInfo fui = GetHostUserByIID(iid);
             return UserManager.GetUserFromFrs(fui);
         }
 
@@ -184,19 +175,19 @@ namespace FI.ZALVITRA.Models
             // an inactive user.
             try
             {
-                ZALVITRAUserInfo fui = GetHostUserByIID(userIID);
+                FICUserInfo fui = GetHostUserByIID(userIID);
 
                 //先判断session对象是否可用
                 if (fui != null && fui.Enabled)
                 {
                     // On the Finance platform the user must also have Active set in the Users
                     // table. On every other platform the host's Enabled flag is enough.
-                    if (ZALVITRAHostEnvironment.HostPlatForm == PlatForms.Finance)
+                    if (FICHostEnvironment.HostPlatForm == PlatForms.Finance)
                     {
-                        object ob = ZALVITRADbAccess.GetRC1BySQL("select Active from Users where IID={0}", userIID);
+                        object ob = FICDbAccess.GetRC1BySQL("select Active from Users where IID={0}", userIID);
                         if (ob != null)
                         {
-                            return ZALVITRAUtility.ConvertToBoolean(ob, false);
+                            return FICUtility.ConvertToBoolean(ob, false);
                         }
                         // A missing Users row counts as inactive.
                         return false;
@@ -216,17 +207,17 @@ namespace FI.ZALVITRA.Models
             }
         }
 
-        private static UserItem GetUserFromFrs(ZALVITRAUserInfo fui)
+        private static UserItem GetUserFromFrs(FICUserInfo fui)
         {
             if (fui != null)
             {
                 UserItem ui = ConvertToUserItem(fui);
                 // A host Admin gets full FRS rights, designer access and a Full budget level
                 // without the LOGINS table being read.
-                if (ui.UserType == ZALVITRAUserTypes.Admin)
+                if (ui.UserType == FICUserTypes.Admin)
                 {
                     //如果用户类型是admin，那么设置为frs admin
-                    ui.UserType = ZALVITRAUserTypes.FrsAdministrator;
+                    ui.UserType = FICUserTypes.FrsAdministrator;
                     ui.IsFrsDesigner = true;
                     ui.BudgetLevel = BudgetLevel.Full;
                 }
@@ -239,7 +230,7 @@ namespace FI.ZALVITRA.Models
                     if (dt.Rows.Count > 0)
                     {
                         //当ISADMIN为1时设置为Frs Admin，否则设置为Frs Designer
-                        ui.UserType = FIDbAccess.GetFieldInt(dt.Rows[0][0], 0) == 1 ? ZALVITRAUserTypes.FrsAdministrator : ZALVITRAUserTypes.General;
+                        ui.UserType = FIDbAccess.GetFieldInt(dt.Rows[0][0], 0) == 1 ? FICUserTypes.FrsAdministrator : FICUserTypes.General;
                         ui.IsFrsDesigner = FIDbAccess.GetFieldInt(dt.Rows[0][1], 0) == 1;
                         // The stored integer is cast straight to BudgetLevel, so the column values
                         // must match the enum's numbering.
@@ -249,7 +240,7 @@ namespace FI.ZALVITRA.Models
                     {
                         // A user with no LOGINS row gets the least access: General, no designer
                         // rights, and a Prohibited budget level.
-                        ui.UserType = ZALVITRAUserTypes.General;
+                        ui.UserType = FICUserTypes.General;
                         ui.IsFrsDesigner = false;
                         ui.BudgetLevel = BudgetLevel.Prohibited;
                     }
@@ -275,7 +266,7 @@ namespace FI.ZALVITRA.Models
             return (int)obj == (int)BudgetLevel.Full;
         }
 
-        internal static UserItem ConvertToUserItem(ZALVITRAUserInfo ui)
+        internal static UserItem ConvertToUserItem(FICUserInfo ui)
         {
             UserItem i = new UserItem()
             {
@@ -296,19 +287,19 @@ namespace FI.ZALVITRA.Models
 
         public static string GetAdminIID()
         {
-            List<ZALVITRAUserInfo> fuis = UserManager.HostUsers;
+            List<FICUserInfo> fuis = UserManager.HostUsers;
             if (fuis != null)
             {
                 for (int i = 0; i < fuis.Count; i++)
                 {
                     // An Admin is preferred over an FrsAdministrator, and the first match in host
                     // order wins.
-                    if (fuis[i].UserType == ZALVITRAUserTypes.Admin)
+                    if (fuis[i].UserType == FICUserTypes.Admin)
                     {
                         return fuis[i].IID;
                     }
                 }
-                ZALVITRAUserInfo fui = fuis.FirstOrDefault(m => m.UserType == ZALVITRAUserTypes.FrsAdministrator);
+                FICUserInfo fui = fuis.FirstOrDefault(m => m.UserType == FICUserTypes.FrsAdministrator);
                 if (fui != null)
                 {
                     return fui.IID;
@@ -369,14 +360,14 @@ namespace FI.ZALVITRA.Models
             }
 
             //获取comm中的，这里用get
-            string email = ZALVITRAHostEnvironment.GetCommUserEmail(userIID);
+            string email = FICHostEnvironment.GetCommUserEmail(userIID);
             // The address from comm is only added when no earlier source already listed it.
             if (!string.IsNullOrEmpty(email) && !emails.Contains(email))
             {
                 emails.Add(email);
             }
 
-            DataRowCollection drc = ZALVITRADbAccess.GetDataTableBySQL("select distinct EMAIL from USEREMAIL where USERID={0}", userIID).Rows;
+            DataRowCollection drc = FICDbAccess.GetDataTableBySQL("select distinct EMAIL from USEREMAIL where USERID={0}", userIID).Rows;
 
             foreach (DataRow dr in drc)
             {
@@ -429,7 +420,7 @@ namespace FI.ZALVITRA.Models
             if (!string.IsNullOrWhiteSpace(ui.Mobile))
                 mobiles.Add(ui.Mobile);
 
-            DataRowCollection drc = ZALVITRADbAccess.GetDataTableBySQL("select distinct TextMessage from UserTextMessage where USERID={0}", userIID).Rows;
+            DataRowCollection drc = FICDbAccess.GetDataTableBySQL("select distinct TextMessage from UserTextMessage where USERID={0}", userIID).Rows;
 
             foreach (DataRow dr in drc)
             {
@@ -452,7 +443,7 @@ namespace FI.ZALVITRA.Models
                 // querying.
                 if (UserIID != System.Guid.Empty.ToString())
                 {
-                    string data = ZALVITRADbAccess.GetRC1BySQL("select ObjectXMLData from UserObjectXML where UserIID={0} and ObjectType={1} and ObjectIID={2}", UserIID, ObjectType, ObjectIID) as string;
+                    string data = FICDbAccess.GetRC1BySQL("select ObjectXMLData from UserObjectXML where UserIID={0} and ObjectType={1} and ObjectIID={2}", UserIID, ObjectType, ObjectIID) as string;
                     // Each ObjectType is parsed into its own personal-data class.
                     if (ObjectType == UserObject.WorkSpace)
                     {
@@ -497,7 +488,7 @@ namespace FI.ZALVITRA.Models
                     // a caller transaction, committing is left to the caller.
                     if (tran == null)
                     {
-                        using (FISqlTransaction t = BeginZALVITRADbTransaction())
+                        using (FISqlTransaction t = BeginFICDbTransaction())
                         {
                             tran_SetPersonalData(UserIID, ObjectType, ObjectIID, data, t);
 
@@ -568,7 +559,7 @@ namespace FI.ZALVITRA.Models
             {
                 bool ret = true;
                 UserItem ui_ = GetUser(userIID);
-                if (ui_.UserType == ZALVITRAUserTypes.Disable)
+                if (ui_.UserType == FICUserTypes.Disable)
                     ret = false;
 
                 return ret;
@@ -619,7 +610,7 @@ namespace FI.ZALVITRA.Models
             try
             {
                 //删除原有授权
-                using (FIDbTransaction tran = BeginZALVITRADbTransaction())
+                using (FIDbTransaction tran = BeginFICDbTransaction())
                 {
                     // The delete and all inserts share one transaction, so a failure leaves the
                     // old rights in place.
@@ -655,15 +646,15 @@ namespace FI.ZALVITRA.Models
         /// </summary>
         /// <param name="type"></param>
         /// <returns></returns>
-        private static int ZALVITRAUserTypeToDBInt(ZALVITRAUserTypes type)
+        private static int ZALVITRAUserTypeToDBInt(FICUserTypes type)
         {
             // The User.Type values stored in the database are: General is 0, Disable is 2, and
             // everything else is 1.
             switch (type)
             {
-                case ZALVITRAUserTypes.General: return 0;
-                case ZALVITRAUserTypes.Disable: return 2;
-                case ZALVITRAUserTypes.Admin:
+                case FICUserTypes.General: return 0;
+                case FICUserTypes.Disable: return 2;
+                case FICUserTypes.Admin:
                 default:
                     // Every other user type, Admin included, is stored as 1.
                     return 1;//若不是以上两种，则全是1，一般是为了兼容WEBSERVICE中的SET用户类型操作
@@ -676,9 +667,9 @@ namespace FI.ZALVITRA.Models
         /// </summary>
         /// <param name="dr"></param>
         /// <returns></returns>
-        private static ZALVITRAUserInfo ConvertToUserInfo(DataRow dr)
+        private static FICUserInfo ConvertToUserInfo(DataRow dr)
         {
-            ZALVITRAUserInfo ui = new ZALVITRAUserInfo()
+            FICUserInfo ui = new FICUserInfo()
             {
                 IID = dr["IID"].ToString(),
                 DisplayName = FIDbAccess.GetFieldString(dr["USERNAME"], string.Empty),
@@ -694,7 +685,7 @@ namespace FI.ZALVITRA.Models
             return ui;
         }
 
-        public static bool AddRawUser(FIDbAccess db, ZALVITRAUserInfo user, EMUserCatalog catalog, bool overwrite = false)
+        public static bool AddRawUser(FIDbAccess db, FICUserInfo user, EMUserCatalog catalog, bool overwrite = false)
         {
             try
             {
@@ -707,14 +698,14 @@ namespace FI.ZALVITRA.Models
             }
             catch (Exception ex)
             {
-                ZALVITRAHostEnvironment.WriteLog("ERROR", "", "AddRawUser", "failed to insert into zalvitra.", ex.ToString());
+                FICHostEnvironment.WriteLog("ERROR", "", "AddRawUser", "failed to insert into zalvitra.", ex.ToString());
                 // Failures are logged and reported only through the return value.
                 return false;
             }
             return true;
         }
 
-        public static void UpdateUserName(Zenlanix.Data.FIDbAccess db, ZALVITRAUserInfo user)
+        public static void UpdateUserName(Zenlanix.Data.FIDbAccess db, FICUserInfo user)
         {
             try
             {
@@ -723,7 +714,7 @@ namespace FI.ZALVITRA.Models
             catch (Exception ex)
             {
                 // A failed rename is only logged; the caller is not told.
-                ZALVITRAHostEnvironment.WriteLog("ERROR", "", "UpdateUserName", "failed to update the user.", ex.ToString());
+                FICHostEnvironment.WriteLog("ERROR", "", "UpdateUserName", "failed to update the user.", ex.ToString());
             }
         }
         #endregion
@@ -735,7 +726,7 @@ namespace FI.ZALVITRA.Models
         /// <returns></returns>
         public static string GetValidateUserFleetToken(string userIID)
         {
-            FIDbAccess db = new FISqlConnection(ZALVITRAHostEnvironment.ZALVITRADbConnectionString);
+            FIDbAccess db = new FISqlConnection(FICHostEnvironment.FICDbConnectionString);
             // Tokens stored more than a year ago are ignored. CreateTime is compared in UTC,
             // matching how WriteUserFleetToken stores it.
             object o = db.GetRC1BySQL("select Response from UserFleetLogin where UserIID={0} and CreateTime>{1}", userIID, DateTime.UtcNow.AddYears(-1));
@@ -753,7 +744,7 @@ namespace FI.ZALVITRA.Models
         /// <param name="response"></param>
         public static void WriteUserFleetToken(string userIID, string response)
         {
-            FIDbAccess db = new FISqlConnection(ZALVITRAHostEnvironment.ZALVITRADbConnectionString);
+            FIDbAccess db = new FISqlConnection(FICHostEnvironment.FICDbConnectionString);
             // The delete and insert run in one batch, so each user keeps at most one token row.
             db.ExecSQL("delete from UserFleetLogin where UserIID={0}; insert into UserFleetLogin(UserIID,Response,CreateTime) values({0},{1},{2})", userIID, response, DateTime.UtcNow);
         }
@@ -764,7 +755,7 @@ namespace FI.ZALVITRA.Models
         /// <param name="userIID"></param>
         public static void ClearUserFleetToken(string userIID)
         {
-            FIDbAccess db = new FISqlConnection(ZALVITRAHostEnvironment.ZALVITRADbConnectionString);
+            FIDbAccess db = new FISqlConnection(FICHostEnvironment.FICDbConnectionString);
             db.ExecSQL("delete from UserFleetLogin where UserIID={0}", userIID);
         }
 
@@ -775,13 +766,13 @@ namespace FI.ZALVITRA.Models
         /// <returns></returns>
         public static string GetFleetRequestUrl(string sitePath)
         {
-            string url = ZALVITRAParams.FleetAuthRequestUrl;
+            string url = FICParams.FleetAuthRequestUrl;
 
             XDocument doc = new XDocument();
             doc.Declaration = new XDeclaration("1.0", "", "");
             XElement request = new XElement("Request", new XAttribute("IssueInstant", DateTime.UtcNow), new XAttribute("ID", Guid.NewGuid().ToString()));
-            request.Add(new XElement("AppKey", ZALVITRAParams.FleetAppKey),
-                new XElement("Secret", ZALVITRAParams.FleetSecret),
+            request.Add(new XElement("AppKey", FICParams.FleetAppKey),
+                new XElement("Secret", FICParams.FleetSecret),
                 new XElement("RedirectUrl", sitePath + "FleetRedirect.aspx?path=" + HttpUtility.UrlEncode(sitePath))
                 );
 

@@ -1,4 +1,4 @@
-namespace DORBERIA.FIC.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// Chart kind names matched exactly and case sensitively against ClassName and the type

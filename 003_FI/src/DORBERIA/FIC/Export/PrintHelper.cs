@@ -1,12 +1,12 @@
-using DORBERIA.FIC.Contracts.DataObjects.Chart;
-using DORBERIA.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.Contracts.DataObjects.Chart;
+using FI.FIC.Contracts.DataObjects.FRS;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization.Json;
 using System.Text;
 
-namespace DORBERIA.FIC.Export
+namespace FI.FIC.Export
 {
     public class PrintHelper
     {

@@ -1,7 +1,7 @@
 using System.Xml.Serialization;
 using System.IO;
 
-namespace DORBERIA.FIC.Export
+namespace FI.FIC.Export
 {
     public class SerializerHelper
     {

@@ -1,7 +1,7 @@
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Spreadsheet;
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     
     /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// Input sheet model: a row-by-column matrix of cells, plus column widths and row heights.

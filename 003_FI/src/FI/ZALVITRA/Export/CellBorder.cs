@@ -1,6 +1,6 @@
 using DocumentFormat.OpenXml.Spreadsheet;
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// The four side borders plus the diagonal border of one cell, using the Open XML border

@@ -1,7 +1,7 @@
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Spreadsheet;
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// Font settings for one exported cell. FontSize and IsBold use the Open XML value wrappers, so

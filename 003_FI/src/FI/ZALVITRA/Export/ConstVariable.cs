@@ -1,4 +1,4 @@
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// Shared layout constants for PDF pages.

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     public class ConvertFormat
     {

@@ -9,7 +9,7 @@ using DocumentFormat.OpenXml.Spreadsheet;
 
 
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     class ExcelXlsx
     {
@@ -81,7 +81,7 @@ namespace FI.ZALVITRA.Export
                     cellData.CFill = openXmlCell.CFill;
                     cellData.CFont = openXmlCell.CFont;
                     //获得cellData的格式化字符串
-                    if (openXmlCell.FormatType == FormatType.Normal)
+                    if (openXmlCell.FormatType == CellFormatType.CSharp)
                     {
                         bool isDateMonthYear = false;
                         // This check reads the raw C# format before it is converted, because the
@@ -351,7 +351,7 @@ namespace FI.ZALVITRA.Export
             {
                 return null;
             }
-            Row row = new Row() { RowIndex = (UInt32Value)rowIndex };
+            Row row = new Row() { RowIndex = (UInt32Value)(uint)rowIndex };
             //如果styleIndex的UInt32Value值大于0，则使用Row的StyleIndex
             //否则，如果使用row.StyleIndex = 同一行的单元格StyleIndex，则由于创建单元格样式时添加了Border，所以会照成水平方向上出现重复的边线的情况
             //对应Excel文档中的Row.StyleIndex，这里只能设定为UInt32Value的系统默认值0（如果不设定，因不得为空，SDK会自动创建一个值。如果不想被自动创建，只能设为负数）
@@ -868,7 +868,7 @@ namespace FI.ZALVITRA.Export
                 {
                     //表格样式ID ExcellXmlSchema可知为164（一般格式都是49）
                     currentFormat = new NumberingFormat() ;
-                    currentFormat.NumberFormatId =  UInt32Value.FromUInt32((uint)(164));
+                    currentFormat.NumberFormatId = UInt32Value.FromUInt32(Math.Max(164u, GetMaxFormatId(formats) + 1));
                     currentFormat.FormatCode =StringValue.FromString(cellData.FormatCode);
                     formats.AppendChild( currentFormat );
                     formats.Count = System.Convert.ToUInt32(formats.Count());

@@ -1,6 +1,7 @@
-using FI.ZALVITRA.Contracts.DataObjects.Chart;
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-using FI.ZALVITRA.Contracts.DataObjects.FRS;
+using FI.FIC.Contracts.DataObjects.Chart;
+using FreeChartCellType = FI.FIC.Contracts.DataObjects.BaseObject.FreeChartCellType;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.FRS;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -18,7 +19,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Xps.Serialization;
 using Image = System.Windows.Controls.Image;
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     public class ExportToXPS
     {
@@ -1384,10 +1385,10 @@ namespace FI.ZALVITRA.Export
         {
             if (properties != null)
             {
-                FI.ZALVITRA.Contracts.DataObjects.Chart.FreeChartCell cellProperty = properties;
+                FI.FIC.Contracts.DataObjects.Chart.FreeChartCell cellProperty = properties;
                 string specifyFieldName = string.Empty;
                 string valueColumn = string.Empty;
-                if (cellProperty.CellType == FreeChartCellType.UseDBValue)
+                if (cellProperty.CellType == FreeChartCellType.DataItem)
                 {
                     specifyFieldName = cellProperty.CellValue.Substring(cellProperty.CellValue.IndexOf('.') + 1);
                 }

@@ -4,7 +4,7 @@ using System.Windows.Media;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 
 {
     /// <summary>

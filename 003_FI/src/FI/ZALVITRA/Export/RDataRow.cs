@@ -1,5 +1,5 @@
-using FI.ZALVITRA.Contracts;
-namespace FI.ZALVITRA.Export
+using FI.FIC.Contracts;
+namespace FI.FIC.Export
 {
 	using System.Collections.Generic;
 	using System.Windows.Media;

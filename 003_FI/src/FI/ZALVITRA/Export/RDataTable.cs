@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// A lightweight table of columns and rows. Both lists start empty but can be replaced, null

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     public class RTextBoxCellCtrl : RCellCtrl
     {

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Media;
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// Helpers for spreadsheet-style column letters and for reading colours from text.

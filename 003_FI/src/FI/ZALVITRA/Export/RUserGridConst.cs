@@ -1,5 +1,5 @@
 using System.Windows.Media;
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// Default sizes and colours for the user grid.

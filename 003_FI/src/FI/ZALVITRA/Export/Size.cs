@@ -1,4 +1,4 @@
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// Width and height of a page.

@@ -1,4 +1,4 @@
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// 每张FRPT对象
@@ -8,7 +8,7 @@ namespace FI.ZALVITRA.Export
         /// <summary>
         /// FRPT数据
         /// </summary>
-        public FI.ZALVITRA.Contracts.DataObjects.FRS.EReportDisplayData Data { get; set; }
+        public FI.FIC.Contracts.DataObjects.FRS.EReportDisplayData Data { get; set; }
         /// <summary>
         /// 是否显示全零行
         /// </summary>

@@ -1,6 +1,6 @@
-using FI.ZALVITRA.Contracts.DataObjects.Chart;
+using FI.FIC.Contracts.DataObjects.Chart;
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// 每张自由图形对象

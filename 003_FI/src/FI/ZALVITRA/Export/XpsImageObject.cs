@@ -1,4 +1,4 @@
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// 每张图片对象

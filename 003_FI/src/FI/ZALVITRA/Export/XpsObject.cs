@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// 导出到Pdf的对象(基类)

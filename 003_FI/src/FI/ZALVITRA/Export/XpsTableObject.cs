@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// 每张表格对象定义

@@ -1,4 +1,4 @@
-namespace FI.ZALVITRA.Export
+namespace FI.FIC.Export
 {
     /// <summary>
     /// 行维列维对象

@@ -1,7 +1,7 @@
-using DORBERIA.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
 
 
-namespace DORBERIA.FIC.ChartCalc.Snapshot
+namespace FI.FIC.ChartCalc.Snapshot
 {
     /// <summary>
     /// Builds the SQL parameters from one job log entry and writes them through a new database

@@ -1,11 +1,11 @@
-using DORBERIA.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Policy;
 using System.Threading;
 
-namespace DORBERIA.FIC.ChartCalc.Snapshot
+namespace FI.FIC.ChartCalc.Snapshot
 {
     /// <summary>
     /// 定时调度器

@@ -2,15 +2,13 @@ using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using DORBERIA.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
 using System.Data;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
-using DORBERIA.FIC.Contracts.DataObjects.Chart;
-using DORBERIA.FIC.Contracts.DataObjects.Metadata;
-using DORBERIA.FIC.Contracts.DataObjects.Analysis.Variance;
+using FI.FIC.Contracts.DataObjects.Chart;
 
-namespace DORBERIA.FIC.DataProviders.ChartItems
+namespace FI.FIC.DataProviders.ChartItems
 {
     /// <summary>
     /// Wraps every value as an object with a "Type" tag and a "Data" payload, so the reader can

@@ -1,10 +1,10 @@
-using DORBERIA.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 using System.Collections.Generic;
 using System.Data;
-using DORBERIA.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.BaseObject;
 using System;
 
-namespace DORBERIA.FIC.DataProviders.ChartItems {
+namespace FI.FIC.DataProviders.ChartItems {
     /// <summary>
     /// Orders rows by several sort fields in turn, each with its own direction and data type.
     /// </summary>

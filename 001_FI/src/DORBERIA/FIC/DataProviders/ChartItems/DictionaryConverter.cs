@@ -2,15 +2,13 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using DORBERIA.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
 using System.Data;
 using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
-using DORBERIA.FIC.Contracts.DataObjects.Chart;
-using DORBERIA.FIC.Contracts.DataObjects.Metadata;
-using DORBERIA.FIC.Contracts.DataObjects.Analysis.Variance;
+using FI.FIC.Contracts.DataObjects.Chart;
 
-namespace DORBERIA.FIC.DataProviders.ChartItems
+namespace FI.FIC.DataProviders.ChartItems
 {
     /// <summary>
     /// Writes a pivot dictionary as two parallel arrays, "Keys" and "Values", because PivotValue

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using Newtonsoft.Json;
 
-namespace DORBERIA.FIC.DataProviders.ChartItems
+namespace FI.FIC.DataProviders.ChartItems
 {
     public class OptionInfo
     {

@@ -1,14 +1,14 @@
-using DORBERIA.FIC.Contracts.DataObjects.BaseObject;
-using DORBERIA.FIC.Contracts.DataObjects.BLObject;
-using DORBERIA.FIC.Contracts.DataObjects.Enumeration;
-using DORBERIA.FIC.DataProviders.HelpClass;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.DataProviders.HelpClass;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using DORBERIA.FIC.DataProviders.DataTableProvider;
+using FI.FIC.DataProviders.DataTableProvider;
 
-namespace DORBERIA.FIC.DataProviders.ChartItems
+namespace FI.FIC.DataProviders.ChartItems
 {
     class ScatterPlotChartItem : DimChartItem
     {

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using DORBERIA.FIC.Contracts.DataObjects.BaseObject;
-using DORBERIA.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 
-namespace DORBERIA.FIC.DataProviders.ChartItems {
+namespace FI.FIC.DataProviders.ChartItems {
     /// <summary>
     /// Finds the rows at a chosen depth below a node in a parent/child table, or the leaf rows
     /// below it, for building chart axis values.

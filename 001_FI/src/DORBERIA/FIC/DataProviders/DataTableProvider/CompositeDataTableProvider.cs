@@ -1,13 +1,9 @@
-using DORBERIA.FIC.Contracts.DataObjects.BaseObject;
-using DORBERIA.FIC.Contracts.DataObjects.BLObject;
-using DORBERIA.FIC.Contracts.DataObjects.BLObject.ReportFile;
-using DORBERIA.FIC.Contracts.DataObjects.BLObject.ReportView;
-using DORBERIA.FIC.Contracts.DataObjects.Enumeration;
-using DORBERIA.FIC.DataProviders.DataTableProvider.DailySales;
-using DORBERIA.FIC.DataProviders.DataTableProvider.Extended;
-using DORBERIA.FIC.DataProviders.DataTableProvider.FIFRS;
-using DORBERIA.FIC.DataProviders.DataTableProvider.FRPT;
-using DORBERIA.FIC.Models;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.DataProviders.DataTableProvider.DailySales;
+using FI.FIC.DataProviders.DataTableProvider.Extended;
+using FI.FIC.Models;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -18,7 +14,7 @@ using System.Text;
 using System.Threading;
 
 
-namespace DORBERIA.FIC.DataProviders.DataTableProvider
+namespace FI.FIC.DataProviders.DataTableProvider
 {
     internal sealed class CompositeDataTableProvider : MSSQLDataTableProvider
     {
@@ -265,7 +261,7 @@ namespace DORBERIA.FIC.DataProviders.DataTableProvider
                     }
                     else
                     {
-                        var result = dp.LoadData(true);
+                        var result = dp.LoadData(true, -1);
                         var schema = dp.GetSchemaTable();
                         var dtData = result.Data;
                         {

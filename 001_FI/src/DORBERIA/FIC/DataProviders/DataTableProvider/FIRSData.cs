@@ -3,17 +3,16 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Zenlanix.Data;
-using DORBERIA.FIC.Contracts.DataObjects.FRPTPeriodDataTable;
+using FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable;
 using System.ServiceModel;
-using DORBERIA.FIC.DataProviders.DataTableProvider.Extended;
+using FI.FIC.DataProviders.DataTableProvider.Extended;
 using Zenlanix;
 using System.Threading;
-using Foresight.OperationLog;
-using DORBERIA.FIC.DataProviders.ChartItems;
-using DORBERIA.FIC.FrsCalculator;
+using FI.FIC.DataProviders.ChartItems;
+using FI.FIC.FrsCalculator;
 
 
-namespace DORBERIA.FIC.DataProviders.DataTableProvider
+namespace FI.FIC.DataProviders.DataTableProvider
 {
     public partial class FIRSData : ExtendExceptionHelper
     {

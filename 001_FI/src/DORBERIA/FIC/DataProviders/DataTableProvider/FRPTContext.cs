@@ -1,8 +1,8 @@
-using DORBERIA.FIC.FrsCalculator;
+using FI.FIC.FrsCalculator;
 using System.Collections.Generic;
 using System.Data;
 
-namespace DORBERIA.FIC.DataProviders.DataTableProvider
+namespace FI.FIC.DataProviders.DataTableProvider
 {
     public class FRPTYearMonthParam
     {

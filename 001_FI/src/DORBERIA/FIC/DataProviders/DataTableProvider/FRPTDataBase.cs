@@ -5,19 +5,14 @@ using System.Linq;
 
 using System.Threading;
 
-using DORBERIA.FIC.DataProviders.ChartItems;
-using DORBERIA.FIC.DataProviders.DataTableProvider.DataService;
-using DORBERIA.FIC.DataProviders.DataTableProvider.DataService.Proxy;
-using DORBERIA.FIC.DataProviders.DataTableProvider.Extended;
-using DORBERIA.FIC.Contracts.DataObjects.FRPTPeriodDataTable;
-using DORBERIA.FIC.FrsCalculator;
-using DORBERIA.Fifrs.DataProviders.Common;
-using DORBERIA.FIC.FrsExternalCalculator;
+using FI.FIC.DataProviders.ChartItems;
+using FI.FIC.DataProviders.DataTableProvider.Extended;
+using FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable;
+using FI.FIC.FrsCalculator;
 
 using Zenlanix;
-using DORBERIA.FIC.Intf;
 
-namespace DORBERIA.FIC.DataProviders.DataTableProvider
+namespace FI.FIC.DataProviders.DataTableProvider
 {
     public class FRPTDataBase : ExtendExceptionHelper
     {

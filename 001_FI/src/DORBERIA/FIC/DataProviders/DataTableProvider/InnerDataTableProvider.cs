@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using DORBERIA.FIC.Contracts.DataObjects.BaseObject;
-using DORBERIA.FIC.Contracts.DataObjects.BLObject;
-using DORBERIA.FIC.Contracts.DataObjects.Enumeration;
-using DORBERIA.FIC.DataProviders.DataTableProvider.Extended;
-using DORBERIA.FIC.Models;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.DataProviders.DataTableProvider.Extended;
+using FI.FIC.Models;
 
-namespace DORBERIA.FIC.DataProviders.DataTableProvider
+namespace FI.FIC.DataProviders.DataTableProvider
 {
     /// <summary>
     /// Pairs a table with the query parameters used to build it; nothing in this class reads or

@@ -1,19 +1,8 @@
-using DORBERIA.DBAccess;
-using DORBERIA.FIC.Contracts;
-using DORBERIA.FIC.Contracts.DataObjects.BaseObject;
-using DORBERIA.FIC.Contracts.DataObjects.Core;
-using DORBERIA.FIC.Contracts.DataObjects.Enumeration;
-using DORBERIA.FIC.Contracts.DataObjects.Infos;
-using DORBERIA.FIC.Contracts.DataProviders.File;
-using DORBERIA.FIC.Contracts.IModels;
-using DORBERIA.FIC.DataProviders.DataTableProvider.CustomizedForData;
-using DORBERIA.FIC.DataProviders.DataTableProvider.DailySales;
-using DORBERIA.FIC.Models;
-using DORBERIA.FIC.Services.DataObjects;
-using DORBERIA.FIC.Services.ServiceBLLContracts;
-using DORBERIA.FIC.Services.ServiceContracts;
-using FICApp.Services.Infos;
-using FIDataproviderFactory;
+using FI.FIC.Contracts;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.DataProviders.DataTableProvider.DailySales;
+using FI.FIC.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -25,7 +14,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace DORBERIA.FIC.DataProviders.DataTableProvider
+namespace FI.FIC.DataProviders.DataTableProvider
 {
     internal sealed class TransformationDataTableProvider : FDataTableProvider
     {
@@ -87,7 +76,7 @@ namespace DORBERIA.FIC.DataProviders.DataTableProvider
         private readonly List<string> FieldsToGroup = new List<string>();
         private readonly List<string> FieldsNeedTransfor = new List<string>();
         private string FilterConditionSQLString = "";
-        internal TransformationDataTableProvider(DORBERIA.FIC.Contracts.DataObjects.BLObject.DataTableStructure dt, Guid userid) : base(dt, userid)
+        internal TransformationDataTableProvider(FI.FIC.Contracts.DataObjects.BLObject.DataTableStructure dt, Guid userid) : base(dt, userid)
         {
             SourceProvider = FDataTableProvider.Create(new Guid(dt.TransformationTable.SelectedDataTableIID), userid);
 
@@ -160,7 +149,7 @@ namespace DORBERIA.FIC.DataProviders.DataTableProvider
                 }
                 (SourceProvider as ExtendedDataTableProvider).OtherArgs.FixedFilter = new List<ChartFilter>();
                 (SourceProvider as ExtendedDataTableProvider).OtherArgs.UsedFields = new List<string>();
-                (SourceProvider as ExtendedDataTableProvider).OtherArgs.Pivots = new List<DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartPivotStructure>();
+                (SourceProvider as ExtendedDataTableProvider).OtherArgs.Pivots = new List<FI.FIC.Contracts.DataObjects.BLObject.ChartPivotStructure>();
                 (SourceProvider as ExtendedDataTableProvider).OtherArgs.DTFilter = new List<ChartFilter>();
             }
             if (SourceProvider is FIFRSDataTableProvider)
@@ -173,7 +162,7 @@ namespace DORBERIA.FIC.DataProviders.DataTableProvider
                 }
                 (SourceProvider as FIFRSDataTableProvider).OtherArgs.FixedFilter = new List<ChartFilter>();
                 (SourceProvider as FIFRSDataTableProvider).OtherArgs.UsedFields = new List<string>();
-                (SourceProvider as FIFRSDataTableProvider).OtherArgs.Pivots = new List<DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartPivotStructure>();
+                (SourceProvider as FIFRSDataTableProvider).OtherArgs.Pivots = new List<FI.FIC.Contracts.DataObjects.BLObject.ChartPivotStructure>();
                 (SourceProvider as FIFRSDataTableProvider).OtherArgs.DTFilter = new List<ChartFilter>();
             }
             if (SourceProvider is FRPTDataTableProvider)
@@ -186,7 +175,7 @@ namespace DORBERIA.FIC.DataProviders.DataTableProvider
                 }
                 (SourceProvider as FRPTDataTableProvider).OtherArgs.FixedFilter = new List<ChartFilter>();
                 (SourceProvider as FRPTDataTableProvider).OtherArgs.UsedFields = new List<string>();
-                (SourceProvider as FRPTDataTableProvider).OtherArgs.Pivots = new List<DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartPivotStructure>();
+                (SourceProvider as FRPTDataTableProvider).OtherArgs.Pivots = new List<FI.FIC.Contracts.DataObjects.BLObject.ChartPivotStructure>();
                 (SourceProvider as FRPTDataTableProvider).OtherArgs.DTFilter = new List<ChartFilter>();
             }
             if (SourceProvider is DailySalesDataTableProvider)
@@ -199,7 +188,7 @@ namespace DORBERIA.FIC.DataProviders.DataTableProvider
                 }
                 (SourceProvider as DailySalesDataTableProvider).OtherArgs.FixedFilter = new List<ChartFilter>();
                 (SourceProvider as DailySalesDataTableProvider).OtherArgs.UsedFields = new List<string>();
-                (SourceProvider as DailySalesDataTableProvider).OtherArgs.Pivots = new List<DORBERIA.FIC.Contracts.DataObjects.BLObject.ChartPivotStructure>();
+                (SourceProvider as DailySalesDataTableProvider).OtherArgs.Pivots = new List<FI.FIC.Contracts.DataObjects.BLObject.ChartPivotStructure>();
                 (SourceProvider as DailySalesDataTableProvider).OtherArgs.DTFilter = new List<ChartFilter>();
             }
             // The argument true forces the source to reload rather than use cached data.

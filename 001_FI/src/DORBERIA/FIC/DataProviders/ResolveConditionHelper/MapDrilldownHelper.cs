@@ -2,16 +2,17 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using DORBERIA.FIC.Contracts.DataObjects;
-using DORBERIA.FIC.Contracts.DataObjects.BaseObject;
-using DORBERIA.FIC.Contracts.DataObjects.BLObject;
-using DORBERIA.FIC.Contracts.DataObjects.Chart;
-using DORBERIA.FIC.Contracts.DataObjects.Enumeration;
-using DORBERIA.FIC.DataProviders.ChartItems;
-using DORBERIA.FIC.DataProviders.DataTableProvider;
-using DORBERIA.FIC.Models;
+using FI.FIC.Contracts.DataObjects;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Chart;
+using ChartFilter = FI.FIC.Contracts.DataObjects.BaseObject.ChartFilter;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.DataProviders.ChartItems;
+using FI.FIC.DataProviders.DataTableProvider;
+using FI.FIC.Models;
 
-namespace DORBERIA.FIC.DataProviders.ResolveConditionHelper
+namespace FI.FIC.DataProviders.ResolveConditionHelper
 {
     public class MapDrilldownHelper
     {

@@ -2,14 +2,14 @@ using System.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DORBERIA.FIC.Contracts.DataObjects.FRS;
-using DORBERIA.FIC.Models;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.Models;
 using System.Timers;
 using System.Web;
-using DORBERIA.FIC.Models.FRPT;
-using DORBERIA.FIC.FrsCalculator.RPTCache;
+using FI.FIC.Models.FRPT;
+using FI.FIC.FrsCalculator.RPTCache;
 
-namespace DORBERIA.FIC.FrsCalculator.FRTCache
+namespace FI.FIC.FrsCalculator.FRTCache
 {
     public class RPTCacheConfigManager
     {
@@ -733,7 +733,7 @@ namespace DORBERIA.FIC.FrsCalculator.FRTCache
             List<RPTPresentCacheConfig> editList = new List<RPTPresentCacheConfig>();
             List<RPTPresentCacheConfig> coverEditList = new List<RPTPresentCacheConfig>();
             List<RPTPresentCacheConfig> origConfigs = GetAllConfigsIncludeDisable();
-            List<FReportValueObjectClient> reports = DORBERIA.FIC.Models.FRPT.ReportManager.GetReportValueObjects(ClientLanguage);
+            List<FReportValueObjectClient> reports = FI.FIC.Models.FRPT.ReportManager.GetReportValueObjects(ClientLanguage);
             foreach (ReportXcelleratorConfigManager item in _reportConfigs)
             {
                 if (item.Configs == null || item.Configs.Length == 0) continue;

@@ -3,7 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 
-namespace DORBERIA.FIC.Models.FRPT
+namespace FI.FIC.Models.FRPT
 {
     /// <summary>
     /// 数据压缩类

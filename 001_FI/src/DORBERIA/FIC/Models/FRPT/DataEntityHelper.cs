@@ -8,7 +8,7 @@ using System.Collections.Concurrent;
 using System.Reflection.Emit;
 using System.Text;
 
-namespace DORBERIA.FIC.Models.FRPT
+namespace FI.FIC.Models.FRPT
 {
     public static class DataEntityHelper
     {

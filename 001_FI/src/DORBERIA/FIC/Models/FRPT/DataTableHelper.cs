@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Linq;
 
-namespace DORBERIA.FIC.Models.FRPT
+namespace FI.FIC.Models.FRPT
 {
     public class DataTableHelper
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Text;
-namespace DORBERIA.FIC.Models.FRPT
+namespace FI.FIC.Models.FRPT
 {
     /// <summary>
     /// 动态赋值类

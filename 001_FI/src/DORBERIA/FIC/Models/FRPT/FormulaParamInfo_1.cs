@@ -1,6 +1,6 @@
 using System;
 
-namespace DORBERIA.FIC.Models.FRPT
+namespace FI.FIC.Models.FRPT
 {
     /// <summary>
     /// 单元格公式参数（格式除法与乘法）

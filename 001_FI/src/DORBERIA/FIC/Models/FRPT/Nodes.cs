@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace DORBERIA.FIC.Models.FRPT
+namespace FI.FIC.Models.FRPT
 {
     /// <summary>
     /// 节点类，提供名称，ID，父ID，子节点。

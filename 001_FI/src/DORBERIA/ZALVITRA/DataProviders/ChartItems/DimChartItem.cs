@@ -1,15 +1,15 @@
-using DORBERIA.ZALVITRA.Contracts.DataObjects.BaseObject;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.BLObject;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.Enumeration;
-using DORBERIA.ZALVITRA.DataProviders.DataTableProvider;
-using DORBERIA.ZALVITRA.DataProviders.HelpClass;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.DataProviders.DataTableProvider;
+using FI.FIC.DataProviders.HelpClass;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-namespace DORBERIA.ZALVITRA.DataProviders.ChartItems
+namespace FI.FIC.DataProviders.ChartItems
 {
     /// <summary>
     /// 三维图
@@ -116,7 +116,7 @@ namespace DORBERIA.ZALVITRA.DataProviders.ChartItems
             /// </summary>
             public bool DisplayKeyColumn
             {
-                get { return (_x.ShowFlags & EChartShowFlags.ShowKeyColumn) == EChartShowFlags.ShowKeyColumn; }
+                get { return ((EChartShowFlags)_x.ShowFlags & EChartShowFlags.ShowKeyColumn) == EChartShowFlags.ShowKeyColumn; }
             }
 
             /// <summary>
@@ -124,7 +124,7 @@ namespace DORBERIA.ZALVITRA.DataProviders.ChartItems
             /// </summary>
             public bool DisplayValueColumn
             {
-                get { return (_x.ShowFlags & EChartShowFlags.ShowNameColumn) == EChartShowFlags.ShowNameColumn; }
+                get { return ((EChartShowFlags)_x.ShowFlags & EChartShowFlags.ShowNameColumn) == EChartShowFlags.ShowNameColumn; }
             }
         }
 
@@ -307,7 +307,7 @@ namespace DORBERIA.ZALVITRA.DataProviders.ChartItems
                             {
                                 if (sortField.Equals(y.FieldName, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    if (y.YType == ChartYType.Normal && DORBERIA.ZALVITRA.Contracts.DataObjects.ChartClassDefines.IsColumnLine(Data.ChartClassIID))
+                                    if (y.YType == ChartYType.Normal && FI.FIC.Contracts.DataObjects.ChartClassDefines.IsColumnLine(Data.ChartClassIID))
                                     {
                                         // For a normal Y on a column/line chart, the series column
                                         // name carries the Y's 1-based OrderIndex as a suffix;
@@ -328,7 +328,7 @@ namespace DORBERIA.ZALVITRA.DataProviders.ChartItems
                                 {
                                     if (sortField.Equals(y.Caption))
                                     {
-                                        if (y.YType == ChartYType.Normal && DORBERIA.ZALVITRA.Contracts.DataObjects.ChartClassDefines.IsColumnLine(Data.ChartClassIID))
+                                        if (y.YType == ChartYType.Normal && FI.FIC.Contracts.DataObjects.ChartClassDefines.IsColumnLine(Data.ChartClassIID))
                                         {
                                             newSortField = y.FieldName + (y.Y.OrderIndex + 1).ToString();
                                             break;

@@ -1,4 +1,4 @@
-namespace DORBERIA.ZALVITRA.Models.Chart
+namespace FI.FIC.Models.Chart
 {
     /// <summary>
     /// Adds no members of its own. All behavior comes from CustomizableChartOP.

@@ -1,4 +1,4 @@
-namespace DORBERIA.ZALVITRA.Models.Chart
+namespace FI.FIC.Models.Chart
 {
     /// <summary>
     /// Declares no members. Public counterpart of MapViewOP over CustomizableChartOP.

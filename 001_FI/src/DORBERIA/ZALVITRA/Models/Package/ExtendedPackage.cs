@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Zenlanix.Data;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 using Newtonsoft.Json.Linq;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.BaseObject;
 
-namespace DORBERIA.ZALVITRA.Models.Package
+namespace FI.FIC.Models.Package
 {
     /// <summary>
     /// 发行包方法扩展
@@ -365,7 +365,7 @@ namespace DORBERIA.ZALVITRA.Models.Package
                             {
                                 string[] values = row[ "CellValue" ].ToString().Split( '.' );
                                 object tableID = GetObjectIID( BusinessObjectType.DataTable, values[ 0 ], row );
-                                row[ "CellValue" ] = ZALVITRAUtility.Replace( row[ "CellValue" ].ToString(), values[ 0 ], tableID.ToString() );
+                                row[ "CellValue" ] = FICUtility.Replace( row[ "CellValue" ].ToString(), values[ 0 ], tableID.ToString() );
 
                             }
                         }

@@ -1,9 +1,7 @@
 using DocumentFormat.OpenXml;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.DataProviders;
-using FICUT;
 using Zenlanix.Data;
-using FRSDataSource.FRSClassImport;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -693,8 +691,8 @@ namespace FI.FIC.ChartCalc.Snapshot
             Models.DataTableManager manager = new Models.DataTableManager();
             DataTableStructure structure =
                manager.GetDataTableStructure(tableID);
-            DataTableProvider provider =
-                DataTableProvider.FDataTableProvider.Create(structure, new Guid(Models.UserManager.GetAdminIID()));
+            DataProviders.DataTableProvider.FDataTableProvider provider =
+                DataProviders.DataTableProvider.FDataTableProvider.Create(structure, new Guid(Models.UserManager.GetAdminIID()));
             DataTable result = provider.GetNullDataTable();//数据源必须要存在;
             return result;
         }

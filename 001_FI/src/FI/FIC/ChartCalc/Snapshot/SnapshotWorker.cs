@@ -5,18 +5,15 @@ using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Linq;
-using FI.DB;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.DataProviders;
 using FI.FIC.Models;
-using FI.FIC.SystemSetting;
-using FI.Foresight.FIC.Json.Wrapper;
 using FI.FRPT;
 using Enums = FI.FIC.Contracts.DataObjects.BLObject;
 using DTProvider = FI.FIC.DataProviders.DataTableProvider.FiltersHelper;
+using DataTableProvider = FI.FIC.DataProviders.DataTableProvider;
 using System.Net.Mail;
 using System.Runtime.Serialization;
-using FI.FIC.Contracts.GlobalFramework;
 using Zenlanix;
 
 #endregion

@@ -1,5 +1,6 @@
 using FI.FIC.Contracts.DataObjects;
 using FI.FIC.Contracts.DataObjects.BaseObject;
+using BLObject = FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.DataProviders.DataTableProvider;
 using FI.FIC.Models;
 using Zenlanix;

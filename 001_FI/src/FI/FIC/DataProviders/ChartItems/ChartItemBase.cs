@@ -4,7 +4,6 @@ using System.Text;
 
 using System.Data;
 using Newtonsoft.Json.Linq;
-using FI.FIC.Contracts.DataObjects.Base;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Models;
 

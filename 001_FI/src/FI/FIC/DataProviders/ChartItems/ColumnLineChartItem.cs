@@ -1,18 +1,12 @@
 using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.DataProviders.HelpClass;
-using FIC.Common.WebCore.Tools;
-using FIDataService._data_access_class;
-using FIPublishInterface;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using FIClasses1;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
-using ExpressParser;
 using FI.FIC.DataProviders.DataTableProvider;
-using FI.FIC.WebCore.Tools;
 
 namespace FI.FIC.DataProviders.ChartItems
 {
@@ -872,7 +866,7 @@ namespace FI.FIC.DataProviders.ChartItems
             //单位转换处理
             foreach (calcuY cy in YS)
             {
-                if (cy.Unit != FormatUnitOption.NoFormat)
+                if (cy.Unit != (int)FormatUnitOption.NoFormat)
                 {
                     foreach (DataRow tableRow in table.Rows)
                     {
@@ -952,7 +946,7 @@ namespace FI.FIC.DataProviders.ChartItems
         private string FillColumnWithExpress(string str)
         {
             // Numeric names in the formula refer to Y columns by their 1-based order.
-            HashSet<string> formulaList = FICUtility.GetFormulaList(str);
+            HashSet<string> formulaList = new HashSet<string>(FICUtility.GetFormulaList(str));
             int yindex;
             foreach (var col in formulaList)
             {

@@ -1,11 +1,6 @@
 using FI.FIC.Contracts.DataObjects.BLObject;
-using FI.FIC.Contracts.DataObjects.BLObject.Chart2.Result;
 using FI.FIC.Contracts.DataObjects.Enumeration;
-using FI.FIC.Contracts.Interface.Services;
-using FI.FIC.Contracts.XINYICore;
 using FI.FIC.DataProviders.DataTableProvider;
-using FI.FIC.IDAO.IDataAccess;
-using FICore;
 using System.Data;
 
 namespace FI.FIC.DataProviders.ChartItems

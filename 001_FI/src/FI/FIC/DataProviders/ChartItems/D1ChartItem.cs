@@ -1,14 +1,11 @@
-using FI.FIC.Base.Provider.Stream;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.DataProviders.DataTableProvider;
-using FICore;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using FI.FIC.Contracts.DataObjects.BLObject.Chart2.Result;
 
 namespace FI.FIC.DataProviders.ChartItems
 {

@@ -1,4 +1,3 @@
-using FI.DataAccess;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Contracts.DataObjects.Enumeration;
@@ -277,7 +276,7 @@ namespace FI.FIC.DataProviders.ChartItems
                                 flag11 = false;
                                 text = (item == null) ? "" : item.ToString().TrimEnd();
 
-                                string[] strArray4 = pivotItem.PivotValue.PValue;
+                                string[] strArray4 = pivotItem.PivotValue.PValue?.ToArray();
                                 int num15 = 0;
                                 while (true)
                                 {
@@ -946,7 +945,7 @@ namespace FI.FIC.DataProviders.ChartItems
 
 
 
-            rst = SortResultTable(rst);
+            rst = SortResultTable(rst, false);
             ProcessLastRecords(rst, result);
 
             result.Data = rst;
@@ -1111,7 +1110,7 @@ namespace FI.FIC.DataProviders.ChartItems
             {
                 foreach (ChartX part in Data.XS)
                 {
-                    StringProcessor.AddInListWhetherNotIn(flds, part.FieldName);
+                    StringProcessor.AddInListWhetherNotIn(flds, part.FieldName, false);
                 }
             }
 
@@ -1119,7 +1118,7 @@ namespace FI.FIC.DataProviders.ChartItems
             {
                 foreach (ChartPivotStructure part in Data.Pivots)
                 {
-                    StringProcessor.AddInListWhetherNotIn(flds, part.IsFieldPivot == FieldPivot.False ? part.FieldName : part.TargetFieldName);
+                    StringProcessor.AddInListWhetherNotIn(flds, part.IsFieldPivot == FieldPivot.False ? part.FieldName : part.TargetFieldName, false);
                 }
             }
             return flds.ToArray();

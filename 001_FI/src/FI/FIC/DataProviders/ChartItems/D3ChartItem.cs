@@ -4,8 +4,6 @@ using FI.FIC.Contracts.DataObjects.Chart;
 using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.DataProviders.DataTableProvider;
 using FI.FIC.DataProviders.HelpClass;
-using FI.FIC.Utilities;
-using FI.Fifrs.DataProviders.Common2.Helper;
 using System;
 using System.Collections.Generic;
 using System.Data;

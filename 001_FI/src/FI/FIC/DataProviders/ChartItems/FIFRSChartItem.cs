@@ -9,6 +9,7 @@ using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.Models;
 using FI.FIC.Contracts.DataObjects.FRS;
 using FI.FIC.Contracts.DataObjects.Chart;
+using ChartFilter = FI.FIC.Contracts.DataObjects.BaseObject.ChartFilter;
 using FI.FIC.FrsCalculator;
 
 namespace FI.FIC.DataProviders.ChartItems

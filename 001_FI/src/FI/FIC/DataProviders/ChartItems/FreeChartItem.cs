@@ -1,12 +1,11 @@
-using FI.Common;
-using FI.FIC.Business;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Contracts.DataObjects.Chart;
+using FreeChartCell = FI.FIC.Contracts.DataObjects.BaseObject.FreeChartCell;
+using ChartFilter = FI.FIC.Contracts.DataObjects.BaseObject.ChartFilter;
 using FI.FIC.DataProviders.DataTableProvider;
 using FI.FIC.DataProviders.HelpClass;
 using FI.FIC.Models;
-using FIRDBClient;
 using System;
 using System.Collections.Generic;
 using System.Data;

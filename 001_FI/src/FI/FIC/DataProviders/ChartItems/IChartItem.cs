@@ -1,8 +1,6 @@
 using System;
 using FI.FIC.DataProviders.DataTableProvider;
 using System.Data;
-using FI.FIC.DataProviders.DataTableProvider.Cube.OlapData.QueryObject;
-using FI.FIC.DataProviders.DataTableProvider.Cube.OlapData.Base;
 
 namespace FI.FIC.DataProviders.ChartItems
 {

@@ -4,6 +4,7 @@ using System.Data;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Contracts.DataObjects.Chart;
+using ChartFilter = FI.FIC.Contracts.DataObjects.BaseObject.ChartFilter;
 using FI.FIC.DataProviders.DataTableProvider;
 using Newtonsoft.Json;
 

@@ -1,4 +1,3 @@
-using FI.FIC.Contracts.DataObjects.Base;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.DataProviders.ResolveConditionHelper;

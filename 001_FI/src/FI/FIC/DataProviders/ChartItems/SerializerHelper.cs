@@ -21,6 +21,17 @@ namespace FI.FIC.DataProviders.ChartItems
         }
 
         /// <summary>
+        /// Serializes obj by its own runtime type.
+        /// </summary>
+        public static string Serialize(object obj)
+        {
+            XmlSerializer ser = new XmlSerializer(obj.GetType());
+            StringWriter strWriter = new StringWriter();
+            ser.Serialize(strWriter, obj);
+            return strWriter.ToString();
+        }
+
+        /// <summary>
         /// 反序列化类
         /// </summary>
         public static T Deserialize<T>(string str)

@@ -8,7 +8,6 @@ using FI.FIC.Contracts.DataObjects.BLObject;
 using Zenlanix.Data;
 
 #if UseEF6
-using FI.Entities_Account;
 #endif
 
 namespace FI.FIC.DataProviders.ChartItems

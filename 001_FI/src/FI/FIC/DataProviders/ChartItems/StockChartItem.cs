@@ -16,6 +16,12 @@ namespace FI.FIC.DataProviders.ChartItems
 
         }
 
+        /// <summary>The quotes of Data.StockCode, fetched now (no cache).</summary>
+        internal ChartResultData LoadStockData()
+        {
+            return DoLoadData();
+        }
+
         /// <summary>
         /// Cached quotes count as stale after 60 seconds, so each condition is fetched again at
         /// most about once a minute.

@@ -9,7 +9,6 @@ using Zenlanix.Data;
 
 
 #if UseEF6
-using FI.Entities_Account;
 #endif
 
 namespace FI.FIC.DataProviders.ChartItems

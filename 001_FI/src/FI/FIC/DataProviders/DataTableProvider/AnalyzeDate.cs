@@ -1,5 +1,4 @@
 using System;
-using VALRITRA.FI.FIC.DataAccess;
 
 namespace FI.FIC.DataProviders.DataTableProvider
 {

@@ -1,6 +1,4 @@
 using FI.FIC.Contracts.DataObjects.BaseObject;
-using FI.FIC.Contracts.Params;
-using FI.FIC.Models.Cache;
 using System;
 using System.Collections.Generic;
 

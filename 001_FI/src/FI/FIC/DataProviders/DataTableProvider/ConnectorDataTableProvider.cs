@@ -11,11 +11,9 @@ using FI.FIC.DataProviders.HelpClass;
 using FI.FIC.DataProviders.Manager;
 using FI.FIC.DataProviders;
 using System.Data.Common;
-using FI.FIC.Contracts.DataObjects.Configuration;
 using FI.FIC.Models;
 using FI.FIC.Contracts.DataObjects.Enumeration;
 using System.Linq.Expressions;
-using FilterItem; //必须占用
 using System.Text.RegularExpressions;
 using VALRITRA.FI.UrlGenerator;
 using Zenlanix.Data.Connector.DataObjects;
@@ -227,9 +225,9 @@ namespace FI.FIC.DataProviders.DataTableProvider
                 // build the cache table from the source column types.
                 dt = cm1.GetConnectorDataTableAndSchemaTable(queryCommand1, out DataTable origdt);
                 CacheDataTableHelper.BulkCopyTable(this.DTStructure.CacheDataTableName, dt, origdt);
-                CacheDataTableHelper.SetDataTableIndex(this.FICExtDbAccess,
+                CacheDataTableHelper.SetDataTableIndex(FICExtDbAccess,
                 this.DTStructure.DataTableIndexes, this.DTStructure.CacheDataTableName);//设置索引信息，提高读取速度。
-                CacheDataTableHelper.SetCacheLog(this.FICExtDbAccess, this.DTStructure);
+                CacheDataTableHelper.SetCacheLog(FICExtDbAccess, this.DTStructure);
 
                 // The filters are only set after the cache is written, so the read from the cache
                 // table below is filtered.

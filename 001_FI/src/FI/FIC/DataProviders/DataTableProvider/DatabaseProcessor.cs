@@ -1,8 +1,5 @@
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.Enumeration;
-using FI.FIC.Contracts.Params;
-using FI.FIC.Models.UrlGenerator;
-using FI.ComponentLibrary.Adv.CRT;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -27,7 +24,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
         public static string ParseParamStatement(Contracts.DataObjects.BLObject.DataTableStructure DT, List<ChartFilter> Params)
         {
             string result = "";
-            TableField[] dcs = Models.ManagerBase.FICDbAccess.GetObjectsBySQL<TableField>("select * from  TableField where DataTableID={0}", DT.IID);
+            TableField[] dcs = ManagerBase.FICDbAccess.GetObjectsBySQL<TableField>("select * from  TableField where DataTableID={0}", DT.IID);
             if (Params != null)
             {
                 for (int i = 0; i < Params.Count; i++)
@@ -235,7 +232,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
                 {
                     if (map == null)
                     {
-                        map = Models.ManagerBase.FICDbAccess.GetObjectsBySQL<TableField>("select * from  TableField where DataTableID={0}", DT.IID)
+                        map = ManagerBase.FICDbAccess.GetObjectsBySQL<TableField>("select * from  TableField where DataTableID={0}", DT.IID)
                             .ToDictionary(f => f.FieldName.ToLower(), f => f.FieldDataType);
                     }
                     if (!map.TryGetValue(fname.ToLower(), out var type)) return DBDataType.String;

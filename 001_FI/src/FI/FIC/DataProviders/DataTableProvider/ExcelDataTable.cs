@@ -42,11 +42,11 @@ namespace FI.FIC.DataProviders.DataTableProvider
                     dt.Columns.Add(ee.ColumnName, typeof(Decimal));
                     // The boolean passed here differs between cell and sheet reads; cell
                     // coordinates are applied to whatever table this call returns.
-                    dts = Zenlanix.Data.ExcelClient.GetTables(ee.Document, false, wfp.UserName, wfp.Password);
+                    dts = Zenlanix.ExcelClient.GetTables(ee.Document, false, wfp.UserName, wfp.Password);
                 }
                 else
                 {
-                    dts = Zenlanix.Data.ExcelClient.GetTables(ee.Document, true, wfp.UserName, wfp.Password);
+                    dts = Zenlanix.ExcelClient.GetTables(ee.Document, true, wfp.UserName, wfp.Password);
                 }
             }
             catch (UriFormatException formatException)
@@ -247,7 +247,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
                 DataTable[] dts;
                 try
                 {
-                    dts = Zenlanix.Data.ExcelClient.GetTables(ee.Document, true, wfp.UserName, wfp.Password);
+                    dts = Zenlanix.ExcelClient.GetTables(ee.Document, true, wfp.UserName, wfp.Password);
                 }
                 catch (Exception ex)
                 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data;
 using Zenlanix.ServiceModel;
 using System.ServiceModel;
-using VALRITRA.Web.DataProvider;
 
 namespace FI.FIC.DataProviders.DataTableProvider
 {
@@ -41,7 +40,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
         /// Maps a message key to its numbered error; an unknown key returns null, and the inner
         /// exception is never attached.
         /// </summary>
-        protected static Zenlanix.FIException CreateException(string code, Exception innterException)
+        protected static Zenlanix.FIException CreateException(string code, Exception innterException = null)
         {
             Zenlanix.FIException fe = null;
             switch (code)

@@ -514,14 +514,14 @@ namespace FI.FIC.DataProviders.DataTableProvider
                 }
                 // For these embedded extended tables the user id goes into the key, so each user
                 // has a separate cache entry.
-                if (this.DTStructure.EmbedDataTable != null && DTStructure.EmbedDataTable.IID.IsExtendDataTableExceptExcel())
+                if (this.DTStructure.EmbedDataTable != null && FICUtility.IsExtendDataTableExceptExcel(DTStructure.EmbedDataTable.IID))
                 {
                     sb.Append(this.UserID.ToString());
                 }
             }
             // The raw key text can be long, so it is reduced to a SHA-256 hex string of fixed
             // length.
-            return (SecurityHelper.ComputeSHA256(Encoding.UTF8.GetBytes(sb.ToString()))).ToHex();
+            return FIUtility.ToHex(SecurityHelper.ComputeSHA256(Encoding.UTF8.GetBytes(sb.ToString())));
         }
 
         /// <summary>
@@ -868,7 +868,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
                 result.RefreshTime = GetRefreshTime(tb);
                 return result;
             }
-            else if (flag == DPWaittingPoolBehavor.ToWaitting)
+            else if (flag == DPWaittingPoolBehavor.Waitting)
             {
                 // Polls every 50 ms with no upper limit; the wait ends only when the loading
                 // caller sets State.
@@ -1074,7 +1074,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
                                 dtresult.RefreshTime = Convert.ToDateTime(result.ExtendedProperties["RefreshTime"]);
                                 dtresult.RefreshTime = new DateTime(dtresult.RefreshTime.Ticks, DateTimeKind.Utc);
                             }
-                            else if (this.DTStructure.DTTypeIID.IsExtendDataTableExceptExcel() || this.DTStructure.ContainExtendDT())
+                            else if (FICUtility.IsExtendDataTableExceptExcel(this.DTStructure.DTTypeIID) || FICUtility.ContainExtendDT(this.DTStructure))
                             {
                                 t0 = FRPTService.GetLastRefreshDataDatetime();
                                 result.ExtendedProperties.Add("RefreshTime", t0.ToUniversalTime());

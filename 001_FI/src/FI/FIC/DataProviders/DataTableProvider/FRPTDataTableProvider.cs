@@ -2,7 +2,6 @@ using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.DataProviders.DataTableProvider.Extended;
 using FI.FIC.Models;
-using FICIntf;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.Enumeration;
-using FI.FIC.Contracts.Access;
 
 namespace FI.FIC.DataProviders.DataTableProvider
 {

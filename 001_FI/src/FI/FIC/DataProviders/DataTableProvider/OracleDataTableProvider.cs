@@ -4,7 +4,6 @@ using System.Data.Common;
 using Oracle.DataAccess.Client;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Contracts.DataObjects.BaseObject;
-using FICInterface.FIC.Core.Application;
 using FI.FIC.Contracts.DataObjects.Enumeration;
 
 namespace FI.FIC.DataProviders.DataTableProvider

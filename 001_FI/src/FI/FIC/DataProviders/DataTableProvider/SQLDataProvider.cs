@@ -1,7 +1,6 @@
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.DataProviders.HelpClass;
 using FI.FIC.Models;
-using FI.FIC.Utility;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,5 +1,4 @@
 using FI.FIC.Models;
-using FI.ComponentLibrary.Adv.CRT;
 using System;
 
 namespace FI.FIC.DataProviders.DataTableProvider

@@ -4,7 +4,6 @@ using Zenlanix.Data.Connector.Client;
 using Zenlanix.Data.Connector.DataObjects;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Models;
-using FI.FIC.DataProvider.DataTableController;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -14,7 +13,6 @@ using System.Data;
 
 
 using FI.FIC.Contracts.DataObjects.BLObject;
-using FI.FIC.Remoting;
 
 namespace FI.FIC.DataProviders.Manager
 {
@@ -413,7 +411,7 @@ namespace FI.FIC.DataProviders.Manager
         /// <param name="maxRow">允许返回的最大行数</param>
         /// <param name="allowCache">是否允许缓存</param>
         /// <returns>返回使用连接器的基本数据查询信息</returns>
-        public QueryCommand CreateQueryCommand(string sql, string agentIID, string agentDbIID, string agentToken, bool twoPhaseExecute, int maxRow, bool allowCache, string reserve)
+        public QueryCommand CreateQueryCommand(string sql, string agentIID, string agentDbIID, string agentToken, bool twoPhaseExecute = false, int maxRow = -1, bool allowCache = false, string reserve = "")
         {
             QueryCommand command = new QueryCommand();
             command.MaxRows = maxRow;

@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using Foresight.MicrosoftGraph;
-using Foresight.MicrosoftGraph.Drive;
-using Foresight.MicrosoftGraph.Sites;
-using Zenlanix.Service.Credential.Azure;
 using Newtonsoft.Json;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 

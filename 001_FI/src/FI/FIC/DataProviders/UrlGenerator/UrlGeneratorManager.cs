@@ -254,7 +254,7 @@ namespace FI.FIC.DataProviders.UrlGenerator
                 {
                     var version = dr["Version"].ToString();
                     if (string.Compare(item.Version, version, true) < 0)
-                        throw new FIException(1694658758, string.Format("The higher version of the generator [{0}] already exists.", item.Name));
+                        throw FIError.Exception(1694658758, string.Format("The higher version of the generator [{0}] already exists.", item.Name));
                 }
                 String sql2 = "";
                 // Copied into a local so each queued lambda keeps its own item and not the loop

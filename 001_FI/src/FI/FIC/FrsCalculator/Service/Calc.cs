@@ -4,17 +4,8 @@ using System.Linq;
 using System.Data;
 using System.Web;
 
-using Foresight.BusinessObjects;
-using Foresight.BusinessObjects.Fields;
 using Zenlanix.ServiceModel;
-using Foresight.Services.Forecasts;
-using Foresight.Services.eEquip;
-using Foresight.Services.eEquip.EquipMarketValue;
-using VALRITRA.FI.FIFC.DataLib;
-using VALRITRA.FI.FIFC.TransLib;
-using Foresight.FRP;
 using Newtonsoft.Json;
-using Foresight.Utility;
 
 namespace FI.FIC.FrsCalculator.Service
 {

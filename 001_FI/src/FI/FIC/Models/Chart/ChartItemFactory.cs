@@ -10,8 +10,6 @@ using Zenlanix.Data;
 using FI.FIC.Contracts.DataObjects;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 
-using FI.FIC.Contracts.Utility.Common;
-using FI.FIC.BusinessLogic.Common;
 
 namespace FI.FIC.Models.Chart
 {

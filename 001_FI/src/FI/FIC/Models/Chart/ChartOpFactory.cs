@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using Zenlanix.Data;
 using FI.FIC.Contracts.DataObjects;
 using FI.FIC.Contracts.DataObjects.BLObject;
-using FI.FIC.Contracts.DataObjects.CustomAttribute;
 using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.CustomAttribute;
 using FI.FIC.Contracts.DataObjects.Enumeration;
 
 namespace FI.FIC.Models.Chart
@@ -66,7 +66,7 @@ namespace FI.FIC.Models.Chart
             {
                 result = new D3ChartOP();
             }
-            else if (entity is FRPT)
+            else if (entity is FI.FIC.Contracts.DataObjects.BLObject.FRPT)
             {
                 result = new FRPTOP();
             }

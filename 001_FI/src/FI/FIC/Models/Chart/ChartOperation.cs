@@ -5,19 +5,6 @@ using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.DataProviders.DataTableProvider;
 using Zenlanix;
 using Zenlanix.Data;
-using Foresight.Engine.Expr;
-using Foresight.Serialization;
-using Foresight.Specification;
-using FI.FIC.Contracts.DataObjects.BLDataObjects;
-using FI.FIC.Contracts.DataObjects.Specs.BLSpecs;
-using FI.FIC.Contracts.DataObjects.VM;
-using FI.FIC.DataProviders.DataTableProvider.Models;
-using FI.FIC.DataProviders.DataTableProvider.Utils;
-using FI.FIC.Models.BO.BaseObject;
-using FI.FIC.Models.BO.BLObject;
-using FI.FIC.Models.DC.BaseObject;
-using FI.FIC.Models.DC.BLObject;
-using FI.FIC.Models.ModelFactory;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -29,11 +16,8 @@ using System.Xml.Linq;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.DataProviders.DataTableProvider;
-using FI.FIC.DataProviders.DataTableProvider.ExpressionProcess.Analyzer;
 using Zenlanix;
 using Zenlanix.Data;
-using Foresight.Serialization;
-using Foresight.Specification;
 using DataTable = System.Data.DataTable;
 
 namespace FI.FIC.Models.Chart
@@ -42,15 +26,10 @@ namespace FI.FIC.Models.Chart
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using FI.FIC.Models.BO.BLObject;
     using Zenlanix;
-    using FI.FIC.Contracts.DataObjects.Utility;
     using FI.FIC.Contracts.DataObjects.BaseObject;
-    using Foresight.Engine.Expr;
-    using Foresight.Serialization;
     using FI.FIC;
     using Enumeration = FI.FIC.Contracts.DataObjects.Enumeration;
-    using Expressions = FI.FIC.DataProviders.DataTableProvider.Utils.ExpressionHelper;
     using System.Runtime.Serialization.Formatters.Binary;
 
 

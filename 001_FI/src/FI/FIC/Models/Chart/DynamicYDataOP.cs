@@ -8,9 +8,7 @@ using Zenlanix.Data;
 using System.Data;
 using System.Collections;
 using Zenlanix;
-using FI.Common;
 using FI.FIC.Contracts.DataObjects.Enumeration;
-using FI.FIC.Contracts.Util;
 
 namespace FI.FIC.Models.Chart
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using FI.IBLC.Report;
 namespace FI.FIC.Models.FRPT
 {
     [Serializable]

@@ -1,5 +1,6 @@
 using FI.FIC.Contracts.DataObjects.FRS;
 using FI.FIC.FrsCalculator;
+using FI.FIC.FrsCalculator.Service;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -398,16 +398,16 @@ namespace FI.FIC.Models.FRPT
 			switch (t)
 			{
 				case global::FI.FIC.Contracts.DataObjects.FRS.ECellDisplayType.String:
-					result = CellPrintType.String;
+					result = CellPrintType.Description;
 					break;
 				case global::FI.FIC.Contracts.DataObjects.FRS.ECellDisplayType.Number:
 					result = CellPrintType.Number;
 					break;
 				case global::FI.FIC.Contracts.DataObjects.FRS.ECellDisplayType.Map:
-					result = CellPrintType.Map;
+					result = CellPrintType.Description;
 					break;
 				default:
-					result = CellPrintType.String;
+					result = CellPrintType.Description;
 					break;
 			}
 			return result;
@@ -421,10 +421,10 @@ namespace FI.FIC.Models.FRPT
 					result = CellUnderLine.None;
 					break;
 				case global::FI.FIC.Contracts.DataObjects.FRS.ECellUnderLine.UpLine:
-					result = CellUnderLine.UpLine;
+					result = CellUnderLine.Single;
 					break;
 				case global::FI.FIC.Contracts.DataObjects.FRS.ECellUnderLine.DoubleLine:
-					result = CellUnderLine.DoubleLine;
+					result = CellUnderLine.Double;
 					break;
 				default:
 					result = CellUnderLine.None;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data;
 using System.Xml.Serialization;
 using System.Data.OracleClient;
-using FI.FIC.PubInfo;
 using FI.FIC.FrsCalculator;
 using FI.FIC.Contracts.DataObjects.FRS;
 using System.Web;
@@ -40,7 +39,7 @@ namespace FI.FIC.Models.FRPT
 
         protected int _OrderIndex = 1;
       
-        private Report _Owner;
+        protected Report _Owner;
         protected bool _IsNew = true;
 
         #endregion Fields

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using FI.FIC.PubInfo;
 using FI.FIC.FrsCalculator;
 using System.Xml.Serialization;
 using System.Xml.Schema;

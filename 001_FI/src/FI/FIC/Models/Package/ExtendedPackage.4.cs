@@ -1,9 +1,5 @@
-using FI.FIC.Models.Object;
-using FI.FIC.Models.Package.SubModels;
 using FI.FIC.Models.Security;
-using FI.FIC.WinLib;
 using Zenlanix.Data;
-using Zenlanix.Package;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

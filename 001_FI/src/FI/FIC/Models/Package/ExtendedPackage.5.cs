@@ -4,18 +4,11 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using Zenlanix.Data;
-using FI.Data;
-using FI.Common;
 
 using FI.FIC.Contracts;
 using FI.FIC.Contracts.DataObjects;
 using FI.FIC.Contracts.DataObjects.BaseObject;
-using FI.FIC.Contracts.DataObjects.Constraints;
 using FI.FIC.Contracts.DataObjects.Enumeration;
-using FI.FIC.Contracts.DataObjects.Print.BaseObject;
-using FI.FIC.Contracts.DataObjects.Print.Condition;
-using FI.FIC.Contracts.DataObjects.Print.Container;
-using FI.FIC.Contracts.DataObjects.Style.BaseObject;
 using FI.FIC.Models.Package;
 
 namespace FI.FIC.Models.Package

@@ -1,10 +1,10 @@
 using System;
 using System.Data;
 using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 using Zenlanix.Data;
 using System.Web.Script.Serialization;
 using System.Collections.Generic;
-using FI.BusinessComponents.Chart;
 using Newtonsoft.Json;
 
 namespace FI.FIC.Models.Package

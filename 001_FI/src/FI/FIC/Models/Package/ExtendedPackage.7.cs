@@ -5,22 +5,12 @@ using System.Data;
 using System.Linq;
 using System.Xml.Linq;
 using Zenlanix.Data;
-using Foresight.Serialization;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
-using FI.FIC.Contracts.DataObjects.DCObject;
 using FI.FIC.Contracts.DataObjects.Enumeration;
-using FI.FIC.Contracts.DataObjects.UD;
-using FI.FIC.Contracts.Services;
 using FI.FIC.DataProviders;
-using FI.FIC.Utility;
-using FI.FIC.Contracts.DataObjects.DM;
-using FI.FIC.Contracts.Exceptions;
-using FI.FIC.DataProviders._FICToSync;
 using FI.FIC.DataProviders.DataTableProvider;
 using FI.FIC.DataProviders.DataTableProvider.Extended;
-using FI.FIC.DataProviders.DataTableProvider.Generate;
-using FIC.Utility.ExternalService.SendMessage;
 
 namespace FI.FIC.Models.Package
 {

@@ -6,16 +6,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Xml.Linq;
-using Foresight.BLL;
 using Zenlanix;
 using Zenlanix.Data;
-using Foresight.Util;
-using Zenlanix.Data.Base;
 using System.Data.SqlClient;
 using System.Data.OracleClient;
 using System.Linq.Expressions;
-using Zenlanix.Data.Common;
-using FI.FIC.Contracts.DataObjects.Other;
 using FI.FIC.Models.Package;
 namespace FI.FIC.Models.Package
 {

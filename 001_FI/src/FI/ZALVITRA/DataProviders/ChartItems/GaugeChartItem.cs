@@ -2,26 +2,26 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Data;
 
-using FI.ZALVITRA.Contracts.DataObjects.BLObject;
-using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 
-using FI.ZALVITRA.DataProviders.DataSource;
-using FI.ZALVITRA.DataProviders.DataTableProvider;
-using FI.ZALVITRA.DataProviders.HelpClass;
+using FI.FIC.DataProviders.DataSource;
+using FI.FIC.DataProviders.DataTableProvider;
+using FI.FIC.DataProviders.HelpClass;
 
-using FI.ZALVITRA.Contracts.DataObjects.Chart;
-using FI.ZALVITRA.Models;
-using FI.ZALVITRA.Models.Chart;
+using FI.FIC.Contracts.DataObjects.Chart;
+using FI.FIC.Models;
+using FI.FIC.Models.Chart;
 using System;
 
 
-namespace FI.ZALVITRA.DataProviders.ChartItems
+namespace FI.FIC.DataProviders.ChartItems
 {
     class GaugeChartItem : CustomizableChartItem
     {
         private readonly List<string> colsInExpress = new List<string>();
-        public GaugeChartItem(FI.ZALVITRA.Contracts.DataObjects.BLObject.BaseChartStructure Data) : base(Data) { }
+        public GaugeChartItem(FI.FIC.Contracts.DataObjects.BLObject.BaseChartStructure Data) : base(Data) { }
 
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace FI.ZALVITRA.DataProviders.ChartItems
             if (this.Args.TargetYData == null)
             {
                 this.Args.TargetYData = ChartManager.GetTargetData(this.Data.IID,
-                    ZALVITRAUtility.DefaultLanguageCode); // 非Dynamic目标y轴数据取一次
+                    FICUtility.DefaultLanguageCode); // 非Dynamic目标y轴数据取一次
             }
             var tagCol = default(DataColumn);
             foreach (var info in this._Pivots)
@@ -81,7 +81,7 @@ namespace FI.ZALVITRA.DataProviders.ChartItems
                 var rv = info.PivotResult;
                 // When the value list is larger than the display limit, the full list is copied
                 // before trimming so all values stay available.
-                if (rv.Table.Rows.Count > ZALVITRAParams.PivotValueMaxCount)
+                if (rv.Table.Rows.Count > FICParams.PivotValueMaxCount)
                 {
                     rv.AllValueTable = rv.Table.Copy();
                     DistinctPivotDataTable(rv.AllValueTable, info.Pivot, cpv.PValue, false, false);
@@ -128,7 +128,7 @@ namespace FI.ZALVITRA.DataProviders.ChartItems
             var dicColsType = new Dictionary<string, string>();
             var ycol = this.Data.YS[0];
             var calcuy = new calcuY(ycol);
-            if (calcuy.YType == FI.ZALVITRA.Contracts.DataObjects.Enumeration.ChartYType.COMPUTED)
+            if (calcuy.YType == FI.FIC.Contracts.DataObjects.Enumeration.ChartYType.COMPUTED)
             {
                 foreach (var reffield in calcuy.RefFields)
                 {
@@ -146,8 +146,8 @@ namespace FI.ZALVITRA.DataProviders.ChartItems
             // The starting values must be the int 0. Otherwise an empty result set returns 0.0.
             // The array holds one sum for each referenced field of a computed Y, or a single sum
             // for other Y types.
-            var colSumValue = calcuy.YType == FI.ZALVITRA.Contracts.DataObjects.Enumeration.ChartYType.COMPUTED ? new object[colsInExpress.Count] : new object[] { 0 };  //初值必须为int，否则当结果集为空返回的初值为：0.0
-            if (calcuy.YType == FI.ZALVITRA.Contracts.DataObjects.Enumeration.ChartYType.COMPUTED)
+            var colSumValue = calcuy.YType == FI.FIC.Contracts.DataObjects.Enumeration.ChartYType.COMPUTED ? new object[colsInExpress.Count] : new object[] { 0 };  //初值必须为int，否则当结果集为空返回的初值为：0.0
+            if (calcuy.YType == FI.FIC.Contracts.DataObjects.Enumeration.ChartYType.COMPUTED)
                 for (var i = 0; i < colsInExpress.Count; i++)
                     colSumValue[i] = 0;
             else
@@ -478,7 +478,7 @@ namespace FI.ZALVITRA.DataProviders.ChartItems
                         // in tmpDict, taken only from the first field.
                         colSumValue[i] = Convert.ToDecimal(colSumValue[i]) + Convert.ToDecimal(value);
                         //按计算谓语更新Dict
-                        if (calcuy.Y.CalcYType == FI.ZALVITRA.Contracts.DataObjects.BaseObject.CalcYTypeOption.COUNTBYYVALUE && i == 0)
+                        if (calcuy.Y.CalcYType == FI.FIC.Contracts.DataObjects.BaseObject.CalcYTypeOption.COUNTBYYVALUE && i == 0)
                         {
                             if (tmpDict.ContainsKey(countByYValueCountY))
                                 tmpDict[countByYValueCountY] += 1;
@@ -499,7 +499,7 @@ namespace FI.ZALVITRA.DataProviders.ChartItems
 
             #region 更新result
             var tb = new DataTable();
-            if (calcuy.YType == FI.ZALVITRA.Contracts.DataObjects.Enumeration.ChartYType.AGGREGATION)
+            if (calcuy.YType == FI.FIC.Contracts.DataObjects.Enumeration.ChartYType.AGGREGATION)
             {
                 tb.Columns.Add("result", typeof(decimal));
                 tb.LoadDataRow(new object[] { colSumValue[0] }, true);
@@ -515,7 +515,7 @@ namespace FI.ZALVITRA.DataProviders.ChartItems
                 // Loads the sums as one row, then evaluates the expression over them, copies the
                 // value to a new column, drops the other columns, and renames what is left to
                 // "result".
-                tb.Columns.Add(calcuy.FieldName, typeof(decimal)).Expression = ZALVITRAUtility.AnalyzeExpression(calcuy.Express);
+                tb.Columns.Add(calcuy.FieldName, typeof(decimal)).Expression = FICUtility.AnalyzeExpression(calcuy.Express);
                 var col = "result" + calcuy.FieldName.GetHashCode();
                 tb.Columns.Add(col, typeof(decimal));
                 tb.Rows[0][col] = tb.Rows[0][calcuy.FieldName];

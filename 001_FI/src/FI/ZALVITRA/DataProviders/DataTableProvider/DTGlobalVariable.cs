@@ -1,13 +1,13 @@
-using FI.ZALVITRA.Contracts.DataObjects;
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-using FI.ZALVITRA.Models;
+using FI.FIC.Contracts.DataObjects;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.Models;
 using Zenlanix.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-namespace FI.ZALVITRA.DataProviders.DataTableProvider
+namespace FI.FIC.DataProviders.DataTableProvider
 {
     public class DTGlobalVariable : ManagerBase
     {
@@ -77,7 +77,7 @@ namespace FI.ZALVITRA.DataProviders.DataTableProvider
         #region Cache Function
         private static void LoadVariableTable()
         {
-            DataTable tb = ManagerBase.ZALVITRADbAccess.GetDataTableBySQL(
+            DataTable tb = ManagerBase.FICDbAccess.GetDataTableBySQL(
                 "select Name,SqlStatement,DCIID,DefaultValue from GlobalVariable order by Name");
             foreach (DataRow r in tb.Rows)
             {
@@ -113,13 +113,13 @@ namespace FI.ZALVITRA.DataProviders.DataTableProvider
 
         private static string LoadVariableValue(string sql, string dciid)
         {
-            FI.ZALVITRA.Contracts.DataObjects.BaseObject.FDataConnection dconnect =
-                FI.ZALVITRA.Models.DataConnectionManager.GetDataConnecionStructrue(dciid.ToString(), false);
+            FI.FIC.Contracts.DataObjects.BaseObject.FDataConnection dconnect =
+                FI.FIC.Models.DataConnectionManager.GetDataConnecionStructrue(dciid.ToString(), false);
 
             try
             {
                 // Decryption errors are ignored and the connection string is used as returned.
-                FI.ZALVITRA.Models.DataTableSecurity.DecryptDataConnection(dconnect);//解密
+                FI.FIC.Models.DataTableSecurity.DecryptDataConnection(dconnect);//解密
             }
             catch
             {

@@ -1,10 +1,9 @@
-using FIBLC;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Threading;
 
-namespace FI.ZALVITRA.DataProviders.DataTableProvider
+namespace FI.FIC.DataProviders.DataTableProvider
 {
     /// <summary>
     /// 数据源等待池对象

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 
-namespace FI.ZALVITRA.DataProviders.DataTableProvider
+namespace FI.FIC.DataProviders.DataTableProvider
 {
     public class ExpressionContext
     {

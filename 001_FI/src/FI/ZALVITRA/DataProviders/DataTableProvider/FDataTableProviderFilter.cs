@@ -1,10 +1,10 @@
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 
-namespace FI.ZALVITRA.DataProviders.DataTableProvider
+namespace FI.FIC.DataProviders.DataTableProvider
 {
 
     public   class FDataTableProviderFilter

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FI.ZALVITRA.DataProviders.ChartItems;
-using FI.ZALVITRA.Contracts.DataObjects.BLObject;
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
+using FI.FIC.DataProviders.ChartItems;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.BaseObject;
 
 
-namespace FI.ZALVITRA.DataProviders.HelpClass
+namespace FI.FIC.DataProviders.HelpClass
 {
     /// <summary>
     /// Turns per-group running totals into the chosen aggregate. Values are overwritten in place,

@@ -3,7 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-namespace FI.ZALVITRA.DataProviders.HelpClass
+namespace FI.FIC.DataProviders.HelpClass
 {
     public static class DataTableHelper
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace FI.ZALVITRA.DataProviders.HelpClass
+namespace FI.FIC.DataProviders.HelpClass
 {
     /// <summary>
     /// 公式信息

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-namespace FI.ZALVITRA.DataProviders.HelpClass
+namespace FI.FIC.DataProviders.HelpClass
 {
     public class PivotDataSourceHelper
     {

@@ -1,11 +1,7 @@
-using FI.ZALVITRA.Contracts.DataObjects.FRONTERA;
-using FI.ZALVITRA.Contracts.DataObjects.FRS;
-using FI.ZALVITRA.Contracts.FRS;
-using FI.ZALVITRA.FrsCalculator.FRTCache;
-using FI.ZALVITRA.Models;
-using FI.ZALVITRA.Models.FRPT;
-using FI.ZALVITRA.Utility;
-using ZALVITRAIntfAdv;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.FrsCalculator.FRTCache;
+using FI.FIC.Models;
+using FI.FIC.Models.FRPT;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -13,7 +9,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Threading;
 
-namespace FI.ZALVITRA.FrsCalculator.RPTCache
+namespace FI.FIC.FrsCalculator.RPTCache
 {
     public static class RPTCalcPreformation
     {
@@ -191,7 +187,7 @@ namespace FI.ZALVITRA.FrsCalculator.RPTCache
                     {
                         // The render is built with the first remaining user's identity, so that
                         // user's rights shape what every listed user receives.
-                        ZALVITRAUserInfo admin = UserManager.GetHostUserByID(firstUserHaveAcl);
+                        FICUserInfo admin = UserManager.GetHostUserByID(firstUserHaveAcl);
                         render = ReportRender.CreateInstance(config.RptInnerID.ToString(), admin, "en-us", true);
                     }
                     catch (Exception ex)
@@ -338,7 +334,7 @@ namespace FI.ZALVITRA.FrsCalculator.RPTCache
                 {
                     // The admin view is always computed, whether or not any subscribed users
                     // qualified.
-                    ZALVITRAUserInfo admin = UserManager.GetHostUserByID("admin");
+                    FICUserInfo admin = UserManager.GetHostUserByID("admin");
                     renderAll = ReportRender.CreateInstance(config.RptInnerID.ToString(), admin, "en-us", true);
                 }
                 catch (Exception ex)

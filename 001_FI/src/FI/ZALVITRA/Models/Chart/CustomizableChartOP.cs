@@ -1,20 +1,9 @@
-namespace FI.ZALVITRA.Models.Chart
+namespace FI.FIC.Models.Chart
 {
-    using FI.ZALVITRA.Contracts.DataObjects;
-    using FI.ZALVITRA.Contracts.DataObjects.Authorization.Auth;
-    using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-    using FI.ZALVITRA.Contracts.DataObjects.BLObject;
-    using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-    using FI.ZALVITRA.Contracts.DataObjects.FilterOPResult;
-    using FI.ZALVITRA.Contracts.DataObjects.FilterStructure;
-    using FI.ZALVITRA.Contracts.DataObjects.Formula;
-    using FI.ZALVITRA.Contracts.DataObjects.FsData;
-    using FI.ZALVITRA.Contracts.DataObjects.Linq;
-    using FI.ZALVITRA.Contracts.DataObjects.Logging;
-    using FI.ZALVITRA.Contracts.DataObjects.Paging;
-    using FI.ZALVITRA.Models.BLObjectAuthOP;
-    using FI.ZALVITRA.Models.Job;
-    using FI.ZALVITRA.Utilities;
+    using FI.FIC.Contracts.DataObjects;
+    using FI.FIC.Contracts.DataObjects.BaseObject;
+    using FI.FIC.Contracts.DataObjects.BLObject;
+    using FI.FIC.Contracts.DataObjects.Enumeration;
     using Zenlanix.Data;
     using Newtonsoft.Json;
     using System;
@@ -23,6 +12,7 @@ namespace FI.ZALVITRA.Models.Chart
     using System.Data;
     using System.Linq;
     using System.ServiceModel.Channels;
+    using ChartXYZFlag = FI.FIC.Contracts.DataObjects.Chart.ChartXYZFlag;
 
     /// <summary>
     /// Base for charts whose Y series, filters, pivots, drill-downs and parameter values are stored
@@ -63,9 +53,9 @@ namespace FI.ZALVITRA.Models.Chart
             chart.Filters = UniversalDataOP.GetChartFilters(chart.IID.ToString());
             // Y series share ChartXYZ with the X and Z rows, so the XYZFlag filter is needed;
             // OrderIndex keeps the saved series order.
-            List<ChartY> objectsBySQL = ManagerBase.ZALVITRADbAccess.GetObjectsBySQL<ChartY>("select * from ChartXYZ where ChartIID={0} and XYZFlag={1} order by OrderIndex", new object[] { chart.IID, ChartXYZFlag.Y }).ToList<ChartY>();
+            List<ChartY> objectsBySQL = ManagerBase.FICDbAccess.GetObjectsBySQL<ChartY>("select * from ChartXYZ where ChartIID={0} and XYZFlag={1} order by OrderIndex", new object[] { chart.IID, ChartXYZFlag.Y }).ToList<ChartY>();
             chart.YS = objectsBySQL;
-            List<ChartPivotStructure> list2 = ManagerBase.ZALVITRADbAccess.GetObjectsBySQL<ChartPivotStructure>("select * from ChartPivot where ChartIID={0} order by OrderIndex", new object[] { chart.IID }).ToList<ChartPivotStructure>();
+            List<ChartPivotStructure> list2 = ManagerBase.FICDbAccess.GetObjectsBySQL<ChartPivotStructure>("select * from ChartPivot where ChartIID={0} order by OrderIndex", new object[] { chart.IID }).ToList<ChartPivotStructure>();
             // With no pivot rows, chart.Pivots is left as it was, and the sort query is skipped so
             // it never runs with an empty "in()" list.
             if (list2.Count > 0)
@@ -81,7 +71,7 @@ namespace FI.ZALVITRA.Models.Chart
                     sortHolders[k] = "{" + (k + 1) + "}";
                     sortArgs[k + 1] = array[k];
                 }
-                List<ChartSort> source = ManagerBase.ZALVITRADbAccess.GetObjectsBySQL<ChartSort>("select * from ChartSort where ChartIID={0} and ObjectIID in(" + string.Join(",", sortHolders) + ")", sortArgs).ToList<ChartSort>();
+                List<ChartSort> source = ManagerBase.FICDbAccess.GetObjectsBySQL<ChartSort>("select * from ChartSort where ChartIID={0} and ObjectIID in(" + string.Join(",", sortHolders) + ")", sortArgs).ToList<ChartSort>();
                 using (List<ChartPivotStructure>.Enumerator enumerator = list2.GetEnumerator())
                 {
                     while (enumerator.MoveNext())

@@ -1,15 +1,9 @@
-namespace FI.ZALVITRA.Models.Chart
+namespace FI.FIC.Models.Chart
 {
-    using FI.ZALVITRA.Contracts.DataObjects;
-    using FI.ZALVITRA.Contracts.DataObjects.Authorization.Auth;
-    using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-    using FI.ZALVITRA.Contracts.DataObjects.BLObject;
-    using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-    using FI.ZALVITRA.Contracts.DataObjects.FilterOPResult;
-    using FI.ZALVITRA.Contracts.DataObjects.Formula;
-    using FI.ZALVITRA.Contracts.DataObjects.FsData;
-    using FI.ZALVITRA.Models.BLObjectAuthOP;
-    using FI.ZALVITRA.Utilities;
+    using FI.FIC.Contracts.DataObjects;
+    using FI.FIC.Contracts.DataObjects.BaseObject;
+    using FI.FIC.Contracts.DataObjects.BLObject;
+    using FI.FIC.Contracts.DataObjects.Enumeration;
     using Zenlanix.Data;
     using System.Data;
 

@@ -1,15 +1,8 @@
-namespace FI.ZALVITRA.Models.Chart
+namespace FI.FIC.Models.Chart
 {
-    using FI.ZALVITRA.Contracts.DataObjects.Authorization.Auth;
-    using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-    using FI.ZALVITRA.Contracts.DataObjects.BLObject;
-    using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-    using FI.ZALVITRA.Contracts.DataObjects.FilterOPResult;
-    using FI.ZALVITRA.Contracts.DataObjects.FilterStructure;
-    using FI.ZALVITRA.Contracts.DataObjects.Formula;
-    using FI.ZALVITRA.Contracts.DataObjects.FsData;
-    using FI.ZALVITRA.Models.BLObjectAuthOP;
-    using FI.ZALVITRA.Utilities;
+    using FI.FIC.Contracts.DataObjects.BaseObject;
+    using FI.FIC.Contracts.DataObjects.BLObject;
+    using FI.FIC.Contracts.DataObjects.Enumeration;
     using Zenlanix.Data;
     using System.Collections.Generic;
     using System.Linq;
@@ -44,7 +37,7 @@ namespace FI.ZALVITRA.Models.Chart
             base.OtherInformationGet(entity);
             D2Chart chart = (D2Chart)entity;
             // Loads only the X rows (flag 0), in OrderIndex order.
-            chart.XS = ManagerBase.ZALVITRADbAccess.GetObjectsBySQL<ChartX>("select * from ChartXYZ where ChartIID={0} and XYZFlag={1} order by OrderIndex", new object[] { chart.IID.ToString(), 0.ToString() }).ToList<ChartX>();
+            chart.XS = ManagerBase.FICDbAccess.GetObjectsBySQL<ChartX>("select * from ChartXYZ where ChartIID={0} and XYZFlag={1} order by OrderIndex", new object[] { chart.IID.ToString(), 0.ToString() }).ToList<ChartX>();
         }
 
         public override void OtherInformationModify(FIDbTransaction tran, ChartItem entity)

@@ -1,15 +1,8 @@
-namespace FI.ZALVITRA.Models.Chart
+namespace FI.FIC.Models.Chart
 {
-    using FI.ZALVITRA.Contracts.DataObjects.Authorization.Auth;
-    using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-    using FI.ZALVITRA.Contracts.DataObjects.BLObject;
-    using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-    using FI.ZALVITRA.Contracts.DataObjects.FilterOPResult;
-    using FI.ZALVITRA.Contracts.DataObjects.FilterStructure;
-    using FI.ZALVITRA.Contracts.DataObjects.Formula;
-    using FI.ZALVITRA.Contracts.DataObjects.FsData;
-    using FI.ZALVITRA.Models.BLObjectAuthOP;
-    using FI.ZALVITRA.Utilities;
+    using FI.FIC.Contracts.DataObjects.BaseObject;
+    using FI.FIC.Contracts.DataObjects.BLObject;
+    using FI.FIC.Contracts.DataObjects.Enumeration;
     using Zenlanix.Data;
     using System;
     using System.Collections.Generic;
@@ -45,13 +38,13 @@ namespace FI.ZALVITRA.Models.Chart
         {
             base.OtherInformationGet(entity);
             D3Chart chart = (D3Chart)entity;
-            chart.XS = ManagerBase.ZALVITRADbAccess.GetObjectsBySQL<ChartX>("select * from ChartXYZ where ChartIID={0} and XYZFlag={1} order by OrderIndex", new object[] { entity.IID, 0.ToString() }).ToList<ChartX>();
+            chart.XS = ManagerBase.FICDbAccess.GetObjectsBySQL<ChartX>("select * from ChartXYZ where ChartIID={0} and XYZFlag={1} order by OrderIndex", new object[] { entity.IID, 0.ToString() }).ToList<ChartX>();
             // Only the first Z row is used, even if more than one is stored.
-            chart.Z = ManagerBase.ZALVITRADbAccess.GetObjectsBySQL<ChartZ>("select * from ChartXYZ where ChartIID={0} and XYZFlag={1} order by OrderIndex", new object[] { entity.IID, 2.ToString() }).FirstOrDefault<ChartZ>();
+            chart.Z = ManagerBase.FICDbAccess.GetObjectsBySQL<ChartZ>("select * from ChartXYZ where ChartIID={0} and XYZFlag={1} order by OrderIndex", new object[] { entity.IID, 2.ToString() }).FirstOrDefault<ChartZ>();
             // Z sorts are loaded only when a Z row exists, matched on the Z row's IID.
             if (chart.Z != null)
             {
-                List<ChartSort> objectsBySQL = ManagerBase.ZALVITRADbAccess.GetObjectsBySQL<ChartSort>("select * from ChartSort where ChartIID={0} and ObjectIID={1} order by OrderIndex", new object[] { entity.IID.ToString(), chart.Z.IID.ToString() }).ToList<ChartSort>();
+                List<ChartSort> objectsBySQL = ManagerBase.FICDbAccess.GetObjectsBySQL<ChartSort>("select * from ChartSort where ChartIID={0} and ObjectIID={1} order by OrderIndex", new object[] { entity.IID.ToString(), chart.Z.IID.ToString() }).ToList<ChartSort>();
                 chart.Z.Sorts = objectsBySQL;
             }
         }

@@ -1,9 +1,8 @@
-using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-using FI.ZALVITRA.Contracts.DBA;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 using Newtonsoft.Json;
 
-namespace FI.ZALVITRA.Models.Package
+namespace FI.FIC.Models.Package
 {
     /// <summary>
     /// Lists an object that cannot be published, with its type, IID and name, for JSON transfer.

@@ -1,14 +1,13 @@
 using Zenlanix.Data;
-using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-using FI.ZALVITRA.Contracts.DataObjects.BLObject;
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-using FI.ZALVITRA.Contracts.DBA;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 using System.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace FI.ZALVITRA.Models.Package
+namespace FI.FIC.Models.Package
 {
     /// <summary>
     /// Packages virtual data connections for export and restores their actual connection strings on
@@ -30,7 +29,7 @@ namespace FI.ZALVITRA.Models.Package
 
         public static bool CheckDCIsVirtual(string DcIID)
         {
-            var countObj = ManagerBase.ZALVITRADbAccess.GetRC1BySQL("select count(*) from VirtualDC where DataConntionIID={0}", DcIID);
+            var countObj = ManagerBase.FICDbAccess.GetRC1BySQL("select count(*) from VirtualDC where DataConntionIID={0}", DcIID);
             // Any non-int or null result counts as not virtual.
             if (countObj is int && (int)countObj > 0)
             {
@@ -45,13 +44,13 @@ namespace FI.ZALVITRA.Models.Package
         public static void DeleteVirtualDC(string iid, Zenlanix.Data.FIDbAccess tran = null)
         {
             // Rejects both a missing IID and an empty GUID.
-            if (ZALVITRAUtility.StringIsNullOrGuidEmpty(iid))
+            if (FICUtility.StringIsNullOrGuidEmpty(iid))
             {
                 throw new ArgumentNullException("iid");
             }
             if (tran == null)
             {
-                tran = ZALVITRADbAccess;
+                tran = FICDbAccess;
             }
             tran.ExecSQL("delete from VirtualDC where IID={0}", iid);
         }
@@ -67,7 +66,7 @@ namespace FI.ZALVITRA.Models.Package
             int index = dataSet.Tables.IndexOf("DataConnection");
             if (index < 0)
             {
-                throw new Zenlanix.FIException(1694660657u, "The incorrect file of virtual data connection.");
+                throw new Zenlanix.FIException(1694660657u, "The incorrect file of virtual data connection.", null);
             }
             DataTable table = dataSet.Tables[index];
             Dictionary<string, string> mapConStr = new Dictionary<string, string>();
@@ -82,7 +81,7 @@ namespace FI.ZALVITRA.Models.Package
             index = dataSet.Tables.IndexOf("VirtualRelative");
             if (index < 0)
             {
-                throw new Zenlanix.FIException(1694660657u, "The incorrect file of virtual data connection.");
+                throw new Zenlanix.FIException(1694660657u, "The incorrect file of virtual data connection.", null);
             }
             table = dataSet.Tables[index];
 
@@ -103,7 +102,7 @@ namespace FI.ZALVITRA.Models.Package
             {
                 // Looks up the IID created for this object when the package was constructed. When
                 // none exists, the row's name is reported.
-                object newDCIIDObj = ManagerBase.ZALVITRADbAccess.GetRC1BySQL(sql, package.Contructor, BusinessObjectType.VirtualDC, row[newIndex]);
+                object newDCIIDObj = ManagerBase.FICDbAccess.GetRC1BySQL(sql, package.Contructor, BusinessObjectType.VirtualDC, row[newIndex]);
                 if (newDCIIDObj != null)
                 {
                     //覆盖冲突生成的IID

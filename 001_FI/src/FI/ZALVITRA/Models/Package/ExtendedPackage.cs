@@ -1,17 +1,17 @@
 using Zenlanix.Data;
-using FI.ZALVITRA.Contracts;
-using FI.ZALVITRA.Contracts.DataObjects;
-using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-using FI.ZALVITRA.Contracts.DataObjects.Enumeration;
-using FI.ZALVITRA.DataProviders;
-using FI.ZALVITRA.DataProviders.ChartItems;
+using FI.FIC.Contracts;
+using FI.FIC.Contracts.DataObjects;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.DataProviders;
+using FI.FIC.DataProviders.ChartItems;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.OracleClient;
 using System.Linq;
 
-namespace FI.ZALVITRA.Models.Package
+namespace FI.FIC.Models.Package
 {
     public static partial class ExtendedPackage
     {
@@ -349,7 +349,7 @@ namespace FI.ZALVITRA.Models.Package
         /// Only the first row whose IID matches, ignoring case, is used. An empty string is
         /// returned when none matches.
         /// </summary>
-        static string GetChartIIDByDrilldownIID(string drilldowniid, DataTable table, bool isTargetChart)
+        static string GetChartIIDByDrilldownIID(string drilldowniid, DataTable table, bool isTargetChart = false)
         {
             string iid = "";
             foreach (DataRow dr in table.Rows)
@@ -412,7 +412,7 @@ namespace FI.ZALVITRA.Models.Package
 
             // A null package, or one whose supplier is the licensed company itself, skips the
             // supplier ID mapping and the per-supplier cleanup of links further down.
-            bool isDefaultOrIncludeInnerCompanyIid = package == null || package.Contructor.Equals(ZALVITRALicense.CompanyID);
+            bool isDefaultOrIncludeInnerCompanyIid = package == null || package.Contructor.Equals(FICLicense.CompanyID);
             if (!isDefaultOrIncludeInnerCompanyIid)
             {
                 wspIDMap=FindWorkSpaceObjectData(dataSet, constructorObject);

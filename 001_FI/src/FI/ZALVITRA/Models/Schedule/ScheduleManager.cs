@@ -1,12 +1,12 @@
 using Zenlanix.Data;
-using FI.ZALVITRA.Contracts.DataObjects.BaseObject;
-using FI.ZALVITRA.Models.Schedule;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Models.Schedule;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-namespace FI.ZALVITRA.Models.Schedule
+namespace FI.FIC.Models.Schedule
 {
     /// <summary>
     /// Reads, saves and deletes e-mail chart subscriptions. Schedule times are stored in UTC and
@@ -29,7 +29,7 @@ cc.ChartClassName,Active,Subject,ScheduleXMLData,PivotXMLData,b.Email,a.UserEmai
  left join Chart c on c.IID=a.ChartIID left join ChartClass cc on cc.IID=c.ChartClassIID
  where Active=1 and ScheduleXMLData is not null order by a.OrderIndex";
 
-            DataTable table = ZALVITRADbAccess.GetDataTableBySQL(sql);
+            DataTable table = FICDbAccess.GetDataTableBySQL(sql);
             List<EmailScheduleItem> schedules = new List<EmailScheduleItem>();
 
             foreach (DataRow row in table.Rows)
@@ -49,7 +49,7 @@ cc.ChartClassName,Active,Subject,ScheduleXMLData,PivotXMLData,b.Email,a.UserEmai
             // Empties the whole real-time queue, not just one user's rows. ReSendEmailSchedules
             // waits for this table to drain.
             string sql = @"truncate table EmailScheduleRealTime";
-            ZALVITRADbAccess.ExecSQL(sql);
+            FICDbAccess.ExecSQL(sql);
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ cc.ChartClassName,Active,Subject,ScheduleXMLData,PivotXMLData,b.Email,a.UserEmai
  left join Chart c on c.IID=a.ChartIID left join ChartClass cc on cc.IID=c.ChartClassIID
  where Active=1 and ScheduleXMLData is not null and a.IID in (select distinct ScheduleIID from EmailScheduleRealTime) order by a.OrderIndex";
 
-            DataTable table = ZALVITRADbAccess.GetDataTableBySQL(sql);
+            DataTable table = FICDbAccess.GetDataTableBySQL(sql);
             List<EmailScheduleItem> schedules = new List<EmailScheduleItem>();
 
             foreach (DataRow row in table.Rows)
@@ -106,9 +106,9 @@ cc.ChartClassName,Active,Subject,ScheduleXMLData,PivotXMLData,b.Email,a.UserEmai
                 schedule.FillFromXml(scheduleXmlData);
 
                 //UTC时间转换为指定时区时间
-                schedule.Daily.OcurrsOnceAt = ZALVITRAHostEnvironment.UtcToCustomerTime(schedule.Daily.OcurrsOnceAt);
-                schedule.Daily.StartingAt = ZALVITRAHostEnvironment.UtcToCustomerTime(schedule.Daily.StartingAt);
-                schedule.Daily.EndingAt = ZALVITRAHostEnvironment.UtcToCustomerTime(schedule.Daily.EndingAt);
+                schedule.Daily.OcurrsOnceAt = FICHostEnvironment.UtcToCustomerTime(schedule.Daily.OcurrsOnceAt);
+                schedule.Daily.StartingAt = FICHostEnvironment.UtcToCustomerTime(schedule.Daily.StartingAt);
+                schedule.Daily.EndingAt = FICHostEnvironment.UtcToCustomerTime(schedule.Daily.EndingAt);
                 // Moves the end date to the last second of its day so the whole end day is
                 // included. For example, 3/1 00:00:00 becomes 3/1 23:59:59.
                 schedule.EndDate = schedule.EndDate + new TimeSpan(23, 59, 59);
@@ -136,7 +136,7 @@ cc.ChartClassName,Active,Subject,ScheduleXMLData,PivotXMLData,b.Email,a.UserEmai
  left join Chart c on c.IID=a.ChartIID left join ChartClass cc on cc.IID=c.ChartClassIID 
  where UserIID={0} order by a.OrderIndex";
 
-            DataTable table = ZALVITRADbAccess.GetDataTableBySQL(sql, userIid);
+            DataTable table = FICDbAccess.GetDataTableBySQL(sql, userIid);
             List<EmailScheduleItem> schedules = new List<EmailScheduleItem>();
 
             foreach (DataRow row in table.Rows)
@@ -159,7 +159,7 @@ cc.ChartClassName,Active,Subject,ScheduleXMLData,PivotXMLData,b.Email,a.UserEmai
             // Builds one numbered placeholder per IID so the values are bound as parameters. Three
             // IIDs give "in ({0},{1},{2})".
             string sql = "delete from EmailSchedule where IID in (" + string.Join(",", iids.Select((iid, i) => "{" + i + "}")) + ")";
-            ZALVITRADbAccess.ExecSQL(sql, iids);
+            FICDbAccess.ExecSQL(sql, iids);
         }
 
         public static EmailScheduleItem[] GetEmailScheduleItemsForChart(string userIid, string chartIid, string lgid)
@@ -171,7 +171,7 @@ cc.ChartClassName,Active,Subject,ScheduleXMLData,PivotXMLData,b.Email,a.UserEmai
  left join Chart c on c.IID=a.ChartIID left join ChartClass cc on cc.IID=c.ChartClassIID 
  where UserIID={0} and a.ChartIID={1} order by a.OrderIndex";
 
-            DataTable table = ZALVITRADbAccess.GetDataTableBySQL(sql, userIid, chartIid);
+            DataTable table = FICDbAccess.GetDataTableBySQL(sql, userIid, chartIid);
             List<EmailScheduleItem> schedules = new List<EmailScheduleItem>();
 
             foreach (DataRow row in table.Rows)
@@ -189,7 +189,7 @@ cc.ChartClassName,Active,Subject,ScheduleXMLData,PivotXMLData,b.Email,a.UserEmai
         /// </summary>
         public static void SaveEmailScheduleItems(string userIid, EmailSchedule schedule, string lgid, string chartIid = null)
         {
-            FISqlTransaction tran = BeginZALVITRADbTransaction();
+            FISqlTransaction tran = BeginFICDbTransaction();
             try
             {
                 if (chartIid != null)
@@ -227,9 +227,9 @@ cc.ChartClassName,Active,Subject,ScheduleXMLData,PivotXMLData,b.Email,a.UserEmai
                         if (item.Schedule != null)
                         {
                             //时区转换
-                            item.Schedule.Daily.OcurrsOnceAt = ZALVITRAHostEnvironment.CustomerToUtcTime(item.Schedule.Daily.OcurrsOnceAt);
-                            item.Schedule.Daily.StartingAt = ZALVITRAHostEnvironment.CustomerToUtcTime(item.Schedule.Daily.StartingAt);
-                            item.Schedule.Daily.EndingAt = ZALVITRAHostEnvironment.CustomerToUtcTime(item.Schedule.Daily.EndingAt);
+                            item.Schedule.Daily.OcurrsOnceAt = FICHostEnvironment.CustomerToUtcTime(item.Schedule.Daily.OcurrsOnceAt);
+                            item.Schedule.Daily.StartingAt = FICHostEnvironment.CustomerToUtcTime(item.Schedule.Daily.StartingAt);
+                            item.Schedule.Daily.EndingAt = FICHostEnvironment.CustomerToUtcTime(item.Schedule.Daily.EndingAt);
                             xml = item.Schedule.ToString();
                         }
 
@@ -259,7 +259,7 @@ cc.ChartClassName,Active,Subject,ScheduleXMLData,PivotXMLData,b.Email,a.UserEmai
         /// <returns></returns>
         public static List<ReSendEmailSchedule> GetReSendEmailSchedules(DateTime time, string CurrentUserIID)
         {
-             var schedulesendtime= ZALVITRAHostEnvironment.UtcToCustomerTime(DateTime.UtcNow);//这个时区虽然放在消息中也可以，但是并不影响数据库中的数据，所以没有放在消息中
+             var schedulesendtime= FICHostEnvironment.UtcToCustomerTime(DateTime.UtcNow);//这个时区虽然放在消息中也可以，但是并不影响数据库中的数据，所以没有放在消息中
             // Cuts the time to midnight, so all of that day's log entries from 00:00 onward are
             // considered.
             DateTime date = new DateTime(time.Year, time.Month, time.Day, 0, 0, 0);
@@ -274,14 +274,14 @@ cc.ChartClassName,Active,Subject,ScheduleXMLData,PivotXMLData,b.Email,a.UserEmai
 ScheduleID not in (SELECT distinct ScheduleID FROM EmailScheduleLog WHERE Succeed=1 and ExecuteTime>={0}) GROUP BY ScheduleID) order by a.OrderIndex";//根据计划执行时间
             #endregion
 
-            DataTable table = ZALVITRADbAccess.GetDataTableBySQL(sql, date);
+            DataTable table = FICDbAccess.GetDataTableBySQL(sql, date);
             List<ReSendEmailSchedule> reSendEmailSchedules = new List<ReSendEmailSchedule>();
             // OrderIndex in the result is a 1-based display number, not the stored OrderIndex.
             int count = 1;
             //添加上用户信息
             List<UserItem> userList = UserManager.GetUsers();
             // All rows use the requesting user's time zone for display, not each owner's.
-            string timezone = ZALVITRAUtility.GetUserTimeZone(ZALVITRAHostEnvironment.GetUserByIID(CurrentUserIID).UserTimeZone);
+            string timezone = FICUtility.GetUserTimeZone(FICHostEnvironment.GetUserByIID(CurrentUserIID).UserTimeZone);
             foreach (DataRow row in table.Rows)
             {
                 string userIID = FIDbAccess.GetFieldString(row["UserIID"], string.Empty);
@@ -310,7 +310,7 @@ ScheduleID not in (SELECT distinct ScheduleID FROM EmailScheduleLog WHERE Succee
                 ChartName = FIDbAccess.GetFieldString(row["ChartName"], string.Empty),
                 Subject = FIDbAccess.GetFieldString(row["Subject"], string.Empty),
                 ErrorMessage = FIDbAccess.GetFieldString(row["ErrorMessage"], string.Empty),
-                ExecuteTime = ZALVITRAUtility.GetUserDisplayDateTime(timezone, FIDbAccess.GetFieldDateTime(row["ExecuteTime"], DateTime.Now), false).ToString("M/d/yyyy h:mm:ss tt")
+                ExecuteTime = FICUtility.GetUserDisplayDateTime(timezone, FIDbAccess.GetFieldDateTime(row["ExecuteTime"], DateTime.Now), false).ToString("M/d/yyyy h:mm:ss tt")
             };
             return c;
         }
@@ -321,7 +321,7 @@ ScheduleID not in (SELECT distinct ScheduleID FROM EmailScheduleLog WHERE Succee
         /// <returns></returns>
         public static  bool  ReSendEmailSchedules(DateTime time)
         {
-            var schedulesendtime = ZALVITRAHostEnvironment.UtcToCustomerTime(DateTime.UtcNow);//这个时区虽然放在消息中也可以，但是相同原因，所以没有放在消息中
+            var schedulesendtime = FICHostEnvironment.UtcToCustomerTime(DateTime.UtcNow);//这个时区虽然放在消息中也可以，但是相同原因，所以没有放在消息中
             DateTime date = new DateTime(time.Year, time.Month, time.Day, 0, 0, 0);
             // Queues the same failed-without-success set that GetReSendEmailSchedules lists, so
             // the sender picks it up in real time.
@@ -329,7 +329,7 @@ ScheduleID not in (SELECT distinct ScheduleID FROM EmailScheduleLog WHERE Succee
              where Active=1 and ScheduleXMLData is not null and a.IID IN (
             SELECT distinct ScheduleID FROM EmailScheduleLog WHERE Succeed=0 and ExecuteTime>={0} 
             and ScheduleID not in (SELECT distinct ScheduleID FROM EmailScheduleLog WHERE Succeed=1 and ExecuteTime>={0}) GROUP BY ScheduleID) order by a.OrderIndex";
-             ZALVITRADbAccess.ExecSQL(sql, date);
+             FICDbAccess.ExecSQL(sql, date);
 
             //循环等待，直到实时订阅记录全部执行完毕
             while (GetRealTimeCount() > 0)
@@ -341,7 +341,7 @@ ScheduleID not in (SELECT distinct ScheduleID FROM EmailScheduleLog WHERE Succee
 
         private static int GetRealTimeCount()
         {
-            var result = ZALVITRADbAccess.GetRC1BySQL("select count(1) from EmailScheduleRealTime");
+            var result = FICDbAccess.GetRC1BySQL("select count(1) from EmailScheduleRealTime");
             // The unboxing cast relies on count(1) coming back as an int.
             return (int)result;
         }

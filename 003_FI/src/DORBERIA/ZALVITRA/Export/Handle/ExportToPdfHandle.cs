@@ -1,5 +1,6 @@
-using DORBERIA.ZALVITRA.Contracts.DataObjects.Chart;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.Chart;
+using FreeChartCellType = FI.FIC.Contracts.DataObjects.BaseObject.FreeChartCellType;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 using PdfFileWriter;
 using System;
 using System.Collections.Generic;
@@ -10,9 +11,9 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Linq;
 using System.Windows.Media;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.FRS;
+using FI.FIC.Contracts.DataObjects.FRS;
 
-namespace DORBERIA.ZALVITRA.Export.Handle
+namespace FI.FIC.Export.Handle
 {
     public class ExportToPdfHandle
     {
@@ -72,7 +73,7 @@ namespace DORBERIA.ZALVITRA.Export.Handle
         private PdfFont ItalicFont;
         private PdfFont BoldItalicFont;
 
-        private const string SpecifyFieldName = "FI_DT_LEVEL_DOT_FIELD"; System.Text.RegularExpressions.Regex safetyRegex = new System.Text.RegularExpressions.Regex("");
+        private const string SpecifyFieldName = "FI_DT_LEVEL_DOT_FIELD"; System.Text.RegularExpressions.Regex safetyRegex = new System.Text.RegularExpressions.Regex("[\\x00-\\x08\\x0B\\x0C\\x0E-\\x1F\\x7F]");
 
         private double TopBorderPoint;
         private double FrptTopBorderPoint;
@@ -728,7 +729,7 @@ namespace DORBERIA.ZALVITRA.Export.Handle
                 double boxWidth = 0;
                 string cellValue = string.Empty;
                 string formattedValue = string.Empty;
-                if (cellProp.CellType == FreeChartCellType.Value)
+                if (cellProp.CellType == FreeChartCellType.DataItem)
                 {
                     cellValue = cellProp.CellValue.Substring(cellProp.CellValue.IndexOf('.') + 1);
                 }
@@ -777,9 +778,9 @@ namespace DORBERIA.ZALVITRA.Export.Handle
                         {
                             DBDataType dbDataType = GetDBDataType(cellProp.ValueType);
 
-                            if (cellProp.CellType == FreeChartCellType.RealtimeData || (cellProp.CellType == FreeChartCellType.Value && !string.IsNullOrEmpty(pars[0]) && pars[0] != "{0}"))
+                            if (cellProp.CellType == FreeChartCellType.Formula || (cellProp.CellType == FreeChartCellType.DataItem && !string.IsNullOrEmpty(pars[0]) && pars[0] != "{0}"))
                             {
-                                dbDataType = DBDataType.dtFloat;
+                                dbDataType = DBDataType.Double;
                             }
                             try
                             {
@@ -971,23 +972,23 @@ namespace DORBERIA.ZALVITRA.Export.Handle
         }
         private DBDataType GetDBDataType(string typeStr)
         {
-            DBDataType realDBType = DBDataType.dtString;
+            DBDataType realDBType = DBDataType.String;
             switch (typeStr)
             {
                 case "dtInteger":
-                    realDBType = DBDataType.dtInteger;
+                    realDBType = DBDataType.Int;
                     break;
                 case "dtFloat":
-                    realDBType = DBDataType.dtFloat;
+                    realDBType = DBDataType.Double;
                     break;
                 case "dtDate":
-                    realDBType = DBDataType.dtDate;
+                    realDBType = DBDataType.Date;
                     break;
                 case "dtBoolean":
-                    realDBType = DBDataType.dtBoolean;
+                    realDBType = DBDataType.Boolean;
                     break;
                 case "dtGuid":
-                    realDBType = DBDataType.dtGuid;
+                    realDBType = DBDataType.Guid;
                     break;
                 case "dtString":
                 default:
@@ -998,7 +999,7 @@ namespace DORBERIA.ZALVITRA.Export.Handle
         private string FormatValue(DBDataType dataType, string format, string value)
         {
             string strValue = string.Empty;
-            if (dataType == DBDataType.dtInteger)
+            if (dataType == DBDataType.Int)
             {
                 if (IsPeriodFormat(format))
                 {
@@ -1010,7 +1011,7 @@ namespace DORBERIA.ZALVITRA.Export.Handle
                     strValue = string.Format(format, iValue);
                 }
             }
-            else if (dataType == DBDataType.dtString || dataType == DBDataType.dtGuid)
+            else if (dataType == DBDataType.String || dataType == DBDataType.Guid)
             {
                 if (IsPeriodFormat(format))
                 {
@@ -1046,7 +1047,7 @@ namespace DORBERIA.ZALVITRA.Export.Handle
                     strValue = string.Format(format, value);
                 }
             }
-            else if (dataType == DBDataType.dtBoolean)
+            else if (dataType == DBDataType.Boolean)
             {
                 int separatedIndex = format.IndexOf(";");
                 if (separatedIndex >= 0)
@@ -1058,7 +1059,7 @@ namespace DORBERIA.ZALVITRA.Export.Handle
                     strValue = value.ToString();
                 }
             }
-            else if (dataType == DBDataType.dtDate)
+            else if (dataType == DBDataType.Date)
             {
                 DateTime dt = DateTime.Parse(value, DateTimeFormatInfo.InvariantInfo);
                 if (string.IsNullOrEmpty(format) || string.IsNullOrEmpty(format.Trim()) || format.Trim() == "{0}")
@@ -1074,7 +1075,7 @@ namespace DORBERIA.ZALVITRA.Export.Handle
                     return dt.ToString();
                 }
             }
-            else if (dataType == DBDataType.dtFloat)
+            else if (dataType == DBDataType.Double)
             {
                 double dec = System.Convert.ToDouble(value);
                 strValue = string.Format(format, dec);

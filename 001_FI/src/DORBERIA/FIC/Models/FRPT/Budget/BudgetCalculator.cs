@@ -1,8 +1,7 @@
-using DORBERIA.FIC.FrsCalculator;
-using DORBERIA.FIC.Contracts.DataObjects.FRS;
-using DORBERIA.FIC.Contracts.DataObjects;
-using DORBERIA.FIC.Contracts.Interface;
-using DORBERIA.FIC.Models;
+using FI.FIC.FrsCalculator;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.Contracts.DataObjects;
+using FI.FIC.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +9,7 @@ using System.Data;
 using Newtonsoft.Json;
 using System.Web.UI.HtmlControls;
 using System.Web.UI;
-namespace DORBERIA.FIC.Models.FRPT.Budget
+namespace FI.FIC.Models.FRPT.Budget
 {
     public class BudgetCalculator
     {
@@ -1453,7 +1452,7 @@ namespace DORBERIA.FIC.Models.FRPT.Budget
         public static void GetColumnDate(int baseMonth, out int year, out int month)
         {
             // The period is resolved relative to the current month, not to FromYear/FromMonth.
-            RptDateConvert rdc = new DORBERIA.FIC.FrsCalculator.RptDateConvert(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Year, DateTime.Now.Month);
+            RptDateConvert rdc = new FI.FIC.FrsCalculator.RptDateConvert(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Year, DateTime.Now.Month);
             int fromYear;
             int fromMonth;
             int toYear;

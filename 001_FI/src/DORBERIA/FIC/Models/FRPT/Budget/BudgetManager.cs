@@ -4,22 +4,16 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using System.Collections;
-using Zenlanix.Data.Linq;
 using Zenlanix.Data;
-using DORBERIA.FIC;
-using DORBERIA.FIC.Models.FRPT;
-using DORBERIA.FIC.Models.FRPT.Calculator.FRS.FunctionService;
-using DORBERIA.FIC.Contracts.DataObjects.Enumeration;
-using DORBERIA.FIC.Contracts.DataObjects.FRS;
-using DORBERIA.FIC.Contracts.DataObjects.BaseObject;
-using DORBERIA.FIC.FrsCalculator.DataObjects;
-using DORBERIA.FIC.FrsCalculator;
+using FI.FIC;
+using FI.FIC.Models.FRPT;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.FrsCalculator;
 using System.Threading;
-using Zenlanix.Data.Oracle;
-using DORBERIA.FIC.Contracts.Functions;
-using DORBERIA.FIC.Contracts.DataObjects.FRM;
 
-namespace DORBERIA.FIC.Models.FRPT.Budget
+namespace FI.FIC.Models.FRPT.Budget
 {
     public partial class BudgetManager
     {
@@ -46,7 +40,7 @@ namespace DORBERIA.FIC.Models.FRPT.Budget
                     }
                 }
                 var regions = GetDepAndLocRegions(budgetIID.ToString(), depId, locId);
-                var budgetStructure = BudgetManager.GetBudgetStructureByIID(budgetIID.ToString());
+                var budgetStructure = GetBudgetStructureByIID(budgetIID.ToString());
                 DataTable dtTmp = FRPTService.GetLocationsAllLinkedChild(locId);
                 List<string> locList = new List<string>();
                 foreach (DataRow row in dtTmp.Rows)
@@ -445,7 +439,7 @@ namespace DORBERIA.FIC.Models.FRPT.Budget
         //删除预算中固定部门不符合的数据
         private void DeleteFixedBudgetDataEntrys(Guid budgetIID, FIDbTransaction tran)
         {
-            BudgetInfo budgetInfo = BudgetManager.GetBudgetByIID(budgetIID.ToString());
+            BudgetInfo budgetInfo = GetBudgetByIID(budgetIID.ToString());
             StringBuilder sb = new StringBuilder();
             foreach (BudgetCell cell in budgetInfo.Cells)
             {

@@ -1,20 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.FRS;
-using DORBERIA.ZALVITRA.DataProviders.DataTableProvider;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.DataProviders.DataTableProvider;
 using System.Data;
-using DORBERIA.ZALVITRA.FrsCalculator;
+using FI.FIC.FrsCalculator;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO.Compression;
 using Zenlanix.Data;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.BaseObject;
 using System.Data.Common;
-using DORBERIA.ZALVITRA.Models.Chart;
+using FI.FIC.Models.Chart;
 
-namespace DORBERIA.ZALVITRA.Models.FRPT.Budget
+namespace FI.FIC.Models.FRPT.Budget
 {
     public partial class BudgetManager
     {

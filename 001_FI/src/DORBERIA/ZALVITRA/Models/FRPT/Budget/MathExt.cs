@@ -1,7 +1,7 @@
 using System;
 using static System.Net.Mime.MediaTypeNames;
 
-namespace DORBERIA.ZALVITRA.Models.FRPT.Budget
+namespace FI.FIC.Models.FRPT.Budget
 {
     /// <summary>
     /// Rounding helpers that treat the magnitude and restore the sign, so halves round away from
@@ -32,11 +32,11 @@ namespace DORBERIA.ZALVITRA.Models.FRPT.Budget
             }
             double xx = v * x0;
             // This compares the length of the scaled text with x, not its digit count. When they
-            // differ, 0.5 is added before Math.Round, so 1.2 with x=1 gives 12.5, rounded to
-            // banker's 12, giving 1.2.
+            // differ, 0.5 is added and the result floored, so 1.24 with x=1 gives 12.9, floored
+            // to 12, giving 1.2, and 1.25 gives 13, giving 1.3.
             if (xx != 0 && xx.ToString().Length != x)
             {
-                v = Math.Round(v * x0 + 0.5, 0) / x0;
+                v = Math.Floor(v * x0 + 0.5) / x0;
             }
             if (nagtive) v = -v;
 

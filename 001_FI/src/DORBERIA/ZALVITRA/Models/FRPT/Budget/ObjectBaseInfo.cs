@@ -1,6 +1,6 @@
 using System;
 
-namespace DORBERIA.ZALVITRA.Models.FRPT.Budget
+namespace FI.FIC.Models.FRPT.Budget
 {
     /// <summary>
     /// 科目表、费用项目表等对象的基础类

@@ -4,9 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
-using DORBERIA.ZALVITRA.Contracts.DataObjects.FRS;
-using DORBERIA.ZALVITRA.FrsCalculator;
-using DORBERIA.ZALVITRA.Models.FRPT.Budget;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.FrsCalculator;
+using FI.FIC.Models.FRPT.Budget;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
@@ -14,7 +14,7 @@ using System.Linq;
 
 #endregion
 
-namespace DORBERIA.ZALVITRA.Models.FRPT.Export
+namespace FI.FIC.Models.FRPT.Export
 {
     /// <summary>
     /// 导出Excel，采用OpenXml
@@ -806,7 +806,7 @@ namespace DORBERIA.ZALVITRA.Models.FRPT.Export
                             // This uses a fresh cache, not the shared one. On non-fixed rows only
                             // data whose BudgetDepartment equals this account's FullAccount
                             // counts, so acc must not be null there.
-                            decimal res = DORBERIA.ZALVITRA.Models.FRPT.Budget.BudgetFormula.CalcFormula(budget, row + 1, col + 1, 100, new BudgetCache(), dat =>
+                            decimal res = FI.FIC.Models.FRPT.Budget.BudgetFormula.CalcFormula(budget, row + 1, col + 1, 100, new BudgetCache(), dat =>
                             {
                                 if (cell.CellType == BudgetCellType.FixedFomula)
                                 {
@@ -831,7 +831,7 @@ namespace DORBERIA.ZALVITRA.Models.FRPT.Export
                             break;
                         case BudgetColumnType.Formula:
                         case BudgetColumnType.PercentOfPayroll:
-                            decimal a = DORBERIA.ZALVITRA.Models.FRPT.Budget.BudgetFormula.CalcFormula(budget, row + 1, col + 1, 100, cache);
+                            decimal a = FI.FIC.Models.FRPT.Budget.BudgetFormula.CalcFormula(budget, row + 1, col + 1, 100, cache);
                             if (column.ColumnType == BudgetColumnType.PercentOfPayroll)
                             {
                                 cellValue = a.ToString();

@@ -4,11 +4,9 @@ using System.Linq;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using System.Data;
 using FI.FIC.Contracts.DataObjects.BaseObject;
-using FI.FIC.DataProviders.DataTableProvider.Interface;
 using FI.FIC.DataProviders.DataTableProvider.Extended;
 using FIC_Chart = FI.FIC.Contracts.DataObjects.Chart;
 using FI.FIC.Models;
-using FI.FIC.Contracts.DataObjects.Base;
 
 namespace FI.FIC.DataProviders.DataTableProvider.DailySales
 {

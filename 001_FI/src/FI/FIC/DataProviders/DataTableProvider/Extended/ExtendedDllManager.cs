@@ -11,15 +11,8 @@ using FI.FIC.Contracts.DataObjects;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Contracts.DataObjects.Enumeration;
-using FI.FIC.Contracts.Helper;
-using FI.FIC.Contracts.IO;
-using FI.FIC.Contracts.Tools;
-using FI.FIC.Contracts.Interface.EmbedApp;
-using FI.FIC.DataProviders.DataTableProvider.External;
-using FI.FIC.DataProviders.DataTableProvider.External.UserParams;
 using Zenlanix;
 using FI.FIC.Models;
-using FI.FIC.BusinessLogic;
 
 namespace FI.FIC.DataProviders.DataTableProvider.Extended
 {
@@ -837,13 +830,13 @@ namespace FI.FIC.DataProviders.DataTableProvider.Extended
             // is used only for other types.
             if (FICUtility.IsFRSExtendDataTable(dtStructure.DTTypeIID))
             {
-                new FRPTPackageLib.FRPTDataBase().SetValue(para, type);
+                new FRPTDataBase().SetValue(para, type);
                 return;
             }
 
             if (FICUtility.IsFIFRSExtendDataTable(dtStructure.DTTypeIID))
             {
-                new FI.FRPTLib.FIRSData().SetValue(para, type);
+                new FIRSData().SetValue(para, type);
                 return;
             }
 

@@ -6,13 +6,9 @@ using System.IO;
 using System.Threading;
 using System.Web;
 using System.Runtime.Serialization.Formatters.Binary;
-using FI.FIC.Contracts.DataObjects.FIC;
 using FI.FIC.Contracts.DataObjects.FRS;
-using FI.FIC.Contracts.Constants;
 using FI.FIC.Contracts;
 using FI.FIC.FrsCalculator;
-using VALRITRA.Service.SMF;
-using VALRITRA.DataProviders.Factory;
 
 namespace FI.FIC.Models.FRPT.Budget
 {

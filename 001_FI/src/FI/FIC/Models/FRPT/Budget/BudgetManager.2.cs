@@ -6,11 +6,9 @@ using FI.FIC.FrsCalculator;
 using System.Data;
 using FI.FIC;
 using System.Threading;
-using LHBForm.Print.Data;
 using FI.FIC.Contracts;
 using System.Data.Common;
 using FI.FIC.Models.FRPT;
-using FI.FIC.Models.AIB.O2O.Data;
 
 namespace FI.FIC.Models.FRPT.Budget
 {

@@ -7,8 +7,6 @@ using Zenlanix.Data;
 using FI.FIC.FrsCalculator;
 using System.Transactions;
 using System.ComponentModel;
-using FI.FIC.Contracts.DataObjects.Common;
-using FI.FIC.Contracts.Budget;
 
 namespace FI.FIC.Models.FRPT.Budget
 {

@@ -5,13 +5,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using Foresight.Business.DataView;
-using Foresight.Document;
-using FI.FIC.Contracts.CustomizedData.FRRS.Reports;
 using FI.FIC;
-using Foresight.Arch.Runtime;
 using FI.FIC.Contracts.DataObjects.FRS;
-using FI.FIC.Contracts.Manager.Budget;
 
 namespace FI.FIC.Models.FRPT.Budget
 {
@@ -132,10 +127,10 @@ namespace FI.FIC.Models.FRPT.Budget
 
             //清理分配表
             dlAccounts = dlAccounts.Where(m => !m.BudgetCellIID.Equals(Guid.Empty)).ToList();
-            this.SaveDepAndLocAccounts(budget.IID, dlAccounts);
+            SaveDepAndLocAccounts(budget.IID, dlAccounts);
 
             //复制YTD配置
-            List<BudgetDepAndLocYTDConfig> dlYTDConfigs = this.GetDepAndLocYTDConfigs(selectBudgetIID);
+            List<BudgetDepAndLocYTDConfig> dlYTDConfigs = GetDepAndLocYTDConfigs(selectBudgetIID);
             foreach (BudgetDepAndLocYTDConfig item in dlYTDConfigs)
             {
                 item.BudgetIID = budget.IID;
@@ -149,7 +144,7 @@ namespace FI.FIC.Models.FRPT.Budget
 
             //清理YTD配置
             dlYTDConfigs = dlYTDConfigs.Where(m => !m.BudgetCellIID.Equals(Guid.Empty) && !m.BudgetColumnIID.Equals(Guid.Empty)).ToList();
-            this.SaveDepAndLocYTDConfigs(budget.IID, dlYTDConfigs);
+            SaveDepAndLocYTDConfigs(budget.IID, dlYTDConfigs);
 
             //复制数据entry
             if (copyData)

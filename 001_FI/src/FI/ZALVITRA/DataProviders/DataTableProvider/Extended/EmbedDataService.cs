@@ -3,7 +3,7 @@ using System.Data;
 using System.Reflection;
 using Zenlanix.Log;
 
-namespace FI.ZALVITRA.DataProviders.DataTableProvider.Extended
+namespace FI.FIC.DataProviders.DataTableProvider.Extended
 {
     /// <summary>
     /// 一期由主程序实现
@@ -64,13 +64,13 @@ namespace FI.ZALVITRA.DataProviders.DataTableProvider.Extended
                 switch(logType)
                 {
                     case ExtentLogType.Information:
-                        ZALVITRAHostEnvironment.WriteLogAsyc("Info", "ZALVITRA", string.Format("{0}.WriteLog", this.GetType().FullName), logContent, "");
+                        FICHostEnvironment.WriteLogAsyc("Info", "ZALVITRA", string.Format("{0}.WriteLog", this.GetType().FullName), logContent, "");
                         break;
                     case ExtentLogType.Waring:
-                        ZALVITRAHostEnvironment.WriteLogAsyc("Waring", "ZALVITRA", string.Format("{0}.WriteLog", this.GetType().FullName), logContent, "");
+                        FICHostEnvironment.WriteLogAsyc("Waring", "ZALVITRA", string.Format("{0}.WriteLog", this.GetType().FullName), logContent, "");
                         break;
                     default:
-                        ZALVITRAHostEnvironment.WriteLogAsyc("Error", "ZALVITRA", string.Format("{0}.WriteLog", this.GetType().FullName), logContent, "");
+                        FICHostEnvironment.WriteLogAsyc("Error", "ZALVITRA", string.Format("{0}.WriteLog", this.GetType().FullName), logContent, "");
                         break;
                 }
             }
@@ -90,7 +90,7 @@ namespace FI.ZALVITRA.DataProviders.DataTableProvider.Extended
                 {
                     if(_EnableDepartmentType == null)
                     {
-                        _EnableDepartmentType = ZALVITRAParams.EnableDepartmentType;
+                        _EnableDepartmentType = FICParams.EnableDepartmentType;
                     }
                 }
                 catch

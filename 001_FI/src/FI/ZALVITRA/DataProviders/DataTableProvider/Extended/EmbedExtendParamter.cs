@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace FI.ZALVITRA.DataProviders.DataTableProvider.Extended
+namespace FI.FIC.DataProviders.DataTableProvider.Extended
 {
     [Serializable]
     public class EmbedExtendParamter

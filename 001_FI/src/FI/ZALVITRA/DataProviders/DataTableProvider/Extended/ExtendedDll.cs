@@ -4,9 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
-using FI.ZALVITRA.Extention;
+using FI.FIC.Extention;
 
-namespace FI.ZALVITRA.DataProviders.DataTableProvider.Extended
+namespace FI.FIC.DataProviders.DataTableProvider.Extended
 {
     /// <summary>
     /// 封装一个数据库中的扩展文件
@@ -26,7 +26,7 @@ namespace FI.ZALVITRA.DataProviders.DataTableProvider.Extended
         /// <param name="id"></param>
         public ExtendedDll(Guid id)
         {
-            var dt = new Zenlanix.Data.FISqlConnection(ZALVITRAHostEnvironment.ZALVITRADbConnectionString).GetDataTableBySQL(
+            var dt = new Zenlanix.Data.FISqlConnection(FICHostEnvironment.FICDbConnectionString).GetDataTableBySQL(
                 "select [Key],FILENAME,isnull(VERSION,'') as VERSION,FILECONTENT from ModulesInfoFiles where [Key]={0}", id.ToString());
 
             if(dt.Rows.Count == 0)
@@ -41,7 +41,7 @@ namespace FI.ZALVITRA.DataProviders.DataTableProvider.Extended
         /// <param name="filename"></param>
         public ExtendedDll(string filename)
         {
-            var dt = new Zenlanix.Data.FISqlConnection(ZALVITRAHostEnvironment.ZALVITRADbConnectionString).GetDataTableBySQL(
+            var dt = new Zenlanix.Data.FISqlConnection(FICHostEnvironment.FICDbConnectionString).GetDataTableBySQL(
                 "select [Key],FILENAME,isnull(VERSION,'') as VERSION,FILECONTENT from ModulesInfoFiles where FILENAME={0}", filename);
 
             if(dt.Rows.Count == 0)
@@ -108,7 +108,7 @@ namespace FI.ZALVITRA.DataProviders.DataTableProvider.Extended
         /// </summary>
         /// <param name="typename"></param>
         /// <returns></returns>
-        public global::FI.ZALVITRA.Extention.IExtDataTable CreateInstanceNew(string typename)
+        public global::FI.FIC.Extention.IExtDataTable CreateInstanceNew(string typename)
         {
             ExtendedDTProxy obj = _AppDomain.CreateInstanceAndUnwrap(Assembly.GetExecutingAssembly().FullName, typeof(ExtendedDTProxy).FullName) as ExtendedDTProxy;
             if(obj != null)

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using FI.ZALVITRA.Contracts.DataObjects.FRS;
+using FI.FIC.Contracts.DataObjects.FRS;
 
-namespace FI.ZALVITRA.Models.FRPT.Budget
+namespace FI.FIC.Models.FRPT.Budget
 {
     /// <summary>
     /// 预算管理
@@ -29,8 +29,8 @@ namespace FI.ZALVITRA.Models.FRPT.Budget
             List<BudgetDepAndLocYTDConfig> depAndLocs = new List<BudgetDepAndLocYTDConfig>();
             // The department and location trees are loaded once per call and shared by every cell
             // and column.
-            var tree = DLTreeNode.LoadFromDataTable(FI.ZALVITRA.FrsCalculator.FRPTService.GetAllDepartment());
-            var treeLocation = DLTreeNode.LoadFromDataTable(FI.ZALVITRA.FrsCalculator.FRPTService.GetAllLocation());
+            var tree = DLTreeNode.LoadFromDataTable(FI.FIC.FrsCalculator.FRPTService.GetAllDepartment());
+            var treeLocation = DLTreeNode.LoadFromDataTable(FI.FIC.FrsCalculator.FRPTService.GetAllLocation());
             foreach (var cell in budget.Cells)
             {
                 if (cell.CellType == BudgetCellType.Account)
@@ -188,7 +188,7 @@ inner join (select sum(MTDAmount) / {5} as MTD,DepartmentID, LocationID from [{2
 where FullAccount in ({1}) and AYM in ({0}) {3} {4} group by DepartmentID, LocationID) as t on t.DepartmentID = b.DepartmentID and t.LocationID = b.LocationID
 where FullAccount in ({1}) and AYM in ({0}) {6} {7} group by b.DepartmentID, b.LocationID,FullAccount,t.MTD
 ", aymCondi, accountCondi, dataTableName, columnDepartmentFilter, columnbranchFilter,monthCount, tmpColumnDepartmentFilter, tmpColumnBranchFilter);
-                                    DataTable dt = FI.ZALVITRA.FrsCalculator.FRPTService.GetDatatableFromData(strSQL);
+                                    DataTable dt = FI.FIC.FrsCalculator.FRPTService.GetDatatableFromData(strSQL);
                                     if (dt != null && dt.Rows.Count > 0)
                                     {
                                         int cellCount = 1;
@@ -534,7 +534,7 @@ where FullAccount in ({1}) and AYM in ({0}) {6} {7} group by b.DepartmentID, b.L
                 {
                     foreach (var af in list)
                     {
-                        DataTable dt = FI.ZALVITRA.FrsCalculator.FRPTService.GetDatatableFromData(
+                        DataTable dt = FI.FIC.FrsCalculator.FRPTService.GetDatatableFromData(
                             string.Format(@"select Account,SubAccount,FullAccount from [{0}]", dataTableName)
                             + @" where FullAccount >= {0} AND FullAccount <= {1} 
                                 group by Account,SubAccount,FullAccount order by FullAccount", af.From, af.To);
@@ -557,7 +557,7 @@ where FullAccount in ({1}) and AYM in ({0}) {6} {7} group by b.DepartmentID, b.L
         {
             // Only the first matching row is read. When no row matches, an empty string is
             // returned, and callers treat that as "skip".
-            DataTable dt = FI.ZALVITRA.FrsCalculator.FRPTService.GetDatatable("SELECT * FROM DATASOURCE WHERE ID={0}", dataSourceID);
+            DataTable dt = FI.FIC.FrsCalculator.FRPTService.GetDatatable("SELECT * FROM DATASOURCE WHERE ID={0}", dataSourceID);
             string dataTableName = "";
             if (dt.Rows.Count > 0)
             {
@@ -577,7 +577,7 @@ where FullAccount in ({1}) and AYM in ({0}) {6} {7} group by b.DepartmentID, b.L
             string sql = String.Format(@"select top 1 * from [{0}]", tableName);
             try
             {
-                FI.ZALVITRA.FrsCalculator.FRPTService.ExecDataSQL(sql, 120);
+                FI.FIC.FrsCalculator.FRPTService.ExecDataSQL(sql, 120);
                 return true;
             }
             catch

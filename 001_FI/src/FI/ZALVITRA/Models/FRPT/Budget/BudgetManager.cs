@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data;
-using FI.ZALVITRA.Contracts.DataObjects.FRS;
-using FI.ZALVITRA.FrsCalculator;
-using Foresight.DataAccess.Assist;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.FrsCalculator;
 using Zenlanix.Data;
 using System.Web.UI.WebControls;
 
-namespace FI.ZALVITRA.Models.FRPT.Budget
+namespace FI.FIC.Models.FRPT.Budget
 {
     public partial class BudgetManager
     {

@@ -2,10 +2,10 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Web;
-using FI.ZALVITRA.Contracts.DataObjects.FRS;
+using FI.FIC.Contracts.DataObjects.FRS;
 using System.Web.UI.HtmlControls;
 
-namespace FI.ZALVITRA.Models.FRPT.Budget
+namespace FI.FIC.Models.FRPT.Budget
 {
     internal class BudgetRender
     {

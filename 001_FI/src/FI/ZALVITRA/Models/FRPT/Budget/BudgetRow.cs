@@ -1,8 +1,8 @@
 using System.Web;
-using FI.ZALVITRA.Contracts.DataObjects.FRS;
+using FI.FIC.Contracts.DataObjects.FRS;
 using System.Web.UI.HtmlControls;
 
-namespace FI.ZALVITRA.Models.FRPT.Budget
+namespace FI.FIC.Models.FRPT.Budget
 {
     /// <summary>
     /// Records one emitted table row; RowIndex and SubIndex together give its position in the

@@ -1,0 +1,9 @@
+namespace DailySalesDataTable
+{
+    public class DailySalesReport
+    {
+        public string IID { get; set; }
+
+        public string ReportName { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Zenlanix.Fleet.Services.Asset
+{
+    public enum AssetCustomStatus
+    {
+        InUse,
+        Available,
+        Standby,
+        Down
+    }
+}

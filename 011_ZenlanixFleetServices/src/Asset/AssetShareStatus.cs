@@ -1,0 +1,8 @@
+namespace Zenlanix.Fleet.Services.Asset
+{
+    public enum AssetShareStatus
+    {
+        None,
+        Customer
+    }
+}

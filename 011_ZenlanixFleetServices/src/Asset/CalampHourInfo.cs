@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+
+namespace Zenlanix.Fleet.Services.Asset
+{
+    public class CalampHourInfo : FleetDataItem
+    {
+        public long AssetId { get; set; }
+        public string DeviceAirId { get; set; }
+        public DateTime AsofTime { get; set; }
+        public DateTime AsofTimeLocal { get; set; }
+        public string UOM { get; set; }
+        public double Gps { get; set; }
+        public double Gps_Calc { get; set; }
+        public double VBUS { get; set; }
+        public double VBUS_Calc { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace Zenlanix.Fleet.Services.Asset
+{
+    public class MachineAttributeTab : FleetDataItem
+    {
+        public int ID { get; set; }
+        public string Name { get; set; }
+    }
+}

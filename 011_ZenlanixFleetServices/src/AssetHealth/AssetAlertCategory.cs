@@ -1,0 +1,12 @@
+namespace Zenlanix.Fleet.Services.AssetHealth
+{
+    public enum AssetAlertCategory
+    {
+        Alert,
+        PM,
+        Service,
+        Inspect,
+        Inspection,
+        Oil
+    }
+}

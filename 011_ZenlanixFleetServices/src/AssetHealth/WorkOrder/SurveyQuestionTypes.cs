@@ -1,0 +1,9 @@
+namespace Zenlanix.Fleet.Services.AssetHealth.WorkOrder
+{
+    public enum SurveyQuestionTypes
+    {
+        CharCode,
+        TrueOrFalse,
+        Level
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+
+namespace Zenlanix.Fleet.Services.AssetHealth.WorkOrder
+{
+    /// <summary>
+    /// A text message of a work order and the numbers it went to.
+    /// </summary>
+    public class TextMessage : FleetDataItem
+    {
+        public long Id { get; set; }
+        public string Sender { get; set; }
+        public string Message { get; set; }
+        public DateTime Time { get; set; }
+        public bool IsReply { get; set; }
+        public List<TextMessageParticipator> Participator { get; set; } = new List<TextMessageParticipator>();
+    }
+}

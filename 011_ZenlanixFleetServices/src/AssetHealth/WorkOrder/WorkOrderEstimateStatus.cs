@@ -1,0 +1,12 @@
+namespace Zenlanix.Fleet.Services.AssetHealth.WorkOrder
+{
+    public enum WorkOrderEstimateStatus
+    {
+        NoEstimate,
+        Draft,
+        AwaitingCustomerApproval,
+        CustomerApproved,
+        CustomerRejected,
+        CancelledByDealer
+    }
+}

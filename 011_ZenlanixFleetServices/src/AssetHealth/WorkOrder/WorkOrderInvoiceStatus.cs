@@ -1,0 +1,8 @@
+namespace Zenlanix.Fleet.Services.AssetHealth.WorkOrder
+{
+    public enum WorkOrderInvoiceStatus
+    {
+        Paid,
+        Credit
+    }
+}

@@ -1,0 +1,12 @@
+namespace Zenlanix.Fleet.Services.AssetHealth.WorkOrder
+{
+    public enum WorkOrderUpdateStatus
+    {
+        Created,
+        Modified,
+        Modified2,
+        Reopen,
+        Reopen_Modified,
+        Closed
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zenlanix.Fleet.Services.Inspection
+{
+    public enum LookupSources
+    {
+        TeamUser,
+        JobSite
+    }
+}

@@ -1,0 +1,29 @@
+namespace Zenlanix.Fleet.Services.Inspection
+{
+    public enum QuestionTypes
+    {
+        YesNo,
+        MultiChoice,
+        ChooseOne,
+        ChooseMany,
+        DropDown,
+        Date,
+        Time,
+        DateQuestion,
+        DateTimeQuestion,
+        IntegerQuestion,
+        FloatQuestion,
+        NumricQuestion,
+        Numbertext,
+        Range,
+        Ruler,
+        Odometer,
+        Email,
+        Image,
+        Media,
+        MediaUpload,
+        ItemList,
+        WorkCode,
+        SwitchRichContent
+    }
+}

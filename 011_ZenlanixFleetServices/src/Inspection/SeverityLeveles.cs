@@ -1,0 +1,10 @@
+namespace Zenlanix.Fleet.Services.Inspection
+{
+    public enum SeverityLeveles
+    {
+        None,
+        Warning,
+        Severe,
+        Highest
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zenlanix.Fleet.Services.Inspection
+{
+    public enum TemplateTargets
+    {
+        Asset,
+        TeamIntelligence
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+
+namespace Zenlanix.Fleet.Services.JobSite
+{
+    /// <summary>
+    /// A limit of a jobsite (e.g. the trucks it should have) that raises an alert when it is not met.
+    /// </summary>
+    public class JobSiteLimitItem : FleetDataItem
+    {
+        public long ID { get; set; }
+        public long JobSiteID { get; set; }
+        public bool Active { get; set; }
+    }
+}

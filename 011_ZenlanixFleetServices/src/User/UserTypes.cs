@@ -1,0 +1,27 @@
+namespace Zenlanix.Fleet.Services.User
+{
+    /// <summary>
+    /// Numbers ascend with rights (callers compare with &lt; and &gt;=). Names that callers spell
+    /// differently for one level share its number.
+    /// </summary>
+    public enum UserTypes
+    {
+        Normal = 1,
+        Advanced = 2,
+        Foresight = 3,
+        Dealer = 4,
+        ForesightManager = 5,
+        /// <summary>
+        /// A company administrator.
+        /// </summary>
+        Admin = 10,
+        Administrator = Admin,
+        /// <summary>
+        /// The system (service provider) administrator.
+        /// </summary>
+        SuperAdmin = 20,
+        SystemAdmin = SuperAdmin,
+        FIAdmin = SuperAdmin,
+        WeltaVexAdmin = SuperAdmin
+    }
+}

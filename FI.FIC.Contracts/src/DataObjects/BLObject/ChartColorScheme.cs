@@ -1,0 +1,14 @@
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects.BLObject
+{
+    public class ChartColorScheme
+    {
+        public string SchemeIID { get; set; }
+        public string Scheme { get; set; }
+        public List<string> Colors { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+using Zenlanix.Data;
+
+namespace FI.FIC.Contracts.DataObjects.BLObject
+{
+    public class ChartDynamicYDataComposition
+    {
+        [FIDatatableColumnMapping("IID")]
+        public string IID { get; set; }
+        [FIDatatableColumnMapping("ChartIID")]
+        public string ChartIID { get; set; }
+        [FIDatatableColumnMapping("XStructure")]
+        public string XStructure { get; set; }
+    }
+}

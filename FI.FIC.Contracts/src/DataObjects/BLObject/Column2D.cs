@@ -1,0 +1,6 @@
+namespace FI.FIC.Contracts.DataObjects.BLObject
+{
+    public class Column2D : D2Chart
+    {
+    }
+}

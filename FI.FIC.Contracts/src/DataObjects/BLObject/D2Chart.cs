@@ -1,0 +1,12 @@
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects.BLObject
+{
+    public class D2Chart : DimChart
+    {
+        public List<ChartX> XS { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects.BLObject
+{
+    public class Favorites : ChartItem
+    {
+        public List<FavoriteItem> FavoriteItems { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace FI.FIC.Contracts.DataObjects.BLObject
+{
+    public class Grid3D : D3Chart
+    {
+    }
+}

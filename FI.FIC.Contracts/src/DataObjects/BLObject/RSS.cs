@@ -1,0 +1,13 @@
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects.BLObject
+{
+    public class RSS : ChartItem
+    {
+        public string URL { get; set; }
+        public int MaxRecCount { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace FI.FIC.Contracts.DataObjects.BaseObject
+{
+    /// <summary>
+    /// The width, sort and place of one grid column that a user has set.
+    /// </summary>
+    public class BaseGridWidth
+    {
+        public string ColumnKey { get; set; }
+        public decimal Width { get; set; }
+        public int Sort { get; set; }
+        public int OrderIndex { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using Zenlanix.ServiceModel;
+
+namespace FI.FIC.Contracts.DataObjects.BaseObject
+{
+    /// <summary>
+    /// A user's own settings of a board of a workspace, stored as XML per user and object. It carries no
+    /// settings of its own yet, so its XML is an empty root.
+    /// </summary>
+    public class BoardContainerPonseralData : DataTransferObject2
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects.BaseObject
+{
+    public class ColumnColorSetting
+    {
+        public decimal Value { get; set; }
+        public string Color { get; set; }
+    }
+}

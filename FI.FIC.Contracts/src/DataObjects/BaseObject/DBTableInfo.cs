@@ -1,0 +1,13 @@
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects.BaseObject
+{
+    public class DBTableInfo
+    {
+        public string TableName { get; set; }
+        public DBTableType TableType { get; set; }
+    }
+}

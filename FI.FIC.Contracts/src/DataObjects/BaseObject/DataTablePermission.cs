@@ -1,0 +1,20 @@
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects.BaseObject
+{
+    public class DataTablePermission
+    {
+        public bool Accessible { get; set; }
+        public bool Enabled { get; set; }
+        public string IID { get; set; }
+        public string Name { get; set; }
+        public string Group { get; set; }
+        public string Description { get; set; }
+        public string Creator { get; set; }
+        public DateTime TimeCreatedValue { get; set; }
+        public string TimeCreated { get; set; }
+    }
+}

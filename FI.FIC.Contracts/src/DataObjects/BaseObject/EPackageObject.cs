@@ -1,0 +1,14 @@
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects.BaseObject
+{
+    public enum EPackageObject
+    {
+        POT_ChartPivot,
+        POT_ChartXYZ,
+        T_ConstructionDataTable,
+    }
+}

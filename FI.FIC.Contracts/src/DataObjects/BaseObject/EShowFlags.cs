@@ -1,0 +1,15 @@
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects.BaseObject
+{
+    public enum EShowFlags
+    {
+        Name,
+        KeyAscValue,
+        OnlyAsc,
+        Links,
+    }
+}

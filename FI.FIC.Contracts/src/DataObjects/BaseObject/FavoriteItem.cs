@@ -1,0 +1,6 @@
+namespace FI.FIC.Contracts.DataObjects.BaseObject
+{
+    public class FavoriteItem
+    {
+    }
+}

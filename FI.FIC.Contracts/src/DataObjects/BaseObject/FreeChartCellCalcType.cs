@@ -1,0 +1,17 @@
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects.BaseObject
+{
+    public enum FreeChartCellCalcType
+    {
+        Sum,
+        Avg,
+        StaticValue,
+        Count,
+        LatestValue,
+        OldestValue,
+    }
+}

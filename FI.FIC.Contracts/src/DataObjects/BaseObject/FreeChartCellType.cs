@@ -1,0 +1,16 @@
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects.BaseObject
+{
+    public enum FreeChartCellType
+    {
+        Lable,
+        DataItem,
+        CommonText,
+        Formula,
+        DataTable,
+    }
+}

@@ -1,0 +1,13 @@
+using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects.BaseObject
+{
+    public class LevelInfo
+    {
+        public int ID { get; set; }
+        public string GradeName { get; set; }
+    }
+}

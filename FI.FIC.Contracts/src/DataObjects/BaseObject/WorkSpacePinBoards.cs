@@ -1,0 +1,27 @@
+using System.Xml.Linq;
+using Zenlanix.ServiceModel;
+
+namespace FI.FIC.Contracts.DataObjects.BaseObject
+{
+    /// <summary>
+    /// A user's pinned board of a workspace, stored as XML per user and workspace.
+    /// </summary>
+    public class WorkSpacePinBoards : DataTransferObject2
+    {
+        private const string PIN_WORKSPACE_BOARD = "PinWorkSpaceBoard";
+
+        public int PinWorkSpaceBoard { get; set; }
+
+        protected override void OnXmlSerialize(XElement node)
+        {
+            base.OnXmlSerialize(node);
+            WriteInteger(node, PIN_WORKSPACE_BOARD, PinWorkSpaceBoard);
+        }
+
+        protected override void OnXmlDeserialize(XElement node)
+        {
+            base.OnXmlDeserialize(node);
+            PinWorkSpaceBoard = ReadSubnode(node, PIN_WORKSPACE_BOARD, 0);
+        }
+    }
+}

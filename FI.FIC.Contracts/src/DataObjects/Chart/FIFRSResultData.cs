@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+
+namespace FI.FIC.Contracts.DataObjects.Chart
+{
+    /// <summary>
+    /// Result data of a financial report (FIFRS) chart: the displayed report or the error code of its calculation.
+    /// </summary>
+    [Serializable]
+    public class FIFRSResultData
+    {
+        public uint ErrorCode { get; set; }
+        /// <summary>The displayed report (an FRS.EReportDisplayData) or other report data.</summary>
+        public object FIFRSData { get; set; }
+    }
+}

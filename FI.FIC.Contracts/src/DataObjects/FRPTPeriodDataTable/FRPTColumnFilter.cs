@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+
+namespace FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable
+{
+    /// <summary>
+    /// A condition on a column of a period data table row (column, operator, value).
+    /// </summary>
+    [Serializable]
+    public class FRPTColumnFilter
+    {
+        public string ColumnName { get; set; }
+        public string Condition { get; set; }
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Collections.Generic;
+using System;
+
+namespace FI.FIC.Contracts.DataObjects
+{
+    public class GeneratorUrl
+    {
+        public string IID { get; set; }
+        public string URL { get; set; }
+    }
+}
