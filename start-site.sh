@@ -10,6 +10,8 @@
 #   SITE_FASTCGI_PORT  port fastcgi-mono-server4 listens on (default SITE_PORT + 1000)
 #   SITE_RUN_DIR       folder for the nginx config, pid files and logs (default /tmp/weltavex-site)
 #   SITE_NO_BUILD=1    skip the dotnet build (the site is already built)
+#   FLEET_PORT         port of the Fleet server's stand-in (stubs/FleetServer), started beside the
+#                      site on 127.0.0.1 (default 8090); the site's FleetAssetServiceAddress points at it
 # Needs: apt-get install -y mono-complete nginx mono-fastcgi-server4 libgdiplus  (and the .NET SDK to build)
 set -euo pipefail
 
@@ -18,6 +20,8 @@ WEB="$ROOT/019_WeltaVexContractorSite/web"
 SITE_PORT="${SITE_PORT:-8080}"
 SITE_FASTCGI_PORT="${SITE_FASTCGI_PORT:-$((SITE_PORT + 1000))}"
 RUN="${SITE_RUN_DIR:-/tmp/weltavex-site}"
+FLEET_PORT="${FLEET_PORT:-8090}"
+FLEET_URL="http://127.0.0.1:$FLEET_PORT/fleet/"
 
 # Ends the process whose id is in pid file $1, if it is still the program named $2.
 stop_pid() {
@@ -38,6 +42,7 @@ stop_pid() {
 stop_site() {
     stop_pid "$RUN/nginx.pid" nginx
     stop_pid "$RUN/fastcgi.pid" fastcgi-mono-server4
+    stop_pid "$RUN/fleet.pid" FleetServer.exe
 }
 
 case "${1:-start}" in
@@ -50,6 +55,7 @@ stop_site
 
 if [ "${SITE_NO_BUILD:-}" != "1" ]; then
     dotnet build "$ROOT/019_WeltaVexContractorSite/019_WeltaVexContractorSite.csproj"
+    dotnet build "$ROOT/stubs/FleetServer/FleetServer.csproj"
 fi
 
 mkdir -p "$RUN/temp"
@@ -87,6 +93,12 @@ http {
 EOF
 
 export MONO_IOMAP=all
+nohup mono "$ROOT/stubs/FleetServer/bin/Debug/FleetServer.exe" --url "$FLEET_URL" \
+    > "$RUN/fleet.out" 2>&1 < /dev/null &
+echo $! > "$RUN/fleet.pid"
+# The site reads the Fleet server's address from the FleetAssetServiceAddress appSetting.
+sed -i -E "s#(<add key=\"FleetAssetServiceAddress\" value=\")[^\"]*#\\1$FLEET_URL#" "$WEB/Web.config"
+
 nohup fastcgi-mono-server4 "/applications=/:$WEB" "/socket=tcp:127.0.0.1:$SITE_FASTCGI_PORT" \
     /printlog "/logfile=$RUN/fastcgi.log" > "$RUN/fastcgi.out" 2>&1 < /dev/null &
 echo $! > "$RUN/fastcgi.pid"

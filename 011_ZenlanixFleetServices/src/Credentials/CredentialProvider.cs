@@ -14,8 +14,8 @@ namespace Zenlanix.Fleet.Services.Credentials
         public static readonly Type[] DataTypes = new Type[]
         {
             typeof(APICredentialDef), typeof(APICredentialDef[]),
-            typeof(Zenlanix.Service.Credential.Common.AEMPInfo), typeof(Zenlanix.Service.Credential.Common.AEMPInfo[]),
-            typeof(Zenlanix.Standard.StringKeyValue), typeof(Zenlanix.Standard.StringKeyValue[])
+            typeof(APIDictionaryItem), typeof(APIDictionaryItem[]),
+            typeof(Zenlanix.Service.Credential.Common.AEMPInfo), typeof(Zenlanix.Service.Credential.Common.AEMPInfo[])
         };
 
         static CredentialProvider()

@@ -15,6 +15,7 @@ namespace Zenlanix.Fleet.Services.Styles
         {
             typeof(CustUIStyle), typeof(CustUIStyle[]),
             typeof(CustUIStyleList), typeof(CustUIStyleList[]),
+            typeof(DefaultLogoFormat), typeof(DefaultLogoFormat[]),
             typeof(Zenlanix.Fleet.Services.Style.MainStyle), typeof(Zenlanix.Fleet.Services.Style.MainStyle[])
         };
 

@@ -70,7 +70,6 @@ namespace Zenlanix.Fleet.Services.User
             Invoke_("_UpdateFeaturesForUser", companyid, useriid, features, updatedby);
         }
 
-
         /// <summary>
         /// Each feature defined on the user (or user group) with the permissions granted for it.
         /// </summary>

@@ -110,7 +110,6 @@ namespace Zenlanix.Fleet.Services.User
             Invoke_("SetJobSiteFilter", companyid, filterid, jobsiteids);
         }
 
-
         /// <summary>
         /// Key is the asset group id, Value its name.
         /// </summary>
@@ -144,7 +143,7 @@ namespace Zenlanix.Fleet.Services.User
         }
 
         /// <summary>
-        /// The pairs travel as StringKeyValue items (Key as invariant text, Value the name); null stays null.
+        /// The pairs travel as StringKeyValue items (Key the id as text, Value the name); null stays null.
         /// </summary>
         private static KeyValuePair<TKey, string>[] ToPairs<TKey>(Zenlanix.Standard.StringKeyValue[] items, Func<string, TKey> parsekey)
         {

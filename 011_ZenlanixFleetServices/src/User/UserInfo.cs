@@ -52,5 +52,16 @@ namespace Zenlanix.Fleet.Services.User
         public string PreferredLanguage { get; set; }
         public string TimeZone { get; set; }
         public LoginVerifyTypes LoginVerifyType { get; set; }
+
+        /// <summary>
+        /// User type levels that callers compare UserType with.
+        /// </summary>
+        public static class UserTypeConstants
+        {
+            /// <summary>
+            /// The lowest level that sees everything of the company.
+            /// </summary>
+            public const UserTypes CompanyAdmin = UserTypes.Admin;
+        }
     }
 }

@@ -7,10 +7,14 @@ namespace Zenlanix.Fleet.Services.User
     public enum UserTypes
     {
         Normal = 1,
-        Advanced = 2,
-        Foresight = 3,
-        Dealer = 4,
-        ForesightManager = 5,
+        /// <summary>
+        /// A user who installs devices.
+        /// </summary>
+        Install = 2,
+        Advanced = 3,
+        Foresight = 4,
+        Dealer = 5,
+        ForesightManager = 6,
         /// <summary>
         /// A company administrator.
         /// </summary>

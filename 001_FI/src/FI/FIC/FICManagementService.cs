@@ -5,13 +5,13 @@ using Zenlanix;
 using FI.FIC.Contracts.DataObjects;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
-using FI.FIC.Contracts.DataObjects.Management;
 using FI.FIC.Contracts.DataObjects.Chart;
 using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable;
 using FI.FIC.Contracts.DataObjects.FRS;
 using FI.FIC.DataProviders;
 using FI.FIC.DataProviders.Manager;
+using FI.FIC.DataProviders.DataTableProvider;
 using FI.FIC.DataProviders.UrlGenerator;
 using FI.FIC.Export;
 using FI.FIC.FrsCalculator;
@@ -27,6 +27,7 @@ using System.Data;
 using System.Linq;
 using System.ServiceModel;
 using System.Text.RegularExpressions;
+using ChartFilter = FI.FIC.Contracts.DataObjects.BaseObject.ChartFilter;
 
 namespace FI.FIC
 {
@@ -73,7 +74,7 @@ namespace FI.FIC
         public DataTableClass[] GetDataTableClass()
         {
             DataTableManager manager = new DataTableManager();
-            return manager.GetDataTableClass();
+            return manager.GetDataTableClass().ToArray();
         }
 
 
@@ -2476,7 +2477,7 @@ namespace FI.FIC
         {
             foreach (var item in chartParms)
             {
-                if (!ChartFilterHandle.ValidatePivotValue(item.ParaValue, (DBDataType)item.DataType, showErrorMessage: true, isResourceKey: !item.HasDataSource))
+                if (!ChartFilterHandle.ValidatePivotValue(item.ParaValue, (DBDataType)item.DataType, true, !item.HasDataSource))
                 {
                     return false;
                 }
@@ -2637,7 +2638,7 @@ namespace FI.FIC
                 }
                 try
                 {
-                    var dt = new PluginManager().GetSourceData(str).DefaultView.ToTable(true, new string[] { "ID", "Name", "PID", "IsEnd", "HasData" });
+                    var dt = new PluginManager().GetSourceData(str, null).DefaultView.ToTable(true, new string[] { "ID", "Name", "PID", "IsEnd", "HasData" });
                     var list = new List<DataSourceStructure>();
                     foreach (DataRow dr in dt.Rows)
                     {

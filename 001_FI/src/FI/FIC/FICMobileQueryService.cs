@@ -1,7 +1,6 @@
 using FI.FIC.Contracts.DataObjects.Chart;
 using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.Contracts.DataObjects.Mobile;
-using FI.FIC.Contracts.DataObjects.Parameter;
 using FI.FIC.Contracts.Interface.FICMobile;
 using FI.FIC.DataProviders;
 using FI.FIC.Models;

@@ -7,7 +7,11 @@ namespace FI.FIC.Contracts.DataObjects.BLObject
 {
     public class MessageStructure
     {
+        public string IID { get; set; }
         public string MessageTypeName { get; set; }
+        public string DataTableID { get; set; }
+        public bool IsActive { get; set; }
+        public int RefreshTimeSpan { get; set; }
         public string Description { get; set; }
         public string CategoryID { get; set; }
         public int IsPublic { get; set; }

@@ -241,7 +241,7 @@ delete from Board where IID={0}";
         /// What the rights check needs of a board: its level, creator and secret type; null for
         /// an unknown board.
         /// </summary>
-        public static MenuData GetBoardData(string boardIID)
+        public static MenuData GetBoardData(object boardIID)
         {
             DataTable dt = FICDbAccess.GetDataTableBySQL("select IID,IsPublic,Creater,SecretType from Board where IID={0}", boardIID);
             if (dt.Rows.Count == 0)

@@ -161,7 +161,7 @@ isnull(isnull(cl.ChartDescription,cll.ChartDescription),c.ChartDescription) as C
         /// What the rights check needs of a chart: its level, creator, secret type and class;
         /// null for an unknown chart.
         /// </summary>
-        public static MenuData GetChartData(string chartIID)
+        public static MenuData GetChartData(object chartIID)
         {
             DataTable dt = FICDbAccess.GetDataTableBySQL("select IID,IsPublic,Creater,SecretType,ChartClassIID from Chart where IID={0}", chartIID);
             if (dt.Rows.Count == 0)

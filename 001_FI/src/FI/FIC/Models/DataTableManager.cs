@@ -16,7 +16,7 @@ namespace FI.FIC.Models
     /// transformation (TransformationTable) and classes (DataTableClass through
     /// DataTableClassRelation).
     /// </summary>
-    public class DataTableManager : ManagerBase
+    public partial class DataTableManager : ManagerBase
     {
         public DataTableStructure GetDataTableStructure(string dataTableIID)
         {

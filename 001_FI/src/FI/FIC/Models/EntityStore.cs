@@ -99,12 +99,25 @@ namespace FI.FIC.Models
         }
 
         /// <summary>
-        /// Sets the entity's mapped members from the row's columns of the same name; members whose
-        /// column the row lacks keep their values.
+        /// Sets the entity's mapped members (FIDatatableColumnMapping) from the row's columns of the
+        /// same name; a type with no mapped member has its public settable properties of simple
+        /// types set by name instead. Members whose column the row lacks keep their values.
         /// </summary>
         public static void Fill(System.Data.DataRow row, object entity)
         {
-            foreach (var map in DataHelper.GetObjectMapping(entity.GetType()))
+            var mapping = DataHelper.GetObjectMapping(entity.GetType());
+            if (mapping.Length == 0)
+            {
+                foreach (var pi in entity.GetType().GetProperties())
+                {
+                    if (pi.CanWrite && pi.GetIndexParameters().Length == 0 && IsSimple(pi.PropertyType) && row.Table.Columns.Contains(pi.Name))
+                    {
+                        pi.SetValue(entity, ToMemberValue(pi.PropertyType, row[pi.Name]), null);
+                    }
+                }
+                return;
+            }
+            foreach (var map in mapping)
             {
                 if (!row.Table.Columns.Contains(map.Item1))
                 {
@@ -112,13 +125,44 @@ namespace FI.FIC.Models
                 }
                 if (map.Item2 != null)
                 {
-                    map.Item2.SetValue(entity, DataHelper.GetTypedValue(map.Item2.PropertyType, row[map.Item1]), null);
+                    map.Item2.SetValue(entity, ToMemberValue(map.Item2.PropertyType, row[map.Item1]), null);
                 }
                 else
                 {
-                    map.Item3.SetValue(entity, DataHelper.GetTypedValue(map.Item3.FieldType, row[map.Item1]));
+                    map.Item3.SetValue(entity, ToMemberValue(map.Item3.FieldType, row[map.Item1]));
                 }
             }
+        }
+
+        /// <summary>
+        /// A column value as the member's type: as DataHelper.GetTypedValue gives it, with enums
+        /// from their numbers, Guids from their text and nullable members null for DBNull.
+        /// </summary>
+        private static object ToMemberValue(Type type, object value)
+        {
+            Type inner = Nullable.GetUnderlyingType(type);
+            if (inner != null)
+            {
+                if (value == null || Convert.IsDBNull(value))
+                {
+                    return null;
+                }
+                type = inner;
+            }
+            if (type.IsEnum)
+            {
+                return Enum.ToObject(type, FIDbAccess.GetFieldInt(value, 0));
+            }
+            if (type == typeof(Guid))
+            {
+                if (value is Guid)
+                {
+                    return value;
+                }
+                Guid g;
+                return Guid.TryParse(FIDbAccess.GetFieldString(value), out g) ? g : Guid.Empty;
+            }
+            return DataHelper.GetTypedValue(type, value);
         }
 
         public static KeyValuePair<string, object> Column(string name, object value)

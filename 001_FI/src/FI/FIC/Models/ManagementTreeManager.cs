@@ -5,7 +5,7 @@ namespace FI.FIC.Models
     /// <summary>
     /// Rights on the FIC management (administration) pages.
     /// </summary>
-    public class ManagementTreeManager : ManagerBase
+    public partial class ManagementTreeManager : ManagerBase
     {
         /// <summary>
         /// The management pages are for administrators: an administrator, super administrator or

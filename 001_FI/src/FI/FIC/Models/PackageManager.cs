@@ -6,7 +6,7 @@ namespace FI.FIC.Models
     /// FIC packages: the package records (table PackageInfo) kept for exported and imported
     /// packages.
     /// </summary>
-    public class PackageManager : ManagerBase
+    public partial class PackageManager : ManagerBase
     {
         /// <summary>
         /// Records a package of virtual data connections: its PackageInfo row is written (an

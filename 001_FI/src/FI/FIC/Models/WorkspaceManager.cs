@@ -2136,7 +2136,7 @@ left join ChartLanguage cll on c.IID = cll.ChartIID and cll.LanguageCode = '{2}'
                 dt = filtersHelper.GetAvaliableSourceForWorkspacePivot(currentUserIID, new Guid(wsp.DataSoruceIID));
             } else
             {
-                dt = new PluginManager().GetSourceData(wsp.DataSoruceIID);
+                dt = new PluginManager().GetSourceData(new Guid(wsp.DataSoruceIID));
             }
             if (dt != null)
             {

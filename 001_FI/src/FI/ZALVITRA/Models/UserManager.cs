@@ -169,7 +169,7 @@ namespace FI.FIC.Models
         /// </summary>
         /// <param name="userIID"></param>
         /// <returns></returns>
-        public static bool GetUserActiveFromZalvitraByIID(string userIID)
+        public static bool GetUserActiveFromFicByIID(string userIID)
         {
             // Any exception during the lookup returns false, so a failed check looks the same as
             // an inactive user.

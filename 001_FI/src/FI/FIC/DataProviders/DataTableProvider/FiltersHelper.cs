@@ -1283,8 +1283,9 @@ namespace FI.FIC.DataProviders.DataTableProvider
         }
 
         /// <summary>
-        /// The IDs of the rows of an ID/PID table that a filter on the ID field picks ("=", "in",
-        /// "&lt;&gt;", "not in"), each with all the nodes under it; null when the filter has no value.
+        /// The IDs of the rows of an ID/PID table that a filter on the ID field picks: for "=" and
+        /// "in" the given nodes with all the nodes under them, for "&lt;&gt;" and "not in" every
+        /// other row. Null when the filter has no value.
         /// </summary>
         public List<object> ChangeFilterAndPivotValues(string op, string value, string idField, string pidField, DataTable dt, DBDataType type)
         {
@@ -1293,21 +1294,23 @@ namespace FI.FIC.DataProviders.DataTableProvider
                 return null;
             }
             string o = (op ?? "=").Trim().ToLowerInvariant();
-            List<string> values = SplitValues(value);
             bool negate = o == "<>" || o == "!=" || o == "not in";
-            var picked = dt.AsEnumerable().Where(r => values.Any(v => CompareTwo(r[idField], v, type) == 0) != negate).Select(r => r[idField]).ToList();
-            var result = new List<object>();
-            foreach (object id in picked)
+            var given = new List<object>();
+            foreach (string v in SplitValues(value))
             {
-                foreach (object c in GetNodeAllChildren(idField, pidField, id, dt, true, EChildNodeType.All, type))
+                foreach (object c in GetNodeAllChildren(idField, pidField, v, dt, true, EChildNodeType.All, type))
                 {
-                    if (!result.Any(x => CompareTwo(x, c, type) == 0))
+                    if (!given.Any(x => CompareTwo(x, c, type) == 0))
                     {
-                        result.Add(c);
+                        given.Add(c);
                     }
                 }
             }
-            return result;
+            if (!negate)
+            {
+                return given;
+            }
+            return dt.AsEnumerable().Select(r => r[idField]).Where(id => !given.Any(x => CompareTwo(x, id, type) == 0)).ToList();
         }
 
         /// <summary>Makes the filter an "in" filter on the given values.</summary>

@@ -16,7 +16,7 @@ namespace FI.FIC.Models.Chart
     /// filters, parameter values and drill-downs. A null transaction writes straight to the FIC
     /// database.
     /// </summary>
-    public static class UniversalDataOP
+    public static partial class UniversalDataOP
     {
         private static FIDbAccess Db(FIDbTransaction tran)
         {

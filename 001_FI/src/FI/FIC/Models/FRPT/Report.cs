@@ -49,17 +49,23 @@ namespace FI.FIC.Models.FRPT
             if (loaddata && innerid != Guid.Empty)
             {
                 Report src = ReportLoader.Load(innerid.ToString());
-                if (src != null && src.GetType() == GetType())
+                if (src != null)
                 {
                     CopyFieldsFrom(src);
                 }
             }
         }
 
+        /// <summary>
+        /// Takes over the loaded definition: the fields of every class this report shares with
+        /// src (at least those of Report).
+        /// </summary>
         private void CopyFieldsFrom(Report src)
         {
             for (Type t = GetType(); t != null && t != typeof(object); t = t.BaseType)
             {
+                if (!t.IsInstanceOfType(src))
+                    continue;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     f.SetValue(this, f.GetValue(src));

@@ -5,6 +5,7 @@ using FI.FIC;
 using FI.FIC.Contracts;
 using FI.FIC.Contracts.DataObjects;
 using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.Export;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;

@@ -1,0 +1,53 @@
+// Fleet server stand-in: its settings (App.config appSettings, or set by a test):
+//   Urls            addresses to listen at, ';'-separated (http://127.0.0.1:<port>/<path>/)
+//   RequireSession  true: a request without a session is refused too (default false: only unknown sessions are)
+//   company:<id>    the name of a company the server knows
+//   user:<login id> password|name|company id|user IID|user type (a Zenlanix.Fleet.Services.User.UserTypes name)|foresight
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using Zenlanix.Fleet.Services.User;
+
+namespace FleetStub
+{
+    public sealed class FleetUser
+    {
+        public string LoginId, Password, Name, CompanyId, IID;
+        public UserTypes Type = UserTypes.Admin;
+        public bool Foresight;
+    }
+
+    public sealed class FleetSettings
+    {
+        public const string DefaultUrl = "http://127.0.0.1:8090/fleet/";
+        public List<string> Urls = new List<string>();
+        public bool RequireSession;
+        public Dictionary<string, string> Companies = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public List<FleetUser> Users = new List<FleetUser>();
+
+        public static FleetSettings From(NameValueCollection s)
+        {
+            var res = new FleetSettings();
+            res.Urls.AddRange((s["Urls"] ?? DefaultUrl).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(u => u.Trim()));
+            res.RequireSession = string.Equals(s["RequireSession"], "true", StringComparison.OrdinalIgnoreCase);
+            foreach (var key in s.AllKeys)
+            {
+                if (key.StartsWith("company:", StringComparison.OrdinalIgnoreCase))
+                    res.Companies[key.Substring(8)] = s[key];
+                else if (key.StartsWith("user:", StringComparison.OrdinalIgnoreCase))
+                {
+                    var f = (s[key] + "|||||").Split('|');
+                    res.Users.Add(new FleetUser
+                    {
+                        LoginId = key.Substring(5), Password = f[0], Name = f[1], CompanyId = f[2],
+                        IID = string.IsNullOrWhiteSpace(f[3]) ? Guid.NewGuid().ToString() : f[3],
+                        Type = Enum.TryParse(f[4], true, out UserTypes t) ? t : UserTypes.Admin,
+                        Foresight = string.Equals(f[5], "foresight", StringComparison.OrdinalIgnoreCase)
+                    });
+                }
+            }
+            return res;
+        }
+    }
+}

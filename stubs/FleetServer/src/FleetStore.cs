@@ -1,0 +1,497 @@
+// Fleet server stand-in: the store. It keeps what the Fleet clients send as JSON records and runs a
+// called method generically from its name and signature: Add/Save/Update/Create/Set/Upload... store,
+// Get/Find/List/Search/Download... read back, Delete/Remove... remove. No canned answers.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Zenlanix.Standard;
+
+namespace FleetStub
+{
+    /// <summary>A refused call: the reply carries Code and Message (the client raises BusinessException).</summary>
+    public class FleetError : Exception
+    {
+        public const int NotFound = 404, BadSession = 401, NoLicence = 403, BadCall = 400;
+        public int Code { get; }
+        public FleetError(int code, string message) : base(message) { Code = code; }
+    }
+
+    /// <summary>
+    /// One stored item. Kind is the full type name of a stored data object, or the noun of the method
+    /// that stored plain values (e.g. "WorkOrderAttachment" for AddWorkOrderAttachment).
+    /// </summary>
+    sealed class Rec
+    {
+        public string Kind, Id;
+        public Type Type;
+        public JObject Data;
+        public bool Created;
+    }
+
+    sealed class Arg
+    {
+        public string Name;
+        public Type Type;
+        public object Value;
+        public bool IsData => FleetStore.IsData(Type.IsArray ? Type.GetElementType() : Type);
+        public bool IsIdLike => Stem != null;
+        // "assetid" -> "asset", "assetids" -> "asset", "useriid" -> "user", "id" -> "".
+        public string Stem
+        {
+            get
+            {
+                var m = Regex.Match(Name, "^(.*?)(iids|iid|ids|id)$");
+                if (!m.Success || Type == typeof(byte[]) || IsData) return null;
+                var s = m.Groups[1].Value;
+                return s == "wo" ? "workorder" : s == "msg" ? "message" : s == "company" ? "customer" : s;
+            }
+        }
+    }
+
+    public sealed class FleetStore
+    {
+        static readonly string[] ReadVerbs = { "Get", "Find", "List", "Search", "Download", "Is", "Has", "Can", "Validate" };
+        static readonly string[] DeleteVerbs = { "Delete", "Remove" };
+        static readonly string[] CreateVerbs = { "Add", "Create", "Import", "Upload", "Submit", "Send", "Post", "Generate", "Copy" };
+        static readonly string[] OtherVerbs = { "UpdateOrCreate", "AddOrRemove", "Update", "Updata", "Save", "Set", "Change", "Assign", "Pair", "Publish", "Mark", "Register", "Adjust", "Merge", "Restore", "Included", "Excluded", "Write", "Refresh", "Check", "Cancel", "Revoke", "UnPair", "UnShare", "Template", "Document" };
+        // Arguments that say who did a change or why; they are no part of what is stored or looked up.
+        static readonly HashSet<string> AuditNames = new HashSet<string> { "useriid", "senderiid", "updatedby", "addedby", "deletedby", "resetby", "copiedby", "notes" };
+        static readonly HashSet<string> TextNames = new HashSet<string> { "searchtext", "searchtxt", "filter", "filtertext", "keyword" };
+
+        internal static readonly JsonSerializer Json = JsonSerializer.Create(new JsonSerializerSettings
+        {
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            DateTimeZoneHandling = DateTimeZoneHandling.RoundtripKind,
+            // A stored field that does not fit a property of the type read is left out.
+            Error = (s, e) => e.ErrorContext.Handled = true
+        });
+
+        readonly List<Rec> recs = new List<Rec>();
+        long nextId = 1000;
+        readonly Dictionary<Type, PropertyInfo> idProps = new Dictionary<Type, PropertyInfo>();
+        readonly Dictionary<(Type, Type), bool> related = new Dictionary<(Type, Type), bool>();
+
+        internal static bool IsData(Type t) => typeof(ITextableObject).IsAssignableFrom(t) || typeof(DTO).IsAssignableFrom(t);
+
+        /// <summary>Runs method m (a Fleet client interface method) with the arguments of a request.</summary>
+        public object Call(MethodInfo m, object[] values)
+        {
+            var ps = m.GetParameters();
+            var args = ps.Select((p, i) => new Arg { Name = Canon(p.Name), Type = p.ParameterType, Value = values[i] }).ToList();
+            string verb = Verb(m.Name), noun = Noun(m.Name, verb);
+            Type rt = m.ReturnType;
+            lock (recs)
+            {
+                if (DeleteVerbs.Contains(verb)) { Delete(noun, args); return Default(rt); }
+                if (ReadVerbs.Contains(verb) || (!CreateVerbs.Contains(verb) && !OtherVerbs.Contains(verb) && rt != typeof(void)))
+                    return Read(noun, rt, args);
+                return Write(verb, noun, m.Name, rt, args);
+            }
+        }
+
+        /// <summary>Stores a data object as a client's Save would (the users and companies of the settings).</summary>
+        public void Put(object item)
+        {
+            lock (recs) Upsert(item, new List<Arg>());
+        }
+
+        /// <summary>The stored objects of type T that match (used by the sign-in part).</summary>
+        public T[] Find<T>(Func<T, bool> match)
+        {
+            lock (recs) return Candidates(typeof(T), typeof(T).Name).Select(r => (T)Materialize(typeof(T), r)).Where(match).ToArray();
+        }
+
+        #region names
+        static string Canon(string n)
+        {
+            n = n.ToLowerInvariant();
+            return n == "custid" || n == "comapanyid" ? "companyid" : n;
+        }
+
+        static string Verb(string name)
+        {
+            name = name.TrimStart('_');
+            foreach (var v in ReadVerbs.Concat(DeleteVerbs).Concat(CreateVerbs).Concat(OtherVerbs).OrderByDescending(v => v.Length))
+                if (name.StartsWith(v, StringComparison.Ordinal) && (name.Length == v.Length || char.IsUpper(name[v.Length])))
+                    return v;
+            return Regex.Match(name, "^[A-Z][a-z]*").Value;
+        }
+
+        // What the method is about: its name without the verb and without a "By..." or "From/To..." tail.
+        static string Noun(string name, string verb)
+        {
+            var n = name.TrimStart('_').Substring(verb.Length);
+            n = Regex.Replace(n, "By[A-Z].*$", "");
+            if (verb == "Delete" || verb == "Remove") n = Regex.Replace(n, "(From|To)[A-Z].*$", "");
+            return n.Length == 0 ? name : n;
+        }
+
+        internal static string Norm(string s)
+        {
+            s = s.TrimStart('_').ToLowerInvariant();
+            for (string before = null; before != s;)
+            {
+                before = s;
+                s = Regex.Replace(s, "[0-9]+$", "");
+                foreach (var suf in new[] { "infos", "items", "info", "item", "list", "s" })
+                    if (s.EndsWith(suf) && s.Length > suf.Length + 2 && !s.EndsWith("ss")) { s = s.Substring(0, s.Length - suf.Length); break; }
+            }
+            return s;
+        }
+
+        static string KindName(Rec r) => r.Type != null ? r.Type.Name : r.Kind;
+
+        static bool StemRelates(string stem, Rec r) => stem != null && stem.Length >= 2 && Norm(KindName(r)).Contains(stem);
+
+        bool IsAudit(Arg a, string noun) => AuditNames.Contains(a.Name) && !(a.Name.EndsWith("iid") && noun.IndexOf("user", StringComparison.OrdinalIgnoreCase) >= 0);
+        #endregion
+
+        #region values
+        static string Str(object v)
+        {
+            if (v is JValue jv) v = jv.Value;
+            return v == null ? null : Convert.ToString(v, CultureInfo.InvariantCulture);
+        }
+
+        static bool Empty(object v)
+        {
+            if (v == null) return true;
+            if (v is string s) return string.IsNullOrWhiteSpace(s) || s == Guid.Empty.ToString();
+            if (v is Array a) return a.Length == 0;
+            if (v is JValue jv) return Empty(jv.Value);
+            return v is IConvertible && !(v is bool) && !(v is DateTime) && !(v is Enum) && Convert.ToDecimal(v, CultureInfo.InvariantCulture) == 0;
+        }
+
+        static bool Eq(object a, object b) => string.Equals(Str(a), Str(b), StringComparison.OrdinalIgnoreCase);
+
+        // The stored token matches the value: equal, or one of them a list holding the other.
+        static bool EqAny(JToken t, object v)
+        {
+            if (v is Array arr) return arr.Cast<object>().Any(x => EqAny(t, x));
+            if (t is JArray ja) return ja.Any(x => Eq(x, v));
+            return Eq(t, v);
+        }
+
+        static JToken Field(JObject o, string name) => o.GetValue(name, StringComparison.OrdinalIgnoreCase);
+
+        static void SetField(JObject o, string name, object v)
+        {
+            var p = o.Properties().FirstOrDefault(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase));
+            var t = v == null ? JValue.CreateNull() : v as JToken ?? JToken.FromObject(v, Json);
+            if (p != null) p.Value = t; else o[name] = t;
+        }
+
+        static object Default(Type t)
+        {
+            if (t == typeof(void) || t == typeof(string)) return null;
+            if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+            return t.IsValueType ? Activator.CreateInstance(t) : null;
+        }
+
+        static object To(JToken t, Type type)
+        {
+            try { return t == null || t.Type == JTokenType.Null ? Default(type) : t.ToObject(type, Json); }
+            catch { return Default(type); }
+        }
+
+        static bool Fits(JToken t, Type type)
+        {
+            switch (t.Type)
+            {
+                case JTokenType.String: return type == typeof(string) || type == typeof(byte[]);
+                case JTokenType.Bytes: return type == typeof(byte[]);
+                case JTokenType.Integer: return type.IsPrimitive && type != typeof(bool) || type == typeof(decimal) || type.IsEnum;
+                case JTokenType.Float: return type == typeof(double) || type == typeof(decimal) || type == typeof(float);
+                case JTokenType.Boolean: return type == typeof(bool);
+                case JTokenType.Date: return type == typeof(DateTime);
+                case JTokenType.Array: return type.IsArray && type != typeof(byte[]);
+                default: return false;
+            }
+        }
+
+        string NewId(Type idType) => idType == typeof(string) ? Guid.NewGuid().ToString() : (++nextId).ToString(CultureInfo.InvariantCulture);
+
+        static object IdAs(string id, Type t)
+        {
+            if (t == typeof(void)) return null;
+            try { return t == typeof(string) ? id : Convert.ChangeType(id, Nullable.GetUnderlyingType(t) ?? t, CultureInfo.InvariantCulture); }
+            catch { return Default(t); }
+        }
+
+        static JObject ToJ(object o) => o is JObject j ? j : JObject.FromObject(o, Json);
+        #endregion
+
+        #region types
+        /// <summary>
+        /// The key property of a data type: IID/UID (internal ids), else ID, else the id property whose
+        /// stem names the type (RentalID of AssetRentalInfo), else the first id property; null when none.
+        /// </summary>
+        internal PropertyInfo IdProp(Type t)
+        {
+            PropertyInfo res;
+            if (idProps.TryGetValue(t, out res)) return res;
+            var ps = t.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanWrite && p.GetIndexParameters().Length == 0).ToArray();
+            res = new[] { "IID", "UID", "ID" }.Select(n => ps.FirstOrDefault(p => string.Equals(p.Name, n, StringComparison.OrdinalIgnoreCase))).FirstOrDefault(p => p != null);
+            if (res == null)
+            {
+                var ids = ps.Where(p => p.Name.EndsWith("ID", StringComparison.OrdinalIgnoreCase)).ToArray();
+                res = ids.Select(p => new { p, i = t.Name.LastIndexOf(Regex.Replace(p.Name, "I?I[Dd]$", ""), StringComparison.OrdinalIgnoreCase) })
+                    .Where(x => x.i >= 0 && x.p.Name.Length > 3).OrderByDescending(x => x.i).Select(x => x.p).FirstOrDefault() ?? ids.FirstOrDefault();
+            }
+            return idProps[t] = res;
+        }
+
+        /// <summary>
+        /// Two views of one thing (AssetDetailInfo2 and AssetBasicInfo, FormTemplateInfo and FormTemplateItem):
+        /// one derives from the other, or both have the same key in one namespace and either one name
+        /// (Info/Item) or an own ID and most properties in common.
+        /// </summary>
+        bool Related(Type s, Type t)
+        {
+            bool res;
+            if (s == null || t == null || s == t) return false;
+            if (related.TryGetValue((s, t), out res)) return res;
+            if (t.IsAssignableFrom(s) || s.IsAssignableFrom(t)) return related[(s, t)] = true;
+            PropertyInfo si = IdProp(s), ti = IdProp(t);
+            res = false;
+            if (s.Namespace == t.Namespace && si != null && ti != null && string.Equals(si.Name, ti.Name, StringComparison.OrdinalIgnoreCase) && si.PropertyType == ti.PropertyType)
+            {
+                Func<Type, string[]> names = x => x.GetProperties().Select(p => p.Name.ToLowerInvariant()).ToArray();
+                string[] sn = names(s), tn = names(t);
+                int common = sn.Intersect(tn).Count();
+                res = Norm(s.Name) == Norm(t.Name) || si.Name.ToUpperInvariant() == "ID" && common >= 5 && common * 2 >= Math.Min(sn.Length, tn.Length);
+            }
+            return related[(s, t)] = res;
+        }
+
+        object Materialize(Type t, Rec r)
+        {
+            var d = (JObject)r.Data.DeepClone();
+            if (t == typeof(StringKeyValue) && r.Type != t)
+            {
+                // A stored value read as a key/value pair: the id (or the name it was stored under) and its value.
+                var key = Field(d, "key") ?? (r.Created ? null : d.Properties().FirstOrDefault(p => p.Name.EndsWith("name"))?.Value);
+                return new StringKeyValue { Key = Str(key) ?? r.Id, Value = Str(Field(d, "value") ?? Field(d, "name") ?? Field(d, "description")) };
+            }
+            var idp = IdProp(t);
+            if (idp != null && Empty(Field(d, idp.Name))) SetField(d, idp.Name, IdAs(r.Id, idp.PropertyType));
+            return d.ToObject(t, Json);
+        }
+        #endregion
+
+        #region write
+        object Write(string verb, string noun, string name, Type rt, List<Arg> args)
+        {
+            var ctx = args.Where(a => !a.IsData && !IsAudit(a, noun) && (a.Value is string || a.Value is IConvertible && !(a.Value is DateTime))).ToList();
+            var objs = args.Where(a => a.IsData && a.Value != null).SelectMany(a => a.Value is Array arr ? arr.Cast<object>() : new[] { a.Value }).Where(o => o != null).ToList();
+            if (objs.Count > 0)
+            {
+                var saved = objs.Select(o => Upsert(o, ctx)).ToList();
+                if (rt.IsArray && IsData(rt.GetElementType())) return ToArray(rt.GetElementType(), saved.Select(r => Materialize(rt.GetElementType(), r)));
+                if (IsData(rt)) return Materialize(rt, saved[0]);
+                if (rt.IsArray) return ToArray(rt.GetElementType(), saved.Select(r => IdAs(r.Id, rt.GetElementType())));
+                return rt == typeof(bool) ? (object)true : IdAs(saved[0].Id, rt);
+            }
+
+            bool copy = verb == "Copy" || name.EndsWith("SaveAs");
+            var target = Target(copy ? name : noun, args);
+            if (copy)
+            {
+                // A copy of the item named by the id argument, with the other arguments set on it.
+                if (target == null) throw new FleetError(FleetError.NotFound, "No item to copy for " + name + ".");
+                var c = new Rec { Kind = target.Item1.Kind, Type = target.Item1.Type, Data = (JObject)target.Item1.Data.DeepClone(), Created = true };
+                var idp = c.Type == null ? null : IdProp(c.Type);
+                c.Id = NewId(idp?.PropertyType ?? rt);
+                if (idp != null) SetField(c.Data, idp.Name, IdAs(c.Id, idp.PropertyType));
+                foreach (var a in ValueArgs(args, target.Item2, noun)) SetField(c.Data, a.Name, a.Value);
+                recs.Add(c);
+                return IdAs(c.Id, rt);
+            }
+            if (IsData(rt))
+            {
+                // UpdateOrCreateX(...) returning the item: change the one named by the id argument, or make one.
+                var r = target?.Item1;
+                if (r == null || r.Type != rt)
+                {
+                    r = new Rec { Kind = rt.FullName, Type = rt, Data = new JObject(), Created = true, Id = NewId(IdProp(rt)?.PropertyType ?? typeof(long)) };
+                    recs.Add(r);
+                }
+                foreach (var a in ValueArgs(args, target?.Item2, noun)) SetField(r.Data, a.Name, a.Value);
+                return Materialize(rt, r);
+            }
+            if (CreateVerbs.Contains(verb) && (rt == typeof(void) || rt == typeof(string) || rt == typeof(long) || rt == typeof(int)))
+            {
+                // A new item made of the call's arguments, e.g. AddWorkOrderAttachment(companyid, woid, filename, ...).
+                var r = new Rec { Kind = noun, Created = true, Id = NewId(rt), Data = new JObject() };
+                foreach (var a in args) SetField(r.Data, a.Name, a.Value);
+                recs.Add(r);
+                return IdAs(r.Id, rt);
+            }
+            if (target != null)
+            {
+                // A change of one thing of an item: UpdateUserTimeZone(useriid, timezone) sets TimeZone of the user.
+                var vals = ValueArgs(args, target.Item2, noun).ToList();
+                string derived = Derived(noun, target.Item3);
+                foreach (var a in vals) SetField(target.Item1.Data, vals.Count == 1 && derived != null ? derived : a.Name, a.Value);
+                return Default(rt);
+            }
+            // A value kept under its key arguments: SetUserParam(companyid, useriid, paramname, value).
+            var keys = args.Where((a, i) => !a.IsData && !IsAudit(a, noun) && !(a.Value is Array) && (i == 0 || a.IsIdLike || a.Name.EndsWith("name") || a.Name == "key")).ToList();
+            var rec = recs.FirstOrDefault(x => x.Type == null && !x.Created && Norm(x.Kind) == Norm(noun) && keys.All(k => Eq(Field(x.Data, k.Name), k.Value)));
+            if (rec == null) recs.Add(rec = new Rec { Kind = noun, Id = NewId(typeof(long)), Data = new JObject() });
+            foreach (var a in args.Where(a => !IsAudit(a, noun))) SetField(rec.Data, a.Name, a.Value);
+            return Default(rt);
+        }
+
+        IEnumerable<Arg> ValueArgs(List<Arg> args, Arg target, string noun) =>
+            args.Where(a => a != target && a.Name != "companyid" && !a.IsData && !IsAudit(a, noun));
+
+        // The part of the noun after the item named: "UserTimeZone" for a user -> "TimeZone".
+        static string Derived(string noun, string stem)
+        {
+            int i = noun.IndexOf(stem, StringComparison.OrdinalIgnoreCase);
+            if (i < 0) return null;
+            var rest = Regex.Replace(noun.Substring(i + stem.Length), "Property$", "");
+            return rest.Length == 0 ? null : rest;
+        }
+
+        Rec Upsert(object o, List<Arg> ctx)
+        {
+            var type = o.GetType();
+            var data = ToJ(o);
+            var idp = IdProp(type);
+            string id = idp == null ? null : Str(Field(data, idp.Name));
+            Rec r = null;
+            if (idp != null)
+            {
+                if (Empty(Field(data, idp.Name))) SetField(data, idp.Name, IdAs(id = NewId(idp.PropertyType), idp.PropertyType));
+                else r = recs.FirstOrDefault(x => x.Type == type && Eq(x.Id, id));
+            }
+            else
+                r = recs.FirstOrDefault(x => x.Type == type && ctx.All(c => Eq(Field(x.Data, c.Name), c.Value)));
+            foreach (var c in ctx)
+                if (Field(data, c.Name) == null) SetField(data, c.Name, c.Value);
+            if (r == null)
+                recs.Add(r = new Rec { Kind = type.FullName, Type = type, Id = id ?? NewId(typeof(long)), Data = data });
+            else
+                r.Data.Merge(data, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace, MergeNullValueHandling = MergeNullValueHandling.Merge });
+            // The other stored views of the same item take the changed values they share.
+            foreach (var x in recs.Where(x => x != r && Eq(x.Id, r.Id) && Related(x.Type, type)))
+                foreach (var p in data.Properties().Where(p => Field(x.Data, p.Name) != null))
+                    SetField(x.Data, p.Name, p.Value.DeepClone());
+            return r;
+        }
+
+        /// <summary>The stored item that an id argument names, when the method's noun speaks of it.</summary>
+        Tuple<Rec, Arg, string> Target(string noun, List<Arg> args)
+        {
+            foreach (var a in args.Where(a => a.IsIdLike && !(a.Value is Array) && !Empty(a.Value)))
+            {
+                string stem = a.Stem;
+                if (stem.Length < 2 || noun.IndexOf(stem, StringComparison.OrdinalIgnoreCase) < 0) continue;
+                var r = recs.Where(x => StemRelates(stem, x) && Eq(x.Id, a.Value)).OrderBy(x => Norm(KindName(x)) == stem ? 0 : 1).FirstOrDefault();
+                if (r != null) return Tuple.Create(r, a, stem);
+            }
+            return null;
+        }
+        #endregion
+
+        #region read and delete
+        object Read(string noun, Type rt, List<Arg> args)
+        {
+            var et = rt.IsArray ? rt.GetElementType() : rt;
+            if (IsData(et))
+            {
+                var found = Candidates(et, noun).Where(r => Matches(r, args)).ToList();
+                if (rt.IsArray) return ToArray(et, found.Select(r => Materialize(et, r)));
+                if (found.Count > 0) return Materialize(et, found[0]);
+                if (IdProp(et) == null) return Activator.CreateInstance(et);   // settings never set: their defaults
+                var given = string.Join(", ", args.Where(a => !Empty(a.Value)).Select(a => a.Name + "=" + Str(a.Value)));
+                throw new FleetError(FleetError.NotFound, "No " + et.Name + " found (" + given + ").");
+            }
+            // A value of a stored item (GetUserTimeZoneByIID -> the user's TimeZone), else a kept value.
+            var target = Target(noun, args);
+            if (target != null)
+            {
+                var f = Derived(noun, target.Item3) is string d ? Field(target.Item1.Data, d) : null;
+                if (f == null && rt == typeof(byte[])) f = target.Item1.Data.Properties().Select(p => p.Value).FirstOrDefault(v => v.Type == JTokenType.Bytes);
+                if (f != null && Fits(f, rt)) return To(f, rt);
+            }
+            var names = new HashSet<string>(args.Select(a => a.Name));
+            foreach (var r in recs.Where(x => x.Type == null && Norm(x.Kind) == Norm(noun)))
+            {
+                if (!args.All(a => Empty(a.Value) || Field(r.Data, a.Name) == null || EqAny(Field(r.Data, a.Name), a.Value))) continue;
+                var f = r.Data.Properties().FirstOrDefault(p => !names.Contains(p.Name) && !AuditNames.Contains(p.Name) && Fits(p.Value, rt));
+                if (f != null) return To(f.Value, rt);
+            }
+            return Default(rt);
+        }
+
+        /// <summary>Stored items that can be read as type t: t itself, other views of it, and items kept by nouns naming it.</summary>
+        IEnumerable<Rec> Candidates(Type t, string noun)
+        {
+            string nt = Norm(t.Name), nn = Norm(noun);
+            return recs.Where(r => r.Type == t || Related(r.Type, t) || Norm(KindName(r)) == nn
+                    || r.Type == null && Norm(r.Kind) is string nk && nk.Length >= 4 && (nt == nk || nt.StartsWith(nk) || nt.EndsWith(nk)))
+                .OrderBy(r => r.Type == t ? 0 : 1).GroupBy(r => r.Id.ToLowerInvariant()).Select(g => g.First());
+        }
+
+        bool? Match(Rec r, Arg a)
+        {
+            var single = Regex.Replace(a.Name, "s$", "");
+            var alias = a.Stem != null ? a.Stem + "id" : null;
+            foreach (var n in new[] { a.Name, single, alias }.Where(n => n != null).Distinct())
+            {
+                var f = Field(r.Data, n);
+                if (f != null) return EqAny(f, a.Value);
+            }
+            if (StemRelates(a.Stem, r)) return EqAny(r.Id, a.Value);
+            return null;
+        }
+
+        // Every argument that says which items (an id, a company, a search text) must fit the item.
+        bool Matches(Rec r, List<Arg> args)
+        {
+            foreach (var a in args)
+            {
+                if (a.IsData || Empty(a.Value) || a.Value is bool || a.Value is DateTime || a.Type == typeof(byte[])) continue;
+                if (TextNames.Contains(a.Name))
+                {
+                    if (!r.Data.Descendants().OfType<JValue>().Any(v => v.Type == JTokenType.String && ((string)v).IndexOf(Str(a.Value), StringComparison.OrdinalIgnoreCase) >= 0)) return false;
+                    continue;
+                }
+                var m = Match(r, a);
+                if (m == false || m == null && a.IsIdLike && a.Name != "companyid" && !a.Name.EndsWith("iid") && !a.Name.EndsWith("iids")) return false;
+            }
+            return true;
+        }
+
+        void Delete(string noun, List<Arg> args)
+        {
+            var keys = args.Where(a => !a.IsData && !IsAudit(a, noun) && !Empty(a.Value)).ToList();
+            if (keys.Count == 0) return;
+            string nn = Norm(noun);
+            recs.RemoveAll(r =>
+            {
+                var nk = Norm(KindName(r));
+                if (!(nk.Contains(nn) || nn.Contains(nk))) return false;
+                return keys.All(a => Match(r, a) is bool m ? m : a.Name == "companyid");
+            });
+        }
+
+        static Array ToArray(Type et, IEnumerable<object> items)
+        {
+            var list = items.ToList();
+            var res = Array.CreateInstance(et, list.Count);
+            for (int i = 0; i < list.Count; i++) res.SetValue(list[i], i);
+            return res;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Threading;
+using System.Web;
+using System.Xml.Linq;
+using FI.FIC;
+using Tests.FIFIC;
+using Xunit;
+using Zenlanix.ServiceModel;
+
+namespace Tests.FIRoot
+{
+    /// <summary>
+    /// The FIC service entry: the deflate framing of FICServiceHandler and the service and method
+    /// dispatch of ServiceProcessor, with the error object of a failing call.
+    /// </summary>
+    public class ServiceTests
+    {
+        private static FakeFICHost SetHost()
+        {
+            var host = new FakeFICHost();
+            FICHostEnvironment.SetHost(host);
+            return host;
+        }
+
+        private static byte[] ToXmlBytes(DataTransferObject2 dto)
+        {
+            using (var ms = new MemoryStream())
+            {
+                dto.ToXml().Save(ms, SaveOptions.DisableFormatting);
+                return ms.ToArray();
+            }
+        }
+
+        private static NetRequestObject Request(string service, string method, params object[] args)
+        {
+            return new NetRequestObject { ServiceType = service, MethodName = method, Parameters = args, ClientType = ClientTypes.Foresight_Desktop_Client };
+        }
+
+        private static NetResponseObject Call(NetRequestObject request)
+        {
+            byte[] reply = new ServiceProcessor().ProcessRequest("pc1", "10.0.0.1", "agent", ToXmlBytes(request));
+            var response = new NetResponseObject();
+            response.FillFromXml(XDocument.Load(new MemoryStream(reply)));
+            return response;
+        }
+
+        [Fact]
+        public void Processor_InvokesTheServiceMethodAndReturnsItsResult()
+        {
+            SetHost();
+            NetResponseObject response = Call(Request(typeof(IFICSystem).FullName.ToUpperInvariant(), "TestConnection"));
+            Assert.Equal(0u, response.ErrorCode);
+            Assert.Equal(true, response.Result);
+        }
+
+        [Theory]
+        [InlineData("No.Such.IService", "TestConnection", 9u)]
+        [InlineData(null, "NoSuchMethod", 10u)]
+        [InlineData(null, "testconnection", 10u)]
+        [InlineData(null, "ToString", 10u)]
+        public void Processor_RefusesUnknownServicesAndMethodsOffTheInterface(string service, string method, uint code)
+        {
+            SetHost();
+            NetResponseObject response = Call(Request(service ?? typeof(IFICSystem).FullName, method));
+            Assert.Equal(code, response.ErrorCode);
+            Assert.Contains(code == 9u ? "No.Such.IService" : method, response.ErrorMessage);
+            Assert.Null(response.Result);
+        }
+
+        [Fact]
+        public void Processor_ReturnsTheFIErrorOfAFailingCallAndLogsIt()
+        {
+            FakeFICHost host = SetHost();
+            NetResponseObject response = Call(Request(typeof(IFICManagement).FullName, "PurgePackageObjects", "pkg-1", null));
+            Assert.Equal(0x6502781Cu, response.ErrorCode);
+            Assert.Equal("parameter can not be null.", response.ErrorMessage);
+            Assert.False(string.IsNullOrEmpty(response.ErrorDetail));
+            Assert.Contains(host.Logs, l => l.StartsWith("Error|"));
+        }
+
+        [Fact]
+        public void Handler_ReadsADeflatedRequestAndAnswersDeflated()
+        {
+            SetHost();
+            byte[] body;
+            using (var ms = new MemoryStream())
+            {
+                using (var zip = new DeflateStream(ms, CompressionMode.Compress, true))
+                {
+                    byte[] xml = ToXmlBytes(Request(typeof(IFICSystem).FullName, "TestConnection"));
+                    zip.Write(xml, 0, xml.Length);
+                }
+                body = ms.ToArray();
+            }
+            var worker = new TestWorkerRequest(body);
+            var done = new ManualResetEvent(false);
+            new FICServiceHandler().BeginProcessRequest(new HttpContext(worker), r => done.Set(), null);
+            Assert.True(done.WaitOne(30000));
+
+            var response = new NetResponseObject();
+            using (var zip = new DeflateStream(new MemoryStream(worker.Output.ToArray()), CompressionMode.Decompress))
+            {
+                response.FillFromXml(XDocument.Load(zip));
+            }
+            Assert.Equal(0u, response.ErrorCode);
+            Assert.Equal(true, response.Result);
+        }
+
+        /// <summary>
+        /// One POST with the given body; the response body is kept in Output.
+        /// </summary>
+        private sealed class TestWorkerRequest : HttpWorkerRequest
+        {
+            private readonly byte[] _Body;
+            public readonly MemoryStream Output = new MemoryStream();
+
+            public TestWorkerRequest(byte[] body) { _Body = body; }
+
+            public override string GetUriPath() => "/fic/FICService.ashx";
+            public override string GetQueryString() => string.Empty;
+            public override string GetRawUrl() => "/fic/FICService.ashx";
+            public override string GetHttpVerbName() => "POST";
+            public override string GetHttpVersion() => "HTTP/1.1";
+            public override string GetRemoteAddress() => "127.0.0.1";
+            public override int GetRemotePort() => 50000;
+            public override string GetLocalAddress() => "127.0.0.1";
+            public override int GetLocalPort() => 80;
+            public override string GetKnownRequestHeader(int index) =>
+                index == HeaderContentLength ? _Body.Length.ToString() : index == HeaderContentType ? "application/octet-stream" : null;
+            public override byte[] GetPreloadedEntityBody() => _Body;
+            public override bool IsEntireEntityBodyIsPreloaded() => true;
+            public override bool IsClientConnected() => false;
+            public override void SendStatus(int statusCode, string statusDescription) { }
+            public override void SendKnownResponseHeader(int index, string value) { }
+            public override void SendUnknownResponseHeader(string name, string value) { }
+            public override void SendResponseFromMemory(byte[] data, int length) { Output.Write(data, 0, length); }
+            public override void SendResponseFromFile(string filename, long offset, long length) { }
+            public override void SendResponseFromFile(IntPtr handle, long offset, long length) { }
+            public override void FlushResponse(bool finalFlush) { }
+            public override void EndOfRequest() { }
+        }
+    }
+}
