@@ -103,6 +103,10 @@ namespace FI.FIC
         /// <summary>
         /// GUID编码
         /// </summary>
-        dtGuid = 6
+        dtGuid = 6,
+        /// <summary>
+        /// A set of values (the host's special global filters: the assets or jobsites a user can see)
+        /// </summary>
+        Collection = 7
     }
 }

@@ -1,5 +1,4 @@
 using Zenlanix.Data;
-using Zenlanix.Fleet;
 using Zenlanix.Fleet.Services;
 using Zenlanix.ServiceModel;
 using System;

@@ -1,4 +1,3 @@
-using FI.DAL;
 using Zenlanix.Data;
 using Zenlanix.ServiceModel;
 using System;

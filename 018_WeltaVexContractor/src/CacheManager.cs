@@ -1,6 +1,4 @@
 using Zenlanix.Data;
-using Zenlanix.Fleet;
-using Foresight.Web.JsonService;
 using System;
 
 

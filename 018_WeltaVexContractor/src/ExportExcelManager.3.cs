@@ -8,7 +8,7 @@ using System.Linq;
 using Zenlanix.Fleet.Services.JobSite;
 using Zenlanix.Fleet.Services.Partner;
 using WeltaVex.Contractor.MapView;
-using FICoreDbCreator;
+using WeltaVex.Contractor.JobSite;
 namespace WeltaVex.Contractor
 {
     /// <summary>
@@ -16,7 +16,7 @@ namespace WeltaVex.Contractor
     /// order must match the order in which row values are written, then passes it to
     /// ExportToExcel.CreateExcel with optional column widths.
     /// </summary>
-    public class ExportExcelManager
+    public partial class ExportExcelManager
     {
         /// <summary>
         /// The layout is a JSON array of LayoutColumn. Only its visible entries decide which
@@ -313,11 +313,11 @@ namespace WeltaVex.Contractor
         public static byte[] ExportRequirements(string lang, string sessionid, string clientdata)
         {
             JobSiteRequirementQueryItem quey = JsonConvert.DeserializeObject<JobSiteRequirementQueryItem>(clientdata);
-            DateTime latestbegindate = FICoreDbCreator.Helper.DBMinDateTime;
+            DateTime latestbegindate = Helper.DBMinDateTime;
             // If LatestStartDate is missing or cannot be parsed, the query falls back to
             // DBMinDateTime.
             if (!DateTime.TryParse(quey.LatestStartDate, out latestbegindate))
-            { latestbegindate = FICoreDbCreator.Helper.DBMinDateTime; }
+            { latestbegindate = Helper.DBMinDateTime; }
 
             var list = new List<JobSiteRequirmentItem>();
             var provider = FleetServiceClientHelper.CreateClient<JobSiteDispatchProvider>(SystemParams.CompanyID, sessionid);
@@ -418,9 +418,9 @@ namespace WeltaVex.Contractor
         public static byte[] ExportDispatchRequests(string lang, string sessionid, string filter)
         {
             JobSiteRequirementQueryItem quey = JsonConvert.DeserializeObject<JobSiteRequirementQueryItem>(filter);
-            DateTime latestbegindate = FICoreDbCreator.Helper.DBMinDateTime;
+            DateTime latestbegindate = Helper.DBMinDateTime;
             if (!DateTime.TryParse(quey.LatestStartDate, out latestbegindate))
-            { latestbegindate = FICoreDbCreator.Helper.DBMinDateTime; }
+            { latestbegindate = Helper.DBMinDateTime; }
 
             var provider = FleetServiceClientHelper.CreateClient<JobSiteDispatchProvider>(SystemParams.CompanyID, sessionid);
             var assetDispatchItems = provider.GetAssetDispatchItems(SystemParams.CompanyID, latestbegindate, quey.JobSites, quey.Regions, quey.UnScheduledOnly);

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Zenlanix;
-using Zenlanix.Fleet.Objects;
 using System.Data;
 using Newtonsoft.Json;
 using Zenlanix.Fleet.Services;
-using WeltaVex.Contractor.AssetHealth.WorkOrder;
 using WeltaVex.Contractor.Machines;
 
 namespace WeltaVex.Contractor

@@ -1,6 +1,6 @@
-using Zenlanix.Fleet.Services.AssetHealth.Maintenance;
 using Zenlanix.Fleet.Services.Inspection;
 using WeltaVex.Contractor.Maintenance;
+using WeltaVex.Contractor.Inspect;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ using System.Web;
 
 namespace WeltaVex.Contractor
 {
-    public class ExportExcelManager
+    public partial class ExportExcelManager
     {
         public static byte[] ExportMaintenanceRecords(string lang, string sessionid, string useriid, string clientdata)
         {

@@ -6,30 +6,18 @@ using System.Linq;
 using System.Web;
 using Zenlanix;
 using Zenlanix.Data;
-using Zenlanix.Fleet.Contractor;
 using Zenlanix.Fleet.Services;
 using Zenlanix.Fleet.Services.Asset;
 using Zenlanix.Fleet.Services.AssetHealth;
-using Zenlanix.Fleet.Services.Authentication;
-using Zenlanix.Fleet.Services.FMSProvider;
 using Zenlanix.Fleet.Services.Inspection;
 using Zenlanix.Fleet.Services.JobSite;
-using Zenlanix.Fleet.Services.MaintenanceRecordMgmt;
-using Zenlanix.Fleet.Services.RentalContractMgmt;
-using Foresight.Web.Data;
-using FSS.Data;
-using FSS.MetaData;
 using WeltaVex.Contractor.Assets;
 using WeltaVex.Contractor.JobSite;
 using WeltaVex.Contractor.Machines;
 using WeltaVex.Contractor.Maintenance;
-using WeltaVex.Contractor.Rental;
-using WeltaVex.Contractor.SupportingDocuments;
-using WeltaVex.Contractor.Surveys;
 using WeltaVex.Contractor.Users;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Contract = Zenlanix.Fleet.Services.FMSProvider.Contract;
 
 namespace WeltaVex.Contractor
 {

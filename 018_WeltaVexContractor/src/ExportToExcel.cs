@@ -31,7 +31,7 @@ namespace WeltaVex.Contractor
 
     public class ExportToExcel
     {
-        public byte[] CreateExcel(DataTable data, string caption, double[] columnWidths, string[] MergeTitles)
+        public byte[] CreateExcel(DataTable data, string caption, double[] columnWidths, string[] MergeTitles = null)
         {
             COpenXmlExcelSheet excelSheetObj = ConvertToOpenXmlObject(data, caption, columnWidths, MergeTitles);
             MemoryStream memStream = null;
@@ -86,7 +86,7 @@ namespace WeltaVex.Contractor
                 DataRow dr = null;
                 DataColumn col = null;
 
-                foreach (double colWidth in columnWidths)
+                foreach (double colWidth in columnWidths ?? new double[0])
                 {
                     excelSheetObj.WidthList.Add(colWidth);                  
                     

@@ -8,7 +8,6 @@ using System.Drawing.Imaging;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography;
-using Zenlanix.Standard.Logging;
 using System.Resources;
 using Newtonsoft.Json;
 
@@ -128,7 +127,7 @@ namespace WeltaVex.Contractor
 
         public static string GetDefaultOdoUnitString()
         {
-            if (SystemParams.CustomerDetail.OdometerUnit == Zenlanix.Standard.Units.DistanceUnits.Kilometre)
+            if (SystemParams.CustomerDetail.OdometerUnit == Zenlanix.Standard.Units.DistanceUnits.Kilometres)
                 return "Kilometre";
             else
                 return "Mile";

@@ -5,11 +5,7 @@ using System.Configuration;
 using DocumentFormat.OpenXml.Spreadsheet;
 
 using Newtonsoft.Json;
-using FI.FIS.FleetMaster.Contracts.DataObjects;
-using FI.FIS.FleetMaster.Contracts.FleetService;
-using Zenlanix.Standard.Logging;
 
-using FI.FIS.FleetMaster.ClientBase;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 

@@ -6,7 +6,7 @@ namespace WeltaVex.Contractor
 	public class LayoutColumn
 	{
 		public string ColumnKey { get; set; }
-		public int Width { get; set; }
+		public double Width { get; set; }
 		public bool Visible { get; set; } = true;
 		public int Sort { get; set; }
 	    public string Caption { get; set; }

@@ -1,11 +1,5 @@
-using FI.FIC.BLC;
-using FI.FIC.BLC.WSP.Comm;
-using FI.FIC.BLC.WSP.WSPData;
-using FI.FIC.Contracts.DataObjects.WSP.GebProc;
-using FI.FIC.Contracts.DataObjects.WSP.StdData;
 using Zenlanix;
 using Zenlanix.Data;
-using Foresight.Util;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Zenlanix.Standard;
+using Zenlanix.Fleet.Services.Styles;
 
 namespace WeltaVex.Contractor
 {
-    public static class SystemParams
+    public static partial class SystemParams
     {
         public const string ICONCOLOR = "?typeid={0}&bkcolor=FF000000&dotcolor=FF69D850&sn={1}";
         public const string WOSMSFootnotes = "WOSMSFootnotes";

@@ -1,8 +1,6 @@
-using Zenlanix.Data.UI;
 using Zenlanix.Fleet.Services.Customer;
 using Zenlanix.Fleet.Services.Styles;
 using Zenlanix.Standard.Units;
-using WeltaVex.Contractor.Support.Workspace;
 using WeltaVex.Contractor.Users;
 using WeltaVex.Contractor.solrotor;
 using System;
@@ -629,7 +627,7 @@ namespace WeltaVex.Contractor
             {
                 return cust.OdometerUnit;
             }
-            return DistanceUnits.Mile;
+            return DistanceUnits.Miles;
         }
 
         public SpeedUnits GetSpeedUnit()
@@ -639,14 +637,12 @@ namespace WeltaVex.Contractor
             var disunit = this.GetDistanceUnit();
             switch (disunit)
             {
-                case DistanceUnits.Mile:
-                    return SpeedUnits.MilePerHour;
-                case DistanceUnits.NauticalMile:
-                    return SpeedUnits.Knot;
-                case DistanceUnits.Kilometer:
-                    return SpeedUnits.KilometerPerHour;
+                case DistanceUnits.Miles:
+                    return SpeedUnits.MPH;
+                case DistanceUnits.Kilometres:
+                    return SpeedUnits.KPH;
             }
-            return SpeedUnits.MilePerHour;
+            return SpeedUnits.MPH;
         }
 
         public VolumnUnits GetVolumnUnit()
@@ -656,7 +652,7 @@ namespace WeltaVex.Contractor
             {
                 return cust.VolumnUnit;
             }
-            return VolumnUnits.Gallon;
+            return VolumnUnits.GallonUS;
         }
 
         public WeightUnits GetWeightUnit()

@@ -19,6 +19,10 @@ namespace Zenlanix.Fleet.Services.JobSite
         /// </summary>
         public string JobSiteTypes { get; set; }
         public int RegionId { get; set; }
+        /// <summary>
+        /// The name of the region.
+        /// </summary>
+        public string Region { get; set; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
         public double Radius { get; set; }
@@ -35,6 +39,10 @@ namespace Zenlanix.Fleet.Services.JobSite
         /// The asset whose location the jobsite follows.
         /// </summary>
         public long BaseonMachineID { get; set; }
+        /// <summary>
+        /// The name of that asset.
+        /// </summary>
+        public string BaseonMachineName { get; set; }
         /// <summary>
         /// An HTML colour, e.g. "#000000".
         /// </summary>

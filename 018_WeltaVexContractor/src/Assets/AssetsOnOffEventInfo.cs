@@ -1,4 +1,3 @@
-using Zenlanix.Data.DAO;
 using Zenlanix.Fleet.Services.Asset;
 
 namespace WeltaVex.Contractor.Assets

@@ -115,7 +115,7 @@ namespace WeltaVex.Contractor.ExportExcel
         /// </summary>
         public DataTable LoadExcelDataByClient(byte[] excelBytes)
         {
-            var dataTables = Zenlanix.Data.ExcelClient.GetTables(excelBytes, true, true);
+            var dataTables = Zenlanix.ExcelClient.GetTables(excelBytes, true, true);
             if (dataTables != null && dataTables.Length > 0) {
                 return dataTables[0];
             }

@@ -96,12 +96,12 @@ namespace WeltaVex.Contractor.JobSites
         private static JobSiteViewItem ConvertToJobSiteViewItem(DataRow dr)
         {
             JobSiteViewItem jobsite = new JobSiteViewItem();
-            long id = FIDbAccess.GetFieldInt(dr["JOBSITEID"]);
-            jobsite.ID = FIDbAccess.GetFieldInt(dr["JOBSITEID"]);
+            long id = FIDbAccess.GetFieldInt(dr["JOBSITEID"], 0);
+            jobsite.ID = FIDbAccess.GetFieldInt(dr["JOBSITEID"], 0);
             jobsite.Name = FIDbAccess.GetFieldString(dr["JOBSITENAME"]);
-            jobsite.Latitude = FIDbAccess.GetFieldDouble(dr["LATITUDE"]);
-            jobsite.Longitude = FIDbAccess.GetFieldDouble(dr["LONGITUDE"]);
-            jobsite.Radius = FIDbAccess.GetFieldDouble(dr["RADIUS"]);
+            jobsite.Latitude = FIDbAccess.GetFieldDouble(dr["LATITUDE"], 0);
+            jobsite.Longitude = FIDbAccess.GetFieldDouble(dr["LONGITUDE"], 0);
+            jobsite.Radius = FIDbAccess.GetFieldDouble(dr["RADIUS"], 0);
             // The column name is read as RADUIS_UOM; a blank unit falls back to "Mile".
             jobsite.Radius_UOM = FIDbAccess.GetFieldString(dr["RADUIS_UOM"]);
             if (string.IsNullOrWhiteSpace(jobsite.Radius_UOM))
@@ -118,15 +118,15 @@ namespace WeltaVex.Contractor.JobSites
             catch { };
             jobsite.Color = new IIColor { Alpha = color.A, Red = color.R, Green = color.G, Blue = color.B };
             jobsite.Notes = FIDbAccess.GetFieldString(dr["NOTES"]);
-            jobsite.StartDate = FIDbAccess.GetFieldDateTime(dr["STARTDATE"]);
-            jobsite.EndDate = FIDbAccess.GetFieldDateTime(dr["ENDDATE"]);
+            jobsite.StartDate = FIDbAccess.GetFieldDateTime(dr["STARTDATE"], DateTime.MinValue);
+            jobsite.EndDate = FIDbAccess.GetFieldDateTime(dr["ENDDATE"], DateTime.MinValue);
 
             string polygon = FIDbAccess.GetFieldString(dr["POLYGON"]);
             jobsite.Polygon = ConvertPolygonToPointItem(polygon);
-            jobsite.BaseOnMachineID = FIDbAccess.GetFieldInt(dr["BASEONMACHINEID"]);
+            jobsite.BaseOnMachineID = FIDbAccess.GetFieldInt(dr["BASEONMACHINEID"], 0);
             // Only the value 1 counts as deleted, and deleted sites get " - Deleted" added to
             // their display name.
-            jobsite.IsDeleted = FIDbAccess.GetFieldInt(dr["ISDELETED"]) == 1? true: false;
+            jobsite.IsDeleted = FIDbAccess.GetFieldInt(dr["ISDELETED"], 0) == 1? true: false;
             if (jobsite.IsDeleted)
                 jobsite.Name = jobsite.Name + " - Deleted";
             return jobsite;

@@ -1,4 +1,5 @@
 using Zenlanix.Fleet.Services.Asset;
+using WeltaVex.Contractor.OTRConfig;
 using System;
 
 namespace WeltaVex.Contractor.Machines

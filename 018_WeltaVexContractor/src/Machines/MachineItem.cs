@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Zenlanix.Fleet.Services.Asset;
+using Zenlanix.ServiceModel;
 
 namespace WeltaVex.Contractor.Machines
 {

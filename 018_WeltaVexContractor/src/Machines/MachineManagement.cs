@@ -360,7 +360,7 @@ namespace WeltaVex.Contractor.Machines
             // Only user types ranked below ContractorUserType.User are limited to the assets
             // returned by the asset service. Other users see every rental row, and for them
             // machines stays null.
-            if (user.UserType < ContractorUserType.User)
+            if (user.UserType < UserTypes.User)
                 machines = FleetServiceClientHelper.CreateClient<AssetQueryClient>(companyid, sessionid).GetAvailableAssetsForUsers(companyid, useriid); ;
 
             //refresh makes models;
@@ -375,7 +375,7 @@ namespace WeltaVex.Contractor.Machines
                 foreach (DataRow dr in dtSel.Rows)
                 {
                     long mid = FIDbAccess.GetFieldInt64(dr["MACHINEID"], 0);
-                    if (user.UserType < ContractorUserType.User)
+                    if (user.UserType < UserTypes.User)
                     {
                         // This relies on machines being non-null, which holds only because the
                         // same UserType test guarded the service call above.

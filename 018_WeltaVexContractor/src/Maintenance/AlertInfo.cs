@@ -173,9 +173,9 @@ namespace WeltaVex.Contractor.Maintenance
             // Booleans are written as "1" or "0" instead of True or False.
             sb.Append(SPLITCHAR, this.Completed ? "1" : "0");
             sb.Append(SPLITCHAR, this.MachineID);
-            sb.Append(SPLITCHAR, this.ModelID);
+            sb.Append(SPLITCHAR, (object)this.ModelID);
             sb.Append(SPLITCHAR, this.Model);
-            sb.Append(SPLITCHAR, this.MakeID);
+            sb.Append(SPLITCHAR, (object)this.MakeID);
             sb.Append(SPLITCHAR, this.Make);
             sb.Append(SPLITCHAR, this.VIN);
             sb.Append(SPLITCHAR, this.MachineName);
@@ -186,9 +186,9 @@ namespace WeltaVex.Contractor.Maintenance
             sb.Append(SPLITCHAR, this.ScheduleID);
             sb.Append(SPLITCHAR, this.IntervalID);
             sb.Append(SPLITCHAR, this.Recurring ? "1" : "0");
-            sb.Append(SPLITCHAR, this.Priority);
+            sb.Append(SPLITCHAR, (object)this.Priority);
             sb.Append(SPLITCHAR, this.ExpectedCost);
-            sb.Append(SPLITCHAR, this.AlertCount);
+            sb.Append(SPLITCHAR, (object)this.AlertCount);
             // Repeated alert IDs go into a single field joined by 'µ', e.g. [5,9] becomes "5µ9".
             // An empty or null list still writes an empty field, which keeps the field count
             // fixed.
@@ -200,7 +200,7 @@ namespace WeltaVex.Contractor.Maintenance
             else
                 sb.Append(SPLITCHAR, "");
 
-            sb.Append(SPLITCHAR, this.OpenWorkOrderCount);
+            sb.Append(SPLITCHAR, (object)this.OpenWorkOrderCount);
             sb.Append(SPLITCHAR, this.PMType);
             sb.Append(SPLITCHAR, this.AcknowledgedBy);
             sb.Append(SPLITCHAR, this.AcknowledgedByName);

@@ -8,6 +8,7 @@ using Zenlanix.Fleet.Services.Customer;
 using System.Data;
 using Zenlanix.Fleet.Services.User;
 using Zenlanix.Fleet.Services.AssetHealth;
+using StringKeyValue = Zenlanix.ServiceModel.StringKeyValue;
 
 namespace WeltaVex.Contractor.Maintenance
 {

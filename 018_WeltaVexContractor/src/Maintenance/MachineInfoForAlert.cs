@@ -77,10 +77,10 @@ namespace WeltaVex.Contractor.Maintenance
             sb.Append(SPLITCHAR, this.Make);
             sb.Append(SPLITCHAR, this.Model);
             sb.Append(SPLITCHAR, this.EngineHours);
-            sb.Append(SPLITCHAR, this.DTCAlertCount);
-            sb.Append(SPLITCHAR, this.PMAlertCount);
-            sb.Append(SPLITCHAR, this.InspectAlertCount);
-            sb.Append(SPLITCHAR, this.OpenWorkOrders);
+            sb.Append(SPLITCHAR, (object)this.DTCAlertCount);
+            sb.Append(SPLITCHAR, (object)this.PMAlertCount);
+            sb.Append(SPLITCHAR, (object)this.InspectAlertCount);
+            sb.Append(SPLITCHAR, (object)this.OpenWorkOrders);
             sb.Append(SPLITCHAR, this.LatestAlertDateTime);
             sb.Append(SPLITCHAR, this.LatestAlertDateTimeStr);
             if(this.Alerts!=null && this.Alerts.Count > 0)

@@ -7,7 +7,6 @@ using WeltaVex.Contractor.Machines;
 using Zenlanix.Fleet.Services.Asset;
 using Zenlanix.Data;
 using System.Data;
-using WeltaVex.Contractor.Alerts;
 
 namespace WeltaVex.Contractor.Maintenance
 {

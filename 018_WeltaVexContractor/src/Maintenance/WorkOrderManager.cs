@@ -11,7 +11,6 @@ using System.Web;
 using System.Data;
 using Zenlanix.Fleet.Services.Inspection;
 using System.IO;
-using ErrorHandler;
 using Zenlanix.Fleet.Services.AssetHealth;
 
 namespace WeltaVex.Contractor.Maintenance

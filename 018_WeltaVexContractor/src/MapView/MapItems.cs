@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Zenlanix.Fleet.Services.Asset;
 using Zenlanix.Fleet.Services.Customer;
+using WeltaVex.Contractor.OTRConfig;
 
 namespace WeltaVex.Contractor.MapView
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FICore;
 using Zenlanix.Fleet.Services.Customer;
 using Zenlanix.Fleet.Services.MapView;
 using WeltaVex.Contractor.Users;

@@ -17,6 +17,18 @@ namespace WeltaVex.Contractor.Users
         FleetManager = 5,
         Technician = 6,
         Advisor = 7,
-        Other = 100
+        Other = 100,
+
+        /// <summary>
+        /// Numbers shared with Zenlanix.Fleet.Services.User.ContactTypes (the two convert by cast).
+        /// </summary>
+        Department = 8,
+        TechnicianUnion = 9,
+        Mechanic = Technician,
+        ServicAdvisor = Advisor,
+        /// <summary>
+        /// The type given to a contact that is no user.
+        /// </summary>
+        Standard = Other
     }
 }

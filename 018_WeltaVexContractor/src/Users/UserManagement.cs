@@ -133,7 +133,7 @@ namespace WeltaVex.Contractor.Users
             ui.IID = user.UID;
             ui.ID = user.ID;
             ui.DisplayName = user.Name;
-            ui.UserType = user.UserType;
+            ui.UserType = ToSiteUserType(user.UserType);
             ui.Active = user.Active;
             ui.TextAddress = user.TextAddress;
             ui.TextAddressDisplayText = user.TextAddressDisplayText;
@@ -143,7 +143,7 @@ namespace WeltaVex.Contractor.Users
             ui.BusinessPhoneDisplayText = user.BusinessPhoneDisplayText;
             ui.Notes = user.Remark;
             ui.IsUser = user.IsUser;
-            ui.ContactType = user.ContactType;
+            ui.ContactType = (ContactTypes)user.ContactType;
             ui.ManagerIID = user.ManagerIID;
             ui.ManagerName = user.ManagerName;
             ui.AssignedWorkOrders = user.AssignedWorkOrders;
@@ -174,7 +174,7 @@ namespace WeltaVex.Contractor.Users
             ui.UID = user.IID;
             ui.ID = user.ID;
             ui.Name = user.DisplayName;
-            ui.UserType = user.UserType;
+            ui.UserType = ToFleetUserType(user.UserType);
             ui.Active = user.Active;
             // The login ID is also sent as the email address.
             ui.Email = user.ID;
@@ -183,7 +183,7 @@ namespace WeltaVex.Contractor.Users
             ui.BusinessPhone = user.BusinessPhone;
             ui.Remark = user.Notes;
             ui.IsUser = user.IsUser;
-            ui.ContactType = user.ContactType;
+            ui.ContactType = (Zenlanix.Fleet.Services.User.ContactTypes)user.ContactType;
             ui.ManagerIID = user.ManagerIID;
             ui.AssignedWorkOrders = user.AssignedWorkOrders;
             ui.EmailOptOut = user.EmailOptOut;
@@ -201,6 +201,27 @@ namespace WeltaVex.Contractor.Users
             return ui;
         }
 
+        /// <summary>
+        /// The Fleet service numbers its levels otherwise (Normal 1 .. ForesightManager 6, Admin 10,
+        /// SuperAdmin 20): its user levels become Common, its Admin Admin and its SuperAdmin
+        /// SupperAdmin; 0 and below (Readonly, Software) keep their number.
+        /// </summary>
+        private static UserTypes ToSiteUserType(Zenlanix.Fleet.Services.User.UserTypes type)
+        {
+            if (type >= Zenlanix.Fleet.Services.User.UserTypes.SuperAdmin) return UserTypes.SupperAdmin;
+            if (type >= Zenlanix.Fleet.Services.User.UserTypes.Admin) return UserTypes.Admin;
+            if (type >= Zenlanix.Fleet.Services.User.UserTypes.Normal) return UserTypes.Common;
+            return (UserTypes)(int)type;
+        }
+
+        private static Zenlanix.Fleet.Services.User.UserTypes ToFleetUserType(UserTypes type)
+        {
+            if (type >= UserTypes.SupperAdmin) return Zenlanix.Fleet.Services.User.UserTypes.SuperAdmin;
+            if (type >= UserTypes.Admin) return Zenlanix.Fleet.Services.User.UserTypes.Admin;
+            if (type >= UserTypes.Common) return Zenlanix.Fleet.Services.User.UserTypes.Normal;
+            return (Zenlanix.Fleet.Services.User.UserTypes)(int)type;
+        }
+
         public static UserInfo[] GetUnmanagementUsers()
         {
             var users = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.User.UserQueryClient>(SystemParams.CompanyID).GetUsersByCustomerID(SystemParams.CompanyID,"");  
@@ -210,7 +231,7 @@ namespace WeltaVex.Contractor.Users
             foreach (var row in users)
             {
                 //only selete dealer user
-                if (row.IsUser && row.UserType < UserTypes.SalesRepresentative)
+                if (row.IsUser && ToSiteUserType(row.UserType) < UserTypes.SalesRepresentative)
                 {
                     var uservo = ConvertUserItem(row);
                     uservos.Add(uservo);
@@ -595,7 +616,7 @@ namespace WeltaVex.Contractor.Users
                 // Users are kept only if they take work orders or have contact type 7. A uid that
                 // appears in both the asset users and the asset contacts is added once, and the
                 // first occurrence wins.
-                if (!item.AssignedWorkOrders && item.ContactType != (ContactTypes)7)
+                if (!item.AssignedWorkOrders && item.ContactType != (Zenlanix.Fleet.Services.User.ContactTypes)7)
                     continue;
                 // Uids are compared without regard to case against the location and department
                 // list, but addeduids uses exact-case Contains.
@@ -819,7 +840,7 @@ namespace WeltaVex.Contractor.Users
             foreach (var row in users)
             {
                 // Only operators are kept, and "admin" is excluded without regard to case.
-                if ((string.Compare(row.ID, "admin", true) == 0 )|| (row.UserType != UserTypes.Operator))
+                if ((string.Compare(row.ID, "admin", true) == 0 )|| (ToSiteUserType(row.UserType) != UserTypes.Operator))
                 {
                     continue;
                 }

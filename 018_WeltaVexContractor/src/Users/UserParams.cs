@@ -1,17 +1,11 @@
-using Foresight.Linq;
-using Zenlanix.Fleet.Security;
-using Zenlanix.Fleet.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Zenlanix.Security;
 using Zenlanix.Fleet.Services.User;
-using Zenlanix.Fleet.Services.Logging;
 using System.Xml;
-using Zenlanix.Fleet.Reporting;
 using System.Security.Authentication;
-using Foresight.Exceptions;
 using System.Data.Common;
 using Zenlanix;
 using Zenlanix.Data;

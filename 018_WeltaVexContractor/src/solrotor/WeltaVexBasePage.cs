@@ -9,12 +9,10 @@ using System.Configuration;
 using System.IO;
 using Zenlanix.Fleet.Services.User;
 using Zenlanix.Fleet.Services.Customer;
-using Zenlanix.Fleet.Services.Chart;
 using Zenlanix.Fleet.Services.Asset;
 
 using Zenlanix.Security;
 using Zenlanix.Data;
-using Foresight.LogUtil;
 namespace WeltaVex.Contractor.solrotor
 {
     public class WeltaVexBasePage : Page

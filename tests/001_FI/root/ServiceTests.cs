@@ -109,7 +109,8 @@ namespace Tests.FIRoot
         }
 
         /// <summary>
-        /// One POST with the given body; the response body is kept in Output.
+        /// One HTTP/1.0 POST with the given body (so the response is not chunked); the response
+        /// body is kept in Output.
         /// </summary>
         private sealed class TestWorkerRequest : HttpWorkerRequest
         {
@@ -122,7 +123,7 @@ namespace Tests.FIRoot
             public override string GetQueryString() => string.Empty;
             public override string GetRawUrl() => "/fic/FICService.ashx";
             public override string GetHttpVerbName() => "POST";
-            public override string GetHttpVersion() => "HTTP/1.1";
+            public override string GetHttpVersion() => "HTTP/1.0";
             public override string GetRemoteAddress() => "127.0.0.1";
             public override int GetRemotePort() => 50000;
             public override string GetLocalAddress() => "127.0.0.1";

@@ -14,7 +14,6 @@ using System.Data;
 using System.Linq;
 using System.Web;
 using BLObject = FI.FIC.Contracts.DataObjects.BLObject;
-using Management = FI.FIC.Contracts.DataObjects.Management;
 using DataTableProvider = FI.FIC.DataProviders.DataTableProvider;
 
 namespace FI.FIC
@@ -498,7 +497,7 @@ namespace FI.FIC
         /// </summary>
         /// <param name="dataconnectionid"></param>
         /// <returns></returns>
-        public Management.Dependencys GetDependencysByDCId(string dataconnectionid)
+        public Dependencys GetDependencysByDCId(string dataconnectionid)
         {
             return DataConnectionManager.GetDependencysByDCId(dataconnectionid);
         }

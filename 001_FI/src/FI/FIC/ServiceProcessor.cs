@@ -5,6 +5,7 @@ using System.Reflection;
 using Zenlanix;
 using System.Xml.Linq;
 using Zenlanix.ServiceModel;
+using FI.FIC.Contracts.Interface.FICMobile;
 
 namespace FI.FIC
 {

@@ -48,7 +48,8 @@ namespace FI.FIC.Models
         }
 
         /// <summary>
-        /// The flat structure of a chart: every property of the same name is copied over.
+        /// The flat structure of a chart: every property of the same name whose type fits is copied
+        /// over.
         /// </summary>
         public static BaseChartStructure ToBaseChartStructure(ChartItem chartItem)
         {
@@ -57,7 +58,7 @@ namespace FI.FIC.Models
                 return null;
             }
             BaseChartStructure result = new BaseChartStructure();
-            FICUtility.ShadowClone(chartItem, result);
+            CopySameNamed(chartItem, result);
             return result;
         }
 

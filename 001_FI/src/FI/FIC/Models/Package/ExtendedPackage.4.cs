@@ -1,5 +1,6 @@
 using FI.FIC.Models.Security;
 using Zenlanix.Data;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -57,7 +58,7 @@ namespace FI.FIC.Models.Package
                             string Uboardid = drUser["BoardID"].ToString().ToUpper();  //需要特别处理的Board   
                             if (!dicBoard.ContainsValue(Uboardid))
                             {
-                                drs = constructorObject.Select(string.Format("NewObjectIID='{0}' AND ObjectType={1}", Uboardid, (int)FIObjectType.Board));
+                                drs = constructorObject.Select(string.Format("NewObjectIID='{0}' AND ObjectType={1}", Uboardid, (int)BusinessObjectType.Board));
                                 if (drs != null && drs.Length > 0)
                                 {
                                     ExecuteSQL(tran, string.Format("delete from WSPBoard where WSPID='{0}' AND BoardID='{1}'", item.Value, Uboardid));
@@ -115,7 +116,7 @@ namespace FI.FIC.Models.Package
                             string Cchartid = drUser["ChartIID"].ToString().ToUpper();  //需要特别处理的chart
                             if (!dicChart.ContainsValue(Cchartid))
                             {
-                                drs = constructorObject.Select(string.Format("NewObjectIID='{0}' AND ObjectType={1}", Cchartid, (int)FIObjectType.Chart));
+                                drs = constructorObject.Select(string.Format("NewObjectIID='{0}' AND ObjectType={1}", Cchartid, (int)BusinessObjectType.Chart));
                                 if (drs != null && drs.Length > 0)
                                 {
                                     ExecuteSQL(tran, string.Format("delete from ChartContainer where BoardID='{0}' AND ChartIID='{1}'", item.Value, Cchartid));
@@ -181,8 +182,8 @@ namespace FI.FIC.Models.Package
                                             string chartid = drtw["ChartIID"].ToString().ToUpper();  //需要特别处理的WorkspacePivotRelation            
                                             if (!(dicBoard.ContainsValue(Boardid) && dicChart.ContainsValue(chartid)))
                                             {
-                                                boardDrs = constructorObject.Select(string.Format("NewObjectIID='{0}' AND ObjectType={1}", Boardid, (int)FIObjectType.Board));
-                                                expDrs = constructorObject.Select(string.Format("NewObjectIID='{0}' AND ObjectType={1}", chartid, (int)FIObjectType.Chart));
+                                                boardDrs = constructorObject.Select(string.Format("NewObjectIID='{0}' AND ObjectType={1}", Boardid, (int)BusinessObjectType.Board));
+                                                expDrs = constructorObject.Select(string.Format("NewObjectIID='{0}' AND ObjectType={1}", chartid, (int)BusinessObjectType.Chart));
                                                 if (boardDrs != null && boardDrs.Length > 0 && expDrs != null && expDrs.Length > 0)
                                                 {
                                                     
@@ -218,7 +219,7 @@ namespace FI.FIC.Models.Package
                                     string Boardid = drtw["BoardIID"].ToString().ToUpper();  //需要特别处理的WorkspacePivotRelation 
                                     if (!dicBoard.ContainsValue(Boardid)) //如果导入包不包含该仪表盘  则删除工作状态中的数据
                                     {
-                                        boardDrs = constructorObject.Select(string.Format("NewObjectIID='{0}' AND ObjectType={1}", Boardid, (int)FIObjectType.Board));
+                                        boardDrs = constructorObject.Select(string.Format("NewObjectIID='{0}' AND ObjectType={1}", Boardid, (int)BusinessObjectType.Board));
 
                                         if (boardDrs != null && boardDrs.Length > 0 )
                                         {

@@ -264,7 +264,7 @@ namespace FI.FIC.Models.Package
                         {
                             foreach (DataRow drChartPivot in charPivotTable.Select("ChartIID='" + drChart["IID"].ToString() + "'"))
                             {
-                                drChartPivot["UseDataSource"] = (int)FIFRS.FinancialIndicatorUseDataSource.GlobalDataSource;
+                                drChartPivot["UseDataSource"] = (int)EUseDataSourceType.YES;
                                 if (IsTheFIFRSSpecialField(drChartPivot["FieldName"].ToString()))
                                 {
                                     drChartPivot["Flags"] = 0;
