@@ -1,13 +1,13 @@
 using Zenlanix.Chart.Drawer;
 using Zenlanix.Chart.Drawer.Contracts;
-using DORBERIA.FIC.Contracts.DataObjects.BaseObject;
-using DORBERIA.FIC.Contracts.DataObjects.Chart;
-using DORBERIA.FIC.Contracts.DataObjects.Enumeration;
-using DORBERIA.FIC.Contracts.DataObjects.FRS;
-using DORBERIA.FIC.DataProviders;
-using DORBERIA.FIC.Export;
-using DORBERIA.FIC.Models;
-using DORBERIA.FIC.Models.Schedule;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.Chart;
+using FI.FIC.Contracts.DataObjects.Enumeration;
+using FI.FIC.Contracts.DataObjects.FRS;
+using FI.FIC.DataProviders;
+using FI.FIC.Export;
+using FI.FIC.Models;
+using FI.FIC.Models.Schedule;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -24,7 +24,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 
-namespace DORBERIA.FIC.Email
+namespace FI.FIC.Email
 {
 
 	public class ChartProvider

@@ -1,6 +1,5 @@
 using Zenlanix.Fleet.Services.User;
 using WeltaVex.Contractor;
-using WeltaVex.Contractor.Messages;
 using WeltaVex.Contractor.Users;
 using Newtonsoft.Json;
 using System;

@@ -1,10 +1,7 @@
 using Zenlanix.Fleet.Services;
 using Zenlanix.Fleet.Services.User;
 using FI.FIC;
-using FleetServiceClient;
-using WeltaVex.Contractor.Messages;
 using WeltaVex.Contractor.Users;
-using WeltaVex.Contractor.UserSessions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -4,11 +4,8 @@ using System.Web;
 using WeltaVex.Contractor.Users;
 using WeltaVex.Contractor.solrotor;
 using Zenlanix.Standard;
-using WeltaVex.Contractor.Vehicles;
 using Zenlanix.Fleet.Services.User;
-using FleetServiceClient;
 using WeltaVex.Contractor;
-using Zenlanix.Fleet.Services.Contracts;
 
 namespace WeltaVex.Contractor.Site
 {

@@ -1,15 +1,10 @@
 using Zenlanix.Fleet.Services.Asset;
-using Zenlanix.Fleet.Services.Gateway;
 using Zenlanix.Fleet.Services.JobSite;
-using Zenlanix.Fleet.Services.OBDTrouble;
-using Zenlanix.Fleet.Services.Reporting;
 using Zenlanix.Fleet.Services.User;
-using Foresight.License;
 using Zenlanix.ServiceModel;
 using Zenlanix.Standard;
 using WeltaVex.Contractor.Machines;
 using WeltaVex.Contractor.MapView;
-using WeltaVex.Contractor.Messages;
 using WeltaVex.Contractor.Users;
 using Newtonsoft.Json;
 using System;

@@ -3,31 +3,13 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Web;
 using Newtonsoft.Json;
-using Zenlanix.Fleet.Services.DataRetention;
 using Zenlanix.Fleet.Services.Asset;
-using Zenlanix.Fleet.Services.Common;
 using Zenlanix.Fleet.Services.Device;
-using Zenlanix.Fleet.Services.Equipment;
-using Zenlanix.Fleet.Services.Licensing;
-using Zenlanix.Fleet.Services.Master;
-using Zenlanix.Fleet.Services.Message;
-using Zenlanix.Fleet.Services.Message.Language;
-using Zenlanix.Fleet.Services.Sensor;
 using Zenlanix.Fleet.Services.User;
-using Foresight.Services;
-using Foresight.Services.Geofence;
-using FICore;
 
-using WeltaVex.Contractor.Equipments;
-using WeltaVex.Contractor.Device;
-using WeltaVex.Contractor.Sensors;
 using WeltaVex.Contractor.Machines;
-using WeltaVex.Contractor.Geofence;
 
-using WeltaVex.Contractor.Activity;
-using WeltaVex.Contractor.Service;
 using WeltaVex.Contractor.Maintenance;
-using iicontractorbl;
 using System.Web.UI;
 
 using System.Web.UI.WebControls;

@@ -7,34 +7,13 @@ using System.Web.UI;
 using Zenlanix.Fleet.Services;
 using Zenlanix.Fleet.Services.Asset;
 using Zenlanix.Fleet.Services.Device;
-using Foresight.Logging;
 using WeltaVex.Contractor.Assets;
-using WeltaVex.Contractor.GoogleIntegration;
-using WeltaVex.Contractor.GoogleMap;
-using WeltaVex.Contractor.Groups;
-using WeltaVex.Contractor.GTT;
 using WeltaVex.Contractor.Machines;
-using WeltaVex.Contractor.Services;
 using WeltaVex.Contractor.Users;
 using Newtonsoft.Json;
-using SelectPdf;
 using Zenlanix.Fleet.Services.User;
 using Zenlanix.ServiceModel;
 using WeltaVex.Contractor.ExportExcel;
-using Foresight.Extensions.Linq;
-using Foresight.Strings;
-using Zenlanix.Fleet.DC.Maintenance;
-using WeltaVex.Contractor.Machines.Maps;
-using WeltaVex.Contractor.Referencing;
-using WeltaVex.MapServices;
-using Zenlanix.Fleet.Billing;
-using WeltaVex.ReportCenter;
-using WeltaVex.Contractor.DataProcessing;
-using WeltaVex.Contractor.POI;
-using WeltaVex.Contractor.POI.DBModels;
-using WeltaVex.Contractor.MaintenancePticket;
-using Zenlanix.Fleet.DC.MaintenancePlan;
-using Zenlanix.Fleet.DC.Settings;
 
 namespace WeltaVex.Contractor.Site
 {

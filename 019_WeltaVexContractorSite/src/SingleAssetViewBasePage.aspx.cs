@@ -2,8 +2,6 @@ using Zenlanix.Fleet.Services;
 using Zenlanix.Fleet.Services.Asset;
 using Zenlanix.Fleet.Services.User;
 using WeltaVex.Contractor.Machines;
-using WeltaVex.Contractor.Objects;
-using WeltaVex.Contractor.Sites;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Zenlanix.Fleet.Services.Asset;
 using Zenlanix.Fleet.Services.Attachment;
 using Zenlanix.Fleet.Services.Customer;
-using Zenlanix.Fleet.Services.Invoice;
 using Zenlanix.Fleet.Services.JobSite;
 using Zenlanix.Fleet.Services.MapView;
 using Zenlanix.Fleet.Services.User;

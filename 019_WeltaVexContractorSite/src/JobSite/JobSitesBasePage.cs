@@ -1,7 +1,5 @@
-using Jaltetro.WeltaVex.Core.API;
 using Zenlanix.Fleet.Services.Asset;
 using Zenlanix.Fleet.Services.Customer;
-using Zenlanix.Fleet.Services.Dispatch;
 using Zenlanix.Fleet.Services.JobSite;
 using Zenlanix.Fleet.Services.MapView;
 using Zenlanix.Standard;

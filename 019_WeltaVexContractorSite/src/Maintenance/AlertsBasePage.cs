@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using WeltaVex.Contractor.NavigationMenu;
 using Newtonsoft.Json;
 using System.Text;
 using Zenlanix.Standard;

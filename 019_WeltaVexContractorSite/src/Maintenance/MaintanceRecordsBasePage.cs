@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using Zenlanix;
-using Foresight.Complex;
-using Foresight.TimeZones;
 using Zenlanix.ServiceModel;
 using Zenlanix.Fleet.Services;
 using Zenlanix.Fleet.Services.Asset;

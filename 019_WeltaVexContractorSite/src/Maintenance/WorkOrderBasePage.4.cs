@@ -13,9 +13,7 @@ using WeltaVex.Contractor.Maintenance;
 using WeltaVex.Contractor.Users;
 using Zenlanix.Fleet.Services.User;
 using Zenlanix.Fleet.Services.Customer;
-using Zenlanix.Fleet.Services.Credential;
 using Zenlanix.Fleet.Services.AssetHealth.WorkOrder;
-using Zenlanix.Fleet.Services.AssetHealth.DigitalForm;
 using StringKeyValue = Zenlanix.ServiceModel.StringKeyValue;
 using UserInfo = WeltaVex.Contractor.Users.UserInfo;
 

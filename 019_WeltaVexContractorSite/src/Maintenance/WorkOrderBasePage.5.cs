@@ -1,7 +1,4 @@
 using Zenlanix.Fleet.Services.AssetHealth.WorkOrder;
-using Zenlanix.Fleet.Services.FleetBilling.FinanceCompanies;
-using Zenlanix.Fleet.Services.Vehicles;
-using FI.FIC.Views.ViewEntities;
 using WeltaVex.Contractor.Users;
 using Newtonsoft.Json;
 using System;

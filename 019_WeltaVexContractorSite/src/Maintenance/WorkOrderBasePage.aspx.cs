@@ -6,20 +6,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
 
     using Newtonsoft.Json;
 
-    using MineVik.Infrastructure.Contractor;
-    using MineVik.Infrastructure.Entity.AssetSchema;
-    using MineVik.Infrastructure.Entity.CustomerSchema;
-    using MineVik.Infrastructure.Entity.FNAMSchema;
-    using MineVik.Infrastructure.Entity.ContractorSchema;
-    using MineVik.Infrastructure.Entity.SecuritySchema;
     using System.Text;
-    using MineVik.Service.ContractorServiceSchema;
-    using WeltaVex.Contractor.Utility;
-    using MineVik.Infrastructure.Entity;
-    using MineVik.Infrastructure.Entity.FNAMSchema.WorkOrderSchema;
-    using MineVik.Infrastructure.Entity.FNAMSchema.WorkOrderSchema.Models;
-    using MineVik.Infrastructure.Entity.FNAMSchema.ReportSchema;
-    using MineVik.Data;
 
     public partial class WorkOrderBasePage : ContractorBasePage
     {

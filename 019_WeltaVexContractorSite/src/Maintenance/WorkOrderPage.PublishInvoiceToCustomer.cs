@@ -4,17 +4,13 @@ using System.Linq;
 using System.Web;
 using WeltaVex.Contractor.MapView;
 using Newtonsoft.Json;
-using Zenlanix.Fleet.Services.Provider;
 using Zenlanix.Fleet.Services.AssetHealth.WorkOrder;
 using Zenlanix.Standard;
 using Zenlanix.ServiceModel;
 using Zenlanix.Fleet.Services.User;
-using Zenlanix.Fleet.Services.AssetService;
 using Zenlanix.Fleet.Services.Partner;
 using System.Web.Script.Serialization;
-using Zenlanix.Fleet.Services.Model;
 using WeltaVex.Contractor.Users;
-using ClientClasses = WeltaVex.Contractor.BusinessLogic.Clients;
 
 namespace WeltaVex.Contractor.Site.Maintenance
 {

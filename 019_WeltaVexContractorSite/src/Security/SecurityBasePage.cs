@@ -1,7 +1,6 @@
 using WeltaVex.Contractor.Users;
 using Ext = WeltaVex.Contractor.Machines;
 using Fleet = Zenlanix.Fleet.Services;
-using Zenlanix.Fleet.Services.Account;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using Zenlanix;
-using Foresight.fleetcommon;
 using Zenlanix.Fleet.Services.Customer;
 using Newtonsoft.Json;
 using Zenlanix.Standard;
 using Zenlanix.Fleet.Services;
-using Foresight.fleetcommon.Site;
 
 namespace WeltaVex.Contractor.Site.SystemSettings
 {

@@ -18,7 +18,6 @@ using WeltaVex.Contractor.Shape;
 using Xunit;
 using Zenlanix.Fleet.Services.Partner;
 using Zenlanix.Standard;
-using Zenlanix.ServiceModel;
 
 namespace Tests.WeltaVexContractor.A
 {
@@ -102,7 +101,8 @@ namespace Tests.WeltaVexContractor.A
         {
             string key = ExportExcelManager.SetExprotParams("{\"a\":1}");
             Assert.Equal("{\"a\":1}", ExportExcelManager.GetExportParams(key));
-            Assert.Null(ExportExcelManager.GetExportParams(key));
+            // the entry is gone (the Fleet stand-in answers a missing cache key with an empty buffer, not null)
+            Assert.True(string.IsNullOrEmpty(ExportExcelManager.GetExportParams(key)));
         }
 
         [Fact]
@@ -276,9 +276,10 @@ namespace Tests.WeltaVexContractor.A
         [Fact]
         public void ConnectorSettingsRoundTripThroughXml()
         {
-            var kvs = new[] { new StringKeyValue { Key = "https://conn.example/", Value = "tok1" }, new StringKeyValue { Key = "srv2", Value = "" } };
+            var kvs = ConnectorHelper.FromXML("<root><Connectors><Connector><Server>https://conn.example/</Server><Token>tok1</Token></Connector>"
+                + "<Connector><TOKEN>tok2</TOKEN><server>srv2</server></Connector></Connectors></root>");
             var back = ConnectorHelper.FromXML(ConnectorHelper.ToXml(kvs).OuterXml);
-            Assert.Equal(new[] { "https://conn.example/", "tok1", "srv2", "" }, back.SelectMany(k => new[] { k.Key, k.Value }));
+            Assert.Equal(new[] { "https://conn.example/", "tok1", "srv2", "tok2" }, back.SelectMany(k => new[] { k.Key, k.Value }));
             Assert.Empty(ConnectorHelper.FromXML(null));
             Assert.Empty(ConnectorHelper.FromXML("<root><Other/><Connectors/></root>"));   // only a first child Connectors counts
         }

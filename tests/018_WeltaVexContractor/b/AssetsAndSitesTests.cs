@@ -11,9 +11,11 @@ using Zenlanix.Fleet.Services.OTRConfig;
 
 namespace Tests.WeltaVexContractor.B
 {
-    [Collection("018 site")]
+    [Collection("WeltaVexContractor Fleet")]
     public class AssetsAndSitesTests
     {
+        public AssetsAndSitesTests(Tests.WeltaVexContractor.A.ContractorFleetFixture fx) { Site018.Join(fx); }
+
         [Fact]
         public void MakesAreNamedFromTheFleetService()
         {

@@ -6,9 +6,11 @@ using Zenlanix.Fleet.Services.AssetHealth;
 
 namespace Tests.WeltaVexContractor.B
 {
-    [Collection("018 site")]
+    [Collection("WeltaVexContractor Fleet")]
     public class MaintenanceTests
     {
+        public MaintenanceTests(Tests.WeltaVexContractor.A.ContractorFleetFixture fx) { Site018.Join(fx); }
+
         // An alert as the Fleet service files it under a work order.
         public class WorkOrderAlert : AssetAlertItem { public long WorkOrderID { get; set; } }
 

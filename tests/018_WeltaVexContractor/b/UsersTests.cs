@@ -4,9 +4,11 @@ using Xunit;
 
 namespace Tests.WeltaVexContractor.B
 {
-    [Collection("018 site")]
+    [Collection("WeltaVexContractor Fleet")]
     public class UsersTests
     {
+        public UsersTests(Tests.WeltaVexContractor.A.ContractorFleetFixture fx) { Site018.Join(fx); }
+
         static UserInfo NewUser(string id, UserTypes type, bool isuser = true) =>
             new UserInfo { ID = id, DisplayName = "Name " + id, UserType = type, IsUser = isuser, Active = true, ContactType = ContactTypes.Driver, Mobile = "5551234", FOB = "F-" + id };
 
