@@ -96,8 +96,13 @@ export MONO_IOMAP=all
 nohup mono "$ROOT/stubs/FleetServer/bin/Debug/FleetServer.exe" --url "$FLEET_URL" \
     > "$RUN/fleet.out" 2>&1 < /dev/null &
 echo $! > "$RUN/fleet.pid"
-# The site reads the Fleet server's address from the FleetAssetServiceAddress appSetting.
-sed -i -E "s#(<add key=\"FleetAssetServiceAddress\" value=\")[^\"]*#\\1$FLEET_URL#" "$WEB/Web.config"
+# The site reads the Fleet server's address from the FleetAssetServiceAddress appSetting; this
+# run's value goes into site.local.config, which Web.config's appSettings take over.
+cat > "$WEB/site.local.config" <<EOF
+<appSettings>
+  <add key="FleetAssetServiceAddress" value="$FLEET_URL" />
+</appSettings>
+EOF
 
 nohup fastcgi-mono-server4 "/applications=/:$WEB" "/socket=tcp:127.0.0.1:$SITE_FASTCGI_PORT" \
     /printlog "/logfile=$RUN/fastcgi.log" > "$RUN/fastcgi.out" 2>&1 < /dev/null &

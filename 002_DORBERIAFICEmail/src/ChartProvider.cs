@@ -23,6 +23,11 @@ using System.Threading;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
+using DataTableProvider = FI.FIC.DataProviders.DataTableProvider;
+using FigureType = FI.FIC.Contracts.DataObjects.Chart.FigureType;
+using FreeChartCell = FI.FIC.Contracts.DataObjects.Chart.FreeChartCell;
+using FreeChartColumn = FI.FIC.Contracts.DataObjects.Chart.FreeChartColumn;
+using FreeChartRow = FI.FIC.Contracts.DataObjects.Chart.FreeChartRow;
 
 namespace FI.FIC.Email
 {
@@ -45,7 +50,7 @@ namespace FI.FIC.Email
 			}
 		}
 
-		public ChartQueryResult GetChartData(ChartQueryParam queryparam, string userIid, string languageCode)
+		public virtual ChartQueryResult GetChartData(ChartQueryParam queryparam, string userIid, string languageCode)
 		{
 			ChartQueryResult o = new ChartDataProvider(languageCode).GetChartQueryResult(queryparam, languageCode, userIid, "", null, null, false, true);
 
@@ -279,7 +284,7 @@ namespace FI.FIC.Email
 						var iid = Zenlanix.Data.FIDbAccess.GetFieldString(row["ScheduleID"]);
 						if (iid != null)
 						{
-							this.lastExecuteTimes[iid] = Zenlanix.Data.FIDbAccess.GetFieldDateTime(row["max_time"]);
+							this.lastExecuteTimes[iid] = Zenlanix.Data.FIDbAccess.GetFieldDateTime(row["max_time"], DateTime.MinValue);
 						}
 					}
 				}
@@ -806,7 +811,7 @@ table { font-size: 12px; }
 								{
 									ecol.IID = ecol.ColumnHeader;
 								}
-								sc.Key = gridChart.Columns.Length + gridChart.EColumns.IndexOf(ecol);
+								sc.Key = gridChart.Columns.Length + Array.IndexOf(gridChart.EColumns, ecol);
 							}
 							else
 							{
@@ -814,7 +819,7 @@ table { font-size: 12px; }
 								{
 									sc.Visible = false;
 								}
-								sc.Key = gridChart.Columns.IndexOf(column);
+								sc.Key = Array.IndexOf(gridChart.Columns, column);
 								sc.Caption = column.Caption;
 								var lang = langs.FirstOrDefault(l => l.ColumnKey == (column.IID ?? column.Caption));
 								if (lang != null)
@@ -867,7 +872,7 @@ table { font-size: 12px; }
 								sc.EColumn = ecol;
 								sc.Caption = ecol.ColumnHeader;
 								ecol.IID = ecol.ColumnHeader;
-								sc.Key = gridChart.Columns.Length + gridChart.EColumns.IndexOf(ecol);
+								sc.Key = gridChart.Columns.Length + Array.IndexOf(gridChart.EColumns, ecol);
 								var lang = langs.FirstOrDefault(l => l.ColumnKey == ecol.ColumnHeader);
 								if (lang != null)
 								{
@@ -882,7 +887,7 @@ table { font-size: 12px; }
 									sc.Visible = false;
 								}
 
-								sc.Key = gridChart.Columns.IndexOf(column);
+								sc.Key = Array.IndexOf(gridChart.Columns, column);
 								sc.Caption = column.Caption;
 								column.IID = column.Caption;
 								var lang = langs.FirstOrDefault(l => l.ColumnKey == column.Caption);
@@ -1057,7 +1062,8 @@ table { font-size: 12px; }
 					}
 
 					bool exceed = false;
-					var image = drawer.DrawChart(ref exceed, 0, 0);
+					// 004's result is true when the chart was fully drawn (false when a pie left labels out), so !exceed adds the note.
+					var image = drawer.DrawChart(out exceed, 0, 0);
 
 					if (!item.Schedule.OnlySendAttachment && !exceed)
 					{
@@ -2351,7 +2357,7 @@ table { font-size: 12px; }
 						SeriesType = cr.Series[i].ColumnOrLine == FigureType.StackedColumn ? SeriesType.StackedColumn :
 						(cr.Series[i].ColumnOrLine == FigureType.Column ? SeriesType.Column :
 						cr.Series[i].ColumnOrLine == FigureType.StackedLine ? SeriesType.StackedLine : SeriesType.Line),
-						IsSecondAxis = (cr.Series[i].YAxisType == YAxis.RightYAxis),
+						IsSecondAxis = ((YAxis)cr.Series[i].YAxisType == YAxis.RightYAxis),
 					};
 					series[i].DataPoints = new DataPoint[cr.Series[i].Values.Length];
 
@@ -2430,7 +2436,7 @@ table { font-size: 12px; }
 				{
 					Title = dt.Title,
 					Series = series,
-					Doughnut = dt.Doughnut,
+					Doughnut = dt.Doughnut ? 1 : 0,
 					YAxisFormat = cr.YAxisFormat,
 					SecondYAxisFormat = cr.SecondYAxisFormat,
 					YLabel = yAxis ?? dt.YAxisLable,

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Web;
+using UserTypes = Zenlanix.Fleet.Services.User.UserTypes;
 
 namespace WeltaVex.Contractor.Site
 {

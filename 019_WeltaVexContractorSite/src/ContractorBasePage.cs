@@ -6,6 +6,8 @@ using WeltaVex.Contractor.solrotor;
 using Zenlanix.Standard;
 using Zenlanix.Fleet.Services.User;
 using WeltaVex.Contractor;
+using UserInfo = WeltaVex.Contractor.Users.UserInfo;
+using UserTypes = WeltaVex.Contractor.Users.UserTypes;
 
 namespace WeltaVex.Contractor.Site
 {

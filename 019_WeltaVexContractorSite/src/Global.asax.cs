@@ -7,7 +7,11 @@ namespace WeltaVex.Contractor.Site
     {
         protected void Application_Start(object sender, EventArgs e)
         {
-            // The program's start: 018's WeltaVexHost.Init() is called here once 018 builds.
+            // The program's start: FIC's host environment is the site's, then the FIC database objects,
+            // then the chart e-mail sender (it runs only where the FIC licence allows e-mail subscriptions).
+            WeltaVex.Contractor.WeltaVexHost.Init();
+            WeltaVex.Contractor.SystemParams.CreateDbObjects();
+            FI.FIC.Email.ChartProvider.StartSend();
         }
     }
 }

@@ -19,6 +19,7 @@ namespace WeltaVex.Contractor.Site
     using FI.FIC;
 
     using WeltaVex.Contractor.Machines;
+    using WeltaVex.Contractor.Inspect;
     using Zenlanix.Fleet.Services.Inspection.Package;
 
     public class InspectionBasePage : ContractorBasePage

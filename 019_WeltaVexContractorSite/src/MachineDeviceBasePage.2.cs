@@ -11,6 +11,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
+using UserInfo = WeltaVex.Contractor.Users.UserInfo;
+using UserTypes = WeltaVex.Contractor.Users.UserTypes;
 
 
 namespace WeltaVex.Contractor.Site
@@ -521,7 +523,7 @@ namespace WeltaVex.Contractor.Site
             {
                 var user = GetCurrentUser();
                 var canSyncToFleet = CheckRight(SystemParams.CompanyID, 600, Zenlanix.Fleet.Services.User.Permissions.FleetStatus_Write);
-                if (user != null && (user.UserType == UserTypes.GlobalAdmin || user.UserType == UserTypes.Admin))
+                if (user != null && (user.UserType == UserTypes.SuperAdmin || user.UserType == UserTypes.Admin))
                 {
                     var clientData = this.Request.Form["ClientData"];
                     clientData = HttpUtility.HtmlDecode(clientData);

@@ -14,6 +14,7 @@ using Newtonsoft.Json;
 using Zenlanix.Fleet.Services.User;
 using Zenlanix.ServiceModel;
 using WeltaVex.Contractor.ExportExcel;
+using UserTypes = Zenlanix.Fleet.Services.User.UserTypes;
 
 namespace WeltaVex.Contractor.Site
 {

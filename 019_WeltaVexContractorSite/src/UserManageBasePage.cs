@@ -19,6 +19,7 @@ using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Models.Schedule;
 using System.Drawing.Printing;
 using StringKeyValue = Zenlanix.ServiceModel.StringKeyValue;
+using MessageType = Zenlanix.Fleet.Services.MessageType;
 
 namespace WeltaVex.Contractor.Site
 {
@@ -400,7 +401,7 @@ namespace WeltaVex.Contractor.Site
                                         {
                                             ui.DisplayName = ui.ID;
                                         }
-                                        userIID = Users.UserManagement.AddUser(ui, ui.TransPass, login.User.UID, login.SessionID, Request.UserHostName);
+                                        userIID = Users.UserManagement.AddUser(ui, ui.TransPass, login.User.UID, login.SessionID, Request.UserHostName, null);
 
                                         attr = new UserAdditionalAttribute();
                                         attr.WorkOrderFollower = ui.WorkOrderFollower;
@@ -410,7 +411,7 @@ namespace WeltaVex.Contractor.Site
                                     else
                                     {
                                         userIID = ui.IID;
-                                        Users.UserManagement.UpdateUserInfo(ui, login.User.UID, login.SessionID, Request.UserHostName);
+                                        Users.UserManagement.UpdateUserInfo(ui, login.User.UID, login.SessionID, Request.UserHostName, null);
                                         attr = client1.GetUserAdditionalAttribute(userIID);
                                         attr.WorkOrderFollower = ui.WorkOrderFollower;
                                         attr.ExcelExports = ui.ExcelExports;
@@ -672,7 +673,7 @@ namespace WeltaVex.Contractor.Site
                         {
                             landPages = new Dictionary<string, string>();
                             commonlandPages = new Dictionary<string, string>();
-                            List<Users.AppModuleInfo> apps = Users.Acl.GetAvailableAppModuleInfos(uid).Where(t => t.ModuleType == Users.AppModuleType.HomeMenu).ToList();
+                            List<Users.AppModuleInfo> apps = Users.Acl.GetAvailableAppModuleInfos(uid).Where(t => t.ModuleType == Users.AppModuleType.System).ToList();
                             if (apps != null && apps.Count() > 0)
                             {
                                 foreach (var item in apps)
@@ -1445,7 +1446,7 @@ namespace WeltaVex.Contractor.Site
             string[] items = JsonConvert.DeserializeObject<string[]>(data);
             int filterType = Convert.ToInt32(items[0]);
             string permission = items[1];
-            var users = Users.UserManagement.GetUsers(filterpermission: permission).OrderBy(u => u.ID).ToArray();
+            var users = Users.UserManagement.GetUsers(filter: permission).OrderBy(u => u.ID).ToArray();
             if (filterType == 1)
                 users = users.Where(m => m.Active).OrderBy(u => u.ID).ToArray();
             else if (filterType == 0)
@@ -1650,7 +1651,7 @@ namespace WeltaVex.Contractor.Site
             Users.UserInfo user = JsonConvert.DeserializeObject<Users.UserInfo>(clientData);
             try
             {
-                Users.UserManagement.UpdateUserInfo(user, login.User.UID, login.SessionID, Request.UserHostName);
+                Users.UserManagement.UpdateUserInfo(user, login.User.UID, login.SessionID, Request.UserHostName, null);
             }
             catch (Exception e)
             {

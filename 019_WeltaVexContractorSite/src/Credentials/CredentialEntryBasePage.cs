@@ -164,7 +164,7 @@ namespace WeltaVex.Contractor.Site.Credentials
             // not the session copy.
             var user = UserManagement.GetUserByIID(session.User.UID);
 
-            if (user == null || user.UserType < UserType.Administrator)
+            if (user == null || user.UserType < UserTypes.Administrator)
                 return false;
 
             return true;

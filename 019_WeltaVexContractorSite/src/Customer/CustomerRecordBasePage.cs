@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using WeltaVex.Contractor.Users;
+using UserInfo = WeltaVex.Contractor.Users.UserInfo;
 
 namespace WeltaVex.Contractor.Site.Customer
 {
@@ -552,7 +553,7 @@ namespace WeltaVex.Contractor.Site.Customer
 
                     MachineInfo[] machines = CreateClient<BusinessPartnerProvider>().GetAssignedMachines(SystemParams.CompanyID, Convert.ToInt32(data));
 
-                    if (session.User.UserType < UserType.F_IntelligenceAdmin)
+                    if (session.User.UserType < Zenlanix.Fleet.Services.User.UserTypes.FIAdmin)
                     {
                         var allmachines = CreateClient<AssetQueryClient>(SystemParams.CompanyID).GetAssetBasicInfoByUser(SystemParams.CompanyID, "", session.User.UID, 0);
                         var allassetids = allmachines.Select(a => a.ID).ToList();

@@ -18,6 +18,8 @@ using System.Drawing;
 using System.Linq;
 using System.Web;
 using System.Web.Hosting;
+using UserInfo = WeltaVex.Contractor.Users.UserInfo;
+using UserTypes = WeltaVex.Contractor.Users.UserTypes;
 
 namespace WeltaVex.Contractor.Site.JobSite
 {
@@ -1422,7 +1424,7 @@ namespace WeltaVex.Contractor.Site.JobSite
             {
                 get
                 {
-                    Color c = Helper.ConvertHtmlColor(this.Color, Color.Black);
+                    Color c = Helper.ConvertHtmlColor(this.Color, System.Drawing.Color.Black);
                     IIColor ic = new IIColor();
                     ic.Alpha = c.A;
                     ic.Red = c.R;

@@ -482,7 +482,7 @@ namespace WeltaVex.Contractor.Site.JobSite
                     var shapeProvider = FleetServiceClientHelper.CreateClient<ShapeFileProvider>(companyid, session.SessionID);
                     var shapedata = shapeProvider.GetShapeData(companyid, Convert.ToInt64(pamStrs.Value));
 
-                    Shape shape = new Shape();
+                    WeltaVex.Contractor.Shape.Shape shape = new WeltaVex.Contractor.Shape.Shape();
                     if (tagstr == "" || tagstr.EndsWith(".shp", StringComparison.OrdinalIgnoreCase))
                         ShapeFileParser.ParseFromShapeFile(shapedata, shape);
                     else if (tagstr != null && tagstr.EndsWith(".kml", StringComparison.OrdinalIgnoreCase))
@@ -534,7 +534,7 @@ namespace WeltaVex.Contractor.Site.JobSite
             var user = GetCurrentUser();
             if (user.UserType == UserTypes.Dispatcher)
             {
-                var emgr = CreateClient<PermissionProvider>();
+                var emgr = CreateClient<Zenlanix.Fleet.Services.User.PermissionProvider>();
                 var permissions = emgr.GetUserPermissions(SystemParams.CompanyID, user.IID);
                 if (permissions.Length > 0)
                 {

@@ -17,6 +17,7 @@ using Zenlanix.Fleet.Services.JobSite;
 using WeltaVex.Contractor.Maintenance;
 using Zenlanix.Fleet.Services;
 using Zenlanix.Fleet.Services.Customer;
+using StringKeyValue = Zenlanix.ServiceModel.StringKeyValue;
 
 namespace WeltaVex.Contractor.Site.Maintenance
 {

@@ -445,7 +445,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
 
                     PMAssetInfo[] pmUnits = pmclient.GetPMAssets(SystemParams.CompanyID, arg);
 
-                    if (validator.User.UserType < UserType.Admin)
+                    if (validator.User.UserType < Zenlanix.Fleet.Services.User.UserTypes.Admin)
                     {
                         //check if user can view the equipment 
                         var allAssets = CreateClient<Zenlanix.Fleet.Services.Asset.AssetQueryClient>(SystemParams.CompanyID)

@@ -17,6 +17,9 @@ using WeltaVex.Contractor.Maintenance;
 using WeltaVex.Contractor.Users;
 using Newtonsoft.Json;
 using System.Web.UI;
+using UserInfo = WeltaVex.Contractor.Users.UserInfo;
+using UserTypes = WeltaVex.Contractor.Users.UserTypes;
+using ContactInfo = Zenlanix.Fleet.Services.AssetHealth.WorkOrder.ContactInfo;
 namespace WeltaVex.Contractor.Site.Maintenance
 {
     public partial class WorkOrderBasePage : ContractorBasePage

@@ -17,6 +17,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Security;
+using ContactTypes = Zenlanix.Fleet.Services.User.ContactTypes;
 
 namespace WeltaVex.Contractor.Site.Maintenance
 {
@@ -606,7 +607,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                     var wom = CreateClient<WorkOrderProvider>();
                     var statuses = wom.GetWorkOrderStatuses(SystemParams.CompanyID);
 
-                    if (loginSession.User.ContactType == ContactTypes.Technician)
+                    if (loginSession.User.ContactType == ContactTypes.Mechanic)
                     {
                         statuses = statuses.Where(m => m.TechniciansAvailable).ToArray();
                     }

@@ -14,6 +14,7 @@ using WeltaVex.Contractor.Users;
 using Zenlanix.Fleet.Services.User;
 using Zenlanix.Fleet.Services.Customer;
 using Zenlanix.Fleet.Services.AssetHealth.WorkOrder;
+using ContactTypes = WeltaVex.Contractor.Users.ContactTypes;
 using StringKeyValue = Zenlanix.ServiceModel.StringKeyValue;
 using UserInfo = WeltaVex.Contractor.Users.UserInfo;
 

@@ -13,6 +13,8 @@ using Zenlanix.ServiceModel;
 using WeltaVex.Contractor.Maintenance;
 using WeltaVex.Contractor.Users;
 using Newtonsoft.Json;
+using UserInfo = WeltaVex.Contractor.Users.UserInfo;
+using UserTypes = WeltaVex.Contractor.Users.UserTypes;
 
 namespace WeltaVex.Contractor.Site.Maintenance
 {

@@ -9,9 +9,9 @@ namespace WeltaVex.Contractor.Site.Maintenance
         {
             get
             {
-                // Here DateTime is the inherited property, not the System type, so HasValue
-                // applies.
-                if (DateTime.HasValue) return DateTime.Value.ToString();
+                // Here DateTime is the inherited property, not the System type; Fleet's
+                // WorkOrderHistoryInfo.DateTime is not nullable, so MinValue stands for no value.
+                if (DateTime != System.DateTime.MinValue) return DateTime.ToString();
                 return "";
             }
         }

@@ -11,6 +11,9 @@ using Zenlanix.Fleet.Services.User;
 using Zenlanix.Fleet.Services.Partner;
 using System.Web.Script.Serialization;
 using WeltaVex.Contractor.Users;
+using UserInfo = WeltaVex.Contractor.Users.UserInfo;
+using UserTypes = Zenlanix.Fleet.Services.User.UserTypes;
+using StringKeyValue = Zenlanix.ServiceModel.StringKeyValue;
 
 namespace WeltaVex.Contractor.Site.Maintenance
 {

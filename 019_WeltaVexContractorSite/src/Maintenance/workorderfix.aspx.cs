@@ -5,6 +5,7 @@ using Zenlanix.Standard;
 using WeltaVex.Contractor.Assets;
 using WeltaVex.Contractor.Maintenance;
 using WeltaVex.Contractor.Users;
+using WeltaVex.Contractor.Inspect;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

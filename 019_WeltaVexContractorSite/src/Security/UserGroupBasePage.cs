@@ -6,6 +6,7 @@ using WeltaVex.Contractor.Users;
 using Zenlanix.Fleet.Services.User;
 using Newtonsoft.Json;
 using System.Web;
+using UserInfo = WeltaVex.Contractor.Users.UserInfo;
 
 namespace WeltaVex.Contractor.Site.Security
 {

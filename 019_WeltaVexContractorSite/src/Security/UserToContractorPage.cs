@@ -4,6 +4,7 @@ using WeltaVex.Contractor.Users;
 using Newtonsoft.Json;
 using Zenlanix.Fleet.Services.User;
 using System.Web;
+using UserInfo = WeltaVex.Contractor.Users.UserInfo;
 
 namespace WeltaVex.Contractor.Site.Security
 {

@@ -18,6 +18,8 @@ using WeltaVex.Contractor.Machines;
 using WeltaVex.Contractor.Users;
 
 using Newtonsoft.Json;
+using UserInfo = WeltaVex.Contractor.Users.UserInfo;
+using UserTypes = WeltaVex.Contractor.Users.UserTypes;
 
 namespace WeltaVex.Contractor.Site.SystemSettings
 {
@@ -501,7 +503,7 @@ namespace WeltaVex.Contractor.Site.SystemSettings
                 if (ls != null) {
                     UserFilterProvider client = CreateClient<UserFilterProvider>();
                     string uid = ls.User.UID;
-                    bool allAccess = ls.User.UserType >= UserInfo.UserTypeConstants.CompanyAdmin;
+                    bool allAccess = ls.User.UserType >= Zenlanix.Fleet.Services.User.UserInfo.UserTypeConstants.CompanyAdmin;
                     if (!allAccess) {
                         UserQueryClient accountClient = CreateClient<UserQueryClient>(SystemParams.CompanyID);
                         UserAdditionalAttribute additionalAttribute = accountClient.GetUserAdditionalAttribute(uid);
@@ -650,7 +652,7 @@ namespace WeltaVex.Contractor.Site.SystemSettings
                 LoginSession ls = GetCurrentLoginSession();
                 if (ls != null) {
                     UserInfo user = WeltaVex.Contractor.Users.UserManagement.GetUserByIID(uid);
-                    if (user.UserType < UserInfo.UserTypeConstants.CompanyAdmin) {
+                    if (user.UserType < UserTypes.CompanyAdmin) {
                         bool allAccess = GetAccessAllAssets(uid);
                         if (allAccess) return GetAssetGroupList();
                         groups = MachineManagement.GetMachineGroupByUser(uid).OrderBy(m => m.GroupName).ToArray();
@@ -677,7 +679,7 @@ namespace WeltaVex.Contractor.Site.SystemSettings
                 LoginSession ls = GetCurrentLoginSession();
                 if (ls != null) {
                     UserInfo user = WeltaVex.Contractor.Users.UserManagement.GetUserByIID(uid);
-                    if (user.UserType < UserInfo.UserTypeConstants.CompanyAdmin) {
+                    if (user.UserType < UserTypes.CompanyAdmin) {
                         bool allAccess = GetAccessAllAssets(uid);
                         if (allAccess) return GetAssetTypes();
                         assetTypes = MachineManagement.GetMachineTypesByUser(uid);
@@ -703,7 +705,7 @@ namespace WeltaVex.Contractor.Site.SystemSettings
                     string uid = Params;
 
                     UserInfo user = WeltaVex.Contractor.Users.UserManagement.GetUserByIID(uid);
-                    if (user.UserType < UserInfo.UserTypeConstants.CompanyAdmin) {
+                    if (user.UserType < UserTypes.CompanyAdmin) {
                         bool allAccess = GetAccessAllAssets(uid);
                         if (allAccess) return GetJobsiteList();
                         var jobsiteClient = CreateClient<JobSiteProvider>();

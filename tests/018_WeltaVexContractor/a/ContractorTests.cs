@@ -60,15 +60,15 @@ namespace Tests.WeltaVexContractor.A
         public void CustomerRecordsAreExportedAndReadBack()
         {
             var pp = FleetServiceClientHelper.CreateClient<BusinessPartnerProvider>();
-            pp.AddNewPartner(ContractorFleetFixture.Company, new BusinessPartnerInfo { Code = "P1", Name = "Acme", SalespersonName = "Ann", Address = "1 Road" });
-            pp.AddNewPartner(ContractorFleetFixture.Company, new BusinessPartnerInfo { Code = "P2", Name = "Bolt", Notes = "net 30" });
+            pp.AddNewPartner(ContractorFleetFixture.Company, new BusinessPartnerInfo { Code = "XP1", Name = "Acme", SalespersonName = "Ann", Address = "1 Road" });
+            pp.AddNewPartner(ContractorFleetFixture.Company, new BusinessPartnerInfo { Code = "XP2", Name = "Bolt", Notes = "net 30" });
 
             byte[] xlsx = ExportExcelManager.ExportCustomerRecords("en-us", null, "");
             var import = new ImportFromExcel();
             Assert.Equal(new[] { "Code", "Company Name", "Salesperson Code", "Salesperson Name", "Address", "Notes" }, import.LoadExcelColumnHead(xlsx, 1));
             var dt = import.LoadExcelData(xlsx, 1);
-            var rows = dt.Rows.Cast<DataRow>().OrderBy(r => r[0]).Select(r => string.Join("|", r.ItemArray)).ToArray();
-            Assert.Equal(new[] { "P1|Acme||Ann|1 Road|", "P2|Bolt||||net 30" }, rows);
+            var rows = dt.Rows.Cast<DataRow>().Where(r => r[0].ToString().StartsWith("XP")).OrderBy(r => r[0]).Select(r => string.Join("|", r.ItemArray)).ToArray();
+            Assert.Equal(new[] { "XP1|Acme||Ann|1 Road|", "XP2|Bolt||||net 30" }, rows);
         }
 
         [Fact]

@@ -41,6 +41,8 @@ namespace FI.FIC.Models.Schedule
 
         public bool HasDataSent;
 
+        public bool OnlySendAttachment;
+
         public int Attachments;
 
         public ChartCustomization Custom = new ChartCustomization();
@@ -86,6 +88,7 @@ namespace FI.FIC.Models.Schedule
             AppendSubNode(parent, "StartDate", this.StartDate.ToString("yyyy-MM-dd"));
             AppendSubNode(parent, "EndDate", this.EndDate.ToString("yyyy-MM-dd"));
             AppendSubNode(parent, "HasDataSent", this.HasDataSent ? "true" : "false");
+            AppendSubNode(parent, "OnlySendAttachment", this.OnlySendAttachment ? "true" : "false");
             AppendSubNode(parent, "Attachments", this.Attachments.ToString());
             if (this.Custom != null)
             {
@@ -148,6 +151,10 @@ namespace FI.FIC.Models.Schedule
                 else if (string.Compare(n.Name, "HasDataSent", true) == 0)
                 {
                     this.HasDataSent = string.Compare(n.InnerText, "true", true) == 0;
+                }
+                else if (string.Compare(n.Name, "OnlySendAttachment", true) == 0)
+                {
+                    this.OnlySendAttachment = string.Compare(n.InnerText, "true", true) == 0;
                 }
                 else if (string.Compare(n.Name, "DayOfMonth", true) == 0)
                 {

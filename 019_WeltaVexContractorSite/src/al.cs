@@ -1,0 +1,18 @@
+namespace WeltaVex.Contractor.Site
+{
+    /// <summary>
+    /// A key and its value that a page writes as a JSON object ({"Key": ..., "Value": ...}),
+    /// e.g. a machine type's id and name.
+    /// </summary>
+    public class al<TKey, TValue>
+    {
+        public al(TKey key, TValue value)
+        {
+            Key = key;
+            Value = value;
+        }
+
+        public TKey Key { get; set; }
+        public TValue Value { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+<%@ Page Language="C#" Inherits="WeltaVex.Contractor.Site.JobSite.JobSitesBasePage" %>
+<script runat="server">
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        if (!CheckLoginSession()) return;
+        if (Request.Params["MethodName"] != null) ProcessRequest();
+    }
+</script>

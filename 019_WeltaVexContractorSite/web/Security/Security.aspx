@@ -1,0 +1,9 @@
+<%@ Page Language="C#" Inherits="WeltaVex.Contractor.Site.Security.SecurityBasePage" %>
+<script runat="server">
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        if (!CheckLoginSession()) return;
+        string methodName = Request.Params["MethodName"];
+        if (methodName != null) ProcessRequest(methodName);
+    }
+</script>
