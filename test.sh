@@ -2,7 +2,8 @@
 # Installs what a fresh Debian machine lacks (Mono, nginx, fastcgi-mono-server4, libgdiplus, fontconfig, a TrueType font),
 # builds the whole solution with the .NET SDK and runs every test under Mono's xunit console
 # runner. Ends with a line "N passed, N failed"; exits non-zero when the build breaks or a test
-# fails.
+# fails. Test collections run one after another: several share process-wide state (the FIC host,
+# the Fleet server address).
 set -uo pipefail
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 cd "$ROOT"
@@ -21,7 +22,7 @@ dotnet build WeltaVex.slnx -nologo -v q || { echo "0 passed, 0 failed"; echo "bu
 export MONO_IOMAP=all
 RUNNER="$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)"
 out="$(mktemp)"
-mono "$RUNNER" tests/bin/Debug/Tests.dll -noshadow "$@" 2>&1 | tee "$out"
+mono "$RUNNER" tests/bin/Debug/Tests.dll -noshadow -parallel none "$@" 2>&1 | tee "$out"
 rc=${PIPESTATUS[0]}
 summary="$(grep -E 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+' "$out" | tail -1)"
 rm -f "$out"
