@@ -528,7 +528,7 @@ namespace WeltaVex.Contractor
         {
             if (_Company == null)
             {
-                var cp = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Customer.CustomerProvider>(CompanyID);
+                var cp = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Customer.CustomerProvider>(CompanyID, string.Empty);
                 _Company = cp.GetCustomerByID(CompanyID);
             }
 
@@ -561,7 +561,7 @@ namespace WeltaVex.Contractor
         {
             if (IsDealer)
             {
-                var cp = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Customer.CustomerProvider>(CompanyID);
+                var cp = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Customer.CustomerProvider>(CompanyID, string.Empty);
                 return cp.GetContractors(CompanyID);
             }
             else
@@ -608,7 +608,7 @@ namespace WeltaVex.Contractor
             }
             else
             {
-                var cp = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Customer.CustomerProvider>(CompanyID);
+                var cp = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Customer.CustomerProvider>(CompanyID, string.Empty);
                 var dealers = cp.GetDealers(CompanyID);
                 // When the company is not a dealer, the first dealer returned is used. Null is
                 // returned when there are none.

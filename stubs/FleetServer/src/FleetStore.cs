@@ -76,6 +76,8 @@ namespace FleetStub
         long nextId = 1000;
         readonly Dictionary<Type, PropertyInfo> idProps = new Dictionary<Type, PropertyInfo>();
         readonly Dictionary<(Type, Type), bool> related = new Dictionary<(Type, Type), bool>();
+        // Memberships {owner stem, owner id, member stem, member id, company} that Assign/Add/Save/Set calls with an id list make.
+        readonly List<string[]> links = new List<string[]>();
 
         internal static bool IsData(Type t) => typeof(ITextableObject).IsAssignableFrom(t) || typeof(DTO).IsAssignableFrom(t);
 
@@ -168,6 +170,9 @@ namespace FleetStub
             return v is IConvertible && !(v is bool) && !(v is DateTime) && !(v is Enum) && Convert.ToDecimal(v, CultureInfo.InvariantCulture) == 0;
         }
 
+        // No filter: an empty value or a negative number (-1 is the usual "all": GetAssetModels(-1, ...)).
+        static bool NoFilter(object v) => Empty(v) || (v is int || v is long || v is short) && Convert.ToInt64(v) < 0;
+
         static bool Eq(object a, object b) => string.Equals(Str(a), Str(b), StringComparison.OrdinalIgnoreCase);
 
         // The stored token matches the value: equal, or one of them a list holding the other.
@@ -190,7 +195,7 @@ namespace FleetStub
         static object Default(Type t)
         {
             if (t == typeof(void) || t == typeof(string)) return null;
-            if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+            if (t.IsArray && t != typeof(byte[])) return Array.CreateInstance(t.GetElementType(), 0);   // a missing buffer is null
             return t.IsValueType ? Activator.CreateInstance(t) : null;
         }
 
@@ -293,12 +298,14 @@ namespace FleetStub
             if (objs.Count > 0)
             {
                 var saved = objs.Select(o => Upsert(o, ctx)).ToList();
+                if (saved.Count == 1) Join(verb, noun, args, saved[0]);
                 if (rt.IsArray && IsData(rt.GetElementType())) return ToArray(rt.GetElementType(), saved.Select(r => Materialize(rt.GetElementType(), r)));
                 if (IsData(rt)) return Materialize(rt, saved[0]);
                 if (rt.IsArray) return ToArray(rt.GetElementType(), saved.Select(r => IdAs(r.Id, rt.GetElementType())));
                 return rt == typeof(bool) ? (object)true : IdAs(saved[0].Id, rt);
             }
 
+            if (new[] { "Assign", "Add", "Save", "Set" }.Contains(verb)) Join(verb, noun, args, null);
             bool copy = verb == "Copy" || name.EndsWith("SaveAs");
             var target = Target(copy ? name : noun, args);
             if (copy)
@@ -322,7 +329,11 @@ namespace FleetStub
                     r = new Rec { Kind = rt.FullName, Type = rt, Data = new JObject(), Created = true, Id = NewId(IdProp(rt)?.PropertyType ?? typeof(long)) };
                     recs.Add(r);
                 }
-                foreach (var a in ValueArgs(args, target?.Item2, noun)) SetField(r.Data, a.Name, a.Value);
+                foreach (var a in args.Where(a => a != target?.Item2 && a.Name != "companyid" && !a.IsData))
+                {
+                    var p = PropOf(rt, a);
+                    if (p != null || !IsAudit(a, noun)) SetField(r.Data, p ?? a.Name, a.Value);
+                }
                 return Materialize(rt, r);
             }
             if (CreateVerbs.Contains(verb) && (rt == typeof(void) || rt == typeof(string) || rt == typeof(long) || rt == typeof(int)))
@@ -359,6 +370,36 @@ namespace FleetStub
             if (i < 0) return null;
             var rest = Regex.Replace(noun.Substring(i + stem.Length), "Property$", "");
             return rest.Length == 0 ? null : rest;
+        }
+
+        // The property of t an argument fills: its name, its stem's ID (senderiid -> SenderID), else the one ending with it (message -> TextMessage).
+        static string PropOf(Type t, Arg a)
+        {
+            var ps = t.GetProperties().Where(p => p.CanWrite).Select(p => p.Name).ToList();
+            var ends = ps.Where(p => p.EndsWith(a.Name, StringComparison.OrdinalIgnoreCase)).ToList();
+            return ps.FirstOrDefault(p => string.Equals(p, a.Name, StringComparison.OrdinalIgnoreCase) || a.Stem?.Length >= 2 && string.Equals(p, a.Stem + "id", StringComparison.OrdinalIgnoreCase))
+                ?? (ends.Count == 1 ? ends[0] : null);
+        }
+
+        /// <summary>
+        /// Joins the item one id argument names (or the saved data object) to the items an id list names:
+        /// AssignAssetsToCurfew, AddAssetsToJobSite, SaveUserAssetGroups, UpdateAssetInfo's groupids.
+        /// Assign/Add add to the item's members of that kind; Save/Set/Update replace them.
+        /// </summary>
+        void Join(string verb, string noun, List<Arg> args, Rec saved)
+        {
+            var ids = args.Where(a => a.IsIdLike && a.Name != "companyid" && !IsAudit(a, noun) && (a.Value is Array || !Empty(a.Value))).ToList();
+            var one = ids.Where(a => !(a.Value is Array)).ToList();
+            string stem = saved != null ? Norm(Regex.Replace(noun, "^New", "")) : one.Count == 1 ? one[0].Stem : null;
+            string id = saved != null ? saved.Id : one.Count == 1 ? Str(one[0].Value) : null;
+            string co = Str(args.FirstOrDefault(a => a.Name == "companyid")?.Value) ?? "";
+            if (stem == null || stem.Length < 2) return;
+            foreach (var l in ids.Where(a => a.Value is Array && a.Stem.Length >= 2))
+            {
+                if (verb != "Assign" && verb != "Add") links.RemoveAll(x => x[0] == stem && Eq(x[1], id) && x[2] == l.Stem && Eq(x[4], co));
+                foreach (var m in ((Array)l.Value).Cast<object>().Select(Str).Where(m => !links.Any(x => x[0] == stem && Eq(x[1], id) && x[2] == l.Stem && Eq(x[3], m) && Eq(x[4], co))))
+                    links.Add(new[] { stem, id, l.Stem, m, co });
+            }
         }
 
         Rec Upsert(object o, List<Arg> ctx)
@@ -408,7 +449,10 @@ namespace FleetStub
             var et = rt.IsArray ? rt.GetElementType() : rt;
             if (IsData(et))
             {
-                var found = Candidates(et, noun).Where(r => Matches(r, args)).ToList();
+                var co = Str(args.FirstOrDefault(a => a.Name == "companyid")?.Value) ?? "";
+                var joins = args.ToDictionary(a => a, a => Joined(a, et, co));
+                var found = Candidates(et, noun).Concat(recs.Where(r => joins.Values.Any(j => j?.Invoke(r) == true)))
+                    .GroupBy(r => r.Id.ToLowerInvariant()).Select(g => g.First()).Where(r => Matches(r, args, joins)).ToList();
                 if (rt.IsArray) return ToArray(et, found.Select(r => Materialize(et, r)));
                 if (found.Count > 0) return Materialize(et, found[0]);
                 if (IdProp(et) == null) return Activator.CreateInstance(et);   // settings never set: their defaults
@@ -426,7 +470,7 @@ namespace FleetStub
             var names = new HashSet<string>(args.Select(a => a.Name));
             foreach (var r in recs.Where(x => x.Type == null && Norm(x.Kind) == Norm(noun)))
             {
-                if (!args.All(a => Empty(a.Value) || Field(r.Data, a.Name) == null || EqAny(Field(r.Data, a.Name), a.Value))) continue;
+                if (!args.All(a => NoFilter(a.Value) || Field(r.Data, a.Name) == null || EqAny(Field(r.Data, a.Name), a.Value))) continue;
                 var f = r.Data.Properties().FirstOrDefault(p => !names.Contains(p.Name) && !AuditNames.Contains(p.Name) && Fits(p.Value, rt));
                 if (f != null) return To(f.Value, rt);
             }
@@ -440,6 +484,23 @@ namespace FleetStub
             return recs.Where(r => r.Type == t || Related(r.Type, t) || Norm(KindName(r)) == nn
                     || r.Type == null && Norm(r.Kind) is string nk && nk.Length >= 4 && (nt == nk || nt.StartsWith(nk) || nt.EndsWith(nk)))
                 .OrderBy(r => r.Type == t ? 0 : 1).GroupBy(r => r.Id.ToLowerInvariant()).Select(g => g.First());
+        }
+
+        /// <summary>
+        /// The members joined (in the company asked about) to the item an id argument names, as a test of a stored item
+        /// read as t; null when none of t's kind are joined to it. t's kind: the stem of its key (AssetId of JobSiteAssetItem),
+        /// else a stem that ends its name (AssetGroupInfo: group, not asset) or whose joined items are views of t.
+        /// </summary>
+        Func<Rec, bool> Joined(Arg a, Type t, string co)
+        {
+            if (!a.IsIdLike || a.Value is Array || Empty(a.Value)) return null;
+            var ends = links.Where(l => Eq(l[4], co)).Select(l => l[0] == a.Stem && Eq(l[1], a.Value) ? new[] { l[2], l[3] } : l[2] == a.Stem && Eq(l[3], a.Value) ? new[] { l[0], l[1] } : null).Where(e => e != null).ToList();
+            string key = IdProp(t) is PropertyInfo k ? Regex.Replace(k.Name, "I?I[Dd]$", "").ToLowerInvariant() : "", nt = Norm(t.Name);
+            var head = ends.Select(e => e[0]).FirstOrDefault(s => key.Length >= 2 ? s == key : nt.EndsWith(s)
+                || recs.Any(x => (x.Type == t || Related(x.Type, t)) && StemRelates(s, x) && ends.Any(e => e[0] == s && Eq(e[1], x.Id))));
+            if (head == null) return null;
+            var members = new HashSet<string>(ends.Where(e => e[0] == head).Select(e => e[1]), StringComparer.OrdinalIgnoreCase);
+            return r => StemRelates(head, r) && members.Contains(r.Id);
         }
 
         bool? Match(Rec r, Arg a)
@@ -456,17 +517,17 @@ namespace FleetStub
         }
 
         // Every argument that says which items (an id, a company, a search text) must fit the item.
-        bool Matches(Rec r, List<Arg> args)
+        bool Matches(Rec r, List<Arg> args, Dictionary<Arg, Func<Rec, bool>> joins)
         {
             foreach (var a in args)
             {
-                if (a.IsData || Empty(a.Value) || a.Value is bool || a.Value is DateTime || a.Type == typeof(byte[])) continue;
+                if (a.IsData || NoFilter(a.Value) || a.Value is bool || a.Value is DateTime || a.Type == typeof(byte[])) continue;
                 if (TextNames.Contains(a.Name))
                 {
                     if (!r.Data.Descendants().OfType<JValue>().Any(v => v.Type == JTokenType.String && ((string)v).IndexOf(Str(a.Value), StringComparison.OrdinalIgnoreCase) >= 0)) return false;
                     continue;
                 }
-                var m = Match(r, a);
+                var m = Match(r, a) ?? joins[a]?.Invoke(r);
                 if (m == false || m == null && a.IsIdLike && a.Name != "companyid" && !a.Name.EndsWith("iid") && !a.Name.EndsWith("iids")) return false;
             }
             return true;
@@ -476,6 +537,7 @@ namespace FleetStub
         {
             var keys = args.Where(a => !a.IsData && !IsAudit(a, noun) && !Empty(a.Value)).ToList();
             if (keys.Count == 0) return;
+            links.RemoveAll(l => Names(keys, l[0], l[1]) && Names(keys, l[2], l[3]));
             string nn = Norm(noun);
             recs.RemoveAll(r =>
             {
@@ -484,6 +546,9 @@ namespace FleetStub
                 return keys.All(a => Match(r, a) is bool m ? m : a.Name == "companyid");
             });
         }
+
+        static bool Names(List<Arg> args, string stem, string id) =>
+            args.Any(a => a.Stem == stem && (a.Value is Array arr ? arr.Cast<object>() : new[] { a.Value }).Any(v => Eq(v, id)));
 
         static Array ToArray(Type et, IEnumerable<object> items)
         {

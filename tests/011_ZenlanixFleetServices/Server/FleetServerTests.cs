@@ -10,6 +10,7 @@ using Zenlanix.Fleet.Services.AssetHealth;
 using Zenlanix.Fleet.Services.AssetHealth.WorkOrder;
 using Zenlanix.Fleet.Services.Customer;
 using Zenlanix.Fleet.Services.Device;
+using Zenlanix.Fleet.Services.FITracker;
 using Zenlanix.Fleet.Services.Inspection;
 using Zenlanix.Fleet.Services.JobSite;
 using Zenlanix.Fleet.Services.Partner;
@@ -236,6 +237,50 @@ namespace Tests.ZenlanixFleetServices.Server
             bp.DeletePartner("P1", acme);
             Assert.Equal(new[] { "Bolt" }, bp.GetPartners("P1", "").Select(p => p.Name));
             Refused(FleetError.NotFound, () => bp.GetPartner("P1", acme));
+        }
+
+        [Fact]
+        public void AllValuesArgumentRecordsMembershipsAndMissingBuffersFollowGeneralRules()
+        {
+            // -1 is "all", not a filter; a plain argument fills the record's property ending with its name.
+            var classes = fx.Client<AssetClassProvider>();
+            classes.UpdateOrCreateModel(5, 0, "D6", 1, "U-ADMIN");
+            classes.UpdateOrCreateModel(6, 0, "320", 2, "U-ADMIN");
+            Assert.Equal(new[] { "320", "D6" }, classes.GetAssetModels(-1, "").Select(m => m.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "D6" }, classes.GetAssetModels(5, "").Select(m => m.Name));
+            var msg = fx.Client<TrackerClient>().PostChatMessage("DEV-1", "U-ADMIN", "Admin", "hello", 1);
+            Assert.Equal(new object[] { "hello", "U-ADMIN", 1 }, new object[] { msg.TextMessage, msg.SenderID, msg.MessageType });
+            Assert.Equal(new[] { "hello" }, fx.Client<TrackerClient>().GetChatMessages("DEV-1", "", 0).Select(m => m.TextMessage));
+
+            // Memberships: Assign/Add add, Remove takes away, a saved object's id list (groupids) is replaced.
+            var adjust = fx.Client<AssetDataAdjustClient>();
+            long dozer = adjust.UpdateAssetInfo("R1", new AssetDetailInfo2 { Name = "Dozer" }, new string[0], new[] { "G1" }, "U-ADMIN");
+            long loader = adjust.UpdateAssetInfo("R1", new AssetDetailInfo2 { Name = "Loader" }, new string[0], new[] { "G1", "G2" }, "U-ADMIN");
+            adjust.UpdateAssetInfo("R1", new AssetDetailInfo2 { ID = loader, Name = "Loader" }, new string[0], new[] { "G2" }, "U-ADMIN");
+            Assert.Equal(new[] { dozer }, fx.Client<AssetQueryClient>().GetAssetsByAssetGroup("R1", "G1").Select(a => a.ID));
+            var curfews = fx.Client<CurfewClient>();
+            string night = curfews.SaveCurfew("R1", new CurfewInfo { Title = "Night" });
+            curfews.AssignAssetsToCurfew("R1", night, new[] { dozer }, "U-ADMIN");
+            curfews.AssignAssetsToCurfew("R1", night, new[] { loader }, "U-ADMIN");
+            Assert.Equal(new[] { dozer, loader }, curfews.GetAssetsAssignedToCurfew("R1", night).Select(a => a.Id).OrderBy(i => i));
+            curfews.RemoveAssetsFromCurfew("R1", night, new[] { dozer }, "U-ADMIN");
+            Assert.Equal(new[] { loader }, curfews.GetAssetsAssignedToCurfew("R1", night).Select(a => a.Id));
+            var js = fx.Client<JobSiteProvider>();
+            long pit = js.SaveJobSite("R1", new JobSiteItem { Name = "Pit" }, "U-ADMIN");
+            js.AddAssetsToJobSite("R1", pit, new[] { dozer }, true, "U-ADMIN");
+            Assert.Equal(new[] { dozer }, js.GetAssetsCurrentInJobSite("R1", pit).Select(a => a.AssetId));
+            js.RemoveAssetFromJobSite("R1", pit, dozer, "U-ADMIN");
+            Assert.Empty(js.GetAssetsCurrentInJobSite("R1", pit));
+            var query = fx.Client<AssetQueryClient>();
+            query.SaveUserAssets("R1", "U-R1", new[] { loader });
+            Assert.Equal(new[] { loader }, query.GetAssetBasicInfoByUser("R1", "", "U-R1").Select(a => a.ID));
+            Assert.Equal(2, query.GetAssetBasicInfoByUser("R1", "", "U-ADMIN").Length);
+
+            // A missing cache item is null, as ISystemUtil says; a kept one comes back.
+            var util = fx.Client<SystemUtil>();
+            Assert.Null(util.GetCache("R1", "no-such-key"));
+            util.SetCache("R1", "k", new byte[] { 4, 2 }, 60);
+            Assert.Equal(new byte[] { 4, 2 }, util.GetCache("R1", "k"));
         }
     }
 }

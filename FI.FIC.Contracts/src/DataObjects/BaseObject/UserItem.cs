@@ -13,7 +13,14 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
         public bool Enabled { get; set; }
         public string UserID { get; set; }
         public string Email { get; set; }
-        public bool UserIsAdminOrSuperAdmin { get; set; }
+        /// <summary>
+        /// Follows UserType: host admins, super admins and FRS administrators (the type the FRS
+        /// gives a host admin or an ISADMIN login).
+        /// </summary>
+        public bool UserIsAdminOrSuperAdmin
+        {
+            get { return UserType == FICUserTypes.Admin || UserType == FICUserTypes.SuperAdmin || UserType == FICUserTypes.FrsAdministrator; }
+        }
         public bool IsFrsDesigner { get; set; }
         public BudgetLevel BudgetLevel { get; set; }
         public string BusinessPhone { get; set; }

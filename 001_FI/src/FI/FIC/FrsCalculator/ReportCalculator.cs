@@ -109,9 +109,24 @@ namespace FI.FIC.FrsCalculator
         public List<string> Locations { get; set; }
 
         //计算工具
-        protected DepartmentManager _DepartmentManager = new DepartmentManager();
-        protected LocationManager _LocationManager = new LocationManager();
-        protected FI.FIC.Contracts.DataObjects.FRS.GLDataSource[] GLDataSources = DataSourceManager.LoadDataSource();
+        // The department and location trees and the data-source list are read on first use
+        // rather than in the constructor, so a calculator can be made for reports whose cells
+        // need none of them.
+        private DepartmentManager _DepartmentManagerLoaded;
+        private LocationManager _LocationManagerLoaded;
+        protected DepartmentManager _DepartmentManager
+        {
+            get { return _DepartmentManagerLoaded ?? (_DepartmentManagerLoaded = new DepartmentManager()); }
+        }
+        protected LocationManager _LocationManager
+        {
+            get { return _LocationManagerLoaded ?? (_LocationManagerLoaded = new LocationManager()); }
+        }
+        private FI.FIC.Contracts.DataObjects.FRS.GLDataSource[] _GLDataSources;
+        protected FI.FIC.Contracts.DataObjects.FRS.GLDataSource[] GLDataSources
+        {
+            get { return _GLDataSources ?? (_GLDataSources = DataSourceManager.LoadDataSource()); }
+        }
 
         #endregion//属性变量
 
