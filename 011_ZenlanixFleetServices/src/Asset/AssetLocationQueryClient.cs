@@ -14,7 +14,8 @@ namespace Zenlanix.Fleet.Services.Asset
         {
             typeof(OnOffEventItem), typeof(OnOffEventItem[]),
             typeof(AssetTripInfo), typeof(AssetTripInfo[]),
-            typeof(AssetsOnOffEvent), typeof(AssetsOnOffEvent[])
+            typeof(AssetsOnOffEvent), typeof(AssetsOnOffEvent[]),
+            typeof(AssetLocationInfo), typeof(AssetLocationInfo[])
         };
 
         static AssetLocationQueryClient()
@@ -46,6 +47,15 @@ namespace Zenlanix.Fleet.Services.Asset
         public AssetTripInfo[] GetAssetTripLins(string companyid, long assetid, DateTime from, DateTime to)
         {
             return Invoke_<AssetTripInfo[]>("GetAssetTripLins", companyid, assetid, from, to);
+        }
+
+        /// <summary>
+        /// Where the asset was from "from" to "to": only the points of its trips when onlytrips; from
+        /// one data source, or the primary ones when datasource is empty.
+        /// </summary>
+        public AssetLocationInfo[] GetAssetLocationHistory(string companyid, long assetid, DateTime from, DateTime to, bool onlytrips, string datasource)
+        {
+            return Invoke_<AssetLocationInfo[]>("GetAssetLocationHistory", companyid, assetid, from, to, onlytrips, datasource);
         }
 
         public AssetsOnOffEvent[] GetAssetsOnOffTimeline(string companyid, long[] assetids, DateTime date)

@@ -10,6 +10,7 @@ namespace Zenlanix.Fleet.Services.Asset
     {
         OnOffEventItem[] GetAssetOnOffTimeline(string companyid, long assetid, DateTime date);
         AssetTripInfo[] GetAssetTripLins(string companyid, long assetid, DateTime from, DateTime to);
+        AssetLocationInfo[] GetAssetLocationHistory(string companyid, long assetid, DateTime from, DateTime to, bool onlytrips, string datasource);
         AssetsOnOffEvent[] GetAssetsOnOffTimeline(string companyid, long[] assetids, DateTime date);
         string[] _GetLocationPrimaryDataSource(string companyid, long assetid);
     }

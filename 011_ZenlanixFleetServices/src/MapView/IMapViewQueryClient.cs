@@ -12,6 +12,9 @@ namespace Zenlanix.Fleet.Services.MapView
         AssetDocumentInfo[] GetAssetDocumentsOnMap(string companyid, long assetid);
         MapViewJobSiteItem[] GetAvailableJobSites(string companyid, string useriid, string searchtext, bool includeall);
         MapViewLocationItem[] GetContractorAndDealerLocations(string companyid);
+        AssetMapViewPinItem[] GetAssets(string companyid, string useriid, string searchtext, int onroad, MachineAlertViewQueryParameter param, bool includenolocation, int attachment);
+        MapViewAssetItem[] GetAssetBasicInfos(string companyid, string useriid, long[] assetids);
+        MapAlertViewDefinition[] GetMapAlertViews(string companyid, string viewtype);
         string SendSmartWitnessVideoRequestWithTime(string companyid, string useriid, long assetid, bool islivevideo, DateTime time, int duration, long driverid, string username, string email, string phonenumber, string carrier);
     }
 }

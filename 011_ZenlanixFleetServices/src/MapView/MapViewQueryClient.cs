@@ -16,7 +16,11 @@ namespace Zenlanix.Fleet.Services.MapView
         {
             typeof(AssetDocumentInfo), typeof(AssetDocumentInfo[]),
             typeof(MapViewJobSiteItem), typeof(MapViewJobSiteItem[]),
-            typeof(MapViewLocationItem), typeof(MapViewLocationItem[])
+            typeof(MapViewLocationItem), typeof(MapViewLocationItem[]),
+            typeof(AssetMapViewPinItem), typeof(AssetMapViewPinItem[]),
+            typeof(MapViewAssetItem), typeof(MapViewAssetItem[]),
+            typeof(MachineAlertViewQueryParameter),
+            typeof(MapAlertViewDefinition), typeof(MapAlertViewDefinition[])
         };
 
         static MapViewQueryClient()
@@ -53,6 +57,28 @@ namespace Zenlanix.Fleet.Services.MapView
         public MapViewLocationItem[] GetContractorAndDealerLocations(string companyid)
         {
             return Invoke_<MapViewLocationItem[]>("GetContractorAndDealerLocations", companyid);
+        }
+
+        /// <summary>
+        /// The user's assets as map pins: onroad -1 all, 0 off-road, 1 on-road; param, when given,
+        /// the alert view whose layers pick the assets; attachment 0 assets, 1 attachments.
+        /// </summary>
+        public AssetMapViewPinItem[] GetAssets(string companyid, string useriid, string searchtext, int onroad, MachineAlertViewQueryParameter param, bool includenolocation, int attachment)
+        {
+            return Invoke_<AssetMapViewPinItem[]>("GetAssets", companyid, useriid, searchtext, onroad, param, includenolocation, attachment);
+        }
+
+        /// <summary>
+        /// The user's assets as the map lists them; null assetids means all of them.
+        /// </summary>
+        public MapViewAssetItem[] GetAssetBasicInfos(string companyid, string useriid, long[] assetids)
+        {
+            return Invoke_<MapViewAssetItem[]>("GetAssetBasicInfos", companyid, useriid, assetids);
+        }
+
+        public MapAlertViewDefinition[] GetMapAlertViews(string companyid, string viewtype)
+        {
+            return Invoke_<MapAlertViewDefinition[]>("GetMapAlertViews", companyid, viewtype);
         }
 
         /// <summary>
