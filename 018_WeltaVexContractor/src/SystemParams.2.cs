@@ -1042,7 +1042,7 @@ namespace WeltaVex.Contractor
             string lang = userQueryClient.GetUserPreferredLanguageByIID(useriid);
             if (string.IsNullOrEmpty(lang))
             {
-                Zenlanix.Fleet.Services.Customer.CustomerProvider cp = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Customer.CustomerProvider>(SystemParams.CompanyID);
+                Zenlanix.Fleet.Services.Customer.CustomerProvider cp = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Customer.CustomerProvider>(SystemParams.CompanyID, string.Empty);
                 Zenlanix.Fleet.Services.Customer.CustomerInfo companyinfo = cp.GetCustomerByID(SystemParams.CompanyID);
                 lang = companyinfo.LanguageId;
             }

@@ -32,7 +32,7 @@ namespace Tests.WeltaVexContractorSite.Pages
         public PageTests(ContractorFleetFixture fx) { Host = fx.Host; }
 
         // A user of the stand-in, added with a password and signed in by its access token "<login>:<password>".
-        static string SignIn(string login, Fleet.UserTypes type, string company = Company, bool allowPC = true)
+        internal static string SignIn(string login, Fleet.UserTypes type, string company = Company, bool allowPC = true)
         {
             var q = FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>(Company, null);
             try { q.AddNewUser(new Fleet.UserInfo { ID = login, Name = login, CompanyID = company, UserType = type, Active = true, IsUser = true, AllowLoginIntoPC = allowPC }, "pw", null); }
@@ -42,7 +42,7 @@ namespace Tests.WeltaVexContractorSite.Pages
 
         // Runs the page on a request to http://127.0.0.1/<page>?<query> with the form fields given
         // (name, value, ...) and the login session cookie; returns what the page wrote and where it sent the browser.
-        static (string body, string location) Run<T>(Action<T> load, string session, string query, params string[] form) where T : System.Web.UI.Page, new()
+        internal static (string body, string location) Run<T>(Action<T> load, string session, string query, params string[] form) where T : System.Web.UI.Page, new()
         {
             // An application root (an empty folder) for System.Web's configuration, which HttpCookie reads
             // when made; left as it was after the request.

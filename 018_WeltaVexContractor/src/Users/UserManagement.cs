@@ -224,7 +224,7 @@ namespace WeltaVex.Contractor.Users
 
         public static UserInfo[] GetUnmanagementUsers()
         {
-            var users = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.User.UserQueryClient>(SystemParams.CompanyID).GetUsersByCustomerID(SystemParams.CompanyID,"");  
+            var users = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.User.UserQueryClient>(SystemParams.CompanyID, string.Empty).GetUsersByCustomerID(SystemParams.CompanyID,"");  
             
             List<UserInfo> uservos = new List<UserInfo>();
 
