@@ -82,18 +82,21 @@ namespace Tests.WeltaVexContractorSite.Pages
         const string Moved = @"(?s)^<html><head><title>Object moved</title>.*</body></?html>\s*$";   // (Mono writes a second <html> where </html> is meant)
 
         // Refused without a session (none, or one signed out): the page sends the browser to the
-        // Fleet's sign-in page before any method runs. The stand-in names no portal sign-in URL, so
-        // Response.Redirect gets none and the request fails; a page reachable directly adds its own URL.
+        // portal's sign-in page that the Fleet names before any method runs; a page reachable directly adds its own URL.
         [Fact]
         public void RequestWithoutALoginSessionGoesToSignInAndRunsNoMethod()
         {
             string sid = SignIn("p-out", Fleet.UserTypes.Admin);
             FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>().LogoutWithSessionID(sid);
             foreach (var session in new[] { null, sid })
-                Assert.Throws<ArgumentNullException>(() => Run<JobSitesPage>(p => p.Load(), session, "MethodName=GetJobSiteDataSource"));
-            var r = Run<DirectPage>(p => p.Load(), null, "MethodName=GetJobSiteDataSource");
-            Assert.Matches(Moved, r.body);
-            Assert.Equal("/?f=" + HttpUtility.UrlEncode("http://127.0.0.1/DirectPage.aspx"), r.location);
+            {
+                var r = Run<JobSitesPage>(p => p.Load(), session, "MethodName=GetJobSiteDataSource");
+                Assert.Matches(Moved, r.body);
+                Assert.Equal(ContractorFleetFixture.PortalLoginUrl, r.location);
+            }
+            var d = Run<DirectPage>(p => p.Load(), null, "MethodName=GetJobSiteDataSource");
+            Assert.Matches(Moved, d.body);
+            Assert.Equal(ContractorFleetFixture.PortalLoginUrl + "?f=" + HttpUtility.UrlEncode("http://127.0.0.1/DirectPage.aspx"), d.location);
         }
 
         public class DirectPage : JobSitesPage { protected override bool CanDirectAccess => true; }

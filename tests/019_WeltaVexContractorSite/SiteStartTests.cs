@@ -12,7 +12,9 @@ namespace Tests.WeltaVexContractorSite
 {
     // Starts the site with start-site.sh (nginx + fastcgi-mono-server4 and the Fleet server's stand-in
     // on free ports, the site already built by building this test project), asks it for a page it
-    // doesn't have, then calls FIC's system service through the handler the site registers.
+    // doesn't have, then calls FIC's system service and the site's own handlers, and asks
+    // for every .aspx view: each compiles and runs its base page's session check, which needs the
+    // company ID from SQL Server's SYSPARAMS (not here), so each answers that error.
     public class SiteStartTests
     {
         [Fact]
@@ -27,32 +29,54 @@ namespace Tests.WeltaVexContractorSite
             {
                 Assert.True(RunScript(root, run, port, fastcgiPort, fleetPort, "start", 150), "start-site.sh failed");
 
-                var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + port + "/");
-                request.Proxy = null;
-                request.Timeout = 60000;
-                HttpWebResponse response;
-                try { response = (HttpWebResponse)request.GetResponse(); }
-                catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
-                using (response)
-                using (var reader = new StreamReader(response.GetResponseStream()))
-                {
-                    string body = reader.ReadToEnd();
-                    // A Global.asax whose class can't be loaded, or an Application_Start that throws, makes
-                    // ASP.NET answer 500 to every request; its 404 shows the application started and ran.
-                    Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
-                    Assert.NotNull(response.Headers["X-AspNet-Version"]);
-                    Assert.Contains("The resource cannot be found.", body);
-                }
+                // A Global.asax whose class can't be loaded, or an Application_Start that throws, makes
+                // ASP.NET answer 500 to every request; its 404 shows the application started and ran.
+                var (status, body) = Get(port, "");
+                Assert.Equal(HttpStatusCode.NotFound, status);
+                Assert.Contains("The resource cannot be found.", body);
 
                 NetResponseObject reply = PostFIC(port, new NetRequestObject { ServiceType = "FI.FIC.IFICSystem", MethodName = "TestConnection" });
                 Assert.Equal(0u, reply.ErrorCode);
                 Assert.Equal(true, reply.Result);
+
+                // the site's other two handlers: the map view's answers a method that needs no session;
+                // the common one refuses a request that isn't JSON
+                (status, body) = Get(port, "MapView/mapviewsvc.ashx?MethodName=GetServerVersion", "");
+                Assert.Matches(@"^""\d+\.\d+\.\d+\.\d+""$", body);
+                Assert.Equal(HttpStatusCode.BadRequest, Get(port, "commonsvc.ashx", "{not json").Item1);
+
+                string web = Path.Combine(root, "019_WeltaVexContractorSite", "web");
+                foreach (var view in Directory.GetFiles(web, "*.aspx", SearchOption.AllDirectories))
+                {
+                    (status, body) = Get(port, view.Substring(web.Length + 1));
+                    Assert.Equal(HttpStatusCode.InternalServerError, status);
+                    Assert.Matches(@"(?s)SqlException.*SystemParams\.get_CompanyID.*ContractorBasePage\.CheckLoginSession", body);
+                }
             }
             finally
             {
                 RunScript(root, run, port, fastcgiPort, fleetPort, "stop", 30);
                 if (Directory.Exists(run)) Directory.Delete(run, true);
             }
+        }
+
+        // GET, or POST of the text given.
+        static (HttpStatusCode, string) Get(int port, string path, string post = null)
+        {
+            var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + port + "/" + path);
+            request.Proxy = null;
+            request.Timeout = 60000;
+            if (post != null)
+            {
+                request.Method = "POST";
+                using (var w = new StreamWriter(request.GetRequestStream())) w.Write(post);
+            }
+            HttpWebResponse response;
+            try { response = (HttpWebResponse)request.GetResponse(); }
+            catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                return (response.StatusCode, reader.ReadToEnd());
         }
 
         // FICServiceHandler's framing: raw deflate of the request's XML in, of the response's XML out.

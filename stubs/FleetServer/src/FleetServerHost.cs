@@ -42,7 +42,7 @@ namespace FleetStub
             this.settings = settings;
             foreach (var c in settings.Companies)
                 Store.Put(new Zenlanix.Fleet.Services.Customer.CustomerDetail { ID = c.Key, Name = c.Value });
-            SignIn = new SignIn(Store, settings.Users);
+            SignIn = new SignIn(Store, settings.Users, settings.PortalLoginUrl);
         }
 
         public void Start()

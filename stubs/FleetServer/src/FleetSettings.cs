@@ -1,6 +1,7 @@
 // Fleet server stand-in: its settings (App.config appSettings, or set by a test):
 //   Urls            addresses to listen at, ';'-separated (http://127.0.0.1:<port>/<path>/)
 //   RequireSession  true: a request without a session is refused too (default false: only unknown sessions are)
+//   PortalLoginUrl  the portal's sign-in page, which GetPortalLoginUrl answers (where the site sends a request without a session)
 //   company:<id>    the name of a company the server knows
 //   user:<login id> password|name|company id|user IID|user type (a Zenlanix.Fleet.Services.User.UserTypes name)|foresight
 using System;
@@ -23,6 +24,7 @@ namespace FleetStub
         public const string DefaultUrl = "http://127.0.0.1:8090/fleet/";
         public List<string> Urls = new List<string>();
         public bool RequireSession;
+        public string PortalLoginUrl;
         public Dictionary<string, string> Companies = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public List<FleetUser> Users = new List<FleetUser>();
 
@@ -31,6 +33,7 @@ namespace FleetStub
             var res = new FleetSettings();
             res.Urls.AddRange((s["Urls"] ?? DefaultUrl).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(u => u.Trim()));
             res.RequireSession = string.Equals(s["RequireSession"], "true", StringComparison.OrdinalIgnoreCase);
+            res.PortalLoginUrl = s["PortalLoginUrl"];
             foreach (var key in s.AllKeys)
             {
                 if (key.StartsWith("company:", StringComparison.OrdinalIgnoreCase))

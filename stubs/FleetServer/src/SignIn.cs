@@ -1,4 +1,4 @@
-// Fleet server stand-in: the plain sign-in. Users come from the settings (and AddNewUser/CopyUser);
+// Fleet server stand-in: the plain sign-in (and the portal sign-in page's URL, a setting). Users come from the settings (and AddNewUser/CopyUser);
 // an access token is "<login id>:<password>"; a session lives until LogoutWithSessionID or the
 // server stops. Any licence asked for is refused.
 using System;
@@ -17,12 +17,14 @@ namespace FleetStub
         static readonly HashSet<string> SessionFree = new HashSet<string> { "GetNewLoginSession", "GetLoginSession", "LogoutWithSessionID", "CanEnterSite" };
 
         readonly FleetStore store;
+        readonly string portalLoginUrl;
         readonly Dictionary<string, string> passwords = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);   // user IID -> password
         readonly Dictionary<string, string> sessions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);    // session ID -> user IID
 
-        public SignIn(FleetStore store, IEnumerable<FleetUser> users)
+        public SignIn(FleetStore store, IEnumerable<FleetUser> users, string portalLoginUrl = null)
         {
             this.store = store;
+            this.portalLoginUrl = portalLoginUrl;
             foreach (var u in users)
             {
                 store.Put(new UserInfo
@@ -51,12 +53,17 @@ namespace FleetStub
             return iid == null ? null : ByIID(iid);
         }
 
-        /// <summary>Runs the sign-in, password and licence methods; false for every other method.</summary>
+        /// <summary>Runs the sign-in, password, portal sign-in URL and licence methods; false for every other method.</summary>
         public bool TryCall(MethodInfo m, object[] a, out object result)
         {
             result = null;
             if (m.DeclaringType == typeof(ICustomerProvider) && m.Name == "GetLicenseInfo")
                 throw new FleetError(FleetError.NoLicence, "No licence is issued to company " + a[0] + ".");
+            if (m.DeclaringType == typeof(ICustomerProvider) && m.Name == "GetPortalLoginUrl")
+            {
+                result = portalLoginUrl;
+                return true;
+            }
             if (m.DeclaringType != typeof(IUserQueryClient)) return false;
             switch (m.Name)
             {

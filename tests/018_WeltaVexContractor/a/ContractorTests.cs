@@ -27,6 +27,7 @@ namespace Tests.WeltaVexContractor.A
     public sealed class ContractorFleetFixture : IDisposable
     {
         public const string Company = "C1";
+        public const string PortalLoginUrl = "http://127.0.0.1/portal/Login.aspx";
         public readonly FleetServerHost Host;
 
         public ContractorFleetFixture()
@@ -38,6 +39,7 @@ namespace Tests.WeltaVexContractor.A
             var s = new FleetSettings();
             s.Urls.Add("http://127.0.0.1:" + port + "/fleet/");
             s.Companies[Company] = "Company One";
+            s.PortalLoginUrl = PortalLoginUrl;
             Host = new FleetServerHost(s);
             Host.Start();
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(FleetServiceClientHelper).TypeHandle);
