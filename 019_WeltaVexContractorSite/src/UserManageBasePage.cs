@@ -305,9 +305,9 @@ namespace WeltaVex.Contractor.Site
             return list.ToArray();
         }
 
-		protected override bool AllowCurrentLoginSessionEnter()
+		protected override bool AllowCurrentLoginSessionEnter(LoginSession loginsession)
 		{
-			bool enteroi = base.AllowCurrentLoginSessionEnter();
+			bool enteroi = base.AllowCurrentLoginSessionEnter(loginsession);
 			if (!enteroi)
 			{
 				return false;

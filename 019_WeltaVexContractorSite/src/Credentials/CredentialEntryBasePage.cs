@@ -150,9 +150,9 @@ namespace WeltaVex.Contractor.Site.Credentials
         /// Only users whose type is at least Administrator may use these pages; any missing
         /// session, user or lookup result denies entry.
         /// </summary>
-        protected override bool AllowCurrentLoginSessionEnter()
+        protected override bool AllowCurrentLoginSessionEnter(Zenlanix.Fleet.Services.User.LoginSession loginsession)
         {
-            bool r = base.AllowCurrentLoginSessionEnter();
+            bool r = base.AllowCurrentLoginSessionEnter(loginsession);
             if (!r)
                 return false;
 

@@ -52,9 +52,9 @@ namespace WeltaVex.Contractor.Site.Security
         }
 
 
-        protected override bool AllowCurrentLoginSessionEnter()
+        protected override bool AllowCurrentLoginSessionEnter(LoginSession loginsession)
         {
-            bool ret = base.AllowCurrentLoginSessionEnter();
+            bool ret = base.AllowCurrentLoginSessionEnter(loginsession);
             if (!ret) return false;
 
             LoginSession currentLoginSession = GetCurrentLoginSession();

@@ -41,9 +41,9 @@ namespace WeltaVex.Contractor.Site.Security
             Response.End();
         }
 
-        protected override bool AllowCurrentLoginSessionEnter()
+        protected override bool AllowCurrentLoginSessionEnter(LoginSession loginsession)
         {
-            bool ret = base.AllowCurrentLoginSessionEnter();
+            bool ret = base.AllowCurrentLoginSessionEnter(loginsession);
             if (!ret) return false;
 
             LoginSession currentLoginSession = GetCurrentLoginSession();

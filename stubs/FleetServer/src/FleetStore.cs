@@ -452,7 +452,7 @@ namespace FleetStub
                 var co = Str(args.FirstOrDefault(a => a.Name == "companyid")?.Value) ?? "";
                 var joins = args.ToDictionary(a => a, a => Joined(a, et, co));
                 var found = Candidates(et, noun).Concat(recs.Where(r => joins.Values.Any(j => j?.Invoke(r) == true)))
-                    .GroupBy(r => r.Id.ToLowerInvariant()).Select(g => g.First()).Where(r => Matches(r, args, joins)).ToList();
+                    .GroupBy(r => r.Id.ToLowerInvariant()).Select(g => g.First()).Where(r => Matches(r, args, joins, rt.IsArray)).ToList();
                 if (rt.IsArray) return ToArray(et, found.Select(r => Materialize(et, r)));
                 if (found.Count > 0) return Materialize(et, found[0]);
                 if (IdProp(et) == null) return Activator.CreateInstance(et);   // settings never set: their defaults
@@ -503,21 +503,25 @@ namespace FleetStub
             return r => StemRelates(head, r) && members.Contains(r.Id);
         }
 
-        bool? Match(Rec r, Arg a)
+        // In a list read the company argument names the owner of the items, never one of them: it is not
+        // compared with their key (GetSharableCustomers(companyid): CustomerId is the customer listed).
+        bool? Match(Rec r, Arg a, bool list = false)
         {
+            bool owner = list && a.Name == "companyid";
+            var key = owner && r.Type != null ? IdProp(r.Type)?.Name : null;
             var single = Regex.Replace(a.Name, "s$", "");
             var alias = a.Stem != null ? a.Stem + "id" : null;
-            foreach (var n in new[] { a.Name, single, alias }.Where(n => n != null).Distinct())
+            foreach (var n in new[] { a.Name, single, alias }.Where(n => n != null && !string.Equals(n, key, StringComparison.OrdinalIgnoreCase)).Distinct())
             {
                 var f = Field(r.Data, n);
                 if (f != null) return EqAny(f, a.Value);
             }
-            if (StemRelates(a.Stem, r)) return EqAny(r.Id, a.Value);
+            if (!owner && StemRelates(a.Stem, r)) return EqAny(r.Id, a.Value);
             return null;
         }
 
         // Every argument that says which items (an id, a company, a search text) must fit the item.
-        bool Matches(Rec r, List<Arg> args, Dictionary<Arg, Func<Rec, bool>> joins)
+        bool Matches(Rec r, List<Arg> args, Dictionary<Arg, Func<Rec, bool>> joins, bool list)
         {
             foreach (var a in args)
             {
@@ -527,7 +531,7 @@ namespace FleetStub
                     if (!r.Data.Descendants().OfType<JValue>().Any(v => v.Type == JTokenType.String && ((string)v).IndexOf(Str(a.Value), StringComparison.OrdinalIgnoreCase) >= 0)) return false;
                     continue;
                 }
-                var m = Match(r, a) ?? joins[a]?.Invoke(r);
+                var m = Match(r, a, list) ?? joins[a]?.Invoke(r);
                 if (m == false || m == null && a.IsIdLike && a.Name != "companyid" && !a.Name.EndsWith("iid") && !a.Name.EndsWith("iids")) return false;
             }
             return true;
