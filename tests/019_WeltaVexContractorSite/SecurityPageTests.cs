@@ -172,9 +172,7 @@ namespace Tests.WeltaVexContractorSite.Pages
             string some = AddUser("sp-js-some", Fleet.UserTypes.Normal), all = AddUser("sp-js-all", Fleet.UserTypes.Advanced), admin = AddUser("sp-js-admin", Fleet.UserTypes.Admin);
             foreach (var u in new[] { some, all })
                 jobsites.SaveUserJobsites(Company, u, new[] { mine.ToString() });
-            // (the stand-in keeps no attribute until one is saved: it refuses to read one never saved)
-            foreach (var u in new[] { some, all })
-                FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>(Company, sid).UpdateUserAdditionalAttribute(u, new Fleet.UserAdditionalAttribute { UserIID = u, AccessAllAssets = u == all });
+            FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>(Company, sid).UpdateUserAdditionalAttribute(all, new Fleet.UserAdditionalAttribute { UserIID = all, AccessAllAssets = true });
             Func<string, long[]> seen = u => JArray.Parse(Page("UserManage", sid, "MethodName=GetUserAssignedJobsites", "ClientData", u))
                 .Select(j => (long)j["ID"]).Where(i => i == mine || i == other).OrderBy(i => i).ToArray();
             Assert.Equal(new[] { mine }, seen(some));

@@ -456,6 +456,14 @@ namespace FleetStub
                 if (rt.IsArray) return ToArray(et, found.Select(r => Materialize(et, r)));
                 if (found.Count > 0) return Materialize(et, found[0]);
                 if (IdProp(et) == null) return Activator.CreateInstance(et);   // settings never set: their defaults
+                // keyed by another stored item (UserAdditionalAttribute by its user's IID) and never set: its defaults
+                var owner = args.FirstOrDefault(a => a.Name != "companyid" && !Empty(a.Value) && recs.Any(r => r.Type != et && string.Equals(r.Id, Str(a.Value), StringComparison.OrdinalIgnoreCase)));
+                if (owner != null && IdProp(et).PropertyType == typeof(string))
+                {
+                    var d = Activator.CreateInstance(et);
+                    IdProp(et).SetValue(d, Str(owner.Value));
+                    return d;
+                }
                 var given = string.Join(", ", args.Where(a => !Empty(a.Value)).Select(a => a.Name + "=" + Str(a.Value)));
                 throw new FleetError(FleetError.NotFound, "No " + et.Name + " found (" + given + ").");
             }
