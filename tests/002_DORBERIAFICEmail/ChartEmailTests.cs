@@ -166,7 +166,8 @@ namespace Tests.FICEmail
                 }
                 using (var logo = new Bitmap(new MemoryStream(SmtpSink.Part(mail, "<logo>"))))
                     Assert.Equal(new Size(180, 60), logo.Size); // the host's logo, scaled to 60 high
-                Assert.NotNull(SmtpSink.Part(mail, "<powered>"));
+                using (var powered = new Bitmap(new MemoryStream(SmtpSink.Part(mail, "<powered>"))))
+                    Assert.Equal(new Size(100, 20), powered.Size); // the embedded placeholder PNG
 
                 // the sent mail is logged as succeeded, with its body and the chart image
                 var row = Assert.Single(db.Rows);

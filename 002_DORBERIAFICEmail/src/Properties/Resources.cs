@@ -5,8 +5,7 @@ namespace FI.FIC.Email.Properties
 	/// <summary>
 	/// The e-mail's bundled images. "powered" is the "Powered By" picture that ends every chart e-mail
 	/// (cid:powered); it is read from the embedded resource "FI.FIC.Email.Properties.powered.png"
-	/// (src/Properties/powered.png, embedded by the project when the file is there). The picture is not in
-	/// this repository: until it is added, the e-mails carry an empty "powered" image.
+	/// (src/Properties/powered.png: a blank placeholder, the art is missing).
 	/// </summary>
 	internal class Resources
 	{
@@ -16,10 +15,6 @@ namespace FI.FIC.Email.Properties
 			{
 				using (var s = typeof(Resources).Assembly.GetManifestResourceStream("FI.FIC.Email.Properties.powered.png"))
 				{
-					if (s == null)
-					{
-						return new byte[0];
-					}
 					var ms = new MemoryStream();
 					s.CopyTo(ms);
 					return ms.ToArray();
