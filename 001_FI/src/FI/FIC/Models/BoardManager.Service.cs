@@ -113,12 +113,17 @@ isnull(isnull(bl.BoardDescription,bll.BoardDescription),b.BoardDescription) as B
 
         /// <summary>
         /// The board's pivots in order, with their captions in the user's language
-        /// (BoardPivotLanguage), else the stored ones.
+        /// (BoardPivotLanguage), else the stored ones. In a workspace, a pivot that one of the
+        /// workspace's pivots drives for the board (WorkspacePivotRelation, shared or the user's
+        /// own, as GetWorkspacePivots reads them) is left out: the workspace pivot sets it.
         /// </summary>
         public static List<BoardPivots> GetBoardPivots(string boardIID, string userIID, string wspIID, string languageCode)
         {
             DataTable dt = FICDbAccess.GetDataTableBySQL(@"select p.IID,p.BoardIID,isnull(pl.Caption,p.Caption) as Caption,p.DefaultValue,p.OrderIndex from BoardPivot p
- left join BoardPivotLanguage pl on pl.BoardPivotIID=p.IID and pl.LanguageCode={1} where p.BoardIID={0} order by p.OrderIndex", boardIID, languageCode ?? string.Empty);
+ left join BoardPivotLanguage pl on pl.BoardPivotIID=p.IID and pl.LanguageCode={1} where p.BoardIID={0}
+ and not exists(select 1 from WorkspacePivotRelation r inner join WorkspacePivot w on w.IID=r.WorkspacePivotIID
+ where w.WorkspaceIID={2} and r.BoardIID={0} and r.BoardPivotIID=p.IID and (r.UserIID is null or r.UserIID={3})) order by p.OrderIndex",
+                boardIID, languageCode ?? string.Empty, wspIID ?? string.Empty, userIID ?? string.Empty);
             return dt.Rows.Cast<DataRow>().Select(r => new BoardPivots
             {
                 IID = FIDbAccess.GetFieldString(r["IID"]),

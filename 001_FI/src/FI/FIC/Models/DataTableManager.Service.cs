@@ -78,17 +78,26 @@ namespace FI.FIC.Models
             return FICDbAccess.GetDataTableBySQL("select d.IID,d.DataTableName from DataTable d inner join DataTableClassRelation r on r.DataTableIID=d.IID where r.DTClassIID={0} order by d.DataTableName", categoryIID);
         }
 
+        /// <summary>
+        /// The data tables that the user group may read (DataRight, see GrantedTablesCondition).
+        /// </summary>
         public List<DataTableInfo> GetDataTableListForUserGroup(string userGroupIID, string languageCode)
         {
-            return ToInfos(FICDbAccess.GetDataTableBySQL("select IID,DataTableName from DataTable order by DataTableName"));
+            var pars = new List<object>();
+            string sql = "select IID,DataTableName from DataTable where " + GrantedTablesCondition("IID", pars, null, new[] { userGroupIID }) + " order by DataTableName";
+            return ToInfos(FICDbAccess.GetDataTableBySQL(sql, pars.ToArray()));
         }
 
         /// <summary>
-        /// The data tables with own (not global) filters, for the authorization of a user group.
+        /// The data tables with own (not global) filters that the user group may read, for the
+        /// authorization of the group's filters.
         /// </summary>
         public List<DataTableInfo> GetHaveTableFilterDataTableListForUserGroup(string userGroupIID, string languageCode)
         {
-            return ToInfos(FICDbAccess.GetDataTableBySQL("select IID,DataTableName from DataTable where IID in (select DataTableID from TableFilter where IsGlobal=0) order by DataTableName"));
+            var pars = new List<object>();
+            string sql = "select IID,DataTableName from DataTable where IID in (select DataTableID from TableFilter where IsGlobal=0) and "
+                + GrantedTablesCondition("IID", pars, null, new[] { userGroupIID }) + " order by DataTableName";
+            return ToInfos(FICDbAccess.GetDataTableBySQL(sql, pars.ToArray()));
         }
 
         /// <summary>
@@ -96,7 +105,38 @@ namespace FI.FIC.Models
         /// </summary>
         public List<DataTableInfo> GetHaveTableFilterDataTableList(string userIID, string languageCode)
         {
-            return GetHaveTableFilterDataTableListForUserGroup(null, languageCode);
+            return ToInfos(FICDbAccess.GetDataTableBySQL("select IID,DataTableName from DataTable where IID in (select DataTableID from TableFilter where IsGlobal=0) order by DataTableName"));
+        }
+
+        /// <summary>
+        /// A condition on the column: a data table that DataRight grants (RightValue not 0) to the
+        /// user (ObjectType User) or to one of the groups (ObjectType UserGroup), itself
+        /// (DataTableType 0) or through its class (DataTableType not 0, DataTableClassRelation).
+        /// The values are added to pars; with neither user nor group no table matches.
+        /// </summary>
+        internal static string GrantedTablesCondition(string column, List<object> pars, string userIID, IEnumerable<string> groupIIDs)
+        {
+            var who = new List<string>();
+            if (!string.IsNullOrEmpty(userIID))
+            {
+                who.Add("(ObjectType={" + pars.Count + "} and ObjectID={" + (pars.Count + 1) + "})");
+                pars.Add((int)DBObjectType.User);
+                pars.Add(userIID);
+            }
+            List<string> groups = (groupIIDs ?? new string[0]).Where(g => !string.IsNullOrEmpty(g)).ToList();
+            if (groups.Count > 0)
+            {
+                who.Add("(ObjectType={" + pars.Count + "} and ObjectID in (" + string.Join(",", groups.Select((g, i) => "{" + (pars.Count + 1 + i) + "}").ToArray()) + "))");
+                pars.Add((int)DBObjectType.UserGroup);
+                pars.AddRange(groups);
+            }
+            if (who.Count == 0)
+            {
+                return "1=2";
+            }
+            string rights = "RightValue<>0 and (" + string.Join(" or ", who.ToArray()) + ")";
+            return "(" + column + " in (select DataTableID from DataRight where ISNULL(DataTableType,0)=0 and " + rights + ") or "
+                + column + " in (select DataTableIID from DataTableClassRelation where DTClassIID in (select DataTableID from DataRight where ISNULL(DataTableType,0)<>0 and " + rights + ")))";
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.BLObject;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 using Zenlanix.Data;
 using DataTable = System.Data.DataTable;
 
@@ -116,12 +117,31 @@ namespace FI.FIC.Models
         }
 
         /// <summary>
-        /// The active message types, with whether the user subscribed to each. userType and groups
-        /// are the user's type (-1 for the user's own) and groups, kept for the caller's filter.
+        /// The active message types that a user of the type (-1 for the user's own) in the groups
+        /// (IIDs joined by commas; empty for the user's own) may subscribe to, with whether the user
+        /// subscribed to each. Levels as WorkspaceManager.SetUserLevelFilter allows them for
+        /// workspaces (IsPublic, 0 being private to its creator); except for administrators, only
+        /// types without a data table or whose data table the user or the groups may read
+        /// (DataRight). An unknown user gets none.
         /// </summary>
         public static SubscribeMessageStructure[] GetMessageTypeList(string userIID, string languageCode, int userType, string groups)
         {
-            DataTable dt = FICDbAccess.GetDataTableBySQL("select m.IID,m.MessageTypeName,m.Description,(select count(1) from UserMessageEmail e where e.MessageID=m.IID and e.UserID={0}) as Subscribed from MessageType m where m.IsActive=1 order by m.MessageTypeName", userIID);
+            var pars = new List<object> { userIID ?? string.Empty };
+            string sql = "select m.IID,m.MessageTypeName,m.Description,(select count(1) from UserMessageEmail e where e.MessageID=m.IID and e.UserID={0}) as Subscribed from MessageType m where m.IsActive=1";
+            UserItem user = userType == -1 ? UserManager.GetUser(userIID) : new UserItem { UserType = (FICUserTypes)userType };
+            if (user == null)
+            {
+                sql += " and 1=2";
+            }
+            else if (!user.UserIsAdminOrSuperAdmin)
+            {
+                sql += userType == -1 && user.UserType != FICUserTypes.UserPublic ? " and (m.IsPublic<>0 or m.Creater={0})" : " and m.IsPublic<>0";
+                IEnumerable<string> groupIIDs = string.IsNullOrEmpty(groups)
+                    ? FICHostEnvironment.GetUserGroupIDByUserIID(userIID)
+                    : groups.Split(',').Select(g => g.Trim());
+                sql += " and (m.DataTableID is null or " + DataTableManager.GrantedTablesCondition("m.DataTableID", pars, userIID, groupIIDs) + ")";
+            }
+            DataTable dt = FICDbAccess.GetDataTableBySQL(sql + " order by m.MessageTypeName", pars.ToArray());
             return dt.Rows.Cast<DataRow>().Select(r => new SubscribeMessageStructure
             {
                 IID = FIDbAccess.GetFieldString(r["IID"]),

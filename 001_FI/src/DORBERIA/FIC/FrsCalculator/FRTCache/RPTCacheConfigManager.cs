@@ -621,7 +621,9 @@ namespace FI.FIC.FrsCalculator.FRTCache
             try
             {
                 serverName = System.Environment.MachineName;
-                serverName += "_" + System.Web.Hosting.HostingEnvironment.ApplicationHost.GetSiteName();
+                // The site's name as HostingEnvironment gives it (ApplicationHost.GetSiteName() on IIS);
+                // Mono's System.Web has no HostingEnvironment.ApplicationHost.
+                serverName += "_" + System.Web.Hosting.HostingEnvironment.SiteName;
             }
             catch (Exception)
             {
