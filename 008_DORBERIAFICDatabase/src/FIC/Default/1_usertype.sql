@@ -1,1 +1,0 @@
--- No user-defined table types: the FIC code passes no table-valued parameters.
