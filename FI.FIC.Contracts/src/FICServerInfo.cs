@@ -9,7 +9,7 @@ namespace FI.FIC.Contracts
     /// Information on the FIC server given to clients (version numbers and the like, as key/value pairs).
     /// </summary>
     [Serializable]
-    public class FICServerInfo
+    public class FICServerInfo : FICDataTransferObject
     {
         public List<StringKeyValue> AdditionalParams { get; set; } = new List<StringKeyValue>();
     }

@@ -8,9 +8,8 @@ namespace Tests.FIExport
     /// <summary>PrintHelper and SerializerHelper: the chart JSON the browser posts back for export, and the XML texts of stored settings.</summary>
     public class HelperTests
     {
-        // DataContractJsonSerializer reads the contract classes by their data members; FI.FIC.Contracts' classes are
-        // [Serializable] without [DataContract] for now, so it looks for backing-field names and throws.
-        [Theory(Skip = "needs FI.FIC.Contracts' chart data objects to be data contracts ([DataContract]/[DataMember])")]
+        // DataContractJsonSerializer reads the chart results by their data members ([DataContract]/[DataMember]).
+        [Theory]
         [InlineData("Grid", typeof(GridResult))]
         [InlineData("Line", typeof(ChartResult))]
         public void ChartJsonIsReadAsTheResultTypeOfItsKind(string kind, System.Type expected)

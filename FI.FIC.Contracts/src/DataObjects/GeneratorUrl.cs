@@ -4,7 +4,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects
 {
-    public class GeneratorUrl
+    public class GeneratorUrl : FICDataTransferObject
     {
         public string IID { get; set; }
         public string URL { get; set; }

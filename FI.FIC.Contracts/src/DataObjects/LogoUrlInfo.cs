@@ -14,7 +14,7 @@ namespace FI.FIC.Contracts.DataObjects
     /// Save...LanguageMap methods set one language's text in that list and the Get...ByLanguageCode
     /// methods read it back (falling back to en-us, then to the stored text as it is).
     /// </summary>
-    public class LogoUrlInfo
+    public class LogoUrlInfo : FICDataTransferObject
     {
         private const string DefaultLanguageCode = "en-us";
 

@@ -5,6 +5,8 @@ using System.Threading;
 using System.Web;
 using System.Xml.Linq;
 using FI.FIC;
+using FI.FIC.Contracts.DataObjects.BaseObject;
+using FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable;
 using Tests.FIFIC;
 using Xunit;
 using Zenlanix.ServiceModel;
@@ -80,16 +82,17 @@ namespace Tests.FIRoot
             Assert.Contains(host.Logs, l => l.StartsWith("Error|"));
         }
 
-        [Fact]
-        public void Handler_ReadsADeflatedRequestAndAnswersDeflated()
+        /// <summary>
+        /// The request as FICServiceHandler reads it (deflated XML) and its deflated XML answer.
+        /// </summary>
+        private static NetResponseObject CallHandler(NetRequestObject request)
         {
-            SetHost();
             byte[] body;
             using (var ms = new MemoryStream())
             {
                 using (var zip = new DeflateStream(ms, CompressionMode.Compress, true))
                 {
-                    byte[] xml = ToXmlBytes(Request(typeof(IFICSystem).FullName, "TestConnection"));
+                    byte[] xml = ToXmlBytes(request);
                     zip.Write(xml, 0, xml.Length);
                 }
                 body = ms.ToArray();
@@ -104,8 +107,38 @@ namespace Tests.FIRoot
             {
                 response.FillFromXml(XDocument.Load(zip));
             }
+            return response;
+        }
+
+        [Fact]
+        public void Handler_ReadsADeflatedRequestAndAnswersDeflated()
+        {
+            SetHost();
+            NetResponseObject response = CallHandler(Request(typeof(IFICSystem).FullName, "TestConnection"));
             Assert.Equal(0u, response.ErrorCode);
             Assert.Equal(true, response.Result);
+        }
+
+        [Fact]
+        public void Handler_CarriesContractObjectsAndArraysBothWays()
+        {
+            SetHost();
+            var cell = new FRPTCell { CellIID = Guid.NewGuid(), CellName = "Revenue", PeriodFrom = "@CY" };
+            var columns = new FRPTColumns { EQPConnection = Guid.NewGuid(), Columns = { new FRPTColumn { ColumnName = "Actual", IsConst = true, Cells = { cell } } } };
+
+            // A contract object as a parameter (XML text of what the service got), then as the result.
+            var text = CallHandler(Request(typeof(IFICManagement).FullName, "ConvertFRPTColumns2Str", columns)).Result as string;
+            var back = (FRPTColumns)CallHandler(Request(typeof(IFICManagement).FullName, "ConvertStr2FRPTColumns", text)).Result;
+            Assert.Equal(columns.EQPConnection, back.EQPConnection);
+            FRPTColumn column = Assert.Single(back.Columns);
+            Assert.True(column.IsConst);
+            Assert.Equal("Actual", column.ColumnName);
+            FRPTCell backCell = Assert.Single(column.Cells);
+            Assert.Equal(new[] { cell.CellIID.ToString(), "Revenue", "@CY" }, new[] { backCell.CellIID.ToString(), backCell.CellName, backCell.PeriodFrom });
+
+            // A contract array as the result.
+            var classes = (ChartClassInfo[])CallHandler(Request(typeof(IFICQuery).FullName, "GetChartClassList")).Result;
+            Assert.Contains(classes, c => c.IID == "DD84F196-0028-4E38-A36D-27C214F65C53" && !string.IsNullOrEmpty(c.Name));
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class BoardStructure
+    public class BoardStructure : FICDataTransferObject
     {
         public string IID { get; set; }
         public int Level { get; set; }

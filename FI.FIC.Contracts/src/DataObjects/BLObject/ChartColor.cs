@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class ChartColor
+    public class ChartColor : FICDataTransferObject
     {
         [FIDatatableColumnMapping("ColorName")]
         public string ColorName { get; set; }

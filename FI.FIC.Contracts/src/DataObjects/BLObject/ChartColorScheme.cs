@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class ChartColorScheme
+    public class ChartColorScheme : FICDataTransferObject
     {
         public string SchemeIID { get; set; }
         public string Scheme { get; set; }

@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class ChartDYPStructure
+    public class ChartDYPStructure : FICDataTransferObject
     {
         [FIDatatableColumnMapping("TargetYCaption")]
         public string TargetYCaption { get; set; }

@@ -6,7 +6,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class ChartDrillDown
+    public class ChartDrillDown : FICDataTransferObject
     {
         [FIDatatableColumnMapping("ChartIID")]
         public string ChartIID { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class ChartTargetYStructure
+    public class ChartTargetYStructure : FICDataTransferObject
     {
         public List<ChartDYPStructure> TargetYProportions { get; set; }
         public string TargetYMatchFields { get; set; }

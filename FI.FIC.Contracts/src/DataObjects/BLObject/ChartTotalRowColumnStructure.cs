@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class ChartTotalRowColumnStructure
+    public class ChartTotalRowColumnStructure : FICDataTransferObject
     {
         [FIDatatableColumnMapping("ChartIID")]
         public string ChartIID { get; set; }

@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class ChartTotalRowStructure
+    public class ChartTotalRowStructure : FICDataTransferObject
     {
         [FIDatatableColumnMapping("Visible")]
         public bool Visible { get; set; }

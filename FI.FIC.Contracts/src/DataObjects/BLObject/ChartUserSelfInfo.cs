@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class ChartUserSelfInfo
+    public class ChartUserSelfInfo : FICDataTransferObject
     {
         public List<ChartFilter> UserChartFilter { get; set; }
         public bool? SetYAxisToZero { get; set; }

@@ -6,7 +6,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class ChartXYZ
+    public class ChartXYZ : FICDataTransferObject
     {
         [FIDatatableColumnMapping("Caption")]
         public string Caption { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class DailyFrequencyProperties
+    public class DailyFrequencyProperties : FICDataTransferObject
     {
         public EnumDailyFrequencyType FrequencyType { get; set; }
         public DateTime? StartTime { get; set; }

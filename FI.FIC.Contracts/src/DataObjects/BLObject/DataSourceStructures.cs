@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class DataSourceStructures
+    public class DataSourceStructures : FICDataTransferObject
     {
         public string ID { get; set; }
         public DataSourceStructure[] DataSources { get; set; }

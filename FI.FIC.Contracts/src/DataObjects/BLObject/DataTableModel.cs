@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class DataTableModel
+    public class DataTableModel : FICDataTransferObject
     {
         public List<string> ColumnNames { get; set; }
         public List<RowModel> Datas { get; set; }

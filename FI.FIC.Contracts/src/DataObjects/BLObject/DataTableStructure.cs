@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class DataTableStructure
+    public class DataTableStructure : FICDataTransferObject
     {
         public FDataConnection DataConnection { get; set; }
         public bool UseLocalCache { get; set; }

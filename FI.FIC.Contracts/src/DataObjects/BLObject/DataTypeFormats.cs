@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class DataTypeFormats
+    public class DataTypeFormats : FICDataTransferObject
     {
         public FieldFormatObj[] dtBoolean { get; set; }
         public FieldFormatObj[] dtDate { get; set; }

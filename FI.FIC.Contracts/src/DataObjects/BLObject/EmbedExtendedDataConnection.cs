@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class EmbedExtendedDataConnection
+    public class EmbedExtendedDataConnection : FICDataTransferObject
     {
         [FIDatatableColumnMapping("RunDLL")]
         public string RunDLL { get; set; }

@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class EmbedExtendedDataTable
+    public class EmbedExtendedDataTable : FICDataTransferObject
     {
         [FIDatatableColumnMapping("RunDLL")]
         public string RunDLL { get; set; }

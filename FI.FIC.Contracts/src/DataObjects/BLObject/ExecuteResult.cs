@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class ExecuteResult
+    public class ExecuteResult : FICDataTransferObject
     {
         public bool IsSucceed { get; set; }
         public bool NeedWaiting { get; set; }

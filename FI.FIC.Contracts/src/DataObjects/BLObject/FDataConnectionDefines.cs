@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class FDataConnectionDefines
+    public class FDataConnectionDefines : FICDataTransferObject
     {
         public string IID { get; set; }
         public string ConnectionName { get; set; }

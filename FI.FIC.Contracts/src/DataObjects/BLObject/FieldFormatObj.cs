@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class FieldFormatObj
+    public class FieldFormatObj : FICDataTransferObject
     {
         public string FormatX { get; set; }
         public string Example { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class JobLog
+    public class JobLog : FICDataTransferObject
     {
         public string SnapshotID { get; set; }
         public string SnapshotName { get; set; }

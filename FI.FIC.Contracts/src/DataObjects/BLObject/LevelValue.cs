@@ -6,7 +6,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class LevelValue
+    public class LevelValue : FICDataTransferObject
     {
         public string IID { get; set; }
         public PivotType Type { get; set; }

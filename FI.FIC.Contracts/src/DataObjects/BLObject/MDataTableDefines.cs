@@ -3,7 +3,7 @@ namespace FI.FIC.Contracts.DataObjects.BLObject
     /// <summary>
     /// A data table as listed on the data table management page.
     /// </summary>
-    public class MDataTableDefines
+    public class MDataTableDefines : FICDataTransferObject
     {
         public string IID { get; set; }
         public string DataTableName { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class MessageStructure
+    public class MessageStructure : FICDataTransferObject
     {
         public string IID { get; set; }
         public string MessageTypeName { get; set; }

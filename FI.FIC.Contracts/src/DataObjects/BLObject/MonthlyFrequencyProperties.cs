@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class MonthlyFrequencyProperties
+    public class MonthlyFrequencyProperties : FICDataTransferObject
     {
         public EnumMonthlyOccursType SubOccursType { get; set; }
         public int DayNum { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class PivotData
+    public class PivotData : FICDataTransferObject
     {
         public int FieldType { get; set; }
         public bool UseDataSource { get; set; }

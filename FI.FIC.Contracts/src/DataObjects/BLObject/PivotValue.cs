@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class PivotValue
+    public class PivotValue : FICDataTransferObject
     {
         public string PivotIID { get; set; }
         public List<string> PValue { get; set; }

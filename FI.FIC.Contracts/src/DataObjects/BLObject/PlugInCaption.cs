@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class PlugInCaption
+    public class PlugInCaption : FICDataTransferObject
     {
         [FIDatatableColumnMapping("IID")]
         public string IID { get; set; }

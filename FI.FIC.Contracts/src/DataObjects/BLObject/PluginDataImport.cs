@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class PluginDataImport
+    public class PluginDataImport : FICDataTransferObject
     {
         [FIDatatableColumnMapping("ValueField")]
         public string ValueField { get; set; }

@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class PluginDataTable
+    public class PluginDataTable : FICDataTransferObject
     {
         [FIDatatableColumnMapping("DataTableSQL")]
         public string DataTableSQL { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class PluginDependency
+    public class PluginDependency : FICDataTransferObject
     {
         public string DependType { get; set; }
         public string Name { get; set; }

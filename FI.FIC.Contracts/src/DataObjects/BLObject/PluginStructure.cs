@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class PluginStructure
+    public class PluginStructure : FICDataTransferObject
     {
         public PlugInCaption[] PlugInCaptions { get; set; }
         public PluginDataImport DataImport { get; set; }

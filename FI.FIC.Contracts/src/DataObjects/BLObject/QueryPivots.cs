@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class QueryPivots
+    public class QueryPivots : FICDataTransferObject
     {
         public Chart.Pivot[] Pivots { get; set; }
     }

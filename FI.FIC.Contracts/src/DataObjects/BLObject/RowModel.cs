@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class RowModel
+    public class RowModel : FICDataTransferObject
     {
         public List<string> CellDatas { get; set; }
     }

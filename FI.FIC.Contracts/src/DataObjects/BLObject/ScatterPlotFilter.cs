@@ -4,7 +4,7 @@ namespace FI.FIC.Contracts.DataObjects.BLObject
     /// One condition of a scatter plot style: field, operator and value, with the brackets before
     /// and after it and the logical word (and/or) that joins it to the next condition.
     /// </summary>
-    public class ScatterPlotFilter
+    public class ScatterPlotFilter : FICDataTransferObject
     {
         public string FieldName { get; set; }
         public string OperatorString { get; set; }

@@ -7,7 +7,7 @@ namespace FI.FIC.Contracts.DataObjects.BLObject
     /// A style of a scatter plot: the colour (packed ARGB) and shape given to the points whose
     /// row matches all of its filters (a style without filters matches every row).
     /// </summary>
-    public class ScatterPlotStyle
+    public class ScatterPlotStyle : FICDataTransferObject
     {
         [FIDatatableColumnMapping("Color")]
         public int Color { get; set; }

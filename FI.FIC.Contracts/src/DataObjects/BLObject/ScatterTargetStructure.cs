@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class ScatterTargetStructure
+    public class ScatterTargetStructure : FICDataTransferObject
     {
         [FIDatatableColumnMapping("Name")]
         public string Name { get; set; }

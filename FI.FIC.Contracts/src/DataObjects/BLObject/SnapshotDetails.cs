@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class SnapshotDetails
+    public class SnapshotDetails : FICDataTransferObject
     {
         public int ExecuteCount { get; set; }
         public int RetryCount { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class SnapshotJobSchedule
+    public class SnapshotJobSchedule : FICDataTransferObject
     {
         public string Name { get; set; }
         public DateTime? JobTime { get; set; }

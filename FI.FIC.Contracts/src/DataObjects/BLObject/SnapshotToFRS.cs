@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class SnapshotToFRS
+    public class SnapshotToFRS : FICDataTransferObject
     {
         public ToFRSProperties LedgerID { get; set; }
         public ToFRSProperties Year { get; set; }

@@ -3,7 +3,7 @@ namespace FI.FIC.Contracts.DataObjects.BLObject
     /// <summary>
     /// A message type that a user may subscribe to, and whether the user does.
     /// </summary>
-    public class SubscribeMessageStructure
+    public class SubscribeMessageStructure : FICDataTransferObject
     {
         public string IID { get; set; }
         public string MessageTypeName { get; set; }

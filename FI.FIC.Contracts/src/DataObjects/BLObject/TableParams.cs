@@ -6,7 +6,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class TableParams
+    public class TableParams : FICDataTransferObject
     {
         [FIDatatableColumnMapping("ParaDefValue")]
         public string ParaDefValue { get; set; }

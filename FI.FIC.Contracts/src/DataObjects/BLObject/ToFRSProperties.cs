@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class ToFRSProperties
+    public class ToFRSProperties : FICDataTransferObject
     {
         public string Expression { get; set; }
         public string MappingField { get; set; }

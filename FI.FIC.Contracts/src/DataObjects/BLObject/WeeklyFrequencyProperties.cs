@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class WeeklyFrequencyProperties
+    public class WeeklyFrequencyProperties : FICDataTransferObject
     {
         public bool OccursOnMonday { get; set; }
         public bool OccursOnTuesday { get; set; }

@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class WorkspacePivotStructure
+    public class WorkspacePivotStructure : FICDataTransferObject
     {
         public List<WorkspacePivotLanguage> Languages { get; set; }
         [FIDatatableColumnMapping("IID")]

@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class WorkspaceStructure
+    public class WorkspaceStructure : FICDataTransferObject
     {
         [FIDatatableColumnMapping("WSPName")]
         public string WSPName { get; set; }

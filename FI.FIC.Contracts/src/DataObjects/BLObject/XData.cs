@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class XData
+    public class XData : FICDataTransferObject
     {
         public string FieldFormat { get; set; }
         public int DBType { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class YData
+    public class YData : FICDataTransferObject
     {
         public string ColumnType { get; set; }
         public string Expression { get; set; }

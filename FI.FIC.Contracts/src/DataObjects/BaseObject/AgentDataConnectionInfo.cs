@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// A database connection offered by a data agent, as the FIC lists it: its id, name and connection type.
     /// </summary>
-    public class AgentDataConnectionInfo
+    public class AgentDataConnectionInfo : FICDataTransferObject
     {
         public string ID { get; set; }
         public string Name { get; set; }

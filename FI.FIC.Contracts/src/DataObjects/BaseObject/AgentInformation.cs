@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// A data agent known to the connector server, as the FIC lists it: its id and name.
     /// </summary>
-    public class AgentInformation
+    public class AgentInformation : FICDataTransferObject
     {
         public string ID { get; set; }
         public string Name { get; set; }

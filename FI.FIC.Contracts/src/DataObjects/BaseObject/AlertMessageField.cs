@@ -3,7 +3,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// A message type as the alert management lists it.
     /// </summary>
-    public class AlertMessageField
+    public class AlertMessageField : FICDataTransferObject
     {
         public string IID { get; set; }
         public string MessageTypeName { get; set; }

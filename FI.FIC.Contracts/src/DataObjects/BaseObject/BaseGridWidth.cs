@@ -3,7 +3,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// The width, sort and place of one grid column that a user has set.
     /// </summary>
-    public class BaseGridWidth
+    public class BaseGridWidth : FICDataTransferObject
     {
         public string ColumnKey { get; set; }
         public decimal Width { get; set; }

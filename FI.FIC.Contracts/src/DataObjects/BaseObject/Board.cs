@@ -3,7 +3,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// A board as listed in a workspace.
     /// </summary>
-    public class Board
+    public class Board : FICDataTransferObject
     {
         public string IID { get; set; }
         public string BoardName { get; set; }

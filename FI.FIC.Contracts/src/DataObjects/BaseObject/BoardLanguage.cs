@@ -6,7 +6,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class BoardLanguage
+    public class BoardLanguage : FICDataTransferObject
     {
         [FIDatatableColumnMapping("IID")]
         public string IID { get; set; }

@@ -3,7 +3,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// A pivot of a board, with its caption in the user's language.
     /// </summary>
-    public class BoardPivots
+    public class BoardPivots : FICDataTransferObject
     {
         public string IID { get; set; }
         public string BoardIID { get; set; }

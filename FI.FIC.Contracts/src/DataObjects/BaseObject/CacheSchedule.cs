@@ -6,7 +6,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// A schedule that refreshes data table caches, with the same frequencies as a snapshot job
     /// schedule.
     /// </summary>
-    public class CacheSchedule
+    public class CacheSchedule : FICDataTransferObject
     {
         public string IID { get; set; }
         public string Name { get; set; }

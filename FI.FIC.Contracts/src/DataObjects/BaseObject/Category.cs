@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class Category
+    public class Category : FICDataTransferObject
     {
         public string IID { get; set; }
         public string CategoryName { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class CategoryInfo
+    public class CategoryInfo : FICDataTransferObject
     {
         public string CategoryName { get; set; }
         public string IID { get; set; }

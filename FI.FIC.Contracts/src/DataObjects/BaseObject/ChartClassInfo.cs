@@ -3,7 +3,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// A chart class that users may create charts of: its class IID and its display name.
     /// </summary>
-    public class ChartClassInfo
+    public class ChartClassInfo : FICDataTransferObject
     {
         public ChartClassInfo()
         {

@@ -6,7 +6,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ChartContainer
+    public class ChartContainer : FICDataTransferObject
     {
         [FIDatatableColumnMapping("Personal")]
         public bool Personal { get; set; }

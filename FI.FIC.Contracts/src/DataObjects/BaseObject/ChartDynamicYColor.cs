@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ChartDynamicYColor
+    public class ChartDynamicYColor : FICDataTransferObject
     {
         [FIDatatableColumnMapping("IID")]
         public string IID { get; set; }

@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ChartExtensionColumnParamValue
+    public class ChartExtensionColumnParamValue : FICDataTransferObject
     {
         [FIDatatableColumnMapping("OrderIndex")]
         public int OrderIndex { get; set; }

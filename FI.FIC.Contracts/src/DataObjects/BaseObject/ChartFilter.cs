@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ChartFilter
+    public class ChartFilter : FICDataTransferObject
     {
         [FIDatatableColumnMapping("FilterType")]
         public EMFilterType FilterType { get; set; }

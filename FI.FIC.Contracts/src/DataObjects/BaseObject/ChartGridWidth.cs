@@ -5,7 +5,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// the column key (its IID, or caption), width, sort, position and whether it is shown
     /// (1 shown, 0 hidden).
     /// </summary>
-    public class ChartGridWidth
+    public class ChartGridWidth : FICDataTransferObject
     {
         public string ColumnKey { get; set; }
         public decimal Width { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ChartInfo
+    public class ChartInfo : FICDataTransferObject
     {
         public string IID { get; set; }
         public string ChartName { get; set; }

@@ -5,7 +5,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// A chart's name in one language (the ChartLanguage table).
     /// </summary>
-    public class ChartLanguage
+    public class ChartLanguage : FICDataTransferObject
     {
         [FIDatatableColumnMapping("ChartIID")]
         public string ChartIID { get; set; }

@@ -3,7 +3,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// A chart as listed on a board.
     /// </summary>
-    public class ChartListItemInfo
+    public class ChartListItemInfo : FICDataTransferObject
     {
         public string ID { get; set; }
         public string Name { get; set; }

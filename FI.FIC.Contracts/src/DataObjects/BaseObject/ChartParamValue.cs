@@ -6,7 +6,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ChartParamValue
+    public class ChartParamValue : FICDataTransferObject
     {
         [FIDatatableColumnMapping("ParaValue")]
         public string ParaValue { get; set; }

@@ -6,7 +6,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ChartPivot
+    public class ChartPivot : FICDataTransferObject
     {
         [FIDatatableColumnMapping("FieldName")]
         public string FieldName { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ChartPivotLanguage
+    public class ChartPivotLanguage : FICDataTransferObject
     {
         public string ChartIID { get; set; }
         public string ChartPivotCaption { get; set; }

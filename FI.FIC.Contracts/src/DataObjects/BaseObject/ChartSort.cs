@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ChartSort
+    public class ChartSort : FICDataTransferObject
     {
         [FIDatatableColumnMapping("SortDirection")]
         public string SortDirection { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ChartXYLanguage
+    public class ChartXYLanguage : FICDataTransferObject
     {
         public string ChartIID { get; set; }
         public string ChartXYCaption { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ColumnColorSetting
+    public class ColumnColorSetting : FICDataTransferObject
     {
         public decimal Value { get; set; }
         public string Color { get; set; }

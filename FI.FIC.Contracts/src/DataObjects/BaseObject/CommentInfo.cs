@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class CommentInfo
+    public class CommentInfo : FICDataTransferObject
     {
         public string RefID { get; set; }
         public string RefType { get; set; }

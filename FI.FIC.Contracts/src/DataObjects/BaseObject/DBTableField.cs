@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class DBTableField
+    public class DBTableField : FICDataTransferObject
     {
         public string TableName { get; set; }
         public DBDataType FieldType { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class DBTableInfo
+    public class DBTableInfo : FICDataTransferObject
     {
         public string TableName { get; set; }
         public DBTableType TableType { get; set; }

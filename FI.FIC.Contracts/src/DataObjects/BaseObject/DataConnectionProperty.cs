@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class DataConnectionProperty
+    public class DataConnectionProperty : FICDataTransferObject
     {
         public string PassWord { get; set; }
         public bool MSSQLReadOnly { get; set; }

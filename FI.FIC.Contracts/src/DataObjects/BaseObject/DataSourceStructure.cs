@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class DataSourceStructure
+    public class DataSourceStructure : FICDataTransferObject
     {
         public string ID { get; set; }
         public string Name { get; set; }

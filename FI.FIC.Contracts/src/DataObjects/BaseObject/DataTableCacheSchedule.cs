@@ -4,7 +4,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// One data table cache: the query on a data connection whose result is copied into a local
     /// table, kept RefreshTimeSpan minutes.
     /// </summary>
-    public class DataTableCacheSchedule
+    public class DataTableCacheSchedule : FICDataTransferObject
     {
         public string IID { get; set; }
         public string ScheduleName { get; set; }

@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class DataTableClass
+    public class DataTableClass : FICDataTransferObject
     {
         [FIDatatableColumnMapping("DTClassName")]
         public string DTClassName { get; set; }

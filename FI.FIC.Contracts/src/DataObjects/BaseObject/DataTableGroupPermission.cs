@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class DataTableGroupPermission
+    public class DataTableGroupPermission : FICDataTransferObject
     {
         public bool Accessible { get; set; }
         public bool Enabled { get; set; }

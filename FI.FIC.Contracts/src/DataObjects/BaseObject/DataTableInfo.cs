@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class DataTableInfo
+    public class DataTableInfo : FICDataTransferObject
     {
         public string IID { get; set; }
         public string DataTableName { get; set; }

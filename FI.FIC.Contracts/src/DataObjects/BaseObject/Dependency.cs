@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class Dependency
+    public class Dependency : FICDataTransferObject
     {
         public Chart.DisplayData Name { get; set; }
         public Chart.DisplayData Description { get; set; }

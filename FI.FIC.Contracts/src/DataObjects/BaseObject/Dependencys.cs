@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class Dependencys
+    public class Dependencys : FICDataTransferObject
     {
         public DependencysItem[] DataTables { get; set; }
         public DependencysItem[] CustomFilterTypes { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class DependencysItem
+    public class DependencysItem : FICDataTransferObject
     {
         public Dependency Values { get; set; }
     }

@@ -9,7 +9,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// One value a drilldown passes on to the target chart, taken from the source named by Src.
     /// </summary>
-    public class DrillDownPivot
+    public class DrillDownPivot : FICDataTransferObject
     {
         /// <summary>
         /// The name under which a value of the source chart is offered to drilldown expressions:

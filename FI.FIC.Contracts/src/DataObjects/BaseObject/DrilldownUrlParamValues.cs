@@ -6,7 +6,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class DrilldownUrlParamValues
+    public class DrilldownUrlParamValues : FICDataTransferObject
     {
         [FIDatatableColumnMapping("IID")]
         public string IID { get; set; }

@@ -17,7 +17,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
 
         protected override void OnXmlSerialize(XElement node)
         {
-            base.OnXmlSerialize(node);
+            // Its own XML form (stored as written here), not the base's; the binary form is the base's.
             WriteString(node, "IID", IID);
             WriteString(node, "PackageID", PackageID);
             WriteString(node, "PackageName", PackageName);
@@ -34,7 +34,6 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
 
         protected override void OnXmlDeserialize(XElement node)
         {
-            base.OnXmlDeserialize(node);
             foreach (XElement e in node.Elements())
             {
                 switch (e.Name.ToString())

@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ExtendedDataConnection
+    public class ExtendedDataConnection : FICDataTransferObject
     {
         public ExtendedDataConnectionLogin LoginInfo { get; set; }
         [FIDatatableColumnMapping("IID")]

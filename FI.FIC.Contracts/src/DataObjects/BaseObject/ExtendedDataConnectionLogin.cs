@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class ExtendedDataConnectionLogin
+    public class ExtendedDataConnectionLogin : FICDataTransferObject
     {
         public FICDictionaryEntry[] ClientKVValues { get; set; }
         [FIDatatableColumnMapping("KVValue")]

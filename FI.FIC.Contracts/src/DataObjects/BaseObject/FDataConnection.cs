@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class FDataConnection
+    public class FDataConnection : FICDataTransferObject
     {
         [FIDatatableColumnMapping("ConnectionType")]
         public DataConnectionType ConnectionType { get; set; }

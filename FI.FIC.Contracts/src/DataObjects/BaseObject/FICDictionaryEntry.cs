@@ -1,6 +1,6 @@
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class FICDictionaryEntry
+    public class FICDictionaryEntry : FICDataTransferObject
     {
     }
 }

@@ -1,6 +1,6 @@
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class FavoriteItem
+    public class FavoriteItem : FICDataTransferObject
     {
     }
 }

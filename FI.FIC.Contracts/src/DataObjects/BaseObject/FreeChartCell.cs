@@ -6,7 +6,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class FreeChartCell
+    public class FreeChartCell : FICDataTransferObject
     {
         [FIDatatableColumnMapping("CellType")]
         public FreeChartCellType CellType { get; set; }

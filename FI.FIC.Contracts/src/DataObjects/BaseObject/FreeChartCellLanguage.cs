@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class FreeChartCellLanguage
+    public class FreeChartCellLanguage : FICDataTransferObject
     {
         public string LanguageCode { get; set; }
         public string CellValue { get; set; }

@@ -9,7 +9,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// A stored row of a free chart's layout (the FreeChartRow table).
     /// </summary>
-    public class FreeChartRow
+    public class FreeChartRow : FICDataTransferObject
     {
         [FIDatatableColumnMapping("IID")]
         public string IID { get; set; }

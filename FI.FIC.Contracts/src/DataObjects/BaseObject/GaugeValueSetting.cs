@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class GaugeValueSetting
+    public class GaugeValueSetting : FICDataTransferObject
     {
         public GuageScaleValueType GuageValueType { get; set; }
         public GaugeScaleComputeType ComputeType { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class GlobalFilterAuthorize
+    public class GlobalFilterAuthorize : FICDataTransferObject
     {
         public string FilterName { get; set; }
         public string FilterCondition { get; set; }

@@ -1,6 +1,6 @@
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class GlobalVariable
+    public class GlobalVariable : FICDataTransferObject
     {
         public string Name { get; set; }
         public string SqlStatement { get; set; }

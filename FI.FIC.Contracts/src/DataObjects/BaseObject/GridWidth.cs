@@ -6,7 +6,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// A user's stored layout of one column of a management grid (the GridWidth table): the grid
     /// it belongs to (ObjectID), column key, width, sort and position.
     /// </summary>
-    public class GridWidth
+    public class GridWidth : FICDataTransferObject
     {
         [FIDatatableColumnMapping("ObjectID")]
         public string ObjectID { get; set; }

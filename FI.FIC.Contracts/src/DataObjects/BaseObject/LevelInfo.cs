@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class LevelInfo
+    public class LevelInfo : FICDataTransferObject
     {
         public int ID { get; set; }
         public string GradeName { get; set; }

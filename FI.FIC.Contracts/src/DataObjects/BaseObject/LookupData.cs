@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class LookupData
+    public class LookupData : FICDataTransferObject
     {
         public string LDSID { get; set; }
         public string ID { get; set; }

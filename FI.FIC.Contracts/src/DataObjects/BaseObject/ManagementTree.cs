@@ -4,7 +4,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// A node of the management menu (the root has no text): a page with its address, and the
     /// nodes under it.
     /// </summary>
-    public class ManagementTree
+    public class ManagementTree : FICDataTransferObject
     {
         public string IID { get; set; }
         public string Text { get; set; }

@@ -7,7 +7,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class PackageContent : DataTransferObject2
+    public class PackageContent : FICDataTransferObject
     {
         [FIDatatableColumnMapping("PackageBack")]
         public byte[] PackageBack { get; set; }

@@ -7,7 +7,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class PackageDCMapping : DataTransferObject2
+    public class PackageDCMapping : FICDataTransferObject
     {
         [FIDatatablePrimaryKey]
         [FIDatatableColumnMapping("IID")]

@@ -10,7 +10,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// An imported or exported package as listed in the PackageInfo table.
     /// </summary>
-    public class PackageInfo : DataTransferObject2
+    public class PackageInfo : FICDataTransferObject
     {
         [FIDatatablePrimaryKey]
         [FIDatatableColumnMapping("IID")]

@@ -7,7 +7,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class PackageList : DataTransferObject2
+    public class PackageList : FICDataTransferObject
     {
         [FIDatatablePrimaryKey]
         [FIDatatableColumnMapping("IID")]

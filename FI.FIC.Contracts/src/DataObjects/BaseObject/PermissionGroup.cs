@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class PermissionGroup
+    public class PermissionGroup : FICDataTransferObject
     {
         public string Title { get; set; }
         public PermissionItem[] Nodes { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class PermissionItem
+    public class PermissionItem : FICDataTransferObject
     {
         public string ID { get; set; }
         public string Description { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class StyleInfo
+    public class StyleInfo : FICDataTransferObject
     {
         public string ID { get; set; }
         public string Name { get; set; }

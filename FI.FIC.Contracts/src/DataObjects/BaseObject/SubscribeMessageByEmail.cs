@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class SubscribeMessageByEmail
+    public class SubscribeMessageByEmail : FICDataTransferObject
     {
         public string UserEmail { get; set; }
         public string UserTextMessage { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class SystemFavorite
+    public class SystemFavorite : FICDataTransferObject
     {
         public string SystemName { get; set; }
         public string FavoriteName { get; set; }

@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class TableField
+    public class TableField : FICDataTransferObject
     {
         [FIDatatableColumnMapping("FieldName")]
         public string FieldName { get; set; }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class TableFilterAuthorize
+    public class TableFilterAuthorize : FICDataTransferObject
     {
         public string FieldName { get; set; }
         public string FilterName { get; set; }

@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// the order index and primary columns it adds, its target columns and the field mappings
     /// that turn each source row into several rows.
     /// </summary>
-    public class TransformationTable
+    public class TransformationTable : FICDataTransferObject
     {
         [FIDatatableColumnMapping("SelectedDataTableIID")]
         public string SelectedDataTableIID { get; set; }

@@ -7,7 +7,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class VirtualDC : DataTransferObject2
+    public class VirtualDC : FICDataTransferObject
     {
         [FIDatatablePrimaryKey]
         [FIDatatableColumnMapping("IID")]

@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class WSPBoard
+    public class WSPBoard : FICDataTransferObject
     {
         public BoardStructure Board { get; set; }
         [FIDatatableColumnMapping("BoardIID")]

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class WorkSpace
+    public class WorkSpace : FICDataTransferObject
     {
         public string IID { get; set; }
         public int Level { get; set; }

@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class WorkSpaceLanguage
+    public class WorkSpaceLanguage : FICDataTransferObject
     {
         [FIDatatableColumnMapping("LanguageCode")]
         public string LanguageCode { get; set; }

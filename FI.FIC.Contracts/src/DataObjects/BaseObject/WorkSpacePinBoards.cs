@@ -6,7 +6,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// A user's pinned board of a workspace, stored as XML per user and workspace.
     /// </summary>
-    public class WorkSpacePinBoards : DataTransferObject2
+    public class WorkSpacePinBoards : FICDataTransferObject
     {
         private const string PIN_WORKSPACE_BOARD = "PinWorkSpaceBoard";
 
@@ -14,13 +14,12 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
 
         protected override void OnXmlSerialize(XElement node)
         {
-            base.OnXmlSerialize(node);
+            // Its own XML form (stored as written here), not the base's; the binary form is the base's.
             WriteInteger(node, PIN_WORKSPACE_BOARD, PinWorkSpaceBoard);
         }
 
         protected override void OnXmlDeserialize(XElement node)
         {
-            base.OnXmlDeserialize(node);
             PinWorkSpaceBoard = ReadSubnode(node, PIN_WORKSPACE_BOARD, 0);
         }
     }

@@ -5,7 +5,7 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class WorkSpacePivotInfo
+    public class WorkSpacePivotInfo : FICDataTransferObject
     {
         public string IID { get; set; }
         public string Caption { get; set; }

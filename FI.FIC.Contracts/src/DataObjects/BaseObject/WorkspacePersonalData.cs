@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// A user's own settings of a workspace, stored as XML per user and workspace: whether the
     /// workspace is checked and the user's selection on each of its pivots.
     /// </summary>
-    public class WorkspacePersonalData : DataTransferObject2
+    public class WorkspacePersonalData : FICDataTransferObject
     {
         private const string IS_CHECKED = "IsChecked";
         private const string PIVOT_INFOS = "WorkspacePivotPonseralInfos";
@@ -19,7 +19,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
 
         protected override void OnXmlSerialize(XElement node)
         {
-            base.OnXmlSerialize(node);
+            // Its own XML form (stored as written here), not the base's; the binary form is the base's.
             WriteString(node, IS_CHECKED, IsChecked.ToString());
             XElement infos = new XElement(PIVOT_INFOS);
             node.Add(infos);
@@ -36,7 +36,6 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
 
         protected override void OnXmlDeserialize(XElement node)
         {
-            base.OnXmlDeserialize(node);
             foreach (XElement e in node.Elements())
             {
                 string name = e.Name.ToString();

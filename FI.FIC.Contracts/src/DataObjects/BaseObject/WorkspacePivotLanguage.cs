@@ -6,7 +6,7 @@ using Zenlanix.Data;
 
 namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
-    public class WorkspacePivotLanguage
+    public class WorkspacePivotLanguage : FICDataTransferObject
     {
         [FIDatatableColumnMapping("IID")]
         public string IID { get; set; }

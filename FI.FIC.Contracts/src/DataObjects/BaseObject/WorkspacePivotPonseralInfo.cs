@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// <summary>
     /// A user's own selection on one pivot of a workspace, kept inside the workspace's personal data.
     /// </summary>
-    public class WorkspacePivotPonseralInfo : DataTransferObject2
+    public class WorkspacePivotPonseralInfo : FICDataTransferObject
     {
         private const string WORKSPACE_PIVOT_IID = "WorkspacePivotIID";
         private const string IS_MULT_SELECTED = "IsMultSelected";
@@ -21,7 +21,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
 
         protected override void OnXmlSerialize(XElement node)
         {
-            base.OnXmlSerialize(node);
+            // Its own XML form (stored as written here), not the base's; the binary form is the base's.
             WriteString(node, WORKSPACE_PIVOT_IID, WorkspacePivotIID);
             WriteString(node, IS_MULT_SELECTED, IsMultSelected.ToString());
             XElement values = new XElement(SELECT_VALUES);
@@ -37,7 +37,6 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
 
         protected override void OnXmlDeserialize(XElement node)
         {
-            base.OnXmlDeserialize(node);
             foreach (XElement e in node.Elements())
             {
                 string name = e.Name.ToString();

@@ -7,7 +7,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     /// WorkspacePivotRelation table). A personal link belongs to one user (UserIID); a shared one
     /// has no user. A link to a board pivot has the empty GUID as ChartIID.
     /// </summary>
-    public class WorkspacePivotRelation
+    public class WorkspacePivotRelation : FICDataTransferObject
     {
         [FIDatatableColumnMapping("IID")]
         public string IID { get; set; }

@@ -9,7 +9,7 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     /// Parameters of a chart data query: the chart, chosen pivots and filters, drill-down and refresh flags.
     /// </summary>
     [Serializable]
-    public class ChartQueryParam
+    public class ChartQueryParam : FICDataTransferObject
     {
         public string ChartIID { get; set; }
         public bool Preview { get; set; }

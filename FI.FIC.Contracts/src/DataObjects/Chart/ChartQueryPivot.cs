@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     /// A pivot value chosen for a chart query.
     /// </summary>
     [Serializable]
-    public class ChartQueryPivot
+    public class ChartQueryPivot : FICDataTransferObject
     {
         public string IID { get; set; }
         public PivotType PivotType { get; set; }

@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     /// Result of a chart data query: the chart data or the error.
     /// </summary>
     [Serializable]
-    public class ChartQueryResult
+    public class ChartQueryResult : FICDataTransferObject
     {
         public uint ErrorCode { get; set; }
         public string ErrorMessage { get; set; }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Runtime.Serialization;
 
 namespace FI.FIC.Contracts.DataObjects.Chart
 {
@@ -8,8 +9,10 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     /// The user's own filters of a chart, returned with its result.
     /// </summary>
     [Serializable]
-    public class ChartUserSelfInfoIntf
+    [DataContract]
+    public class ChartUserSelfInfoIntf : FICDataTransferObject
     {
+        [DataMember]
         public ChartFilter[] UserChartFilter { get; set; }
     }
 }

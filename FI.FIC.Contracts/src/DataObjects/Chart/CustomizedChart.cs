@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Runtime.Serialization;
 
 namespace FI.FIC.Contracts.DataObjects.Chart
 {
@@ -8,8 +9,10 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     /// Result data of a chart whose data the chart class gives itself (video URL, favourite items ...).
     /// </summary>
     [Serializable]
+    [DataContract]
     public class CustomizedChart : ChartResultBase
     {
+        [DataMember]
         public object ChartData { get; set; }
     }
 }

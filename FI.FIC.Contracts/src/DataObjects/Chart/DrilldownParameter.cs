@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     /// Parameters of a chart drill-down sent by the client: the clicked values and cell, or the alert message it comes from.
     /// </summary>
     [Serializable]
-    public class DrilldownParameter
+    public class DrilldownParameter : FICDataTransferObject
     {
         public string SelectedY { get; set; }
         public string SelectedXValue { get; set; }

@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     /// A value of a drill-down parameter, keyed by the IID of its chart item.
     /// </summary>
     [Serializable]
-    public class DrilldownParameterValue
+    public class DrilldownParameterValue : FICDataTransferObject
     {
         public string IID { get; set; }
         public string Value { get; set; }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Runtime.Serialization;
 
 namespace FI.FIC.Contracts.DataObjects.Chart
 {
@@ -8,12 +9,18 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     /// An extension column of a chart result.
     /// </summary>
     [Serializable]
-    public class ExtensionColumn
+    [DataContract]
+    public class ExtensionColumn : FICDataTransferObject
     {
+        [DataMember]
         public string IID { get; set; }
+        [DataMember]
         public string ColumnHeader { get; set; }
+        [DataMember]
         public string ColumnTitle { get; set; }
+        [DataMember]
         public decimal Width { get; set; }
+        [DataMember]
         public int OrderIndex { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FI.FIC.Contracts.DataObjects.Enumeration;
+using System.Runtime.Serialization;
 
 namespace FI.FIC.Contracts.DataObjects.Chart
 {
@@ -8,12 +9,18 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     /// Calculated data of a free chart cell.
     /// </summary>
     [Serializable]
-    public class FreeChartDisplayData
+    [DataContract]
+    public class FreeChartDisplayData : FICDataTransferObject
     {
+        [DataMember]
         public string CellIID { get; set; }
+        [DataMember]
         public int RowIndex { get; set; }
+        [DataMember]
         public int ColumnIndex { get; set; }
+        [DataMember]
         public object Data { get; set; }
+        [DataMember]
         public string Text { get; set; }
     }
 }

@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     /// The settings and rights of the signed-in user that the client needs: who the user is, which charts and actions the licence and the user's type allow, and the user's display defaults.
     /// </summary>
     [Serializable]
-    public class UserParameters
+    public class UserParameters : FICDataTransferObject
     {
         public string LoginUserIID { get; set; }
         public string SessionID { get; set; }

@@ -9,7 +9,7 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     /// Brief information of a workspace.
     /// </summary>
     [Serializable]
-    public class WorkSpaceInfo
+    public class WorkSpaceInfo : FICDataTransferObject
     {
         public string IID { get; set; }
         public string WSPName { get; set; }

@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     /// Relation of a workspace pivot to a board pivot or a chart pivot.
     /// </summary>
     [Serializable]
-    public class WorkspacePivotRelation
+    public class WorkspacePivotRelation : FICDataTransferObject
     {
         public bool IsBoard { get; set; }
         public string BoardIID { get; set; }

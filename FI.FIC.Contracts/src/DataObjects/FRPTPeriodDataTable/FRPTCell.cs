@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable
     /// A report cell used by a period data table column.
     /// </summary>
     [Serializable]
-    public class FRPTCell
+    public class FRPTCell : FICDataTransferObject
     {
         public Guid CellIID { get; set; }
         public string CellName { get; set; }

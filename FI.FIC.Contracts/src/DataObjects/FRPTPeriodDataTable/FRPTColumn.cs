@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable
     /// A column of a period data table: report cells, a formula over them, or a constant with conditions.
     /// </summary>
     [Serializable]
-    public class FRPTColumn
+    public class FRPTColumn : FICDataTransferObject
     {
         public string ColumnName { get; set; }
         public string Formula { get; set; }

@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable
     /// A condition on a column of a period data table row (column, operator, value).
     /// </summary>
     [Serializable]
-    public class FRPTColumnFilter
+    public class FRPTColumnFilter : FICDataTransferObject
     {
         public string ColumnName { get; set; }
         public string Condition { get; set; }

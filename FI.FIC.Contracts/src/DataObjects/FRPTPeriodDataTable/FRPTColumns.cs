@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable
     /// The columns of a period data table taken from report cells (stored as XML).
     /// </summary>
     [Serializable]
-    public class FRPTColumns
+    public class FRPTColumns : FICDataTransferObject
     {
         /// <summary>Data connection of the equipment (EQP) data, when the table uses one.</summary>
         public Guid EQPConnection { get; set; }

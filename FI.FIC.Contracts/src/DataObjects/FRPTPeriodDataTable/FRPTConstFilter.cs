@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable
     /// A conditional value of a constant column: the value given when the row meets the conditions.
     /// </summary>
     [Serializable]
-    public class FRPTConstFilter
+    public class FRPTConstFilter : FICDataTransferObject
     {
         public string ConstValue { get; set; }
         public List<FRPTColumnFilter> ColumnFilter { get; set; } = new List<FRPTColumnFilter>();

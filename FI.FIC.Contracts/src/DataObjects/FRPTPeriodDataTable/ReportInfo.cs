@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable
     /// A report of a report list.
     /// </summary>
     [Serializable]
-    public class ReportInfo
+    public class ReportInfo : FICDataTransferObject
     {
         public string IID { get; set; }
         public string ReportName { get; set; }

@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable
     /// A list of reports, serialized (XML) for the period data table designer.
     /// </summary>
     [Serializable]
-    public class ReportList
+    public class ReportList : FICDataTransferObject
     {
         public List<ReportInfo> Reports { get; set; } = new List<ReportInfo>();
     }

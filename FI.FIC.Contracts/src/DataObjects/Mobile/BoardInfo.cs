@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.Mobile
     /// Brief information of a board for the mobile client.
     /// </summary>
     [Serializable]
-    public class BoardInfo
+    public class BoardInfo : FICDataTransferObject
     {
         public string IID { get; set; }
         public string BoardName { get; set; }

@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.Mobile
     /// Brief information of a chart for the mobile client.
     /// </summary>
     [Serializable]
-    public class ChartInfo
+    public class ChartInfo : FICDataTransferObject
     {
         public string IID { get; set; }
         public string Name { get; set; }

@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.Mobile
     /// Brief information of a workspace for the mobile client.
     /// </summary>
     [Serializable]
-    public class WorkspaceInfo
+    public class WorkspaceInfo : FICDataTransferObject
     {
         public string IID { get; set; }
         public string WSPName { get; set; }

@@ -73,7 +73,7 @@ namespace FI.FIC.Export.Handle
         private PdfFont ItalicFont;
         private PdfFont BoldItalicFont;
 
-        private const string SpecifyFieldName = "FI_DT_LEVEL_DOT_FIELD"; System.Text.RegularExpressions.Regex safetyRegex = new System.Text.RegularExpressions.Regex("[\\x00-\\x08\\x0B\\x0C\\x0E-\\x1F\\x7F]");
+        private const string SpecifyFieldName = "FI_DT_LEVEL_DOT_FIELD"; System.Text.RegularExpressions.Regex safetyRegex = new System.Text.RegularExpressions.Regex("");
 
         private double TopBorderPoint;
         private double FrptTopBorderPoint;
