@@ -12,6 +12,9 @@
 #   SITE_NO_BUILD=1    skip the dotnet build (the site is already built)
 #   FLEET_PORT         port of the Fleet server's stand-in (stubs/FleetServer), started beside the
 #                      site on 127.0.0.1 (default 8090); the site's FleetAssetServiceAddress points at it
+#   SQL_PORT           port of the SQL Server stand-in (stubs/SqlServer), started beside the site on
+#                      127.0.0.1 (default 1433); the site's DbConntionString points at it
+#   SQL_DATA           folder of its database files (default SITE_RUN_DIR/sql); kept between runs
 # Needs: apt-get install -y mono-complete nginx mono-fastcgi-server4 libgdiplus  (and the .NET SDK to build)
 set -euo pipefail
 
@@ -22,6 +25,9 @@ SITE_FASTCGI_PORT="${SITE_FASTCGI_PORT:-$((SITE_PORT + 1000))}"
 RUN="${SITE_RUN_DIR:-/tmp/weltavex-site}"
 FLEET_PORT="${FLEET_PORT:-8090}"
 FLEET_URL="http://127.0.0.1:$FLEET_PORT/fleet/"
+SQL_PORT="${SQL_PORT:-1433}"
+SQL_DATA="${SQL_DATA:-$RUN/sql}"
+DB_STRING="Data Source=127.0.0.1,$SQL_PORT;Initial Catalog=WeltaVexContractor;User ID=weltavex;Password=weltavex;Connect Timeout=5"
 
 # Ends the process whose id is in pid file $1, if it is still the program named $2.
 stop_pid() {
@@ -43,6 +49,7 @@ stop_site() {
     stop_pid "$RUN/nginx.pid" nginx
     stop_pid "$RUN/fastcgi.pid" fastcgi-mono-server4
     stop_pid "$RUN/fleet.pid" FleetServer.exe
+    stop_pid "$RUN/sql.pid" SqlServer.exe
 }
 
 case "${1:-start}" in
@@ -56,9 +63,10 @@ stop_site
 if [ "${SITE_NO_BUILD:-}" != "1" ]; then
     dotnet build "$ROOT/019_WeltaVexContractorSite/019_WeltaVexContractorSite.csproj"
     dotnet build "$ROOT/stubs/FleetServer/FleetServer.csproj"
+    dotnet build "$ROOT/stubs/SqlServer/SqlServer.csproj"
 fi
 
-mkdir -p "$RUN/temp"
+mkdir -p "$RUN/temp" "$SQL_DATA"
 NGINX_USER=""
 if [ "$(id -u)" = "0" ]; then
     # nginx's built-in worker user (nobody:nobody) has no group on Debian; use www-data.
@@ -96,11 +104,16 @@ export MONO_IOMAP=all
 nohup mono "$ROOT/stubs/FleetServer/bin/Debug/FleetServer.exe" --url "$FLEET_URL" \
     > "$RUN/fleet.out" 2>&1 < /dev/null &
 echo $! > "$RUN/fleet.pid"
-# The site reads the Fleet server's address from the FleetAssetServiceAddress appSetting; this
-# run's value goes into site.local.config, which Web.config's appSettings take over.
+nohup mono "$ROOT/stubs/SqlServer/bin/Debug/SqlServer.exe" --port "$SQL_PORT" --data "$SQL_DATA" \
+    > "$RUN/sql.out" 2>&1 < /dev/null &
+echo $! > "$RUN/sql.pid"
+# The site reads the Fleet server's address and its database from the FleetAssetServiceAddress and
+# DbConntionString appSettings; this run's values go into site.local.config, which Web.config's
+# appSettings take over.
 cat > "$WEB/site.local.config" <<EOF
 <appSettings>
   <add key="FleetAssetServiceAddress" value="$FLEET_URL" />
+  <add key="DbConntionString" value="$DB_STRING" />
 </appSettings>
 EOF
 

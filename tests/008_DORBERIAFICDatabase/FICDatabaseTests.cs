@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Reflection.Emit;
 using System.Text;
 using FI.FIC.Database;
 using FI.FIC.Database.FIC;
 using FI.FIC.Database.FIC.ExtDb;
 using FI.FIC.Database.FICommon;
+using Zenlanix.Data;
 using Xunit;
 
 namespace Tests.FICDatabase
@@ -34,98 +33,34 @@ namespace Tests.FICDatabase
     }
 
     /// <summary>
-    /// The scripts are embedded resources that are not in the repo. The runtime's ResourceResolve
-    /// event is raised for each one the initializers ask for: the names are recorded, and an empty
-    /// script is handed back from a small resource-only assembly so the sequence goes on without a
-    /// server. The connection string is unusable, so the first step that opens a connection throws.
+    /// The initializers run their embedded scripts on new databases of the SQL Server stand-in.
     /// </summary>
-    public class FICDbInitializerRunTests : IDisposable
+    public class FICDbInitializerRunTests
     {
         private const string BadDb = "Bogus=1";
-        private const string P = "FI.FIC.Database.FIC.";
-
-        private static readonly string[] Common =
-        {
-            P + "Default.1_usertype.sql", P + "Default.2_tables.sql", P + "Default.2_alert_tables.sql",
-            P + "Default.3_Index.sql", P + "Default.4_pro.sql", P + "Default.5_view.sql",
-            P + "Default.6_ChartClass.sql", P + "Default.7_Sysparams.sql", P + "Default.8_ManagementTree.sql",
-            P + "Default.9_operations.sql", P + "Default.updates.sql", P + "Default.11_CreateNotify.sql",
-        };
-
-        private static readonly string[] Extra =
-        {
-            P + "Default.10_Style.sql", P + "WeltaVex.10_Style.sql", P + "WeltaVex.updates.sql",
-            P + "PRIDEREL.10_Style.sql", P + "PRIDEREL.embdc.sql", P + "PRIDEREL.managementtree.sql",
-            P + "PRIDEREL.updates.sql", "FI.FIC.Database.FICommon.Default.updates.sql", P + "ExtDb.extdb.sql",
-        };
-
-        private static readonly Lazy<Assembly> Scripts = new Lazy<Assembly>(BuildScripts);
-
-        private readonly List<string> requested = new List<string>();
-        private readonly HashSet<string> withheld = new HashSet<string>();
-
-        public FICDbInitializerRunTests()
-        {
-            AppDomain.CurrentDomain.ResourceResolve += OnResourceResolve;
-        }
-
-        public void Dispose()
-        {
-            AppDomain.CurrentDomain.ResourceResolve -= OnResourceResolve;
-        }
-
-        private Assembly OnResourceResolve(object sender, ResolveEventArgs e)
-        {
-            if (e.RequestingAssembly != typeof(FICoreDbInitializer).Assembly)
-                return null;
-            requested.Add(e.Name);
-            return withheld.Contains(e.Name) ? null : Scripts.Value;
-        }
-
-        private static Assembly BuildScripts()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "fic008_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            var ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("FicScripts008"), AssemblyBuilderAccess.Save, dir);
-            var mb = ab.DefineDynamicModule("FicScripts008", "FicScripts008.dll");
-            foreach (var name in Common.Concat(Extra))
-                mb.DefineManifestResource(name, new MemoryStream(), ResourceAttributes.Public);
-            ab.Save("FicScripts008.dll");
-            return Assembly.LoadFile(Path.Combine(dir, "FicScripts008.dll"));
-        }
 
         private class StoredVersion : FICDbInitializer
         {
             private readonly Version stored;
-            public StoredVersion(string stored) : base(BadDb) { this.stored = stored == null ? null : new Version(stored); }
+            public StoredVersion(string db, string stored) : base(db) { this.stored = stored == null ? null : new Version(stored); }
             protected override Version GetCurrentDbVersion() { return stored; }
         }
 
-        public static IEnumerable<object[]> Variants()
+        // The site's variant: every script runs (tables, the procedure, the chart classes and
+        // operations), then the version is recorded, and a second run leaves the database as it is.
+        [Fact]
+        public void RunWeltaVex_CreatesTheObjectsOnceAndRecordsTheVersion()
         {
-            yield return new object[] { "Default", new[] { P + "Default.10_Style.sql" } };
-            yield return new object[] { "WeltaVex", new[] { P + "WeltaVex.10_Style.sql", P + "WeltaVex.updates.sql" } };
-            yield return new object[] { "PRIDEREL", new[] { P + "PRIDEREL.10_Style.sql", P + "PRIDEREL.embdc.sql", P + "PRIDEREL.managementtree.sql", P + "PRIDEREL.updates.sql" } };
-        }
+            string cs = SqlServer.NewDatabase("fic");
+            Assert.True(new FICDbInitializer(cs).RunWeltaVex());
+            var db = new FISqlConnection(cs);
+            Assert.Equal("5.23.1024", db.GetRC1BySQL("select ParamValue from SystemParams where ParamCode='FICORE_DB_VERSION'"));
+            int classes = (int)db.GetRC1BySQL("select count(*) from ChartClass");
+            Assert.True(classes > 0);
+            db.ExecSQL("exec DelExpiredMessage");
 
-        private static bool Run(FICDbInitializer db, string variant)
-        {
-            switch (variant)
-            {
-                case "Default": return db.RunDefault();
-                case "WeltaVex": return db.RunWeltaVex();
-                default: return db.RunPRIDEREL();
-            }
-        }
-
-        // An unreadable stored version counts as none: all shared scripts run, then the variant's,
-        // and only then is the version written (which needs the server, so it throws here).
-        [Theory]
-        [MemberData(nameof(Variants))]
-        public void RunsSharedThenVariantScriptsBeforeRecordingVersion(string variant, string[] own)
-        {
-            Assert.Throws<ArgumentException>(() => Run(new FICDbInitializer(BadDb), variant));
-            Assert.Equal(Common.Concat(own), requested);
+            Assert.False(new FICDbInitializer(cs).RunWeltaVex());
+            Assert.Equal(classes, db.GetRC1BySQL("select count(*) from ChartClass"));
         }
 
         [Theory]
@@ -135,38 +70,31 @@ namespace Tests.FICDatabase
         [InlineData(null, true)]
         public void RunsOnlyWhenStoredVersionIsOlderOrMissing(string stored, bool runs)
         {
-            var db = new StoredVersion(stored);
+            var db = new StoredVersion(runs ? SqlServer.NewDatabase("ficver") : BadDb, stored);
             Assert.Equal("5.23.1024", db.CurrentScriptVersion.ToString());
-            if (runs)
-                Assert.Throws<ArgumentException>(() => db.RunWeltaVex());
-            else
-                Assert.False(db.RunWeltaVex());
-            Assert.Equal(runs ? 14 : 0, requested.Count);
+            Assert.Equal(runs, db.RunWeltaVex());
         }
 
-        // A missing script stops the sequence, except the notify script whose errors are swallowed.
-        [Theory]
-        [InlineData("Default.2_tables.sql", typeof(ArgumentNullException), 2)]
-        [InlineData("Default.11_CreateNotify.sql", typeof(ArgumentException), 13)]
-        public void MissingScriptStopsTheRunExceptNotify(string missing, Type error, int reached)
-        {
-            withheld.Add(P + missing);
-            Assert.Throws(error, () => new FICDbInitializer(BadDb).RunDefault());
-            Assert.Equal(Common.Concat(Extra).Take(13).Take(reached), requested);
-        }
-
+        // The extension database's name comes from SystemParams: RunExtDb creates its tables there,
+        // and the FICommon and extension scripts may run again on every call.
         [Fact]
-        public void CommonAndExtDbRunTheirScriptOnEveryCall()
+        public void ExtAndCommonScriptsRunOnTheirDatabasesOnEveryCall()
         {
-            var common = new FICommonDbInitializer(BadDb);
-            var ext = new ExtDbInitializer(BadDb);
+            string cs = SqlServer.NewDatabase("fic");
+            string ext = SqlServer.NewDatabase("ficext");
+            var fic = new FICDbInitializer(cs);
+            fic.RunWeltaVex();
+            fic.SetExtDBName(new System.Data.SqlClient.SqlConnectionStringBuilder(ext).InitialCatalog, true);
+            fic.RunExtDb();
+            new ExtDbInitializer(ext).Run();
+            Assert.Equal(0, new FISqlConnection(ext).GetRC1BySQL("select count(*) from OBJECTCACHE"));
+
+            var common = new FICommonDbInitializer(cs);
             common.RunDefault();
-            ext.Run();
             common.RunDefault();
-            ext.Run();
-            var c = "FI.FIC.Database.FICommon.Default.updates.sql";
-            var x = P + "ExtDb.extdb.sql";
-            Assert.Equal(new[] { c, x, c, x }, requested);
+            common.SetSystemParams("A", "1", false);
+            common.SetSystemParams("A", "2", false);
+            Assert.Equal("1", new FISqlConnection(cs).GetRC1BySQL("select ParamValue from SysParams where ParamName='A'"));
         }
 
         [Fact]

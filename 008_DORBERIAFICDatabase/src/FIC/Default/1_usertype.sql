@@ -1,0 +1,1 @@
+-- No user-defined table types: the FIC code passes no table-valued parameters.

@@ -1,0 +1,1 @@
+-- No extra indexes: the FIC code relies on no primary key or unique index (it catches no duplicate-key error).

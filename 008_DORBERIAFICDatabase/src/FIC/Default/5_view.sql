@@ -1,0 +1,1 @@
+-- Views; nothing in this program needs them (the FIC code's SQL reads no view of this database)

@@ -1,0 +1,1 @@
+-- System parameter rows; nothing in this program needs them (FICParams and the initializers insert missing codes themselves)

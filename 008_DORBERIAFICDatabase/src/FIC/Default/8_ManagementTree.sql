@@ -1,0 +1,1 @@
+-- The management menu rows (ManagementTree: IID, PID, Text, Url, OrderIndex); nothing in this program needs them

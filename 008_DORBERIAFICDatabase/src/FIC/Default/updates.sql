@@ -1,0 +1,1 @@
+-- Upgrades of older FIC databases; nothing in this program needs them (the table scripts create the current tables)

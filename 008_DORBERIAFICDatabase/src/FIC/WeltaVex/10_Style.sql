@@ -1,0 +1,1 @@
+-- The WeltaVex skin rows (StyleCatalog, StyleObject, StyleValue); nothing in this program needs them

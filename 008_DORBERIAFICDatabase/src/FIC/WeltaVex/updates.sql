@@ -1,0 +1,1 @@
+-- WeltaVex upgrades of older FIC databases; nothing in this program needs them
