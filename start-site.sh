@@ -15,6 +15,9 @@
 #   SQL_PORT           port of the SQL Server stand-in (stubs/SqlServer), started beside the site on
 #                      127.0.0.1 (default 1433); the site's DbConntionString points at it
 #   SQL_DATA           folder of its database files (default SITE_RUN_DIR/sql); kept between runs
+#   SITE_COMPANY       the site's company (SYSPARAMS CompanyID) when its database is first set up:
+#                      a company the Fleet stand-in knows (default WeltaVex)
+#   FIC_DB             the FIC database's name (SYSPARAMS FICSysDBName, default WeltaVexFIC)
 # Needs: apt-get install -y mono-complete nginx mono-fastcgi-server4 libgdiplus  (and the .NET SDK to build)
 set -euo pipefail
 
@@ -27,7 +30,10 @@ FLEET_PORT="${FLEET_PORT:-8090}"
 FLEET_URL="http://127.0.0.1:$FLEET_PORT/fleet/"
 SQL_PORT="${SQL_PORT:-1433}"
 SQL_DATA="${SQL_DATA:-$RUN/sql}"
-DB_STRING="Data Source=127.0.0.1,$SQL_PORT;Initial Catalog=WeltaVexContractor;User ID=weltavex;Password=weltavex;Connect Timeout=5"
+SITE_COMPANY="${SITE_COMPANY:-WeltaVex}"
+FIC_DB="${FIC_DB:-WeltaVexFIC}"
+SQL_SERVER="Data Source=127.0.0.1,$SQL_PORT;User ID=weltavex;Password=weltavex;Connect Timeout=5"
+DB_STRING="$SQL_SERVER;Initial Catalog=WeltaVexContractor"
 
 # Ends the process whose id is in pid file $1, if it is still the program named $2.
 stop_pid() {
@@ -64,6 +70,7 @@ if [ "${SITE_NO_BUILD:-}" != "1" ]; then
     dotnet build "$ROOT/019_WeltaVexContractorSite/019_WeltaVexContractorSite.csproj"
     dotnet build "$ROOT/stubs/FleetServer/FleetServer.csproj"
     dotnet build "$ROOT/stubs/SqlServer/SqlServer.csproj"
+    dotnet build "$ROOT/020_WeltaVexServicesDatabase/example/CreateDatabase.csproj"
 fi
 
 mkdir -p "$RUN/temp" "$SQL_DATA"
@@ -107,6 +114,18 @@ echo $! > "$RUN/fleet.pid"
 nohup mono "$ROOT/stubs/SqlServer/bin/Debug/SqlServer.exe" --port "$SQL_PORT" --data "$SQL_DATA" \
     > "$RUN/sql.out" 2>&1 < /dev/null &
 echo $! > "$RUN/sql.pid"
+for i in $(seq 1 100); do
+    timeout 1 bash -c 'exec 3<>"/dev/tcp/127.0.0.1/$1"' _ "$SQL_PORT" 2>/dev/null && break
+    sleep 0.2
+done
+# The site's databases, set up as an installer would when they don't exist yet: the contractor
+# database with its SYSPARAMS CompanyID and FICSysDBName, and the FIC database (empty: the site's
+# start creates its objects).
+if [ ! -f "$SQL_DATA/weltavexcontractor.db" ]; then
+    mono "$ROOT/020_WeltaVexServicesDatabase/example/bin/Debug/CreateDatabase.exe" Empty "$SQL_SERVER;Initial Catalog=$FIC_DB"
+    mono "$ROOT/020_WeltaVexServicesDatabase/example/bin/Debug/CreateDatabase.exe" Contractor "$DB_STRING" \
+        "CompanyID=$SITE_COMPANY" "FICSysDBName=$FIC_DB"
+fi
 # The site reads the Fleet server's address and its database from the FleetAssetServiceAddress and
 # DbConntionString appSettings; this run's values go into site.local.config, which Web.config's
 # appSettings take over.

@@ -10,11 +10,11 @@ using Zenlanix.ServiceModel;
 
 namespace Tests.WeltaVexContractorSite
 {
-    // Starts the site with start-site.sh (nginx + fastcgi-mono-server4 and the Fleet server's stand-in
-    // on free ports, the site already built by building this test project), asks it for a page it
-    // doesn't have, then calls FIC's system service and the site's own handlers, and asks
-    // for every .aspx view: each compiles and runs its base page's session check, which needs the
-    // company ID from SQL Server's SYSPARAMS (not here), so each answers that error.
+    // Starts the site with start-site.sh (nginx + fastcgi-mono-server4, the Fleet server's and SQL
+    // Server's stand-ins on free ports, the site already built by building the solution), asks it for a
+    // page it doesn't have, then calls FIC's system service and the site's own handlers, and asks for
+    // every .aspx view: each compiles and runs its base page's session check, which reads the company
+    // ID from the contractor database's SYSPARAMS and sends a request without a session to sign in.
     public class SiteStartTests
     {
         [Fact]
@@ -24,10 +24,10 @@ namespace Tests.WeltaVexContractorSite
             while (!File.Exists(Path.Combine(root, "start-site.sh")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
             string run = Path.Combine(Path.GetTempPath(), "weltavex-site-test-" + Guid.NewGuid().ToString("N"));
-            int port = FreePort(), fastcgiPort = FreePort(), fleetPort = FreePort();
+            int port = FreePort(), fastcgiPort = FreePort(), fleetPort = FreePort(), sqlPort = FreePort();
             try
             {
-                Assert.True(RunScript(root, run, port, fastcgiPort, fleetPort, "start", 150), "start-site.sh failed");
+                Assert.True(RunScript(root, run, port, fastcgiPort, fleetPort, sqlPort, "start", 150), "start-site.sh failed");
 
                 // A Global.asax whose class can't be loaded, or an Application_Start that throws, makes
                 // ASP.NET answer 500 to every request; its 404 shows the application started and ran.
@@ -49,13 +49,13 @@ namespace Tests.WeltaVexContractorSite
                 foreach (var view in Directory.GetFiles(web, "*.aspx", SearchOption.AllDirectories))
                 {
                     (status, body) = Get(port, view.Substring(web.Length + 1));
-                    Assert.Equal(HttpStatusCode.InternalServerError, status);
-                    Assert.Matches(@"(?s)SqlException.*SystemParams\.get_CompanyID.*ContractorBasePage\.CheckLoginSession", body);
+                    Assert.Equal(HttpStatusCode.Found, status);
+                    Assert.Contains("/fleet/login", body); // the Fleet stand-in's PortalLoginUrl
                 }
             }
             finally
             {
-                RunScript(root, run, port, fastcgiPort, fleetPort, "stop", 30);
+                RunScript(root, run, port, fastcgiPort, fleetPort, sqlPort, "stop", 30);
                 if (Directory.Exists(run)) Directory.Delete(run, true);
             }
         }
@@ -66,6 +66,7 @@ namespace Tests.WeltaVexContractorSite
             var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + port + "/" + path);
             request.Proxy = null;
             request.Timeout = 60000;
+            request.AllowAutoRedirect = false;
             if (post != null)
             {
                 request.Method = "POST";
@@ -99,7 +100,7 @@ namespace Tests.WeltaVexContractorSite
             }
         }
 
-        static bool RunScript(string root, string run, int port, int fastcgiPort, int fleetPort, string command, int seconds)
+        static bool RunScript(string root, string run, int port, int fastcgiPort, int fleetPort, int sqlPort, string command, int seconds)
         {
             var info = new ProcessStartInfo("/bin/bash", "start-site.sh " + command) { UseShellExecute = false, WorkingDirectory = root };
             info.EnvironmentVariables["SITE_PORT"] = port.ToString();
@@ -107,6 +108,7 @@ namespace Tests.WeltaVexContractorSite
             info.EnvironmentVariables["SITE_RUN_DIR"] = run;
             info.EnvironmentVariables["SITE_NO_BUILD"] = "1";
             info.EnvironmentVariables["FLEET_PORT"] = fleetPort.ToString();
+            info.EnvironmentVariables["SQL_PORT"] = sqlPort.ToString();
             using (var process = Process.Start(info))
             {
                 if (process.WaitForExit(seconds * 1000)) return process.ExitCode == 0;

@@ -1,0 +1,1 @@
+-- Views of the admin database; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Shared scalar functions of the admin database; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Indexes of the admin tables; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Procedures of the admin database; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Procedures for devices; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Procedures that find assets for the API; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Scalar functions that look up display names; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Shared scalar functions of the contractor database; nothing in this program needs it

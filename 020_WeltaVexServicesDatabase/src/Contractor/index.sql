@@ -1,0 +1,1 @@
+-- Indexes of the contractor tables; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Seed rows of the contractor tables; nothing in this program needs it

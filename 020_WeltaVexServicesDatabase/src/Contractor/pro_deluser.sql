@@ -1,0 +1,1 @@
+-- Procedures that delete a user and the rows that name the user; nothing in this program needs it

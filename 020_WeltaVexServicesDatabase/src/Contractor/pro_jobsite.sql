@@ -1,0 +1,1 @@
+-- Procedures for job sites; nothing in this program needs it

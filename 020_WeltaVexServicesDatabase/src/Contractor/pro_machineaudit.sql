@@ -1,0 +1,1 @@
+-- Procedures for the machine audit trail; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Procedures for preventive-maintenance alerts; nothing in this program needs it

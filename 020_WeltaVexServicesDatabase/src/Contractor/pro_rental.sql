@@ -1,0 +1,1 @@
+-- Procedures for machine rentals; nothing in this program needs it

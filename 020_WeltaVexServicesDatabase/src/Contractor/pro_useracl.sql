@@ -1,0 +1,1 @@
+-- Procedures for users' access to contractors, machines and machine groups; nothing in this program needs it

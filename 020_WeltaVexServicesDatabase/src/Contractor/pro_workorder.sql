@@ -1,0 +1,1 @@
+-- Procedures for work orders; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Column changes (alter table) for databases made by older scripts; tables.sql creates every column the program uses; nothing in this program needs it

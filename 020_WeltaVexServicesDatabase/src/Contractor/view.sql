@@ -1,0 +1,1 @@
+-- Views of the contractor database; nothing in this program needs it

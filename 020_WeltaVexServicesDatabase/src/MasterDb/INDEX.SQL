@@ -1,0 +1,1 @@
+-- Indexes of the master tables; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Procedures of the master database; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Column changes for master databases made by older scripts; nothing in this program needs it

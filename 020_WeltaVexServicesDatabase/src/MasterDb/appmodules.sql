@@ -1,0 +1,1 @@
+-- The application modules of the master database; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Automatic service tables and rows of the master database; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Licence tables and rows of the master database; nothing in this program needs it

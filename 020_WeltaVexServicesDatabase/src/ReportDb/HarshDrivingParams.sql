@@ -1,0 +1,1 @@
+-- Harsh driving parameters; nothing in this program needs it

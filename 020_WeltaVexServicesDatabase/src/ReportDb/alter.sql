@@ -1,0 +1,1 @@
+-- Column changes for report databases made by older scripts; nothing in this program needs it

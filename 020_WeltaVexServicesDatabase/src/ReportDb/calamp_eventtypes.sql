@@ -1,0 +1,1 @@
+-- CalAmp event types; nothing in this program needs it

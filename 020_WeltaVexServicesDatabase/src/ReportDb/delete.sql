@@ -1,0 +1,1 @@
+-- Deletes of old report rows; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Indexes of the report tables; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Seed rows of the report tables; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Seed rows of the data source mapping; nothing in this program needs it

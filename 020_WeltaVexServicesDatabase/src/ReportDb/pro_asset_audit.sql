@@ -1,0 +1,1 @@
+-- Procedures for the asset audit trail; nothing in this program needs it

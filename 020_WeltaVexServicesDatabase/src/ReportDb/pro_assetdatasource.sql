@@ -1,0 +1,1 @@
+-- Procedures for assets' data sources; nothing in this program needs it

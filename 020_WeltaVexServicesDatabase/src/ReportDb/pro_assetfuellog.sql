@@ -1,0 +1,1 @@
+-- Procedures for asset fuel logs; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Procedures for asset status; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Procedures for CalAmp data; nothing in this program needs it

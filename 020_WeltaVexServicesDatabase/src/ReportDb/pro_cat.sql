@@ -1,0 +1,1 @@
+-- Procedures for Caterpillar data; nothing in this program needs it

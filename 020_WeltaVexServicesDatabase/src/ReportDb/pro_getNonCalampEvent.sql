@@ -1,0 +1,1 @@
+-- Procedures that read events from other sources than CalAmp; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Procedures that read location history; nothing in this program needs it

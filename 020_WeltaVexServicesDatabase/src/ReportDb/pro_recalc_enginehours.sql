@@ -1,0 +1,1 @@
+-- Procedures that recalculate engine hours; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Procedures that recalculate idle hours, odometers and engine hours; nothing in this program needs it

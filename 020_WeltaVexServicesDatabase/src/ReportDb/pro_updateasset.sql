@@ -1,0 +1,1 @@
+-- Procedures that update assets' report data; nothing in this program needs it

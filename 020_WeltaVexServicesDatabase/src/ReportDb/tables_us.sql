@@ -1,0 +1,1 @@
+-- Report tables of the US data sources; nothing in this program needs it

@@ -1,0 +1,1 @@
+-- Views of the report database; nothing in this program needs it
