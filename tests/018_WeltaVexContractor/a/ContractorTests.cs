@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Configuration;
 using System.Data;
 using System.IO;
 using System.IO.Compression;
@@ -15,6 +16,7 @@ using FleetStub;
 using WeltaVex.Contractor;
 using WeltaVex.Contractor.ExportExcel;
 using WeltaVex.Contractor.Shape;
+using WeltaVex.Services.Database.Contractor;
 using Xunit;
 using Zenlanix.Fleet.Services.Partner;
 using Zenlanix.Standard;
@@ -22,8 +24,9 @@ using Zenlanix.Standard;
 namespace Tests.WeltaVexContractor.A
 {
     // The Fleet server stand-in on a free port, joined to 018 as the site joins it: FleetServiceClientHelper's
-    // addresses (the appSetting FleetAssetServiceAddress, read once) and SystemParams' CompanyID (a row of the
-    // SQL Server table SYSPARAMS, which isn't here; put into SystemParams' parameter cache instead).
+    // addresses (the appSetting FleetAssetServiceAddress, read once) and the site's database (the appSetting
+    // DbConntionString, set at run time: a contractor database made by 020's creator on the SQL Server
+    // stand-in, whose SYSPARAMS gives SystemParams.CompanyID). 018's caches of both start empty.
     public sealed class ContractorFleetFixture : IDisposable
     {
         public const string Company = "C1";
@@ -44,8 +47,34 @@ namespace Tests.WeltaVexContractor.A
             Host.Start();
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(FleetServiceClientHelper).TypeHandle);
             typeof(FleetServiceClientHelper).GetField("FleetAssetServiceAddresses", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Host.Urls);
-            var ps = (ConcurrentDictionary<string, string>)typeof(SystemParams).GetField("_Params", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            ps["CompanyID"] = Company;
+            string db = Tests.SqlServer.NewDatabase("contractor");
+            var creator = new ContractorDbCreator(db);
+            creator.Create();
+            creator.SetParams("CompanyID", Company, true);
+            SetAppSetting("DbConntionString", db);
+            foreach (var f in new[] { "_DataDbConnectionString", "_ficdbstr", "_Customer", "_CurrentCustomerParams", "_Company" })
+                typeof(SystemParams).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ((ConcurrentDictionary<string, string>)typeof(SystemParams).GetField("_Params", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            // read (and kept) now, while the setting is in the configuration the page requests don't read
+            Assert.Equal(Company, SystemParams.CompanyID);
+        }
+
+        // Mono builds ConfigurationManager.AppSettings anew from the exe's appSettings section on each read;
+        // once System.Web's configuration has taken over (a page ran), it keeps one collection.
+        static void SetAppSetting(string key, string value)
+        {
+            object system = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var config = system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (config != null)
+            {
+                var section = (AppSettingsSection)((Configuration)config.GetValue(system)).GetSection("appSettings");
+                section.Settings.Remove(key);
+                section.Settings.Add(key, value);
+                return;
+            }
+            var settings = ConfigurationManager.AppSettings;
+            typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
+            settings[key] = value;
         }
 
         public void Dispose() => Host.Dispose();

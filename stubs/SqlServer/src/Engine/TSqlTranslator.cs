@@ -77,10 +77,20 @@ namespace SqlServerStub.Engine
         {
             var o = new List<Piece>();
             string limit = null;
-            int i = s;
+            int i = s, lastSelect = -1;
+            bool compound = false;
+            Dictionary<string, int[]> orderNames = null;
             while (i < e)
             {
                 var t = _t[i];
+                // an ORDER BY item that is a bare name of a select-list column binds to that column, as in SQL Server
+                if (orderNames != null && t.IsIdentifier && (_t[i - 1].Is("by") || _t[i - 1].IsSymbol(","))
+                    && (i + 1 == e || _t[i + 1].IsSymbol(",") || _t[i + 1].Is("asc") || _t[i + 1].Is("desc")) && orderNames.TryGetValue(t.Text, out var item))
+                {
+                    o.AddRange(Range(item[0], item[1]));
+                    i++;
+                    continue;
+                }
                 if (t.Kind == TokenKind.Symbol)
                 {
                     if (t.Text == "(")
@@ -124,6 +134,7 @@ namespace SqlServerStub.Engine
                     if (w == "select")
                     {
                         o.Add(new Piece("select"));
+                        lastSelect = i;
                         i++;
                         if (i < e && (_t[i].Is("distinct") || _t[i].Is("all"))) { o.Add(new Piece(_t[i].Text)); i++; }
                         if (i < e && _t[i].Is("top"))
@@ -143,6 +154,15 @@ namespace SqlServerStub.Engine
                     {
                         int m = Match(i + 1, e);
                         if (i + 2 < m && _t[i + 2].Kind == TokenKind.Word && TableHints.Contains(_t[i + 2].Text)) { i = m + 1; continue; }
+                    }
+                    if (w == "union" || w == "except" || w == "intersect") compound = true;
+                    if (w == "order" && i + 1 < e && _t[i + 1].Is("by") && lastSelect >= 0 && !compound)
+                    {
+                        o.Add(new Piece(t.Text));
+                        o.Add(new Piece(_t[i + 1].Text));
+                        orderNames = QualifiedSelectColumns(lastSelect + 1, i);
+                        i += 2;
+                        continue;
                     }
                     if (w == "current_timestamp") { o.Add(new Piece("getdate()")); i++; continue; }
                     if (w == "system_user" || w == "current_user" || w == "session_user") { o.Add(new Piece("'dbo'", true)); i++; continue; }
@@ -182,6 +202,24 @@ namespace SqlServerStub.Engine
             }
             if (limit != null) o.Add(new Piece("limit " + limit));
             return o;
+        }
+
+        /// <summary>The select list's qualified columns without an alias (x.NAME), by NAME: where each one's tokens are.</summary>
+        Dictionary<string, int[]> QualifiedSelectColumns(int s, int e)
+        {
+            int depth = 0, end = e;
+            if (s < e && (_t[s].Is("distinct") || _t[s].Is("all"))) s++;
+            for (int j = s; j < e; j++)
+            {
+                if (_t[j].IsSymbol("(")) depth++;
+                else if (_t[j].IsSymbol(")")) depth--;
+                else if (depth == 0 && (_t[j].Is("from") || _t[j].Is("into"))) { end = j; break; }
+            }
+            var res = new Dictionary<string, int[]>(StringComparer.OrdinalIgnoreCase);
+            foreach (var r in SplitArgs(s, end))
+                if (r[1] - r[0] == 3 && _t[r[0]].IsIdentifier && _t[r[0] + 1].IsSymbol(".") && _t[r[0] + 2].IsIdentifier && !res.ContainsKey(_t[r[0] + 2].Text))
+                    res[_t[r[0] + 2].Text] = r;
+            return res;
         }
 
         static bool IsOperatorEnd(List<Piece> o)
