@@ -1,6 +1,8 @@
 using System;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.IO;
+using System.Reflection;
 using SqlServerStub;
 
 namespace Tests
@@ -20,6 +22,25 @@ namespace Tests
         public static string ConnectionString(string database)
         {
             return "Data Source=127.0.0.1," + Host.Value.Port + ";Initial Catalog=" + database + ";User ID=weltavex;Password=weltavex;Connect Timeout=5";
+        }
+
+        // Sets an appSetting of this process (the site's Web.config settings, such as DbConntionString).
+        // Mono builds ConfigurationManager.AppSettings anew from the exe's appSettings section on each read;
+        // once System.Web's configuration has taken over (a page ran), it keeps one collection.
+        public static void SetAppSetting(string key, string value)
+        {
+            object system = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var config = system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (config != null)
+            {
+                var section = (AppSettingsSection)((Configuration)config.GetValue(system)).GetSection("appSettings");
+                section.Settings.Remove(key);
+                section.Settings.Add(key, value);
+                return;
+            }
+            var settings = ConfigurationManager.AppSettings;
+            typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
+            settings[key] = value;
         }
 
         // A new empty database named after prefix; its connection string.

@@ -26,7 +26,7 @@ namespace Tests.FIRoot
             return host;
         }
 
-        private static byte[] ToXmlBytes(DataTransferObject2 dto)
+        internal static byte[] ToXmlBytes(DataTransferObject2 dto)
         {
             using (var ms = new MemoryStream())
             {
@@ -46,15 +46,6 @@ namespace Tests.FIRoot
             var response = new NetResponseObject();
             response.FillFromXml(XDocument.Load(new MemoryStream(reply)));
             return response;
-        }
-
-        [Fact]
-        public void Processor_InvokesTheServiceMethodAndReturnsItsResult()
-        {
-            SetHost();
-            NetResponseObject response = Call(Request(typeof(IFICSystem).FullName.ToUpperInvariant(), "TestConnection"));
-            Assert.Equal(0u, response.ErrorCode);
-            Assert.Equal(true, response.Result);
         }
 
         [Theory]
@@ -85,7 +76,7 @@ namespace Tests.FIRoot
         /// <summary>
         /// The request as FICServiceHandler reads it (deflated XML) and its deflated XML answer.
         /// </summary>
-        private static NetResponseObject CallHandler(NetRequestObject request)
+        internal static NetResponseObject CallHandler(NetRequestObject request)
         {
             byte[] body;
             using (var ms = new MemoryStream())
@@ -108,15 +99,6 @@ namespace Tests.FIRoot
                 response.FillFromXml(XDocument.Load(zip));
             }
             return response;
-        }
-
-        [Fact]
-        public void Handler_ReadsADeflatedRequestAndAnswersDeflated()
-        {
-            SetHost();
-            NetResponseObject response = CallHandler(Request(typeof(IFICSystem).FullName, "TestConnection"));
-            Assert.Equal(0u, response.ErrorCode);
-            Assert.Equal(true, response.Result);
         }
 
         [Fact]

@@ -51,30 +51,12 @@ namespace Tests.WeltaVexContractor.A
             var creator = new ContractorDbCreator(db);
             creator.Create();
             creator.SetParams("CompanyID", Company, true);
-            SetAppSetting("DbConntionString", db);
+            Tests.SqlServer.SetAppSetting("DbConntionString", db);
             foreach (var f in new[] { "_DataDbConnectionString", "_ficdbstr", "_Customer", "_CurrentCustomerParams", "_Company" })
                 typeof(SystemParams).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             ((ConcurrentDictionary<string, string>)typeof(SystemParams).GetField("_Params", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             // read (and kept) now, while the setting is in the configuration the page requests don't read
             Assert.Equal(Company, SystemParams.CompanyID);
-        }
-
-        // Mono builds ConfigurationManager.AppSettings anew from the exe's appSettings section on each read;
-        // once System.Web's configuration has taken over (a page ran), it keeps one collection.
-        static void SetAppSetting(string key, string value)
-        {
-            object system = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var config = system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance);
-            if (config != null)
-            {
-                var section = (AppSettingsSection)((Configuration)config.GetValue(system)).GetSection("appSettings");
-                section.Settings.Remove(key);
-                section.Settings.Add(key, value);
-                return;
-            }
-            var settings = ConfigurationManager.AppSettings;
-            typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
-            settings[key] = value;
         }
 
         public void Dispose() => Host.Dispose();

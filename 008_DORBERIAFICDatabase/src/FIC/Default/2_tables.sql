@@ -329,6 +329,8 @@ create table [Chart] (
     [ChartInternalNotes] nvarchar(max) null,
     [ChartNotes] nvarchar(max) null,
     [CreateTime] datetime null,
+    [ModifyTime] datetime null,
+    [ModifyUser] nvarchar(max) null,
     [IsPublic] int null,
     [IsShare] int null,
     [SecretType] int null
@@ -341,6 +343,7 @@ create table [ChartLanguage] (
     [ChartIID] nvarchar(50) null,
     [LanguageCode] nvarchar(50) null,
     [ChartName] nvarchar(max) null,
+    [ChartDescription] nvarchar(max) null,
     [ChartInternalNote] nvarchar(max) null,
     [ChartNote] nvarchar(max) null,
     [ChartYLable] nvarchar(max) null,

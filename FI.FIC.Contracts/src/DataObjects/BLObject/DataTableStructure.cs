@@ -5,20 +5,16 @@ using System;
 
 namespace FI.FIC.Contracts.DataObjects.BLObject
 {
-    public class DataTableStructure : FICDataTransferObject
+    public class DataTableStructure : FDataTable
     {
         public FDataConnection DataConnection { get; set; }
         public bool UseLocalCache { get; set; }
         public string CacheDataTableName { get; set; }
-        public string DataTableSQL { get; set; }
-        public int QueryTimeout { get; set; }
         public EMDataTableType Type { get; set; }
         public TransformationTable TransformationTable { get; set; }
         public bool TwoPhasesExecute { get; set; }
         public bool IsAdvancedSql { get; set; }
-        public string IID { get; set; }
         public decimal RefreshTimeSpan { get; set; }
-        public string DataTableName { get; set; }
         public string DataTableIndexes { get; set; }
         public List<TableParams> TableParams { get; set; }
         public string AsOfSource { get; set; }

@@ -12,7 +12,8 @@ namespace FI.FIC.Contracts.DataObjects.Chart
     {
         public string IID { get; set; }
         public PivotType PivotType { get; set; }
-        public string[] Values { get; set; }
+        // No values until chosen: the chart query reads Values.Length of a pivot it adds itself.
+        public string[] Values { get; set; } = new string[0];
         public int SelectedChildrenLeave { get; set; }
         public bool IsMulting { get; set; }
     }

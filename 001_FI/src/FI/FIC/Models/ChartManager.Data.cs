@@ -75,6 +75,22 @@ namespace FI.FIC.Models
             }
             result.ClassIID = chartItem.ChartClassIID;
             result.ClassName = ChartClassDefines.GetNameByChartClassID(chartItem.ChartClassIID);
+            // The chart's pivots, whose options and selections the chart's data fills in.
+            var pivots = new List<Pivot>();
+            var customizable = chartItem as CustomizableChart;
+            if (customizable != null && customizable.Pivots != null)
+            {
+                foreach (ChartPivotStructure p in customizable.Pivots)
+                {
+                    pivots.Add(new Pivot
+                    {
+                        IID = p.IID, Caption = p.Caption, Type = PivotType.Pivot, PivotType = p.ValueMode, Column = p.FieldName, DataType = p.DataType,
+                        Format = p.Format, DefaultValue = p.DefaultValue, AllowMultiSelect = p.MultiSelect, IsInstantSearch = p.IsInstantSearch,
+                        UseDataSource = p.UseDataSource != 0, ShowAll = p.NotShowALL == 0, Visible = true
+                    });
+                }
+            }
+            result.Pivots = pivots.ToArray();
             return result;
         }
 

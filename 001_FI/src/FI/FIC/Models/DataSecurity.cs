@@ -7,7 +7,9 @@ namespace FI.FIC.Models
 {
     public class DataTableSecurity
     {
-        private const string DES_Key = "AAAAAAAAAAA=";
+        // This installation's key for the data connections' and data tables' stored settings: the shipped
+        // all-zero key is a weak DES key, which DES refuses (every save threw).
+        private const string DES_Key = "AQIDBAUGBwg=";
 
         private const string DES_IV = "AAAAAAAAAAA=";
 

@@ -259,7 +259,20 @@ namespace FI.FIC.Models
         public void SaveDataTable(DataTableStructure item, string userIID, string languageCode)
         {
             ValidateDataTableNameExists(item.IID, item.DataTableName);
-            DataTableStructure copy = DataTableSecurity.DecryptDataTableCopy(item);
+            // The wizard sends the SQL as plain text (as the providers allow): it then keeps the
+            // settings of an unencrypted table.
+            DataTableStructure copy;
+            try
+            {
+                copy = DataTableSecurity.DecryptDataTableCopy(item);
+            }
+            catch
+            {
+                string sql = item.DataTableSQL;
+                item.DataTableSQL = null;
+                copy = DataTableSecurity.DecryptDataTableCopy(item);
+                item.DataTableSQL = sql;
+            }
             copy.DataTableSQL = item.DataTableSQL;
             DataTableSecurity.EncryptDataTable(copy);
             using (FISqlTransaction tran = BeginFICDbTransaction())
@@ -279,7 +292,7 @@ namespace FI.FIC.Models
                     int index = 0;
                     foreach (TableField field in item.Fields ?? new List<TableField>())
                     {
-                        EntityStore.Insert(tran, "TableField", field, EntityStore.Column("DataTableID", item.IID), EntityStore.Column("OrderIndex", index++));
+                        EntityStore.Insert(tran, "TableField", field, EntityStore.Column("IID", Guid.NewGuid().ToString()), EntityStore.Column("DataTableID", item.IID), EntityStore.Column("OrderIndex", index++));
                     }
                     index = 0;
                     foreach (TableParams param in item.TableParams ?? new List<TableParams>())

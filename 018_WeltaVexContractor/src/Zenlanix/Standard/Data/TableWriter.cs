@@ -23,19 +23,15 @@ namespace Zenlanix.Standard.Data
 
         public void Write(Stream stream)
         {
-            // WriteXml needs a table name; an unnamed table is written under a stand-in name
-            // and keeps its own (empty) name afterwards.
-            string name = _Table.TableName;
-            if (string.IsNullOrEmpty(name))
-                _Table.TableName = "Table";
-            try
+            // WriteXml needs a table name; an unnamed table is written as a copy under a stand-in
+            // name (a table of a DataSet can't take back an empty name).
+            DataTable table = _Table;
+            if (string.IsNullOrEmpty(table.TableName))
             {
-                _Table.WriteXml(stream, XmlWriteMode.WriteSchema);
+                table = _Table.Copy();
+                table.TableName = "Table";
             }
-            finally
-            {
-                _Table.TableName = name;
-            }
+            table.WriteXml(stream, XmlWriteMode.WriteSchema);
         }
     }
 }
