@@ -40,8 +40,9 @@ namespace FleetStub
         public FleetServerHost(FleetSettings settings)
         {
             this.settings = settings;
+            var timeZone = TimeZoneInfo.FindSystemTimeZoneById(settings.TimeZone);
             foreach (var c in settings.Companies)
-                Store.Put(new Zenlanix.Fleet.Services.Customer.CustomerDetail { ID = c.Key, Name = c.Value });
+                Store.Put(new Zenlanix.Fleet.Services.Customer.CustomerDetail { ID = c.Key, Name = c.Value, TimeZone = timeZone });
             SignIn = new SignIn(Store, settings.Users, settings.PortalLoginUrl);
         }
 

@@ -3,6 +3,7 @@
 //   RequireSession  true: a request without a session is refused too (default false: only unknown sessions are)
 //   PortalLoginUrl  the portal's sign-in page, which GetPortalLoginUrl answers (where the site sends a request without a session)
 //   company:<id>    the name of a company the server knows
+//   TimeZone        the time zone (id) of the companies it knows (default UTC)
 //   user:<login id> password|name|company id|user IID|user type (a Zenlanix.Fleet.Services.User.UserTypes name)|foresight
 using System;
 using System.Collections.Generic;
@@ -25,6 +26,7 @@ namespace FleetStub
         public List<string> Urls = new List<string>();
         public bool RequireSession;
         public string PortalLoginUrl;
+        public string TimeZone = "UTC";
         public Dictionary<string, string> Companies = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public List<FleetUser> Users = new List<FleetUser>();
 
@@ -34,6 +36,7 @@ namespace FleetStub
             res.Urls.AddRange((s["Urls"] ?? DefaultUrl).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(u => u.Trim()));
             res.RequireSession = string.Equals(s["RequireSession"], "true", StringComparison.OrdinalIgnoreCase);
             res.PortalLoginUrl = s["PortalLoginUrl"];
+            res.TimeZone = s["TimeZone"] ?? res.TimeZone;
             foreach (var key in s.AllKeys)
             {
                 if (key.StartsWith("company:", StringComparison.OrdinalIgnoreCase))

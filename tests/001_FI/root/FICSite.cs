@@ -46,7 +46,6 @@ namespace Tests.FIRoot
             s.Users.Add(new FleetUser { LoginId = Login, Password = Password, Name = "FIC Admin", CompanyId = Company, IID = Guid.NewGuid().ToString(), Type = UserTypes.Admin });
             Fleet = new FleetServerHost(s);
             Fleet.Start();
-            Fleet.Store.Put(new Zenlanix.Fleet.Services.Customer.CustomerDetail { ID = Company, Name = "FIC Site", TimeZone = TimeZoneInfo.Utc });
 
             // The site's settings, as Web.config gives them; 018's caches of them start empty.
             Tests.SqlServer.SetAppSetting("DbConntionString", ContractorDb);
