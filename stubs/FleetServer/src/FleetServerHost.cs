@@ -43,6 +43,10 @@ namespace FleetStub
             var timeZone = TimeZoneInfo.FindSystemTimeZoneById(settings.TimeZone);
             foreach (var c in settings.Companies)
                 Store.Put(new Zenlanix.Fleet.Services.Customer.CustomerDetail { ID = c.Key, Name = c.Value, TimeZone = timeZone });
+            // The time zone names GetCustomerTimeZoneName answers: of the companies, and of the Fleet's own
+            // users ("Foresight").
+            foreach (var id in settings.Companies.Keys.Concat(new[] { "Foresight" }))
+                Store.Call(typeof(ITimeZoneNames).GetMethod("SaveCustomerTimeZoneName"), new object[] { id, settings.TimeZone });
             SignIn = new SignIn(Store, settings.Users, settings.PortalLoginUrl);
         }
 
@@ -160,5 +164,8 @@ namespace FleetStub
         {
             try { listener.Close(); } catch { }
         }
+
+        // Where the store keeps a customer's time zone name, as a save of it would.
+        interface ITimeZoneNames { void SaveCustomerTimeZoneName(string companyid, string timezonename); }
     }
 }

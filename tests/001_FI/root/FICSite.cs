@@ -57,8 +57,6 @@ namespace Tests.FIRoot
 
             WeltaVexHost.Init();
             LoginSession session = FleetServiceClientHelper.CreateClient<UserQueryClient>().GetNewLoginSession(Login + ":" + Password, "iron-desktop");
-            // The Fleet server's time zone of the Foresight users (GetCustomerTimeZoneName), kept as its store keeps a saved value.
-            Fleet.Store.Call(typeof(ITimeZoneNames).GetMethod("SaveCustomerTimeZoneName"), new object[] { "Foresight", "UTC" });
             SessionID = session.SessionID;
             UserIID = session.User.UID;
         }
@@ -92,8 +90,6 @@ namespace Tests.FIRoot
 
         public void Dispose() => Fleet.Dispose();
     }
-
-    interface ITimeZoneNames { void SaveCustomerTimeZoneName(string companyid, string timezonename); }
 
     [CollectionDefinition("FIC site")]
     public class FICSiteCollection : ICollectionFixture<FICSiteFixture> { }
