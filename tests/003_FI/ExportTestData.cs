@@ -34,7 +34,7 @@ namespace Tests.FIExport
                 {
                     Row("Excavator 12", 1234.5m, "2024-03-01"),
                     Row("Loader 7", 99m, "2024-02-15"),
-                    Row("Crane 3", 20500.25m, "2023-12-31"),
+                    Row("Crane\n3", 20500.25m, "2023-12-31"),
                 },
             };
         }

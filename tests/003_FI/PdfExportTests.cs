@@ -41,9 +41,8 @@ namespace Tests.FIExport
 
             string text = ExportTestData.PdfPageTexts(pdf).Single();
             Assert.StartsWith("Fleet Costs|", text);
-            // only the asked columns, under their custom captions, in the asked order (SafeReplace's pattern "" puts
-            // a space around each character of a cell, which then wraps: spaces and breaks are left out here)
-            Assert.Contains("DateAssetName2024-03-01Excavator122024-02-15Loader7", text.Replace(" ", "").Replace("|", ""));
+            // only the asked columns, under their custom captions, in the asked order; a line break in a cell drawn as a space
+            Assert.Contains("Date|Asset Name|2024-03-01|Excavator 12|2024-02-15|Loader 7|2023-12-31|Crane 3|", text);
             Assert.DoesNotContain("1,234.50", text);
         }
     }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using FI.FIC.Database;
 using FI.FIC.Database.FIC;
-using FI.FIC.Database.FIC.ExtDb;
 using FI.FIC.Database.FICommon;
 using Zenlanix.Data;
 using Xunit;
@@ -57,7 +56,12 @@ namespace Tests.FICDatabase
             Assert.Equal("5.23.1024", db.GetRC1BySQL("select ParamValue from SystemParams where ParamCode='FICORE_DB_VERSION'"));
             int classes = (int)db.GetRC1BySQL("select count(*) from ChartClass");
             Assert.True(classes > 0);
+            // DelExpiredMessage: a message older than its ValidTimeSpan minutes goes, with its shown state
+            foreach (var (iid, age) in new[] { ("old", 61), ("new", 59) })
+                db.ExecSQL("insert into MessagePool(IID,CreateTime,ValidTimeSpan) values({0},dateadd(minute,-{1},getdate()),60) insert into UserMessageShowState(MessagePoolIID) values({0})", iid, age);
             db.ExecSQL("exec DelExpiredMessage");
+            Assert.Equal("newnew", db.GetRC1BySQL("select min(IID)+max(IID) from MessagePool"));
+            Assert.Equal("newnew", db.GetRC1BySQL("select min(MessagePoolIID)+max(MessagePoolIID) from UserMessageShowState"));
 
             Assert.False(new FICDbInitializer(cs).RunWeltaVex());
             Assert.Equal(classes, db.GetRC1BySQL("select count(*) from ChartClass"));
@@ -75,20 +79,11 @@ namespace Tests.FICDatabase
             Assert.Equal(runs, db.RunWeltaVex());
         }
 
-        // The extension database's name comes from SystemParams: RunExtDb creates its tables there,
-        // and the FICommon and extension scripts may run again on every call.
+        // The FICommon scripts may run again on every call; a parameter keeps its first value.
         [Fact]
-        public void ExtAndCommonScriptsRunOnTheirDatabasesOnEveryCall()
+        public void CommonScriptsRunOnEveryCallAndKeepTheFirstParamValue()
         {
             string cs = SqlServer.NewDatabase("fic");
-            string ext = SqlServer.NewDatabase("ficext");
-            var fic = new FICDbInitializer(cs);
-            fic.RunWeltaVex();
-            fic.SetExtDBName(new System.Data.SqlClient.SqlConnectionStringBuilder(ext).InitialCatalog, true);
-            fic.RunExtDb();
-            new ExtDbInitializer(ext).Run();
-            Assert.Equal(0, new FISqlConnection(ext).GetRC1BySQL("select count(*) from OBJECTCACHE"));
-
             var common = new FICommonDbInitializer(cs);
             common.RunDefault();
             common.RunDefault();

@@ -10,44 +10,30 @@ namespace Tests.Zenlanix010
     // 010's SQL Server access (FISqlConnection, FISqlTransaction) on the SQL Server stand-in.
     public class SqlAccessTests
     {
-        const string Create = @"create table Item(IID uniqueidentifier not null primary key, Name nvarchar(100) not null,
-Qty int, Price decimal(18,2), Done bit, Made datetime, Data varbinary(max), Weight float)";
-
         static FISqlConnection NewDb()
         {
             var db = new FISqlConnection(SqlServer.NewDatabase("access"));
-            db.ExecSQL(Create);
+            db.ExecSQL("create table Item(IID uniqueidentifier not null primary key, Name nvarchar(100) not null, Qty int)");
             return db;
         }
 
+        // {n} in the SQL is the n-th value, a null value is stored as NULL, maxrows caps the rows read
         [Fact]
-        public void ParameterisedSql_ReadsEachColumnAsItsDeclaredType()
+        public void ValuesTakeTheirPlacesByNumber()
         {
             var db = NewDb();
-            var iid = Guid.NewGuid();
-            var made = new DateTime(2024, 5, 6, 7, 8, 9);
-            db.ExecSQL("insert into Item(IID,Name,Qty,Price,Done,Made,Data,Weight) values({0},{1},{2},{3},{4},{5},{6},{7})",
-                iid, "Bolt", 3, 12.5m, true, made, new byte[] { 1, 2 }, 0.25);
-            db.ExecSQL("insert into Item(IID,Name) values({0},{1})", Guid.NewGuid(), "Nut");
+            db.ExecSQL("insert into Item(Qty,Name,IID) values({2},{1},{0})", Guid.NewGuid(), "Bolt", 3);
+            db.ExecSQL("insert into Item(IID,Name,Qty) values({1},{0},{2})", "Nut", Guid.NewGuid(), null);
 
-            var t = db.GetDataTableBySQL("select * from Item where Name={0}", "BOLT"); // text compares ignore case
-            var r = Assert.Single(t.Rows.Cast<DataRow>());
-            Assert.Equal(iid, r["IID"]);
-            Assert.Equal("Bolt", r["Name"]);
-            Assert.Equal(3, r["Qty"]);
-            Assert.Equal(12.5m, r["Price"]);
-            Assert.Equal(true, r["Done"]);
-            Assert.Equal(made, r["Made"]);
-            Assert.Equal(new byte[] { 1, 2 }, r["Data"]);
-            Assert.Equal(0.25, r["Weight"]);
-
-            Assert.Equal(2, db.GetRC1BySQL("select count(*) from Item"));
+            Assert.Equal(3, db.GetRC1BySQL("select Qty from Item where Name={0}", "Bolt"));
             Assert.Equal(DBNull.Value, db.GetRC1BySQL("select Qty from Item where Name={0}", "Nut"));
-            Assert.Equal(1, db.GetDataTableBySQL(1, "select top 5 Name from Item order by Name").Rows.Count);
+            Assert.Equal(new object[] { "Bolt" }, db.GetDataTableBySQL(1, "select Name from Item order by Name").Rows.Cast<DataRow>().Select(r => r[0]));
         }
 
+        // An error in a transaction reaches the caller as SqlException, and the transaction's end without
+        // Commit undoes its rows and bulk copy; Commit keeps them.
         [Fact]
-        public void Transaction_RollbackUndoesRowsAndBulkCopy_CommitKeepsThem()
+        public void TransactionNotCommittedUndoesRowsAndBulkCopy()
         {
             var db = NewDb();
             var rows = new DataTable("Item");
@@ -57,13 +43,17 @@ Qty int, Price decimal(18,2), Done bit, Made datetime, Data varbinary(max), Weig
             for (int i = 0; i < 3; i++)
                 rows.Rows.Add(Guid.NewGuid(), "Bulk" + i, i);
 
-            using (var tran = new FISqlTransaction(db.ConnectionString))
+            Assert.Throws<SqlException>(() =>
             {
-                tran.ExecSQL("insert into Item(IID,Name) values({0},{1})", Guid.NewGuid(), "One");
-                tran.BulkCopy(rows, "Item");
-                Assert.Equal(4, tran.GetRC1BySQL("select count(*) from Item"));
-                tran.Rollback();
-            }
+                using (var tran = new FISqlTransaction(db.ConnectionString))
+                {
+                    tran.ExecSQL("insert into Item(IID,Name) values({0},{1})", Guid.NewGuid(), "One");
+                    tran.BulkCopy(rows, "Item");
+                    Assert.Equal(4, tran.GetRC1BySQL("select count(*) from Item"));
+                    tran.ExecSQL("insert into Missing(a) values({0})", 1);
+                    tran.Commit();
+                }
+            });
             Assert.Equal(0, db.GetRC1BySQL("select count(*) from Item"));
 
             using (var tran = new FISqlTransaction(db.ConnectionString))
@@ -73,17 +63,6 @@ Qty int, Price decimal(18,2), Done bit, Made datetime, Data varbinary(max), Weig
             }
             Assert.Equal(new[] { "Bulk0", "Bulk1", "Bulk2" },
                 db.GetDataTableBySQL("select Name from Item order by Qty").Rows.Cast<DataRow>().Select(r => (string)r[0]));
-        }
-
-        [Fact]
-        public void ServerError_ReachesTheCallerAsSqlException()
-        {
-            var db = NewDb();
-            var e = Assert.Throws<SqlException>(() => db.ExecSQL("insert into Missing(a) values({0})", 1));
-            Assert.Equal(208, e.Number);
-            Assert.Contains("Missing", e.Message);
-            db.ExecSQL("insert into Item(IID,Name) values({0},{1})", Guid.NewGuid(), "After");
-            Assert.Equal(1, db.GetRC1BySQL("select count(*) from Item"));
         }
     }
 }

@@ -17,7 +17,8 @@ namespace Tests.WeltaVexContractorSite
     // page it doesn't have, then calls FIC's system service and the site's own handlers, and asks for
     // every .aspx view: each compiles and runs its base page's session check, which reads the company
     // ID from the contractor database's SYSPARAMS and sends a request without a session to sign in.
-    // Then, signed in through the Fleet stand-in, one method of each base page through its view.
+    // Then, signed in through the Fleet stand-in, methods of base pages through their views (a list whose
+    // page another test reads back in-process is left to that test).
     public class SiteStartTests
     {
         [Fact]
@@ -74,44 +75,27 @@ namespace Tests.WeltaVexContractorSite
         }
 
         const string NoLicence = @"^500 (?s).*No licence is issued to company WeltaVex\.";
-        // One method of each base page, asked by its view signed in: (view and query, ClientData posted or
-        // null, what "<status> <answer>" matches). A save's row comes before the row that reads it back.
+        // A method of a base page, asked by its view signed in: (view and query, ClientData posted or null,
+        // what "<status> <answer>" matches). A save's row comes before the row that reads it back.
         static readonly (string, string, string)[] SignedIn =
         {
-            ("ManageMachines.aspx?MethodName=GetAssets", "", @"^200 \[\]$"),
             ("Asset/ShareAsset.aspx?MethodName=SaveShareAsset", "{\"CustomerId\":\"\",\"SharedIds\":[7701],\"SharedWith\":\"C2\",\"EndDate\":\"2026-03-01\"}", @"^200 \[null\]$"),
             ("Asset/ShareAsset.aspx?MethodName=GetAssetShareInfos", "[\"\",\"7701\"]", @"^200 \[\{.*""AssetId"":7701,""ChildId"":""C2"""),
             ("ChangePassword.aspx?MethodName=ChangePassword", "bad\u00aanew", @"^200 ""The old password is wrong\.""$"),
             ("Contact/Contact.aspx?MethodName=SaveContact", "{\"ContactName\":\"Ann Site\",\"EmailAddress\":\"ann@example.com\",\"Notes\":\"gate\"}", @"^200 ""OK""$"),
             ("Contact/Contact.aspx?MethodName=GetContacts", "", @"^200 \[\{""ContactID"":""[0-9a-f-]{36}"",""ContactName"":""Ann Site"",.*""EmailAddress"":""ann@example.com"",.*""Notes"":""gate"""),
-            ("Credentials/ManageCredential.aspx?MethodName=GetAEMPCredentials", "", @"^200 \[\]$"),
             ("Credentials/Credentials.aspx?MethodName=GetNavs", "", NoLicence),
-            ("Maintenance/CustomerRecordManagement.aspx?MethodName=GetSalespersons", "", @"^200 \[\]$"),
-            ("FITracker.aspx?MethodName=GetJobsites", null, @"^200 \[\]$"),
             // FilterQ's tasks are in the database of the appSetting JRE_WeltaVexDb, which the site doesn't set
             ("FilterQ.aspx?method=GetFilterQGroups", "{}", @"^200 ""The ConnectionString property has not been initialized\.""$"),
-            ("Inspection.aspx?MethodName=GetAssetTypes", "", @"^200 \[\]$"),
-            ("JobSite/JobSiteRequirements.aspx?MethodName=GetJobsites", "", @"^200 \[\]$"),
-            ("JobSite/JobSiteManage.aspx?MethodName=GetJobSiteDataSource", "", @"^200 \{""JobSites"":\[\],"),
-            ("ManageModels.aspx?MethodName=GetMachineTypes", "", @"^200 \[\]$"),
             ("Main.aspx?MethodName=SetFavorites", "[{\"ID\":\"fav1\"}]", @"^200 ""OK""$"),
             ("Main.aspx?MethodName=GetFavoriteItems", null, @"^200 \[\{""ID"":""fav1""\}\]$"),
-            ("Maintenance/AlertsManagement.aspx?MethodName=GetAlertTypes", "", @"^200 \[\]$"),
-            ("Maintenance/FuelRecordManagement.aspx?MethodName=GetFuelTypes", "", @"^200 \[\{""Key"":""Unleaded Regular"""),
-            ("Maintenance/MaintanceRecordsManagement.aspx?MethodName=GetTypesData", "", @"^200 \[\]$"),
             ("Maintenance/Maintenance.aspx?MethodName=GetNavs", "", NoLicence),
-            ("Maintenance/MaintenanceSchedulesManagement.aspx?MethodName=GetMachineTypes", "", @"^200 \[\]$"),
-            ("Maintenance/WorkOrderMaintenance.aspx?MethodName=GetAlertsForWorkOrder", "[\"1\",\"7701\"]", @"^200 \{""Alerts"":\[\],""AssetAlerts"":\[\]\}$"),
             ("MapView.aspx", null, "^200 $"),
-            ("OTRConfig/ManageHarshDriving.aspx?MethodName=GetSpeedingEvents", "1/1/2020\u00aa1/2/2020", @"^200 \[\]$"),
             ("Print.aspx?pt=x", null, "^200 $"),
-            ("Security/CurfewManage.aspx?MethodName=GetCurfews", "WeltaVex\u00aa", @"^200 \[\]$"),
-            ("Security/JobsiteLimit.aspx?MethodName=GetJobsiteLimits", "WeltaVex\u00aa", @"^200 \[\]$"),
             ("Security/Security.aspx?MethodName=GetNavs", "", NoLicence),
             ("Security/UserGroup.aspx?MethodName=SaveGroup", "{\"GroupInfo\":{\"Name\":\"Crew A\",\"Notes\":\"yard\",\"Users\":[]}}", @"^200 """"$"),
             ("Security/UserGroup.aspx?MethodName=GetGroups", "", @"^200 \[\{""ID"":""[0-9a-f-]{36}"",""Name"":""Crew A"",""Notes"":""yard"""),
             ("Security/UserManage.aspx?MethodName=GetUsers", "[\"1\",\"\"]", @"^200 \[\{""IID"":""6f1c2a54-0d1e-4b9a-9a51-3e0c6d7b8a01"",""ID"":""admin"",""DisplayName"":""Site Administrator"""),
-            ("Security/UserToContractorPage.aspx?MethodName=GetUsers", null, @"^200 \[\]$"),
             ("SystemSettings/SystemSettings.aspx?MethodName=SaveUserOptions", "{\"UserParam\":{\"BaseMap\":\"Satellite\",\"TimeZone\":\"UTC\",\"PreferredLanguage\":\"en-us\"}}", @"^200 ""OK""$"),
             ("SystemSettings/SystemSettings.aspx?MethodName=GetUserOptions", "", @"^200 \{.*""BaseMap"":""Satellite"".*""TimeZone"":""UTC""\}$"),
             ("SingleAssetView.aspx?MethodName=GetNowFormatDate", null, @"^200 ""\d+/\d+/\d{4} \d+:\d\d:\d\d [AP]M""$"),

@@ -213,7 +213,7 @@ namespace Tests.FIRoot
             grid.Rows.Select(r => string.Join("|", r.Values.Select(v => Convert.ToString(v.Value, System.Globalization.CultureInfo.InvariantCulture)))).OrderBy(v => v).ToArray();
 
         // The charts' data come from the data table's SQL with its parameter's default (months from
-        // 2); the grid's amounts follow its Region pivot.
+        // 2); the grid's amounts follow its Region pivot (CreateXByPivot 0: a row outside it stays, blank).
         [Fact]
         public void ChartData_FollowsTheDataTableAndThePivot()
         {
@@ -229,7 +229,7 @@ namespace Tests.FIRoot
             Assert.Equal(new object[] { 20m, 8m }, Assert.Single(result.Series).Values.Select(v => v.Value));
         }
 
-        // A click on the column chart's East column drills down into the grid, East only.
+        // A click on the column chart's East column drills down into the grid's Region pivot, as above.
         [Fact]
         public void ChartDrillDown_OpensTheGridOnTheColumnClicked()
         {

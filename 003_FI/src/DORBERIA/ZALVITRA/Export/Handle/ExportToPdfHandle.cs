@@ -73,7 +73,7 @@ namespace FI.FIC.Export.Handle
         private PdfFont ItalicFont;
         private PdfFont BoldItalicFont;
 
-        private const string SpecifyFieldName = "FI_DT_LEVEL_DOT_FIELD"; System.Text.RegularExpressions.Regex safetyRegex = new System.Text.RegularExpressions.Regex("");
+        private const string SpecifyFieldName = "FI_DT_LEVEL_DOT_FIELD"; System.Text.RegularExpressions.Regex safetyRegex = new System.Text.RegularExpressions.Regex(@"\p{Cc}");
 
         private double TopBorderPoint;
         private double FrptTopBorderPoint;
