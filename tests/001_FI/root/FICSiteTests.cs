@@ -67,7 +67,7 @@ namespace Tests.FIRoot
         public void Licence_RefusesANewDataTableAndANewChart()
         {
             Assert.Equal("VALRITRA_FIC_Client_Modules_DataTableWizard_A126", Site.Result(Mgmt, "IsOverstep", 0L, 1L));
-            Assert.Equal("VALRITRA_FIC_Client_Modules_ChartsCtrl_A016", Site.Result(Mgmt, "IsOverstep", 1L, 0L));
+            Assert.Equal(true, Site.Result(Mgmt, "OverstepChatMaxQuantity", 1L));
             Assert.Equal(true, Site.Result(Mgmt, "OverstepDatatableMaxQuantity", 1L));
         }
 
@@ -262,6 +262,76 @@ namespace Tests.FIRoot
                 done = (string)Site.Result(Mgmt, "IsExportToFileComplete", tid);
             }
             Assert.Equal("true", done);
+        }
+
+        // The board saved at level 1 reads back at that level (Board.IsPublic): found among the
+        // level-1 boards, not among the private ones.
+        [Fact]
+        public void BoardLevel_IsReadBack()
+        {
+            Dashboard d = Build();
+            BoardInfo board = Assert.Single((BoardInfo[])Site.Result(Query, "GetBoardsByFilter", "", 1L, "", "Sales board"));
+            Assert.Equal(d.BoardIID, board.IID, StringComparer.OrdinalIgnoreCase);
+            Assert.Equal("1", board.Level);
+            Assert.False(board.IsPrivate);
+            Assert.Empty((BoardInfo[])Site.Result(Query, "GetBoardsByFilter", "", 0L, "", "Sales board"));
+        }
+
+        // The level list holds each grade name of Levels once (the first of names that differ only
+        // in case or spaces), in name order.
+        [Fact]
+        public void LevelList_ListsEachGradeOnceByName()
+        {
+            var db = new Zenlanix.Data.FISqlConnection(Site.FICDb);
+            db.ExecSQL("delete from Levels");
+            foreach (var l in new[] { new object[] { 0, "Private" }, new object[] { 1, "Public" }, new object[] { 5, "Managers" }, new object[] { 6, "public " } })
+                db.ExecSQL("insert into Levels(ID,GradeName) values({0},{1})", l);
+            var levels = (LevelInfo[])Site.Result(Query, "GetLevelList");
+            Assert.Equal(new[] { "Managers 5", "Private 0", "Public 1" }, levels.Select(l => l.GradeName + " " + l.ID));
+        }
+
+        // A board and a chart marked as the user's favourites (once, however often) are listed as
+        // such; taken off, the chart is no longer listed.
+        [Fact]
+        public void Favourites_AreSavedAndListed()
+        {
+            Dashboard d = Build();
+            Type mobile = typeof(FI.FIC.Contracts.Interface.FICMobile.IFICMobileQuery);
+            Site.Result(Mgmt, "SaveFavoriteBoard", d.BoardIID, true);
+            Site.Result(mobile, "SaveFavoriteCharts", new[] { d.GridIID }, true);
+            Site.Result(mobile, "SaveFavoriteCharts", new[] { d.GridIID }, true);
+            var chart = Assert.Single((FI.FIC.Contracts.DataObjects.Mobile.ChartInfo[])Site.Result(mobile, "GetFavoriteCharts"));
+            Assert.Equal(new[] { d.GridIID, "1" }, new[] { chart.IID.ToLower(), chart.Level });
+
+            Site.Result(Mgmt, "GetFavoriteListByFilter", "", 0L);
+            var list = (System.Data.DataTable)WorkspaceManager.GetFavoriteListByFilter(Site.UserIID, "en-us", "", 0)[0];
+            Assert.Equal(new[] { "2 " + d.BoardIID, "3 " + d.GridIID }, list.Rows.Cast<System.Data.DataRow>().Select(r => r["Type"] + " " + r["IID"].ToString().ToLower()).OrderBy(v => v));
+
+            Site.Result(mobile, "SaveFavoriteCharts", new[] { d.GridIID }, false);
+            Assert.Empty((FI.FIC.Contracts.DataObjects.Mobile.ChartInfo[])Site.Result(mobile, "GetFavoriteCharts"));
+        }
+
+        // The pivots of the charts on a board (the grid's Region pivot) are read with every column
+        // the board's pivot bar shows.
+        [Fact]
+        public void BoardChartPivots_AreRead()
+        {
+            Dashboard d = Build();
+            Site.Result(Mgmt, "GetChartPivotsFromBoard", d.BoardIID);
+            System.Data.DataRow pivot = Assert.Single(WorkspaceManager.GetChartPivotsFromBoard(d.BoardIID, Site.UserIID, "en-us").Rows.Cast<System.Data.DataRow>());
+            Assert.Equal(new object[] { d.RegionPivotIID, d.GridIID, "Region", "Region" }, new[] { pivot["IID"].ToString().ToLower(), pivot["ChartIID"].ToString().ToLower(), pivot["FieldName"], pivot["Caption"] });
+        }
+
+        // A data connection's table lists its columns with their SQL Server types, lengths in
+        // bytes, precision and scale.
+        [Fact]
+        public void DataConnectionTableFields_AreListedWithTheirTypes()
+        {
+            Dashboard d = Build();
+            var fields = ((DBTableField[])Site.Result(Mgmt, "GetTableFields", d.ConnectionIID, new[] { "Sales" })).OrderBy(f => f.FieldName).ToArray();
+            Assert.Equal(new[] { "Amount decimal 17 18,2", "City nvarchar 100 50,0", "Month int 4 10,0", "Region nvarchar 100 50,0" },
+                fields.Select(f => f.FieldName + " " + f.FieldTypeName + " " + f.Length + " " + f.Precision + "," + f.Scale));
+            Assert.Equal(new[] { DBDataType.REAL, DBDataType.String, DBDataType.Integer, DBDataType.String }, fields.Select(f => f.FieldType).ToArray());
         }
     }
 }

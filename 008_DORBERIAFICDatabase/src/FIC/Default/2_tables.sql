@@ -109,7 +109,7 @@ GO
 
 if object_id(N'Levels') is null
 create table [Levels] (
-    [IID] nvarchar(50) not null,
+    [ID] int not null,
     [GradeName] nvarchar(max) null
 )
 GO
@@ -209,7 +209,6 @@ GO
 
 if object_id(N'MYFAVBOARDS') is null
 create table [MYFAVBOARDS] (
-    [IID] nvarchar(50) not null,
     [BOARDIID] nvarchar(50) null,
     [UserIID] nvarchar(50) null
 )
@@ -217,9 +216,7 @@ GO
 
 if object_id(N'MYFAVCHARTS') is null
 create table [MYFAVCHARTS] (
-    [IID] nvarchar(50) not null,
     [CHARTID] nvarchar(50) null,
-    [ChartName] nvarchar(max) null,
     [UserID] nvarchar(50) null
 )
 GO
@@ -235,7 +232,6 @@ create table [Board] (
     [Creater] nvarchar(max) null,
     [IsPublic] int null,
     [IsShare] int null,
-    [Level] int null,
     [ModifyTime] datetime null,
     [ModifyUser] nvarchar(max) null,
     [PublishType] int null,
@@ -393,7 +389,12 @@ create table [ChartPivot] (
     [TargetFieldName] nvarchar(max) null,
     [IsTree] bit null,
     [OrderIndex] int null,
-    [Flags] int null
+    [Flags] int null,
+    [UseTimeZone] nvarchar(max) null,
+    [DisplayFieldName] nvarchar(max) null,
+    [Position] int null,
+    [CaptionVisible] int null,
+    [PivotVisible] int null
 )
 GO
 
@@ -696,7 +697,8 @@ if object_id(N'UserChartInfo') is null
 create table [UserChartInfo] (
     [IID] nvarchar(50) not null,
     [ChartIID] nvarchar(50) null,
-    [UserIID] nvarchar(50) null
+    [UserIID] nvarchar(50) null,
+    [InfoType] int null
 )
 GO
 
@@ -1223,7 +1225,8 @@ create table [DataTableCacheSchedule] (
     [Enabled] bit null,
     [RefreshTimeSpan] int null,
     [ScheduleName] nvarchar(max) null,
-    [TwoPhaseExecute] bit null
+    [TwoPhaseExecute] bit null,
+    [PackageIID] nvarchar(50) null
 )
 GO
 
@@ -1420,15 +1423,15 @@ create table [Snapshots] (
     [Enabled] bit null,
     [ExecuteCount] int null,
     [FailedReceiver] nvarchar(max) null,
-    [ID] int null,
+    [ID] nvarchar(50) null,
     [JobID] nvarchar(50) null,
-    [MailWhenFailed] nvarchar(max) null,
-    [MailWhenSucced] int null,
-    [MaxAge] nvarchar(max) null,
+    [MailWhenFailed] bit null,
+    [MailWhenSucced] bit null,
+    [MaxAge] int null,
     [Name] nvarchar(max) null,
     [Notes] nvarchar(max) null,
     [RetryCount] int null,
-    [SendToFRS] nvarchar(max) null,
+    [SendToFRS] bit null,
     [SourceDT] nvarchar(max) null,
     [SuccedReceiver] nvarchar(max) null
 )
@@ -1443,7 +1446,7 @@ create table [SnapshotJobSchedules] (
     [DFrq_StartTime] datetime null,
     [DailyOccursType] int null,
     [Enabled] bit null,
-    [ID] int null,
+    [ID] nvarchar(50) null,
     [LastJobTime] datetime null,
     [MonthlyOccursDayNum] int null,
     [MonthlyOccursType] int null,
@@ -1451,13 +1454,13 @@ create table [SnapshotJobSchedules] (
     [Notes] nvarchar(max) null,
     [OccursType] int null,
     [Offset] int null,
-    [WFrq_0] nvarchar(max) null,
-    [WFrq_1] nvarchar(max) null,
-    [WFrq_2] nvarchar(max) null,
-    [WFrq_3] nvarchar(max) null,
-    [WFrq_4] nvarchar(max) null,
-    [WFrq_5] nvarchar(max) null,
-    [WFrq_6] nvarchar(max) null
+    [WFrq_0] bit null,
+    [WFrq_1] bit null,
+    [WFrq_2] bit null,
+    [WFrq_3] bit null,
+    [WFrq_4] bit null,
+    [WFrq_5] bit null,
+    [WFrq_6] bit null
 )
 GO
 
@@ -1465,7 +1468,7 @@ if object_id(N'SnapshotJobLog') is null
 create table [SnapshotJobLog] (
     [ActualTime] datetime null,
     [ErrorMsg] nvarchar(max) null,
-    [ID] int null,
+    [ID] int identity(1,1) not null,
     [IsAutoExecute] int null,
     [JobID] nvarchar(50) null,
     [JobName] nvarchar(max) null,
@@ -1478,16 +1481,22 @@ GO
 
 if object_id(N'SnapshotToFRS') is null
 create table [SnapshotToFRS] (
-    [Account] int null,
-    [AutoCalcMTD] nvarchar(max) null,
-    [AutoCalcYTD] nvarchar(max) null,
+    [Account] nvarchar(max) null,
+    [AutoCalcMTD] bit null,
+    [AutoCalcYTD] bit null,
     [Department] nvarchar(max) null,
-    [LedgerID] int null,
+    [LedgerID] nvarchar(max) null,
     [Location] nvarchar(max) null,
-    [MTD] decimal(18, 6) null,
+    [MTD] nvarchar(max) null,
     [SnapshotID] nvarchar(50) null,
     [SubAcct] nvarchar(max) null,
-    [YTD] nvarchar(max) null
+    [YTD] nvarchar(max) null,
+    [Year] nvarchar(max) null,
+    [Month] nvarchar(max) null,
+    [OriDepartment] nvarchar(max) null,
+    [OriLocation] nvarchar(max) null,
+    [OriAccount] nvarchar(max) null,
+    [OriSubAcct] nvarchar(max) null
 )
 GO
 

@@ -8,7 +8,7 @@ namespace SqlServerStub.Engine
 {
     public static class Catalog
     {
-        /// <summary>Makes the module table and the temporary catalog views (sysobjects, sys.*, INFORMATION_SCHEMA.*) on a new connection.</summary>
+        /// <summary>Makes the module table and the temporary catalog views (sysobjects, syscolumns, systypes, sys.*, INFORMATION_SCHEMA.*) on a new connection.</summary>
         public static void Prepare(SqliteConnection conn, string database)
         {
             string db = database.Replace("'", "''");
@@ -37,8 +37,23 @@ create temp view if not exists sys_columns as
   select __objid(m.name) as object_id, c.name as name, c.cid + 1 as column_id, case c.""notnull"" when 1 then 0 else 1 end as is_nullable,
     case when c.pk = 1 and c.type = 'INTEGER' then 1 else 0 end as is_identity, __typelen(c.type) as max_length, c.type as type_name
   from main.sqlite_master m, pragma_table_info(m.name) c where m.type in ('table', 'view') and m.name not like '\_\_%' escape '\';
+create temp view if not exists systypes as
+  select column1 as name, column2 as xtype, column3 as xusertype, column4 as length, column5 as prec, column6 as scale from (values
+    ('bit', 104, 104, 1, 1, 0), ('tinyint', 48, 48, 1, 3, 0), ('smallint', 52, 52, 2, 5, 0), ('int', 56, 56, 4, 10, 0), ('bigint', 127, 127, 8, 19, 0),
+    ('decimal', 106, 106, 17, 38, 38), ('numeric', 108, 108, 17, 38, 38), ('money', 60, 60, 8, 19, 4), ('smallmoney', 122, 122, 4, 10, 4),
+    ('float', 62, 62, 8, 53, null), ('real', 59, 59, 4, 24, null), ('datetime', 61, 61, 8, 23, 3), ('smalldatetime', 58, 58, 4, 16, 0),
+    ('date', 40, 40, 3, 10, 0), ('time', 41, 41, 5, 16, 7), ('datetime2', 42, 42, 8, 27, 7), ('datetimeoffset', 43, 43, 10, 34, 7),
+    ('nvarchar', 231, 231, 8000, 4000, null), ('varchar', 167, 167, 8000, 8000, null), ('nchar', 239, 239, 8000, 4000, null), ('char', 175, 175, 8000, 8000, null),
+    ('ntext', 99, 99, 16, 1073741823, null), ('text', 35, 35, 16, 2147483647, null), ('xml', 241, 241, -1, 0, null), ('varbinary', 165, 165, 8000, 8000, null),
+    ('binary', 173, 173, 8000, 8000, null), ('timestamp', 189, 80, 8, 8, null), ('image', 34, 34, 16, 2147483647, null),
+    ('uniqueidentifier', 36, 36, 16, 0, null), ('sysname', 231, 256, 256, 128, null));
 create temp view if not exists syscolumns as
-  select object_id as id, name, column_id as colid, column_id as colorder, is_nullable as isnullable, max_length as length, 0 as xtype from sys_columns;
+  select c.object_id as id, c.name, c.column_id as colid, c.column_id as colorder, c.is_nullable as isnullable,
+    case when c.max_length > 0 and t.name in ('nvarchar', 'nchar') then c.max_length * 2 else ifnull(c.max_length, t.length) end as length,
+    ifnull(t.xtype, 0) as xtype, ifnull(t.xusertype, 0) as xusertype,
+    case when t.name in ('decimal', 'numeric') then __typeprec(c.type_name) else ifnull(c.max_length, t.prec) end as prec,
+    case when t.name in ('decimal', 'numeric') then __typescale(c.type_name) else t.scale end as scale
+  from sys_columns c left join systypes t on t.name = __basetype(c.type_name) and t.xusertype <> 256;
 create temp view if not exists INFORMATION_SCHEMA_COLUMNS as
   select '" + db + @"' as TABLE_CATALOG, 'dbo' as TABLE_SCHEMA, m.name as TABLE_NAME, c.name as COLUMN_NAME, c.cid + 1 as ORDINAL_POSITION,
     c.dflt_value as COLUMN_DEFAULT, case c.""notnull"" when 1 then 'NO' else 'YES' end as IS_NULLABLE, __basetype(c.type) as DATA_TYPE,

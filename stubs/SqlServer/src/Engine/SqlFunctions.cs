@@ -400,6 +400,28 @@ namespace SqlServerStub.Engine
             }
         }
 
+        /// <summary>The precision of a declared decimal type ("decimal(18,2)" gives 18).</summary>
+        [SqliteFunction(Name = "__typeprec", Arguments = 1, FuncType = FunctionType.Scalar)]
+        public class TypePrec : SqliteFunction
+        {
+            public override object Invoke(object[] a)
+            {
+                var ci = Null(a[0]) ? null : ValueConverter.ParseType(S(a[0]));
+                return ci == null ? (object)DBNull.Value : (long)ci.Precision;
+            }
+        }
+
+        /// <summary>The scale of a declared decimal type ("decimal(18,2)" gives 2).</summary>
+        [SqliteFunction(Name = "__typescale", Arguments = 1, FuncType = FunctionType.Scalar)]
+        public class TypeScale : SqliteFunction
+        {
+            public override object Invoke(object[] a)
+            {
+                var ci = Null(a[0]) ? null : ValueConverter.ParseType(S(a[0]));
+                return ci == null ? (object)DBNull.Value : (long)ci.Scale;
+            }
+        }
+
         /// <summary>A scalar user function: __udf('name', args...).</summary>
         [SqliteFunction(Name = "__udf", Arguments = -1, FuncType = FunctionType.Scalar)]
         public class Udf : SqliteFunction

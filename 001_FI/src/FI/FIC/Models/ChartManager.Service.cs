@@ -314,8 +314,8 @@ isnull(isnull(cl.ChartDescription,cll.ChartDescription),c.ChartDescription) as C
         }
 
         /// <summary>
-        /// Replaces the chart's row and other tables; the creator and creation time of a stored
-        /// chart are kept.
+        /// Replaces the chart's row (its level also in IsPublic, which the lists and rights read) and
+        /// other tables; the creator and creation time of a stored chart are kept.
         /// </summary>
         private static void WriteChart(FIDbTransaction tran, ChartItem item, ChartBaseOP op, string userIID, string userName, string languageCode)
         {
@@ -330,6 +330,7 @@ isnull(isnull(cl.ChartDescription,cll.ChartDescription),c.ChartDescription) as C
             item.Creater = creater;
             EntityStore.Insert(tran, "Chart", item,
                 EntityStore.Column("Creater", creater),
+                EntityStore.Column("IsPublic", item.Level),
                 EntityStore.Column("CreateTime", created),
                 EntityStore.Column("ModifyTime", DateTime.Now),
                 EntityStore.Column("ModifyUser", userName ?? userIID));

@@ -110,7 +110,7 @@ namespace FI.FIC.Models
                 return;
             }
             FIDbAccess db = tran ?? FICDbAccess;
-            db.ExecSQL("update Chart set Level={1} where IID={0} and Level<{1}", chartIID, level);
+            db.ExecSQL("update Chart set IsPublic={1},Level={1} where IID={0} and IsPublic<{1}", chartIID, level);
             foreach (DataRow row in db.GetDataTableBySQL("select DestChartIID from DrillDown where ChartIID={0}", chartIID).Rows)
             {
                 AlterLevelByCheck(tran, FIDbAccess.GetFieldString(row["DestChartIID"]), level, done);

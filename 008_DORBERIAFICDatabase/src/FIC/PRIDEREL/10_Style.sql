@@ -1,0 +1,1 @@
+-- The PRIDEREL skin rows (StyleCatalog, StyleObject, StyleValue); nothing in this program needs them

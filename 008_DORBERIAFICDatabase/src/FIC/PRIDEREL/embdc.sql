@@ -1,0 +1,1 @@
+-- The PRIDEREL variant's embdc rows; nothing in this program names their content

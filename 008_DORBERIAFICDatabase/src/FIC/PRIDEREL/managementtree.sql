@@ -1,0 +1,1 @@
+-- The PRIDEREL management menu rows (ManagementTree); nothing in this program needs them

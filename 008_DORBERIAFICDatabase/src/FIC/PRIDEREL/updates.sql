@@ -1,0 +1,1 @@
+-- PRIDEREL upgrades of older FIC databases; nothing in this program needs them
