@@ -34,6 +34,7 @@ SITE_COMPANY="${SITE_COMPANY:-WeltaVex}"
 FIC_DB="${FIC_DB:-WeltaVexFIC}"
 SQL_SERVER="Data Source=127.0.0.1,$SQL_PORT;User ID=weltavex;Password=weltavex;Connect Timeout=5"
 DB_STRING="$SQL_SERVER;Initial Catalog=WeltaVexContractor"
+JRE_DB_STRING="$SQL_SERVER;Initial Catalog=JRE_WeltaVex"
 
 # Ends the process whose id is in pid file $1, if it is still the program named $2.
 stop_pid() {
@@ -126,6 +127,11 @@ if [ ! -f "$SQL_DATA/weltavexcontractor.db" ]; then
     mono "$ROOT/020_WeltaVexServicesDatabase/example/bin/Debug/CreateDatabase.exe" Contractor "$DB_STRING" \
         "CompanyID=$SITE_COMPANY" "FICSysDBName=$FIC_DB"
 fi
+# FilterQ's machine tasks database (the appSetting JRE_WeltaVexDb, set below), made by 018's script.
+if [ ! -f "$SQL_DATA/jre_weltavex.db" ]; then
+    mono "$ROOT/020_WeltaVexServicesDatabase/example/bin/Debug/CreateDatabase.exe" Script "$JRE_DB_STRING" \
+        "$ROOT/018_WeltaVexContractor/src/FilterQ/machinetasks.sql"
+fi
 # The site reads the Fleet server's address and its database from the FleetAssetServiceAddress and
 # DbConntionString appSettings; this run's values go into site.local.config, which Web.config's
 # appSettings take over.
@@ -133,6 +139,7 @@ cat > "$WEB/site.local.config" <<EOF
 <appSettings>
   <add key="FleetAssetServiceAddress" value="$FLEET_URL" />
   <add key="DbConntionString" value="$DB_STRING" />
+  <add key="JRE_WeltaVexDb" value="$JRE_DB_STRING" />
 </appSettings>
 EOF
 

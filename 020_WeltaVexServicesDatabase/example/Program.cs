@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.IO;
 using WeltaVex.Services.Database;
 using WeltaVex.Services.Database.AdminDb;
 using WeltaVex.Services.Database.AuditDb;
@@ -14,6 +15,8 @@ namespace WeltaVex.Services.Database.Example
     /// Creates the database named in the connection string when it is missing, creates or upgrades
     /// its objects, then writes each PARAM=value into its parameters table. Empty only creates the
     /// database (the FIC database, whose objects the site's start creates).
+    /// CreateDatabase Script "&lt;connection string&gt;" &lt;file.sql&gt; ... creates the database when it is
+    /// missing and runs each script file's batches (split at GO lines) in it.
     /// </summary>
     class Program
     {
@@ -21,12 +24,13 @@ namespace WeltaVex.Services.Database.Example
         {
             if (args.Length < 2)
             {
-                Console.Error.WriteLine("usage: CreateDatabase <Contractor|Admin|Master|Audit|Report|Empty> \"<connection string>\" [PARAM=value ...]");
+                Console.Error.WriteLine("usage: CreateDatabase <Contractor|Admin|Master|Audit|Report|Empty> \"<connection string>\" [PARAM=value ...] | Script \"<connection string>\" <file.sql> ...");
                 return 2;
             }
 
             DatabaseObjectsCreator creator = CreateCreator(args[0], args[1]);
-            if (creator == null && String.Compare(args[0], "Empty", true) != 0)
+            bool script = String.Compare(args[0], "Script", true) == 0;
+            if (creator == null && !script && String.Compare(args[0], "Empty", true) != 0)
             {
                 Console.Error.WriteLine("unknown database kind: " + args[0]);
                 return 2;
@@ -35,6 +39,13 @@ namespace WeltaVex.Services.Database.Example
             try
             {
                 CreateDatabaseIfMissing(args[1]);
+                if (script)
+                {
+                    for (int i = 2; i < args.Length; i++)
+                    {
+                        RunScript(args[1], args[i]);
+                    }
+                }
                 if (creator == null)
                 {
                     return 0;
@@ -77,6 +88,21 @@ namespace WeltaVex.Services.Database.Example
                     return new ReportDbCreator(dbstr);
                 default:
                     return null;
+            }
+        }
+
+        static void RunScript(String dbstr, String file)
+        {
+            using (var conn = new SqlConnection(dbstr))
+            {
+                conn.Open();
+                foreach (String sql in DatabaseObjectsCreator.SplitSQLBlock(File.ReadAllText(file)))
+                {
+                    if (!String.IsNullOrWhiteSpace(sql))
+                    {
+                        new SqlCommand(sql, conn).ExecuteNonQuery();
+                    }
+                }
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,7 +8,9 @@ using Newtonsoft.Json.Linq;
 using Tests.WeltaVexContractor.A;
 using WeltaVex.Contractor;
 using WeltaVex.Contractor.solrotor;
+using WeltaVex.Services.Database;
 using Xunit;
+using Zenlanix.Fleet.Services.Customer;
 using Zenlanix.Fleet.Services.Credentials;
 using Zenlanix.Service.Credential.Common;
 using Zenlanix.Service.Credential.JDAPI;
@@ -19,8 +22,8 @@ namespace Tests.WeltaVexContractorSite.Pages
 {
     // The credential entry pages (ManageCredential, ManageJDLink, ManageAPICredential.aspx) and the
     // FilterQ page run in-process as in PageTests (same request set-up, copied here), with Load() doing
-    // what each view's Page_Load does. FilterQ's two methods read and write SQL Server, which isn't
-    // here: only their dispatch and what fails before the database is reached are tested.
+    // what each view's Page_Load does. FilterQ's two methods read and write the machine tasks database
+    // (the appSetting JRE_WeltaVexDb): one made by 018's script on the SQL Server stand-in for each test.
     [Collection("WeltaVexContractor Fleet")]
     public class CredentialFilterQPageTests
     {
@@ -174,6 +177,106 @@ namespace Tests.WeltaVexContractorSite.Pages
             Assert.Null(r.location);
             if (answers) Assert.Equal(JTokenType.String, JToken.Parse(r.body).Type);
             else Assert.Equal("", r.body);
+        }
+
+        // A new machine tasks database made by 018's script, as the appSetting JRE_WeltaVexDb, with the
+        // maintenance system's tasks (id, job site, organization, estimated ship date, priority "Low");
+        // organizations 1 and 3 are this site's (CONTRACTORSITEID = the company), 2 another site's.
+        static string TasksDbString;
+        static SqlConnection TasksDb(params (string id, string job, int org, string ship)[] tasks)
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory, db = Tests.SqlServer.NewDatabase("jre");
+            while (!File.Exists(Path.Combine(root, "start-site.sh"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
+            var conn = new SqlConnection(db);
+            conn.Open();
+            foreach (var sql in DatabaseObjectsCreator.SplitSQLBlock(File.ReadAllText(Path.Combine(root, "018_WeltaVexContractor/src/FilterQ/machinetasks.sql"))))
+                new SqlCommand(sql, conn).ExecuteNonQuery();
+            var org = new SqlCommand("insert into ORGANIZATION(ORGID,CONTRACTORSITEID) values(1,@c) insert into ORGANIZATION(ORGID,CONTRACTORSITEID) values(3,@c) insert into ORGANIZATION(ORGID,CONTRACTORSITEID) values(2,'C9')", conn);
+            org.Parameters.AddWithValue("@c", Company);
+            org.ExecuteNonQuery();
+            foreach (var t in tasks)
+            {
+                var cmd = new SqlCommand(@"insert into MAINTENANCETASKS(TASKID,MACHINETASKTYPEID,CURRENT_JOB,ORGID,ORGANIZATIONNAME,PRIORITY,TASKCOMPLETE,ESTSERVICENEEDEDBY,ESTSHIPDATE)
+                    values(@id,1,@job,@org,@name,'Low',0,@ship,@ship)", conn);
+                cmd.Parameters.AddWithValue("@id", Guid.Parse(t.id));
+                cmd.Parameters.AddWithValue("@job", t.job);
+                cmd.Parameters.AddWithValue("@org", t.org);
+                cmd.Parameters.AddWithValue("@name", "Org" + t.org);
+                cmd.Parameters.AddWithValue("@ship", DateTime.Parse(t.ship));
+                cmd.ExecuteNonQuery();
+            }
+            TasksDbString = db;
+            return conn;
+        }
+
+        // FilterQ.aspx's method; the setting is put where the request reads it (System.Web's configuration).
+        static string FilterQ(string sid, string method, string clientData) => Run<FilterQPage>(p => { Tests.SqlServer.SetAppSetting("JRE_WeltaVexDb", TasksDbString); p.Load(); }, sid, "method=" + method, "ClientData", clientData).body;
+
+        static object Scalar(SqlConnection conn, string sql, string taskId)
+        {
+            var cmd = new SqlCommand(sql, conn);
+            cmd.Parameters.AddWithValue("@id", Guid.Parse(taskId));
+            return cmd.ExecuteScalar();
+        }
+
+        const string T1 = "00000000-0000-0000-0000-0000000000a1", T2 = "00000000-0000-0000-0000-0000000000a2", T3 = "00000000-0000-0000-0000-0000000000a3", T4 = "00000000-0000-0000-0000-0000000000a4";
+
+        // The maintenance system's new tasks are copied into MACHINETASKS (all of them, once); the site's
+        // company, not a dealer, sees those of its own organizations: one ship-date block listing every
+        // date, grouped by job site and then organization in the order of the sort asked for.
+        [Fact]
+        public void FilterQListsTheSitesTasksGroupedByJobSiteAndOrganization()
+        {
+            using (var conn = TasksDb((T1, "North", 1, "2026-03-03"), (T2, "East", 1, "2026-03-02"), (T3, "North", 3, "2026-03-01"), (T4, "North", 2, "2026-03-04")))
+            {
+                string sid = SignIn("fq-admin", Fleet.UserTypes.Admin), query = "{\"ColumnSort\":\"ESTIMATED SHIP DATE\",\"IsAsc\":false,\"TaskComplete\":-1}";
+                FilterQ(sid, "GetFilterQGroups", query);
+                var block = JArray.Parse(FilterQ(sid, "GetFilterQGroups", query)).Single();
+                Assert.Equal(new[] { "3/1/2026", "3/2/2026", "3/3/2026" }, block["ShipDates"].Select(d => (string)d));
+                Assert.Equal(new[] { "North Org1 " + T1, "North Org3 " + T3, "East Org1 " + T2 },
+                    block["Groups"].Select(g => g["JobSite"] + " " + g["OrganizationName"] + " " + string.Join(",", g["Children"].Select(c => (string)c["TaskID"]))));
+                Assert.Equal(4, new SqlCommand("select count(*) from MACHINETASKS where DATALOADEDFROMVIEW=1 and MACHINETASKTYPEID=1", conn).ExecuteScalar());
+            }
+        }
+
+        // A task changed on the page (priority, PO, ship notes, approval) is saved under the signed-in user
+        // after its row before the change goes into MACHINETASKS_HISTORY; the listing reads the change back.
+        // (The listing gives the estimated dates as text only; the post carries them as dates.)
+        [Fact]
+        public void FilterQSavesAChangedTaskWithItsHistoryRow()
+        {
+            using (var conn = TasksDb((T1, "North", 1, "2026-03-03")))
+            {
+                string sid = SignIn("fq-admin", Fleet.UserTypes.Admin), query = "{\"TaskComplete\":-1}";
+                var task = JArray.Parse(FilterQ(sid, "GetFilterQGroups", query))[0]["Groups"][0]["Children"][0];
+                task["Priority"] = "High"; task["CustomerPO"] = "PO-7"; task["ShipNotes"] = "dock & gate"; task["Approved"] = true;
+                task["ESTServiceNeededBy"] = task["ESTShopDate"] = new DateTime(2026, 3, 3);
+                Assert.Equal("true", FilterQ(sid, "SaveFilterQ", HttpUtility.HtmlEncode(new JArray(task).ToString())));
+                Assert.Equal("Low", Scalar(conn, "select PRIORITY from MACHINETASKS_HISTORY where TASKID=@id", T1));
+                var back = JArray.Parse(FilterQ(sid, "GetFilterQGroups", query))[0]["Groups"].Single()["Children"].Single();
+                Assert.Equal("High|PO-7|dock & gate|True", back["Priority"] + "|" + back["CustomerPO"] + "|" + back["ShipNotes"] + "|" + back["Approved"]);
+            }
+        }
+
+        // A contractor site saves only its own organizations' tasks: another site's task in the same post is
+        // skipped, unchanged and without a history row.
+        [Fact]
+        public void FilterQContractorSavesOnlyItsOwnSitesTasks()
+        {
+            var detail = Store.Find<CustomerDetail>(c => c.ID == Company).Single();
+            var field = typeof(SystemParams).GetField("_Customer", BindingFlags.NonPublic | BindingFlags.Static);
+            using (var conn = TasksDb((T1, "North", 1, "2026-03-03"), (T4, "North", 2, "2026-03-04")))
+            try
+            {
+                detail.IsContractor = true; Store.Put(detail); field.SetValue(null, null);
+                string sid = SignIn("fq-admin", Fleet.UserTypes.Admin);
+                FilterQ(sid, "GetFilterQGroups", "{}");
+                Assert.Equal("true", FilterQ(sid, "SaveFilterQ", "[{\"TaskID\":\"" + T1 + "\",\"Priority\":\"High\"},{\"TaskID\":\"" + T4 + "\",\"Priority\":\"High\"}]"));
+                Assert.Equal("High", Scalar(conn, "select PRIORITY from MACHINETASKS where TASKID=@id", T1));
+                Assert.Equal("Low", Scalar(conn, "select PRIORITY from MACHINETASKS where TASKID=@id", T4));
+                Assert.Equal(0, Scalar(conn, "select count(*) from MACHINETASKS_HISTORY where TASKID=@id", T4));
+            }
+            finally { detail.IsContractor = false; Store.Put(detail); field.SetValue(null, null); }
         }
     }
 }

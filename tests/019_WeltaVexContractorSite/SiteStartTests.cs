@@ -88,8 +88,8 @@ namespace Tests.WeltaVexContractorSite
             ("Credentials/Credentials.aspx?MethodName=GetNavs", "", NoLicence),
             ("Maintenance/CustomerRecordManagement.aspx?MethodName=GetSalespersons", "", @"^200 \[\]$"),
             ("FITracker.aspx?MethodName=GetJobsites", null, @"^200 \[\]$"),
-            // FilterQ's tasks are in the database of the appSetting JRE_WeltaVexDb, which the site doesn't set
-            ("FilterQ.aspx?method=GetFilterQGroups", "{}", @"^200 ""The ConnectionString property has not been initialized\.""$"),
+            // FilterQ's tasks database (JRE_WeltaVexDb), made by start-site.sh with no tasks yet
+            ("FilterQ.aspx?method=GetFilterQGroups", "{}", @"^200 \[\{""ShipDates"":\[\],""SelectedShipDates"":null,""Groups"":\[\]\}\]$"),
             ("Inspection.aspx?MethodName=GetAssetTypes", "", @"^200 \[\]$"),
             ("JobSite/JobSiteRequirements.aspx?MethodName=GetJobsites", "", @"^200 \[\]$"),
             ("JobSite/JobSiteManage.aspx?MethodName=GetJobSiteDataSource", "", @"^200 \{""JobSites"":\[\],"),
