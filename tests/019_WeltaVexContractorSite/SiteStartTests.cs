@@ -85,8 +85,8 @@ namespace Tests.WeltaVexContractorSite
             ("Contact/Contact.aspx?MethodName=SaveContact", "{\"ContactName\":\"Ann Site\",\"EmailAddress\":\"ann@example.com\",\"Notes\":\"gate\"}", @"^200 ""OK""$"),
             ("Contact/Contact.aspx?MethodName=GetContacts", "", @"^200 \[\{""ContactID"":""[0-9a-f-]{36}"",""ContactName"":""Ann Site"",.*""EmailAddress"":""ann@example.com"",.*""Notes"":""gate"""),
             ("Credentials/Credentials.aspx?MethodName=GetNavs", "", NoLicence),
-            // FilterQ's tasks are in the database of the appSetting JRE_WeltaVexDb, which the site doesn't set
-            ("FilterQ.aspx?method=GetFilterQGroups", "{}", @"^200 ""The ConnectionString property has not been initialized\.""$"),
+            // FilterQ's tasks database (JRE_WeltaVexDb), made by start-site.sh with no tasks yet
+            ("FilterQ.aspx?method=GetFilterQGroups", "{}", @"^200 \[\{""ShipDates"":\[\],""SelectedShipDates"":null,""Groups"":\[\]\}\]$"),
             ("Main.aspx?MethodName=SetFavorites", "[{\"ID\":\"fav1\"}]", @"^200 ""OK""$"),
             ("Main.aspx?MethodName=GetFavoriteItems", null, @"^200 \[\{""ID"":""fav1""\}\]$"),
             ("Maintenance/Maintenance.aspx?MethodName=GetNavs", "", NoLicence),
