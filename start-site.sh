@@ -108,7 +108,7 @@ http {
 EOF
 
 export MONO_IOMAP=all
-nohup mono "$ROOT/stubs/FleetServer/bin/Debug/FleetServer.exe" --url "$FLEET_URL" \
+nohup mono "$ROOT/stubs/FleetServer/bin/Debug/FleetServer.exe" --url "$FLEET_URL" --contractor-db "$DB_STRING" \
     > "$RUN/fleet.out" 2>&1 < /dev/null &
 echo $! > "$RUN/fleet.pid"
 nohup mono "$ROOT/stubs/SqlServer/bin/Debug/SqlServer.exe" --port "$SQL_PORT" --data "$SQL_DATA" \

@@ -33,6 +33,8 @@ namespace FleetStub
         readonly FleetSettings settings;
         public FleetStore Store { get; } = new FleetStore();
         public SignIn SignIn { get; }
+        /// <summary>Writes the company's users and assets into the site's contractor database after each call; null for none.</summary>
+        public ContractorDb ContractorDb { get; set; }
         public string[] Urls => settings.Urls.ToArray();
         /// <summary>Gets one line per call (method and outcome); null for none.</summary>
         public Action<string> Log { get; set; }
@@ -48,6 +50,7 @@ namespace FleetStub
             foreach (var id in settings.Companies.Keys.Concat(new[] { "Foresight" }))
                 Store.Call(typeof(ITimeZoneNames).GetMethod("SaveCustomerTimeZoneName"), new object[] { id, settings.TimeZone });
             SignIn = new SignIn(Store, settings.Users, settings.PortalLoginUrl);
+            if (!string.IsNullOrEmpty(settings.ContractorDb)) ContractorDb = new ContractorDb(Store, settings.ContractorDb);
         }
 
         public void Start()
@@ -133,6 +136,7 @@ namespace FleetStub
                 object result;
                 if (!SignIn.TryCall(m, args, out result))
                     result = Store.Call(m, args);
+                ContractorDb?.Sync(Log);
                 Log?.Invoke(call + ": ok");
                 return new NetResponse { Result = result };
             }

@@ -4,6 +4,7 @@
 //   PortalLoginUrl  the portal's sign-in page, which GetPortalLoginUrl answers (where the site sends a request without a session)
 //   company:<id>    the name of a company the server knows
 //   TimeZone        the time zone (id) of the companies it knows (default UTC)
+//   ContractorDb    the site's contractor database (a SQL Server connection string), where its company's users and assets are written (ContractorDb.cs); none when empty
 //   user:<login id> password|name|company id|user IID|user type (a Zenlanix.Fleet.Services.User.UserTypes name)|foresight
 using System;
 using System.Collections.Generic;
@@ -27,6 +28,7 @@ namespace FleetStub
         public bool RequireSession;
         public string PortalLoginUrl;
         public string TimeZone = "UTC";
+        public string ContractorDb;
         public Dictionary<string, string> Companies = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public List<FleetUser> Users = new List<FleetUser>();
 
@@ -37,6 +39,7 @@ namespace FleetStub
             res.RequireSession = string.Equals(s["RequireSession"], "true", StringComparison.OrdinalIgnoreCase);
             res.PortalLoginUrl = s["PortalLoginUrl"];
             res.TimeZone = s["TimeZone"] ?? res.TimeZone;
+            res.ContractorDb = s["ContractorDb"];
             foreach (var key in s.AllKeys)
             {
                 if (key.StartsWith("company:", StringComparison.OrdinalIgnoreCase))

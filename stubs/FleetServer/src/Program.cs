@@ -1,7 +1,7 @@
 // Fleet server stand-in: the console program. Reads its settings from FleetServer.exe.config
-// (App.config), takes --url <address> (repeatable; replaces the configured Urls) and
-// --require-session, prints "Fleet server listening at <urls>" once it listens, and runs until it is
-// stopped (SIGTERM/SIGINT).
+// (App.config), takes --url <address> (repeatable; replaces the configured Urls),
+// --contractor-db <connection string> (replaces the setting ContractorDb) and --require-session,
+// prints "Fleet server listening at <urls>" once it listens, and runs until it is stopped (SIGTERM/SIGINT).
 //   mono stubs/FleetServer/bin/Debug/FleetServer.exe --url http://127.0.0.1:8090/fleet/
 using System;
 using System.Configuration;
@@ -23,11 +23,13 @@ namespace FleetStub
                     urlGiven = true;
                     settings.Urls.Add(args[++i]);
                 }
+                else if (args[i] == "--contractor-db" && i + 1 < args.Length)
+                    settings.ContractorDb = args[++i];
                 else if (args[i] == "--require-session")
                     settings.RequireSession = true;
                 else
                 {
-                    Console.Error.WriteLine("usage: FleetServer.exe [--url http://127.0.0.1:<port>/<path>/]... [--require-session]");
+                    Console.Error.WriteLine("usage: FleetServer.exe [--url http://127.0.0.1:<port>/<path>/]... [--contractor-db <connection string>] [--require-session]");
                     return 2;
                 }
             }
