@@ -8,6 +8,8 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Xml.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Zenlanix.Data;
 using Zenlanix.ServiceModel;
 
 namespace FI.FIC.Contracts
@@ -17,8 +19,10 @@ namespace FI.FIC.Contracts
     /// framing (binary and XML). It writes and reads every public read/write property and public field by its
     /// name, each value through DataTransferObject2's SerializeObject/DeserializeObject. Values of kinds those
     /// do not know travel as kinds they know: enumerations as Int64, Guid and char as text, float as double,
-    /// DataTable/DataSet as their XML with schema, lists as arrays, and dictionaries and collections of other
-    /// items as arrays of <see cref="Entry"/>.
+    /// a DataTable as 006's FIDataTable, a DataSet as its XML with schema, JSON as its text, lists as arrays,
+    /// dictionaries and collections of other items as arrays of <see cref="Entry"/>, and the program's other
+    /// classes and structures as arrays of their members' <see cref="Entry"/> (Key the name). The FIC service (ServiceProcessor) and
+    /// its clients put results and parameters through <see cref="ToWire"/> and <see cref="FromWire"/> too.
     /// DataTransferObject2 is a [DataContract], which would make Json.NET write only [DataMember]s of the
     /// derived classes: [JsonObject(OptOut)] keeps Json.NET writing all their public members, as before.
     /// </summary>
@@ -34,8 +38,8 @@ namespace FI.FIC.Contracts
         }
 
         /// <summary>
-        /// A key and value of a dictionary, or (Value only) an item of a collection whose items are not
-        /// transfer objects.
+        /// A key and value of a dictionary, a member's name and value, or (Value only) an item of a
+        /// collection whose items are not transfer objects.
         /// </summary>
         public sealed class Entry : FICDataTransferObject
         {
@@ -122,7 +126,12 @@ namespace FI.FIC.Contracts
 
         private void SetValue(string name, object wire)
         {
-            MemberInfo m = GetMembers(GetType()).FirstOrDefault(x => x.Name == name);
+            SetValue(this, name, wire);
+        }
+
+        private static void SetValue(object target, string name, object wire)
+        {
+            MemberInfo m = GetMembers(target.GetType()).FirstOrDefault(x => x.Name == name);
             if (m == null)
                 return;
             PropertyInfo p = m as PropertyInfo;
@@ -132,9 +141,9 @@ namespace FI.FIC.Contracts
             if (value == null && type.IsValueType && Nullable.GetUnderlyingType(type) == null)
                 return;
             if (p != null)
-                p.SetValue(this, value, null);
+                p.SetValue(target, value, null);
             else
-                ((FieldInfo)m).SetValue(this, value);
+                ((FieldInfo)m).SetValue(target, value);
         }
 
         private static bool IsWireScalar(Type t)
@@ -147,9 +156,9 @@ namespace FI.FIC.Contracts
         /// <summary>
         /// The value as a kind that DataTransferObject2.SerializeObject writes.
         /// </summary>
-        private static object ToWire(object value)
+        public static object ToWire(object value)
         {
-            if (value == null || value is string || value is byte[] || value is DataTransferObject2)
+            if (value == null || value is string || value is byte[] || value is DataTransferObject2 || value is DataTransferObject2[])
                 return value;
             Type t = value.GetType();
             if (IsWireScalar(t))
@@ -166,19 +175,20 @@ namespace FI.FIC.Contracts
                 return ((TimeSpan)value).Ticks;
             if (value is DataTable)
             {
-                DataTable table = (DataTable)value;
-                if (string.IsNullOrEmpty(table.TableName))
+                // Columns of a kind FIDataTable has by name; others as text.
+                FIDataTable table = new FIDataTable();
+                foreach (DataColumn c in ((DataTable)value).Columns)
                 {
-                    // WriteXml needs a table name.
-                    table = table.Copy();
-                    table.TableName = "Table";
+                    FIDataTableColumnTypes type;
+                    table.AddColumn(c.ColumnName, c.DataType == typeof(byte[]) ? FIDataTableColumnTypes.ByteArray
+                        : Enum.TryParse(c.DataType.Name, out type) && c.DataType.Namespace == "System" ? type : FIDataTableColumnTypes.String);
                 }
-                using (StringWriter sw = new StringWriter())
-                {
-                    table.WriteXml(sw, XmlWriteMode.WriteSchema);
-                    return sw.ToString();
-                }
+                foreach (DataRow row in ((DataTable)value).Rows)
+                    table.Rows.Add(row.ItemArray.Select((v, i) => v is DBNull ? null : table.Columns[i].DataType == FIDataTableColumnTypes.String ? Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture) : v).ToArray());
+                return table;
             }
+            if (value is JToken)
+                return ((JToken)value).ToString(Formatting.None);
             if (value is DataSet)
             {
                 using (StringWriter sw = new StringWriter())
@@ -217,6 +227,10 @@ namespace FI.FIC.Contracts
                 }
                 return items.Select(i => i == null || i is DataTransferObject2 ? (DataTransferObject2)i : new Entry { Value = i }).ToArray();
             }
+            if (IsPlain(t))
+                return t.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead && p.GetIndexParameters().Length == 0).Cast<MemberInfo>()
+                    .Concat(t.GetFields(BindingFlags.Public | BindingFlags.Instance))
+                    .Select(m => (DataTransferObject2)new Entry { Key = m.Name, Value = GetValue(m, value) }).ToArray();
             // Not known to DataTransferObject2: written as Unknown (binary) or "" (XML).
             return value;
         }
@@ -224,12 +238,13 @@ namespace FI.FIC.Contracts
         /// <summary>
         /// A value that DataTransferObject2.DeserializeObject read, as the given type.
         /// </summary>
-        private static object FromWire(object wire, Type type)
+        public static object FromWire(object wire, Type type)
         {
             if (wire == null)
                 return null;
             Type t = Nullable.GetUnderlyingType(type) ?? type;
-            if (t.IsInstanceOfType(wire))
+            // An array of entries read as items that are no transfer objects (object[], ...) is unwrapped below.
+            if (t.IsInstanceOfType(wire) && !(wire is DataTransferObject2[] && t != typeof(object) && !typeof(DataTransferObject2).IsAssignableFrom(ElementType(t))))
                 return wire;
             if (t.IsEnum)
                 return Enum.ToObject(t, Convert.ToInt64(wire));
@@ -239,12 +254,17 @@ namespace FI.FIC.Contracts
                 return ((string)wire)[0];
             if (t == typeof(TimeSpan))
                 return new TimeSpan(Convert.ToInt64(wire));
-            if (t == typeof(DataTable))
+            if (t == typeof(DataTable) && wire is FIDataTable)
             {
                 DataTable table = new DataTable();
-                table.ReadXml(new StringReader((string)wire));
+                foreach (FIDataTableColumn c in ((FIDataTable)wire).Columns)
+                    table.Columns.Add(c.Name, c.DataType == FIDataTableColumnTypes.ByteArray ? typeof(byte[]) : Type.GetType("System." + c.DataType));
+                foreach (object[] row in ((FIDataTable)wire).Rows)
+                    table.Rows.Add(row.Select(v => v ?? DBNull.Value).ToArray());
                 return table;
             }
+            if (typeof(JToken).IsAssignableFrom(t) && wire is string)
+                return JToken.Parse((string)wire);
             if (t == typeof(DataSet))
             {
                 DataSet set = new DataSet();
@@ -287,8 +307,24 @@ namespace FI.FIC.Contracts
             }
             if (wire is IConvertible && typeof(IConvertible).IsAssignableFrom(t))
                 return Convert.ChangeType(wire, t, System.Globalization.CultureInfo.InvariantCulture);
+            if (wire is Array && IsPlain(t) && (t.IsValueType || t.GetConstructor(Type.EmptyTypes) != null))
+            {
+                // A class's (or structure's) members by name.
+                object target = Activator.CreateInstance(t);
+                foreach (Entry e in ((Array)wire).OfType<Entry>())
+                    SetValue(target, e.Key as string, e.Value);
+                return target;
+            }
             // A member of a kind that could not be written (read back as "" from XML) keeps its default.
             return null;
+        }
+
+        /// <summary>
+        /// A class or structure of the program's own (not of the framework: DBNull, Type, ...), which travels as its members.
+        /// </summary>
+        private static bool IsPlain(Type t)
+        {
+            return t != typeof(object) && !(t.Namespace ?? string.Empty).StartsWith("System");
         }
 
         private static Type ElementType(Type t)

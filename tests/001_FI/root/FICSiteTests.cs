@@ -263,5 +263,37 @@ namespace Tests.FIRoot
             }
             Assert.Equal("true", done);
         }
+
+        /// <summary>A result as the client reads it back: the wire form as the interface method's result type.</summary>
+        private object ClientResult(Type service, string method, params object[] args) =>
+            FI.FIC.Contracts.FICDataTransferObject.FromWire(Site.Result(service, method, args), service.GetMethod(method).ReturnType);
+
+        // A DataTable result (the data tables for a free report) crosses the handler as 006's
+        // FIDataTable and is read back as a table with the saved data table's row.
+        [Fact]
+        public void DataTableResult_IsReadBackByTheClient()
+        {
+            Dashboard d = Build();
+            var table = (System.Data.DataTable)ClientResult(Mgmt, "GetDataTableListForFreeReport", "");
+            Assert.Contains(table.Rows.Cast<System.Data.DataRow>(), r => string.Equals(Convert.ToString(r["IID"]), d.DataTableIID, StringComparison.OrdinalIgnoreCase));
+        }
+
+        // A dictionary result (a data connection's tables by kind) crosses the handler as an array of
+        // entries and is read back as the dictionary.
+        [Fact]
+        public void DictionaryResult_IsReadBackByTheClient()
+        {
+            var tables = (Dictionary<DBTableType, List<DBTableInfo>>)ClientResult(Mgmt, "GetDBTableInfo", Build().ConnectionIID);
+            Assert.Contains(tables.SelectMany(t => t.Value), t => t.TableName == "Sales");
+        }
+
+        // FIC's version through IFICSystem is the build's (read from FICBLC.dll).
+        [Fact]
+        public void ServerInformation_ShowsTheBuildsVersion()
+        {
+            var info = (FI.FIC.Contracts.FICServerInfo)Site.Result(typeof(IFICSystem), "GetServerInformation");
+            string version = typeof(FICServiceHandler).Assembly.GetName().Version.ToString();
+            Assert.Equal(new[] { version, version }, new[] { "BLCAssemblyVersion", "BLCFileVersion" }.Select(k => info.AdditionalParams.Single(p => p.Key == k).Value));
+        }
     }
 }

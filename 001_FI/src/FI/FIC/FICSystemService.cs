@@ -53,13 +53,13 @@ namespace FI.FIC
 
         private static string GetFileVersion()
         {
-            // Tried in the application base folder first, then in its Bin subfolder.
+            // Tried in the application base folder first, then in its bin subfolder (the site's, as 018 reads it).
             string filename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FICBLC.dll");
             if (File.Exists(filename))
             {
                 return FileVersionInfo.GetVersionInfo(filename).FileVersion;
             }
-            filename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Bin\FICBLC.dll");
+            filename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"bin\FICBLC.dll");
             if (File.Exists(filename))
             {
                 return FileVersionInfo.GetVersionInfo(filename).FileVersion;

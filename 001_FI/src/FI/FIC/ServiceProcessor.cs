@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Zenlanix;
 using System.Xml.Linq;
 using Zenlanix.ServiceModel;
+using FI.FIC.Contracts;
 using FI.FIC.Contracts.Interface.FICMobile;
 
 namespace FI.FIC
@@ -225,15 +227,18 @@ namespace FI.FIC
 
             try
             {
+                // Parameters and the result travel in the forms of 006's wire (FICDataTransferObject.ToWire).
+                ParameterInfo[] ps = m.GetParameters();
+                object[] args = req.Parameters == null ? null : req.Parameters.Select((p, i) => i < ps.Length ? FICDataTransferObject.FromWire(p, ps[i].ParameterType) : p).ToArray();
                 if (hasclient)
                 {
                     // Rights are checked only for services that take a client context, and always
                     // before the method is invoked.
-                    Validate(cc, m, req.Parameters);
+                    Validate(cc, m, args);
                 }
                 // Parameters are passed positionally; a count or type mismatch ends up in the
                 // generic catch as code 11.
-                response.Result = m.Invoke(svc, req.Parameters);
+                response.Result = FICDataTransferObject.ToWire(m.Invoke(svc, args));
                 return response;
             }
             catch (TargetInvocationException ex)
