@@ -303,8 +303,8 @@ namespace Tests.FIRoot
             var chart = Assert.Single((FI.FIC.Contracts.DataObjects.Mobile.ChartInfo[])Site.Result(mobile, "GetFavoriteCharts"));
             Assert.Equal(new[] { d.GridIID, "1" }, new[] { chart.IID.ToLower(), chart.Level });
 
-            Site.Result(Mgmt, "GetFavoriteListByFilter", "", 0L);
-            var list = (System.Data.DataTable)WorkspaceManager.GetFavoriteListByFilter(Site.UserIID, "en-us", "", 0)[0];
+            object table = ((object[])ClientResult(Mgmt, "GetFavoriteListByFilter", "", 0L))[0];
+            var list = (System.Data.DataTable)FI.FIC.Contracts.FICDataTransferObject.FromWire(table, typeof(System.Data.DataTable));
             Assert.Equal(new[] { "2 " + d.BoardIID, "3 " + d.GridIID }, list.Rows.Cast<System.Data.DataRow>().Select(r => r["Type"] + " " + r["IID"].ToString().ToLower()).OrderBy(v => v));
 
             Site.Result(mobile, "SaveFavoriteCharts", new[] { d.GridIID }, false);
@@ -312,13 +312,12 @@ namespace Tests.FIRoot
         }
 
         // The pivots of the charts on a board (the grid's Region pivot) are read with every column
-        // the board's pivot bar shows.
+        // the board's pivot bar shows; the DataTable crosses the handler as 006's FIDataTable.
         [Fact]
         public void BoardChartPivots_AreRead()
         {
             Dashboard d = Build();
-            Site.Result(Mgmt, "GetChartPivotsFromBoard", d.BoardIID);
-            System.Data.DataRow pivot = Assert.Single(WorkspaceManager.GetChartPivotsFromBoard(d.BoardIID, Site.UserIID, "en-us").Rows.Cast<System.Data.DataRow>());
+            System.Data.DataRow pivot = Assert.Single(((System.Data.DataTable)ClientResult(Mgmt, "GetChartPivotsFromBoard", d.BoardIID)).Rows.Cast<System.Data.DataRow>());
             Assert.Equal(new object[] { d.RegionPivotIID, d.GridIID, "Region", "Region" }, new[] { pivot["IID"].ToString().ToLower(), pivot["ChartIID"].ToString().ToLower(), pivot["FieldName"], pivot["Caption"] });
         }
 
@@ -332,6 +331,28 @@ namespace Tests.FIRoot
             Assert.Equal(new[] { "Amount decimal 17 18,2", "City nvarchar 100 50,0", "Month int 4 10,0", "Region nvarchar 100 50,0" },
                 fields.Select(f => f.FieldName + " " + f.FieldTypeName + " " + f.Length + " " + f.Precision + "," + f.Scale));
             Assert.Equal(new[] { DBDataType.REAL, DBDataType.String, DBDataType.Integer, DBDataType.String }, fields.Select(f => f.FieldType).ToArray());
+        }
+
+        /// <summary>A result as the client reads it back: the wire form as the interface method's result type.</summary>
+        private object ClientResult(Type service, string method, params object[] args) =>
+            FI.FIC.Contracts.FICDataTransferObject.FromWire(Site.Result(service, method, args), service.GetMethod(method).ReturnType);
+
+        // A dictionary result (a data connection's tables by kind) crosses the handler as an array of
+        // entries and is read back as the dictionary.
+        [Fact]
+        public void DictionaryResult_IsReadBackByTheClient()
+        {
+            var tables = (Dictionary<DBTableType, List<DBTableInfo>>)ClientResult(Mgmt, "GetDBTableInfo", Build().ConnectionIID);
+            Assert.Contains(tables.SelectMany(t => t.Value), t => t.TableName == "Sales");
+        }
+
+        // FIC's version through IFICSystem is the build's (read from FICBLC.dll).
+        [Fact]
+        public void ServerInformation_ShowsTheBuildsVersion()
+        {
+            var info = (FI.FIC.Contracts.FICServerInfo)Site.Result(typeof(IFICSystem), "GetServerInformation");
+            string version = typeof(FICServiceHandler).Assembly.GetName().Version.ToString();
+            Assert.Equal(new[] { version, version }, new[] { "BLCAssemblyVersion", "BLCFileVersion" }.Select(k => info.AdditionalParams.Single(p => p.Key == k).Value));
         }
     }
 }
