@@ -85,13 +85,61 @@ namespace Tests.WeltaVexContractorSite.Pages
             Assert.Equal(new[] { "Unleaded Regular", "Unleaded Plus", "Diesel #1" }, JArray.Parse(r.body).Select(j => (string)j["Value"]).Take(3));
         }
 
-        // The menu is filtered by the company's licence first; the stand-in issues none (its licence
-        // call refuses) and GetNavs has no catch, so the request fails rather than showing a menu.
+        // With no licence the menu is not cut by it; a company user's menu then keeps only the entries of
+        // the features he holds (work order: 210), an Admin's all but the Foresight users' alert mappings.
         [Fact]
-        public void MaintenanceNavigationFailsWhenTheLicenceIsRefused()
+        public void MaintenanceMenuFollowsTheUsersRights()
         {
-            var ex = Assert.Throws<BusinessException>(() => Run<NavPage>(p => p.Load(), Admin(), "MethodName=GetNavs", "ClientData", ""));
-            Assert.Contains("licence", ex.Message);
+            string user = SignIn("m-menu", Fleet.UserTypes.Normal);
+            Grant("m-menu", 210, Fleet.Permissions.ReadOnly);
+            Func<string, string[]> menu = sid => JArray.Parse(Run<NavPage>(p => p.Load(), sid, "MethodName=GetNavs", "ClientData", "").body).Select(n => (string)n["ID"]).ToArray();
+            Assert.Equal(new[] { "nav_workorder" }, menu(user));
+            Assert.Equal(new[] { "nav_workorder", "nav_workorderhis", "nav_alertsmanagement", "nav_maintenanceschedule", "nav_record" }, menu(Admin()).Take(5));
+        }
+
+        // Features given to a user, as the user page gives them.
+        internal static void Grant(string login, int feature, Fleet.Permissions permission) =>
+            FleetServiceClientHelper.CreateClient<Fleet.PermissionProvider>().UpdateFeaturesForUser(Company, FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>().GetUserByUserID(login).UID,
+                new[] { new System.Collections.Generic.KeyValuePair<int, Fleet.Permissions[]>(feature, new[] { permission }) }, null);
+
+        // A new work order (id -1) needs the work order right (210) to write: refused (-1) without it.
+        [Fact]
+        public void WorkOrderIsSavedWithTheRightAndReadBack()
+        {
+            string sid = SignIn("m-wo", Fleet.UserTypes.Normal);
+            Host.Store.Put(new AssetDetailInfo2 { ID = 7, Name = "m-dozer" });
+            const string wo = "{\"Id\":-1,\"AssetID\":7,\"Description\":\"Replace track\"}\u00aa[]";
+            Assert.Equal("-1", Run<WorkOrderPage>(p => p.Load(), sid, "MethodName=SaveWorkOrder", "ClientData", wo).body);
+            Grant("m-wo", 210, Fleet.Permissions.Write);
+            string id = (string)JArray.Parse(Run<WorkOrderPage>(p => p.Load(), sid, "MethodName=SaveWorkOrder", "ClientData", wo).body)[0];
+            Assert.Equal("Replace track", (string)JObject.Parse(Run<WorkOrderPage>(p => p.Load(), sid, "MethodName=GetWorkOrderInfo", "ClientData", id).body)["Description"]);
+        }
+
+        // A schedule's intervals, saved with it or on their own, are listed with it and by its id; a deleted one goes.
+        [Fact]
+        public void ScheduleListsItsIntervals()
+        {
+            string sid = Admin();
+            Func<string, string, string> pm = (m, data) => Run<PMPage>(p => p.Load(), sid, "MethodName=" + m, "ClientData", data).body;
+            string id = (string)JToken.Parse(pm("SavePmSchedule", "{\"Name\":\"m-engine\",\"Type\":\"HM\",\"Intervals\":[{\"ServiceName\":\"250h\",\"Interval\":250,\"Recurring\":true}]}"));
+            pm("AddPmInterval", "{\"PmScheduleID\":\"" + id + "\",\"Intervals\":[{\"ServiceName\":\"500h\",\"Interval\":500,\"Recurring\":true}]}");
+            var listed = JArray.Parse(pm("GetPmIntervalByScheduleID", id));
+            Assert.Equal(new[] { "250h", "500h" }, listed.Select(i => (string)i["ServiceName"]).OrderBy(n => n));
+            Assert.Equal(new[] { 250, 500 }, JArray.Parse(pm("GetPmSchedule", "HM")).Single(s => (string)s["PmScheduleID"] == id)["AllIntervals"].Values<int>());
+            pm("DeletePmInterval", (string)listed.Single(i => (string)i["ServiceName"] == "250h")["PmIntervalID"]);
+            Assert.Equal(new[] { "500h" }, JArray.Parse(pm("GetPmIntervalByScheduleID", id)).Select(i => (string)i["ServiceName"]));
+        }
+
+        // A customer's comment keeps the time the Fleet took it.
+        [Fact]
+        public void CustomerCommentsKeepTheirTime()
+        {
+            string sid = Admin();
+            string id = Run<CustomerPage>(p => p.Load(), sid, "MethodName=SaveCustomerRecord", "ClientData", "{\"Id\":-1,\"Code\":\"m-c\",\"Name\":\"M Customer\"}").body;
+            Run<CustomerPage>(p => p.Load(), sid, "MethodName=SubmitComment", "ClientData", "[\"" + id + "\",\"false\",\"Called\"]");
+            var c = JArray.Parse(Run<CustomerPage>(p => p.Load(), sid, "MethodName=GetCustomerComments", "ClientData", id).body).Single();
+            Assert.Equal("Called", (string)c["Comment"]);
+            Assert.InRange((DateTime)c["SubmitLocalDate"], DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddMinutes(1));
         }
 
         // Salespersons are the company's active users that have a FOB, ordered by it.

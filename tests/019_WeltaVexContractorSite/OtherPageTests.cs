@@ -87,13 +87,13 @@ namespace Tests.WeltaVexContractorSite.Pages
             Assert.Equal("", Run<WorkspacePage>(p => p.Load(), SignIn("op-admin", Fleet.UserTypes.Admin), "MethodName=GetAnything"));
         }
 
-        // The credentials menu hides JD notifications unless the company's licence has them: the licence is
-        // asked of the Fleet, and the stand-in issues none, so the request fails with its refusal.
+        // The credentials menu hides JD notifications unless the company's licence has them; with no licence
+        // (the Fleet's answer) nothing is taken away.
         [Fact]
-        public void CredentialsMenuNeedsTheLicence()
+        public void CredentialsMenuHasItsEntriesWithNoLicence()
         {
-            var e = Assert.Throws<BusinessException>(() => Run<CredentialsPage>(p => p.Load(), SignIn("op-admin", Fleet.UserTypes.Admin), "MethodName=getnavs"));
-            Assert.Contains("No licence", e.Message);
+            var ids = JArray.Parse(Run<CredentialsPage>(p => p.Load(), SignIn("op-admin", Fleet.UserTypes.Admin), "MethodName=getnavs")).Select(n => (string)n["ID"]);
+            Assert.Equal(S.Credentials.CredentialsBasePage.GetNavigateItems().Select(n => n.ID), ids);
         }
 
         public class ContactPage : S.Contact.ContactBasePage { public void Load() { if (CheckLoginSession()) ProcessRequest(M(this)); } }
@@ -152,6 +152,57 @@ namespace Tests.WeltaVexContractorSite.Pages
             foreach (var body in new[] { Run<MachineDevicePage>(p => p.Load(), sid, "MethodName=GETMACHINETYPES", "ClientData", ""),
                                          Run<InspectionPage>(p => p.Load(), sid, "MethodName=GetAssetTypes", "ClientData", "") })
                 Assert.Equal(new[] { "9701:zz Loader", "9702:zz Scraper" }, JArray.Parse(body).Select(t => t["Key"] + ":" + t["Value"]).Where(k => k.StartsWith("970")));
+        }
+
+        // An Admin edits inspection templates with the right 1100 at its full level (Manage), else is refused.
+        [Fact]
+        public void InspectionTemplateIsSavedWithTheRightAndReadBack()
+        {
+            string sid = SignIn("op-insp", Fleet.UserTypes.Admin);
+            string save = new JArray("false", "{\"Id\":-1,\"Name\":\"op daily\",\"Editable\":true}").ToString();
+            Assert.Equal("\"\"", Run<InspectionPage>(p => p.Load(), sid, "MethodName=SaveTemplate", "ClientData", save));
+            MaintenancePageTests.Grant("op-insp", 1100, Fleet.Permissions.Manage);
+            string id = (string)JArray.Parse(Run<InspectionPage>(p => p.Load(), sid, "MethodName=SaveTemplate", "ClientData", save))[0];
+            Assert.Equal("op daily", (string)JObject.Parse(Run<InspectionPage>(p => p.Load(), sid, "MethodName=GetTemplate", "ClientData", "[\"false\",\"" + id + "\"]"))["Name"]);
+        }
+
+        // A model is listed with the name of its make.
+        [Fact]
+        public void ModelsAreListedWithTheirMakesName()
+        {
+            string sid = SignIn("op-admin", Fleet.UserTypes.Admin);
+            Run<MachineDevicePage>(p => p.Load(), sid, "MethodName=SAVEMACHINEMAKE", "ClientData", "{\"ID\":-1,\"Name\":\"op Make\"}");
+            var make = JArray.Parse(Run<MachineDevicePage>(p => p.Load(), sid, "MethodName=GETASSETMAKES", "ClientData", "")).Single(m => (string)m["Name"] == "op Make")["ID"];
+            Run<MachineDevicePage>(p => p.Load(), sid, "MethodName=SAVEMACHINEMODEL", "ClientData", "{\"ID\":-1,\"Name\":\"op 1\",\"MakeID\":" + make + "}");
+            var model = JArray.Parse(Run<MachineDevicePage>(p => p.Load(), sid, "MethodName=GETASSETMODELS", "ClientData", "[\"" + make + "\",\"\"]")).Single();
+            Assert.Equal("op 1|op Make", model["Name"] + "|" + model["MakeName"]);
+        }
+
+        // The assets and job sites assigned to a curfew are listed with it until taken away.
+        [Fact]
+        public void CurfewListsTheAssetsAndJobSitesAssignedToIt()
+        {
+            string sid = SignIn("op-admin", Fleet.UserTypes.Admin);
+            foreach (var id in new[] { 9801L, 9802L }) Store.Put(new Zenlanix.Fleet.Services.Asset.AssetDetailInfo2 { ID = id, Name = "op asset " + id });
+            long site = FleetServiceClientHelper.CreateClient<JobSiteProvider>(Company, sid).SaveJobSite(Company, new JobSiteItem { Name = "op site" }, "op-admin");
+            string curfew = (string)JArray.Parse(Run<CurfewPage>(p => p.Load(), sid, "MethodName=SaveCurfew", "ClientData", "\u00aa{\"Title\":\"op night\"}"))[0];
+            Func<string, string, string> call = (m, data) => Run<CurfewPage>(p => p.Load(), sid, "MethodName=" + m, "ClientData", "\u00aa" + curfew + data);
+            call("AssignAssetsToUser", "\u00aa[9801,9802]");
+            call("RemoveAssignedAssetsFromUser", "\u00aa[9801]");
+            call("SaveCurfewJobsites", "\u00aa[" + site + "]");
+            Assert.Equal(new[] { 9802L }, JArray.Parse(call("GetSelectedAssets", "")).Select(a => (long)a["k"]));
+            Assert.Equal(new[] { site }, JArray.Parse(call("GetSelectedJobsites", "")).Select(j => (long)j["ID"]));
+        }
+
+        // A tracker message keeps the time the Fleet took it.
+        [Fact]
+        public void TrackerMessagesKeepTheirTime()
+        {
+            string sid = SignIn("op-admin", Fleet.UserTypes.Admin);
+            Run<FITrackerPage>(p => p.Load(), sid, "MethodName=PostMessage", "ClientData", "[\"op-dev\",\"on my way\",\"1\"]");
+            var msg = JArray.Parse(Run<FITrackerPage>(p => p.Load(), sid, "MethodName=GetMessages", "ClientData", "[\"op-dev\",\"-1\"]")).Single();
+            Assert.Equal("on my way", (string)msg["TextMessage"]);
+            Assert.InRange((DateTime)msg["Time"], DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddMinutes(1));
         }
 
         public class JobsiteLimitPage : S.Security.JobsiteLimitBasePage { public void Load() { if (CheckLoginSession()) ProcessRequest(M(this)); } }

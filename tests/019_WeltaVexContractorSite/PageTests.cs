@@ -135,17 +135,16 @@ namespace Tests.WeltaVexContractorSite.Pages
             public void Load() { if (CheckLoginSession() && Request.Params["MethodName"] != null) ProcessRequest(Request.Params["MethodName"]); }
         }
 
+        // A new job site has the id -1; each one saved is a job site of its own.
         [Fact]
-        public void JobSitesPageListsTheJobSitesSavedThroughTheFleetServer()
+        public void JobSitesSavedAsNewAreEachListed()
         {
             string sid = SignIn("p-admin", Fleet.UserTypes.Admin);
-            var jobsites = FleetServiceClientHelper.CreateClient<JobSiteProvider>(Company, sid);
-            long id = jobsites.SaveJobSite(Company, new JobSiteItem { Name = "North Quarry", Code = "NQ" }, "p-admin");
-            jobsites.SaveJobSite(Company, new JobSiteItem { Name = "East Yard", Code = "EY" }, "p-admin");
-            var r = Run<JobSitesPage>(p => p.Load(), sid, "MethodName=GetJobSiteDataSource", "ClientData", Company);
-            var o = JObject.Parse(r.body);
-            Assert.Contains(o["JobSites"], j => (long)j["ID"] == id && (string)j["Name"] == "North Quarry" && (string)j["Code"] == "NQ");
-            Assert.Contains("EY", o["JobSiteCodes"].Values<string>());
+            var ids = new[] { "North Quarry\",\"Code\":\"NQ", "East Yard\",\"Code\":\"EY" }.Select(j =>
+                (long)JArray.Parse(Run<JobSitesPage>(p => p.Load(), sid, "MethodName=SaveJobSite", "ClientData", "{\"ID\":-1,\"Types\":[],\"Name\":\"" + j + "\"}").body)[0]).ToList();
+            var o = JObject.Parse(Run<JobSitesPage>(p => p.Load(), sid, "MethodName=GetJobSiteDataSource", "ClientData", Company).body);
+            Assert.Contains(o["JobSites"], j => (long)j["ID"] == ids[0] && (string)j["Name"] == "North Quarry" && (string)j["Code"] == "NQ");
+            Assert.Contains(o["JobSites"], j => (long)j["ID"] == ids[1] && (string)j["Name"] == "East Yard");
         }
 
         [Fact]
@@ -166,6 +165,28 @@ namespace Tests.WeltaVexContractorSite.Pages
         {
             var r = Run<AssetsPage>(p => p.Load(), SignIn("p-admin", Fleet.UserTypes.Admin), "MethodName=SaveMachine", "ClientData", "{}");
             Assert.Equal("\"\"", r.body);
+        }
+
+        // Feature 600 given to a user group on its page, and the user put in the group on the user page: the
+        // user saves an asset (read back on its single asset view) and an asset group, refused before.
+        [Fact]
+        public void RightsOfTheUsersGroupLetHimSaveAssetsAndAssetGroups()
+        {
+            string admin = SignIn("p-admin", Fleet.UserTypes.Admin), user = SignIn("p-mover", Fleet.UserTypes.Normal);
+            const string group = "{\"GroupName\":\"p-movers group\",\"Code\":\"PM\"}";
+            Assert.Equal("\"\"", Run<OtherPageTests.MachineDevicePage>(p => p.Load(), user, "MethodName=SaveMachineGroup", "ClientData", group).body);
+            Run<SecurityPageTests.UserGroupPage>(p => p.Load(), admin, "MethodName=SaveGroup", "ClientData", "{\"GroupInfo\":{\"Name\":\"p-movers\",\"Users\":[]}}");
+            string gid = WeltaVex.Contractor.Users.UserManagement.GetGroups().Single(g => g.Name == "p-movers").ID;
+            Run<SecurityPageTests.UserGroupPage>(p => p.Load(), admin, "MethodName=SaveGroup", "ClientData", "{\"GroupInfo\":{\"ID\":\"" + gid + "\",\"Name\":\"p-movers\",\"Users\":[]},\"Features\":[{\"Key\":600,\"Value\":[100]}]}");
+            string iid = FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>().GetUserByUserID("p-mover").UID;
+            var info = JObject.Parse(Run<SecurityPageTests.UserManagePage>(p => p.Load(), admin, "MethodName=GetUserInfo", "ClientData", iid).body);
+            info["GroupIDs"] = new JArray(gid);
+            Run<SecurityPageTests.UserManagePage>(p => p.Load(), admin, "MethodName=EditUser", "ClientData", new JObject { ["UserInfo"] = info }.ToString());
+
+            long id = (long)JObject.Parse(Run<AssetsPage>(p => p.Load(), user, "MethodName=SaveMachine", "ClientData", "{\"ID\":-1,\"Name\":\"Grader 3\",\"VIN\":\"P-VIN-3\"}").body)["array"][0];
+            Assert.Equal("Grader 3", (string)JObject.Parse(Run<OtherPageTests.SingleAssetPage>(p => p.Load(), user, "MethodName=GetAssetDetailInfo", "ClientData", "\u00aa" + id).body)["Name"]);
+            Assert.Equal("\"OK\"", Run<OtherPageTests.MachineDevicePage>(p => p.Load(), user, "MethodName=SaveMachineGroup", "ClientData", group).body);
+            Assert.Contains(JArray.Parse(Run<OtherPageTests.MachineDevicePage>(p => p.Load(), user, "MethodName=GetMachineGroups", "ClientData", "\u00aa").body), g => (string)g["Code"] == "PM");
         }
     }
 }

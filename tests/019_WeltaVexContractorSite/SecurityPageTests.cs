@@ -180,15 +180,32 @@ namespace Tests.WeltaVexContractorSite.Pages
             Assert.Equal(new[] { mine, other }, seen(admin));
         }
 
-        // The security menu's nodes are rows of SQL Server; a user below Admin gets none of them, and the
-        // licence (its curfew items) is asked of the Fleet then, which the stand-in refuses.
+        // The security menu's nodes are rows of SQL Server, none for a user below Admin; with no licence
+        // (the Fleet's answer) none is taken away.
         [Fact]
-        public void SecurityMenuAsksTheLicence()
+        public void SecurityMenuIsItsNodesWithNoLicence()
         {
-            string sid = SignIn("sp-common", Fleet.UserTypes.Normal);
-            Assert.Equal("null", Page("Security", sid, "MethodName=GetNothing"));
-            var e = Assert.Throws<BusinessException>(() => Page("Security", sid, "MethodName=getnavs"));
-            Assert.Contains("No licence", e.Message);
+            Assert.Equal("[]", Page("Security", SignIn("sp-common", Fleet.UserTypes.Normal), "MethodName=getnavs"));
+            var ids = JArray.Parse(Page("Security", SignIn("sp-admin", Fleet.UserTypes.Admin), "MethodName=getnavs")).Select(n => (string)n["ID"]);
+            Assert.Equal(new[] { "nav_users", "nav_user_group", "nav_dts", "nav_filters", "nav_curfew", "nav_curfewmt" }, ids.Take(6));
+        }
+
+        // EditUser saves all it is given: the user at the Fleet, his landing page, the features granted (read
+        // back on the page). An empty IID is no user: the page's blank form.
+        [Fact]
+        public void EditUserSavesTheUserWithItsFeatures()
+        {
+            string admin = SignIn("sp-admin", Fleet.UserTypes.Admin), iid = AddUser("sp-edit", Fleet.UserTypes.Normal);
+            Assert.Equal(JValue.CreateNull(), JObject.Parse(Page("UserManage", admin, "MethodName=GetUserInfo", "ClientData", ""))["IID"]);
+            var user = JObject.Parse(Page("UserManage", admin, "MethodName=GetUserInfo", "ClientData", iid));
+            user["Mobile"] = "555-0100";
+            user["LandingPage"] = "Maintenance/Maintenance.aspx";
+            var edit = new JObject { ["UserInfo"] = user, ["Features"] = JArray.Parse("[{'Key':600,'Value':[100]},{'Key':210,'Value':[1]}]") };
+            Assert.Equal("Saved successfully.", (string)JArray.Parse(Page("UserManage", admin, "MethodName=EditUser", "ClientData", edit.ToString()))[1]);
+            var back = JObject.Parse(Page("UserManage", admin, "MethodName=GetUserInfo", "ClientData", iid));
+            Assert.Equal(new[] { "555-0100", "Maintenance/Maintenance.aspx" }, new[] { (string)back["Mobile"], (string)back["LandingPage"] });
+            var features = JArray.Parse(Page("UserManage", admin, "MethodName=GetFeaturesDefinedOnUser", "ClientData", iid)).SelectMany(m => m["Features"]);
+            Assert.Equal(new[] { "1100:", "210:1", "600:100" }, features.Select(f => f["Item1"]["Id"] + ":" + string.Join(",", f["Item2"])).OrderBy(f => f));
         }
 
         // A user of another company, or one below administrator, may not enter: the group and user pages

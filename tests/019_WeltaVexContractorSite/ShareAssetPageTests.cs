@@ -77,14 +77,14 @@ namespace Tests.WeltaVexContractorSite.Pages
         static string Call(string method, object clientData) =>
             Run<ShareAssetPage>(p => p.Load(), SignIn("sa-admin", Fleet.UserTypes.Admin), "MethodName=" + method, "ClientData", JsonConvert.SerializeObject(clientData));
 
-        // The customers the company may share with, by name.
+        // The customers the company may share with, as set (added and taken away) on the page, by name.
         [Fact]
         public void ShareWithCustomersAreListedByName()
         {
-            Host.Store.Put(new SharableCustomerInfo { CustomerId = "SA-C2", CustomerName = "Zz Beta" });
-            Host.Store.Put(new SharableCustomerInfo { CustomerId = "SA-C3", CustomerName = "Zz Alpha" });
+            Call("SetShareWithCustomers", new[] { "", "[\"C2\",\"C1\"]", "[]" });
+            Call("SetShareWithCustomers", new[] { "", "[]", "[\"C1\"]" });
             var list = JArray.Parse(Call("getsharewithcustomers", new[] { "", "false" }));
-            Assert.Equal(new[] { "SA-C3", "SA-C2" }, list.Select(c => (string)c["CustomerId"]).Where(i => i.StartsWith("SA-")));
+            Assert.Equal(new[] { "C2|Company Two" }, list.Select(c => c["CustomerId"] + "|" + c["CustomerName"]));
         }
 
         // Each asset id of SharedIds is shared with SharedWith until EndDate (a date, else none); the
@@ -100,6 +100,9 @@ namespace Tests.WeltaVexContractorSite.Pages
                 var share = JArray.Parse(Call("GetAssetShareInfos", new[] { "", id.ToString() })).Single();
                 Assert.Equal(new object[] { (long)id, child, until, id != 7703 }, new object[] { (long)share["AssetId"], (string)share["ChildId"], (string)share["ExpectedRetrievalDateStr"], (bool)share["HideAssetOnThisSite"] });
             }
+            Call("UnShareAsset", new { CustomerId = "", SharedIds = new[] { 7701L } });
+            Assert.Empty(JArray.Parse(Call("GetAssetShareInfos", new[] { "", "7701" })));
+            Assert.Single(JArray.Parse(Call("GetAssetShareInfos", new[] { "", "7702" })));
         }
 
         // The share list by VIN (the Filter passed on), each asset with its current share laid flat.

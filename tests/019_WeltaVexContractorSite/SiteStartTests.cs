@@ -73,7 +73,6 @@ namespace Tests.WeltaVexContractorSite
             }
         }
 
-        const string NoLicence = @"^500 (?s).*No licence is issued to company WeltaVex\.";
         // One method of each base page, asked by its view signed in: (view and query, ClientData posted or
         // null, what "<status> <answer>" matches). A save's row comes before the row that reads it back.
         static readonly (string, string, string)[] SignedIn =
@@ -85,7 +84,7 @@ namespace Tests.WeltaVexContractorSite
             ("Contact/Contact.aspx?MethodName=SaveContact", "{\"ContactName\":\"Ann Site\",\"EmailAddress\":\"ann@example.com\",\"Notes\":\"gate\"}", @"^200 ""OK""$"),
             ("Contact/Contact.aspx?MethodName=GetContacts", "", @"^200 \[\{""ContactID"":""[0-9a-f-]{36}"",""ContactName"":""Ann Site"",.*""EmailAddress"":""ann@example.com"",.*""Notes"":""gate"""),
             ("Credentials/ManageCredential.aspx?MethodName=GetAEMPCredentials", "", @"^200 \[\]$"),
-            ("Credentials/Credentials.aspx?MethodName=GetNavs", "", NoLicence),
+            ("Credentials/Credentials.aspx?MethodName=GetNavs", "", @"^200 \[\{""ID"":""nav_credential"""),
             ("Maintenance/CustomerRecordManagement.aspx?MethodName=GetSalespersons", "", @"^200 \[\]$"),
             ("FITracker.aspx?MethodName=GetJobsites", null, @"^200 \[\]$"),
             // FilterQ's tasks are in the database of the appSetting JRE_WeltaVexDb, which the site doesn't set
@@ -99,7 +98,7 @@ namespace Tests.WeltaVexContractorSite
             ("Maintenance/AlertsManagement.aspx?MethodName=GetAlertTypes", "", @"^200 \[\]$"),
             ("Maintenance/FuelRecordManagement.aspx?MethodName=GetFuelTypes", "", @"^200 \[\{""Key"":""Unleaded Regular"""),
             ("Maintenance/MaintanceRecordsManagement.aspx?MethodName=GetTypesData", "", @"^200 \[\]$"),
-            ("Maintenance/Maintenance.aspx?MethodName=GetNavs", "", NoLicence),
+            ("Maintenance/Maintenance.aspx?MethodName=GetNavs", "", @"^200 \[\{""ID"":""nav_workorder"""),
             ("Maintenance/MaintenanceSchedulesManagement.aspx?MethodName=GetMachineTypes", "", @"^200 \[\]$"),
             ("Maintenance/WorkOrderMaintenance.aspx?MethodName=GetAlertsForWorkOrder", "[\"1\",\"7701\"]", @"^200 \{""Alerts"":\[\],""AssetAlerts"":\[\]\}$"),
             ("MapView.aspx", null, "^200 $"),
@@ -107,7 +106,7 @@ namespace Tests.WeltaVexContractorSite
             ("Print.aspx?pt=x", null, "^200 $"),
             ("Security/CurfewManage.aspx?MethodName=GetCurfews", "WeltaVex\u00aa", @"^200 \[\]$"),
             ("Security/JobsiteLimit.aspx?MethodName=GetJobsiteLimits", "WeltaVex\u00aa", @"^200 \[\]$"),
-            ("Security/Security.aspx?MethodName=GetNavs", "", NoLicence),
+            ("Security/Security.aspx?MethodName=GetNavs", "", @"^200 \[\{""ID"":""nav_users"""),
             ("Security/UserGroup.aspx?MethodName=SaveGroup", "{\"GroupInfo\":{\"Name\":\"Crew A\",\"Notes\":\"yard\",\"Users\":[]}}", @"^200 """"$"),
             ("Security/UserGroup.aspx?MethodName=GetGroups", "", @"^200 \[\{""ID"":""[0-9a-f-]{36}"",""Name"":""Crew A"",""Notes"":""yard"""),
             ("Security/UserManage.aspx?MethodName=GetUsers", "[\"1\",\"\"]", @"^200 \[\{""IID"":""6f1c2a54-0d1e-4b9a-9a51-3e0c6d7b8a01"",""ID"":""admin"",""DisplayName"":""Site Administrator"""),

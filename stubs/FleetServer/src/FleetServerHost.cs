@@ -47,7 +47,11 @@ namespace FleetStub
             // users ("Foresight").
             foreach (var id in settings.Companies.Keys.Concat(new[] { "Foresight" }))
                 Store.Call(typeof(ITimeZoneNames).GetMethod("SaveCustomerTimeZoneName"), new object[] { id, settings.TimeZone });
-            SignIn = new SignIn(Store, settings.Users, settings.PortalLoginUrl);
+            // A relative PortalLoginUrl is taken from the first address listened at, whatever its port.
+            string portal = settings.PortalLoginUrl;
+            if (!string.IsNullOrEmpty(portal) && settings.Urls.Count > 0 && !Uri.IsWellFormedUriString(portal, UriKind.Absolute))
+                portal = new Uri(new Uri(settings.Urls[0].EndsWith("/") ? settings.Urls[0] : settings.Urls[0] + "/"), portal).ToString();
+            SignIn = new SignIn(Store, settings.Users, portal, settings.Features, settings.Modules);
         }
 
         public void Start()

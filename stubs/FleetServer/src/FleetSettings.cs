@@ -1,10 +1,13 @@
 // Fleet server stand-in: its settings (App.config appSettings, or set by a test):
 //   Urls            addresses to listen at, ';'-separated (http://127.0.0.1:<port>/<path>/)
 //   RequireSession  true: a request without a session is refused too (default false: only unknown sessions are)
-//   PortalLoginUrl  the portal's sign-in page, which GetPortalLoginUrl answers (where the site sends a request without a session)
+//   PortalLoginUrl  the portal's sign-in page, which GetPortalLoginUrl answers (where the site sends a request without a session);
+//                   relative: to the first of Urls
 //   company:<id>    the name of a company the server knows
 //   TimeZone        the time zone (id) of the companies it knows (default UTC)
 //   user:<login id> password|name|company id|user IID|user type (a Zenlanix.Fleet.Services.User.UserTypes name)|foresight
+//   feature:<id>    name|module id: a feature that rights are granted on (GetAvailableFeatures, the users' and groups' features)
+//   module:<id>     name|url|icon path: a module of such features (GetAvailableModules)
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -29,6 +32,8 @@ namespace FleetStub
         public string TimeZone = "UTC";
         public Dictionary<string, string> Companies = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public List<FleetUser> Users = new List<FleetUser>();
+        public List<Feature> Features = new List<Feature>();
+        public List<FeatureModule> Modules = new List<FeatureModule>();
 
         public static FleetSettings From(NameValueCollection s)
         {
@@ -41,6 +46,16 @@ namespace FleetStub
             {
                 if (key.StartsWith("company:", StringComparison.OrdinalIgnoreCase))
                     res.Companies[key.Substring(8)] = s[key];
+                else if (key.StartsWith("feature:", StringComparison.OrdinalIgnoreCase))
+                {
+                    var f = (s[key] + "|").Split('|');
+                    res.Features.Add(new Feature { Id = int.Parse(key.Substring(8)), Name = f[0], ModuleId = int.TryParse(f[1], out int m) ? m : 0 });
+                }
+                else if (key.StartsWith("module:", StringComparison.OrdinalIgnoreCase))
+                {
+                    var f = (s[key] + "||").Split('|');
+                    res.Modules.Add(new FeatureModule { Id = int.Parse(key.Substring(7)), Name = f[0], Url = f[1], IconPath = f[2] });
+                }
                 else if (key.StartsWith("user:", StringComparison.OrdinalIgnoreCase))
                 {
                     var f = (s[key] + "|||||").Split('|');

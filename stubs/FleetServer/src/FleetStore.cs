@@ -32,6 +32,8 @@ namespace FleetStub
         public Type Type;
         public JObject Data;
         public bool Created;
+        /// <summary>When it was stored first: the time of its adding that a read gives where none was set (a comment's date).</summary>
+        public DateTime Added = DateTime.UtcNow;
     }
 
     sealed class Arg
@@ -91,6 +93,7 @@ namespace FleetStub
             lock (recs)
             {
                 if (DeleteVerbs.Contains(verb)) { Delete(noun, args); return Default(rt); }
+                if (verb == "UnShare") { Delete(noun + "Share", args); return Default(rt); }   // UnShareAsset: the asset's shares
                 if (ReadVerbs.Contains(verb) || (!CreateVerbs.Contains(verb) && !OtherVerbs.Contains(verb) && rt != typeof(void)))
                     return Read(noun, rt, args);
                 return Write(verb, noun, m.Name, rt, args);
@@ -107,6 +110,12 @@ namespace FleetStub
         public T[] Find<T>(Func<T, bool> match)
         {
             lock (recs) return Candidates(typeof(T), typeof(T).Name).Select(r => (T)Materialize(typeof(T), r)).Where(match).ToArray();
+        }
+
+        /// <summary>The ids that an id list joined to an item in a company (SaveUserGroups: the groups of a user).</summary>
+        public string[] Members(string stem, string id, string memberStem, string company)
+        {
+            lock (recs) return links.Where(l => l[0] == stem && Eq(l[1], id) && l[2] == memberStem && Eq(l[4], company)).Select(l => l[3]).ToArray();
         }
 
         #region names
@@ -172,6 +181,9 @@ namespace FleetStub
 
         // No filter: an empty value or a negative number (-1 is the usual "all": GetAssetModels(-1, ...)).
         static bool NoFilter(object v) => Empty(v) || (v is int || v is long || v is short) && Convert.ToInt64(v) < 0;
+
+        // The key of an item not saved yet: empty, or a number below 0 (the pages send -1 for a new item).
+        static bool Unsaved(JToken v) => Empty(v) || v is JValue j && (j.Type == JTokenType.Integer || j.Type == JTokenType.Float) && Convert.ToDecimal(j.Value, CultureInfo.InvariantCulture) < 0;
 
         static bool Eq(object a, object b) => string.Equals(Str(a), Str(b), StringComparison.OrdinalIgnoreCase);
 
@@ -275,6 +287,32 @@ namespace FleetStub
             return related[(s, t)] = res;
         }
 
+        readonly Dictionary<Type, Tuple<PropertyInfo, Type, PropertyInfo>[]> parts = new Dictionary<Type, Tuple<PropertyInfo, Type, PropertyInfo>[]>();
+
+        /// <summary>
+        /// The list properties of t whose items are kept on their own and name their owner by its key:
+        /// (list, item type, the item's owner key), e.g. PMScheduleItem.Intervals, PMIntervalItem.ScheduleId.
+        /// </summary>
+        Tuple<PropertyInfo, Type, PropertyInfo>[] Parts(Type t)
+        {
+            if (parts.TryGetValue(t, out var res)) return res;
+            var key = IdProp(t);
+            string name = Norm(t.Name);
+            res = key == null ? new Tuple<PropertyInfo, Type, PropertyInfo>[0] : t.GetProperties().Select(p =>
+            {
+                var pt = p.PropertyType;
+                var et = pt.IsArray ? pt.GetElementType() : pt.IsGenericType && pt.GetGenericTypeDefinition() == typeof(List<>) ? pt.GetGenericArguments()[0] : null;
+                if (et == null || et == t || !IsData(et) || IdProp(et) == null) return null;
+                var owner = et.GetProperties().FirstOrDefault(q => q.PropertyType == key.PropertyType && q.CanWrite && Regex.IsMatch(q.Name, "^[A-Za-z]{4,}I[Dd]$")
+                    && name.EndsWith(q.Name.Substring(0, q.Name.Length - 2).ToLowerInvariant()));
+                return owner == null ? null : Tuple.Create(p, et, owner);
+            }).Where(x => x != null).ToArray();
+            return parts[t] = res;
+        }
+
+        // A time of adding that a read fills in where the item has none: SubmitLocalDate, CreatedTime, AddedOn, a message's Time.
+        static bool IsAddedTime(PropertyInfo p) => p.PropertyType == typeof(DateTime) && Regex.IsMatch(p.Name, "^(Time|(Submit|Create|Added|Post|Sent)\\w*(Time|Date|On))$");
+
         object Materialize(Type t, Rec r)
         {
             var d = (JObject)r.Data.DeepClone();
@@ -286,6 +324,22 @@ namespace FleetStub
             }
             var idp = IdProp(t);
             if (idp != null && Empty(Field(d, idp.Name))) SetField(d, idp.Name, IdAs(r.Id, idp.PropertyType));
+            foreach (var p in t.GetProperties().Where(p => p.CanWrite))
+            {
+                var f = Field(d, p.Name);
+                bool unset = f == null || f.Type == JTokenType.Null || f.Type == JTokenType.Date && (DateTime)f == DateTime.MinValue;
+                if (unset && IsAddedTime(p)) SetField(d, p.Name, r.Added);
+                // XName of the item that XId names (a model's MakeName, a customer's CustomerName)
+                var m = Regex.Match(p.Name, "^([A-Za-z]{2,})Name$");
+                if (unset && p.PropertyType == typeof(string) && m.Success)
+                {
+                    string stem = m.Groups[1].Value.ToLowerInvariant(), of = Str(new[] { "Id", "IID" }.Select(k => Field(d, stem + k)).FirstOrDefault(v => !Empty(v)));
+                    var named = of == null ? null : recs.Where(x => Eq(x.Id, of) && StemRelates(stem, x)).OrderBy(x => Norm(KindName(x)).EndsWith(stem) ? 0 : 1).FirstOrDefault();
+                    if (named != null && Field(named.Data, "Name") is JToken n) SetField(d, p.Name, n.DeepClone());
+                }
+            }
+            foreach (var part in Parts(t))
+                SetField(d, part.Item1.Name, new JArray(recs.Where(x => x.Type == part.Item2 && Eq(Field(x.Data, part.Item3.Name), r.Id)).Select(x => ToJ(Materialize(part.Item2, x)))));
             return d.ToObject(t, Json);
         }
         #endregion
@@ -305,7 +359,7 @@ namespace FleetStub
                 return rt == typeof(bool) ? (object)true : IdAs(saved[0].Id, rt);
             }
 
-            if (new[] { "Assign", "Add", "Save", "Set" }.Contains(verb)) Join(verb, noun, args, null);
+            if (new[] { "Assign", "Add", "Save", "Set" }.Contains(verb) && Join(verb, noun, args, null)) return Default(rt);
             bool copy = verb == "Copy" || name.EndsWith("SaveAs");
             var target = Target(copy ? name : noun, args);
             if (copy)
@@ -384,22 +438,32 @@ namespace FleetStub
         /// <summary>
         /// Joins the item one id argument names (or the saved data object) to the items an id list names:
         /// AssignAssetsToCurfew, AddAssetsToJobSite, SaveUserAssetGroups, UpdateAssetInfo's groupids.
-        /// Assign/Add add to the item's members of that kind; Save/Set/Update replace them.
+        /// Assign/Add add to the item's members of that kind; Save/Set/Update replace them. True for a
+        /// Set with a flag, which is all the call does.
         /// </summary>
-        void Join(string verb, string noun, List<Arg> args, Rec saved)
+        bool Join(string verb, string noun, List<Arg> args, Rec saved)
         {
             var ids = args.Where(a => a.IsIdLike && a.Name != "companyid" && !IsAudit(a, noun) && (a.Value is Array || !Empty(a.Value))).ToList();
             var one = ids.Where(a => !(a.Value is Array)).ToList();
+            // Set...(companyid, ids, flag): the company's own members, added (true) or taken away (false): SetSharableCustomers.
+            var flag = verb == "Set" && saved == null && one.Count == 0 ? args.FirstOrDefault(a => a.Value is bool) : null;
+            if (flag != null) one = args.Where(a => a.Name == "companyid" && !Empty(a.Value)).ToList();
             string stem = saved != null ? Norm(Regex.Replace(noun, "^New", "")) : one.Count == 1 ? one[0].Stem : null;
             string id = saved != null ? saved.Id : one.Count == 1 ? Str(one[0].Value) : null;
             string co = Str(args.FirstOrDefault(a => a.Name == "companyid")?.Value) ?? "";
-            if (stem == null || stem.Length < 2) return;
+            if (stem == null || stem.Length < 2) return false;
             foreach (var l in ids.Where(a => a.Value is Array && a.Stem.Length >= 2))
             {
-                if (verb != "Assign" && verb != "Add") links.RemoveAll(x => x[0] == stem && Eq(x[1], id) && x[2] == l.Stem && Eq(x[4], co));
+                if (flag != null && !(bool)flag.Value)
+                {
+                    links.RemoveAll(x => x[0] == stem && Eq(x[1], id) && x[2] == l.Stem && ((Array)l.Value).Cast<object>().Any(v => Eq(x[3], v)) && Eq(x[4], co));
+                    continue;
+                }
+                if (verb != "Assign" && verb != "Add" && flag == null) links.RemoveAll(x => x[0] == stem && Eq(x[1], id) && x[2] == l.Stem && Eq(x[4], co));
                 foreach (var m in ((Array)l.Value).Cast<object>().Select(Str).Where(m => !links.Any(x => x[0] == stem && Eq(x[1], id) && x[2] == l.Stem && Eq(x[3], m) && Eq(x[4], co))))
                     links.Add(new[] { stem, id, l.Stem, m, co });
             }
+            return flag != null && ids.Any(a => a.Value is Array);
         }
 
         Rec Upsert(object o, List<Arg> ctx)
@@ -411,7 +475,7 @@ namespace FleetStub
             Rec r = null;
             if (idp != null)
             {
-                if (Empty(Field(data, idp.Name))) SetField(data, idp.Name, IdAs(id = NewId(idp.PropertyType), idp.PropertyType));
+                if (Unsaved(Field(data, idp.Name))) SetField(data, idp.Name, IdAs(id = NewId(idp.PropertyType), idp.PropertyType));
                 else r = recs.FirstOrDefault(x => x.Type == type && Eq(x.Id, id));
             }
             else
@@ -426,6 +490,13 @@ namespace FleetStub
             foreach (var x in recs.Where(x => x != r && Eq(x.Id, r.Id) && Related(x.Type, type)))
                 foreach (var p in data.Properties().Where(p => Field(x.Data, p.Name) != null))
                     SetField(x.Data, p.Name, p.Value.DeepClone());
+            // Its parts are kept as items of their own (a schedule's intervals): the list given replaces them.
+            foreach (var part in Parts(type))
+            {
+                if (!(Field(data, part.Item1.Name) is JArray given)) continue;
+                var kept = given.OfType<JObject>().Select(j => { SetField(j, part.Item3.Name, IdAs(r.Id, part.Item3.PropertyType)); return Upsert(j.ToObject(part.Item2, Json), ctx); }).ToList();
+                recs.RemoveAll(x => x.Type == part.Item2 && Eq(Field(x.Data, part.Item3.Name), r.Id) && !kept.Contains(x));
+            }
             return r;
         }
 
@@ -454,7 +525,14 @@ namespace FleetStub
                 var found = Candidates(et, noun).Concat(recs.Where(r => joins.Values.Any(j => j?.Invoke(r) == true)))
                     .GroupBy(r => r.Id.ToLowerInvariant()).Select(g => g.First()).Where(r => Matches(r, args, joins, rt.IsArray)).ToList();
                 if (rt.IsArray) return ToArray(et, found.Select(r => Materialize(et, r)));
+                if (noun.StartsWith("Default"))
+                {
+                    // GetDefaultUIStyle(companyid, -1): the one marked IsDefault, else the first; none kept: a plain one.
+                    found = found.OrderBy(r => Eq(Field(r.Data, "IsDefault"), true) ? 0 : 1).ToList();
+                    if (found.Count == 0) return Activator.CreateInstance(et);
+                }
                 if (found.Count > 0) return Materialize(et, found[0]);
+                if (noun.Contains("Current")) return null;   // GetAssetCurrentRentalSimpleInfo: none now
                 if (IdProp(et) == null) return Activator.CreateInstance(et);   // settings never set: their defaults
                 // keyed by another stored item (UserAdditionalAttribute by its user's IID) and never set: its defaults
                 var owner = args.FirstOrDefault(a => a.Name != "companyid" && !Empty(a.Value) && recs.Any(r => r.Type != et && string.Equals(r.Id, Str(a.Value), StringComparison.OrdinalIgnoreCase)));

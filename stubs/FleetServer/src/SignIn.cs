@@ -1,6 +1,8 @@
 // Fleet server stand-in: the plain sign-in (and the portal sign-in page's URL, a setting). Users come from the settings (and AddNewUser/CopyUser);
 // an access token is "<login id>:<password>"; a session lives until LogoutWithSessionID or the
-// server stops. Any licence asked for is refused.
+// server stops. No company has a licence (GetLicenseInfo answers none, null). The users' rights: the
+// features of the settings granted to a user or a group (UpdateFeaturesForUser), a user holding their
+// own and their groups' (SaveUserGroups).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +10,7 @@ using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Zenlanix.Fleet.Services.Customer;
 using Zenlanix.Fleet.Services.User;
+using Zenlanix.Standard;
 
 namespace FleetStub
 {
@@ -20,11 +23,17 @@ namespace FleetStub
         readonly string portalLoginUrl;
         readonly Dictionary<string, string> passwords = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);   // user IID -> password
         readonly Dictionary<string, string> sessions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);    // session ID -> user IID
+        readonly List<Feature> features;
+        readonly List<FeatureModule> modules;
+        // company + "|" + user IID or group ID -> feature id -> the permissions granted
+        readonly Dictionary<string, Dictionary<int, Permissions[]>> granted = new Dictionary<string, Dictionary<int, Permissions[]>>(StringComparer.OrdinalIgnoreCase);
 
-        public SignIn(FleetStore store, IEnumerable<FleetUser> users, string portalLoginUrl = null)
+        public SignIn(FleetStore store, IEnumerable<FleetUser> users, string portalLoginUrl = null, List<Feature> features = null, List<FeatureModule> modules = null)
         {
             this.store = store;
             this.portalLoginUrl = portalLoginUrl;
+            this.features = features ?? new List<Feature>();
+            this.modules = modules ?? new List<FeatureModule>();
             foreach (var u in users)
             {
                 store.Put(new UserInfo
@@ -58,7 +67,12 @@ namespace FleetStub
         {
             result = null;
             if (m.DeclaringType == typeof(ICustomerProvider) && m.Name == "GetLicenseInfo")
-                throw new FleetError(FleetError.NoLicence, "No licence is issued to company " + a[0] + ".");
+                return true;   // no licence: null
+            if (m.DeclaringType == typeof(IPermissionProvider))
+            {
+                result = Rights(m.Name, a);
+                return true;
+            }
             if (m.DeclaringType == typeof(ICustomerProvider) && m.Name == "GetPortalLoginUrl")
             {
                 result = portalLoginUrl;
@@ -98,6 +112,9 @@ namespace FleetStub
                         result = user != null && (user.IsForesightUser || string.Equals(user.CompanyID, (string)a[1], StringComparison.OrdinalIgnoreCase));
                         return true;
                     }
+                case "GetUserByIID":
+                    result = ByIID((string)a[0]);   // none (null) for an empty or unknown IID
+                    return true;
                 case "GetUserByUserID":
                     result = ByLogin((string)a[0]) ?? throw new FleetError(FleetError.NotFound, "No user with login ID " + a[0] + ".");
                     return true;
@@ -154,6 +171,48 @@ namespace FleetStub
                     return true;
             }
             return false;
+        }
+
+        // IPermissionProvider's methods (companyid, useriid, ...): useriid may be a user group's ID.
+        object Rights(string method, object[] a)
+        {
+            string co = (string)a[0] ?? "";
+            Feature Described(int id) => features.FirstOrDefault(f => f.Id == id) ?? new Feature { Id = id };
+            lock (granted)
+            {
+                Dictionary<int, Permissions[]> Of(string owner) => granted.TryGetValue(co + "|" + owner, out var d) ? d : new Dictionary<int, Permissions[]>();
+                // A user's rights: the highest permission of each feature granted to the user or one of their groups.
+                FeaturePermission[] Held(string useriid) => new[] { useriid }.Concat(store.Members("user", useriid, "group", co)).SelectMany(o => Of(o))
+                    .Where(g => g.Value.Length > 0).GroupBy(g => g.Key).OrderBy(g => g.Key)
+                    .Select(g => new FeaturePermission { Feature = Described(g.Key), Permission = g.SelectMany(x => x.Value).Max() }).ToArray();
+                switch (method)
+                {
+                    case "_UpdateFeaturesForUser":
+                        {
+                            string key = co + "|" + a[1];
+                            if (!granted.TryGetValue(key, out var d)) granted[key] = d = new Dictionary<int, Permissions[]>();
+                            foreach (var f in (FeaturePermissions[])a[2] ?? new FeaturePermissions[0])
+                            {
+                                var ps = (f.Permissions ?? new Permissions[0]).Where(p => p != Permissions.None).ToArray();
+                                if (ps.Length == 0) d.Remove(f.Feature.Id); else d[f.Feature.Id] = ps;
+                            }
+                            return null;
+                        }
+                    case "_GetFeaturesDefinedOnUser":
+                        {
+                            var d = Of((string)a[1]);
+                            return features.Select(f => new FeaturePermissions { Feature = f, Permissions = d.TryGetValue(f.Id, out var ps) ? ps : new Permissions[0] }).ToArray();
+                        }
+                    case "_GetUserPermissions":
+                        return Held((string)a[1]);
+                    case "GetAvailableFeatures":
+                        return features.Select(f => new StringKeyValue { Key = f.Id.ToString(), Value = f.Name, Tag = f.ModuleId.ToString() }).ToArray();
+                    case "GetAvailableModules":
+                        return Held((string)a[1]).Select(p => p.Feature.ModuleId).Distinct()
+                            .Select(id => modules.FirstOrDefault(x => x.Id == id) ?? FeatureModule.GetModule(id)).ToArray();
+                }
+            }
+            throw new FleetError(FleetError.BadCall, "Unknown method " + method + ".");
         }
     }
 }

@@ -148,7 +148,7 @@ namespace Tests.ZenlanixFleetServices.Server
             Assert.Equal(added.UID, users.GetNewLoginSession("tech:pw2", "test").User.UID);
 
             signedIn.DeleteUser(added.UID, "U-ADMIN", "left");
-            Refused(FleetError.NotFound, () => signedIn.GetUserByIID(added.UID));
+            Assert.Null(signedIn.GetUserByIID(added.UID));
             Refused(FleetError.BadSession, () => users.GetLoginSession(tech.SessionID));
             users.LogoutWithSessionID(login.SessionID);
             Refused(FleetError.BadSession, () => signedIn.GetUserByIID("U-ADMIN"));
@@ -172,7 +172,7 @@ namespace Tests.ZenlanixFleetServices.Server
             cp.SaveCustomerTimeZone("C1", "UTC");
             Assert.Equal("UTC", cp.GetCustomerTimeZone("C1"));
 
-            Refused(FleetError.NoLicence, () => cp.GetLicenseInfo("C1"));
+            Assert.Null(cp.GetLicenseInfo("C1"));
             Refused(FleetError.NotFound, () => cp.GetCustomerDetail("C9"));
         }
 

@@ -42,7 +42,10 @@ namespace Tests.WeltaVexContractor.A
             var s = new FleetSettings();
             s.Urls.Add("http://127.0.0.1:" + port + "/fleet/");
             s.Companies[Company] = "Company One";
+            s.Companies["C2"] = "Company Two";
             s.PortalLoginUrl = PortalLoginUrl;
+            foreach (var id in new[] { 210, 600, 1100 })
+                s.Features.Add(new Zenlanix.Fleet.Services.User.Feature { Id = id, Name = "F" + id, ModuleId = id / 100 * 100 });
             Host = new FleetServerHost(s);
             Host.Start();
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(FleetServiceClientHelper).TypeHandle);
@@ -118,11 +121,23 @@ namespace Tests.WeltaVexContractor.A
             Assert.True(string.IsNullOrEmpty(ExportExcelManager.GetExportParams(key)));
         }
 
+        // The Fleet issues the company no licence (null): the host gives FIC none, and nothing licensed is on.
         [Fact]
-        public void LicenceRefusedByTheFleetServerIsNotMadeUp()
+        public void NoLicenceIsNotMadeUp()
         {
-            Assert.Equal(403, Assert.Throws<BusinessException>(() => new WeltaVexHost().GetLicense()).ErrorCode);
-            Assert.Throws<BusinessException>(() => SystemParams.HasLicense("FreeChart"));
+            Assert.Null(new WeltaVexHost().GetLicense());
+            Assert.False(SystemParams.HasLicense("EmailSubscribe"));
+        }
+
+        // The UI style of a user without one of his own: the company's default.
+        [Fact]
+        public void UserWithoutAStyleGetsTheCompanyDefault()
+        {
+            Assert.NotNull(SystemParams.GetUIStyle("no-style-user"));
+            var sp = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Styles.StyleProvider>();
+            sp.SetCompanyUIStyle(ContractorFleetFixture.Company, new Zenlanix.Fleet.Services.Styles.CustUIStyle { UIStyleID = -1, UIStyleName = "Plain" });
+            sp.SetCompanyUIStyle(ContractorFleetFixture.Company, new Zenlanix.Fleet.Services.Styles.CustUIStyle { UIStyleID = -1, UIStyleName = "House", IsDefault = true, MenuBackgroundColor = "#123456" });
+            Assert.Equal("#123456", SystemParams.GetUIStyle("no-style-user").MenuBackgroundColor);
         }
     }
 
