@@ -74,7 +74,6 @@ namespace Tests.WeltaVexContractorSite
             }
         }
 
-        const string NoLicence = @"^500 (?s).*No licence is issued to company WeltaVex\.";
         // A method of a base page, asked by its view signed in: (view and query, ClientData posted or null,
         // what "<status> <answer>" matches). A save's row comes before the row that reads it back.
         static readonly (string, string, string)[] SignedIn =
@@ -84,15 +83,16 @@ namespace Tests.WeltaVexContractorSite
             ("ChangePassword.aspx?MethodName=ChangePassword", "bad\u00aanew", @"^200 ""The old password is wrong\.""$"),
             ("Contact/Contact.aspx?MethodName=SaveContact", "{\"ContactName\":\"Ann Site\",\"EmailAddress\":\"ann@example.com\",\"Notes\":\"gate\"}", @"^200 ""OK""$"),
             ("Contact/Contact.aspx?MethodName=GetContacts", "", @"^200 \[\{""ContactID"":""[0-9a-f-]{36}"",""ContactName"":""Ann Site"",.*""EmailAddress"":""ann@example.com"",.*""Notes"":""gate"""),
-            ("Credentials/Credentials.aspx?MethodName=GetNavs", "", NoLicence),
+            ("Credentials/Credentials.aspx?MethodName=GetNavs", "", @"^200 \[\{""ID"":""nav_credential"""),
             // FilterQ's tasks database (JRE_WeltaVexDb), made by start-site.sh with no tasks yet
             ("FilterQ.aspx?method=GetFilterQGroups", "{}", @"^200 \[\{""ShipDates"":\[\],""SelectedShipDates"":null,""Groups"":\[\]\}\]$"),
+            ("Main.aspx?MethodName=GetAppModules", null, @"^200 \[\{""ID"":""MODULES"""),
             ("Main.aspx?MethodName=SetFavorites", "[{\"ID\":\"fav1\"}]", @"^200 ""OK""$"),
             ("Main.aspx?MethodName=GetFavoriteItems", null, @"^200 \[\{""ID"":""fav1""\}\]$"),
-            ("Maintenance/Maintenance.aspx?MethodName=GetNavs", "", NoLicence),
+            ("Maintenance/Maintenance.aspx?MethodName=GetNavs", "", @"^200 \[\{""ID"":""nav_workorder"""),
             ("MapView.aspx", null, "^200 $"),
             ("Print.aspx?pt=x", null, "^200 $"),
-            ("Security/Security.aspx?MethodName=GetNavs", "", NoLicence),
+            ("Security/Security.aspx?MethodName=GetNavs", "", @"^200 \[\{""ID"":""nav_users"""),
             ("Security/UserGroup.aspx?MethodName=SaveGroup", "{\"GroupInfo\":{\"Name\":\"Crew A\",\"Notes\":\"yard\",\"Users\":[]}}", @"^200 """"$"),
             ("Security/UserGroup.aspx?MethodName=GetGroups", "", @"^200 \[\{""ID"":""[0-9a-f-]{36}"",""Name"":""Crew A"",""Notes"":""yard"""),
             ("Security/UserManage.aspx?MethodName=GetUsers", "[\"1\",\"\"]", @"^200 \[\{""IID"":""6f1c2a54-0d1e-4b9a-9a51-3e0c6d7b8a01"",""ID"":""admin"",""DisplayName"":""Site Administrator"""),
