@@ -97,6 +97,19 @@ namespace Tests.WeltaVexContractorSite.Pages
             Assert.Equal(new[] { "nav_workorder", "nav_workorderhis", "nav_alertsmanagement", "nav_maintenanceschedule", "nav_record" }, menu(Admin()).Take(5));
         }
 
+        public class MainPage : WeltaVex.Contractor.Site.MainBasePage { public void Load() { if (CheckLoginSession()) ProcessRequest(); } }
+
+        // The main page lists the modules of the user's rights: none without any, the maintenance module with the work order right.
+        [Fact]
+        public void MainPageListsTheModulesOfTheUsersRights()
+        {
+            string user = SignIn("m-main", Fleet.UserTypes.Normal);
+            Func<string[]> modules = () => JArray.Parse(Run<MainPage>(p => p.Load(), user, "MethodName=GetAppModules", "ClientData", "").body).Select(m => (string)m["ID"]).ToArray();
+            Assert.Empty(modules());
+            Grant("m-main", 210, Fleet.Permissions.ReadOnly);
+            Assert.Equal(new[] { "200" }, modules());
+        }
+
         // Features given to a user, as the user page gives them.
         internal static void Grant(string login, int feature, Fleet.Permissions permission) =>
             FleetServiceClientHelper.CreateClient<Fleet.PermissionProvider>().UpdateFeaturesForUser(Company, FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>().GetUserByUserID(login).UID,

@@ -219,6 +219,17 @@ namespace Tests.WeltaVexContractorSite.Pages
             Assert.DoesNotContain("op-gone", ids);
         }
 
+        // A job site limit keeps what the page saves (its trucks, asset types, times and notes) and is listed with it.
+        [Fact]
+        public void JobsiteLimitIsSavedAndListed()
+        {
+            string sid = SignIn("op-admin", Fleet.UserTypes.Admin);
+            string limit = "{\"ID\":-1,\"JobSiteID\":77,\"Active\":false,\"StartTime\":\"07:00\",\"EndTime\":\"17:00\",\"MinTrucks\":2,\"MaxTrucks\":5,\"AssetTypes\":\"9701\",\"Notes\":\"op gate\"}";
+            string id = (string)JArray.Parse(Run<JobsiteLimitPage>(p => p.Load(), sid, "MethodName=SaveJobsiteLimit", "ClientData", Company + "\u00aa" + limit))[0];
+            var saved = JArray.Parse(Run<JobsiteLimitPage>(p => p.Load(), sid, "MethodName=GetJobsiteLimits", "ClientData", Company + "\u00aaop gate")).Single();
+            Assert.Equal(id + "|77|07:00|17:00|2|5|9701|op gate", string.Join("|", new[] { "ID", "JobSiteID", "StartTime", "EndTime", "MinTrucks", "MaxTrucks", "AssetTypes", "Notes" }.Select(k => (string)saved[k])));
+        }
+
         public class OTRConfigPage : S.OTRConfig.OTRConfigBasePage { public void Load() { if (CheckLoginSession()) ProcessRequest(M(this)); } }
 
         // The speeding list reads its time range but applies none: always empty.

@@ -86,7 +86,6 @@ namespace Tests.WeltaVexContractorSite
             ("Credentials/Credentials.aspx?MethodName=GetNavs", "", @"^200 \[\{""ID"":""nav_credential"""),
             // FilterQ's tasks database (JRE_WeltaVexDb), made by start-site.sh with no tasks yet
             ("FilterQ.aspx?method=GetFilterQGroups", "{}", @"^200 \[\{""ShipDates"":\[\],""SelectedShipDates"":null,""Groups"":\[\]\}\]$"),
-            ("Main.aspx?MethodName=GetAppModules", null, @"^200 \[\{""ID"":""MODULES"""),
             ("Main.aspx?MethodName=SetFavorites", "[{\"ID\":\"fav1\"}]", @"^200 ""OK""$"),
             ("Main.aspx?MethodName=GetFavoriteItems", null, @"^200 \[\{""ID"":""fav1""\}\]$"),
             ("Maintenance/Maintenance.aspx?MethodName=GetNavs", "", @"^200 \[\{""ID"":""nav_workorder"""),

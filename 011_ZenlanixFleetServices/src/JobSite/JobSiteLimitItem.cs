@@ -10,6 +10,16 @@ namespace Zenlanix.Fleet.Services.JobSite
     {
         public long ID { get; set; }
         public long JobSiteID { get; set; }
+        public string JobSiteName { get; set; }
         public bool Active { get; set; }
+        public string StartTime { get; set; }
+        public string EndTime { get; set; }
+        public int MinTrucks { get; set; }
+        public int MaxTrucks { get; set; }
+        /// <summary>
+        /// The asset type IDs, joined with commas.
+        /// </summary>
+        public string AssetTypes { get; set; }
+        public string Notes { get; set; }
     }
 }

@@ -333,6 +333,21 @@ namespace Tests.FIRoot
             Assert.Equal(new[] { DBDataType.REAL, DBDataType.String, DBDataType.Integer, DBDataType.String }, fields.Select(f => f.FieldType).ToArray());
         }
 
+        // A subscription whose sending failed today, and has not succeeded since, is listed for
+        // resending with its last error; one that succeeded after failing is not.
+        [Fact]
+        public void FailedEmailSchedule_IsListedForResending()
+        {
+            var db = new Zenlanix.Data.FISqlConnection(Site.FICDb);
+            foreach (var iid in new[] { "rs-failed", "rs-resent" })
+                db.ExecSQL("insert into EmailSchedule(IID,UserIID,Subject,Active,ScheduleXMLData,OrderIndex) values({0},{1},{2},1,'<s/>',1)", iid, Site.UserIID, "Subject " + iid);
+            foreach (var log in new[] { new object[] { "rs-failed", 0, "smtp down" }, new object[] { "rs-resent", 0, "smtp down" }, new object[] { "rs-resent", 1, null } })
+                db.ExecSQL("insert into EmailScheduleLog(ScheduleID,Succeed,ErrorMsg,ExecuteTime) values({0},{1},{2},{3})", log[0], log[1], log[2], DateTime.Now);
+            var list = (List<ReSendEmailSchedule>)ClientResult(Mgmt, "GetReSendEmailSchedules", "");
+            ReSendEmailSchedule failed = Assert.Single(list, r => r.IID.StartsWith("rs-"));
+            Assert.Equal("rs-failed|Subject rs-failed|smtp down", failed.IID + "|" + failed.Subject + "|" + failed.ErrorMessage);
+        }
+
         /// <summary>A result as the client reads it back: the wire form as the interface method's result type.</summary>
         private object ClientResult(Type service, string method, params object[] args) =>
             FI.FIC.Contracts.FICDataTransferObject.FromWire(Site.Result(service, method, args), service.GetMethod(method).ReturnType);

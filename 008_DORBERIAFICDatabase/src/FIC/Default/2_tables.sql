@@ -37,7 +37,6 @@ if object_id(N'UserEmail') is null
 create table [UserEmail] (
     [IID] nvarchar(50) not null,
     [Email] nvarchar(max) null,
-    [UserIID] nvarchar(50) null,
     [USERID] nvarchar(50) null
 )
 GO
