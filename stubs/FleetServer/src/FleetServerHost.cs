@@ -44,7 +44,11 @@ namespace FleetStub
             this.settings = settings;
             var timeZone = TimeZoneInfo.FindSystemTimeZoneById(settings.TimeZone);
             foreach (var c in settings.Companies)
-                Store.Put(new Zenlanix.Fleet.Services.Customer.CustomerDetail { ID = c.Key, Name = c.Value, TimeZone = timeZone });
+            {
+                // "<name>[|Dealer][|Contractor]": the company's type, which the site reads from its detail.
+                string[] v = c.Value.Split('|');
+                Store.Put(new Zenlanix.Fleet.Services.Customer.CustomerDetail { ID = c.Key, Name = v[0], TimeZone = timeZone, IsDealer = v.Contains("Dealer"), IsContractor = v.Contains("Contractor") });
+            }
             // The time zone names GetCustomerTimeZoneName answers: of the companies, and of the Fleet's own
             // users ("Foresight").
             foreach (var id in settings.Companies.Keys.Concat(new[] { "Foresight" }))

@@ -3,7 +3,7 @@
 //   RequireSession  true: a request without a session is refused too (default false: only unknown sessions are)
 //   PortalLoginUrl  the portal's sign-in page, which GetPortalLoginUrl answers (where the site sends a request without a session);
 //                   relative: to the first of Urls
-//   company:<id>    the name of a company the server knows
+//   company:<id>    the name of a company the server knows, then |Dealer and/or |Contractor (its type)
 //   TimeZone        the time zone (id) of the companies it knows (default UTC)
 //   ContractorDb    the site's contractor database (a SQL Server connection string), where its company's users and assets are written (ContractorDb.cs); none when empty
 //   user:<login id> password|name|company id|user IID|user type (a Zenlanix.Fleet.Services.User.UserTypes name)|foresight
