@@ -35,6 +35,8 @@ namespace FleetStub
         public SignIn SignIn { get; }
         /// <summary>Writes the company's users and assets into the site's contractor database after each call; null for none.</summary>
         public ContractorDb ContractorDb { get; set; }
+        /// <summary>Answers the FIC workspaces and charts from the site's FIC database; null for none (the store answers them).</summary>
+        public FicObjects FicObjects { get; set; }
         public string[] Urls => settings.Urls.ToArray();
         /// <summary>Gets one line per call (method and outcome); null for none.</summary>
         public Action<string> Log { get; set; }
@@ -58,7 +60,11 @@ namespace FleetStub
             if (!string.IsNullOrEmpty(portal) && settings.Urls.Count > 0 && !Uri.IsWellFormedUriString(portal, UriKind.Absolute))
                 portal = new Uri(new Uri(settings.Urls[0].EndsWith("/") ? settings.Urls[0] : settings.Urls[0] + "/"), portal).ToString();
             SignIn = new SignIn(Store, settings.Users, portal, settings.Features, settings.Modules);
-            if (!string.IsNullOrEmpty(settings.ContractorDb)) ContractorDb = new ContractorDb(Store, settings.ContractorDb);
+            if (!string.IsNullOrEmpty(settings.ContractorDb))
+            {
+                ContractorDb = new ContractorDb(Store, settings.ContractorDb);
+                FicObjects = new FicObjects(settings.ContractorDb);
+            }
         }
 
         public void Start()
@@ -142,7 +148,7 @@ namespace FleetStub
                 if (SignIn.NeedsSession(m) && (!string.IsNullOrEmpty(req.SessionId) || settings.RequireSession) && !SignIn.IsLive(req.SessionId))
                     throw new FleetError(FleetError.BadSession, "The session is not valid; sign in again.");
                 object result;
-                if (!SignIn.TryCall(m, args, out result))
+                if (!SignIn.TryCall(m, args, out result) && (FicObjects == null || !FicObjects.TryCall(m, args, out result)))
                     result = Store.Call(m, args);
                 ContractorDb?.Sync(Log);
                 Log?.Invoke(call + ": ok");

@@ -5,7 +5,8 @@
 //                   relative: to the first of Urls
 //   company:<id>    the name of a company the server knows, then |Dealer and/or |Contractor (its type)
 //   TimeZone        the time zone (id) of the companies it knows (default UTC)
-//   ContractorDb    the site's contractor database (a SQL Server connection string), where its company's users and assets are written (ContractorDb.cs); none when empty
+//   ContractorDb    the site's contractor database (a SQL Server connection string), where its company's users and assets are written (ContractorDb.cs)
+//                   and whose FIC database its FIC workspaces and charts are read from (FicObjects.cs); none when empty
 //   user:<login id> password|name|company id|user IID|user type (a Zenlanix.Fleet.Services.User.UserTypes name)|foresight
 //   feature:<id>    name|module id: a feature that rights are granted on (GetAvailableFeatures, the users' and groups' features)
 //   module:<id>     name|url|icon path: a module of such features (GetAvailableModules)
