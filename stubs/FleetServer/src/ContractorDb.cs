@@ -2,7 +2,9 @@
 // Server connection string: the database of the site's DbConntionString). The users and assets of that
 // database's company (its SYSPARAMS CompanyID) that the stand-in keeps are written into its USERS and
 // MACHINES tables (the columns 018's own SQL reads) after each call: new and changed ones inserted or
-// updated, deleted ones marked deleted (USERS.DELETED, MACHINES.ISDELETED). Its SQL takes values as
+// updated, deleted ones marked deleted (USERS.DELETED, MACHINES.ISDELETED). The company's group
+// memberships are its USERGROUPMAP rows, which the site's group page writes too: SaveUserGroups writes a
+// user's rows there, and a user's groups (whose rights he holds) are read from there. Its SQL takes values as
 // parameters, sent through System.Data.SqlClient as the site sends its own.
 using System;
 using System.Collections.Generic;
@@ -50,12 +52,7 @@ namespace FleetStub
                 {
                     using (var conn = new SqlConnection(connectionString))
                     {
-                        if (company == null)
-                        {
-                            conn.Open();
-                            company = Convert.ToString(Command(conn, "select PARAMVALUE from SYSPARAMS where PARAMNAME=@p0", "CompanyID").ExecuteScalar());
-                            if (string.IsNullOrEmpty(company)) { company = null; return; }
-                        }
+                        if (Company(conn) == null) return;
                         var u = store.Find<UserInfo>(x => !string.IsNullOrEmpty(x.UID) && string.Equals(x.CompanyID, company, StringComparison.OrdinalIgnoreCase))
                             .ToDictionary(x => x.UID, UserRow, StringComparer.OrdinalIgnoreCase);
                         var m = store.Find<Row>(x => x.ID > 0 && (string.IsNullOrEmpty(x.CompanyID) || string.Equals(x.CompanyID, company, StringComparison.OrdinalIgnoreCase)))
@@ -69,6 +66,58 @@ namespace FleetStub
                     log?.Invoke("contractor database not written: " + e.Message);
                 }
             }
+        }
+
+        /// <summary>
+        /// The groups of a user of the database's company: his USERGROUPMAP rows, which the site's group page
+        /// writes too; null for a user of another company.
+        /// </summary>
+        public string[] UserGroups(string companyid, string useriid)
+        {
+            lock (users)
+                using (var conn = new SqlConnection(connectionString))
+                {
+                    if (!string.Equals(Company(conn), companyid, StringComparison.OrdinalIgnoreCase)) return null;
+                    if (conn.State != System.Data.ConnectionState.Open) conn.Open();
+                    using (var r = Command(conn, "select GROUPID from USERGROUPMAP where USERIID=@p0", useriid).ExecuteReader())
+                    {
+                        var groups = new List<string>();
+                        while (r.Read()) groups.Add(r.GetString(0));
+                        return groups.ToArray();
+                    }
+                }
+        }
+
+        /// <summary>SaveUserGroups for the database's company: the user's USERGROUPMAP rows become the groups given; false for another company.</summary>
+        public bool SaveUserGroups(string companyid, string useriid, string[] groupids)
+        {
+            lock (users)
+                using (var conn = new SqlConnection(connectionString))
+                {
+                    if (!string.Equals(Company(conn), companyid, StringComparison.OrdinalIgnoreCase)) return false;
+                    if (conn.State != System.Data.ConnectionState.Open) conn.Open();
+                    using (var tran = conn.BeginTransaction())
+                    {
+                        void Run(string sql, params object[] values) { var c = Command(conn, sql, values); c.Transaction = tran; c.ExecuteNonQuery(); }
+                        Run("delete from USERGROUPMAP where USERIID=@p0", useriid);
+                        foreach (var g in (groupids ?? new string[0]).Where(g => !string.IsNullOrEmpty(g)).Distinct(StringComparer.OrdinalIgnoreCase))
+                            Run("insert into USERGROUPMAP(GROUPID,USERIID) values(@p0,@p1)", g, useriid);
+                        tran.Commit();
+                    }
+                    return true;
+                }
+        }
+
+        // The database's company (its SYSPARAMS CompanyID), read once (the connection opened for it); null while it has none.
+        string Company(SqlConnection conn)
+        {
+            if (company == null)
+            {
+                conn.Open();
+                company = Convert.ToString(Command(conn, "select PARAMVALUE from SYSPARAMS where PARAMNAME=@p0", "CompanyID").ExecuteScalar());
+                if (string.IsNullOrEmpty(company)) company = null;
+            }
+            return company;
         }
 
         // The user's level in the site's numbering (Common 1, Admin 2, SupperAdmin 3), which 018 reads from USERTYPE.

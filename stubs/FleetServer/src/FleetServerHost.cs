@@ -57,7 +57,7 @@ namespace FleetStub
             string portal = settings.PortalLoginUrl;
             if (!string.IsNullOrEmpty(portal) && settings.Urls.Count > 0 && !Uri.IsWellFormedUriString(portal, UriKind.Absolute))
                 portal = new Uri(new Uri(settings.Urls[0].EndsWith("/") ? settings.Urls[0] : settings.Urls[0] + "/"), portal).ToString();
-            SignIn = new SignIn(Store, settings.Users, portal, settings.Features, settings.Modules);
+            SignIn = new SignIn(Store, settings.Users, portal, settings.Features, settings.Modules) { Database = () => ContractorDb };
             if (!string.IsNullOrEmpty(settings.ContractorDb)) ContractorDb = new ContractorDb(Store, settings.ContractorDb);
         }
 

@@ -398,7 +398,9 @@ namespace FleetStub
                 recs.Add(r);
                 return IdAs(r.Id, rt);
             }
-            if (target != null)
+            // A named value (SetUserParam's paramname and value) is no change of the item: it is kept below.
+            bool named = args.Any(a => a.Name == "value") && args.Any(a => a.Name != "value" && a.Name.EndsWith("name"));
+            if (target != null && !named)
             {
                 // A change of one thing of an item: UpdateUserTimeZone(useriid, timezone) sets TimeZone of the user.
                 var vals = ValueArgs(args, target.Item2, noun).ToList();
@@ -545,6 +547,8 @@ namespace FleetStub
                 var given = string.Join(", ", args.Where(a => !Empty(a.Value)).Select(a => a.Name + "=" + Str(a.Value)));
                 throw new FleetError(FleetError.NotFound, "No " + et.Name + " found (" + given + ").");
             }
+            // The ids an id list joined to the item an id argument names: GetLocationIdByUser -> SaveUserLocations' locationids.
+            if (rt.IsArray && rt != typeof(byte[]) && Linked(noun, args) is string[] linked) return ToArray(et, linked.Select(i => IdAs(i, et)));
             // A value of a stored item (GetUserTimeZoneByIID -> the user's TimeZone), else a kept value.
             var target = Target(noun, args);
             if (target != null)
@@ -561,6 +565,15 @@ namespace FleetStub
                 if (f != null) return To(f.Value, rt);
             }
             return Default(rt);
+        }
+
+        // The members of the noun's kind (LocationId: location) joined in the company to the item an id argument names; null when none are.
+        string[] Linked(string noun, List<Arg> args)
+        {
+            string kind = Norm(Regex.Replace(noun, "I?I[Dd]s?$", "")), co = Str(args.FirstOrDefault(a => a.Name == "companyid")?.Value) ?? "";
+            var ids = args.Where(a => a.IsIdLike && a.Name != "companyid" && !(a.Value is Array) && !Empty(a.Value))
+                .SelectMany(a => links.Where(l => l[0] == a.Stem && Eq(l[1], a.Value) && l[2] == kind && Eq(l[4], co)).Select(l => l[3])).ToArray();
+            return ids.Length > 0 ? ids : null;
         }
 
         /// <summary>Stored items that can be read as type t: t itself, other views of it, and items kept by nouns naming it.</summary>

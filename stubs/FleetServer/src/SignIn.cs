@@ -3,7 +3,8 @@
 // server stops. No company has a licence: GetLicenseInfo answers one with no items and no dates, which
 // the site's code takes as none, as it takes null. The users' rights: the
 // features of the settings granted to a user or a group (UpdateFeaturesForUser), a user holding their
-// own and their groups' (SaveUserGroups).
+// own and their groups' (SaveUserGroups): for the company of the site's contractor database, its
+// USERGROUPMAP rows (ContractorDb), for another one what SaveUserGroups gave the store.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,6 +47,9 @@ namespace FleetStub
             }
         }
 
+        /// <summary>The site's contractor database (where its company's group memberships are kept), or null.</summary>
+        public Func<ContractorDb> Database { get; set; }
+
         public bool NeedsSession(MethodInfo m) => !(m.DeclaringType == typeof(IUserQueryClient) && SessionFree.Contains(m.Name));
 
         public bool IsLive(string sessionid)
@@ -63,7 +67,7 @@ namespace FleetStub
             return iid == null ? null : ByIID(iid);
         }
 
-        /// <summary>Runs the sign-in, password, portal sign-in URL and licence methods; false for every other method.</summary>
+        /// <summary>Runs the sign-in, password, portal sign-in URL and licence methods, and SaveUserGroups where the contractor database keeps the company's memberships; false for every other method.</summary>
         public bool TryCall(MethodInfo m, object[] a, out object result)
         {
             result = null;
@@ -77,6 +81,8 @@ namespace FleetStub
                 result = Rights(m.Name, a);
                 return true;
             }
+            if (m.DeclaringType == typeof(IContactClient) && m.Name == "SaveUserGroups" && Database?.Invoke()?.SaveUserGroups((string)a[0], (string)a[1], (string[])a[2]) == true)
+                return true;
             if (m.DeclaringType == typeof(ICustomerProvider) && m.Name == "GetPortalLoginUrl")
             {
                 result = portalLoginUrl;
@@ -186,7 +192,7 @@ namespace FleetStub
             {
                 Dictionary<int, Permissions[]> Of(string owner) => granted.TryGetValue(co + "|" + owner, out var d) ? d : new Dictionary<int, Permissions[]>();
                 // A user's rights: the highest permission of each feature granted to the user or one of their groups.
-                FeaturePermission[] Held(string useriid) => new[] { useriid }.Concat(store.Members("user", useriid, "group", co)).SelectMany(o => Of(o))
+                FeaturePermission[] Held(string useriid) => new[] { useriid }.Concat(Database?.Invoke()?.UserGroups(co, useriid) ?? store.Members("user", useriid, "group", co)).SelectMany(o => Of(o))
                     .Where(g => g.Value.Length > 0).GroupBy(g => g.Key).OrderBy(g => g.Key)
                     .Select(g => new FeaturePermission { Feature = Described(g.Key), Permission = g.SelectMany(x => x.Value).Max() }).ToArray();
                 switch (method)
