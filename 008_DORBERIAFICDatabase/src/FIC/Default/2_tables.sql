@@ -116,7 +116,6 @@ GO
 if object_id(N'WorkSpace') is null
 create table [WorkSpace] (
     [IID] nvarchar(50) not null,
-    [Level] int null,
     [Creater] nvarchar(max) null,
     [WSPName] nvarchar(max) null,
     [SelectBoardIID] nvarchar(50) null,
@@ -1257,13 +1256,13 @@ create table [CacheSchedule] (
     [Notes] nvarchar(max) null,
     [OccursType] int null,
     [Offset] int null,
-    [WFrq_0] nvarchar(max) null,
-    [WFrq_1] nvarchar(max) null,
-    [WFrq_2] nvarchar(max) null,
-    [WFrq_3] nvarchar(max) null,
-    [WFrq_4] nvarchar(max) null,
-    [WFrq_5] nvarchar(max) null,
-    [WFrq_6] nvarchar(max) null
+    [WFrq_0] bit null,
+    [WFrq_1] bit null,
+    [WFrq_2] bit null,
+    [WFrq_3] bit null,
+    [WFrq_4] bit null,
+    [WFrq_5] bit null,
+    [WFrq_6] bit null
 )
 GO
 
@@ -1516,7 +1515,6 @@ GO
 
 if object_id(N'EmailScheduleRealTime') is null
 create table [EmailScheduleRealTime] (
-    [IID] nvarchar(50) not null,
     [ScheduleIID] nvarchar(50) null
 )
 GO

@@ -22,7 +22,9 @@ namespace FI.FIC.Contracts.DataObjects.BLObject
         public string UserName { get; set; }
         public int PulishType { get; set; }
         public string PackageID { get; set; }
-        public bool IsSpecialDC { get; set; }
+        /// <summary>True for the host's own connections, as FDataConnection.IsSpecialDC, and for one set so.</summary>
+        public bool IsSpecialDC { get { return isSpecialDC || FDataConnection.IsHostDC(IID); } set { isSpecialDC = value; } }
+        private bool isSpecialDC;
         public int SecretType { get; set; }
         public int ClientSecretType { get; set; }
         public bool Refences { get; set; }

@@ -10,7 +10,7 @@ namespace FI.FIC.Contracts.DataObjects.BLObject
     {
         [FIDatatableColumnMapping("WSPName")]
         public string WSPName { get; set; }
-        [FIDatatableColumnMapping("Level")]
+        [FIDatatableColumnMapping("IsPublic")]
         public int Level { get; set; }
         [FIDatatableColumnMapping("Creater")]
         public string Creater { get; set; }

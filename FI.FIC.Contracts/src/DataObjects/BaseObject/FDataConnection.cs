@@ -26,8 +26,16 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
         public DateTime CreateTime { get; set; }
         [FIDatatableColumnMapping("CreateTimeDisplay")]
         public string CreateTimeDisplay { get; set; }
+        /// <summary>
+        /// True for the host's own connections, whose IIDs start with HostDCIIDPrefix (the ones
+        /// DataConnectionManager serves from the host's settings, their strings not encrypted),
+        /// and for one set so.
+        /// </summary>
         [FIDatatableColumnMapping("IsSpecialDC")]
-        public bool IsSpecialDC { get; set; }
+        public bool IsSpecialDC { get { return isSpecialDC || IsHostDC(IID); } set { isSpecialDC = value; } }
+        private bool isSpecialDC;
+        internal const string HostDCIIDPrefix = "10000000-0000-0000-0000-";
+        internal static bool IsHostDC(string iid) => iid != null && iid.StartsWith(HostDCIIDPrefix, StringComparison.Ordinal);
         [FIDatatableColumnMapping("PackageID")]
         public string PackageID { get; set; }
         [FIDatatableColumnMapping("PulishType")]

@@ -10,7 +10,6 @@ namespace FI.FIC.Contracts.DataObjects.Enumeration
     {
         Chart,
         ColumnWidth,
-        Management,
-        ManagementChartGrid
+        Management
     }
 }

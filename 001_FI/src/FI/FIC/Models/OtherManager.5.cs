@@ -639,7 +639,7 @@ namespace FI.FIC.Models
             {
                 GridWidth[] items = FICDbAccess.GetObjectsBySQL<GridWidth>(
                     "select ColumnKey,Width,Sort,OrderIndex from GridWidth where ObjectID={0} and UserIID={1} and ObjectType={2} order by  OrderIndex",
-                    new object[] { managementName, userIID, EMGridWidthType.ManagementChartGrid.ToString() });
+                    new object[] { managementName, userIID, EMGridWidthType.Management.ToString() });
                 gridWidths.AddRange(items);
             }
             catch (Exception ex)
@@ -787,7 +787,7 @@ namespace FI.FIC.Models
             // "{groups}" is replaced with numbered placeholders so each grid name is passed as its
             // own parameter.
             var s = @"select ObjectID,ColumnKey,Width,Sort,OrderIndex from GridWidth where UserIID={0} and ObjectType={1} and ObjectID in ({groups}) order by  OrderIndex";
-            var parameters = new List<object> { userIID, EMGridWidthType.ManagementChartGrid.ToString() };
+            var parameters = new List<object> { userIID, EMGridWidthType.Management.ToString() };
             var placeholders = new List<string>();
             for (int i = 0; i < gridNames.Length; i++)
             {
