@@ -94,6 +94,10 @@ namespace FleetStub
             {
                 if (DeleteVerbs.Contains(verb)) { Delete(noun, args); return Default(rt); }
                 if (verb == "UnShare") { Delete(noun + "Share", args); return Default(rt); }   // UnShareAsset: the asset's shares
+                if (verb == "Pair" || verb == "UnPair") return Pair(verb == "Pair", noun, rt, args);
+                if (verb == "Find" && rt.IsArray && !IsData(rt.GetElementType())) return Keys(noun, rt.GetElementType(), args);
+                if ((verb == "Update" || verb == "Updata") && !Changes(m, args)) return Default(rt);
+                if (verb == "Assign" && ReplacesAll(m)) verb = "Save";
                 if (ReadVerbs.Contains(verb) || (!CreateVerbs.Contains(verb) && !OtherVerbs.Contains(verb) && rt != typeof(void)))
                     return Read(noun, rt, args);
                 return Write(verb, noun, m.Name, rt, args);
@@ -532,7 +536,7 @@ namespace FleetStub
                     if (found.Count == 0) return Activator.CreateInstance(et);
                 }
                 if (found.Count > 0) return Materialize(et, found[0]);
-                if (noun.Contains("Current")) return null;   // GetAssetCurrentRentalSimpleInfo: none now
+                if (noun.Contains("Current")) return CurrentRental(et, args);
                 if (IdProp(et) == null) return Activator.CreateInstance(et);   // settings never set: their defaults
                 // keyed by another stored item (UserAdditionalAttribute by its user's IID) and never set: its defaults
                 var owner = args.FirstOrDefault(a => a.Name != "companyid" && !Empty(a.Value) && recs.Any(r => r.Type != et && string.Equals(r.Id, Str(a.Value), StringComparison.OrdinalIgnoreCase)));
@@ -597,8 +601,11 @@ namespace FleetStub
             var key = owner && r.Type != null ? IdProp(r.Type)?.Name : null;
             var single = Regex.Replace(a.Name, "s$", "");
             var alias = a.Stem != null ? a.Stem + "id" : null;
-            foreach (var n in new[] { a.Name, single, alias }.Where(n => n != null && !string.Equals(n, key, StringComparison.OrdinalIgnoreCase)).Distinct())
+            // An asset's id is its MachineID to some items; their text AssetID (a rental's) is the owner's own asset number.
+            bool asset = a.Stem == "asset";
+            foreach (var n in new[] { a.Name, single, alias, asset ? "machineid" : null }.Where(n => n != null && !string.Equals(n, key, StringComparison.OrdinalIgnoreCase)).Distinct())
             {
+                if (asset && !(a.Value is string) && r.Type?.GetProperty(n, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)?.PropertyType == typeof(string)) continue;
                 var f = Field(r.Data, n);
                 if (f != null) return EqAny(f, a.Value);
             }
@@ -626,7 +633,8 @@ namespace FleetStub
         void Delete(string noun, List<Arg> args)
         {
             var keys = args.Where(a => !a.IsData && !IsAudit(a, noun) && !Empty(a.Value)).ToList();
-            if (keys.Count == 0) return;
+            // An id of 0 (what a page sends for one it can't read) or an empty list names nothing: no "all".
+            if (keys.Count == 0 || args.Any(a => a.IsIdLike && a.Name != "companyid" && !IsAudit(a, noun) && Empty(a.Value))) return;
             links.RemoveAll(l => Names(keys, l[0], l[1]) && Names(keys, l[2], l[3]));
             string nn = Norm(noun);
             recs.RemoveAll(r =>
@@ -639,6 +647,91 @@ namespace FleetStub
 
         static bool Names(List<Arg> args, string stem, string id) =>
             args.Any(a => a.Stem == stem && (a.Value is Array arr ? arr.Cast<object>() : new[] { a.Value }).Any(v => Eq(v, id)));
+
+        // An item of the kind a stem names: its type's name begins with it and its key is ID or <kind>ID (an asset, not an asset's rental).
+        bool OfKind(Rec r, string stem) => r.Type != null && Norm(r.Type.Name).StartsWith(stem)
+            && IdProp(r.Type) is PropertyInfo k && Regex.Replace(k.Name, "I?I[Dd]$", "").ToLowerInvariant() is string ks && (ks.Length == 0 || ks == stem);
+
+        /// <summary>Find...By... answering keys (FindAssetsByVIN): the keys of the company's kept items of the noun's kind that hold every value given; none given: none.</summary>
+        object Keys(string noun, Type et, List<Arg> args)
+        {
+            var co = args.FirstOrDefault(a => a.Name == "companyid");
+            var given = args.Where(a => a != co && !IsAudit(a, noun) && !NoFilter(a.Value)).ToList();
+            var found = recs.Where(r => given.Count > 0 && OfKind(r, Norm(noun)) && given.All(a => Field(r.Data, a.Name) is JToken f && EqAny(f, a.Value)) && (co == null || Match(r, co, true) != false));
+            return ToArray(et, found.Select(r => r.Id).Distinct(StringComparer.OrdinalIgnoreCase).Select(id => IdAs(id, et)));
+        }
+
+        /// <summary>
+        /// PairAsset(companyid, deviceid, assetid, pairing): the kept item the first id names shows the kept asset as its
+        /// PairedAsset (in that property's view); the answer is the asset's id. UnPairAsset(companyid, deviceid, notes) takes it
+        /// away. An id of 0 or one that names no kept item changes nothing (the answer 0).
+        /// </summary>
+        object Pair(bool on, string noun, Type rt, List<Arg> args)
+        {
+            string stem = Norm(noun), field = "Paired" + noun;
+            var ids = args.Where(a => a.IsIdLike && a.Name != "companyid" && !(a.Value is Array) && !Empty(a.Value)).ToList();
+            var of = ids.FirstOrDefault(a => a.Stem != stem);
+            var owner = of == null ? null : recs.FirstOrDefault(r => r.Type?.GetProperty(field) != null && Eq(r.Id, of.Value));
+            if (owner == null) return Default(rt);
+            if (!on)
+            {
+                SetField(owner.Data, field, null);
+                return Default(rt);
+            }
+            var view = owner.Type.GetProperty(field).PropertyType;
+            var with = ids.FirstOrDefault(a => a.Stem == stem);
+            var item = with == null ? null : recs.Where(r => OfKind(r, stem) && Eq(r.Id, with.Value))
+                .OrderByDescending(r => view.GetProperties().Count(p => Field(r.Data, p.Name) != null)).FirstOrDefault();
+            if (item == null) return Default(rt);
+            SetField(owner.Data, field, ToJ(Materialize(view, item)));
+            return IdAs(item.Id, rt);
+        }
+
+        /// <summary>
+        /// GetAssetCurrentRentalSimpleInfo(companyid, assetid): the asset's kept rental (AssetRentalInfo, by its MachineID) that runs
+        /// today, from its RentalDate to its ReturnDate, else its ProjectReturnDate, else on; in the short view, which names the
+        /// rental's key, ProjectReturnDate and RentalRate ID, PrjReturnDate and Rate. None: null.
+        /// </summary>
+        object CurrentRental(Type et, List<Arg> args)
+        {
+            var t = typeof(Zenlanix.Fleet.Services.Asset.AssetRentalInfo);
+            var now = DateTime.Now;
+            var rental = Candidates(t, t.Name).Where(r => Matches(r, args, args.ToDictionary(a => a, a => (Func<Rec, bool>)null), true))
+                .Select(r => (Zenlanix.Fleet.Services.Asset.AssetRentalInfo)Materialize(t, r))
+                .FirstOrDefault(x => x.RentalDate <= now && now.Date <= (x.ReturnDate ?? x.ProjectReturnDate ?? DateTime.MaxValue));
+            if (rental == null) return null;
+            var d = JObject.FromObject(rental, Json);
+            d["ID"] = rental.RentalID;
+            d["PrjReturnDate"] = rental.ProjectReturnDate;
+            d["Rate"] = rental.RentalRate;
+            return d.ToObject(et, Json);
+        }
+
+        /// <summary>
+        /// False for an Update of an item that the service adds by a method of its own (UpdateFuelRecord beside AddNewFuelRecord):
+        /// it changes a kept item only, and one whose key is 0 or names no kept item is no change.
+        /// </summary>
+        bool Changes(MethodInfo m, List<Arg> args)
+        {
+            foreach (var a in args.Where(a => a.IsData && !a.Type.IsArray))
+            {
+                var key = IdProp(a.Type);
+                if (key == null || !m.DeclaringType.GetMethods().Any(o => CreateVerbs.Contains(Verb(o.Name)) && o.GetParameters().Any(p => p.ParameterType == a.Type))) continue;
+                var id = a.Value == null ? null : key.GetValue(a.Value);
+                if (Empty(id) || !recs.Any(r => (r.Type == a.Type || Related(r.Type, a.Type)) && Eq(r.Id, id))) return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Assign{Members}To{Owner} adds to the owner's members where the service can take some off (RemoveAssetsFromCurfew); where
+        /// nothing can (AssignJobSitesToCurfew), the page sends the whole selection, which replaces them.
+        /// </summary>
+        static bool ReplacesAll(MethodInfo m)
+        {
+            var n = Regex.Match(m.Name, "^Assign([A-Z]\\w*)To([A-Z]\\w*)$");
+            return n.Success && !m.DeclaringType.GetMethods().Any(o => DeleteVerbs.Contains(Verb(o.Name)) && o.Name.Contains(n.Groups[1].Value) && o.Name.EndsWith("From" + n.Groups[2].Value));
+        }
 
         static Array ToArray(Type et, IEnumerable<object> items)
         {
