@@ -275,6 +275,7 @@ namespace FleetStub
             if (s == null || t == null || s == t) return false;
             if (related.TryGetValue((s, t), out res)) return res;
             if (t.IsAssignableFrom(s) || s.IsAssignableFrom(t)) return related[(s, t)] = true;
+            if (PartOf(s, t)) return related[(s, t)] = false;
             PropertyInfo si = IdProp(s), ti = IdProp(t);
             res = false;
             if (s.Namespace == t.Namespace && si != null && ti != null && string.Equals(si.Name, ti.Name, StringComparison.OrdinalIgnoreCase) && si.PropertyType == ti.PropertyType)
@@ -286,6 +287,9 @@ namespace FleetStub
             }
             return related[(s, t)] = res;
         }
+
+        // An item's parts are no view of it, nor items of its kind (AlertMappingItem, AlertMappingInfo's Items).
+        bool PartOf(Type s, Type t) => s != null && (Parts(s).Any(p => p.Item2 == t) || Parts(t).Any(p => p.Item2 == s));
 
         readonly Dictionary<Type, Tuple<PropertyInfo, Type, PropertyInfo>[]> parts = new Dictionary<Type, Tuple<PropertyInfo, Type, PropertyInfo>[]>();
 
@@ -310,8 +314,8 @@ namespace FleetStub
             return parts[t] = res;
         }
 
-        // A time of adding that a read fills in where the item has none: SubmitLocalDate, CreatedTime, AddedOn, a message's Time.
-        static bool IsAddedTime(PropertyInfo p) => p.PropertyType == typeof(DateTime) && Regex.IsMatch(p.Name, "^(Time|(Submit|Create|Added|Post|Sent)\\w*(Time|Date|On))$");
+        // A time of adding that a read fills in where the item has none: SubmitLocalDate, CreatedTime, AddedOn, AddedOnLocal, a message's Time.
+        static bool IsAddedTime(PropertyInfo p) => p.PropertyType == typeof(DateTime) && Regex.IsMatch(p.Name, "^(Time|(Submit|Create|Added|Post|Sent)\\w*(Time|Date|On)(Local)?)$");
 
         object Materialize(Type t, Rec r)
         {
@@ -324,11 +328,17 @@ namespace FleetStub
             }
             var idp = IdProp(t);
             if (idp != null && Empty(Field(d, idp.Name))) SetField(d, idp.Name, IdAs(r.Id, idp.PropertyType));
+            object blank = null;
             foreach (var p in t.GetProperties().Where(p => p.CanWrite))
             {
                 var f = Field(d, p.Name);
                 bool unset = f == null || f.Type == JTokenType.Null || f.Type == JTokenType.Date && (DateTime)f == DateTime.MinValue;
                 if (unset && IsAddedTime(p)) SetField(d, p.Name, r.Added);
+                // A list that the type starts with stays where the item was saved with none (a work order's Contacts, listed).
+                if (f != null && f.Type == JTokenType.Null && p.PropertyType != typeof(string) && typeof(IEnumerable).IsAssignableFrom(p.PropertyType)
+                    && p.GetValue(blank ?? (blank = Activator.CreateInstance(t))) != null) f.Parent.Remove();
+                // The text of an item made of plain values, read as the property named as the item: a Comment's, SubmitComment's message.
+                if (unset && r.Type == null && p.PropertyType == typeof(string) && Norm(p.Name) == Norm(r.Kind) && Field(d, "message") is JToken text) SetField(d, p.Name, text.DeepClone());
                 // XName of the item that XId names (a model's MakeName, a customer's CustomerName)
                 var m = Regex.Match(p.Name, "^([A-Za-z]{2,})Name$");
                 if (unset && p.PropertyType == typeof(string) && m.Success)
@@ -349,10 +359,13 @@ namespace FleetStub
         {
             var ctx = args.Where(a => !a.IsData && !IsAudit(a, noun) && (a.Value is string || a.Value is IConvertible && !(a.Value is DateTime))).ToList();
             var objs = args.Where(a => a.IsData && a.Value != null).SelectMany(a => a.Value is Array arr ? arr.Cast<object>() : new[] { a.Value }).Where(o => o != null).ToList();
+            if (objs.Count > 0 && Place(noun, args, objs, ctx)) return Default(rt);
             if (objs.Count > 0)
             {
+                int known = recs.Count;
                 var saved = objs.Select(o => Upsert(o, ctx)).ToList();
                 if (saved.Count == 1) Join(verb, noun, args, saved[0]);
+                KeepHistory(noun, saved, known, Str(args.FirstOrDefault(a => a.Name == "companyid")?.Value));
                 if (rt.IsArray && IsData(rt.GetElementType())) return ToArray(rt.GetElementType(), saved.Select(r => Materialize(rt.GetElementType(), r)));
                 if (IsData(rt)) return Materialize(rt, saved[0]);
                 if (rt.IsArray) return ToArray(rt.GetElementType(), saved.Select(r => IdAs(r.Id, rt.GetElementType())));
@@ -500,6 +513,54 @@ namespace FleetStub
             return r;
         }
 
+        // Data objects placed in an owner that an id argument names: keyed by another item's id, with a property for the
+        // owner (UpdatePMScheduleAsset(s)(companyid, scheduleid, asset(s), useriid): PMAssetInfo.AssetId in PMScheduleId).
+        // Each is kept once per owner (an asset in two schedules is two items); a list replaces the owner's items.
+        readonly Dictionary<Type, PropertyInfo> placed = new Dictionary<Type, PropertyInfo>();
+
+        bool Place(string noun, List<Arg> args, List<object> objs, List<Arg> ctx)
+        {
+            var owner = args.Where(a => a.IsIdLike && !(a.Value is Array) && a.Name != "companyid" && !IsAudit(a, noun)).ToList();
+            Type type = objs[0].GetType();
+            var key = IdProp(type);
+            if (owner.Count != 1 || Empty(owner[0].Value) || owner[0].Stem.Length < 2 || key == null || new[] { "ID", "IID", "UID" }.Contains(key.Name.ToUpperInvariant())) return false;
+            var prop = type.GetProperties().FirstOrDefault(p => p != key && p.CanWrite && p.Name.EndsWith(owner[0].Stem + "id", StringComparison.OrdinalIgnoreCase));
+            if (prop == null) return false;
+            placed[type] = prop;
+            string id = Str(owner[0].Value);
+            var kept = objs.Select(o =>
+            {
+                var data = ToJ(o);
+                SetField(data, prop.Name, IdAs(id, prop.PropertyType));
+                foreach (var c in ctx) if (Field(data, c.Name) == null) SetField(data, c.Name, c.Value);
+                var r = recs.FirstOrDefault(x => x.Type == type && Eq(Field(x.Data, prop.Name), id) && Eq(Field(x.Data, key.Name), Field(data, key.Name)));
+                if (r == null) recs.Add(r = new Rec { Kind = type.FullName, Type = type, Id = NewId(typeof(long)) });
+                r.Data = data;
+                return r;
+            }).ToList();
+            if (args.Any(a => a.IsData && a.Value is Array)) recs.RemoveAll(x => x.Type == type && Eq(Field(x.Data, prop.Name), id) && !kept.Contains(x));
+            return true;
+        }
+
+        // The history that saves of an item leave where its kind has one (AssetHistoryInfo of UpdateAssetInfo, WorkOrderHistoryInfo
+        // of AddNewWorkOrder and UpdateWorkOrder): the time of each save, and whether it made the item.
+        readonly Dictionary<string, Type> histories = new Dictionary<string, Type>();
+
+        void KeepHistory(string noun, List<Rec> saved, int known, string co)
+        {
+            string stem = Norm(Regex.Replace(noun, "^New", ""));
+            foreach (var r in saved.Where(r => stem.Length >= 2 && Norm(r.Type.Name).StartsWith(stem)))
+            {
+                if (!histories.TryGetValue(stem, out var ht))
+                    histories[stem] = ht = r.Type.Assembly.GetTypes().FirstOrDefault(t => Norm(t.Name) == stem + "history" && IsData(t));
+                if (ht == null) return;
+                var d = new JObject { [stem + "id"] = r.Id, ["companyid"] = co, ["DateTime"] = DateTime.UtcNow };
+                var status = ht.GetProperty("UpdateStatus")?.PropertyType;
+                if (status != null && status.IsEnum) d["UpdateStatus"] = Convert.ToInt32(Enum.Parse(status, recs.IndexOf(r) >= known ? "Created" : "Modified"));
+                recs.Add(new Rec { Kind = ht.FullName, Type = ht, Id = NewId(typeof(long)), Data = d });
+            }
+        }
+
         /// <summary>The stored item that an id argument names, when the method's noun speaks of it.</summary>
         Tuple<Rec, Arg, string> Target(string noun, List<Arg> args)
         {
@@ -524,6 +585,13 @@ namespace FleetStub
                 var joins = args.ToDictionary(a => a, a => Joined(a, et, co));
                 var found = Candidates(et, noun).Concat(recs.Where(r => joins.Values.Any(j => j?.Invoke(r) == true)))
                     .GroupBy(r => r.Id.ToLowerInvariant()).Select(g => g.First()).Where(r => Matches(r, args, joins, rt.IsArray)).ToList();
+                // A history's entries in the range asked by its two times (GetAssetHistorys(companyid, assetid, from, to, filter)).
+                var range = args.Where(a => a.Value is DateTime).Select(a => (DateTime)a.Value).ToList();
+                if (Norm(et.Name).EndsWith("history") && range.Count == 2)
+                    found = found.Where(r => Field(r.Data, "DateTime") is JToken t && t.Type == JTokenType.Date && (DateTime)t >= range[0] && (DateTime)t <= range[1]).ToList();
+                // An item's places read from its side, as a type with the same key and the owner's property (GetPMAssetAlertItems(companyid, assetid)).
+                var place = placed.FirstOrDefault(x => x.Key != et && IdProp(x.Key).Name == IdProp(et)?.Name && et.GetProperty(x.Value.Name) != null).Key;
+                if (place != null) found.AddRange(recs.Where(r => r.Type == place && args.All(a => NoFilter(a.Value) || Match(r, a, true) != false)));
                 if (rt.IsArray) return ToArray(et, found.Select(r => Materialize(et, r)));
                 if (noun.StartsWith("Default"))
                 {
@@ -544,6 +612,12 @@ namespace FleetStub
                 }
                 var given = string.Join(", ", args.Where(a => !Empty(a.Value)).Select(a => a.Name + "=" + Str(a.Value)));
                 throw new FleetError(FleetError.NotFound, "No " + et.Name + " found (" + given + ").");
+            }
+            // The names of the owners that an item is placed in (GetAssetPMScheduleNames(companyid, assetid)).
+            if (rt == typeof(string[]) && noun.EndsWith("Names"))
+            {
+                var of = placed.SelectMany(x => recs.Where(r => r.Type == x.Key && args.Any(a => a.IsIdLike && a.Name != "companyid" && Match(r, a) == true)).Select(r => Field(r.Data, x.Value.Name))).ToList();
+                if (of.Count > 0) return recs.Where(r => r.Type != null && of.Any(o => Eq(o, r.Id)) && Field(r.Data, "Name") != null).Select(r => Str(Field(r.Data, "Name"))).ToArray();
             }
             // A value of a stored item (GetUserTimeZoneByIID -> the user's TimeZone), else a kept value.
             var target = Target(noun, args);
@@ -569,6 +643,7 @@ namespace FleetStub
             string nt = Norm(t.Name), nn = Norm(noun);
             return recs.Where(r => r.Type == t || Related(r.Type, t) || Norm(KindName(r)) == nn
                     || r.Type == null && Norm(r.Kind) is string nk && nk.Length >= 4 && (nt == nk || nt.StartsWith(nk) || nt.EndsWith(nk)))
+                .Where(r => !PartOf(r.Type, t))
                 .OrderBy(r => r.Type == t ? 0 : 1).GroupBy(r => r.Id.ToLowerInvariant()).Select(g => g.First());
         }
 
