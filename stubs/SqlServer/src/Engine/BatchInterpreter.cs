@@ -15,6 +15,8 @@ namespace SqlServerStub.Engine
         public readonly SqlSession Session;
         public IResultSink Sink;
         public int LastRowCount, LastError;
+        /// <summary>@@identity: the rowid of this session's last insert (kept here, as its statements may run on another session's connection).</summary>
+        public long LastIdentity;
         public string LastErrorMessage;
         public bool NoCount, FmtOnly;
         int _tempCounter;
@@ -62,11 +64,11 @@ namespace SqlServerStub.Engine
             {
                 case StatementKind.Block: RunList(s.Body, ctx); break;
                 case StatementKind.If:
-                    if (Condition(s.Tokens, ctx)) Run(s.Then, ctx);
+                    if (Beside(s.Tokens, true, ctx, () => Condition(s.Tokens, ctx))) Run(s.Then, ctx);
                     else if (s.Else != null) Run(s.Else, ctx);
                     break;
                 case StatementKind.While:
-                    for (int guard = 0; Condition(s.Tokens, ctx); guard++)
+                    for (int guard = 0; Beside(s.Tokens, true, ctx, () => Condition(s.Tokens, ctx)); guard++)
                     {
                         if (guard > 1000000) throw new SqlServerError(50000, "WHILE loop ran too long.");
                         Run(s.Then, ctx);
@@ -86,9 +88,95 @@ namespace SqlServerStub.Engine
                     }
                     break;
                 default:
-                    RunSimple(s, ctx);
+                    Beside(s.Tokens, false, ctx, () => { RunSimple(s, ctx); return 0; });
                     break;
             }
+        }
+
+        /// <summary>
+        /// Runs a statement (or an if/while condition) beside another session's open transaction on the
+        /// database, as SQL Server's READ COMMITTED with table locks would: one that names a table the
+        /// transaction wrote (or a view over one) waits for its end; a plain insert, update or delete, and a
+        /// read of the tables such writes named, runs on the transaction's connection (the file's one
+        /// writer) and stays when it rolls back; any other runs on this session's connection as it is. In
+        /// this session's own transaction, the tables that its writes name become the transaction's.
+        /// </summary>
+        T Beside<T>(List<Token> t, bool condition, ExecContext ctx, Func<T> body)
+        {
+            if (Session.Routed != null) return body();
+            string verb = condition ? "if" : t[0].Text.ToLowerInvariant();
+            int main = verb == "with" ? MainVerb(t) : 0;
+            bool dml = main >= 0 && (t[main].Is("insert") || t[main].Is("update") || t[main].Is("delete"));
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            while (true)
+            {
+                var hold = Session.Engine.HoldOf(Session.Database);
+                if (hold == null) return body();
+                if (hold.Owner == Session)
+                    lock (hold)
+                    {
+                        if (dml || verb == "merge" || verb == "truncate" || verb == "alter" || verb == "drop" || t.Any(k => k.Is("into")))
+                            hold.Written.UnionWith(Tables(t, false, new HashSet<string>(StringComparer.OrdinalIgnoreCase)));
+                        return body();
+                    }
+                var tables = Tables(t, true, new HashSet<string>(StringComparer.OrdinalIgnoreCase));
+                bool routable = (condition || verb == "select" || verb == "with" || verb == "set" || dml) && Routable(t, ctx);
+                lock (hold)
+                {
+                    if (!hold.Ended && !tables.Overlaps(hold.Written))
+                    {
+                        if (!routable || !(dml || tables.Overlaps(hold.OthersWrote))) break;
+                        Session.Routed = hold;
+                        try { return body(); }
+                        finally
+                        {
+                            Session.Routed = null;
+                            InvalidateSchema();
+                            if (dml) hold.OthersWrote.UnionWith(tables);
+                        }
+                    }
+                }
+                Session.Engine.WaitForEnd(hold, deadline);
+            }
+            return body();
+        }
+
+        /// <summary>The tables and views that tokens name (temporary ones aside), with those under the views when asked.</summary>
+        HashSet<string> Tables(List<Token> t, bool underViews, HashSet<string> set)
+        {
+            foreach (var k in t)
+            {
+                if (!k.IsIdentifier || k.Text.StartsWith("#") || set.Contains(k.Text) || TableColumns(k.Text) == null) continue;
+                set.Add(k.Text);
+                if (!underViews) continue;
+                using (var cmd = Conn.CreateCommand())
+                {
+                    cmd.CommandText = "select sql from sqlite_master where type = 'view' and name = @n";
+                    cmd.Parameters.Add(new SqliteParameter("@n", k.Text));
+                    var view = cmd.ExecuteScalar() as string;
+                    if (view != null) Tables(TSqlLexer.Tokenize(view), true, set);
+                }
+            }
+            return set;
+        }
+
+        /// <summary>Whether a statement can run on another session's connection: it names no temporary table, table variable, table-valued function, other database or new table.</summary>
+        bool Routable(List<Token> t, ExecContext ctx)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                var k = t[i];
+                if (k.IsIdentifier && k.Text.StartsWith("#")) return false;
+                if (k.Is("into") && !(i > 0 && t[i - 1].Is("insert"))) return false;
+                if (k.Kind == TokenKind.Variable && ctx.Find(k.Text) != null && ctx.Find(k.Text).Table != null) return false;
+                if (k.IsSymbol(".") && i + 2 < t.Count && (t[i + 1].IsSymbol(".") || t[i + 2].IsSymbol("."))) return false;
+                if (k.IsIdentifier && i + 1 < t.Count && t[i + 1].IsSymbol("("))
+                {
+                    var m = FindModule(k.Text);
+                    if (m != null && m.Kind == "TF") return false;
+                }
+            }
+            return true;
         }
 
         bool Condition(List<Token> cond, ExecContext ctx)
@@ -273,7 +361,12 @@ namespace SqlServerStub.Engine
 
         public int NonQuery(string sql, TSqlTranslator tr, ExecContext ctx)
         {
-            using (var cmd = Command(sql, tr, ctx)) return cmd.ExecuteNonQuery();
+            using (var cmd = Command(sql, tr, ctx))
+            {
+                int n = cmd.ExecuteNonQuery();
+                if (Session.Routed != null) Session.Routed.OtherWrote(cmd);
+                return n;
+            }
         }
 
         static object Raw(SqliteDataReader r, int i)
@@ -488,6 +581,7 @@ namespace SqlServerStub.Engine
             if (t[v].Is("update")) sql = UpdateFrom(t, v, tr);
             if (sql == null) sql = tr.Translate(t);
             int n = NonQuery(sql, tr, ctx);
+            if (t[v].Is("insert") && n > 0) LastIdentity = Convert.ToInt64(Scalar("select last_insert_rowid()", null, ctx));
             LastRowCount = n;
             if (!NoCount) Sink.RowCount(n);
         }

@@ -14,7 +14,10 @@ namespace SqlServerStub.Engine
         readonly Dictionary<SqliteConnection, HashSet<string>> _attached = new Dictionary<SqliteConnection, HashSet<string>>();
         readonly BatchInterpreter _interp;
         int _tranCount;
-        SqliteConnection _tranConnection;
+        TransactionHold _hold;
+
+        /// <summary>While a statement of this session runs on another session's open transaction: that transaction.</summary>
+        public TransactionHold Routed;
 
         public SqlSession(SqliteEngine engine, string database)
         {
@@ -27,11 +30,12 @@ namespace SqlServerStub.Engine
 
         public string Database { get; private set; }
 
-        /// <summary>The connection to the current database's file (opened on first use).</summary>
+        /// <summary>The connection to the current database's file (opened on first use), or the one a statement is routed to.</summary>
         public SqliteConnection Connection
         {
             get
             {
+                if (Routed != null) return Routed.Connection;
                 SqliteConnection c;
                 if (!_connections.TryGetValue(Database, out c))
                 {
@@ -104,6 +108,15 @@ namespace SqlServerStub.Engine
 
         int Guard(IResultSink sink, Func<int> body)
         {
+            // In its own transaction, a session's requests use the transaction's connection, which other
+            // sessions' statements may use between them (see BatchInterpreter.Beside).
+            var h = _hold;
+            if (h != null) lock (h) return Guarded(sink, body);
+            return Guarded(sink, body);
+        }
+
+        int Guarded(IResultSink sink, Func<int> body)
+        {
             var saved = BatchInterpreter.Current;
             BatchInterpreter.Current = _interp;
             _interp.Sink = sink ?? new NullSink();
@@ -119,7 +132,7 @@ namespace SqlServerStub.Engine
             }
             finally
             {
-                if (saved == null) _interp.DropBatchTables();
+                if (saved == null) lock ((object)_hold ?? this) _interp.DropBatchTables();
                 BatchInterpreter.Current = saved;
                 _interp.NoCount = false;
             }
@@ -175,8 +188,10 @@ namespace SqlServerStub.Engine
         {
             if (_tranCount == 0)
             {
-                _tranConnection = Connection;
-                Catalog.Exec(_tranConnection, "begin immediate");
+                var c = Connection;
+                Catalog.Exec(c, "begin immediate");
+                _hold = new TransactionHold(this, Database, c);
+                Engine.Hold(_hold);
             }
             _tranCount++;
         }
@@ -185,24 +200,43 @@ namespace SqlServerStub.Engine
         {
             if (_tranCount == 0) return;
             _tranCount--;
-            if (_tranCount == 0)
-            {
-                var c = _tranConnection;
-                _tranConnection = null;
-                Catalog.Exec(c, "commit");
-            }
+            if (_tranCount == 0) End(false);
         }
 
         public void RollbackTransaction()
         {
             if (_tranCount == 0) return;
             _tranCount = 0;
-            var c = _tranConnection;
-            _tranConnection = null;
-            try { Catalog.Exec(c, "rollback"); } catch (SqliteException) { }
+            End(true);
+        }
+
+        /// <summary>Commits, or rolls back and runs again the other sessions' writes that ran on the transaction's connection; lets waiting sessions on.</summary>
+        void End(bool rollback)
+        {
+            var h = _hold;
+            _hold = null;
+            try
+            {
+                lock (h)
+                {
+                    h.Ended = true;
+                    if (!rollback) Catalog.Exec(h.Connection, "commit");
+                    else
+                    {
+                        try { Catalog.Exec(h.Connection, "rollback"); } catch (SqliteException) { }
+                        h.RunOthersWrites();
+                    }
+                }
+            }
+            finally { Engine.Release(h); }
         }
 
         public IList<ColumnInfo> GetTableColumns(string table)
+        {
+            lock ((object)_hold ?? this) return Columns(table);
+        }
+
+        IList<ColumnInfo> Columns(string table)
         {
             var saved = BatchInterpreter.Current;
             BatchInterpreter.Current = _interp;
@@ -226,8 +260,10 @@ namespace SqlServerStub.Engine
             if (own) BeginTransaction();
             try
             {
+                lock (_hold)
                 using (var cmd = Connection.CreateCommand())
                 {
+                    _hold.Written.Add(name);
                     cmd.CommandText = "insert into [" + name + "] (" + string.Join(", ", columns.Select(c => "[" + c.Name + "]")) + ") values ("
                         + string.Join(", ", columns.Select((c, i) => "@b" + i)) + ")";
                     var ps = columns.Select((c, i) => { var p = new SqliteParameter("@b" + i); cmd.Parameters.Add(p); return p; }).ToList();
@@ -255,6 +291,7 @@ namespace SqlServerStub.Engine
             Database = _loginDatabase;
             _interp.NoCount = false;
             _interp.FmtOnly = false;
+            _interp.LastIdentity = 0;
         }
 
         void CloseAll()

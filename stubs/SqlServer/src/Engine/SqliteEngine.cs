@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Mono.Data.Sqlite;
 
 namespace SqlServerStub.Engine
@@ -10,6 +11,7 @@ namespace SqlServerStub.Engine
     public sealed class SqliteEngine : ISqlEngine
     {
         readonly string _folder;
+        readonly Dictionary<string, TransactionHold> _holds = new Dictionary<string, TransactionHold>(StringComparer.OrdinalIgnoreCase);
 
         public SqliteEngine(string dataFolder)
         {
@@ -81,6 +83,36 @@ namespace SqlServerStub.Engine
                 throw new SqlServerError(3701, "Cannot drop the database '" + name + "', because it does not exist or you do not have permission.");
             foreach (var suffix in new[] { "", "-wal", "-shm" })
                 if (File.Exists(PathOf(name) + suffix)) File.Delete(PathOf(name) + suffix);
+        }
+
+        /// <summary>The open transaction on a database, or null.</summary>
+        public TransactionHold HoldOf(string database)
+        {
+            TransactionHold h;
+            lock (_holds) return _holds.TryGetValue(database, out h) ? h : null;
+        }
+
+        public void Hold(TransactionHold h) { lock (_holds) _holds[h.Database] = h; }
+
+        public void Release(TransactionHold h)
+        {
+            lock (_holds)
+            {
+                if (HoldOf(h.Database) == h) _holds.Remove(h.Database);
+                Monitor.PulseAll(_holds);
+            }
+        }
+
+        /// <summary>Waits for a transaction's end, until the deadline (then error 1222, as a lock that times out).</summary>
+        public void WaitForEnd(TransactionHold h, DateTime deadline)
+        {
+            lock (_holds)
+                while (HoldOf(h.Database) == h)
+                {
+                    var left = deadline - DateTime.UtcNow;
+                    if (left <= TimeSpan.Zero) throw new SqlServerError(1222, "Lock request time out period exceeded.");
+                    Monitor.Wait(_holds, left);
+                }
         }
 
         /// <summary>A new connection to a database's file, in WAL mode with a busy timeout, with the catalog views.</summary>

@@ -235,7 +235,7 @@ namespace SqlServerStub.Engine
             string n = t.Text.ToLowerInvariant();
             switch (n)
             {
-                case "@@identity": return new Piece("last_insert_rowid()");
+                case "@@identity": return new Piece(_interp.LastIdentity.ToString());
                 case "@@rowcount": return new Piece(_interp.LastRowCount.ToString());
                 case "@@trancount": return new Piece(_interp.Session.TransactionCount.ToString());
                 case "@@error": return new Piece(_interp.LastError.ToString());
@@ -464,7 +464,7 @@ namespace SqlServerStub.Engine
                     return new List<Piece> { new Piece(n == "host_name" ? "'localhost'" : "'dbo'", true) };
                 case "serverproperty":
                     return new List<Piece> { new Piece("(case lower(" + Args(open, close)[0] + ") when 'productversion' then '10.50.1600.1' when 'edition' then 'Express Edition' when 'servername' then 'localhost' when 'machinename' then 'localhost' else null end)", true) };
-                case "scope_identity": return new List<Piece> { new Piece("last_insert_rowid()") };
+                case "scope_identity": return new List<Piece> { new Piece(_interp.LastIdentity.ToString()) };
                 case "ident_current":
                     return new List<Piece> { new Piece("(select seq from sqlite_sequence where name = __objname(" + Args(open, close)[0] + "))") };
                 case "error_message": return new List<Piece> { new Piece("'" + (_interp.LastErrorMessage ?? "").Replace("'", "''") + "'", true) };
