@@ -100,5 +100,27 @@ namespace Tests.FIRoot
             Assert.True(resend.Wait(20000));
             Assert.Equal(true, resend.Result);
         }
+
+        // A stored chart saved again is changed in place by its operation (its X rows replaced), at
+        // once: nothing of the save waits on the rows its own transaction holds.
+        [Fact]
+        public void Chart_SavedAgainIsChangedAtOnce()
+        {
+            string table = new FICSiteTests(Site).Build().DataTableIID;
+            ChartX X(string f) => new ChartX { IID = Guid.NewGuid().ToString(), FieldName = f, Caption = f, Visible = true };
+            var chart = new BaseChartStructure
+            {
+                IID = Guid.NewGuid().ToString(), ChartName = "Grid saved twice", ChartClassIID = "A570F4BD-79A9-488B-8D26-7D3871061718", DataTableIID = table, Level = 1,
+                XS = new List<ChartX> { X("Region"), X("City") },
+                YS = new List<ChartY> { new ChartY { IID = Guid.NewGuid().ToString(), FieldName = "Amount", Caption = "Amount", Visible = true, CalcYType = CalcYTypeOption.NoOperation, YType = ChartYType.Regular } }
+            };
+            ChartManager.SaveChart(chart, null, Site.UserIID, "FIC Admin", "en-us");
+            chart.XS = new List<ChartX> { X("City") };
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            ChartManager.SaveChart(chart, null, Site.UserIID, "FIC Admin", "en-us");
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
+            var item = (D2Chart)ChartManager.GetChartItem(chart.IID, Site.UserIID, "en-us");
+            Assert.Equal("City", Assert.Single(item.XS).FieldName);
+        }
     }
 }

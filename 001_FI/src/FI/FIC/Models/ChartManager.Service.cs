@@ -314,8 +314,9 @@ isnull(isnull(cl.ChartDescription,cll.ChartDescription),c.ChartDescription) as C
         }
 
         /// <summary>
-        /// Replaces the chart's row (its level also in IsPublic, which the lists and rights read) and
-        /// other tables; the creator and creation time of a stored chart are kept.
+        /// Replaces the chart's row (its level also in IsPublic, which the lists and rights read); a stored
+        /// chart's other tables are changed by its operation's Modify, a new one's added; the creator and
+        /// creation time of a stored chart are kept.
         /// </summary>
         private static void WriteChart(FIDbTransaction tran, ChartItem item, ChartBaseOP op, string userIID, string userName, string languageCode)
         {
@@ -324,7 +325,6 @@ isnull(isnull(cl.ChartDescription,cll.ChartDescription),c.ChartDescription) as C
             DateTime created = old.Rows.Count > 0 ? FIDbAccess.GetFieldDateTime(old.Rows[0]["CreateTime"], DateTime.Now) : DateTime.Now;
             if (old.Rows.Count > 0)
             {
-                op.OtherInformationDelete(tran, item.IID);
                 tran.ExecSQL("delete from Chart where IID={0}", item.IID);
             }
             item.Creater = creater;
@@ -334,7 +334,14 @@ isnull(isnull(cl.ChartDescription,cll.ChartDescription),c.ChartDescription) as C
                 EntityStore.Column("CreateTime", created),
                 EntityStore.Column("ModifyTime", DateTime.Now),
                 EntityStore.Column("ModifyUser", userName ?? userIID));
-            op.OtherInformationAdd(tran, item);
+            if (old.Rows.Count > 0)
+            {
+                op.OtherInformationModify(tran, item);
+            }
+            else
+            {
+                op.OtherInformationAdd(tran, item);
+            }
             if (!string.IsNullOrEmpty(languageCode))
             {
                 tran.ExecSQL("delete from ChartLanguage where ChartIID={0} and LanguageCode={1};insert into ChartLanguage(IID,ChartIID,LanguageCode,ChartName) values({2},{0},{1},{3})",
