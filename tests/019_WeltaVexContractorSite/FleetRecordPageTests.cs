@@ -120,5 +120,44 @@ namespace Tests.WeltaVexContractorSite.Pages
             Assert.Equal(2, added.Count);
             Assert.All(added, a => Assert.InRange((DateTime)a["AddedOnLocal"], DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddMinutes(1)));
         }
+
+        // An item deleted on the mapping page is gone from its mapping; the other one stays.
+        [Fact]
+        public void AlertMappingItemDeletedLeavesTheOthers()
+        {
+            string sid = SignIn("r-alerts", Fleet.UserTypes.Admin);
+            Func<string, string, string> call = (m, d) => Run<AlertsPage>(p => p.Load(), sid, "MethodName=" + m, "ClientData", d).body;
+            string id = call("SAVEALERTMAPPING", "{\"Id\":-1,\"SPN\":\"r-93\",\"Description\":\"r-pruned\"}");
+            var items = new[] { "r-kept", "r-gone" }.Select(t => call("SAVEALERTMAPPINGITEM", "{\"Id\":-1,\"MappingId\":" + id + ",\"Make\":-1,\"AlertType\":\"" + t + "\"}")).ToList();
+            call("DELETEALERTMAPPINGITEM", items[1]);
+            var mapping = JArray.Parse(call("GETALERTMAPPINGS", "")).Single(m => (string)m["Id"] == id);
+            Assert.Equal(new[] { "r-kept" }, mapping["Items"].Select(i => (string)i["AlertType"]));
+        }
+
+        // The work order page lists an asset's PM schedules: those the schedule page gave it to.
+        [Fact]
+        public void WorkOrderPageListsTheSchedulesOfItsAsset()
+        {
+            string sid = SignIn("r-wo", Fleet.UserTypes.Admin);
+            Grant("r-wo", 210, Fleet.Permissions.Write);
+            Func<string, string, string> pm = (m, data) => Run<PMPage>(p => p.Load(), sid, "MethodName=" + m, "ClientData", data).body;
+            var ids = new[] { "r-wo pm A", "r-wo pm B" }.Select(n => (string)JToken.Parse(pm("SavePmSchedule", "{\"Name\":\"" + n + "\",\"Type\":\"HM\",\"Intervals\":[]}"))).ToList();
+            pm("SaveMachines", "{\"IID\":\"" + ids[0] + "\",\"Assets\":[{\"AssetId\":8961},{\"AssetId\":8962}]}");
+            pm("SaveMachines", "{\"IID\":\"" + ids[1] + "\",\"Assets\":[{\"AssetId\":8962}]}");
+            Func<string, string[]> schedules = asset => JArray.Parse(Wo(sid, "GETPMSCHEDULESBYASSET", asset)).Select(s => (string)s["Id"]).OrderBy(s => s).ToArray();
+            Assert.Equal(new[] { ids[0] }, schedules("8961"));
+            Assert.Equal(ids.OrderBy(s => s), schedules("8962"));
+        }
+
+        // A new work order's number is its id: the page answers it, and again when the work order is saved again.
+        [Fact]
+        public void WorkOrderKeepsTheNumberItWasGiven()
+        {
+            string sid = SignIn("r-wo", Fleet.UserTypes.Admin);
+            Grant("r-wo", 210, Fleet.Permissions.Write);
+            var added = JArray.Parse(Wo(sid, "SaveWorkOrder", "{\"Id\":-1,\"AssetID\":7,\"Description\":\"r-numbered\"}\u00aa[]"));
+            var again = JArray.Parse(Wo(sid, "SaveWorkOrder", "{\"Id\":" + added[0] + ",\"AssetID\":7,\"Description\":\"r-numbered again\"}\u00aa[]"));
+            Assert.Equal(new[] { (string)added[0], (string)added[0] }, new[] { (string)added[1], (string)again[1] });
+        }
     }
 }

@@ -494,7 +494,13 @@ namespace FleetStub
             Rec r = null;
             if (idp != null)
             {
-                if (Unsaved(Field(data, idp.Name))) SetField(data, idp.Name, IdAs(id = NewId(idp.PropertyType), idp.PropertyType));
+                if (Unsaved(Field(data, idp.Name)))
+                {
+                    SetField(data, idp.Name, IdAs(id = NewId(idp.PropertyType), idp.PropertyType));
+                    // A new item's own number, where it has one, is its id (a new work order's WorkOrderNumber, as the page answers it).
+                    var number = type.GetProperty(Norm(type.Name) + "Number", BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                    if (number?.PropertyType == typeof(string)) SetField(data, number.Name, id);
+                }
                 else r = recs.FirstOrDefault(x => x.Type == type && Eq(x.Id, id));
             }
             else
@@ -665,14 +671,19 @@ namespace FleetStub
         }
 
         /// <summary>
-        /// The members joined (in the company asked about) to the item an id argument names, as a test of a stored item
-        /// read as t; null when none of t's kind are joined to it. t's kind: the stem of its key (AssetId of JobSiteAssetItem),
-        /// else a stem that ends its name (AssetGroupInfo: group, not asset) or whose joined items are views of t.
+        /// The members joined (in the company asked about) to the item an id argument names (by an id list, or as the owners
+        /// it is placed in), as a test of a stored item read as t; null when none of t's kind are joined to it. t's kind: the
+        /// stem of its key (AssetId of JobSiteAssetItem), else a stem that ends its name (AssetGroupInfo: group, not asset) or
+        /// whose joined items are views of t.
         /// </summary>
         Func<Rec, bool> Joined(Arg a, Type t, string co)
         {
             if (!a.IsIdLike || a.Value is Array || Empty(a.Value)) return null;
             var ends = links.Where(l => Eq(l[4], co)).Select(l => l[0] == a.Stem && Eq(l[1], a.Value) ? new[] { l[2], l[3] } : l[2] == a.Stem && Eq(l[3], a.Value) ? new[] { l[0], l[1] } : null).Where(e => e != null).ToList();
+            // An item placed in owners is joined to each (PMAssetInfo's AssetId in its PMScheduleId: GetPMScheduleItemsByAssetID).
+            foreach (var x in placed.Where(x => Regex.Replace(IdProp(x.Key).Name, "I?I[Dd]$", "").ToLowerInvariant() == a.Stem))
+                ends.AddRange(recs.Where(r => r.Type == x.Key && Eq(Field(r.Data, IdProp(x.Key).Name), a.Value) && Eq(Str(Field(r.Data, "companyid")) ?? "", co))
+                    .Select(r => new[] { Regex.Replace(x.Value.Name, "I?I[Dd]$", "").ToLowerInvariant(), Str(Field(r.Data, x.Value.Name)) }));
             string key = IdProp(t) is PropertyInfo k ? Regex.Replace(k.Name, "I?I[Dd]$", "").ToLowerInvariant() : "", nt = Norm(t.Name);
             var head = ends.Select(e => e[0]).FirstOrDefault(s => key.Length >= 2 ? s == key : nt.EndsWith(s)
                 || recs.Any(x => (x.Type == t || Related(x.Type, t)) && StemRelates(s, x) && ends.Any(e => e[0] == s && Eq(e[1], x.Id))));
@@ -729,7 +740,9 @@ namespace FleetStub
             {
                 var nk = Norm(KindName(r));
                 if (!(nk.Contains(nn) || nn.Contains(nk))) return false;
-                return keys.All(a => Match(r, a) is bool m ? m : a.Name == "companyid");
+                // An id whose stem is the noun's last word, which Norm drops (DeleteAlertMappingItem's itemid), names an item of that kind by its key.
+                return keys.All(a => Match(r, a) is bool m ? m : a.Name == "companyid"
+                    || a.Stem?.Length >= 2 && noun.EndsWith(a.Stem, StringComparison.OrdinalIgnoreCase) && string.Equals(KindName(r), noun, StringComparison.OrdinalIgnoreCase) && EqAny(r.Id, a.Value));
             });
         }
 
