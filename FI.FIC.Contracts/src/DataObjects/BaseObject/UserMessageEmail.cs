@@ -10,7 +10,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     {
         [FIDatatableColumnMapping("UserIID")]
         public string UserIID { get; set; }
-        [FIDatatableColumnMapping("UserEmailIID")]
+        [FIDatatableColumnMapping("UserEmailID")]
         public string UserEmailIID { get; set; }
         [FIDatatableColumnMapping("UserTextIID")]
         public string UserTextIID { get; set; }

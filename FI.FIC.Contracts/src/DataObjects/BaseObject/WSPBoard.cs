@@ -9,7 +9,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     public class WSPBoard : FICDataTransferObject
     {
         public BoardStructure Board { get; set; }
-        [FIDatatableColumnMapping("BoardIID")]
+        [FIDatatableColumnMapping("BoardID")]
         public string BoardIID { get; set; }
         [FIDatatableColumnMapping("BoardIndex")]
         public int BoardIndex { get; set; }
@@ -17,7 +17,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
         public bool Selected { get; set; }
         [FIDatatableColumnMapping("IID")]
         public string IID { get; set; }
-        [FIDatatableColumnMapping("WSPIID")]
+        [FIDatatableColumnMapping("WSPID")]
         public string WSPIID { get; set; }
         [FIDatatableColumnMapping("Personal")]
         public bool Personal { get; set; }

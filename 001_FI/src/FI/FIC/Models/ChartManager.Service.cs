@@ -240,10 +240,8 @@ isnull(isnull(cl.ChartDescription,cll.ChartDescription),c.ChartDescription) as C
             {
                 throw new ArgumentException("The chart does not exist: " + chartIID);
             }
-            string oldIID = item.IID;
-            item.IID = coverIID == Guid.Empty ? Guid.NewGuid().ToString() : coverIID.ToString();
             ChartBaseOP op = ChartOPFactory.Create(item);
-            op.AlterIID(item, oldIID);
+            op.AlterIID(item, coverIID.ToString());
             BaseChartStructure copy = ToBaseChartStructure(item);
             copy.ChartName = chartName;
             copy.ChartDescription = description;
@@ -261,14 +259,14 @@ isnull(isnull(cl.ChartDescription,cll.ChartDescription),c.ChartDescription) as C
         /// </summary>
         public static void DeleteChart(string chartIID, FIDbTransaction tran, bool keepContainers)
         {
-            ChartItem item = GetChartItem(chartIID, null, null);
             FISqlTransaction own = tran == null ? BeginFICDbTransaction() : null;
             FIDbTransaction t = tran ?? own;
             try
             {
+                ChartItem item = ChartItemFactory.Create(FIDbAccess.GetFieldString(t.GetRC1BySQL("select ChartClassIID from Chart where IID={0}", chartIID)));
                 if (item != null)
                 {
-                    ChartOPFactory.Create(item).OtherInformationDelete(t, item);
+                    ChartOPFactory.Create(item).OtherInformationDelete(t, chartIID);
                 }
                 t.ExecSQL("delete from ChartLanguage where ChartIID={0};delete from MYFAVCHARTS where CHARTID={0};delete from GridWidth where ObjectID={0};delete from Chart where IID={0}", chartIID);
                 if (!keepContainers)
