@@ -7,7 +7,8 @@ namespace Tests
     public class SqlServerTransactionTests
     {
         // Beside one connection's open transaction on the SQL Server stand-in, a second connection's
-        // delete from another table runs at once and stays when the transaction rolls back; its read of
+        // delete from another table and its insert of a new row into the transaction's table run at once
+        // and stay when the transaction rolls back; its read of
         // the row the transaction changed waits for the rollback and reads the row as it was.
         [Fact]
         public void SecondConnection_WritesAnotherTableAtOnce_ReadsTheTransactionsRowAfterItsEnd()
@@ -24,11 +25,13 @@ namespace Tests
                 new SqlCommand("update Groups set Name = 'changed' where ID = 1", a, tran).ExecuteNonQuery();
 
                 Assert.Equal(2, new SqlCommand("delete from Links where GroupID = 1", b).ExecuteNonQuery());
+                Assert.Equal(1, new SqlCommand("insert into Groups values (2, 'new')", b).ExecuteNonQuery());
                 Task<object> read = Task.Run(() => new SqlCommand("select Name from Groups where ID = 1", b).ExecuteScalar());
                 Assert.False(read.Wait(1000));
                 tran.Rollback();
                 Assert.Equal("g", read.Result);
                 Assert.Equal(0, (int)new SqlCommand("select count(*) from Links", a).ExecuteScalar());
+                Assert.Equal(2, (int)new SqlCommand("select count(*) from Groups", a).ExecuteScalar());
             }
         }
     }

@@ -38,22 +38,28 @@ namespace Tests.FIRoot
             return chart.IID;
         }
 
-        // Purging an imported package's two charts deletes both in one transaction, at once (the
-        // second chart's class is read on that transaction, not behind the first one's deletes).
+        // Purging an imported package's two charts and two workspaces deletes them all, at once (each
+        // object in its own transaction, a chart's class read on that transaction).
         [Fact]
-        public void PackagePurge_DeletesTwoChartsAtOnce()
+        public void PackagePurge_DeletesTwoChartsAndTwoWorkspacesAtOnce()
         {
             string a = Grid("Purged grid a"), b = Grid("Purged grid b"), package = Guid.NewGuid().ToString();
+            string[] workspaces = new[] { "Purged workspace a", "Purged workspace b" }.Select(n => WorkspaceManager.SaveWorkspace(null, Site.UserIID,
+                new WorkspaceStructure { WSPName = n, Level = 1, Creater = Guid.Empty.ToString(), Boards = new List<WSPBoard>() }, ESaveFlags.Default, "en-us", true).IID).ToArray();
             var db = new Zenlanix.Data.FISqlConnection(Site.FICDb);
             db.ExecSQL("insert into PackageInfo(IID,PackageName,PackageDirection) values({0},'Lock sweep',1)", package);
             foreach (string chart in new[] { a, b })
                 db.ExecSQL("insert into PackageList(IID,PackageIID,ObjectIID,ObjectType) values({0},{1},{2},2)", Guid.NewGuid().ToString(), package, chart);
+            foreach (string ws in workspaces)
+                db.ExecSQL("insert into PackageList(IID,PackageIID,ObjectIID,ObjectType) values({0},{1},{2},{3})", Guid.NewGuid().ToString(), package, ws, (int)BusinessObjectType.WorkSpace);
 
             var watch = Stopwatch.StartNew();
-            object purged = Site.Result(Mgmt, "PurgePackageObjects", package, FICDataTransferObject.ToWire(new[] { new PackageItemModel { Type = BusinessObjectType.Chart, IIDs = new[] { a, b } } }));
+            object purged = Site.Result(Mgmt, "PurgePackageObjects", package, FICDataTransferObject.ToWire(new[] { new PackageItemModel { Type = BusinessObjectType.Chart, IIDs = new[] { a, b } },
+                new PackageItemModel { Type = BusinessObjectType.WorkSpace, IIDs = workspaces } }));
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
-            Assert.Equal(2, purged);
+            Assert.Equal(4, purged);
             Assert.Equal(0, db.GetRC1BySQL("select count(*) from Chart where IID in ({0},{1})", a, b));
+            Assert.Equal(0, db.GetRC1BySQL("select count(*) from WorkSpace where IID in ({0},{1})", workspaces[0], workspaces[1]));
             Assert.Equal(0, db.GetRC1BySQL("select count(*) from PackageInfo where IID={0}", package));
         }
 

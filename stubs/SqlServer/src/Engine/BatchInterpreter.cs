@@ -96,7 +96,8 @@ namespace SqlServerStub.Engine
         /// <summary>
         /// Runs a statement (or an if/while condition) beside another session's open transaction on the
         /// database, as SQL Server's READ COMMITTED with table locks would: one that names a table the
-        /// transaction wrote (or a view over one) waits for its end; a plain insert, update or delete, and a
+        /// transaction wrote (or a view over one) waits for its end, but for a plain insert of values; a plain
+        /// insert, update or delete, and a
         /// read of the tables such writes named, runs on the transaction's connection (the file's one
         /// writer) and stays when it rolls back; any other runs on this session's connection as it is. In
         /// this session's own transaction, the tables that its writes name become the transaction's.
@@ -107,6 +108,8 @@ namespace SqlServerStub.Engine
             string verb = condition ? "if" : t[0].Text.ToLowerInvariant();
             int main = verb == "with" ? MainVerb(t) : 0;
             bool dml = main >= 0 && (t[main].Is("insert") || t[main].Is("update") || t[main].Is("delete"));
+            // A plain insert touches no row that the transaction holds: it runs even into a table it wrote.
+            bool newRows = dml && t[main].Is("insert") && !t.Any(k => k.Is("select"));
             var deadline = DateTime.UtcNow.AddSeconds(30);
             while (true)
             {
@@ -123,7 +126,7 @@ namespace SqlServerStub.Engine
                 bool routable = (condition || verb == "select" || verb == "with" || verb == "set" || dml) && Routable(t, ctx);
                 lock (hold)
                 {
-                    if (!hold.Ended && !tables.Overlaps(hold.Written))
+                    if (!hold.Ended && (!tables.Overlaps(hold.Written) || newRows && routable))
                     {
                         if (!routable || !(dml || tables.Overlaps(hold.OthersWrote))) break;
                         Session.Routed = hold;

@@ -211,35 +211,37 @@ namespace FI.FIC.Models
         }
 
         /// <summary>
-        /// Deletes the objects listed (ObjectId, ObjectType) and takes them off the package; the
-        /// package record goes when it has no objects left. Returns the number of objects deleted.
+        /// Deletes the objects listed (ObjectId, ObjectType) and takes them off the package, each in
+        /// its own transaction (a workspace's delete reads it on a second connection, which would wait
+        /// on the rows an earlier delete of the same transaction holds); the package record goes when
+        /// it has no objects left. Returns the number of objects deleted.
         /// </summary>
         public int PurgePackageAndObjects(string packageIID, DataTable objects)
         {
             int count = 0;
-            using (FISqlTransaction tran = BeginFICDbTransaction())
+            foreach (DataRow row in objects.Rows)
             {
-                try
+                string iid = FIDbAccess.GetFieldString(row["ObjectId"]);
+                var type = (BusinessObjectType)FIDbAccess.GetFieldInt(row["ObjectType"], -1);
+                using (FISqlTransaction tran = BeginFICDbTransaction())
                 {
-                    foreach (DataRow row in objects.Rows)
+                    try
                     {
-                        string iid = FIDbAccess.GetFieldString(row["ObjectId"]);
-                        var type = (BusinessObjectType)FIDbAccess.GetFieldInt(row["ObjectType"], -1);
                         if (DeleteObject(tran, type, iid))
                         {
                             count++;
                         }
                         tran.ExecSQL("delete from PackageList where PackageIID={0} and ObjectIID={1} and ObjectType={2}", packageIID, iid, (int)type);
+                        tran.Commit();
                     }
-                    tran.ExecSQL("if not exists(select 1 from PackageList where PackageIID={0}) delete from PackageInfo where IID={0}", packageIID);
-                    tran.Commit();
-                }
-                catch
-                {
-                    tran.Rollback();
-                    throw;
+                    catch
+                    {
+                        tran.Rollback();
+                        throw;
+                    }
                 }
             }
+            FICDbAccess.ExecSQL("if not exists(select 1 from PackageList where PackageIID={0}) delete from PackageInfo where IID={0}", packageIID);
             return count;
         }
 
