@@ -10,9 +10,9 @@ namespace FI.FIC.Contracts.DataObjects.BLObject
     {
         [FIDatatableColumnMapping("IID")]
         public string IID { get; set; }
-        [FIDatatableColumnMapping("ChartIID")]
+        [FIDatatableColumnMapping("ChartID")]
         public string ChartIID { get; set; }
-        [FIDatatableColumnMapping("MessageIID")]
+        [FIDatatableColumnMapping("MessageID")]
         public string MessageIID { get; set; }
     }
 }

@@ -30,7 +30,7 @@ namespace FI.FIC.Contracts.DataObjects.BLObject
         public DateTime ModifyTime { get; set; }
         [FIDatatableColumnMapping("WSPDescription")]
         public string WSPDescription { get; set; }
-        [FIDatatableColumnMapping("CategoryIID")]
+        [FIDatatableColumnMapping("CategoryID")]
         public string CategoryIID { get; set; }
         [FIDatatableColumnMapping("SecretType")]
         public int SecretType { get; set; }

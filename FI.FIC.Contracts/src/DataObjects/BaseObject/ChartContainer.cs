@@ -16,7 +16,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
         public int ContainerWidth { get; set; }
         [FIDatatableColumnMapping("ContainerHeight")]
         public int ContainerHeight { get; set; }
-        [FIDatatableColumnMapping("BoardIID")]
+        [FIDatatableColumnMapping("BoardID")]
         public string BoardIID { get; set; }
         [FIDatatableColumnMapping("IID")]
         public string IID { get; set; }

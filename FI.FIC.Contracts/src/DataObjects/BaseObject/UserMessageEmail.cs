@@ -8,7 +8,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
 {
     public class UserMessageEmail
     {
-        [FIDatatableColumnMapping("UserIID")]
+        [FIDatatableColumnMapping("UserID")]
         public string UserIID { get; set; }
         [FIDatatableColumnMapping("UserEmailID")]
         public string UserEmailIID { get; set; }

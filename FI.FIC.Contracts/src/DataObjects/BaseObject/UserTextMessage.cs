@@ -10,7 +10,7 @@ namespace FI.FIC.Contracts.DataObjects.BaseObject
     {
         [FIDatatableColumnMapping("TextMessage")]
         public string TextMessage { get; set; }
-        [FIDatatableColumnMapping("UserIID")]
+        [FIDatatableColumnMapping("UserID")]
         public string UserIID { get; set; }
         [FIDatatableColumnMapping("IID")]
         public string IID { get; set; }

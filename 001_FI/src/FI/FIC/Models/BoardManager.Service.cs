@@ -19,7 +19,7 @@ namespace FI.FIC.Models
     public partial class BoardManager
     {
         private const string BoardColumns = @"b.IID,isnull(isnull(bl.BoardName,bll.BoardName),b.BoardName) as BoardName,
-isnull(isnull(bl.BoardDescription,bll.BoardDescription),b.BoardDescription) as BoardDescription,b.Creater,b.CreateTime,b.IsPublic,b.CategoryIID";
+isnull(isnull(bl.BoardDescription,bll.BoardDescription),b.BoardDescription) as BoardDescription,b.Creater,b.CreateTime,b.IsPublic,b.CategoryID";
         private const string BoardLanguageJoins = @" left join BoardLanguage bl on b.IID=bl.BoardIID and bl.LanguageCode={0}
  left join BoardLanguage bll on b.IID=bll.BoardIID and bll.LanguageCode={1}";
 
@@ -76,7 +76,7 @@ isnull(isnull(bl.BoardDescription,bll.BoardDescription),b.BoardDescription) as B
             }
             if (!string.IsNullOrEmpty(groupIID))
             {
-                sql += " and b.CategoryIID={" + pars.Count + "}";
+                sql += " and b.CategoryID={" + pars.Count + "}";
                 pars.Add(groupIID);
             }
             DataTable dt = FICDbAccess.GetDataTableBySQL("select s.* from (" + sql + ") s order by s.BoardName", pars.ToArray());
@@ -177,7 +177,7 @@ isnull(isnull(bl.BoardDescription,bll.BoardDescription),b.BoardDescription) as B
             {
                 try
                 {
-                    tran.ExecSQL("update Board set BoardName={1},BoardDescription={2},CategoryIID={3},ModifyTime={4},ModifyUser={5} where IID={0}",
+                    tran.ExecSQL("update Board set BoardName={1},BoardDescription={2},CategoryID={3},ModifyTime={4},ModifyUser={5} where IID={0}",
                         boardIID, boardName ?? string.Empty, boardDescription ?? string.Empty, categoryIID, DateTime.Now, userIID);
                     var names = new List<BoardLanguage>(languages ?? new BoardLanguage[0]);
                     if (!string.IsNullOrEmpty(languageCode) && !names.Any(l => string.Equals(l.LanguageCode, languageCode, StringComparison.OrdinalIgnoreCase)))

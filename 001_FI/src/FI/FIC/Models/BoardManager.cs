@@ -10,7 +10,7 @@ using Zenlanix.Data;
 namespace FI.FIC.Models
 {
     /// <summary>
-    /// Boards (table Board, the level in IsPublic) and the chart containers on them (ChartContainer, keyed by BoardID).
+    /// Boards (table Board, the level in IsPublic, the category in CategoryID) and the chart containers on them (ChartContainer, keyed by BoardID).
     /// Containers without a UserIID are the shared layout; a user's own layout is kept in rows
     /// with that UserIID. Translated names are in BoardLanguage.
     /// </summary>
@@ -44,6 +44,7 @@ namespace FI.FIC.Models
             board.IID = FIDbAccess.GetFieldString(dt.Rows[0]["IID"]);
             board.BoardName = FIDbAccess.GetFieldString(dt.Rows[0]["BoardName"]);
             board.Level = FIDbAccess.GetFieldInt(dt.Rows[0]["IsPublic"], 0);
+            board.CategoryIID = FIDbAccess.GetFieldString(dt.Rows[0]["CategoryID"], null);
             List<ChartContainer> shared = FICDbAccess.GetObjectsBySQL<ChartContainer>(SelectContainers + "UserIID is null order by ContainerZIndex", boardIID).ToList();
             board.ChartList = shared;
             if (!skipUserLayout && !string.IsNullOrEmpty(userIID))
@@ -108,7 +109,7 @@ namespace FI.FIC.Models
                 bool exists = Convert.ToInt32(db.GetRC1BySQL("select count(1) from Board where IID={0}", board.IID)) > 0;
                 if (exists)
                 {
-                    db.ExecSQL("update Board set BoardName={1},BoardDescription={2},CategoryIID={3},IsPublic={4},IsShare={5},PublishType={6},SecretType={7},ModifyTime={8},ModifyUser={9} where IID={0}",
+                    db.ExecSQL("update Board set BoardName={1},BoardDescription={2},CategoryID={3},IsPublic={4},IsShare={5},PublishType={6},SecretType={7},ModifyTime={8},ModifyUser={9} where IID={0}",
                         board.IID, board.BoardName, board.BoardDescription, board.CategoryIID, board.Level, board.IsShare, board.PublishType, board.SecretType, board.ModifyTime, board.ModifyUser);
                 }
                 else
@@ -170,7 +171,7 @@ namespace FI.FIC.Models
 
         private static void InsertBoardRow(FIDbAccess db, BoardStructure board)
         {
-            db.ExecSQL("insert into Board(IID,BoardName,BoardDescription,CategoryIID,IsPublic,Creater,CreateTime,ModifyTime,ModifyUser,IsShare,PublishType,SecretType) values({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11})",
+            db.ExecSQL("insert into Board(IID,BoardName,BoardDescription,CategoryID,IsPublic,Creater,CreateTime,ModifyTime,ModifyUser,IsShare,PublishType,SecretType) values({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11})",
                 board.IID, board.BoardName, board.BoardDescription, board.CategoryIID, board.Level, board.Creater, board.CreateTime == DateTime.MinValue ? DateTime.Now : board.CreateTime,
                 board.ModifyTime == DateTime.MinValue ? DateTime.Now : board.ModifyTime, board.ModifyUser, board.IsShare, board.PublishType, board.SecretType);
         }

@@ -283,7 +283,7 @@ namespace FI.FIC.Models
                     string creater = old.Rows.Count > 0 ? FIDbAccess.GetFieldString(old.Rows[0]["Creater"]) : userIID;
                     DateTime created = old.Rows.Count > 0 ? FIDbAccess.GetFieldDateTime(old.Rows[0]["CreateTime"], DateTime.Now) : DateTime.Now;
                     tran.ExecSQL("delete from TableField where DataTableID={0};delete from TableParams where DTIID={0};delete from TransformationTable where ContactIID={0};delete from DataTable where IID={0}", item.IID);
-                    tran.ExecSQL("insert into DataTable(IID,DataTableName,Description,DataTableSQL,ConnectionIID,[Type],DTTypeIID,QueryTimeout,UseLocalCache,CacheDataTableName,RefreshTimeSpan,IsAdvancedSql,TwoPhasesExecute,IsActive,TableTypeID,TableNotes,ExcelSheetName,ExcelFileName,DataTableIndexes,AsOfSource,Creater,CreateTime,ModifyTime) "
+                    tran.ExecSQL("insert into DataTable(IID,DataTableName,Description,DataTableSQL,ConnectionID,[Type],DTTypeIID,QueryTimeout,UseLocalCache,CacheDataTableName,RefreshTimeSpan,IsAdvancedSql,TwoPhasesExecute,IsActive,TableTypeID,TableNotes,ExcelSheetName,ExcelFileName,DataTableIndexes,AsOfSource,Creater,CreateTime,ModifyTime) "
                         + "values({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12},{13},{14},{15},{16},{17},{18},{19},{20},{21},{22})",
                         item.IID, item.DataTableName ?? string.Empty, item.Description ?? string.Empty, copy.DataTableSQL ?? string.Empty, (object)item.ConnectionIID ?? DBNull.Value, (int)item.Type,
                         (object)item.DTTypeIID ?? DBNull.Value, item.QueryTimeout, item.UseLocalCache, (object)item.CacheDataTableName ?? DBNull.Value, item.RefreshTimeSpan, item.IsAdvancedSql,

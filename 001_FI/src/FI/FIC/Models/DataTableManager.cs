@@ -41,6 +41,7 @@ namespace FI.FIC.Models
             }
             DataTableStructure result = new DataTableStructure();
             EntityStore.Fill(dt.Rows[0], result);
+            result.ConnectionIID = FIDbAccess.GetFieldString(dt.Rows[0]["ConnectionID"], null);
             if (!string.IsNullOrEmpty(result.DataTableSQL))
             {
                 result.DataTableSQL = DataTableSecurity.GetDTTableSQLInfo(result.DataTableSQL).DataTableSQL;
@@ -145,7 +146,7 @@ namespace FI.FIC.Models
             {
                 return;
             }
-            FICDbAccess.ExecSQL("update DataTable set CacheDataTableName=null where ConnectionIID={0} and UseLocalCache=1", connectionIID);
+            FICDbAccess.ExecSQL("update DataTable set CacheDataTableName=null where ConnectionID={0} and UseLocalCache=1", connectionIID);
         }
     }
 }

@@ -156,7 +156,7 @@ namespace FI.FIC.Models
             Tuple.Create(BusinessObjectType.MessageType, BusinessObjectType.DataTable, "select DataTableID from MessageType where IID={0} and DataTableID is not null"),
             Tuple.Create(BusinessObjectType.MessageType, BusinessObjectType.Plugin, "select distinct PluginIID from MessageFilter where MessageIID={0} and PluginIID is not null"),
             Tuple.Create(BusinessObjectType.DataTable, BusinessObjectType.DataTable, "select RelationTableIID from TableRelation where MasterTableIID={0} union select SelectedDataTableIID from TransformationTable where ContactIID={0}"),
-            Tuple.Create(BusinessObjectType.DataTable, BusinessObjectType.DataConnection, "select ConnectionIID from DataTable where IID={0} and ConnectionIID is not null"),
+            Tuple.Create(BusinessObjectType.DataTable, BusinessObjectType.DataConnection, "select ConnectionID from DataTable where IID={0} and ConnectionID is not null"),
             Tuple.Create(BusinessObjectType.DataTable, BusinessObjectType.Plugin, "select PluginID from TableFilter where DataTableID={0} and IsGlobal=0 union select DataSourceID from TableParams where DTIID={0} union select PluginIID from TableField where DataTableID={0} and PluginIID is not null"),
             Tuple.Create(BusinessObjectType.DataTable, BusinessObjectType.GlobalFilter, "select distinct GlobalFilterID from TableFilter where DataTableID={0} and IsGlobal=1"),
             Tuple.Create(BusinessObjectType.GlobalFilter, BusinessObjectType.Plugin, "select PluginID from GlobalFilter where IID={0} and PluginID is not null"),
