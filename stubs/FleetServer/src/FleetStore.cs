@@ -56,7 +56,7 @@ namespace FleetStub
         }
     }
 
-    public sealed class FleetStore
+    public sealed partial class FleetStore
     {
         static readonly string[] ReadVerbs = { "Get", "Find", "List", "Search", "Download", "Is", "Has", "Can", "Validate" };
         static readonly string[] DeleteVerbs = { "Delete", "Remove" };
