@@ -98,6 +98,8 @@ http {
     server {
         listen 127.0.0.1:$SITE_PORT;
         root $WEB;
+        # The site's own request limit (Web.config's httpRuntime sets no maxRequestLength: ASP.NET's 4096 KB), not nginx's 1 MB.
+        client_max_body_size 4m;
         location / {
             include /etc/nginx/fastcgi_params;
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;

@@ -9,6 +9,7 @@ namespace Zenlanix.Fleet.Services.JobSite
     public class JobSiteRequirmentInfo : FleetDataItem
     {
         public long Id { get; set; }
+        public long JobSiteID { get; set; }
         public string JobSiteName { get; set; }
         public string AssetTypeName { get; set; }
         public int Quantity { get; set; }

@@ -11,5 +11,6 @@ namespace Zenlanix.Fleet.Services.JobSite
         public long ID { get; set; }
         public string Name { get; set; }
         public string Notes { get; set; }
+        public string FileName { get; set; }
     }
 }

@@ -142,7 +142,7 @@ namespace Zenlanix.Fleet.Services.Partner
         /// </summary>
         public string[] ValidateNumbers(string[] numbers)
         {
-            return Invoke_<string[]>("ValidateNumbers", numbers);
+            return Invoke_<string[]>("ValidateNumbers", (object)numbers);
         }
     }
 }

@@ -378,7 +378,7 @@ namespace WeltaVex.Contractor.MapView
             var shapes = FleetServiceClientHelper.CreateClient<ShapeFileProvider>(companyid, sessionid).GetShapeFileInfos(companyid, searchtext);
             if (shapes == null)
                 return new ShapeFileItem[0];
-            return shapes.Select(s => new ShapeFileItem { ID = s.ID, Name = s.Name, Notes = s.Notes }).ToArray();
+            return shapes.Select(s => new ShapeFileItem { ID = s.ID, Name = s.Name, Notes = s.Notes, FileName = s.FileName }).ToArray();
         }
 
         public static ShapeFileItem[] GetDealerShapes(string sessionid, string contractorid, string searchtext)

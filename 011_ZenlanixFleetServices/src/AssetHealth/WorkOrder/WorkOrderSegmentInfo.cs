@@ -9,8 +9,8 @@ namespace Zenlanix.Fleet.Services.AssetHealth.WorkOrder
     public class WorkOrderSegmentInfo : FleetDataItem
     {
         public long Id { get; set; }
-        public long WorkOrderId { get; set; }
-        public long JobsiteId { get; set; }
+        public long WorkOrderID { get; set; }
+        public long JobsiteID { get; set; }
         public string JobsiteName { get; set; }
         public string UserIID { get; set; }
         public string UserName { get; set; }
