@@ -4,7 +4,9 @@
 // MACHINES tables (the columns 018's own SQL reads) after each call: new and changed ones inserted or
 // updated, deleted ones marked deleted (USERS.DELETED, MACHINES.ISDELETED). The company's group
 // memberships are its USERGROUPMAP rows, which the site's group page writes too: SaveUserGroups writes a
-// user's rows there, and a user's groups (whose rights he holds) are read from there. Its SQL takes values as
+// user's rows there, and a user's groups (whose rights he holds) are read from there. UserSettings.cs writes a
+// user's asset groups, asset types and assets (USERMACHINEGROUPMAP, USERMACHINETYPEMAP, MACHINE_TYPE, USERMACHINEMAP)
+// and system parameters (SYSPARAMS) through it. Its SQL takes values as
 // parameters, sent through System.Data.SqlClient as the site sends its own.
 using System;
 using System.Collections.Generic;
@@ -105,6 +107,63 @@ namespace FleetStub
                         tran.Commit();
                     }
                     return true;
+                }
+        }
+
+        /// <summary>
+        /// For the database's company: a user's rows of one of its user maps (USERMACHINEGROUPMAP GROUPID, USERMACHINETYPEMAP TYPEID,
+        /// USERMACHINEMAP MACHINEID) become the values given; a MACHINE_TYPE row is written for each asset type given that has none.
+        /// False for another company.
+        /// </summary>
+        public bool SaveUserMap(string companyid, string table, string column, string useriid, IEnumerable<object> values, IEnumerable<AssetType> types = null)
+        {
+            lock (users)
+                using (var conn = new SqlConnection(connectionString))
+                {
+                    if (!string.Equals(Company(conn), companyid, StringComparison.OrdinalIgnoreCase)) return false;
+                    if (conn.State != System.Data.ConnectionState.Open) conn.Open();
+                    using (var tran = conn.BeginTransaction())
+                    {
+                        void Run(string sql, params object[] v) { var c = Command(conn, sql, v); c.Transaction = tran; c.ExecuteNonQuery(); }
+                        foreach (var t in types ?? new AssetType[0])
+                            Run("if not exists(select 1 from MACHINE_TYPE where TYPEID=@p0) insert into MACHINE_TYPE(TYPEID,TYPENAME) values(@p0,@p1)", t.ID, t.Name);
+                        Run("delete from " + table + " where USERIID=@p0", useriid);
+                        foreach (var v in values.Distinct())
+                            Run("insert into " + table + "(USERIID," + column + ") values(@p0,@p1)", useriid, v);
+                        tran.Commit();
+                    }
+                    return true;
+                }
+        }
+
+        /// <summary>SetSystemParams for the database's company: its SYSPARAMS row of the name holds the value (018 reads it there); false for another company.</summary>
+        public bool SetSystemParam(string companyid, string name, string value)
+        {
+            lock (users)
+                using (var conn = new SqlConnection(connectionString))
+                {
+                    if (!string.Equals(Company(conn), companyid, StringComparison.OrdinalIgnoreCase)) return false;
+                    if (conn.State != System.Data.ConnectionState.Open) conn.Open();
+                    Command(conn, "if exists(select 1 from SYSPARAMS where PARAMNAME=@p0) update SYSPARAMS set PARAMVALUE=@p1 where PARAMNAME=@p0 " +
+                        "else insert into SYSPARAMS(PARAMNAME,PARAMVALUE) values(@p0,@p1)", name, value).ExecuteNonQuery();
+                    return true;
+                }
+        }
+
+        /// <summary>The first column of the rows a query of the database's company gives, as text; null for another company.</summary>
+        public string[] Values(string companyid, string sql, params object[] values)
+        {
+            lock (users)
+                using (var conn = new SqlConnection(connectionString))
+                {
+                    if (!string.Equals(Company(conn), companyid, StringComparison.OrdinalIgnoreCase)) return null;
+                    if (conn.State != System.Data.ConnectionState.Open) conn.Open();
+                    using (var r = Command(conn, sql, values).ExecuteReader())
+                    {
+                        var res = new List<string>();
+                        while (r.Read()) res.Add(Convert.ToString(r[0]));
+                        return res.ToArray();
+                    }
                 }
         }
 

@@ -33,6 +33,8 @@ namespace FleetStub
         readonly FleetSettings settings;
         public FleetStore Store { get; } = new FleetStore();
         public SignIn SignIn { get; }
+        /// <summary>Answers a user's settings and what they let him see first (UserSettings.cs).</summary>
+        public UserSettings UserSettings { get; }
         /// <summary>Writes the company's users and assets into the site's contractor database after each call; null for none.</summary>
         public ContractorDb ContractorDb { get; set; }
         /// <summary>Answers the FIC workspaces and charts from the site's FIC database; null for none (the store answers them).</summary>
@@ -60,6 +62,7 @@ namespace FleetStub
             if (!string.IsNullOrEmpty(portal) && settings.Urls.Count > 0 && !Uri.IsWellFormedUriString(portal, UriKind.Absolute))
                 portal = new Uri(new Uri(settings.Urls[0].EndsWith("/") ? settings.Urls[0] : settings.Urls[0] + "/"), portal).ToString();
             SignIn = new SignIn(Store, settings.Users, portal, settings.Features, settings.Modules) { Database = () => ContractorDb };
+            UserSettings = new UserSettings(Store, SignIn, settings.AssetTypes) { Database = () => ContractorDb };
             if (!string.IsNullOrEmpty(settings.ContractorDb))
             {
                 ContractorDb = new ContractorDb(Store, settings.ContractorDb);
@@ -148,7 +151,7 @@ namespace FleetStub
                 if (SignIn.NeedsSession(m) && (!string.IsNullOrEmpty(req.SessionId) || settings.RequireSession) && !SignIn.IsLive(req.SessionId))
                     throw new FleetError(FleetError.BadSession, "The session is not valid; sign in again.");
                 object result;
-                if (!SignIn.TryCall(m, args, out result) && (FicObjects == null || !FicObjects.TryCall(m, args, out result)))
+                if (!UserSettings.TryCall(m, args, out result) && !SignIn.TryCall(m, args, out result) && (FicObjects == null || !FicObjects.TryCall(m, args, out result)))
                     result = Store.Call(m, args);
                 ContractorDb?.Sync(Log);
                 Log?.Invoke(call + ": ok");

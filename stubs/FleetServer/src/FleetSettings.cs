@@ -10,6 +10,7 @@
 //   user:<login id> password|name|company id|user IID|user type (a Zenlanix.Fleet.Services.User.UserTypes name)|foresight
 //   feature:<id>    name|module id: a feature that rights are granted on (GetAvailableFeatures, the users' and groups' features)
 //   module:<id>     name|url|icon path: a module of such features (GetAvailableModules)
+//   assettype:<id>  name: an asset type (GetAssetTypes), which a user's asset types are chosen from (UserSettings.cs)
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -37,6 +38,7 @@ namespace FleetStub
         public List<FleetUser> Users = new List<FleetUser>();
         public List<Feature> Features = new List<Feature>();
         public List<FeatureModule> Modules = new List<FeatureModule>();
+        public List<Zenlanix.Fleet.Services.Asset.AssetType> AssetTypes = new List<Zenlanix.Fleet.Services.Asset.AssetType>();
 
         public static FleetSettings From(NameValueCollection s)
         {
@@ -60,6 +62,8 @@ namespace FleetStub
                     var f = (s[key] + "||").Split('|');
                     res.Modules.Add(new FeatureModule { Id = int.Parse(key.Substring(7)), Name = f[0], Url = f[1], IconPath = f[2] });
                 }
+                else if (key.StartsWith("assettype:", StringComparison.OrdinalIgnoreCase))
+                    res.AssetTypes.Add(new Zenlanix.Fleet.Services.Asset.AssetType { ID = int.Parse(key.Substring(10)), Name = s[key] });
                 else if (key.StartsWith("user:", StringComparison.OrdinalIgnoreCase))
                 {
                     var f = (s[key] + "|||||").Split('|');
