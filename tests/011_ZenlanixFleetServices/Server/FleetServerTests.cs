@@ -36,6 +36,7 @@ namespace Tests.ZenlanixFleetServices.Server
             s.Urls.Add("http://127.0.0.1:" + port + "/fleet/");
             s.Companies["C1"] = "Company One";
             s.Users.Add(new FleetUser { LoginId = "admin", Password = "secret", Name = "Admin", CompanyId = "C1", IID = "U-ADMIN" });
+            s.Users.Add(new FleetUser { LoginId = "r1", Password = "secret", Name = "R1 user", CompanyId = "R1", IID = "U-R1", Type = UserTypes.Normal });
             Host = new FleetServerHost(s);
             Host.Start();
         }
