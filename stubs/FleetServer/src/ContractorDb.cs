@@ -6,6 +6,7 @@
 // memberships are its USERGROUPMAP rows, which the site's group page writes too: SaveUserGroups writes a
 // user's rows there, and a user's groups (whose rights he holds) are read from there. Its SQL takes values as
 // parameters, sent through System.Data.SqlClient as the site sends its own.
+// The company's job sites go into its JOBSITES likewise (JOBSITES.ISDELETED), and a job site's JOBSITEMACHINES rows are read (WorkOrders.cs).
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -15,7 +16,7 @@ using Zenlanix.Fleet.Services.User;
 
 namespace FleetStub
 {
-    public sealed class ContractorDb
+    public sealed partial class ContractorDb
     {
         /// <summary>An asset as the store keeps it, with the values other calls set on it under other names.</summary>
         public sealed class Row : AssetDetailInfo2
@@ -59,6 +60,7 @@ namespace FleetStub
                             .ToDictionary(x => x.ID.ToString(), MachineRow);
                         Write(conn, "USERS", UserColumns, users, u, "update USERS set DELETED=1 where USERIID=@p0");
                         Write(conn, "MACHINES", MachineColumns, machines, m, "update MACHINES set ISDELETED=1,DELETEDDATE=GETUTCDATE() where MACHINEID=@p0");
+                        WriteJobSites(conn);
                     }
                 }
                 catch (Exception e)

@@ -148,7 +148,7 @@ namespace FleetStub
                 if (SignIn.NeedsSession(m) && (!string.IsNullOrEmpty(req.SessionId) || settings.RequireSession) && !SignIn.IsLive(req.SessionId))
                     throw new FleetError(FleetError.BadSession, "The session is not valid; sign in again.");
                 object result;
-                if (!SignIn.TryCall(m, args, out result) && (FicObjects == null || !FicObjects.TryCall(m, args, out result)))
+                if (!SignIn.TryCall(m, args, out result) && (FicObjects == null || !FicObjects.TryCall(m, args, out result)) && !Store.TryWorkOrderCall(m, args, ContractorDb, out result))
                     result = Store.Call(m, args);
                 ContractorDb?.Sync(Log);
                 Log?.Invoke(call + ": ok");

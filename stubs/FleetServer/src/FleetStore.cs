@@ -154,8 +154,10 @@ namespace FleetStub
             {
                 before = s;
                 s = Regex.Replace(s, "[0-9]+$", "");
+                // "status" keeps its s ("statuses": "status").
+                if (s.EndsWith("uses")) { s = s.Substring(0, s.Length - 2); continue; }
                 foreach (var suf in new[] { "infos", "items", "info", "item", "list", "s" })
-                    if (s.EndsWith(suf) && s.Length > suf.Length + 2 && !s.EndsWith("ss")) { s = s.Substring(0, s.Length - suf.Length); break; }
+                    if (s.EndsWith(suf) && s.Length > suf.Length + 2 && !s.EndsWith("ss") && !s.EndsWith("us")) { s = s.Substring(0, s.Length - suf.Length); break; }
             }
             return s;
         }
@@ -419,10 +421,11 @@ namespace FleetStub
             bool named = args.Any(a => a.Name == "value") && args.Any(a => a.Name != "value" && a.Name.EndsWith("name"));
             if (target != null && !named)
             {
-                // A change of one thing of an item: UpdateUserTimeZone(useriid, timezone) sets TimeZone of the user.
+                // A change of one thing of an item: UpdateUserTimeZone(useriid, timezone) sets TimeZone of the user; a value named as
+                // a property of the item sets that one (UpdateWOStatusType(companyid, statusid, statustype): StatusType).
                 var vals = ValueArgs(args, target.Item2, noun).ToList();
                 string derived = Derived(noun, target.Item3);
-                foreach (var a in vals) SetField(target.Item1.Data, vals.Count == 1 && derived != null ? derived : a.Name, a.Value);
+                foreach (var a in vals) SetField(target.Item1.Data, target.Item1.Type?.GetProperty(a.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)?.Name ?? (vals.Count == 1 && derived != null ? derived : a.Name), a.Value);
                 return Default(rt);
             }
             // A value kept under its key arguments: SetUserParam(companyid, useriid, paramname, value).
@@ -597,6 +600,8 @@ namespace FleetStub
                 var joins = args.ToDictionary(a => a, a => Joined(a, et, co));
                 var found = Candidates(et, noun).Concat(recs.Where(r => joins.Values.Any(j => j?.Invoke(r) == true)))
                     .GroupBy(r => r.Id.ToLowerInvariant()).Select(g => g.First()).Where(r => Matches(r, args, joins, rt.IsArray)).ToList();
+                // An id of 0 (a page's reading of an id that is no number) names no item of its kind: none (GetAssetDetailInfo(companyid, 0)).
+                if (!rt.IsArray && args.Any(a => a.IsIdLike && a.Stem.Length >= 2 && a.Name != "companyid" && !(a.Value is string) && !(a.Value is Array) && Empty(a.Value) && Norm(et.Name).StartsWith(a.Stem))) return null;
                 // A history's entries in the range asked by its two times (GetAssetHistorys(companyid, assetid, from, to, filter)).
                 var range = args.Where(a => a.Value is DateTime).Select(a => (DateTime)a.Value).ToList();
                 if (Norm(et.Name).EndsWith("history") && range.Count == 2)

@@ -100,7 +100,7 @@ namespace Tests.ZenlanixFleetServices.Server
             wo.AddWorkOrderAttachment("W1", second, "other.jpg", "", new byte[] { 9 });
             Assert.Equal(new[] { "photo.jpg" }, wo.GetWorkOrderAttachments("W1", first, false).Select(a => a.FileName));
             Assert.Equal(att, wo.GetWorkOrderAttachments("W1", first, false)[0].AttachmentId);
-            Assert.Equal(new byte[] { 1, 2, 3 }, wo._GetWorkOrderAttachmentData("W1", att));
+            Assert.Equal(Tuple.Create("photo.jpg", new byte[] { 1, 2, 3 }), wo.GetWorkOrderAttachmentData("W1", att));
             wo.DeleteWorkOrderAttachment("W1", att);
             Assert.Empty(wo.GetWorkOrderAttachments("W1", first, false));
 
