@@ -8,6 +8,7 @@
 // user's asset groups, asset types and assets (USERMACHINEGROUPMAP, USERMACHINETYPEMAP, MACHINE_TYPE, USERMACHINEMAP)
 // and system parameters (SYSPARAMS) through it. Its SQL takes values as
 // parameters, sent through System.Data.SqlClient as the site sends its own.
+// The company's job sites go into its JOBSITES likewise (JOBSITES.ISDELETED), and a job site's JOBSITEMACHINES rows are read (WorkOrders.cs).
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -17,7 +18,7 @@ using Zenlanix.Fleet.Services.User;
 
 namespace FleetStub
 {
-    public sealed class ContractorDb
+    public sealed partial class ContractorDb
     {
         /// <summary>An asset as the store keeps it, with the values other calls set on it under other names.</summary>
         public sealed class Row : AssetDetailInfo2
@@ -61,6 +62,7 @@ namespace FleetStub
                             .ToDictionary(x => x.ID.ToString(), MachineRow);
                         Write(conn, "USERS", UserColumns, users, u, "update USERS set DELETED=1 where USERIID=@p0");
                         Write(conn, "MACHINES", MachineColumns, machines, m, "update MACHINES set ISDELETED=1,DELETEDDATE=GETUTCDATE() where MACHINEID=@p0");
+                        WriteJobSites(conn);
                     }
                 }
                 catch (Exception e)
