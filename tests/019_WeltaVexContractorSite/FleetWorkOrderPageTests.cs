@@ -131,6 +131,8 @@ namespace Tests.WeltaVexContractorSite.Pages
             Func<string, string, string[]> available = (b, e) => JObject.Parse(Req(sid, "GetAvailableAssets", "{\"AssetType\":93,\"BeginDate\":\"" + b + "\",\"EndDate\":\"" + e + "\"}"))["Assets"].Select(a => (string)a["AssetName"]).OrderBy(n => n).ToArray();
             Assert.Equal(new[] { "wo-grader" }, available(from, to));
             Assert.Equal(new[] { "wo-grader", "wo-roller" }, available("2026-06-01", "2026-06-10"));
+            var scheduler = JObject.Parse(Req(sid, "GetAssetSchedulers", JsonConvert.SerializeObject(new[] { "[9302]", "[]", "[]", "[]", "", from, to, "0" })));
+            Assert.Equal(new[] { "wo-north" }, scheduler["Assets"].Single()["Schedules"].Select(x => (string)x["JobSiteName"]));
         }
 
         // A job site's users are those given it; its auto-create items read back as saved; a second site of a name is refused.
@@ -144,7 +146,7 @@ namespace Tests.WeltaVexContractorSite.Pages
             var jobsites = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.JobSite.JobSiteProvider>();
             foreach (var u in new[] { "wo-js", "wo-admin" })
                 jobsites.SaveUserJobsites(ContractorFleetFixture.Company, FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>().GetUserByUserID(u).UID, new[] { site });
-            Assert.Equal(2, JArray.Parse(js("GetJobSiteUsers", site)).Count);
+            Assert.Equal(new[] { "wo-admin", "wo-js" }, JArray.Parse(js("GetJobSiteUsers", site)).Select(u => (string)u["ID"]).OrderBy(i => i));
             Host.Store.Put(new AssetDetailInfo2 { ID = 9311, Name = "wo-pump" });
             js("SaveJobsiteAutoCreateItems", J("30", "[9311]"));
             Assert.Equal(new[] { "wo-pump" }, JArray.Parse(js("GetJobsiteAutoCreateItems", "")).Select(i => (string)i["Name"]));

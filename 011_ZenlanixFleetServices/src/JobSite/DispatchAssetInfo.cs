@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Zenlanix.Fleet.Services.JobSite
 {
@@ -12,7 +13,10 @@ namespace Zenlanix.Fleet.Services.JobSite
         public string AssetName { get; set; }
         public double? DistanceToDestJobSite { get; set; }
         public string DistanceUnit { get; set; }
-        public List<string> AttachedAssets { get; set; } = new List<string>();
-        public List<AssetScheduleInfo> Schedules { get; set; } = new List<AssetScheduleInfo>();
+        // Filled, not replaced: the page's copy of an item (Helper.CloneProperty) adds these lists' items to its own.
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Reuse)]
+        public List<string> AttachedAssets { get; } = new List<string>();
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Reuse)]
+        public List<AssetScheduleInfo> Schedules { get; } = new List<AssetScheduleInfo>();
     }
 }

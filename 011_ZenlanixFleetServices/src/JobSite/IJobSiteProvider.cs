@@ -22,7 +22,7 @@ namespace Zenlanix.Fleet.Services.JobSite
         JobSiteItem[] GetJobSiteItems(string companyid, string searchtext, bool activeonly);
         JobSiteItem[] GetJobSiteItems(string companyid, string searchtext, string[] types, bool activeonly);
         JobSiteLimitItem[] GetJobSiteLimitItems(string companyid, string searchtext);
-        Zenlanix.Standard.StringKeyValue[] GetJobisteUserNamesList(string companyid, long jobsiteid);
+        User.UserNameInfo[] GetJobisteUserNamesList(string companyid, long jobsiteid);
         JobsiteAutoCreateItem[] GetJobsiteAutoCreateItems(string companyid);
         string[] GetJobsiteTypes(string companyid);
         JobSiteItem[] GetUserJobsites(string companyid, string useriid);

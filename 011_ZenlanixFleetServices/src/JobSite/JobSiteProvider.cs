@@ -121,12 +121,9 @@ namespace Zenlanix.Fleet.Services.JobSite
             return Invoke_<JobSiteLimitItem[]>("GetJobSiteLimitItems", companyid, searchtext);
         }
 
-        /// <summary>
-        /// Key is the user IID, Value the user's name.
-        /// </summary>
-        public Zenlanix.Standard.StringKeyValue[] GetJobisteUserNamesList(string companyid, long jobsiteid)
+        public User.UserNameInfo[] GetJobisteUserNamesList(string companyid, long jobsiteid)
         {
-            return Invoke_<Zenlanix.Standard.StringKeyValue[]>("GetJobisteUserNamesList", companyid, jobsiteid);
+            return Invoke_<User.UserNameInfo[]>("GetJobisteUserNamesList", companyid, jobsiteid);
         }
 
         public JobsiteAutoCreateItem[] GetJobsiteAutoCreateItems(string companyid)

@@ -235,7 +235,7 @@ namespace FleetStub
                         }
                     case "IJobSiteDispatchProvider.GetAvailableAssets":
                         // (companyid, assettype, jobsiteid, begindate, enddate): the company's assets of the type (all for none) that no dispatch
-                        // holds then. (The page's DispatchAssetItem.Convert adds an asset's schedules to the list it enumerates: one with any fails it.)
+                        // holds then.
                         result = Assets(co).Where(x => (int)a[1] <= 0 || x.TypeID == (int)a[1]).Select(x => Scheduled(co, x, (DateTime)a[3], (DateTime)a[4])).Where(x => x.Schedules.Count == 0).ToArray();
                         return true;
                     case "IJobSiteDispatchProvider.GetAssetSchedulers":
@@ -268,9 +268,10 @@ namespace FleetStub
                             return true;
                         }
                     case "IJobSiteProvider.GetJobisteUserNamesList":
-                        // The users given the job site (SaveUserJobsites): IID and name.
+                        // The users given the job site (SaveUserJobsites): IID, login ID and name.
                         result = links.Where(l => l[0] == "user" && l[2] == "jobsite" && Eq(l[3], a[1]) && Eq(l[4], co))
-                            .Select(l => new StringKeyValue { Key = l[1], Value = Find<UserInfo>(u => Eq(u.UID, l[1])).FirstOrDefault()?.Name }).ToArray();
+                            .Select(l => Find<UserInfo>(u => Eq(u.UID, l[1])).FirstOrDefault() is UserInfo u ? new UserNameInfo { IID = u.UID, ID = u.ID, Name = u.Name } : null)
+                            .Where(u => u != null).ToArray();
                         return true;
                     case "IJobSiteProvider.SaveJobsiteAutoCreateItems":
                     case "IJobSiteProvider.DeleteJobsiteAutoCreateItems":
@@ -384,14 +385,16 @@ namespace FleetStub
             return r == null ? null : Display((AssetDetailInfo2)Materialize(typeof(AssetDetailInfo2), r));
         }
 
-        // An asset with its dispatches that overlap the range (their dates and job site).
-        DispatchAssetInfo Scheduled(string co, ContractorDb.Row x, DateTime from, DateTime to) => new DispatchAssetInfo
+        // An asset with its dispatches that overlap the range (their dates, job site and its colour: none where it has none).
+        DispatchAssetInfo Scheduled(string co, ContractorDb.Row x, DateTime from, DateTime to)
         {
-            AssetId = x.ID, AssetName = Display(x),
-            Schedules = Dispatches(r => Eq(Field(r.Data, "AssetId"), x.ID) && Eq(Field(r.Data, "companyid"), co))
+            var res = new DispatchAssetInfo { AssetId = x.ID, AssetName = Display(x) };
+            res.Schedules.AddRange(Dispatches(r => Eq(Field(r.Data, "AssetId"), x.ID) && Eq(Field(r.Data, "companyid"), co))
                 .Where(d => (d.BeginDate ?? DateTime.MinValue) <= to && (d.EndDate ?? DateTime.MaxValue) >= from)
-                .Select(d => new AssetScheduleInfo { BeginDate = d.BeginDate ?? from, EndDate = d.EndDate ?? to, JobSiteName = d.RequiredJobSiteName }).ToList()
-        };
+                .Select(d => new AssetScheduleInfo { BeginDate = d.BeginDate ?? from, EndDate = d.EndDate ?? to, JobSiteName = d.RequiredJobSiteName,
+                    Color = recs.Where(r => OfKind(r, "jobsite") && Eq(Field(r.Data, "Name"), d.RequiredJobSiteName)).Select(r => Str(Field(r.Data, "Color"))).FirstOrDefault() ?? "" }));
+            return res;
+        }
     }
 
     public sealed partial class ContractorDb
