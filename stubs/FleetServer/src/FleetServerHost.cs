@@ -32,6 +32,8 @@ namespace FleetStub
         readonly HttpListener listener = new HttpListener();
         readonly FleetSettings settings;
         public FleetStore Store { get; } = new FleetStore();
+        // Team Intelligence keeps its templates, inspections, layouts and pictures apart from the asset inspections'.
+        readonly FleetStore teamStore = new FleetStore();
         public SignIn SignIn { get; }
         /// <summary>Writes the company's users and assets into the site's contractor database after each call; null for none.</summary>
         public ContractorDb ContractorDb { get; set; }
@@ -63,6 +65,7 @@ namespace FleetStub
             if (!string.IsNullOrEmpty(settings.ContractorDb))
             {
                 ContractorDb = new ContractorDb(Store, settings.ContractorDb);
+                Store.IconDb = settings.ContractorDb;
                 FicObjects = new FicObjects(settings.ContractorDb);
             }
         }
@@ -149,7 +152,7 @@ namespace FleetStub
                     throw new FleetError(FleetError.BadSession, "The session is not valid; sign in again.");
                 object result;
                 if (!SignIn.TryCall(m, args, out result) && (FicObjects == null || !FicObjects.TryCall(m, args, out result)))
-                    result = Store.Call(m, args);
+                    result = (m.DeclaringType == typeof(Zenlanix.Fleet.Services.Inspection.ITeamIntelligenceClient) ? teamStore : Store).Call(m, args);
                 ContractorDb?.Sync(Log);
                 Log?.Invoke(call + ": ok");
                 return new NetResponse { Result = result };

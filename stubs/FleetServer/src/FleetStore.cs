@@ -43,7 +43,7 @@ namespace FleetStub
         public object Value;
         public bool IsData => FleetStore.IsData(Type.IsArray ? Type.GetElementType() : Type);
         public bool IsIdLike => Stem != null;
-        // "assetid" -> "asset", "assetids" -> "asset", "useriid" -> "user", "id" -> "".
+        // "assetid" -> "asset", "assetids" -> "asset", "useriid" -> "user", "id" -> "", "requirementid" -> "requirment" (JobSiteRequirmentInfo).
         public string Stem
         {
             get
@@ -51,7 +51,7 @@ namespace FleetStub
                 var m = Regex.Match(Name, "^(.*?)(iids|iid|ids|id)$");
                 if (!m.Success || Type == typeof(byte[]) || IsData) return null;
                 var s = m.Groups[1].Value;
-                return s == "wo" ? "workorder" : s == "msg" ? "message" : s == "company" ? "customer" : s;
+                return s == "wo" ? "workorder" : s == "msg" ? "message" : s == "company" ? "customer" : s == "requirement" ? "requirment" : s;
             }
         }
     }
@@ -92,6 +92,7 @@ namespace FleetStub
             Type rt = m.ReturnType;
             lock (recs)
             {
+                if (AssetCall(m, values, args, out var done)) return done;
                 if (DeleteVerbs.Contains(verb)) { Delete(noun, args); return Default(rt); }
                 if (verb == "UnShare") { Delete(noun + "Share", args); return Default(rt); }   // UnShareAsset: the asset's shares
                 if (verb == "Pair" || verb == "UnPair") return Pair(verb == "Pair", noun, rt, args);
@@ -354,6 +355,7 @@ namespace FleetStub
             }
             foreach (var part in Parts(t))
                 SetField(d, part.Item1.Name, new JArray(recs.Where(x => x.Type == part.Item2 && Eq(Field(x.Data, part.Item3.Name), r.Id)).Select(x => ToJ(Materialize(part.Item2, x)))));
+            Fill(t, r, d);
             return d.ToObject(t, Json);
         }
         #endregion
@@ -364,6 +366,7 @@ namespace FleetStub
             var ctx = args.Where(a => !a.IsData && !IsAudit(a, noun) && (a.Value is string || a.Value is IConvertible && !(a.Value is DateTime))).ToList();
             var objs = args.Where(a => a.IsData && a.Value != null).SelectMany(a => a.Value is Array arr ? arr.Cast<object>() : new[] { a.Value }).Where(o => o != null).ToList();
             if (objs.Count > 0 && Place(noun, args, objs, ctx)) return Default(rt);
+            if (objs.Count == 0 && args.Any(a => a.IsData && !a.Type.IsArray)) return Default(rt);   // the item sent is null: nothing to save
             if (objs.Count > 0)
             {
                 int known = recs.Count;
