@@ -32,6 +32,8 @@ namespace FleetStub
         readonly HttpListener listener = new HttpListener();
         readonly FleetSettings settings;
         public FleetStore Store { get; } = new FleetStore();
+        // Team Intelligence keeps its templates, inspections, layouts and pictures apart from the asset inspections'.
+        readonly FleetStore teamStore = new FleetStore();
         public SignIn SignIn { get; }
         /// <summary>Answers a user's settings and what they let him see first (UserSettings.cs).</summary>
         public UserSettings UserSettings { get; }
@@ -66,6 +68,7 @@ namespace FleetStub
             if (!string.IsNullOrEmpty(settings.ContractorDb))
             {
                 ContractorDb = new ContractorDb(Store, settings.ContractorDb);
+                Store.IconDb = settings.ContractorDb;
                 FicObjects = new FicObjects(settings.ContractorDb);
             }
         }
@@ -152,7 +155,7 @@ namespace FleetStub
                     throw new FleetError(FleetError.BadSession, "The session is not valid; sign in again.");
                 object result;
                 if (!UserSettings.TryCall(m, args, out result) && !SignIn.TryCall(m, args, out result) && (FicObjects == null || !FicObjects.TryCall(m, args, out result)) && !Store.TryWorkOrderCall(m, args, ContractorDb, out result))
-                    result = Store.Call(m, args);
+                    result = (m.DeclaringType == typeof(Zenlanix.Fleet.Services.Inspection.ITeamIntelligenceClient) ? teamStore : Store).Call(m, args);
                 ContractorDb?.Sync(Log);
                 Log?.Invoke(call + ": ok");
                 return new NetResponse { Result = result };
