@@ -144,7 +144,7 @@ namespace Tests.WeltaVexContractorSite.Pages
             foreach (var n in new[] { "fd gone", "fd kept" })
                 req("CreateNewRequirment", JsonConvert.SerializeObject(new { Id = -1, Quantity = 1, BeginDate = DateTime.Today, EndDate = DateTime.Today.AddDays(2), Notes = n }));
             Func<JToken[]> mine = () => JArray.Parse(req("GetRequirements", "{\"LatestStartDate\":\"\",\"JobSites\":[],\"Regions\":[],\"UnScheduledOnly\":false}"))
-                .Where(x => ((string)x["Notes"]).StartsWith("fd ")).ToArray();
+                .Where(x => ((string)x["Notes"])?.StartsWith("fd ") == true).ToArray();
             var ids = mine().ToDictionary(x => (string)x["Notes"], x => (long)x["Id"]);
             req("DeleteRequirment", "{\"Key\":\"" + ids["fd gone"] + "\",\"Value\":\"\"}");
             Assert.Equal(new[] { "fd kept" }, mine().Select(x => (string)x["Notes"]));
