@@ -18,6 +18,7 @@ namespace Zenlanix.Fleet.Services.JobSite
             typeof(JobSiteLimitItem), typeof(JobSiteLimitItem[]),
             typeof(BindingMachineItem), typeof(BindingMachineItem[]),
             typeof(JobsiteAutoCreateItem), typeof(JobsiteAutoCreateItem[]),
+            typeof(User.UserNameInfo), typeof(User.UserNameInfo[]),
             typeof(Zenlanix.Standard.StringKeyValue), typeof(Zenlanix.Standard.StringKeyValue[])
         };
 

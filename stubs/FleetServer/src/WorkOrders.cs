@@ -356,6 +356,9 @@ namespace FleetStub
             d.DispatchId = ++nextId;
             d.AddedOn = d.AddedOn ?? DateTime.UtcNow;
             if (string.IsNullOrEmpty(d.AssetName) && d.AssetId > 0) d.AssetName = AssetName(d.AssetId);
+            // A dispatch is to its requirement's job site.
+            var req = recs.FirstOrDefault(r => r.Type == typeof(JobSiteRequirmentInfo) && Eq(r.Id, requirementid));
+            if (req != null) d.RequiredJobSiteName = d.RequiredJobSiteName ?? Str(Field(req.Data, "JobSiteName"));
             var data = ToJ(d);
             data["RequirementId"] = requirementid; data["companyid"] = co;
             recs.Add(new Rec { Kind = typeof(JobSiteAssetDispatchInfo).FullName, Type = typeof(JobSiteAssetDispatchInfo), Id = d.DispatchId.ToString(), Data = data });
