@@ -302,6 +302,7 @@ namespace FleetStub
                         return true;
                     case "IBusinessPartnerProvider.GetPartner":
                     case "IBusinessPartnerProvider.GetPartners":
+                    case "IBusinessPartnerProvider.GetAssignedPartnersByMachine":
                         {
                             // The salesperson's name: of the user whose IID (or login ID) is the SalespersonCode.
                             result = Call(m, a);
