@@ -49,15 +49,18 @@ namespace Tests.WeltaVexContractorSite.Pages
         }
 
         // Pairing and un-pairing are logged for the asset and the device; while paired, the asset names the device's serial
-        // number and the device shows the asset's own fields. An asset id of 0 reads no log.
+        // number and the device shows the asset's own fields; un-paired, it names none, though saved while paired. An asset id of 0 reads no log.
         [Fact]
         public void PairingAndUnpairingAreLoggedForTheAssetAndTheDevice()
         {
             long a = NewAsset("FD-VIN-2");
             long d = long.Parse((string)JArray.Parse(Machine("SAVEGPSDEVICE", new { Id = -1, SerialNumber = "FD-SN-1", Source = "Calamp", PairedAsset = new { Id = a } }))[0]);
-            Assert.Equal("FD-SN-1", (string)JObject.Parse(Call<PageTests.AssetsPage>("GETMACHINEINFO", "\u00aa" + a))["PairedDeviceSN"]);
+            Func<JObject> info = () => JObject.Parse(Call<PageTests.AssetsPage>("GETMACHINEINFO", "\u00aa" + a));
+            Assert.Equal("FD-SN-1", (string)info()["PairedDeviceSN"]);
             Assert.Equal(2019, (int)JArray.Parse(Machine("GETGPSDEVICES", new[] { "", "FD-SN-1" })).Single()["PairedAsset"]["Year"]);
+            Call<PageTests.AssetsPage>("SaveMachine", info().ToString());   // the edit form sends back what it read
             Machine("SAVEGPSDEVICE", new { Id = d, SerialNumber = "FD-SN-1", Source = "Calamp" });
+            Assert.Null((string)info()["PairedDeviceSN"]);
             Func<string, object, int> logs = (by, id) => JArray.Parse(Machine("GETDEVICEPAIRINGLOGSBY" + by, new[] { "", id.ToString(), "" })).Count;
             Assert.Equal(new[] { 2, 2, 0 }, new[] { logs("ASSET", a), logs("DEVICE", d), logs("ASSET", 0) });
         }
@@ -118,7 +121,7 @@ namespace Tests.WeltaVexContractorSite.Pages
         }
 
         // A kept inspection opens for view (naming its asset) and edit, and reads the work order it is linked to; a saved layout
-        // opens by its id, Team Intelligence's apart; the inspection page's asset list lists the company's assets.
+        // opens by its id; Team Intelligence's inspections and layouts are apart; the inspection page's asset list lists the company's assets.
         [Fact]
         public void InspectionReportsLayoutsAndWorkOrdersOpenByTheirIds()
         {
@@ -129,6 +132,10 @@ namespace Tests.WeltaVexContractorSite.Pages
             Insp("UpdateInspectionWorkOrder", new[] { "fd-insp", a.ToString(), "4321" });
             var item = JArray.Parse(Insp("GetInspectItems", new[] { "0", "", "", "" })).Single(x => (string)x["Id"] == "fd-insp");
             Assert.Equal(4321, (long)item["WorkOrderId"]);
+            Insp("UpdateInspectionReport", new { Id = "fd-team", Target = 1, Template = new { Id = 6, Name = "fd team", Pages = new object[0] } });
+            Func<string, string[]> listed = team => JArray.Parse(Insp("GetInspectItems", new[] { team, "", "", "" })).Select(x => (string)x["Id"]).Where(x => x.StartsWith("fd-")).ToArray();
+            Assert.Equal(new[] { "fd-team" }, listed("1"));
+            Assert.DoesNotContain("fd-team", listed("0"));
             Func<int, string> layout = target => (string)JArray.Parse(Insp("SaveInspectLayout", new { Id = "", Target = target, PageHeaderLeft = "fd " + target }))[0];
             string asset = layout(0), team = layout(1);
             Assert.Equal("fd 0", (string)JObject.Parse(Insp("GetInspectLayout", new[] { "0", asset }))["PageHeaderLeft"]);
@@ -153,7 +160,7 @@ namespace Tests.WeltaVexContractorSite.Pages
         }
 
         // No call leaves a blank item in a list: an alert mapping saved as null, a template published that is not kept, a fuel
-        // report sent; a device id of 0 reads no comments.
+        // report sent; an id of 0 reads nothing: no device's comments, no rental, no asset's rentals or documents.
         [Fact]
         public void NoCallLeavesABlankItem()
         {
@@ -167,7 +174,12 @@ namespace Tests.WeltaVexContractorSite.Pages
             Assert.Equal(before, new[] { mappings(), templates(), reports() });
             string d = (string)JArray.Parse(Machine("SAVEGPSDEVICE", new { Id = -1, SerialNumber = "FD-SN-3", Source = "Calamp" }))[0];
             Machine("ADDDEVICECOMMENT", new[] { "", d, "fd note" });
-            Assert.Empty(JArray.Parse(Machine("GETDEVICECOMMENTS", new[] { "", "0" })));
+            long a = NewAsset("FD-VIN-8");
+            Machine("SAVERENTAL", "\u00aa" + JsonConvert.SerializeObject(new { RentalID = -1, MachineID = a, AssetID = "FD-R0", RentalDate = DateTime.Today, RentalRate = 10 }));
+            Machine("UPLOADASSETDOCUMENT", new { AssetID = a, Name = "fd doc", FileType = "url", Url = "http://example.invalid/", VisibleOnMap = true });
+            Assert.DoesNotContain("RentalID", Machine("GETRENTALINFO", "\u00aa0"));
+            Assert.All(new[] { Machine("GETDEVICECOMMENTS", new[] { "", "0" }), Machine("SEARCHRENTALSBYASSET", new[] { "", "0" }), Machine("GETATTACHMENTS", "\u00aa0"),
+                Call<OtherPageTests.SingleAssetPage>("GETASSETMAPATTACHMENTS", new[] { "", "0" }) }, x => Assert.Equal("[]", x));
         }
     }
 }

@@ -128,13 +128,6 @@ namespace FleetStub
                     if (to == null || moved.Count == 0) throw new FleetError(FleetError.NotFound, "No device or contractor " + Str(v("deviceid")) + "/" + Str(v("contractor")) + ".");
                     foreach (var r in moved) { SetField(r.Data, "ContractorID", to.ID); SetField(r.Data, "companyid", to.ID); }
                     return true;
-                case "GetDeviceComments":
-                case "GetDevicePairingLogsByAsset":
-                case "GetDevicePairingLogsByDevice":
-                    // A device (or asset) id of 0 names none: no comments, no logs.
-                    if (!Empty(v("deviceid") ?? v("assetid"))) return false;
-                    result = Default(m.ReturnType);
-                    return true;
                 case "SendFuelTruckFuelReport":
                 case "ImportPackage":
                     // An e-mail sent keeps nothing; a package's content is not read, so its import adds nothing.
@@ -276,7 +269,8 @@ namespace FleetStub
                 set("CurrentOdometer", ToJ(Odometer(odo))); set("Odometer", odo.Value); set("OdometerDate", odo.Time); set("OdometerLocalTime", Local(co, odo.Time)); set("OdometerUnits", odo.Uom); set("OdometerUOM", odo.Uom);
             }
             var device = recs.FirstOrDefault(x => x.Type == typeof(DeviceInfo) && Field(x.Data, "PairedAsset") is JObject p && Eq(Field(p, "Id"), r.Id));
-            if (device != null) set("PairedDeviceSN", Field(device.Data, "SerialNumber")?.DeepClone());
+            // The serial number of the device paired now (none: null), whatever a save of the asset sent.
+            if (t.GetProperty("PairedDeviceSN") != null) SetField(d, "PairedDeviceSN", device == null ? null : Field(device.Data, "SerialNumber")?.DeepClone());
             if (unset("DisplayName")) set("DisplayName", (unset("Name2") ? Field(d, "Name") : Field(d, "Name2"))?.DeepClone());
             if (unset("AcquisitionType")) set("AcquisitionType", Field(d, "AquisitionType")?.DeepClone());
             if (unset("Year")) set("Year", Field(d, "MakeYear")?.DeepClone());
