@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -65,6 +66,8 @@ namespace Tests.WeltaVexContractorSite.Pages
             Wo(sid, "CREATEWORKORDERSURVEYSBYCONTACTS", J(wo, "3", "[{\"Name\":\"wo-Ann\",\"MobilePhone\":\"5550101\"},{\"Name\":\"wo-Bob\",\"Email\":\"bob@example.com\"}]"));
             var surveys = JArray.Parse(Wo(sid, "GETWORKORDERSURVEYS", J(wo, "", "", "", "[]", "[]", "0", "", "")));
             Assert.Equal(new[] { "5550101", "bob@example.com" }, surveys.Select(s => (string)s["ContactNumber"]));
+            // With no work order (0) the search lists every work order's surveys.
+            Assert.Subset(new HashSet<string>(JArray.Parse(Wo(sid, "GETWORKORDERSURVEYS", J("0", "", "", "", "[]", "[]", "0", "", ""))).Select(s => (string)s["Id"])), new HashSet<string>(surveys.Select(s => (string)s["Id"])));
             foreach (var s in surveys)
                 Assert.Equal((string)s["ContactNumber"], (string)JObject.Parse(Wo(sid, "GETWORKORDERSURVEYRESULT", (string)s["Id"]))["SurveyData"]["Question"]["ContactNumber"]);
         }

@@ -190,8 +190,10 @@ namespace FleetStub
         static bool NoFilter(object v) => Empty(v) || (v is int || v is long || v is short) && Convert.ToInt64(v) < 0;
 
         // A long id of 0 (the key of one asset, device, rental, work order...; a page's reading of an id that is no number) names
-        // no item, where 0 or -1 of an int id (a make, a type, a category) is the pages' "all".
-        static bool NoItem(Arg a) => a.IsIdLike && a.Name != "companyid" && a.Value is long n && n == 0;
+        // no item, where 0 or -1 of an int id (a make, a type, a category) is the pages' "all"; so is 0 in a search by text or
+        // dates (GetWorkOrderSurveyItems(companyid, woid, createdfrom, ..., filter, ...): every work order's).
+        static bool NoItem(Arg a, List<Arg> args) => a.IsIdLike && a.Name != "companyid" && a.Value is long n && n == 0
+            && !args.Any(x => TextNames.Contains(x.Name) || x.Type == typeof(DateTime) || x.Type == typeof(DateTime?));
 
         // The key of an item not saved yet: empty, or a number below 0 (the pages send -1 for a new item).
         static bool Unsaved(JToken v) => Empty(v) || v is JValue j && (j.Type == JTokenType.Integer || j.Type == JTokenType.Float) && Convert.ToDecimal(j.Value, CultureInfo.InvariantCulture) < 0;
@@ -609,14 +611,14 @@ namespace FleetStub
                 var found = Candidates(et, noun).Concat(recs.Where(r => joins.Values.Any(j => j?.Invoke(r) == true)))
                     .GroupBy(r => r.Id.ToLowerInvariant()).Select(g => g.First()).Where(r => Matches(r, args, joins, rt.IsArray)).ToList();
                 // An id of 0 (a page's reading of an id that is no number) names no item of its kind, nor a long one any item: none (GetAssetDetailInfo(companyid, 0), GetAssetRentalInfo(companyid, 0)).
-                if (!rt.IsArray && args.Any(a => a.IsIdLike && a.Stem.Length >= 2 && a.Name != "companyid" && !(a.Value is string) && !(a.Value is Array) && Empty(a.Value) && (Norm(et.Name).StartsWith(a.Stem) || NoItem(a)))) return null;
+                if (!rt.IsArray && args.Any(a => a.IsIdLike && a.Stem.Length >= 2 && a.Name != "companyid" && !(a.Value is string) && !(a.Value is Array) && Empty(a.Value) && (Norm(et.Name).StartsWith(a.Stem) || NoItem(a, args)))) return null;
                 // A history's entries in the range asked by its two times (GetAssetHistorys(companyid, assetid, from, to, filter)).
                 var range = args.Where(a => a.Value is DateTime).Select(a => (DateTime)a.Value).ToList();
                 if (Norm(et.Name).EndsWith("history") && range.Count == 2)
                     found = found.Where(r => Field(r.Data, "DateTime") is JToken t && t.Type == JTokenType.Date && (DateTime)t >= range[0] && (DateTime)t <= range[1]).ToList();
                 // An item's places read from its side, as a type with the same key and the owner's property (GetPMAssetAlertItems(companyid, assetid)).
                 var place = placed.FirstOrDefault(x => x.Key != et && IdProp(x.Key).Name == IdProp(et)?.Name && et.GetProperty(x.Value.Name) != null).Key;
-                if (place != null) found.AddRange(recs.Where(r => r.Type == place && args.All(a => NoFilter(a.Value) && !NoItem(a) || Match(r, a, true) != false)));
+                if (place != null) found.AddRange(recs.Where(r => r.Type == place && args.All(a => NoFilter(a.Value) && !NoItem(a, args) || Match(r, a, true) != false)));
                 if (rt.IsArray) return ToArray(et, found.Select(r => Materialize(et, r)));
                 if (noun.StartsWith("Default"))
                 {
@@ -657,7 +659,7 @@ namespace FleetStub
             var names = new HashSet<string>(args.Select(a => a.Name));
             foreach (var r in recs.Where(x => x.Type == null && Norm(x.Kind) == Norm(noun)))
             {
-                if (!args.All(a => NoFilter(a.Value) && !NoItem(a) || Field(r.Data, a.Name) == null || EqAny(Field(r.Data, a.Name), a.Value))) continue;
+                if (!args.All(a => NoFilter(a.Value) && !NoItem(a, args) || Field(r.Data, a.Name) == null || EqAny(Field(r.Data, a.Name), a.Value))) continue;
                 var f = r.Data.Properties().FirstOrDefault(p => !names.Contains(p.Name) && !AuditNames.Contains(p.Name) && Fits(p.Value, rt));
                 if (f != null) return To(f.Value, rt);
             }
@@ -731,7 +733,7 @@ namespace FleetStub
             foreach (var a in args)
             {
                 // An id of 0 that the item holds (as its key or as its owner's) fits none of them; one it does not hold (startid) is no filter.
-                if (NoItem(a) && Match(r, a, list) != null) return false;
+                if (NoItem(a, args) && Match(r, a, list) != null) return false;
                 if (a.IsData || NoFilter(a.Value) || a.Value is bool || a.Value is DateTime || a.Type == typeof(byte[])) continue;
                 if (TextNames.Contains(a.Name))
                 {
