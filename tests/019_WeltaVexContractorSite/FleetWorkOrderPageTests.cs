@@ -131,9 +131,12 @@ namespace Tests.WeltaVexContractorSite.Pages
             Assert.Equal(9302, (long)d["AssetId"]);
             Assert.Equal("wo-roller", (string)d["AssetName"]);
             Assert.NotNull((DateTime?)d["CompletedTime"]);
-            Func<string, string, string[]> available = (b, e) => JObject.Parse(Req(sid, "GetAvailableAssets", "{\"AssetType\":93,\"BeginDate\":\"" + b + "\",\"EndDate\":\"" + e + "\"}"))["Assets"].Select(a => (string)a["AssetName"]).OrderBy(n => n).ToArray();
-            Assert.Equal(new[] { "wo-grader" }, available(from, to));
-            Assert.Equal(new[] { "wo-grader", "wo-roller" }, available("2026-06-01", "2026-06-10"));
+            // Available assets of the type, by the days their dispatches take of the range; by requirement, its own marked.
+            Func<string, string, string[]> available = (b, e) => JObject.Parse(Req(sid, "GetAvailableAssets", "{\"AssetType\":93,\"BeginDate\":\"" + b + "\",\"EndDate\":\"" + e + "\"}"))["Assets"].Select(a => a["AssetName"] + ":" + a["ConflictDays"]).ToArray();
+            Assert.Equal(new[] { "wo-grader:0", "wo-roller:10" }, available(from, to));
+            Assert.Equal(new[] { "wo-grader:0", "wo-roller:0" }, available("2026-06-01", "2026-06-10"));
+            string requirement = (string)JArray.Parse(Req(sid, "GetRequirements", "{\"LatestStartDate\":\"\",\"JobSites\":[],\"Regions\":[],\"UnScheduledOnly\":false}")).Single(r => (string)r["JobSiteName"] == "wo-north")["Id"];
+            Assert.Equal(new[] { "wo-roller" }, JObject.Parse(Req(sid, "GetAvailableAssetsByRequirement", requirement))["Assets"].Where(a => (bool)a["Selected"]).Select(a => (string)a["AssetName"]));
             var scheduler = JObject.Parse(Req(sid, "GetAssetSchedulers", JsonConvert.SerializeObject(new[] { "[9302]", "[]", "[]", "[]", "", from, to, "0" })));
             Assert.Equal(new[] { "wo-north" }, scheduler["Assets"].Single()["Schedules"].Select(x => (string)x["JobSiteName"]));
         }

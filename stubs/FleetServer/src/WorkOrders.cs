@@ -234,10 +234,19 @@ namespace FleetStub
                             return true;
                         }
                     case "IJobSiteDispatchProvider.GetAvailableAssets":
-                        // (companyid, assettype, jobsiteid, begindate, enddate): the company's assets of the type (all for none) that no dispatch
-                        // holds then.
-                        result = Assets(co).Where(x => (int)a[1] <= 0 || x.TypeID == (int)a[1]).Select(x => Scheduled(co, x, (DateTime)a[3], (DateTime)a[4])).Where(x => x.Schedules.Count == 0).ToArray();
+                        // (companyid, assettype, jobsiteid, begindate, enddate): the company's assets of the type (all for none), with their
+                        // dispatches then as schedules (the page orders them by the days in conflict).
+                        result = Assets(co).Where(x => (int)a[1] <= 0 || x.TypeID == (int)a[1]).Select(x => Scheduled(co, x, (DateTime)a[3], (DateTime)a[4])).ToArray();
                         return true;
+                    case "IJobSiteDispatchProvider.GetAvailableAssetsByRequirement":
+                        {
+                            // (companyid, requirementid): as GetAvailableAssets, of the requirement's asset type (all for none) in its dates.
+                            var req = recs.FirstOrDefault(r => r.Type == typeof(JobSiteRequirmentInfo) && Eq(r.Id, a[1]));
+                            var info = req == null ? null : (JobSiteRequirmentInfo)Materialize(typeof(JobSiteRequirmentInfo), req);
+                            result = info == null ? new DispatchAssetInfo[0] : Assets(co).Where(x => string.IsNullOrEmpty(info.AssetTypeName) || Eq(x.TypeName, info.AssetTypeName))
+                                .Select(x => Scheduled(co, x, info.BeginDate, info.EndDate)).ToArray();
+                            return true;
+                        }
                     case "IJobSiteDispatchProvider.GetAssetSchedulers":
                         {
                             // (companyid, assetids, jobsites, regions, assettypes, begindate, enddate, schedules, reference): the assets asked
