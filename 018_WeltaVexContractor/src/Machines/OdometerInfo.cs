@@ -199,7 +199,9 @@ namespace WeltaVex.Contractor.Machines
     [DataContract]
     public class PrimaryDataSourceInfo
     {
+        [DataMember]
         public int Type { get; set; }
+        [DataMember]
         public string CustomerID { get; set; }
         [DataMember]
         public long AssetID { get; set; }

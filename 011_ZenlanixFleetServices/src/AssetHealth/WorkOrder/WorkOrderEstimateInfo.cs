@@ -16,8 +16,10 @@ namespace Zenlanix.Fleet.Services.AssetHealth.WorkOrder
         public DateTime? PublishTime { get; set; }
         public DateTime? CustomerResponseTime { get; set; }
         /// <summary>
-        /// The phone number or e-mail address the customer responded from.
+        /// The phone number or e-mail address the customer responded from; empty, never null, before
+        /// the customer responds.
         /// </summary>
-        public string ResponsePhone { get; set; }
+        public string ResponsePhone { get { return responsePhone ?? ""; } set { responsePhone = value; } }
+        private string responsePhone;
     }
 }
