@@ -103,6 +103,11 @@ namespace FleetStub
                     case "IWorkOrderSurveyProvider.CreateWorkOrderSurveysByContacts":
                         AddSurveys(co, (long)a[1], a[2], ((ContactInfo[])a[3] ?? new ContactInfo[0]).Where(c => c != null).ToList());
                         return true;
+                    case "IWorkOrderSurveyProvider.GetWorkOrderSurveyTemplates":
+                        // The templates in use: those the company's surveys were made from.
+                        result = recs.Where(r => r.Type == typeof(WorkOrderSurveyItem) && Eq(Field(r.Data, "companyid"), co) && Field(r.Data, "templateid") != null)
+                            .Select(r => Convert.ToInt32(Str(Field(r.Data, "templateid")), CultureInfo.InvariantCulture)).Distinct().ToArray();
+                        return true;
                     case "IWorkOrderSurveyProvider.GetWorkOrderSurveyResult":
                         {
                             var s = recs.FirstOrDefault(r => r.Type == typeof(WorkOrderSurveyItem) && Eq(r.Id, a[1]));
@@ -129,15 +134,27 @@ namespace FleetStub
                                 Data = new JObject { ["workorderid"] = Str(a[1]), ["companyid"] = co, ["DateTime"] = DateTime.UtcNow, ["UpdateStatus"] = (int)WorkOrderUpdateStatus.Modified, ["Detail"] = "Restored" } });
                             return true;
                         }
+                    case "IWorkOrderProvider.GetDeleteAndRestoreWorkOrder":
+                        {
+                            // The company's deleted work order whose number (else id) is the search text: its id and number; none when none is.
+                            string text = (a[1] as string)?.Trim();
+                            var wo = string.IsNullOrEmpty(text) ? null : deletedWorkOrders.SelectMany(x => x.Value)
+                                .FirstOrDefault(r => r.Type == typeof(WorkOrderInfo) && Eq(Field(r.Data, "companyid"), co) && Eq(Str(Field(r.Data, "WorkOrderNumber")) ?? r.Id, text));
+                            result = wo == null ? null : new StringKeyValue { Key = wo.Id, Value = Str(Field(wo.Data, "WorkOrderNumber")) ?? wo.Id };
+                            return true;
+                        }
                     case "IWorkOrderProvider.SaveWorkOrderContact":
                         {
-                            // The contacts sent are the work order's contacts: one left out goes. Each is kept for its work order.
+                            // The contacts sent are the work order's contacts: one left out goes. Each is kept for its work order,
+                            // a new one (not saved to the customer: the page's -1) with an id of its own.
                             recs.RemoveAll(r => r.Type == typeof(ContactInfo) && Eq(Field(r.Data, "woid"), a[1]) && Eq(Field(r.Data, "companyid"), co));
                             foreach (var c in ((ContactInfo[])a[3] ?? new ContactInfo[0]).Where(c => c != null))
                             {
+                                string id = NewId(typeof(long));
+                                if (c.Id <= 0) c.Id = int.Parse(id, CultureInfo.InvariantCulture);
                                 var d = ToJ(c);
                                 d["companyid"] = co; d["woid"] = Str(a[1]); d["customerid"] = Str(a[2]);
-                                recs.Add(new Rec { Kind = typeof(ContactInfo).FullName, Type = typeof(ContactInfo), Id = NewId(typeof(long)), Data = d });
+                                recs.Add(new Rec { Kind = typeof(ContactInfo).FullName, Type = typeof(ContactInfo), Id = id, Data = d });
                             }
                             return true;
                         }
