@@ -203,5 +203,29 @@ namespace Tests.WeltaVexContractorSite.Pages
             }
             finally { Host.ContractorDb = null; }
         }
+
+        // The salesperson code the customer page offers is a FOB: a record saved with it reads the salesperson's name.
+        [Fact]
+        public void CustomerSavedWithASalespersonsFobReadsTheName()
+        {
+            string sid = SignIn("wo-fob", Fleet.UserTypes.SuperAdmin);
+            Func<string, string, string> cust = (m, d) => Run<CustomerPage>(p => p.Load(), sid, "MethodName=" + m, "ClientData", d).body;
+            FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>().AddNewUser(new Fleet.UserInfo { ID = "wo-sales", Name = "wo-sales", FOB = "WO-F1", CompanyID = ContractorFleetFixture.Company, Active = true, IsUser = true }, "pw", null);
+            string fob = (string)JArray.Parse(cust("GetSalespersons", "")).Single(u => (string)u["ID"] == "wo-sales")["FOB"];
+            string partner = cust("SaveCustomerRecord", "{\"Id\":-1,\"Name\":\"wo-Fob\",\"SalespersonCode\":\"" + fob + "\"}");
+            Assert.Equal("wo-sales", (string)JObject.Parse(cust("GetCustomerRecordInfo", partner))["SalespersonName"]);
+        }
+
+        // A deleted requirement keeps its history: read by its id, with its delete date.
+        [Fact]
+        public void DeletedRequirementsHistoryReadsWithItsDeleteDate()
+        {
+            string sid = Admin();
+            string id = Req(sid, "CreateNewRequirments", "[{\"Id\":-1,\"Quantity\":1,\"Notes\":\"wo-gone\"}]").Trim('[', ']');
+            Req(sid, "DeleteRequirment", "{\"Key\":\"" + id + "\",\"Value\":\"\"}");
+            var history = JArray.Parse(Req(sid, "GetRequirementHistory", J("", "", "[" + id + "]"))).Single();
+            Assert.Equal("wo-gone", (string)history["Notes"]);
+            Assert.Equal(DateTime.UtcNow.ToString("M/d/yyyy"), (string)history["DeletedOnStr"]);
+        }
     }
 }

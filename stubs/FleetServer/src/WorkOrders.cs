@@ -225,11 +225,23 @@ namespace FleetStub
                             result = d == null ? new JobSiteAssetDispatchInfo[0] : Dispatches(r => Eq(Field(r.Data, "AssetId"), d.AssetId) && Eq(Field(r.Data, "companyid"), co)).ToArray();
                             return true;
                         }
+                    case "IJobSiteDispatchProvider.DeleteRequirment":
+                        {
+                            // The requirement deleted keeps its history: its last entry is the requirement as stored, with its delete date.
+                            var req = recs.FirstOrDefault(r => r.Type == typeof(JobSiteRequirmentInfo) && Eq(r.Id, a[1]));
+                            result = Call(m, a);
+                            if (req != null && !recs.Contains(req)) { SetField(req.Data, "DeletedOn", DateTime.UtcNow); deletedRequirements.Add(req); }
+                            return true;
+                        }
                     case "IJobSiteDispatchProvider.GetRequirementInfo":
                     case "IJobSiteDispatchProvider.GetRequirmentItems":
                     case "IJobSiteDispatchProvider.GetRequirmentHistory":
                         {
                             result = Call(m, a);
+                            // (companyid, begindate, enddate, requirementids): the deleted ones asked follow the kept ones.
+                            if (m.Name == "GetRequirmentHistory")
+                                result = ((JobSiteRequirmentInfo[])result).Concat(deletedRequirements.Where(r => Eq(Field(r.Data, "companyid"), co) && ((long[])a[3] ?? new long[0]).Any(id => Eq(r.Id, id)))
+                                    .Select(r => (JobSiteRequirmentInfo)Materialize(typeof(JobSiteRequirmentInfo), r))).ToArray();
                             foreach (var req in result as JobSiteRequirmentInfo[] ?? new[] { result as JobSiteRequirmentInfo }) if (req != null) WithDispatches(req);
                             return true;
                         }
@@ -313,11 +325,11 @@ namespace FleetStub
                     case "IBusinessPartnerProvider.GetPartners":
                     case "IBusinessPartnerProvider.GetAssignedPartnersByMachine":
                         {
-                            // The salesperson's name: of the user whose IID (or login ID) is the SalespersonCode.
+                            // The salesperson's name: of the user whose IID, login ID or FOB (the code the customer page offers) is the SalespersonCode.
                             result = Call(m, a);
                             foreach (var p in result as BusinessPartnerInfo[] ?? new[] { result as BusinessPartnerInfo })
                                 if (p != null && !string.IsNullOrEmpty(p.SalespersonCode))
-                                    p.SalespersonName = Find<UserInfo>(u => Eq(u.UID, p.SalespersonCode) || Eq(u.ID, p.SalespersonCode)).FirstOrDefault()?.Name ?? p.SalespersonName;
+                                    p.SalespersonName = Find<UserInfo>(u => Eq(u.UID, p.SalespersonCode) || Eq(u.ID, p.SalespersonCode) || Eq(u.FOB, p.SalespersonCode)).FirstOrDefault()?.Name ?? p.SalespersonName;
                             return true;
                         }
                     case "IMapViewQueryClient.GetAssets":
@@ -377,6 +389,9 @@ namespace FleetStub
 
         IEnumerable<JobSiteAssetDispatchInfo> Dispatches(Func<Rec, bool> match) =>
             recs.Where(r => r.Type == typeof(JobSiteAssetDispatchInfo) && match(r)).Select(r => (JobSiteAssetDispatchInfo)Materialize(typeof(JobSiteAssetDispatchInfo), r));
+
+        // Deleted requirements, each as stored with its delete date: the last entry of its history.
+        readonly List<Rec> deletedRequirements = new List<Rec>();
 
         JobSiteRequirmentInfo WithDispatches(JobSiteRequirmentInfo req)
         {
