@@ -1,8 +1,9 @@
 // Fleet server stand-in: the work order, dispatch, job site, customer and map methods whose answer is
 // more than the generic store gives (FleetStore.cs): an invoice's payment, kept attachments' data in the
-// form 011's client reads, surveys per contact, a deleted work order kept for its restore, a work order's
-// contacts as the last save gave them, widgets per user, followers of their work order, the work order
-// numbers; dispatches tied to their requirement and asset, with their completion time; the assets
+// form 011's client reads, surveys per contact and the templates in use, a deleted work order kept for its
+// restore (and offered when a search names it), a work order's contacts as the last save gave them (new ones
+// with ids of their own), widgets per user, followers of their work order, the work order
+// numbers; a deleted requirement's history; dispatches tied to their requirement and asset, with their completion time; the assets
 // available and scheduled (their dispatches); job site users, auto-create items and unique names; a
 // customer's assigned machines and salesperson's name; the map's assets (no positions: they come from
 // devices) and a shape's notes. Everything else goes to the generic store. The job sites of the contractor
