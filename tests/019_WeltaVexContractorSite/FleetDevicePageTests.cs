@@ -48,6 +48,18 @@ namespace Tests.WeltaVexContractorSite.Pages
             Assert.Equal(new[] { "1", "0" }, new[] { check(day), check(day.AddDays(1)) });
         }
 
+        // Hours and odometer saved on the asset form are the map's asset's and the maintenance asset list's, until a reading replaces them.
+        [Fact]
+        public void HoursAndOdometerSavedOnTheFormReadOnTheMapAndInTheMaintenanceList()
+        {
+            long a = (long)JObject.Parse(Call<PageTests.AssetsPage>("SaveMachine", new { ID = -1, Name = "fd saved", VIN = "FD-VIN-S", EngineHours = 321.5, Odometer = 654, OdometerUnits = "Mile" }))["array"][0];
+            Func<string> map = () => { var o = JObject.Parse(Call<FleetWorkOrderPageTests.MapPage>("GetAssetByID", new[] { a.ToString(), "" })); return o["EngineHours"] + "|" + o["Odometer"] + "|" + o["OdometerUOM"]; };
+            var listed = JToken.ReadFrom(new JsonTextReader(new System.IO.StringReader(Call<MaintenancePageTests.RecordsPage>("SEARCHMACHINELIST&searchtxt=FD-VIN-S", "")))).Single();   // "null" follows the list
+            Assert.Equal(new[] { "321.5|654|Mile", "321.5|654" }, new[] { map(), listed["EngineHours"] + "|" + listed["Odometer"] });
+            Machine("ADDMANUALLYINPUTENGINEHOURS", new { AssetID = a, EngineHours = 400, EngineHoursDate = DateTime.UtcNow.Date, OffsetMinute = 0 });
+            Assert.Equal("400|654|Mile", map());
+        }
+
         // Pairing and un-pairing are logged for the asset and the device; while paired, the asset names the device's serial
         // number and the device shows the asset's own fields; un-paired, it names none, though saved while paired. An asset id of 0 reads no log.
         [Fact]

@@ -76,10 +76,10 @@ namespace FleetStub
                     return true;
                 case "GetAssetCurrentOdometer":
                 case "GetAssetsCurrentPrimaryOdometer":
-                    // An asset's current odometers; of several assets, each one's primary odometer.
+                    // An asset's current odometers; of several assets, each one's primary odometer, else the one saved on its form.
                     bool many = m.Name == "GetAssetsCurrentPrimaryOdometer";
-                    result = (many ? ((long[])v("assetids") ?? new long[0]).Select(x => Str(x)) : new[] { asset }).SelectMany(id => Current("odometer", co, id).Where(r => !many || IsPrimary("odometer", r)))
-                        .Select(Odometer).ToArray();
+                    result = (many ? ((long[])v("assetids") ?? new long[0]).Select(x => Str(x)) : new[] { asset }).SelectMany(id => Current("odometer", co, id).Where(r => !many || IsPrimary("odometer", r))
+                        .Select(Odometer).Concat(new[] { many ? Saved("odometer", co, id)?.ToObject<AssetOdometerInfo>(Json) : null }.Where(o => o != null))).ToArray();
                     return true;
                 case "GetAssetsNotInJobSite":
                     // The company's assets that are not at the job site (AddAssetsToJobSite, AddAssetToJobSites), that hold the search text.
@@ -244,8 +244,8 @@ namespace FleetStub
 
         /// <summary>
         /// Fills an asset read (its details, basic info, list item, or a device's paired asset) with what this part keeps: its
-        /// current primary readings, its paired device's serial number, its display name and acquisition type; and a device's
-        /// paired asset with the kept asset's own fields.
+        /// current primary readings (with none, those saved on its form), its paired device's serial number, its display name
+        /// and acquisition type; and a device's paired asset with the kept asset's own fields.
         /// </summary>
         void Fill(Type t, Rec r, JObject d)
         {
@@ -263,11 +263,13 @@ namespace FleetStub
             {
                 set("CurrentHours", ToJ(Hours(hours))); set("EngineHours", hours.Value); set("EngineHoursDate", hours.Time); set("EngineHoursLocalTime", Local(co, hours.Time)); set("EngineHoursLocalDate", Local(co, hours.Time));
             }
+            else set("CurrentHours", Saved("hours", co, r.Id));
             var odo = Current("odometer", co, r.Id).FirstOrDefault(x => IsPrimary("odometer", x));
             if (odo != null)
             {
                 set("CurrentOdometer", ToJ(Odometer(odo))); set("Odometer", odo.Value); set("OdometerDate", odo.Time); set("OdometerLocalTime", Local(co, odo.Time)); set("OdometerUnits", odo.Uom); set("OdometerUOM", odo.Uom);
             }
+            else set("CurrentOdometer", Saved("odometer", co, r.Id));
             var device = recs.FirstOrDefault(x => x.Type == typeof(DeviceInfo) && Field(x.Data, "PairedAsset") is JObject p && Eq(Field(p, "Id"), r.Id));
             // The serial number of the device paired now (none: null), whatever a save of the asset sent.
             if (t.GetProperty("PairedDeviceSN") != null) SetField(d, "PairedDeviceSN", device == null ? null : Field(device.Data, "SerialNumber")?.DeepClone());
@@ -294,6 +296,18 @@ namespace FleetStub
         // An asset is at a job site where either was joined to the other (AddAssetsToJobSite, AddAssetToJobSites).
         bool AtSite(string co, string site, string asset) => links.Any(l => Eq(l[4], co) && (l[0] == "jobsite" && Eq(l[1], site) && l[2] == "asset" && Eq(l[3], asset)
             || l[0] == "asset" && Eq(l[1], asset) && l[2] == "jobsite" && Eq(l[3], site)));
+
+        // The hours or odometer saved on the asset form (the kept asset's EngineHours or Odometer, at the local time saved with
+        // it), read as its current one while it has no reading of the kind; none saved: null.
+        JObject Saved(string kind, string co, string id)
+        {
+            bool h = kind == "hours";
+            var a = recs.FirstOrDefault(x => x.Type == typeof(AssetDetailInfo2) && Eq(x.Id, id) && Eq(Field(x.Data, "companyid"), co));
+            var value = a == null ? null : Field(a.Data, h ? "EngineHours" : "Odometer");
+            if (Empty(value) || Current(kind, co, id).Any()) return null;
+            return new JObject { ["AssetID"] = long.Parse(id), [h ? "Hours" : "Odometer"] = value.DeepClone(), ["Corrected"] = value.DeepClone(), ["IsPrimary"] = true,
+                ["UOM"] = h ? "Hour" : Field(a.Data, "OdometerUnits")?.DeepClone(), ["AsofTimeLocal"] = (DateTime?)Field(a.Data, h ? "EngineHoursLocalTime" : "OdometerLocalTime") ?? default(DateTime) };
+        }
 
         // The readings of an asset that are its current ones: the latest of each data source.
         IEnumerable<Reading> Current(string kind, string co, string asset) =>
