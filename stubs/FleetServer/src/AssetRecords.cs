@@ -269,7 +269,10 @@ namespace FleetStub
             {
                 set("CurrentOdometer", ToJ(Odometer(odo))); set("Odometer", odo.Value); set("OdometerDate", odo.Time); set("OdometerLocalTime", Local(co, odo.Time)); set("OdometerUnits", odo.Uom); set("OdometerUOM", odo.Uom);
             }
-            else set("CurrentOdometer", Saved("odometer", co, r.Id));
+            else if (Saved("odometer", co, r.Id) is JObject saved)
+            {
+                set("CurrentOdometer", saved); if (unset("OdometerUOM")) set("OdometerUOM", saved["UOM"]?.DeepClone());
+            }
             var device = recs.FirstOrDefault(x => x.Type == typeof(DeviceInfo) && Field(x.Data, "PairedAsset") is JObject p && Eq(Field(p, "Id"), r.Id));
             // The serial number of the device paired now (none: null), whatever a save of the asset sent.
             if (t.GetProperty("PairedDeviceSN") != null) SetField(d, "PairedDeviceSN", device == null ? null : Field(device.Data, "SerialNumber")?.DeepClone());
