@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Zenlanix.Fleet.Services.Inspection
 {
@@ -12,8 +13,11 @@ namespace Zenlanix.Fleet.Services.Inspection
         public long AssetId { get; set; }
         public TemplateTargets Target { get; set; }
         public FormTemplateInfo Template { get; set; }
-        public List<InspectResultItem> Answers { get; set; } = new List<InspectResultItem>();
-        public List<MediaInfo> Medias { get; set; } = new List<MediaInfo>();
+        // Filled, not replaced: the page's copy of a report (Helper.CloneProperty) adds these lists' items to its own.
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Reuse)]
+        public List<InspectResultItem> Answers { get; } = new List<InspectResultItem>();
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Reuse)]
+        public List<MediaInfo> Medias { get; } = new List<MediaInfo>();
         public DateTime CommitTime { get; set; }
         public DateTime CommitTimeLocal { get; set; }
         public DateTime LastUpdatedTime { get; set; }

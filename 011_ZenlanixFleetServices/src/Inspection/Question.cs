@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Zenlanix.Fleet.Services.Inspection
 {
@@ -16,6 +17,8 @@ namespace Zenlanix.Fleet.Services.Inspection
         public string TextToCompare { get; set; }
         public SeverityLeveles SeverityLevel { get; set; }
         public LookupSources LookupSource { get; set; }
-        public List<PictureInfo> StaticPictures { get; set; }
+        // Filled, not replaced: the page's copy of a question (Helper.CloneProperty) adds these pictures to its own.
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Reuse)]
+        public List<PictureInfo> StaticPictures { get; } = new List<PictureInfo>();
     }
 }

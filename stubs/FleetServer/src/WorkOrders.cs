@@ -149,6 +149,11 @@ namespace FleetStub
                         result = recs.Where(r => r.Type == typeof(WorkOrderInfo) && Eq(Field(r.Data, "companyid"), co))
                             .Select(r => Str(Field(r.Data, "WorkOrderNumber")) ?? r.Id).ToArray();
                         return true;
+                    case "IWorkOrderProvider.SendTextMessage":
+                        // The message kept, its participants the numbers it was sent to.
+                        result = Call(m, a);
+                        SetField(recs.Last().Data, "Participator", new JArray(((string[])a[3] ?? new string[0]).Select(n => new JObject { ["Id"] = NewId(typeof(long)), ["CustomerNumber"] = n })));
+                        return true;
                     case "IUserProfileProvider.SaveWidgets":
                     case "IUserProfileProvider.SaveWidgetLayout":
                         {

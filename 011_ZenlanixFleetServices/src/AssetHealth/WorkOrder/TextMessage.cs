@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Zenlanix.Fleet.Services.AssetHealth.WorkOrder
 {
@@ -13,6 +14,8 @@ namespace Zenlanix.Fleet.Services.AssetHealth.WorkOrder
         public string Message { get; set; }
         public DateTime Time { get; set; }
         public bool IsReply { get; set; }
-        public List<TextMessageParticipator> Participator { get; set; } = new List<TextMessageParticipator>();
+        // Filled, not replaced: the page's copy of a message (Helper.CloneProperty) adds these to its own.
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Reuse)]
+        public List<TextMessageParticipator> Participator { get; } = new List<TextMessageParticipator>();
     }
 }
