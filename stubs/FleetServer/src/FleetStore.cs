@@ -612,10 +612,17 @@ namespace FleetStub
                     .GroupBy(r => r.Id.ToLowerInvariant()).Select(g => g.First()).Where(r => Matches(r, args, joins, rt.IsArray)).ToList();
                 // An id of 0 (a page's reading of an id that is no number) names no item of its kind, nor a long one any item: none (GetAssetDetailInfo(companyid, 0), GetAssetRentalInfo(companyid, 0)).
                 if (!rt.IsArray && args.Any(a => a.IsIdLike && a.Stem.Length >= 2 && a.Name != "companyid" && !(a.Value is string) && !(a.Value is Array) && Empty(a.Value) && (Norm(et.Name).StartsWith(a.Stem) || NoItem(a, args)))) return null;
-                // A history's entries in the range asked by its two times (GetAssetHistorys(companyid, assetid, from, to, filter)).
-                var range = args.Where(a => a.Value is DateTime).Select(a => (DateTime)a.Value).ToList();
-                if (Norm(et.Name).EndsWith("history") && range.Count == 2)
-                    found = found.Where(r => Field(r.Data, "DateTime") is JToken t && t.Type == JTokenType.Date && (DateTime)t >= range[0] && (DateTime)t <= range[1]).ToList();
+                // A list's items in each range asked by two times, both ends counted (a null end: none), by the item's time that the
+                // range's name begins (GetWorkOrderSurveyItems' sentfrom: SentTime), else its first (GetAssetHistorys(companyid, assetid,
+                // from, to, filter): DateTime; GetInspectItems: CommitTime; GetFuelRecords: TransactionDate); none set or none (createdfrom): when stored.
+                var times = args.Where(a => a.Type == typeof(DateTime) || a.Type == typeof(DateTime?)).ToList();
+                for (int i = 0; rt.IsArray && i + 1 < times.Count; i += 2)
+                {
+                    string stem = Regex.Replace(times[i].Name, "(from|begin|start)(date)?$", "");
+                    var p = et.GetProperties().FirstOrDefault(x => (x.PropertyType == typeof(DateTime) || x.PropertyType == typeof(DateTime?)) && x.Name.StartsWith(stem, StringComparison.OrdinalIgnoreCase));
+                    DateTime from = times[i].Value as DateTime? ?? DateTime.MinValue, to = times[i + 1].Value as DateTime? ?? DateTime.MaxValue;
+                    found = found.Where(r => (p != null && Field(r.Data, p.Name) is JToken t && t.Type == JTokenType.Date && (DateTime)t != DateTime.MinValue ? (DateTime)t : r.Added) is DateTime d && d >= from && d <= to).ToList();
+                }
                 // An item's places read from its side, as a type with the same key and the owner's property (GetPMAssetAlertItems(companyid, assetid)).
                 var place = placed.FirstOrDefault(x => x.Key != et && IdProp(x.Key).Name == IdProp(et)?.Name && et.GetProperty(x.Value.Name) != null).Key;
                 if (place != null) found.AddRange(recs.Where(r => r.Type == place && args.All(a => NoFilter(a.Value) && !NoItem(a, args) || Match(r, a, true) != false)));
