@@ -3,7 +3,8 @@
 // form 011's client reads, surveys per contact and the templates in use, a deleted work order kept for its
 // restore (and offered when a search names it), a work order's contacts as the last save gave them (new ones
 // with ids of their own), widgets per user, followers of their work order, the work order
-// numbers; a deleted requirement's history; dispatches tied to their requirement and asset, with their completion time; the assets
+// numbers; requirements and dispatch requests by the date and flag asked, a requirement's history (a deleted one's too) by its days;
+// active job sites; dispatches tied to their requirement and asset, with their completion time; the assets
 // available and scheduled (their dispatches); job site users, auto-create items and unique names; a
 // customer's assigned machines and salesperson's name; the map's assets (no positions: they come from
 // devices) and a shape's notes. Everything else goes to the generic store. The job sites of the contractor
@@ -41,6 +42,9 @@ namespace FleetStub
         {
             result = null;
             string co = a.Length > 0 ? a[0] as string ?? "" : "";
+            // GetRequirmentItems and GetAssetDispatchItems(companyid, latestbegindate, jobsiteids, regions, unscheduledonly): those that begin on or after the date (or were
+            // sent with none: it is open, as a requirement's end in GetRequirmentHistory); unscheduled only: those not yet scheduled.
+            bool Listed(DateTime? begin, bool unscheduled) => ((begin ?? default) == default || begin >= (DateTime)a[1]) && (!(bool)a[4] || unscheduled);
             lock (recs)
             {
                 switch (m.DeclaringType.Name + "." + m.Name)
@@ -261,13 +265,19 @@ namespace FleetStub
                     case "IJobSiteDispatchProvider.GetRequirmentHistory":
                         {
                             result = Call(m, a);
-                            // (companyid, begindate, enddate, requirementids): the deleted ones asked follow the kept ones.
+                            // (companyid, begindate, enddate, requirementids): the deleted ones asked follow the kept ones; those whose days meet the range (an end sent as none is open, as a dispatch's in Scheduled).
                             if (m.Name == "GetRequirmentHistory")
                                 result = ((JobSiteRequirmentInfo[])result).Concat(deletedRequirements.Where(r => Eq(Field(r.Data, "companyid"), co) && ((long[])a[3] ?? new long[0]).Any(id => Eq(r.Id, id)))
-                                    .Select(r => (JobSiteRequirmentInfo)Materialize(typeof(JobSiteRequirmentInfo), r))).ToArray();
+                                    .Select(r => (JobSiteRequirmentInfo)Materialize(typeof(JobSiteRequirmentInfo), r))).Where(r => r.BeginDate <= (DateTime)a[2] && (r.EndDate == default ? DateTime.MaxValue : r.EndDate) >= (DateTime)a[1]).ToArray();
                             foreach (var req in result as JobSiteRequirmentInfo[] ?? new[] { result as JobSiteRequirmentInfo }) if (req != null) WithDispatches(req);
+                            // Not yet scheduled: fewer dispatched assets than its quantity.
+                            if (m.Name == "GetRequirmentItems") result = ((JobSiteRequirmentInfo[])result).Where(r => Listed(r.BeginDate, r.Assets.Count(d => d.AssetId > 0) < r.Quantity)).ToArray();
                             return true;
                         }
+                    case "IJobSiteDispatchProvider.GetAssetDispatchItems":
+                        // Not yet scheduled: no asset given.
+                        result = ((JobSiteAssetDispatchInfo[])Call(m, a)).Where(d => Listed(d.BeginDate, d.AssetId <= 0)).ToArray();
+                        return true;
                     case "IJobSiteDispatchProvider.GetAvailableAssets":
                         // (companyid, assettype, jobsiteid, begindate, enddate): the company's assets of the type (all for none), with their
                         // dispatches then as schedules (the page orders them by the days in conflict).
@@ -330,6 +340,10 @@ namespace FleetStub
                         result = (autoCreate.TryGetValue(co, out var auto) ? auto : new List<long>())
                             .Select(id => new JobsiteAutoCreateItem { ID = id, Name = AssetName(id) ?? Str(recs.FirstOrDefault(r => Eq(r.Id, id) && Field(r.Data, "Name") != null) is Rec n ? Field(n.Data, "Name") : null) }).ToArray();
                         return true;
+                    case "IJobSiteProvider.GetJobSiteItems":
+                        // (companyid, searchtext, [types,] activeonly): a site whose end date has passed is not active.
+                        result = ((JobSiteItem[])Call(m, a)).Where(x => !(bool)a[a.Length - 1] || !(x.EndDate < DateTime.Today)).ToArray();
+                        return true;
                     case "IJobSiteProvider.SaveJobSite":
                         {
                             // A name is one job site's of the company: another one of that name (as the import compares them) is refused (the client raises
@@ -348,11 +362,11 @@ namespace FleetStub
                     case "IBusinessPartnerProvider.GetPartners":
                     case "IBusinessPartnerProvider.GetAssignedPartnersByMachine":
                         {
-                            // The salesperson's name: of the user whose IID, login ID or FOB (the code the customer page offers) is the SalespersonCode.
+                            // The salesperson's name: of the user whose IID, login ID or FOB (the code the customer page offers) is the SalespersonCode; none for a code that names none.
                             result = Call(m, a);
                             foreach (var p in result as BusinessPartnerInfo[] ?? new[] { result as BusinessPartnerInfo })
                                 if (p != null && !string.IsNullOrEmpty(p.SalespersonCode))
-                                    p.SalespersonName = Find<UserInfo>(u => Eq(u.UID, p.SalespersonCode) || Eq(u.ID, p.SalespersonCode) || Eq(u.FOB, p.SalespersonCode)).FirstOrDefault()?.Name ?? p.SalespersonName;
+                                    p.SalespersonName = Find<UserInfo>(u => Eq(u.UID, p.SalespersonCode) || Eq(u.ID, p.SalespersonCode) || Eq(u.FOB, p.SalespersonCode)).FirstOrDefault()?.Name;
                             return true;
                         }
                     case "IMapViewQueryClient.GetAssets":
