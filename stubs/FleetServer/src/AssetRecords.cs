@@ -66,10 +66,23 @@ namespace FleetStub
                 case "AddManuallyInputEngineHours":
                 case "AdjustEngineHours":
                     readings.Add(new Reading { Kind = "hours", Co = co, Asset = asset, Source = Str(v("datasource")) ?? Manual, Uom = "Hour", Value = (double)v("enginehours"), Time = (DateTime)(v("asoftime") ?? v("utcenginehoursdate")) });
+                    if (m.Name == "AdjustEngineHours") Correction("EngineHours", co, asset, user, v);
                     return true;
                 case "AddManuallyInputOdometer":
                 case "AdjustOdometer":
                     readings.Add(new Reading { Kind = "odometer", Co = co, Asset = asset, Source = Str(v("datasource")) ?? Manual, Uom = Str(v("uom")), Value = (double)v("odometer"), Time = (DateTime)(v("asoftime") ?? v("utcodometerdate")) });
+                    if (m.Name == "AdjustOdometer") Correction("Odometer", co, asset, user, v);
+                    return true;
+                case "GetEngineHoursAdjustmentHistory":
+                case "GetOdometerAdjustmentHistory":
+                    // The asset's corrections whose as-of time (the user's, as the page's range is) is within from..to, both ends counted.
+                    var et = m.ReturnType.GetElementType();
+                    string k = m.Name.Substring(3).Replace("AdjustmentHistory", "");
+                    result = ToArray(et, History(k, co, asset).Where(e => (DateTime)e[k + "LocalTime"] >= (DateTime)v("from") && (DateTime)e[k + "LocalTime"] <= (DateTime)v("to")).Select(e => e.ToObject(et, Json)));
+                    return true;
+                case "GetShareAssetList":
+                    // An asset hidden (Hidden or Hide saved on it) only when includehidden is asked.
+                    result = ((ShareAssetItem[])generic()).Where(x => (bool)v("includehidden") || !recs.Any(r => OfKind(r, "asset") && Eq(r.Id, x.Id) && (Eq(Field(r.Data, "Hidden"), true) || Eq(Field(r.Data, "Hide"), true)))).ToArray();
                     return true;
                 case "GetAssetCurrentEngineHours":
                     result = Current("hours", co, asset).Select(Hours).ToArray();
@@ -280,6 +293,16 @@ namespace FleetStub
             if (unset("AcquisitionType")) set("AcquisitionType", Field(d, "AquisitionType")?.DeepClone());
             if (unset("Year")) set("Year", Field(d, "MakeYear")?.DeepClone());
             if (t == typeof(AssetDetailInfo2) && unset("IconFileName")) set("IconFileName", IconFileName(r.Id));
+        }
+
+        // A correction (AdjustEngineHours, AdjustOdometer; kind EngineHours or Odometer) kept in the asset's corrections' history
+        // (Get<kind>AdjustmentHistory): the value, its as-of time (UTC and the user's), when it was made, the notes, who made it.
+        void Correction(string kind, string co, string asset, string user, Func<string, object> v)
+        {
+            string n = kind.ToLowerInvariant();
+            var now = DateTime.UtcNow;
+            History(kind, co, asset).Add(new JObject { ["LogId"] = NewId(typeof(long)), ["AssetId"] = long.Parse(asset), ["AdjustmentTime"] = now, ["AdjustmentLocalTime"] = Local(co, now),
+                [kind + "Time"] = (DateTime)v("utc" + n + "date"), [kind + "LocalTime"] = (DateTime)v(n + "date"), [kind] = (double)v(n), ["UOM"] = Str(v("uom")), ["Notes"] = Str(v("notes")), ["UserName"] = UserName(user) });
         }
 
         List<JObject> History(string kind, string co, string id)
