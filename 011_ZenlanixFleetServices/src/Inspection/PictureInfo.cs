@@ -8,5 +8,6 @@ namespace Zenlanix.Fleet.Services.Inspection
     /// </summary>
     public class PictureInfo : FleetDataItem
     {
+        public string Id { get; set; }
     }
 }
