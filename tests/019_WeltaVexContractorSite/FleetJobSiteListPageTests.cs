@@ -49,10 +49,10 @@ namespace Tests.WeltaVexContractorSite.Pages
         [Fact]
         public void RequirementHistoryHoldsThoseWhoseDaysMeetTheRange()
         {
-            var ids = new[] { "2033-05-01", "2033-05-20" }.Select(b => JArray.Parse(Req("CreateNewRequirments", "[{\"Quantity\":1,\"BeginDate\":\"" + b + "\",\"EndDate\":\"" + b + "\",\"Notes\":\"jl " + b + "\"}]"))[0]).ToArray();
+            var ids = new[] { "2033-05-01", "2033-05-20" }.Select(b => JArray.Parse(Req("CreateNewRequirments", "[{\"Quantity\":1,\"BeginDate\":\"" + b + "\",\"EndDate\":\"2033-05-20\",\"Notes\":\"jl " + b + "\"}]"))[0]).ToArray();
             Func<string, string, string[]> history = (b, e) => JArray.Parse(Req("GetRequirementHistory", JsonConvert.SerializeObject(new[] { b, e, JsonConvert.SerializeObject(ids) }))).Select(r => (string)r["Notes"]).ToArray();
             Assert.Equal(new[] { "jl 2033-05-01" }, history("2033-04-01", "2033-05-01"));
-            Assert.Equal(new[] { "jl 2033-05-01", "jl 2033-05-20" }, history("2033-05-01", "2033-05-20"));
+            Assert.Equal(new[] { "jl 2033-05-01", "jl 2033-05-20" }, history("2033-05-10", "2033-05-20"));
         }
 
         // Active job sites leave out a site whose end date has passed, on the requirements page and on the job site page.

@@ -2,7 +2,8 @@
 // Engine hours and odometer readings entered by hand or adjusted are an asset's current readings (value, time,
 // source) in every read of it, with the primary data source chosen; pairing and un-pairing leave a log; a
 // device moves to another company; saves of a rental, a fuel record and the auto-acknowledged alert types
-// leave a history of who saved what when; an inspection links to a work order; a picture uploaded is kept.
+// leave a history of who saved what when, a correction one of its own; a hidden asset is shared only when asked; an
+// inspection links to a work order; a picture uploaded is kept.
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -264,8 +264,9 @@ namespace FleetStub
                     case "IJobSiteDispatchProvider.GetRequirmentItems":
                     case "IJobSiteDispatchProvider.GetRequirmentHistory":
                         {
-                            result = Call(m, a);
-                            // (companyid, begindate, enddate, requirementids): the deleted ones asked follow the kept ones; those whose days meet the range (an end sent as none is open, as a dispatch's in Scheduled).
+                            // (companyid, begindate, enddate, requirementids): the deleted ones asked follow the kept ones; those whose days meet the range (an end sent as none is open, as a dispatch's in Scheduled),
+                            // not only those that begin in it (the store's rule for a list's range).
+                            result = Call(m, m.Name == "GetRequirmentHistory" ? new[] { a[0], DateTime.MinValue, DateTime.MaxValue, a[3] } : a);
                             if (m.Name == "GetRequirmentHistory")
                                 result = ((JobSiteRequirmentInfo[])result).Concat(deletedRequirements.Where(r => Eq(Field(r.Data, "companyid"), co) && ((long[])a[3] ?? new long[0]).Any(id => Eq(r.Id, id)))
                                     .Select(r => (JobSiteRequirmentInfo)Materialize(typeof(JobSiteRequirmentInfo), r))).Where(r => r.BeginDate <= (DateTime)a[2] && (r.EndDate == default ? DateTime.MaxValue : r.EndDate) >= (DateTime)a[1]).ToArray();
