@@ -154,14 +154,17 @@ namespace FI.FIC.ChartCalc.Snapshot
 
                 // The finally block runs after both returns, so each snapshot is marked done
                 // whether it succeeded or not.
-                if (snapshot != null)
+                lock (_threedQueue)
                 {
-                    _threedQueue[snapshot.ID] = true;
-                }
-                // Whichever worker finishes last releases the waiting thread.
-                if (!_threedQueue.ContainsValue(false))
-                {
-                    _evt.Set();
+                    if (snapshot != null)
+                    {
+                        _threedQueue[snapshot.ID] = true;
+                    }
+                    // Whichever worker finishes last releases the waiting thread.
+                    if (!_threedQueue.ContainsValue(false))
+                    {
+                        _evt.Set();
+                    }
                 }
             }
         }
