@@ -28,14 +28,14 @@ namespace FI.FIC.DataProviders.ChartItems {
 
                 comparison = this.Compare2(x[cs.SortField], y[cs.SortField], fType);
                 if(isSortDirectionAsc == true) {
-                    // For ascending fields, a tie or a smaller value moves on to the next field;
-                    // only a larger value stops the loop.
-                    if(comparison < 1) continue;
+                    // For ascending fields, a tie moves on to the next field;
+                    // any difference stops the loop.
+                    if(comparison == 0) continue;
                     break;
                 } else {
-                    // For descending fields, a smaller value stops the loop; a tie or a larger
-                    // value moves on to the next field.
-                    if(comparison <= -1) break;
+                    // For descending fields, any difference stops the loop; a tie
+                    // moves on to the next field.
+                    if(comparison != 0) break;
                 }
             }
             // Only the direction of the last field looked at is applied to the result.
