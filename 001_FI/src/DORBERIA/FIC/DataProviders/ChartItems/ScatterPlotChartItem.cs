@@ -866,7 +866,7 @@ namespace FI.FIC.DataProviders.ChartItems
                 // Detail counts are stored under the row key built in IsTheRowInX, which is "_"
                 // plus the formatted series value. Rolled-up counts go under the parent ID with no
                 // prefix, so the two sets of counts never mix.
-                int tempCount = dicCounts["_" + dr[xfield].ToString()][yfield];
+                int tempCount = dicCounts["_" + CommonOperation.FormatedVal(dr[xfield], Data.SeriesName.Format, DTStructure.Fields.First(f => f.FieldName == xfield).FieldDataType)][yfield];
                 if (dicCounts.ContainsKey(pid))
                 {
                     if (dicCounts[pid].ContainsKey(yfield))
