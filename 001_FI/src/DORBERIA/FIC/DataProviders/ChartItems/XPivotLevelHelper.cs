@@ -22,7 +22,9 @@ namespace FI.FIC.DataProviders.ChartItems {
             this._parentField = parentField;
             // Rows are grouped once by their parent value, so each child lookup is a scan over
             // groups rather than over every row.
-            this._group = this._source.AsEnumerable().ToLookup(dr => dr[this._parentField], dr => dr);
+            this._group = this._source.Columns.Contains(this._parentField)
+                ? this._source.AsEnumerable().ToLookup(dr => dr[this._parentField], dr => dr)
+                : Enumerable.Empty<DataRow>().ToLookup(dr => (object)dr, dr => dr);
         }
 
         private List<DataRow> GetDirectChildren(object selectedNode, DBDataType dbTyp, bool isTree) {
@@ -30,7 +32,7 @@ namespace FI.FIC.DataProviders.ChartItems {
             // "@all" returns every row for flat data; for tree data it is treated as the root,
             // meaning rows whose parent is null or empty.
             if(selectedNode != null && String.Equals(selectedNode.ToString(), "@all", StringComparison.OrdinalIgnoreCase)) {
-                if(isTree == false) {
+                if(isTree == false || this._source.Columns.Contains(this._parentField) == false) {
                     lst = this._source.AsEnumerable().ToList();
                     return lst;
                 }
@@ -54,7 +56,7 @@ namespace FI.FIC.DataProviders.ChartItems {
 
         /// <summary>
         /// Returns 1, -1 or 0. Text that fails to parse takes the type's default value, so "abc"
-        /// and "0" compare equal as INT.
+        /// and "0" compare equal as INT; empty text sorts below any INT value.
         /// </summary>
         private int CompareTwo(object val1, object val2, DBDataType typ) {
             if(typ != DBDataType.STR) {
@@ -92,7 +94,8 @@ namespace FI.FIC.DataProviders.ChartItems {
                 case DBDataType.INT:
                     long v7 = long.MinValue; long v8 = long.MinValue;
                     long.TryParse(val1.ToString(), out v7); long.TryParse(val2.ToString(), out v8);
-                    if(v7 > v8) result = 1;
+                    if(String.IsNullOrEmpty(val1.ToString()) != String.IsNullOrEmpty(val2.ToString())) result = String.IsNullOrEmpty(val1.ToString()) ? -1 : 1;
+                    else if(v7 > v8) result = 1;
                     else if(v7 < v8) result = -1;
                     else result = 0;
                     break;
