@@ -1247,8 +1247,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
                             ReplaceFormulaList(tmpList, Cell.CellName, cellVal);
                         }
 
-                        // If the expression fails, the exception is swallowed and the column value
-                        // stays DBNull. The merge step later turns that into 0.
+                        // If the expression fails, a compute error is raised for the column.
                         try
                         {
                             string strExp = string.Join("", tmpList.ToArray());
@@ -1256,8 +1255,9 @@ namespace FI.FIC.DataProviders.DataTableProvider
                             Row[Fcol.ColumnName] = dcVal.ToString();
 
                         }
-                        catch (Exception)
+                        catch (Exception x)
                         {
+                            throw CreateException(M_FRPTComputerValueError, x);
                         }
 
                     }
