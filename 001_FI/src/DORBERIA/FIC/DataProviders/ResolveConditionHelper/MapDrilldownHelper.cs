@@ -266,7 +266,7 @@ namespace FI.FIC.DataProviders.ResolveConditionHelper
                    
                     if ((tp.Des == EDrilldownDes.DowntoZ && !isX) || (tp.Des == EDrilldownDes.DowntoX && isX))
                     {
-                        var values = GetRelationString(chartArgs, tp, xyzCaptionField, pivotCaptionField);
+                        var values = GetRelationString(chartArgs, tp, xyzCaptionField, OperationInXYZPivot.GetCaptionFieldY(chartArgs.OriginalChartData, chartArgs.DrillDown.ChartIID));
                         if (values != null && values.Count > 0)
                         {
                             var first = values.FirstOrDefault();
@@ -1035,6 +1035,10 @@ namespace FI.FIC.DataProviders.ResolveConditionHelper
         /// <param name="pivotValues"></param>        
         private static void UpdateDrilldownChartPivotValue(LoadChartDataArgument chartArgs, string pivotcaption, List<string> pivotValues, bool isFifrsChart)
         {
+            if (chartArgs.PivotValues == null)
+            {
+                return;
+            }
             var ls = chartArgs.PivotValues.Where(r => string.Equals(r.PivotIID.ToString(), pivotcaption, StringComparison.OrdinalIgnoreCase)).ToList();
 
             if (ls.Count > 0)
