@@ -41,7 +41,7 @@ namespace FI.FIC.FrsCalculator.FRTCache
                         && !ProcessSqlStr(entity.Location) && !ProcessSqlStr(entity.LocationKeys))
                         sql += string.Format(@" insert RPTPresentCacheConfig(IID,RptInnerID,BasePeriod,Offset,Department,DepartmentKeys,Location,LocationKeys,CreateTime) 
                                             values('{0}','{1}',N'{8}',{2},N'{3}',N'{4}',N'{5}',N'{6}','{7}')", entity.IID.ToString(), entity.RptInnerID, entity.Offset, EscapeSqlValue(entity.Department),
-                                                            EscapeSqlValue(entity.DepartmentKeys), EscapeSqlValue(entity.Location), EscapeSqlValue(entity.LocationKeys), entity.CreateTime, EscapeSqlValue(entity.BasePeriod));
+                                                            EscapeSqlValue(entity.DepartmentKeys), EscapeSqlValue(entity.Location), EscapeSqlValue(entity.LocationKeys), entity.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"), EscapeSqlValue(entity.BasePeriod));
                 }
                 if (!string.IsNullOrEmpty(sql)) rc = FRPTService.ExecDataSQL(sql);
             }
