@@ -574,15 +574,15 @@ namespace FI.FIC.FrsCalculator
                     addrow = true;
                 }
                 else if (_Report.GetColumn(colidxs[colidx]).ColumnType == RPTColumnType.Description
-                    || _Report.Columns[colidx].ColumnType == RPTColumnType.Department
-                    || _Report.Columns[colidx].ColumnType == RPTColumnType.Location
-                    || _Report.Columns[colidx].ColumnType == RPTColumnType.LeafDepartment
-                    || _Report.Columns[colidx].ColumnType == RPTColumnType.LeafLocation)
+                    || _Report.GetColumn(colidxs[colidx]).ColumnType == RPTColumnType.Department
+                    || _Report.GetColumn(colidxs[colidx]).ColumnType == RPTColumnType.Location
+                    || _Report.GetColumn(colidxs[colidx]).ColumnType == RPTColumnType.LeafDepartment
+                    || _Report.GetColumn(colidxs[colidx]).ColumnType == RPTColumnType.LeafLocation)
                 {
                     FRPTExtensions.HorizontalAlign(newcell, ALIGN_LEFT);
                     celltxt = rptrow.Description;
 
-                    if (_Report.Columns[colidx].ColumnType == RPTColumnType.Description)
+                    if (_Report.GetColumn(colidxs[colidx]).ColumnType == RPTColumnType.Description)
                     {
                         celltxt = rptrow.Description;
                         if (depts == "")
@@ -590,9 +590,9 @@ namespace FI.FIC.FrsCalculator
                             depts = celltxt;
                         }
                     }
-                    else if (_Report.Columns[colidx].ColumnType == RPTColumnType.Department)
+                    else if (_Report.GetColumn(colidxs[colidx]).ColumnType == RPTColumnType.Department)
                     {
-                        string deptid = _Report.GetDepartmentColumnDepartmentID(rptrow.OrderIndex, _Report.Columns[colidx].OrderIndex);
+                        string deptid = _Report.GetDepartmentColumnDepartmentID(rptrow.OrderIndex, _Report.GetColumn(colidxs[colidx]).OrderIndex);
                         if (!string.IsNullOrEmpty(deptid))
                         {
                             celltxt = FRPTService.GetDepartmentName(deptid);
@@ -606,9 +606,9 @@ namespace FI.FIC.FrsCalculator
                             celltxt = "";
                         }
                     }
-                    else if (_Report.Columns[colidx].ColumnType == RPTColumnType.Location)
+                    else if (_Report.GetColumn(colidxs[colidx]).ColumnType == RPTColumnType.Location)
                     {
-                        string locid = _Report.GetLocationColumnLocationID(rptrow.OrderIndex, _Report.Columns[colidx].OrderIndex);
+                        string locid = _Report.GetLocationColumnLocationID(rptrow.OrderIndex, _Report.GetColumn(colidxs[colidx]).OrderIndex);
                         if (!string.IsNullOrEmpty(locid))
                         {
                             celltxt = FRPTService.GetLocationName(locid);
@@ -622,9 +622,9 @@ namespace FI.FIC.FrsCalculator
                             celltxt = "";
                         }
                     }
-                    else if (_Report.Columns[colidx].ColumnType == RPTColumnType.LeafDepartment)
+                    else if (_Report.GetColumn(colidxs[colidx]).ColumnType == RPTColumnType.LeafDepartment)
                     {
-                        string deptid = _Report.GetDepartmentColumnDepartmentID(rptrow.OrderIndex, _Report.Columns[colidx].OrderIndex);
+                        string deptid = _Report.GetDepartmentColumnDepartmentID(rptrow.OrderIndex, _Report.GetColumn(colidxs[colidx]).OrderIndex);
                         if (!string.IsNullOrEmpty(deptid))
                         {
                             celltxt = GetLeafNodeDepartmentID(new List<string>() { deptid });
@@ -644,7 +644,7 @@ namespace FI.FIC.FrsCalculator
                     }
                     else
                     {
-                        string locid = _Report.GetLocationColumnLocationID(rptrow.OrderIndex, _Report.Columns[colidx].OrderIndex);
+                        string locid = _Report.GetLocationColumnLocationID(rptrow.OrderIndex, _Report.GetColumn(colidxs[colidx]).OrderIndex);
                         if (!string.IsNullOrEmpty(locid))
                         {
                             celltxt = GetLeafNodeLocationID(new List<string>() { locid });
@@ -685,7 +685,7 @@ namespace FI.FIC.FrsCalculator
                         FRPTExtensions.HorizontalAlign(newcell, ALIGN_LEFT);
                         addrow = true;
                     }
-                    else if (rowtype == RPTRowType.Account || rowtype == RPTRowType.Formula)
+                    else if (rowtype == RPTRowType.Account || rowtype == RPTRowType.Formula || rowtype == RPTRowType.Const)
                     {
                         bool leaveblank = false;
                         if (_Report is BusinessLineReportInfo)
