@@ -18,34 +18,43 @@ namespace FI.FIC.FrsCalculator
         /// <param name="param"></param>
         private void CreateOneRowDisplayData(object param)
         {
-            // Every failure in building a row is swallowed here. In that case neither the pool
-            // release nor the thread-count decrement has run if the failure happened before them.
+            // Every failure in building a row is swallowed here. The pool slot is still returned
+            // and the thread count is still decremented.
             try
             {
                 CreateDisplayRowParam p = param as CreateDisplayRowParam;
                 // Each worker thread handles one report row. It returns its pool slot as soon as
                 // its rows are built, before it waits for the shared lock, so the next queued row
                 // can start without waiting on the merge below.
-                List<ERowDisplayData> rowDisplayData = DoCreateOneRowDisplayData(p.rptrow, p.showInvisibleRow, p.depttypeList,
+                List<ERowDisplayData> rowDisplayData;
+                try
+                {
+                    rowDisplayData = DoCreateOneRowDisplayData(p.rptrow, p.showInvisibleRow, p.depttypeList,
                                       p.deptchildren, p.locchildren, p.selectedDept, p.selectedLoc, p.fromFIC, _isExcelExport);
-                _pool.Release();
+                }
+                finally
+                {
+                    _pool.Release();
+                }
                 lock (_lock)
                 {
                     // Results are keyed by the row's position, so rows finished out of order can
                     // still be put back in report order. A duplicate index makes Add throw, and
-                    // the catch below swallows that, so the row is lost and the thread count is
-                    // never decremented.
+                    // the catch below swallows that, so the row is lost.
                     _lstdisplayrows.Add(p.index, rowDisplayData);
                     Dictionary<Guid, List<ERowDisplayData>> lstrendered = new Dictionary<Guid, List<ERowDisplayData>>();
                     lstrendered.Add(p.rowIID, rowDisplayData);
-                    // The counter is decremented only on success and under the same lock as the
-                    // insert. Any exception skips it, so code that waits for the count to reach
-                    // zero must not assume every thread gets here.
+                    // The counter is decremented under the same lock as the insert. If an
+                    // exception skips this line, the catch below decrements it instead.
                     _threadcount--;
                 }
             }
             catch
-            {                
+            {
+                lock (_lock)
+                {
+                    _threadcount--;
+                }
             }
         }
 
