@@ -133,7 +133,7 @@ namespace FI.FIC.Models.FRPT.Budget
             string loc = Locations.Count == 0 ? "" : Locations[0];
             DataTable dtData = bm.GetBudgetDataEntrys(budget.IID, dep, loc);
 
-            completed = 0;
+            completed = 1;
             budget.DataEntries = new List<BudgetDataEntry>();
 
             allDone = new System.Threading.ManualResetEvent(false);
@@ -148,7 +148,11 @@ namespace FI.FIC.Models.FRPT.Budget
                     System.Threading.ThreadPool.QueueUserWorkItem(Run, process);
                 }
             }
-            // Without any calculated column nothing is queued, and waiting would block forever.
+            if (System.Threading.Interlocked.Decrement(ref completed) == 0)
+            {
+                allDone.Set();
+            }
+            // Without any calculated column nothing is queued, so there is nothing to wait for.
             if (calc_ok)
             {
                 allDone.WaitOne();
@@ -173,7 +177,7 @@ namespace FI.FIC.Models.FRPT.Budget
             }
             DataTable dtData = bm.GetBudgetDataEntrys(budget.IID, dep, regionLoc[loc]);
 
-            completed = 0;
+            completed = 1;
             budget.DataEntries = new List<BudgetDataEntry>();
 
             allDone = new System.Threading.ManualResetEvent(false);
@@ -190,6 +194,10 @@ namespace FI.FIC.Models.FRPT.Budget
                         System.Threading.ThreadPool.QueueUserWorkItem(Run, process);
                     }
                 }
+            }
+            if (System.Threading.Interlocked.Decrement(ref completed) == 0)
+            {
+                allDone.Set();
             }
             if (calc_ok)
             {
@@ -463,7 +471,18 @@ namespace FI.FIC.Models.FRPT.Budget
                             // column, column order, cell order, month, year, canEdit, canSave,
                             // negative. FillRegionDataEntrys splits it back by position, so the
                             // order must stay in step with keys[0]..keys[8] there.
-                            string key = cell.IID.ToString() + "|" + budgetColumn.IID + "|" + budgetColumn.OrderIndex + "|" + cell.OrderIndex + "|" + month + "|" + year + "|" + _canEdit + "|" + _canSave + "|" + (cell.IsNegative == 1);
+                            string keyHead = cell.IID.ToString() + "|" + budgetColumn.IID + "|" + budgetColumn.OrderIndex + "|" + cell.OrderIndex + "|" + month + "|" + year + "|" + _canEdit + "|";
+                            string keyTail = "|" + (cell.IsNegative == 1);
+                            string otherKey = keyHead + !_canSave + keyTail;
+                            if (dicRegionEntry.ContainsKey(otherKey))
+                            {
+                                // The save flag of a fixed cell can differ per location; the
+                                // regional total is saved when any location saves it.
+                                d += dicRegionEntry[otherKey];
+                                dicRegionEntry.Remove(otherKey);
+                                _canSave = true;
+                            }
+                            string key = keyHead + _canSave + keyTail;
                             if (!dicRegionEntry.ContainsKey(key))
                             {
                                 dicRegionEntry.Add(key, d);
@@ -948,8 +967,8 @@ namespace FI.FIC.Models.FRPT.Budget
         }
         private string GetTodayString()
         {
-            // UtcOffset is in minutes and is subtracted from the UTC value of today's date.
-            DateTime dt = DateTime.Today.ToUniversalTime();
+            // UtcOffset is in minutes and is subtracted from the current UTC time.
+            DateTime dt = DateTime.UtcNow;
             dt = dt.AddMinutes(-1 * UtcOffset);
             string month = RptDateConvert.GetMonthString(dt.Month);
             return string.Format("{0} {1}, {2}", month, dt.Day, dt.Year);
@@ -976,6 +995,8 @@ namespace FI.FIC.Models.FRPT.Budget
                     // The static cache is created lazily and keyed case-insensitively. Results
                     // stay cached for the life of the process, so later changes to the tree are
                     // not seen.
+                    lock (lockObj)
+                    {
                     if (_DepartmentIDs == null) _DepartmentIDs = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
                     if (_DepartmentIDs.ContainsKey(pid))
                     {
@@ -1002,6 +1023,7 @@ namespace FI.FIC.Models.FRPT.Budget
                             }
                         }
                         _DepartmentIDs[pid] = tempVal;
+                    }
                     }
                     returnVal.AddRange(tempVal);
                     
@@ -1532,22 +1554,22 @@ namespace FI.FIC.Models.FRPT.Budget
                     while (cells.Count > 0)
                     {
                         BudgetCell r = null;
+                        int rowNo = 0;
                         lock (cells)
                         {
                             if (cells.Count > 0)
                             {
                                 r = cells.Pop();
                                 // The row number is taken inside the lock, so each popped cell
-                                // gets its own increasing number. FillRow reads the shared field
-                                // after the lock is released.
-                                System.Threading.Interlocked.Increment(ref row);
+                                // gets its own increasing number, and FillRow receives that copy.
+                                rowNo = System.Threading.Interlocked.Increment(ref row);
                             }
                         }
                         // Hidden cells still take a row number, so numbering follows the full cell
                         // list.
                         if (r != null && r.Visible == 1)
                         {
-                            FillRow(r, row, department, location, cache);
+                            FillRow(r, rowNo, department, location, cache);
                         }
                     }
                 });
@@ -1574,17 +1596,17 @@ namespace FI.FIC.Models.FRPT.Budget
                             if (orderedAdded.Count > 0)
                             {
                                 br = orderedAdded.Pop();
-                                // Rows are appended inside the lock so Rows keeps the sorted order
-                                // even though the indent work below runs in parallel.
+                                // Rows are appended inside the lock so Rows keeps the sorted order,
+                                // and the indent work below runs in the same order.
                                 Rows.Add(br.Row);
                             }
-                        }
-                        if (br != null)
-                        {
-                            // Rows with neither a span nor a cell get no indent or level.
-                            if (br.RowSpan > 0 || br.Cell != null)
+                            if (br != null)
                             {
-                                AddIndentAndLevel(br.Cell, br.RenderRow, br.RowSpan, br.RowIndex, out br.LastCollapse);
+                                // Rows with neither a span nor a cell get no indent or level.
+                                if (br.RowSpan > 0 || br.Cell != null)
+                                {
+                                    AddIndentAndLevel(br.Cell, br.RenderRow, br.RowSpan, br.RowIndex, out br.LastCollapse);
+                                }
                             }
                         }
                     }
