@@ -13,34 +13,38 @@ namespace FI.FIC.Models.FRPT
     public static class DataEntityHelper
     {
         /// <summary>
-        /// The cache is shared across all entity types, keyed by PropertyInfo, and no lock guards
-        /// its creation or Add.
+        /// The cache is shared across all entity types, keyed by PropertyInfo, and a lock guards
+        /// its creation, lookups and Add.
         /// </summary>
         private static Dictionary<PropertyInfo, Action<object, object>> _propertySetters;
+        private static readonly object _setterLock = new object();
         private static Action<object, object> Setter(PropertyInfo property)
         {
-            Action<object, object> setter;
-            if (_propertySetters == null)
+            lock (_setterLock)
             {
-                _propertySetters = new Dictionary<PropertyInfo, Action<object, object>>();
-            }
-            else if (_propertySetters.TryGetValue(property, out setter))
-            {
+                Action<object, object> setter;
+                if (_propertySetters == null)
+                {
+                    _propertySetters = new Dictionary<PropertyInfo, Action<object, object>>();
+                }
+                else if (_propertySetters.TryGetValue(property, out setter))
+                {
+                    return setter;
+                }
+
+                ParameterExpression instance = Expression.Parameter(typeof(object), "instance");
+                ParameterExpression value = Expression.Parameter(typeof(object), "value");
+                UnaryExpression instanceCast = Expression.Convert(instance, property.ReflectedType);
+                // Convert unboxes, so the column value must box exactly the property type; an Int64
+                // column mapped to an int property throws InvalidCastException.
+                UnaryExpression valueCast = Expression.Convert(value, property.PropertyType);
+                setter = Expression.Lambda<Action<object, object>>(
+                    Expression.Call(instanceCast, property.GetSetMethod(), valueCast),
+                    new ParameterExpression[] { instance, value }).Compile();
+
+                _propertySetters.Add(property, setter);
                 return setter;
             }
-
-            ParameterExpression instance = Expression.Parameter(typeof(object), "instance");
-            ParameterExpression value = Expression.Parameter(typeof(object), "value");
-            UnaryExpression instanceCast = Expression.Convert(instance, property.ReflectedType);
-            // Convert unboxes, so the column value must box exactly the property type; an Int64
-            // column mapped to an int property throws InvalidCastException.
-            UnaryExpression valueCast = Expression.Convert(value, property.PropertyType);
-            setter = Expression.Lambda<Action<object, object>>(
-                Expression.Call(instanceCast, property.GetSetMethod(), valueCast),
-                new ParameterExpression[] { instance, value }).Compile();
-
-            _propertySetters.Add(property, setter);
-            return setter;
         }
 
         public static T ToEntity<T>(this DataRow row) where T : new()
@@ -60,7 +64,7 @@ namespace FI.FIC.Models.FRPT
                 string colName = pi.Name;
                 // Columns are matched by property name, and properties with no matching column
                 // keep their default values.
-                if (!string.IsNullOrEmpty(colName) && row.Table.Columns.Contains(colName))
+                if (!string.IsNullOrEmpty(colName) && row.Table.Columns.Contains(colName) && pi.GetSetMethod() != null)
                 {
                     object value = row[colName];
                     // DBNull values are skipped, so the property keeps whatever value new T() gave
