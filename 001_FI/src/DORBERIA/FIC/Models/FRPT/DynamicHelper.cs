@@ -74,7 +74,7 @@ namespace FI.FIC.Models.FRPT
         public void SetValue(T o, object val, Type valuetype)
         {
             // DBNull becomes the type's default for Int32, decimal, DateTime and Boolean; for any
-            // other type it becomes null, which fails the cast for other value types such as long.
+            // other value type it becomes that type's default, and otherwise null.
             if (Convert.IsDBNull(val))
             {
                 if (valuetype == typeof(Int32))
@@ -95,7 +95,7 @@ namespace FI.FIC.Models.FRPT
                 }
                 else
                 {
-                    val = null;
+                    val = valuetype != null && valuetype.IsValueType ? Activator.CreateInstance(valuetype) : null;
                 }
             }
             // A Guid is passed as its string, so the target property must accept a string when the
@@ -128,15 +128,17 @@ namespace FI.FIC.Models.FRPT
         {
             Type type = typeof(T);
             Dictionary<string, DynamicHelper<T>> helpers;
-            // This read is not locked, so it can run while GetHelper is writing to the same
-            // dictionaries.
-            if (_cache.TryGetValue(type, out helpers))
+            // This read takes the same lock as GetHelper, so it never runs during a write.
+            lock (_mutex)
             {
-                return helpers.TryGetValue(property, out helper);
-            }
+                if (_cache.TryGetValue(type, out helpers))
+                {
+                    return helpers.TryGetValue(property, out helper);
+                }
 
-            helper = null;
-            return false;
+                helper = null;
+                return false;
+            }
         }
 
         /// <summary>
