@@ -297,9 +297,6 @@ namespace FI.FIC.DataProviders.ChartItems
                         }
                         for (int i = 0; i < Data.Sorts.Count; i++)
                         {
-                            if (sortExpression != "")
-                                sortExpression += ",";
-
                             //选择字段名称“VALRITRA100001”但是对应的系列是季节，则应该按照“VALRITRA1001”进行排序
                             string sortField = Data.Sorts[i].SortField;
                             string newSortField = string.Empty;
@@ -343,6 +340,8 @@ namespace FI.FIC.DataProviders.ChartItems
                             }
                             if (newSortField != "")
                             {
+                                if (sortExpression != "")
+                                    sortExpression += ",";
                                 sortExpression += newSortField;
                                 sortExpression += " " + Data.Sorts[i].SortDirection;
                             }
@@ -1087,10 +1086,18 @@ namespace FI.FIC.DataProviders.ChartItems
             Dictionary<string, DBDataType> fieldTypeDic = new Dictionary<string, DBDataType>();
             GetXFieldFormats(lstXFields, fieldTypeFormat);
             GetPivotFieldFormats(lstPivotFields, fieldTypeFormat);
+            foreach (string f in lstXFields)
+            {
+                if (!fieldTypeDic.ContainsKey(f))
+                    fieldTypeDic.Add(f, (DBDataType)GetColumnDataType(f));
+            }
+            GetPivotFieldTypes(_Pivots.Where(p => lstPivotFields.Contains(p.Pivot.FieldName) || lstPivotFields.Contains(p.Pivot.TargetFieldName)).ToList(), fieldTypeDic);
             string extendFilter = "";
             DataRow[] tr = null;
             List<Dictionary<string, string>> filterList = MakeTargetFilter(row, lstXFields, lstPivotFields, lstSelectedAllPivot, out extendFilter);
             DataTable tempDT = this.TargetData;
+            if (!string.IsNullOrEmpty(extendFilter))
+                tempDT = new DataView(this.TargetData, extendFilter, "", DataViewRowState.CurrentRows).ToTable();
             foreach (var filter in filterList)
             {
                 tr = GetMatchedRows(filter, tempDT, fieldTypeFormat, fieldTypeDic, keyCaches, keyFilters);
