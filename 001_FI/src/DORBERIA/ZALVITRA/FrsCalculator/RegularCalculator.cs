@@ -1061,7 +1061,7 @@ namespace FI.FIC.FrsCalculator
                     return "";
 
                 // 数据行数据由当前行对应的账目、列对应的数据项构成
-                int callstack1 = 0;
+                int callstack1 = callstack;
                 if (row1.RowType == RPTRowType.AccountRow)
                 {
                     if (col1.ColumnType == RPTColumnType.FormulaColumn)
