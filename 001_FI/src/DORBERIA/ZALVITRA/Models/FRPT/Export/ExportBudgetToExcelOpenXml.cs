@@ -245,10 +245,9 @@ namespace FI.FIC.Models.FRPT.Export
                                                 case BudgetCellType.FixedAccounts:
                                                 case BudgetCellType.Accounts:
                                                 case BudgetCellType.AccountSum:
-                                                    // Indexed by the output row n in the cell's Accounts
-                                                    // list. The row count comes from GetAccounts, so
-                                                    // both lists must have at least rowNum entries.
-                                                    BudgetAccount account = c.Accounts[n];
+                                                    // Indexed by the output row n in the accounts from
+                                                    // GetAccounts, whose count sets rowNum.
+                                                    BudgetAccount account = accs[n];
                                                     if (!this.accountLabelAdded)
                                                     {
                                                         // Only the first account row shows the localised
@@ -793,9 +792,10 @@ namespace FI.FIC.Models.FRPT.Export
                             }
                             if (column.DisplayFormat == DigitalFormat.Percentage)
                             {
-                                // The stored value is multiplied by 100 for percentage columns.
-                                // For example, 0.25 is written as 25.
-                                cellValue = (total * 100).ToString();
+                                // The stored value is a percent number, as summed by the Sum
+                                // column; the percentage number format scales it back, so 25 is
+                                // written as 0.25 and shows as 25%.
+                                cellValue = (total / 100).ToString();
                             }
                             else
                             {
@@ -817,9 +817,8 @@ namespace FI.FIC.Models.FRPT.Export
                                     return acc.FullAccount == dat.BudgetDepartment ? dat.BudgetData : 0;
                                 }
                             });
-                            // A Sum result in a percentage column is divided by 100, while a
-                            // DataEntry value in such a column is multiplied by 100. Changing
-                            // either alters the displayed percentages.
+                            // A Sum result in a percentage column is divided by 100. Changing
+                            // this alters the displayed percentages.
                             if (column.DisplayFormat == DigitalFormat.Percentage)
                             {
                                 cellValue = (res / 100).ToString();
@@ -929,10 +928,11 @@ namespace FI.FIC.Models.FRPT.Export
                 if (budget.CacheNumberDataEntrys.TryGetValue(key, out cacheValue))
                 {
                     string fa = account.FullAccount;
-                    // FullAccount must be a key of the cached values, because the indexer throws
-                    // when it is missing. GetBudgetValue checks with ContainsKey instead and
-                    // yields 0.
-                    total += cacheValue[fa];
+                    // A FullAccount missing from the cached values yields 0, as in GetBudgetValue.
+                    if (cacheValue.ContainsKey(fa))
+                    {
+                        total += cacheValue[fa];
+                    }
                 }
             }
             return total;
