@@ -194,12 +194,12 @@ namespace FI.FIC.Cache
             {
                 int preciscion = Convert.ToInt32(schetablerow["NumericPrecision"]);
                 int scale = Convert.ToInt32(schetablerow["NumericScale"]);
-                // Scale 0 maps decimal and double to int, so values beyond the int range or with
+                // Scale 0 maps decimal and double to bigint, so values beyond the bigint range or with
                 // fractions fail on insert or lose their fraction; scale over 50 falls back to
                 // float.
                 if (scale == 0)
                 {
-                    sb.Append(string.Format(" int {0}", allowNull ? "null" : "not null"));
+                    sb.Append(string.Format(" bigint {0}", allowNull ? "null" : "not null"));
                 }
                 else if (scale > 50)
                 {
