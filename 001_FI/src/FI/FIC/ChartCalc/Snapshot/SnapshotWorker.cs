@@ -52,7 +52,7 @@ namespace FI.FIC.ChartCalc.Snapshot
             this._snapshotDetails = details;
             this._schedule = schedule;
             this._isAutoExecute = isAutoExecute;
-            this._processID = new Guid();
+            this._processID = Guid.NewGuid();
         }
 
 
@@ -908,6 +908,7 @@ namespace FI.FIC.ChartCalc.Snapshot
         private NodeType _nodeType;
         private List<MyNode> _children;
         private object _nodeValue;
+        private FI.FRPT.ExtAppGLDataForYear _record;
         #endregion
 
         #region internal properties
@@ -1013,8 +1014,9 @@ namespace FI.FIC.ChartCalc.Snapshot
                     }
                 case NodeType.SubAccount:
                     {
-                        // The leaf returns the record that was passed in.
-                        retValue = data;
+                        // The leaf keeps the first record that reaches it and returns that one.
+                        if (_record == null) _record = data;
+                        retValue = _record;
                         break;
                     }
             }
