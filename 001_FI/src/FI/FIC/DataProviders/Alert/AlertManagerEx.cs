@@ -215,7 +215,7 @@ namespace FI.FIC.DataProviders.Alert
             this.RefreshMsgTypes();
             // Thread count is fixed at start from the types loaded now; types added by later
             // reloads share these threads.
-            int taskcount = GetAvailableThreadCount(_MessageTypes.Count);
+            int taskcount = Math.Max(1, GetAvailableThreadCount(_MessageTypes.Count));
             for (int i = 0; i < taskcount; i++)
             {
                 Thread t = new Thread(this.CreateMessageEntry);
@@ -251,6 +251,7 @@ namespace FI.FIC.DataProviders.Alert
                 this.FreeThread(ref thd);
             }
             _AlertProducerThreads.Clear();
+            _MessageQueue = new ConcurrentQueue<msgtype>();
         }
 
         private void FreeThread(ref System.Threading.Thread thd)
