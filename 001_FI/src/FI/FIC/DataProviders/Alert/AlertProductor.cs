@@ -1137,12 +1137,19 @@ namespace FI.FIC.DataProviders.Alert
             {
                 DateTime currTime = System.DateTime.Now;
                 // CanUseAlertTimeZone switches the creation time from server local time to the
-                // user's zone. An unknown zone id throws here, outside the try, and the exception
-                // goes up to the sending loop.
+                // user's zone. An unknown or empty zone id is logged, and server local time is
+                // kept.
                 if (FICParams.CanUseAlertTimeZone)
                 {
-                    TimeZoneInfo ui = TimeZoneInfo.FindSystemTimeZoneById(timezone);
-                    currTime = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, ui);
+                    try
+                    {
+                        TimeZoneInfo ui = TimeZoneInfo.FindSystemTimeZoneById(timezone);
+                        currTime = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, ui);
+                    }
+                    catch (Exception tzex)
+                    {
+                        ManagerBase.WriteLog("Error", this.GetType().FullName + ".SendMail()", tzex.Message + " TimeZone: " + timezone, tzex.ToString());
+                    }
                 }
                 msgbody.AppendFormat("<p>{0} {1}</p>",
                     ResManager.GetLanguage(languageCode, "VALRITRA_FIC_CLIENT_MODULES_MAILLANGUAGE_A005"),
@@ -1152,7 +1159,7 @@ namespace FI.FIC.DataProviders.Alert
                 ResManager.GetLanguage(languageCode, "VALRITRA_FIC_CLIENT_MODULES_MAILLANGUAGE_A006"));
             msgbody.Append("<p>---------------------------------------------------------------------------</p>");
             msgbody.Append("<pre>");
-            msgbody.Append(this.MailBody.ToString());
+            msgbody.Append(System.Net.WebUtility.HtmlEncode(this.MailBody.ToString()));
             msgbody.Append("</pre>");
             msgbody.Append("</body>");
             msgbody.Append("</html>");
