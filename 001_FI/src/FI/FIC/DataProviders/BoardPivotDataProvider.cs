@@ -238,8 +238,8 @@ namespace FI.FIC.DataProviders
                     foreach(DataRow dr in dt.Rows)
                     {
                         DataRow tmpdr = tmpdt.NewRow();
-                        tmpdr["ID"] = dr[fieldName];
-                        tmpdr["Name"] = dr[fieldName];
+                        tmpdr["ID"] = dr[0];
+                        tmpdr["Name"] = dr[0];
                         tmpdt.Rows.Add(tmpdr);
                     }
 
