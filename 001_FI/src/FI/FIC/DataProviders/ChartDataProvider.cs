@@ -695,7 +695,7 @@ namespace FI.FIC.DataProviders
                                     }
                                 }
 
-                                var queryPivot = queryParam.Pivots.FirstOrDefault(p => p.IID == info.IID);
+                                var queryPivot = queryParam.Pivots == null ? null : queryParam.Pivots.FirstOrDefault(p => p.IID == info.IID);
                                 if (queryPivot != null)
                                 {
                                     info.IsMulting = queryPivot.IsMulting;
@@ -1013,7 +1013,7 @@ namespace FI.FIC.DataProviders
                 {
                     nodes = new Dictionary<string, string>();
                 }
-                if (dataTable.Rows.Count != nodes.Count)
+                if (dataTable != null && dataTable.Rows.Count != nodes.Count)
                 {
                     //出现游离节点
                     foreach (DataRow tmpRow in dataTable.Rows)
