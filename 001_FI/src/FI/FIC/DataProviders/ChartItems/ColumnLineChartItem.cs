@@ -84,6 +84,8 @@ namespace FI.FIC.DataProviders.ChartItems
             //存在X轴 按数据列排序情况：ChartSortType = FieldSort 指定列 CountSort 计数排序
             if (Data.ChartSortType == ChartSortType.FieldSort)
             {
+                // Data.Sorts is sorted in place, so the sort slots follow the result table's sort columns.
+                Data.Sorts.Sort(ChartSortComparison);
                 foreach (ChartSort f in Data.Sorts)
                 {
                     bool isInX = false;
@@ -453,9 +455,9 @@ namespace FI.FIC.DataProviders.ChartItems
                 {
                     calcuX cx = XS[i];
                     keyFieldsValue[i] = dicTableColumnTypeString[cx.FieldName.ToLower()] != "datetime" ? (row[cx.FieldName] == DBNull.Value ? "" : row[cx.FieldName].ToString().TrimEnd()) : (row[cx.FieldName] == DBNull.Value ? "" : Convert.ToDateTime(row[cx.FieldName]).ToString("yyyy-MM-dd HH:mm:ss"));
-                    // The group key is the X values joined with no separator and then lowercased.
-                    // Keys that differ only in case fall into the same group.
-                    temp += (keyFieldsValue[i] == null ? "" : keyFieldsValue[i].ToString());
+                    // The group key is the X values, each followed by a separator character, and
+                    // then lowercased. Keys that differ only in case fall into the same group.
+                    temp += (keyFieldsValue[i] == null ? "" : keyFieldsValue[i].ToString()) + "\u0001";
                 }
                 //分组列名：该行值集合
                 field = temp.ToLower();
@@ -778,7 +780,7 @@ namespace FI.FIC.DataProviders.ChartItems
             if (XS[0].IsTree)
             {
                 result.X = new OptionInfo();
-                result.X.DefVal = string.IsNullOrEmpty(this.Args.SelectedX.SelectedValue) ? "@all" : this.Args.SelectedX.SelectedValue;
+                result.X.DefVal = this.Args.SelectedX == null || string.IsNullOrEmpty(this.Args.SelectedX.SelectedValue) ? "@all" : this.Args.SelectedX.SelectedValue;
                 DataTable xSourceTable = GetSourceDataTable(CustomizableChartItem.DataSourceType.X, XS[0].FieldName);
                 // Tree X returns its source table as the option list, with "@all" as the default
                 // when nothing is selected.
