@@ -698,14 +698,16 @@ namespace FI.FIC.DataProviders.ChartItems
                         pivot.PivotCustomDatas.Add(val);
                     }
                 }
-                // The Z field is added to the cloned list xs, but otherArgs.ChartXs still points
-                // to the empty list assigned earlier.
+                // The Z field is added to the cloned list xs, which then becomes
+                // otherArgs.ChartXs.
                 if (Data.Z != null)
                 {
                     var z = new ChartX { FieldName = Data.Z.FieldName };
                     if (xs != null)
                         xs.Add(z);
                 }
+                if (xs != null)
+                    otherArgs.ChartXs = xs;
             }
             return otherArgs;
         }
