@@ -79,6 +79,7 @@ namespace FI.FIC.DataProviders.ChartItems
 
             if (Data.ChartSortType == ChartSortType.Custom)
             {
+                Data.Sorts.Sort(new Comparison<ChartSort>(ChartSortComparison));
                 foreach (ChartSort sort in Data.Sorts)
                 {
                     bool bIsX = false;
@@ -517,10 +518,10 @@ namespace FI.FIC.DataProviders.ChartItems
                         xValues[i] = row[xx.FieldName] == DBNull.Value ? "" : row[xx.FieldName].ToString().TrimEnd();
 
                     }
-                    str += (xValues[i] == null) ? "" : xValues[i].ToString();
+                    str += ((xValues[i] == null) ? "" : xValues[i].ToString()) + "\u0001";
                 }
-                // The group key is the X values joined with no separator and lowercased. For
-                // example, "ab"+"c" and "a"+"bc" end up in the same group.
+                // The group key is the X values, each followed by a separator character, and
+                // lowercased. For example, "ab"+"c" and "a"+"bc" end up in different groups.
                 text = str.ToLower();
 
                 val = null;// 提示报错，但是if结构本身确保了不会出现报错信息 所以此处的null可以先赋为null，再进行布尔判断
@@ -845,7 +846,7 @@ namespace FI.FIC.DataProviders.ChartItems
             if (XS[0].IsTree)
             {
                 result.X = new OptionInfo();
-                result.X.DefVal = string.IsNullOrEmpty(Args.SelectedX.SelectedValue) ? "@all" : Args.SelectedX.SelectedValue;
+                result.X.DefVal = Args.SelectedX == null || string.IsNullOrEmpty(Args.SelectedX.SelectedValue) ? "@all" : Args.SelectedX.SelectedValue;
                 dataTable = GetSourceDataTable(CustomizableChartItem.DataSourceType.X, XS[0].FieldName);
                 dataTable = FormatXResultTable(dataTable, XS[0].IsTree);
                 result.X.SetData(dataTable);
