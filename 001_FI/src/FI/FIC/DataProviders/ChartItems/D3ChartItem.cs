@@ -106,6 +106,12 @@ namespace FI.FIC.DataProviders.ChartItems
             // This flag is never cleared. The per-key array therefore always reserves one slot for
             // the Z value at index xCount, and the Y value sits at xCount + 1.
             b_AllDate = true;
+            // Sorted here as CreateTempResultDataTable sorts it, so the sort slots follow the
+            // temp table's sort columns.
+            if (this.Data.ChartSortType == ChartSortType.Z)
+            {
+                this.Data.Sorts.Sort(new Comparison<ChartSort>(CustomizableChartItem.ChartSortComparison));
+            }
             foreach (var sortInfoTmp in this.Data.Sorts)
             {
                 bool find = false;
@@ -628,9 +634,9 @@ namespace FI.FIC.DataProviders.ChartItems
                     {
                         oriObjs[i] = row[calcuInfoX.FieldName] == DBNull.Value ? "" : row[calcuInfoX.FieldName].ToString().TrimEnd();
                     }
-                    // The X parts are joined with no separator. For example, ("ab","c") and
-                    // ("a","bc") both give "abc" and share a bucket.
-                    fieldName += oriObjs[i] == null ? "" : oriObjs[i].ToString();
+                    // Each X part is followed by a separator, so ("ab","c") and ("a","bc") get
+                    // different buckets.
+                    fieldName += (oriObjs[i] == null ? "" : oriObjs[i].ToString()) + "\u0001";
                 }
                 rowXKey = fieldName.ToLower();
                 if (FieldTypes[z.FieldName.ToLower()] == "datetime")
@@ -1065,7 +1071,7 @@ namespace FI.FIC.DataProviders.ChartItems
             // The X option tree is returned only when X is hierarchical.
             if (XS[0].IsTree)
             {
-                result.X = new OptionInfo() { DefVal = string.IsNullOrEmpty(Args.SelectedX.SelectedValue) ? "@all" : Args.SelectedX.SelectedValue };
+                result.X = new OptionInfo() { DefVal = Args.SelectedX == null || string.IsNullOrEmpty(Args.SelectedX.SelectedValue) ? "@all" : Args.SelectedX.SelectedValue };
                 DataTable tmpDt1 = GetSourceDataTable(DataSourceType.X, XS[0].FieldName);
                 tmpDt1 = FormatXResultTable(tmpDt1, XS[0].IsTree);
                 result.X.SetData(tmpDt1);
@@ -1214,10 +1220,15 @@ namespace FI.FIC.DataProviders.ChartItems
             string s = "";
             foreach (var item in sortFieldList)
             {
+                // A sort field that is not a column of the table is skipped.
+                if (!oriDT.Columns.Contains(item.SortField))
+                {
+                    continue;
+                }
                 if (string.IsNullOrEmpty(s))
                 {
-                    // Builds a DataView sort clause such as "Amount desc,Region asc". Every field
-                    // must be a column of oriDT.
+                    // Builds a DataView sort clause such as "Amount desc,Region asc" from the fields
+                    // that are columns of oriDT.
                     s = string.Format("{0} {1}", item.SortField, item.SortDirection);
                 }
                 else
@@ -1769,7 +1780,10 @@ namespace FI.FIC.DataProviders.ChartItems
                                 // all rows, 50 is divided by the total count.
                                 decimal d = Convert.ToDecimal(curVal) * Convert.ToDecimal(num) + Convert.ToDecimal(maxVal);
                                 var trueNum = Convert.ToInt32(toRow[VALRITRA3DCOUNT] == null ? 0 : toRow[VALRITRA3DCOUNT]) + Convert.ToInt32(num);
-                                toRow[VALRITRA3DCOUNT] = trueNum;
+                                if (_Y.FieldName.Equals(track))
+                                {
+                                    toRow[VALRITRA3DCOUNT] = trueNum;
+                                }
                                 // A cell stays DBNull only when both sides are null. Otherwise
                                 // nulls count as 0.
                                 if (fromRow[track] == DBNull.Value && toRow[track] == DBNull.Value)
@@ -1860,10 +1874,13 @@ namespace FI.FIC.DataProviders.ChartItems
             }
             //将sortFieldList中的字段追加到结果集中
             sortFieldNames.Clear();
-            if (this.Data.ChartSortType == ChartSortType.Z && this.Data.Sorts.Count > 0)
+            if (this.Data.Sorts.Count > 0)
             {
                 //确保按Sort中z字段进行排序
-                this.Data.Sorts.Sort(new Comparison<ChartSort>(CustomizableChartItem.ChartSortComparison));
+                if (this.Data.ChartSortType == ChartSortType.Z)
+                {
+                    this.Data.Sorts.Sort(new Comparison<ChartSort>(CustomizableChartItem.ChartSortComparison));
+                }
                 for (int i = 0; i < this.Data.Sorts.Count; i++)
                 {
                     ChartSort sortInfo = this.Data.Sorts[i];
@@ -1871,17 +1888,17 @@ namespace FI.FIC.DataProviders.ChartItems
                     bool isX = false;
                     foreach (ChartX xitem in Data.XS)
                     {
-                        if (track.Equals(xitem.FieldName))
+                        if (track.Equals(xitem.FieldName, StringComparison.OrdinalIgnoreCase))
                         {
                             isX = true;
                             break;
                         }
                     }
-                    if (!(isX || track == this.Data.Z.FieldName))
+                    if (!(isX || track.Equals(this.Data.Z.FieldName, StringComparison.OrdinalIgnoreCase)))
                     {
-                        type = this.ResultData.Columns[track].DataType;
                         if (ResultData.Columns.Contains(track))
                         {
+                            type = this.ResultData.Columns[track].DataType;
                             //图表也能按非z/x维度的字段排序了
                             this.sortFieldNames.Add(new KeyValuePair<string, string>(track, sortInfo.SortDirection));
                             c = tempResultDataSet.Columns.Add(track, type);
