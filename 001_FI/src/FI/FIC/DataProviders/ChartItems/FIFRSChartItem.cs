@@ -2339,12 +2339,16 @@ namespace FI.FIC.DataProviders.ChartItems
                 {
                     // Tree mode works only when the table has a PID column; otherwise rows are
                     // indexed in their current order.
-                    var nodes = TreeNode.LoadFromDataTable(dt).GetChildren(-1);
+                    // An empty table loads as no tree, which gives an empty node list.
+                    TreeNode root = TreeNode.LoadFromDataTable(dt);
+                    var nodes = root == null ? new List<TreeNode>() : root.GetChildren(-1);
                     // The helper is given the last valid index (count - 1) and returns the
-                    // position to read. Tree branches index the node list directly with no range
-                    // check.
+                    // position to read. The node list is read only when that index is in range.
                     firstOrLast = DataTableProvider.FiltersHelper.GetFirstOrLastExpressResult(value, nodes.Count - 1);
-                    result = nodes[firstOrLast].ID;
+                    if (firstOrLast >= 0 && firstOrLast < nodes.Count)
+                    {
+                        result = nodes[firstOrLast].ID;
+                    }
                 }
                 else
                 {
@@ -2361,7 +2365,9 @@ namespace FI.FIC.DataProviders.ChartItems
             {
                 if (needBuildTree)
                 {
-                    var nodes = TreeNode.LoadFromDataTable(dt).GetChildren(-1);
+                    // An empty table loads as no tree, which gives an empty node list.
+                    TreeNode root = TreeNode.LoadFromDataTable(dt);
+                    var nodes = root == null ? new List<TreeNode>() : root.GetChildren(-1);
                     // Outside tree mode, top-level nodes are ordered by ID with an ordinal
                     // comparison, and the order is reversed for anything other than "asc". An
                     // empty sort string counts as descending.
@@ -2374,7 +2380,10 @@ namespace FI.FIC.DataProviders.ChartItems
                         nodes.Reverse();
                     }
                     firstOrLast = DataTableProvider.FiltersHelper.GetFirstOrLastExpressResult(value, nodes.Count - 1);
-                    result = nodes[firstOrLast].ID;
+                    if (firstOrLast >= 0 && firstOrLast < nodes.Count)
+                    {
+                        result = nodes[firstOrLast].ID;
+                    }
                 }
                 else
                 {
