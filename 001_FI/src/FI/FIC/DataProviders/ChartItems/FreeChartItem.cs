@@ -576,6 +576,8 @@ namespace FI.FIC.DataProviders.ChartItems
                         string cellValue = cell.CellValue;
                         FormulaParser fp = new FormulaParser();
                         formulaParams = fp.ParseFormulaCells(cellValue);
+                        // Placeholder while this cell is being computed.
+                        dicResult[cellKey] = 0m;
                         //解析该单元格内含有的字符
                         //每一个字符的所有值直接先缓存起来
                         //之后根据最终之前替换掉
@@ -596,9 +598,8 @@ namespace FI.FIC.DataProviders.ChartItems
                                     else
                                     {
                                         // A formula that refers back to itself, directly or
-                                        // through other cells, recurses without end, because
-                                        // nothing is stored in dicResult until the computation
-                                        // finishes.
+                                        // through other cells, reads the placeholder 0 stored
+                                        // in dicResult while its computation is still running.
                                         CreateCellData(loc, DicCell[loc], dicResult, list);
                                         decimal temp = 0;
                                         decimal.TryParse(dicResult[loc].ToString(), out temp);
@@ -625,7 +626,7 @@ namespace FI.FIC.DataProviders.ChartItems
                         catch (Exception)
                         {
                         }
-                        dicResult.Add(cellKey, curResult);
+                        dicResult[cellKey] = curResult;
                         list.Add(GetNewDisplayData(cell, curResult));
                         break;
                     default:
@@ -937,6 +938,8 @@ namespace FI.FIC.DataProviders.ChartItems
         /// <returns></returns>
         private string GetCellFilterKey(FreeChartCell cell)
         {
+            // Sum and Avg also filter out nulls in their own column, so that column is part of the key.
+            string notNullKey = (cell.CellCalcType == FreeChartCellCalcType.Sum || cell.CellCalcType == FreeChartCellCalcType.Avg) ? string.Format("{0}#", cell.CellValue) : "";
             if (cell.DataFilters != null && cell.DataFilters.Count > 0)
             {
                 System.Text.StringBuilder result = new System.Text.StringBuilder();
@@ -953,11 +956,11 @@ namespace FI.FIC.DataProviders.ChartItems
                         d.JoinChar = string.IsNullOrEmpty(d.JoinChar) ? "and" : d.JoinChar;
                         d.LeftChar = string.IsNullOrEmpty(d.LeftChar) ? "" : d.LeftChar;
                         d.RightChar = string.IsNullOrEmpty(d.RightChar) ? "" : d.RightChar;
-                        result.AppendFormat("{0}{1}{2}{3}{4}",
+                        result.AppendFormat("{0}{1}{2}{3}{4}{5}",
                             d.LeftChar.Trim(),
                             d.ColumnName.Trim(),
                             d.OperationString.Trim(),
-                            d.FilterValue.Trim(), d.RightChar.Trim()
+                            d.FilterValue.Trim(), d.RightChar.Trim(), d.JoinChar.Trim()
                             );
                     }
                     result.Append(")");
@@ -969,18 +972,18 @@ namespace FI.FIC.DataProviders.ChartItems
                         d.JoinChar = string.IsNullOrEmpty(d.JoinChar) ? "and" : d.JoinChar;
                         d.LeftChar = string.IsNullOrEmpty(d.LeftChar) ? "" : d.LeftChar;
                         d.RightChar = string.IsNullOrEmpty(d.RightChar) ? "" : d.RightChar;
-                        result.AppendFormat("{0}{1}{2}{3}{4}",
-                            d.LeftChar.Trim(), d.ColumnName.Trim(), d.OperationString.Trim(), d.FilterValue.Trim(), d.RightChar.Trim()
+                        result.AppendFormat("{0}{1}{2}{3}{4}{5}",
+                            d.LeftChar.Trim(), d.ColumnName.Trim(), d.OperationString.Trim(), d.FilterValue.Trim(), d.RightChar.Trim(), d.JoinChar.Trim()
                             );
                     }
                 }
-                return result.ToString().ToLower();
+                return notNullKey + result.ToString().ToLower();
             }
             else
             {
-                // Cells without filters all share the key "empty", and therefore one unfiltered
-                // table.
-                return "empty";
+                // Cells without filters share the key "empty", and therefore one table, unless
+                // Sum or Avg adds its column.
+                return notNullKey + "empty";
             }
         }
 
