@@ -186,6 +186,7 @@ namespace FI.FIC.DataProviders.ChartItems
             // slot.
             if (Data.ChartSortType == ChartSortType.Advanced) //选择了高级排序
             {
+                Data.Sorts.Sort(ChartSortComparison);
                 foreach (var each in Data.Sorts)
                 {
                     isInPivot = false;
@@ -548,10 +549,13 @@ namespace FI.FIC.DataProviders.ChartItems
                                 if (colData is DBNull)
                                 {
                                     rValue = decimal.MinValue;
-                                    colData = rValue.ToString();
+                                }
+                                else
+                                {
+                                    rValue = Convert.ToDecimal(colData);
                                 }
 
-                                bOk = Convert.ToDecimal(colData) == Convert.ToDecimal(sKey);
+                                bOk = rValue == Convert.ToDecimal(sKey);
                                 break;
                             default:
                                 if (sKey.Equals(vValue, StringComparison.OrdinalIgnoreCase))
@@ -583,9 +587,9 @@ namespace FI.FIC.DataProviders.ChartItems
                 {
                     x = XS[i];
                     row[i] = dataRow[x.FieldName] == DBNull.Value ? "" : dataRow[x.FieldName];
-                    // The values are joined without a separator, so a pair such as "ab"+"c" and
-                    // "a"+"bc" produces the same key and the two merge into one group.
-                    sKey += row[i];
+                    // Each value is followed by a separator, so a pair such as "ab"+"c" and
+                    // "a"+"bc" produces different keys and stays in two groups.
+                    sKey += row[i] + "\u0001";
                 }
                 key = sKey.ToLower();
 
