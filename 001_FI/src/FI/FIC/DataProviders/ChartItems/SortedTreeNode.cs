@@ -170,6 +170,7 @@ namespace FI.FIC.DataProviders.ChartItems
                 if (nodes.TryGetValue(id, out node))
                 {
                     node.Name = row["Name"].ToString();
+                    node.OrderIndex = (int)row["SortOrder"];
                 }
                 else
                 {
