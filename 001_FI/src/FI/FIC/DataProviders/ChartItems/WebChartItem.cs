@@ -146,11 +146,11 @@ namespace FI.FIC.DataProviders.ChartItems
                         {
                             string defaultValue = pv.Pivot.DefaultValue;
                             if (pv.PivotValue.PValue != null && pv.PivotValue.PValue.Count == 1 &&
-                                pv.PivotValue.PValue[0] == defaultValue)
+                                pv.PivotValue.PValue[0] == defaultValue && pv.PivotResult.Table.Rows.Count > 0)
                             {
                                 if (string.Equals(defaultValue, "@first", StringComparison.OrdinalIgnoreCase))
                                 {
-                                    // Reads row 0, so an empty pick-list fails here; @last
+                                    // Reads row 0; an empty pick-list is skipped above. @last
                                     // likewise reads index Count - 1.
                                     object obj = pv.PivotResult.Table.Rows[0]["ID"];
                                     pv.PivotValue.DefaultValue = obj == null ? "" : obj.ToString();
