@@ -494,9 +494,9 @@ namespace FI.FIC.DataProviders
                         }
                     }
 
-                    // The match text is escaped only for '[' and ']', so other regex characters
-                    // inside a field name still act as regex syntax in the replacement below.
-                    string strT = bMatch.Value.Replace("[", "\\[").Replace("]", "\\]");
+                    // The match text is escaped so that regex characters inside a field name are
+                    // matched literally in the replacement below.
+                    string strT = Regex.Escape(bMatch.Value);
                     // Each bracketed field is swapped for a random whole number below 1000 so
                     // DataTable.Compute can test the syntax without real data; the leading space
                     // stops the number from joining an adjacent digit or name.
@@ -604,7 +604,7 @@ namespace FI.FIC.DataProviders
                 }
             }
             // Global variable
-            if (expression.StartsWith("@@"))
+            if (expression != null && expression.StartsWith("@@"))
             {
                 List<KeyValuePair<string, string>> gvarList = DTGlobalVariable.Items.ToList();
                 bool isGvar = false;
