@@ -38,6 +38,11 @@ namespace FI.FIC.DataProviders.DataTableProvider
                         string value = AnalyseInValue(item.FilterValue, GetColumnDataType(dcs, item.ColumnName));
                         onestr = string.Format("{0} in ({1})", GetDbObjectName(item.ColumnName), value);
                     }
+                    else if (item.OperationString.Trim().Equals("not in", StringComparison.OrdinalIgnoreCase))
+                    {
+                        string value = AnalyseInValue(item.FilterValue, GetColumnDataType(dcs, item.ColumnName));
+                        onestr = string.Format("{0} not in ({1})", GetDbObjectName(item.ColumnName), value);
+                    }
                     else if (item.OperationString.Trim().Equals("between", StringComparison.OrdinalIgnoreCase))
                     {
                         onestr = string.Empty;
@@ -50,15 +55,15 @@ namespace FI.FIC.DataProviders.DataTableProvider
                     }
                     else if (item.OperationString.TrimStart(' ', '\t').StartsWith("Is ", StringComparison.OrdinalIgnoreCase))
                     {
-                        onestr = string.Format("{0} {1}{2}", GetDbObjectName(item.ColumnName), item.OperationString, item.FilterValue);
+                        onestr = string.Format("{0} {1}{2}", GetDbObjectName(item.ColumnName), item.OperationString, AnalyseIsValue(item.FilterValue));
                     }
                     else
                     {
                         onestr = string.Format("{0} {1}{2}", GetDbObjectName(item.ColumnName), item.OperationString, AnalyseFilterFieldValue(dcs, item));
                     }
 
-                    onestr = string.Format("{0} {1} {2}", left, onestr, right);
-                    if (i < Params.Count - 1) onestr = string.Format("{0} {1}", onestr, string.IsNullOrEmpty(item.JoinChar) ? " and " : item.JoinChar);
+                    onestr = string.Format("{0} {1} {2}", KeepChars(left, '('), onestr, KeepChars(right, ')'));
+                    if (i < Params.Count - 1) onestr = string.Format("{0} {1}", onestr, item.JoinChar != null && item.JoinChar.Trim().Equals("or", StringComparison.OrdinalIgnoreCase) ? " or " : " and ");
                     result += onestr;
                 }
             }
@@ -73,6 +78,20 @@ namespace FI.FIC.DataProviders.DataTableProvider
         {
             p = p.Replace("[", "").Replace("]", "");
             return string.Format("[{0}]", p);
+        }
+
+        private static string KeepChars(string s, char c)
+        {
+            return new string((s ?? "").Where(x => x == c).ToArray());
+        }
+
+        private static string AnalyseIsValue(string value)
+        {
+            if (value == null) return null;
+            var v = string.Join(" ", value.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries));
+            if (v.Length == 0 || v.Equals("null", StringComparison.OrdinalIgnoreCase) || v.Equals("not null", StringComparison.OrdinalIgnoreCase))
+                return value;
+            return "";
         }
 
         /// <summary>
@@ -113,7 +132,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
                 }
                 else if (item.OperationString.TrimStart(' ', '\t').StartsWith("Is ", StringComparison.OrdinalIgnoreCase))
                 {
-                    onestr = string.Format("{0} {1}{2}", item.ColumnName, item.OperationString, item.FilterValue);
+                    onestr = string.Format("{0} {1}{2}", item.ColumnName, item.OperationString, AnalyseIsValue(item.FilterValue));
                 }
                 else
                 {
@@ -149,6 +168,11 @@ namespace FI.FIC.DataProviders.DataTableProvider
                         string value = AnalyseInValue(item.FilterValue, DBDataType.String);
                         onestr = string.Format("{0} in ({1})", item.ColumnName, value);
                     }
+                    else if (item.OperationString.Trim().Equals("not in", StringComparison.OrdinalIgnoreCase))
+                    {
+                        string value = AnalyseInValue(item.FilterValue, DBDataType.String);
+                        onestr = string.Format("{0} not in ({1})", item.ColumnName, value);
+                    }
                     else if (item.OperationString.Trim().Equals("between", StringComparison.OrdinalIgnoreCase))
                     {
                         var fieldValue = AnalyseFilterFieldValue(item, DBDataType.String);
@@ -161,7 +185,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
                     }
                     else if (item.OperationString.TrimStart(' ', '\t').StartsWith("Is ", StringComparison.OrdinalIgnoreCase))
                     {
-                        onestr = string.Format("{0} {1}{2}", item.ColumnName, item.OperationString, item.FilterValue);
+                        onestr = string.Format("{0} {1}{2}", item.ColumnName, item.OperationString, AnalyseIsValue(item.FilterValue));
                     }
                     else
                     {
@@ -241,11 +265,11 @@ namespace FI.FIC.DataProviders.DataTableProvider
 
                 foreach (var item in Params)
                 {
-                    var left = item.LeftChar ?? "";
-                    var right = item.RightChar ?? "";
+                    var left = KeepChars(item.LeftChar, '(');
+                    var right = KeepChars(item.RightChar, ')');
 
                     var opc = item.OperationString.Trim(' ', '\t');
-                    if (opc.Equals("in", StringComparison.OrdinalIgnoreCase))
+                    if (opc.Equals("in", StringComparison.OrdinalIgnoreCase) || opc.Equals("not in", StringComparison.OrdinalIgnoreCase))
                     {
                         string[] arry = item.FilterValue.Split(',');
                         if (arry.Length == 0)
@@ -253,11 +277,11 @@ namespace FI.FIC.DataProviders.DataTableProvider
                             continue;
                         }
                         lstC.Add(string.Format("{0}{1} {2} ({3}){4}",
-                            item.LeftChar,
+                            left,
                             DatabaseProcessor.GetDbObjectName(item.ColumnName),
                             item.OperationString,
                             String.Join(", ", arry.Select((v, i) => "{" + (lstP.Count + i).ToString() + "}").ToArray()),
-                            item.RightChar));
+                            right));
 
                         var type = titleType(item.ColumnName);
                         lstP.AddRange(arry.Select(v => AnalyseFieldValue(type, v, false)));
