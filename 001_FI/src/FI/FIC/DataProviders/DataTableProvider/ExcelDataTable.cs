@@ -349,9 +349,11 @@ namespace FI.FIC.DataProviders.DataTableProvider
             if (wfp.IsLocal)
                 return "1";
 
+            bool connected = false;
             try
             {
                 NetUser(wfp, true);
+                connected = true;
 
                 return "1";
             }
@@ -361,9 +363,10 @@ namespace FI.FIC.DataProviders.DataTableProvider
             }
             finally
             {
-                // The connection is deleted even after a successful check, so no mapping is left
+                // The connection is deleted after a successful check, so no mapping is left
                 // open; a failure while deleting propagates out of this method.
-                NetUser(wfp, false);
+                if (connected)
+                    NetUser(wfp, false);
             }
         }
 
@@ -401,16 +404,16 @@ namespace FI.FIC.DataProviders.DataTableProvider
             p.StartInfo.RedirectStandardOutput = true;
             p.StartInfo.RedirectStandardError = true;
             p.StartInfo.CreateNoWindow = true;
-            // Combining with "\\" and then prefixing "\\\\" again gives a path that starts with
-            // four backslashes before the file path.
+            // Combining with "\\" gives a path that starts with two backslashes before the
+            // file path.
             string path = System.IO.Path.Combine(@"\\",  wfp.FilePath);
 
             try
             {
                 if (Connect)
-                    strCmd = "use " + QuoteArgument("\\\\" + path) + " " + QuoteArgument(wfp.Password) + " /user:" + QuoteArgument(wfp.UserName);
+                    strCmd = "use " + QuoteArgument(path) + " " + QuoteArgument(wfp.Password) + " /user:" + QuoteArgument(wfp.UserName);
                 else
-                    strCmd = "use " + QuoteArgument("\\\\" + path) + " /delete";
+                    strCmd = "use " + QuoteArgument(path) + " /delete";
 
                 p.StartInfo.Arguments = strCmd;
                 p.Start();
