@@ -254,8 +254,9 @@ namespace FI.FIC.DataProviders.DataTableProvider.Extended
                     if (_RefThread == null)
                     {
                         _RefThread = new Thread(RefreshList);
-                        // The thread is started as a foreground thread as created here, since
-                        // IsBackground is not set.
+                        // The thread is started as a background thread, so it does not keep the
+                        // process alive.
+                        _RefThread.IsBackground = true;
                         _RefThread.Start();
                     }
         }
