@@ -148,8 +148,8 @@ namespace FI.FIC.DataProviders.DataTableProvider
             if (dt == null)
             {
                 // A null result from the external source is the failure signal, and callers then
-                // get an empty table that still has the correct columns instead of null.
-                return GetDataTable();
+                // get an empty table instead of null, with the correct columns when a connection is set.
+                return dc != null ? GetDataTable() : new DataTable();
             }
 
             // if no record, return immediately
