@@ -474,14 +474,20 @@ namespace FI.FIC.DataProviders.DataTableProvider
                 string tempId = Guid.NewGuid().ToString();
                 foreach (var typeID in typeId)
                 {
-                    tempId = depTypeId[typeID];
+                    if (!depTypeId.TryGetValue(typeID.Trim(), out tempId))
+                    {
+                        continue;
+                    }
                     if (!deptypeResult.Contains(tempId))
                     {
                         deptypeResult.Add(tempId);
                     }
                     while (!string.IsNullOrEmpty(tempId))
                     {
-                        tempId = depTypeId[tempId];
+                        if (!depTypeId.TryGetValue(tempId.Trim(), out tempId))
+                        {
+                            break;
+                        }
                         if (!deptypeResult.Contains(tempId))
                         {
                             deptypeResult.Add(tempId);
@@ -700,7 +706,8 @@ namespace FI.FIC.DataProviders.DataTableProvider
                     }
                     else
                     {
-                        resMetaD = " and (" + ConstructNonDepSql(f.FilterValue, f.OperatorString) + ")";
+                        string nonDepSql = ConstructNonDepSql(f.FilterValue, f.OperatorString);
+                        resMetaD = string.IsNullOrEmpty(nonDepSql) ? "" : " and (" + nonDepSql + ")";
                     }
                     string tempStr = "";
                     if (isDepType)
@@ -717,12 +724,12 @@ namespace FI.FIC.DataProviders.DataTableProvider
                     switch (f.ColumnName.ToLower())
                     {
                         case "year":
-                            resMetaY = resMetaY.Replace("@F@", "Year");
-                            resY += resMetaY;
+                            resMetaD = resMetaD.Replace("@F@", "Year");
+                            resY += resMetaD;
                             break;
                         case "month":
-                            resMetaY = resMetaY.Replace("@F@", "Month");
-                            resY += resMetaY;
+                            resMetaD = resMetaD.Replace("@F@", "Month");
+                            resY += resMetaD;
                             break;
                         case "department":
                             resMetaD = resMetaD.Replace("@F@", "ID");
