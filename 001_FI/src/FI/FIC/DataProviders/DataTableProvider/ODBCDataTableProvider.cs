@@ -94,7 +94,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
             while (!q.Stop)
             {
                 Thread.Sleep(100);
-                if (!q.Executed&&w.ElapsedMilliseconds>tSeconds)
+                if (!q.Executed&&tSeconds>0&&w.ElapsedMilliseconds>tSeconds)
                 {
                     // Setting Stop tells the worker to drop its result if ExecuteReader returns
                     // late.
@@ -123,6 +123,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
                 if (q.Stop) return;//time out
                 for (int i = 0; i < r.FieldCount; i++)
                 {
+                    if (dt.Columns.Contains(r.GetName(i))) continue;
                     DataColumn col = new DataColumn(r.GetName(i), r.GetFieldType(i));
                     dt.Columns.Add(col);
                 }
