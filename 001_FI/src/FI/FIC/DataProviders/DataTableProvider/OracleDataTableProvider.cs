@@ -46,14 +46,14 @@ namespace FI.FIC.DataProviders.DataTableProvider
                             cmd.Parameters.Add(p.Name, OracleDbType.Decimal).Value = GetParamValue(schemaTable, p);
                             break;
                         case DBDataType.UniqueIdentifier:
-                            // UniqueIdentifier and NVarchar values are both bound as Raw.
+                            // UniqueIdentifier values are bound as Raw.
                             cmd.Parameters.Add(p.Name, OracleDbType.Raw).Value = GetParamValue(schemaTable, p);
                             break;
                         case DBDataType.Int:
                             cmd.Parameters.Add(p.Name, OracleDbType.Int32).Value = GetParamValue(schemaTable, p);
                             break;
                         case DBDataType.NVarchar:
-                            cmd.Parameters.Add(p.Name, OracleDbType.Raw).Value = GetParamValue(schemaTable, p);
+                            cmd.Parameters.Add(p.Name, OracleDbType.NVarchar2).Value = GetParamValue(schemaTable, p);
                             break;
                         default:
                             break;
