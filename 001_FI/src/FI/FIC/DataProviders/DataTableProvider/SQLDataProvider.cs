@@ -330,7 +330,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
                     }
                     else
                     {
-                        adapter.Fill(0, MaxRecordsToLoad, dt);
+                        adapter.Fill(dt);
                     }
                     // The sync timestamp column is dropped so the result has only the table's own
                     // columns.
@@ -339,7 +339,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
                         dt.Columns.Remove("FIC_DTSVC_SYNC_TIME");
                     }
                     // The copy table is unfiltered, so both the table and chart filters are
-                    // applied here in memory and the row cap is applied again to the rows that
+                    // applied here in memory and the row cap is applied to the rows that
                     // pass.
                     DataTable filledDataTable = dt.Clone();
                     int maxRows = MaxRecordsToLoad <= 0 ? int.MaxValue : MaxRecordsToLoad;
@@ -640,8 +640,9 @@ namespace FI.FIC.DataProviders.DataTableProvider
             }
             else
             {
-                // Two-phase: the row query text itself is produced by running the table SQL.
-                cmdSql = Get2ndPhaseSQL(db, schemaTable);
+                // Two-phase: the row query text itself is produced by running the table SQL,
+                // except when reading back from the local cache table.
+                cmdSql = DTStructure.UseLocalCache && !forceRefresh ? GetDTSQL(false) : Get2ndPhaseSQL(db, schemaTable);
             }
             return cmdSql;
         }
@@ -782,9 +783,9 @@ namespace FI.FIC.DataProviders.DataTableProvider
                     {
                         if (!param.ValueSetted || param.Value == null)
                         {
-                            // Guid values are passed as text. A null default here makes ToString
-                            // throw.
-                            return param.DefaultValue.ToString();
+                            // Guid values are passed as text. A null default is bound as a
+                            // database null.
+                            return param.DefaultValue == null ? (object)DBNull.Value : param.DefaultValue.ToString();
                         }
                         else
                         {
@@ -816,9 +817,8 @@ namespace FI.FIC.DataProviders.DataTableProvider
                     {
                         if (!param.ValueSetted || param.Value == null)
                         {
-                            // A null default here likewise throws, unlike the numeric cases, which
-                            // return it as is.
-                            return param.DefaultValue.ToString();
+                            // A null default is likewise bound as a database null.
+                            return param.DefaultValue == null ? (object)DBNull.Value : param.DefaultValue.ToString();
                         }
                         else
                         {
