@@ -434,8 +434,8 @@ namespace FI.FIC.DataProviders.Manager
         public string CreateReserveXml(string name, string fileName)
         {
             // {0} takes the sheet name passed as name, and {1} takes the file name. Both are
-            // inserted into the XML as-is.
-            return string.Format("<?xml version=\"1.0\" encoding=\"UTF-8\"?><root><ExcelFileName>{1}</ExcelFileName><ExcelSheet>{0}</ExcelSheet></root>", name, fileName);
+            // XML-escaped before insertion.
+            return string.Format("<?xml version=\"1.0\" encoding=\"UTF-8\"?><root><ExcelFileName>{1}</ExcelFileName><ExcelSheet>{0}</ExcelSheet></root>", System.Security.SecurityElement.Escape(name), System.Security.SecurityElement.Escape(fileName));
         }
 
         /// <summary>
