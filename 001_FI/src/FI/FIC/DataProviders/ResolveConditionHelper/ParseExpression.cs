@@ -66,15 +66,13 @@ namespace FI.FIC.DataProviders.ResolveConditionHelper
                     }
                     else//操作符
                     {
-                        // Pops at most one operator of higher precedence, so equal precedence does
+                        // Pops every operator of higher precedence, so equal precedence does
                         // not pop. Example: "a+b+c" gives "abc++" and "a*b+c" gives "ab*c+".
-                        if (stack.Count > 0 && !OperatorString.IsChar(stack[stack.Count - 1]))
+                        while (stack.Count > 0 && !OperatorString.IsChar(stack[stack.Count - 1])
+                            && OperatorString.Compare(c, stack[stack.Count - 1]) == -1)
                         {
-                            if (OperatorString.Compare(c, stack[stack.Count - 1]) == -1)
-                            {
-                                operands.Add(stack[stack.Count - 1]);
-                                stack.RemoveAt(stack.Count - 1);
-                            }
+                            operands.Add(stack[stack.Count - 1]);
+                            stack.RemoveAt(stack.Count - 1);
                         }
                         stack.Add(c);
                     }
