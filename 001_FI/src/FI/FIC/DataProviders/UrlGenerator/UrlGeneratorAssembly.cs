@@ -44,7 +44,7 @@ namespace FI.FIC.DataProviders.UrlGenerator
                                 FullClassName = item.FullName,
                                 Version = g.Version,
                                 OrderIndex = index,
-                                Params = g.Parameters.ToList()
+                                Params = g.Parameters?.ToList() ?? new List<string>()
                             };
                             generators.Add(u);
                             index++;
