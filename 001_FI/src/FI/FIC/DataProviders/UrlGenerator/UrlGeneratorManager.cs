@@ -31,10 +31,14 @@ namespace FI.FIC.DataProviders.UrlGenerator
         {
             try
             {
-                // Creates a new domain on every call and replaces _domain, so any earlier domain
-                // is no longer tracked.
-                SetUrlGeneratorAssembly();
-                List<UrlGenerator> gens = urlGeneratorAssembly.GetUrlGeneratorByAssembly(rawAssembly);
+                // Reuses the live plugin domain, or creates one when there is none, so no
+                // earlier domain is left untracked.
+                List<UrlGenerator> gens;
+                lock (lockObject)
+                {
+                    SetUrlGeneratorAssembly();
+                    gens = urlGeneratorAssembly.GetUrlGeneratorByAssembly(rawAssembly);
+                }
                 var allGens = new List<BaseObject.UrlGenerator>();
                 foreach (var item in gens)
                 {
@@ -55,6 +59,7 @@ namespace FI.FIC.DataProviders.UrlGenerator
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -113,8 +118,11 @@ namespace FI.FIC.DataProviders.UrlGenerator
                     // Only the first row is used; the left join with the ID filter makes it the
                     // generator's own assembly row.
                     var rawDatas = (byte[])dt.Rows[0]["Content"];
-                    SetUrlGeneratorAssembly();
-                    urlGenerator = urlGeneratorAssembly.GetIUrlGenerator(rawDatas, dt.Rows[0]["fullclassname"].ToString());
+                    lock (lockObject)
+                    {
+                        SetUrlGeneratorAssembly();
+                        urlGenerator = urlGeneratorAssembly.GetIUrlGenerator(rawDatas, dt.Rows[0]["fullclassname"].ToString());
+                    }
                 }
                 return urlGenerator;
             }
@@ -180,7 +188,27 @@ namespace FI.FIC.DataProviders.UrlGenerator
             };
             // Loads from the application base and its bin folder so the plugin domain can resolve
             // this library.
-            _domain = AppDomain.CreateDomain("Url Generator Domain", null, setup);
+            lock (lockObject)
+            {
+                // A live domain is reused: generators cached from it must stay usable.
+                if (_domain != null && urlGeneratorAssembly != null)
+                {
+                    return;
+                }
+                if (_domain != null)
+                {
+                    try
+                    {
+                        AppDomain.Unload(_domain);
+                    }
+                    catch
+                    {
+                    }
+                    _domain = null;
+                    urlGeneratorAssembly = null;
+                }
+                _domain = AppDomain.CreateDomain("Url Generator Domain", null, setup);
+            }
             try
             {
                 Type type = typeof(UrlGeneratorAssembly);
@@ -253,7 +281,10 @@ namespace FI.FIC.DataProviders.UrlGenerator
                 if (dr != null)
                 {
                     var version = dr["Version"].ToString();
-                    if (string.Compare(item.Version, version, true) < 0)
+                    Version newVer, oldVer;
+                    if (Version.TryParse(item.Version, out newVer) && Version.TryParse(version, out oldVer)
+                        ? newVer < oldVer
+                        : string.Compare(item.Version, version, true) < 0)
                         throw FIError.Exception(1694658758, string.Format("The higher version of the generator [{0}] already exists.", item.Name));
                 }
                 String sql2 = "";
