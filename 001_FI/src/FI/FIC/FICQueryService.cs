@@ -129,7 +129,7 @@ namespace FI.FIC
 
         public ChartInfo[] GetChartsByFilterForSubscription(string userIid, string type, string groupIID, Int64 level, string creator, string chartName, bool getPinned)
         {
-            return ChartManager.GetChartsByFilter(userIid, type, groupIID, level, creator, chartName, this.ClientLanguage, getPinned);
+            return ChartManager.GetChartsByFilter(ResolveQueryUserIID(userIid), type, groupIID, level, creator, chartName, this.ClientLanguage, getPinned);
 
         }
 
@@ -152,7 +152,17 @@ namespace FI.FIC
         public ChartQueryResult GetChartDataWithNoWait(ChartQueryParam queryparam, string userIid)
         {
             ChartDataProvider cp = new ChartDataProvider(this.ClientLanguage);
-            return cp.GetChartQueryResult(queryparam, this.ClientLanguage, userIid, "", null, null, false, true);
+            return cp.GetChartQueryResult(queryparam, this.ClientLanguage, ResolveQueryUserIID(userIid), "", null, null, false, true);
+        }
+
+        private string ResolveQueryUserIID(string userIid)
+        {
+            if (string.Equals(userIid, this.CurrentUserIID, StringComparison.OrdinalIgnoreCase))
+                return this.CurrentUserIID;
+            var currentUser = UserManager.GetUserByUserIID(this.CurrentUserIID);
+            if (currentUser != null && currentUser.UserIsAdminOrSuperAdmin)
+                return userIid;
+            return this.CurrentUserIID;
         }
         public ChartItem GetChartStructure(string chartIid)
         {
