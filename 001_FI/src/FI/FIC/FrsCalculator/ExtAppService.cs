@@ -639,6 +639,14 @@ namespace FI.FIC.FrsCalculator
             {
                 return new FI.FRPT.ExtNodeDataResult();
             }
+            try
+            {
+                GetExtAppSource(validauthcode);
+            }
+            catch
+            {
+                return new FI.FRPT.ExtNodeDataResult();
+            }
             string sql = "SELECT [ID],[Description],[PID] FROM [Department] ORDER BY [OrderID]";
             
             return GetExtNodeDataBySql(sql);
@@ -648,6 +656,14 @@ namespace FI.FIC.FrsCalculator
         {
             string validauthcode;
             if (!IsValidAuthCode(authCode, out validauthcode))
+            {
+                return new FI.FRPT.ExtNodeDataResult();
+            }
+            try
+            {
+                GetExtAppSource(validauthcode);
+            }
+            catch
             {
                 return new FI.FRPT.ExtNodeDataResult();
             }
