@@ -118,7 +118,15 @@ namespace FI.FIC.FrsCalculator
             }
             
             string error = "";
-            BeforeImport();
+            try
+            {
+                BeforeImport();
+            }
+            catch
+            {
+                ReleaseImportLock(importid);
+                throw;
+            }
             // A GL import failure does not stop the Excel import or post-processing. Only the
             // message is returned.
             error = ImportData(alldata);
