@@ -87,7 +87,8 @@ namespace FI.FIC.FrsCalculator
         /// </summary>
         private void CalcFICCache_(object obj)
         {
-            ThreadPool.WaitOne();
+            Semaphore pool = ThreadPool;
+            pool.WaitOne();
             try
             {
                 Guid p = (Guid)obj;
@@ -95,7 +96,7 @@ namespace FI.FIC.FrsCalculator
             }
             catch (Exception)
             { }
-            ThreadPool.Release();
+            pool.Release();
         }
         /// <summary>
         /// Calculates one report over the year range that GetMaxAndMinYear returns for it. A new
