@@ -26,6 +26,11 @@ namespace FI.FIC.FrsCalculator
         #region Public Methods
         public void Execute()
         {
+            // Threads left running by an earlier call still use the current semaphore and count.
+            while (ThreadCount > 0)
+            {
+                System.Threading.Thread.Sleep(10);
+            }
             ThreadPool = new System.Threading.Semaphore(PoolSize, PoolSize);
             ThreadCount = 0;
             LastError = string.Empty;
