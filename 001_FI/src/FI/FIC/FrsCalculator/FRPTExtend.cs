@@ -788,9 +788,9 @@ namespace FI.FIC.FrsCalculator
                 {
                     var cs = (List<ReportColumn>)ch;
                     retColumns.AddRange(cs);
-                    // This adds all of retColumns, not just cs. It only matches the source list
-                    // when the list child is the first child.
-                    srcList.AddRange(retColumns);
+                    // Only cs is added, so the source list stays parallel to retColumns
+                    // whatever the position of the list child.
+                    srcList.AddRange(cs);
                 }
                 else
                 {
@@ -824,7 +824,7 @@ namespace FI.FIC.FrsCalculator
                 {
                     var cs = (List<ReportRow>)ch;
                     retRows.AddRange(cs);
-                    srcList.AddRange(retRows);
+                    srcList.AddRange(cs);
                 }
                 else
                 {
@@ -1081,6 +1081,8 @@ namespace FI.FIC.FrsCalculator
                         // Unlike columns, the total row is cloned with ext.ExtItem, so it gets
                         // that item's filter and can be dropped by the child check.
                         ReportRow row = GetExtRow(ext, rows[i], ext.ExtItem);
+                        if (row == null)
+                            continue;
                         row.Description = ext.Total;
 
                         if (!string.IsNullOrEmpty(ext.ExtItem))
@@ -1677,7 +1679,7 @@ namespace FI.FIC.FrsCalculator
             {
                 List.AddRange(col.ColExtensionIIDList);
             }
-            if (row != null)
+            if (row != null && row.RowExtensionIIDList != null)
             {
                 List.AddRange(row.RowExtensionIIDList);
             }
