@@ -358,6 +358,10 @@ namespace FI.FIC.FrsCalculator
                             // catch then returns 0 or rethrows.
                             int start = Stack.Pop();
                             string simifm = fm.Substring(start, i - start + 1);
+                            foreach (var done in dic)
+                            {
+                                simifm = simifm.Replace(done.Key, done.Value.ToString());
+                            }
                             if (!dic.ContainsKey(simifm))
                             {
                                 var bval = CalcUseDataTable(simifm.Replace("}", "").Replace("{", ""));
@@ -560,6 +564,7 @@ namespace FI.FIC.FrsCalculator
         public static List<FormulaParamInfo_1> ConvertFormula(string strFormulas)
         {
             var strFormula = strFormulas.Replace(" ", "");
+            List<string> keys = new List<string>();
             //先处理最外层的括弧，如果括弧里面套括弧不予处理
             while (strFormula.IndexOf(")") > 0)
             {
@@ -573,6 +578,7 @@ namespace FI.FIC.FrsCalculator
                 lock(_dicLock)
                 {
                     _dic.Add(guid, lst);
+                    keys.Add(guid);
                 }
                 if (i < 0)
                 {
@@ -583,8 +589,15 @@ namespace FI.FIC.FrsCalculator
                     strFormula = strFormula.Substring(0, i) + "@" + guid + strFormula.Substring(intEnd + 1);
                 }
             }
-           return ExtractAddDecFormula(strFormula);
-            
+            var result = ExtractAddDecFormula(strFormula);
+            lock (_dicLock)
+            {
+                foreach (var k in keys)
+                {
+                    _dic.Remove(k);
+                }
+            }
+            return result;
         }
 
         /// <summary>
