@@ -794,6 +794,7 @@ namespace FI.FIC.FrsCalculator
         public DataTable GetCellValueDetail(Guid rowid, Guid colid, 
             FI.FIC.Contracts.DataObjects.FRPTPeriodDataTable.ReportDataParam[] reportParam)
         {
+            _LastError = null;
             CellValueDetailResult = CalculatorHelper.CreateEmptyCellValueDetailTable();
             CellValueDetailResult.Columns.Add("Key", typeof(Guid));
             CellValueDetailResult.Columns.Add("Year", typeof(Int32));
