@@ -1025,7 +1025,7 @@ namespace FI.FIC.FrsCalculator
                                         {
                                             oldRow.Add(q.RowIndex);
                                             bool displaytemp = GetRowIsHideByHideRow(q, hideRowList, rowdisplaylist, oldRow);
-                                            hideRowCache2.Add(q.RowIndex, displaytemp);
+                                            hideRowCache2[q.RowIndex] = displaytemp;
                                             res &= displaytemp;
                                         }
                                         else
