@@ -54,6 +54,8 @@ namespace FI.FIC.FrsCalculator
         /// </summary>
         private void DoCreateOneTableRow(int index, ReportRow rptrow, bool showInvisibleRow, bool addCellLink, List<string> depttypeList, List<DataTable> deptchildren, List<DataTable> locchildren, bool showTree, string rowIID,    bool headerbold1, bool headerbold2, bool headerbold3)
         {
+            try
+            {
             if (rptrow.RowType == RPTRowType.SeparatePageRow)
             {
                 CreateReportHeaderRow(index, rptrow, true, showTree, headerbold1,  headerbold2,  headerbold3);
@@ -676,6 +678,16 @@ namespace FI.FIC.FrsCalculator
                 _threadcount--;
             }
             _pool.Release();
+            }
+            catch
+            {
+                _pool.Release();
+                lock (_lock)
+                {
+                    _threadcount--;
+                }
+                throw;
+            }
         }
 
         #region ViewFilter
