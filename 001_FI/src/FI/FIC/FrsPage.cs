@@ -129,7 +129,7 @@ namespace FI.FIC
         /// <param name="msg"></param>
         protected void ShowMessage(string msg)
         {
-            string script = @"<script type='text/javascript'>$(document).ready(function(){$alertdialog.showMesage(400, DEFAULT_LANG.FIC, '" + msg + "');} );</script>";
+            string script = @"<script type='text/javascript'>$(document).ready(function(){$alertdialog.showMesage(400, DEFAULT_LANG.FIC, '" + HttpUtility.JavaScriptStringEncode(msg) + "');} );</script>";
 
             ClientScript.RegisterStartupScript(this.GetType(), "msgbox", script);
         }
