@@ -31,8 +31,8 @@ namespace WeltaVex.Contractor.ExportExcel
 
 
         /// <summary>
-        /// Returns one DataTable per sheet, in workbook order, each named after its sheet; row 1 is
-        /// always taken as the header.
+        /// Returns one DataTable per sheet, in workbook order, each named after its sheet; the first
+        /// stored row is always taken as the header.
         /// </summary>
         public DataTable[] LoadAllExcelData(byte[] excelBytes)
         {
@@ -59,11 +59,16 @@ namespace WeltaVex.Contractor.ExportExcel
                             // the file adds no DataRow.
                             IEnumerable<Row> rows = workSheet.Descendants<Row>();
 
-                            // Create the header row in our datatable
-                            Row headerRow = rows.First();
+                            // Create the header row in our datatable; a sheet with no rows yields an empty table.
+                            Row headerRow = rows.FirstOrDefault();
                             // Columns.Add throws on a duplicate header text, which drops this
                             // sheet and every later one.
                             DataTable dataTable = new DataTable(sheet.Name);
+                            if (headerRow == null)
+                            {
+                                returnTable.Add(dataTable);
+                                continue;
+                            }
                             string cellValue = "";
                             foreach (Cell cell in headerRow)
                             {

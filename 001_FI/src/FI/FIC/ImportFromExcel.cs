@@ -49,14 +49,21 @@ namespace FI.FIC
                             var worksheetPart = (spreadSheetDocument.WorkbookPart.GetPartById(sheet.Id) as WorksheetPart);
                             var sheetWorksheet = worksheetPart.Worksheet;
                             var rows = sheetWorksheet.Descendants<Row>();
-                            // First() throws on a sheet with no rows. The catch then stops
-                            // processing of all remaining sheets.
-                            var headerRow = rows.First();
+                            // A sheet with no rows yields an empty table.
+                            var headerRow = rows.FirstOrDefault();
                             var sheetTable = new DataTable(sheet.Name);
+                            if (headerRow == null)
+                            {
+                                dts.Add(sheetTable);
+                                continue;
+                            }
                             //列
                             string cellValue = "";
                             foreach (Cell cell in headerRow)
                             {
+                                // A blank header cell omitted from the file still takes its column.
+                                while (sheetTable.Columns.Count < GetColumnIndex(cell, sheetTable.Columns.Count))
+                                    sheetTable.Columns.Add();
                                 cellValue = GetCellValue(cell, shareStringTable);
                                 // Column type comes from the header cell's DataType, but every
                                 // value written below is a string, so DataTable must convert it.
@@ -67,20 +74,18 @@ namespace FI.FIC
                             //数据行
                             foreach (var itemRow in rows)
                             {
-                                // Skips the row whose RowIndex is 1, which assumes the header sits
-                                // on sheet row 1. A header on another row would also be read as
-                                // data.
-                                if (itemRow.RowIndex != 1)
+                                // Skips the row taken as the header, whatever its row number.
+                                if (itemRow != headerRow)
                                 {
                                     var row = sheetTable.NewRow();
                                     int i = 0;
-                                    // Cells are placed by position, not by cell reference. A
-                                    // sparse row with an empty cell omitted shifts later values
-                                    // left. A row with more cells than header columns throws and
-                                    // aborts the load.
+                                    // Cells are placed by cell reference when present, else by
+                                    // position; cells past the header columns are dropped.
                                     foreach (DocumentFormat.OpenXml.Spreadsheet.Cell cell in itemRow)
                                     {
-                                        row[i] = GetCellValue(cell, shareStringTable);
+                                        i = GetColumnIndex(cell, i);
+                                        if (i < sheetTable.Columns.Count)
+                                            row[i] = GetCellValue(cell, shareStringTable);
                                         i++;
                                     }
                                     sheetTable.Rows.Add(row);
@@ -141,6 +146,8 @@ namespace FI.FIC
                         string cellValue = "";
                         foreach (Cell cell in headerRow)
                         {
+                            while (sheetTable.Columns.Count < GetColumnIndex(cell, sheetTable.Columns.Count))
+                                sheetTable.Columns.Add();
                             cellValue = GetCellValue(cell, shareStringTable);
                             sheetTable.Columns.Add(cellValue, GetCellDataType(cell));
                         }
@@ -154,7 +161,9 @@ namespace FI.FIC
                                 int i = 0;
                                 foreach (DocumentFormat.OpenXml.Spreadsheet.Cell cell in itemRow)
                                 {
-                                    row[i] = GetCellValue(cell, shareStringTable);
+                                    i = GetColumnIndex(cell, i);
+                                    if (i < sheetTable.Columns.Count)
+                                        row[i] = GetCellValue(cell, shareStringTable);
                                     i++;
                                 }
                                 sheetTable.Rows.Add(row);
@@ -190,6 +199,19 @@ namespace FI.FIC
             if (cell.DataType != null && cell.DataType == CellValues.SharedString)
                 value = stringTablePart.SharedStringTable.ChildElements[int.Parse(value)].InnerText;
             return value;
+        }
+        private int GetColumnIndex(Cell cell, int fallback)
+        {
+            if (cell.CellReference == null || string.IsNullOrEmpty(cell.CellReference.Value))
+                return fallback;
+            int index = 0;
+            foreach (char c in cell.CellReference.Value)
+            {
+                if (!char.IsLetter(c))
+                    break;
+                index = index * 26 + (char.ToUpperInvariant(c) - 'A' + 1);
+            }
+            return index > 0 ? index - 1 : fallback;
         }
         /// <summary>
         /// Only Date and Number map to non-string types. Cells without a DataType, which Excel uses
