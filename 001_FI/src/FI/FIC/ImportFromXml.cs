@@ -49,6 +49,14 @@ namespace FI.FIC
                             dtbl = new DataTable();
                             foreach (var header in cells)
                             {
+                                // A header Cell's ss:Index skips blank columns, as in data rows.
+                                XAttribute headerIndexAttr = header.Parent.Attribute(ns + "Index");
+                                int headerIndex;
+                                if (headerIndexAttr != null && int.TryParse(headerIndexAttr.Value, out headerIndex))
+                                    while (columnIndex < headerIndex - 1) {
+                                        dtbl.Columns.Add("", typeof(string));
+                                        columnIndex++;
+                                    }
                                 dtbl.Columns.Add(header.Value, typeof(string));
                                 columnIndex++;
                             }
@@ -62,12 +70,16 @@ namespace FI.FIC
                         {
                             //数据行
                             var dtRow = dtbl.NewRow();
-                            // Data cells are placed by order, and any ss:Index gaps are ignored.
+                            // Data cells are placed by order, and a Cell's ss:Index moves the position.
                             // Extra cells add new columns, so no data row is ever rejected for
                             // width.
                             foreach (var cell in row.Descendants(ns + "Data"))
                             {
-                                if (columnIndex == dtbl.Columns.Count) {
+                                XAttribute indexAttr = cell.Parent.Attribute(ns + "Index");
+                                int cellIndex;
+                                if (indexAttr != null && int.TryParse(indexAttr.Value, out cellIndex) && cellIndex > 0)
+                                    columnIndex = cellIndex - 1;
+                                while (columnIndex >= dtbl.Columns.Count) {
                                     dtbl.Columns.Add("", typeof(string));
                                 }
                                 dtRow[columnIndex] = cell.Value;
