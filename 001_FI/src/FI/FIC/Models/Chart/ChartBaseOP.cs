@@ -133,10 +133,10 @@ namespace FI.FIC.Models.Chart
                     {
                         propertyDataType = ConvertToChartPropertyDataType(pro.PropertyType);
                     }
-                    // The enum member name is used directly as the column name, so the
-                    // ChartPropertyDataType member names must match ChartPropertyValue columns;
-                    // for example, IntType is written to a column named "IntType".
-                    string actualStroageColumns = propertyDataType.ToString();
+                    // The column name is built from the enum member name with its "Type" suffix
+                    // replaced by "Value", matching the columns read in OtherInformationGet;
+                    // for example, IntType is written to the column named "IntValue".
+                    string actualStroageColumns = propertyDataType.ToString().Replace("Type", "Value");
                     object value = pro.GetValue(entity, null);
 
                     // An existing row is detected from a snapshot taken before the loop, so two
