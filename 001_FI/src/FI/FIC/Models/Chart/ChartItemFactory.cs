@@ -34,13 +34,14 @@ namespace FI.FIC.Models.Chart
                         if (_chartClassList == null)
                         {
                             List<ChartClass> list = ManagerBase.FICDbAccess.GetObjectsBySQL<ChartClass>(get_ChartClass).ToList<ChartClass>();
-                            _chartClassList = new Dictionary<string, ChartClass>();
+                            Dictionary<string, ChartClass> loaded = new Dictionary<string, ChartClass>();
                             foreach (ChartClass item in list)
                             {
                                 // Add throws on a duplicate IID, which would leave the cache null
                                 // and make the next access reload it.
-                                _chartClassList.Add(item.IID.ToString(), item);
+                                loaded.Add(item.IID.ToString(), item);
                             }
+                            _chartClassList = loaded;
                         }
                     }
                 }
