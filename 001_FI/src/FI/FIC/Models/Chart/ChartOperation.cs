@@ -330,8 +330,8 @@ namespace FI.FIC.Models.Chart
             Dictionary<List<string>, object> retValue = new Dictionary<List<string>, object>();
             List<string> retStr = new List<string>();
             string varName;
-            string analyzeMolecular = dupv.ParamExpression;
-            if (dupv.ParamExpression.Contains("[") && dupv.ParamExpression.Contains("]"))
+            string analyzeMolecular = dupv.ParamExpression ?? "";
+            if (analyzeMolecular.Contains("[") && analyzeMolecular.Contains("]"))
             {
                 string strLower = dupv.ParamExpression.ToLower();
                 if (otherArgs.OriginalChartData.ChartItem != null && otherArgs.OriginalChartData.ChartItem.ChartClassIID.ToString().ToUpper() == "0C0D543E-C659-4E9F-B408-CE9392A495AD" && !strLower.Contains("-pivot]"))//如果是散点图 -pivot  替换成-y
@@ -350,7 +350,7 @@ namespace FI.FIC.Models.Chart
                         varName = "[" + it.ToLower() + "-y]";
                         if (strLower.Contains(varName))
                         {
-                            analyzeMolecular = strLower.Replace(varName, otherArgs.OriginalChartData.YSValues[it]);
+                            analyzeMolecular = analyzeMolecular.Replace(varName, otherArgs.OriginalChartData.YSValues[it]);
                             break;
                         }
                     }
@@ -370,7 +370,7 @@ namespace FI.FIC.Models.Chart
                             if (selectValue != "") {
                                 selectValue = selectValue.Substring(1);
                             }
-                            analyzeMolecular = strLower.Replace(varName, selectValue);
+                            analyzeMolecular = analyzeMolecular.Replace(varName, selectValue);
                             break;
                         }
                     }
@@ -382,7 +382,7 @@ namespace FI.FIC.Models.Chart
                         varName = "[" + it.ToLower() + "-x]";
                         if (strLower.Contains(varName))
                         {
-                            analyzeMolecular = strLower.Replace(varName, otherArgs.OriginalChartData.XValues[it]);
+                            analyzeMolecular = analyzeMolecular.Replace(varName, otherArgs.OriginalChartData.XValues[it]);
                             break;
                         }
                     }
@@ -394,13 +394,13 @@ namespace FI.FIC.Models.Chart
                         varName = "[" + it.ToLower() + "-z]";
                         if (strLower.Contains(varName))
                         {
-                            analyzeMolecular = strLower.Replace(varName, otherArgs.OriginalChartData.ZValues[it]);
+                            analyzeMolecular = analyzeMolecular.Replace(varName, otherArgs.OriginalChartData.ZValues[it]);
                             break;
                         }
                     }
                 }
             }
-            else if (SystemParamDateProcess.IsSysparamFormula(dupv.ParamExpression))
+            else if (SystemParamDateProcess.IsSysparamFormula(analyzeMolecular))
             {
                 var UserTimeZone = FICUtility.GetUserTimeZone(FICHostEnvironment.GetUserByIID(userIID).UserTimeZone);
                 analyzeMolecular = SystemParamDateProcess.ProcessSysparamFormula(dupv.ParamExpression, UserTimeZone);
