@@ -167,6 +167,24 @@ namespace FI.FIC.Models.Chart
                 }
             }
             #endregion
+            if (dimChart.TotalRow != null)
+            {
+                dimChart.TotalRow.IID = Guid.NewGuid().ToString();
+                if (dimChart.TotalRow.TotalColumns != null)
+                {
+                    foreach (ChartTotalRowColumnStructure column in dimChart.TotalRow.TotalColumns)
+                    {
+                        column.IID = Guid.NewGuid().ToString();
+                        if (column.TotalStructure != null)
+                        {
+                            foreach (ChartTotalRowColumnObject columnObject in column.TotalStructure)
+                            {
+                                columnObject.IID = Guid.NewGuid().ToString();
+                            }
+                        }
+                    }
+                }
+            }
         }
 
         public override DataTable GetTargetData(ChartItem entity)
