@@ -171,10 +171,18 @@ namespace FI.FIC.Models.FRPT.Budget
                 ytdCfg.BudgetCellIID = cellIID;
 
                 Guid colIID = Guid.Empty;
-                // The column IID is looked up in the cell map, not in any column map, so a column
-                // IID finds a match only if it also appears as a source cell IID. Entries left at
+                // The source column is matched to a new forecast column by the month part of its
+                // yyyyMM value, as for the department/location rows above. Entries left at
                 // Guid.Empty are filtered out below and not saved.
-                cellIIDDic.TryGetValue(ytdCfg.BudgetColumnIID, out colIID);
+                BudgetColumn srcCol = source.Columns?.FirstOrDefault(m => m.IID.Equals(ytdCfg.BudgetColumnIID));
+                if (srcCol != null && srcCol.BaseMonth.ToString().Length > 4)
+                {
+                    BudgetColumn newCol = calcCols.FirstOrDefault(m => m.BaseMonth.ToString().Substring(4).Equals(srcCol.BaseMonth.ToString().Substring(4)));
+                    if (newCol != null)
+                    {
+                        colIID = newCol.IID;
+                    }
+                }
                 ytdCfg.BudgetColumnIID = colIID;
             }
 
