@@ -468,6 +468,7 @@ namespace FI.FIC.Models.FRPT.Budget
             Stack<Thread> ts = new Stack<Thread>();
             Stack<string> _DepAndLocList = new Stack<string>(_depAndLocKeys);
             List<object[]> _Entries = new List<object[]>();
+            Exception _threadError = null;
 
             // The budget is reloaded once and shared by all threads as the template for each
             // department/location calculation.
@@ -482,6 +483,8 @@ namespace FI.FIC.Models.FRPT.Budget
                 {
                     Thread t = new Thread(() =>
                     {
+                        try
+                        {
                         // This count check is outside the lock, so the count is tested again
                         // inside. Another thread may have taken the last item meanwhile.
                         while (_DepAndLocList.Count > 0)
@@ -558,6 +561,14 @@ namespace FI.FIC.Models.FRPT.Budget
                                 }
                             }
                         }
+                        }
+                        catch (Exception threadEx)
+                        {
+                            lock (_DepAndLocList)
+                            {
+                                if (_threadError == null) _threadError = threadEx;
+                            }
+                        }
                     });
                     t.Name = "calcEntry" + i;
                     t.Start();
@@ -571,6 +582,7 @@ namespace FI.FIC.Models.FRPT.Budget
                     Thread p = ts.Pop();
                     p.Join();
                 }
+                if (_threadError != null) throw _threadError;
             }
             catch (Exception e)
             {
