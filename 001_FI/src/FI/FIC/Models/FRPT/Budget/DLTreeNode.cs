@@ -176,10 +176,10 @@ namespace FI.FIC.Models.FRPT.Budget
             {
                 if (item.Equals("ALL", StringComparison.OrdinalIgnoreCase))
                 {
-                    // Hands back the root's own ListLinked instance rather than a copy, so any IDs
-                    // added to listChild afterwards also land in ListLinked. Only the root built
+                    // Hands back a copy of the root's ListLinked, so IDs added to listChild
+                    // afterwards do not change it. Only the root built
                     // by LoadFromDataTable has this list filled.
-                    listChild = this.ListLinked;
+                    listChild = new List<string>(this.ListLinked);
                 }
                 else
                 {
@@ -283,7 +283,10 @@ namespace FI.FIC.Models.FRPT.Budget
                         nodeParent.ID = pid;
                         dic.Add(pid, nodeParent);
                     }
-                    nodeParent.AddChild(node);
+                    if (!nodeParent.Children.Contains(node))
+                    {
+                        nodeParent.AddChild(node);
+                    }
                 }
             }
             // Every node left without a parent, including PID placeholders, hangs under a new root
