@@ -56,7 +56,7 @@ namespace FI.FIC.Models.FRPT
 
         /// <summary>
         /// Unlike GetCell_, this creates and stores a cell when none exists. It returns null when
-        /// the column index matches no column.
+        /// the row or column index matches no row or column.
         /// </summary>
         public ReportCell GetCell(int rowidx, int colidx)
         {
@@ -77,13 +77,13 @@ namespace FI.FIC.Models.FRPT
             return this.AddCell(rowindex, colindex, Guid.NewGuid());
         }
         /// <summary>
-        /// Only the column is checked for null here; the row is passed on as found.
+        /// Returns null when either the row or the column is not found.
         /// </summary>
         public ReportCell AddCell(int rowindex, int colindex, Guid cellinnerid)
         {
             ReportRow row = GetRow(rowindex);
             ReportColumn col = GetColumn(colindex);
-            if (col != null)
+            if (col != null && row != null)
             {
                 return this.AddCell(row, col, cellinnerid);
             }
@@ -160,21 +160,24 @@ namespace FI.FIC.Models.FRPT
         public override bool IsAccountCell(int rowid, int colid)
         {
             // Uses GetCell, so asking about an empty position adds a new blank cell to Cells.
-            return GetCell(rowid, colid).IsAccountCell;
+            ReportCell cell = GetCell(rowid, colid);
+            return cell != null && cell.IsAccountCell;
         }
         /// <summary>
         /// 是否为公式单元格
         /// </summary>
         public override bool IsFormulaCell(int rowid, int colid)
         {
-            return GetCell(rowid, colid).IsFormulaCell;
+            ReportCell cell = GetCell(rowid, colid);
+            return cell != null && cell.IsFormulaCell;
         }
         /// <summary>
         /// 是否为常量单元格
         /// </summary>
         public override bool IsConstCell(int rowid, int colid)
         {
-            return GetCell(rowid, colid).IsConstCell;
+            ReportCell cell = GetCell(rowid, colid);
+            return cell != null && cell.IsConstCell;
         }
         /// <summary>
         /// 获取指定单元格的部门筛选类型列所设置的部门值
