@@ -916,6 +916,7 @@ namespace FI.FIC.Models.FRPT
         public static List<FormulaParamInfo_1> ConvertFormula(string strFormulas)
         {
             string formula = strFormulas.Replace(" ", "");
+            List<string> keys = new List<string>();
             
             while (formula.IndexOf(")") > 0)
             {
@@ -928,6 +929,7 @@ namespace FI.FIC.Models.FRPT
                 lock (_dicLock)
                 {
                     _dic.Add(sname, tmpFormula);
+                    keys.Add(sname);
                 }
                 if (pos < 0)
                     formula = "@" + sname + formula.Substring(right + 1);
@@ -935,7 +937,15 @@ namespace FI.FIC.Models.FRPT
                     formula = formula.Substring(0,pos) + "@" + sname + formula.Substring(right + 1);
                 
             }
-            return ExtractAddDecFormula(formula);
+            var result = ExtractAddDecFormula(formula);
+            lock (_dicLock)
+            {
+                foreach (var k in keys)
+                {
+                    _dic.Remove(k);
+                }
+            }
+            return result;
 
         }
 
