@@ -143,6 +143,7 @@ namespace FI.FIC.Models.FRPT
         public void LoadReport()
         {
             LoadColumn();
+            LoadRow();
         }
         /// <summary>
         /// 按选中的行和列加载报表
@@ -172,7 +173,7 @@ namespace FI.FIC.Models.FRPT
                 _SelectedRowIndex = _Report.Rows.Count;
             }
 
-            // Only the column definitions are drawn here. The clamped row index is used by AddRow
+            // Column definitions and rows are both drawn here. The clamped row index is used by AddRow
             // when rows are built.
             LoadReport();
         }
