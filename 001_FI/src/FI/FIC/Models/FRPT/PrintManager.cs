@@ -9,6 +9,7 @@ using FI.FRS.Print;
 using System.Web.UI.HtmlControls;
 using System.Web;
 using System.Linq.Expressions;
+using System.Security.Cryptography;
 
 
 namespace FI.FIC.Models.FRPT
@@ -69,6 +70,8 @@ namespace FI.FIC.Models.FRPT
 			var modules = new List<Contracts.DataObjects.FRS.PrintModule>();
 			foreach (Type type in expTypes)
 			{
+				if (type.IsInterface || type.IsAbstract || type.ContainsGenericParameters || (!type.IsValueType && type.GetConstructor(Type.EmptyTypes) == null))
+					continue;
 				FI.FRS.Print.ICustomizedReportPrint myObj =
 						reflectionDLL.CreateInstance(type.FullName) as FI.FRS.Print.ICustomizedReportPrint;
 				if (myObj != null)
@@ -263,10 +266,29 @@ namespace FI.FIC.Models.FRPT
                             select r.ModuleName from ReportPrintRelation r where r.RptInnerID={0})";
 			string runDLLClassFullName = FrsCalculator.FRPTService.GetRC1String(sql, rptID ?? string.Empty);
 
-			var dll = AppDomain.CurrentDomain.Load(buffer);
+			var dll = LoadPrintAssembly(buffer);
 			var myObj = dll.CreateInstance(runDLLClassFullName) as FI.FRS.Print.ICustomizedReportPrint;
 
 			return myObj; ;
+		}
+
+		private static readonly Dictionary<string, Assembly> loadedPrintAssemblies = new Dictionary<string, Assembly>();
+
+		private static Assembly LoadPrintAssembly(byte[] buffer)
+		{
+			string key;
+			using (SHA256 sha = SHA256.Create())
+				key = Convert.ToBase64String(sha.ComputeHash(buffer));
+			lock (loadedPrintAssemblies)
+			{
+				Assembly asm;
+				if (!loadedPrintAssemblies.TryGetValue(key, out asm))
+				{
+					asm = AppDomain.CurrentDomain.Load(buffer);
+					loadedPrintAssemblies[key] = asm;
+				}
+				return asm;
+			}
 		}
 
 		/// <summary>
