@@ -28,7 +28,7 @@ namespace FI.FIC.Models.FRPT
         /// </summary>
         private static string GetNewGroupID()
         {
-            DataTable tb = FRPTService.GetDataTableBySQL("select max(GroupID) from ReportGroup");
+            DataTable tb = FRPTService.GetDataTableBySQL("select top 1 GroupID from ReportGroup order by len(GroupID) desc, GroupID desc");
             if (tb.Rows.Count == 0)
                 return "01";
 
