@@ -43,6 +43,7 @@ namespace FI.FIC.Models.Management
                 // A login context with no user shows the session ID in an alert and then moves the
                 // browser to the login page.
                 AlertMessageRedirectLogin(session.SessionID);
+                Response.End();
                 return;
             }
             string iid = session.User.IID;
