@@ -163,9 +163,11 @@ namespace FI.FIC.Models
                         // order because the query sorts by id.
                         msg.AutoIncrease = (reader.GetValue(0) as IConvertible).ToInt64(null);
                         if (OnPreTranslateMessage(msg)) continue;
-                        // Added without locking _lstMsg; this is safe only because all callers run
-                        // on the serial task queue.
-                        _lstMsg.Add(msg);
+                        // Added under the _lstMsg lock so that readers never see the list mid-change.
+                        lock (_lstMsg)
+                        {
+                            _lstMsg.Add(msg);
+                        }
                         cnt++;
                     }
                     catch (Exception)
