@@ -459,6 +459,7 @@ namespace FI.FIC.Models
             int processCount = FICUtility.GetServicesProcessCount(dt.Rows.Count);
             bool isHostUrl = FICHostEnvironment.RunInServices;
             Semaphore Pool = null;
+            Exception rowError = null;
             if (isHostUrl)
             {
                 Pool = new Semaphore(processCount, processCount);
@@ -469,32 +470,41 @@ namespace FI.FIC.Models
                 {
                     Pool.WaitOne();
                 }
-                var objs = (object[])o;
-                var index = (int)objs[0];
-                var row = (DataRow)objs[1];
-                ChartGridRow gridRow = new ChartGridRow()
-                {
-                    Values = initGridValues(row, Formats, TimeZones, keyValueIndexs, TargetColors, isLHJCChart, yIndexs, sysUnits, languageCode)
-                };
-                // Each index is queued once, so TryAdd always succeeds, and the assignment after
-                // it only writes the same row again.
-                if (dict.TryAdd(index, gridRow))
-                {
-                    dict[index] = gridRow;
-                }
-
-                // cnt must go down for every queued row. An exception thrown in initGridValues
-                // would skip this line, and the wait loop below would then never end.
-                Interlocked.Decrement(ref cnt);
                 try
                 {
-                    if (Pool != null)
+                    var objs = (object[])o;
+                    var index = (int)objs[0];
+                    var row = (DataRow)objs[1];
+                    ChartGridRow gridRow = new ChartGridRow()
                     {
-                        Pool.Release();
+                        Values = initGridValues(row, Formats, TimeZones, keyValueIndexs, TargetColors, isLHJCChart, yIndexs, sysUnits, languageCode)
+                    };
+                    // Each index is queued once, so TryAdd always succeeds, and the assignment after
+                    // it only writes the same row again.
+                    if (dict.TryAdd(index, gridRow))
+                    {
+                        dict[index] = gridRow;
                     }
                 }
-                catch
-                { }
+                catch (Exception ex)
+                {
+                    Interlocked.CompareExchange(ref rowError, ex, null);
+                }
+                finally
+                {
+                    // cnt must go down for every queued row, even when building the row fails,
+                    // so the wait loop below always ends.
+                    Interlocked.Decrement(ref cnt);
+                    try
+                    {
+                        if (Pool != null)
+                        {
+                            Pool.Release();
+                        }
+                    }
+                    catch
+                    { }
+                }
             });
             for (int i = 0; i < dt.Rows.Count; i++)
             {
@@ -506,6 +516,10 @@ namespace FI.FIC.Models
             while (cnt > 0)
             {
                 Thread.Sleep(10);
+            }
+            if (rowError != null)
+            {
+                throw new AggregateException(rowError);
             }
 
             // Rows are finished out of order on pool threads, so they are sorted back into the
