@@ -594,7 +594,7 @@ namespace FI.FIC.Models
                         }
                         else
                         {
-                            index = m.Index + value1.Length;
+                            index = m.Index + m.Value.Length + 1;
                         }
                         if (index >= expression.Length)
                         {
@@ -606,12 +606,12 @@ namespace FI.FIC.Models
                         }
                     }
 
-                    string countValue = string.Format("count([{0}])", caption);
+                    string countValue = string.Format("count([{0}])", col.ExpressionFieldName);
                     if (expression == countValue)
                     {
                         oformat = "{0}";
                     }
-                    // count([caption]) is replaced by the literal row count, because Compute would
+                    // count([field]) is replaced by the literal row count, because Compute would
                     // count the column's non-null values instead.
                     int j = expression.IndexOf(countValue);
                     while (j >= 0)
