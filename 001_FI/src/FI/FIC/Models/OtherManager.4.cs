@@ -352,8 +352,8 @@ namespace FI.FIC.Models
             }
 
 
-            // This passes IsShowLabel straight into HideLabels without inverting it.
-            scatterplotResult.HideLabels = chart.IsShowLabel;
+            // HideLabels is the inverse of IsShowLabel.
+            scatterplotResult.HideLabels = !chart.IsShowLabel;
             scatterplotResult.Data = datas.ToArray();
             scatterplotResult.Target = targets.ToArray();
             scatterplotResult.XCaption = x;
@@ -612,7 +612,7 @@ namespace FI.FIC.Models
                                 }
                                 else
                                 {
-                                    data.YValue.DisplayValue = DataFormat.FormatSingleValue(y.Format, value, languageCode);
+                                    data.YValue.DisplayValue = DataFormat.FormatSingleValue(y.Format, data.YValue.Value, languageCode);
                                 }
                                 break;
                             }
