@@ -75,7 +75,7 @@ namespace FI.FIC.Models
                                     data.XValue.DisplayValue = data.XValue.Value.ToString(DEFAULT_DECIMAL_FORMAT);
                                     break;
                                 }
-                                data.XValue.DisplayValue = DataFormat.FormatSingleValue(chartY.Format, fieldDecimal, languageCode);
+                                data.XValue.DisplayValue = DataFormat.FormatSingleValue(chartY.Format, data.XValue.Value, languageCode);
                                 break;
                             }
                         }
@@ -300,7 +300,7 @@ namespace FI.FIC.Models
                 // non-null for the dictionary.
                 if (IsPivotNull(p) || p.SelectedValues == null || p.SelectedValues.Length == 0)
                 {
-                    if (!dic.ContainsKey(p.DefaultValue))
+                    if (p.DefaultValue != null && !dic.ContainsKey(p.DefaultValue))
                     {
                         dic.Add(p.DefaultValue, p.DefaultValue);
                     }
@@ -402,9 +402,9 @@ namespace FI.FIC.Models
                 }
 
                 // A default starting with "@@" is a global variable; it is only filled in when
-                // nothing is selected, and the rest of the default handling is skipped for this
-                // pivot.
-                if (p.DefaultValue.IndexOf("@@") == 0)
+                // nothing is selected, and then the rest of the default handling is skipped for
+                // this pivot. Selected values still go on to the formula resolution below.
+                if (p.DefaultValue != null && p.DefaultValue.IndexOf("@@") == 0)
                 {
                     if (IsPivotNull(p) || p.SelectedValues == null || p.SelectedValues.Length == 0)
                     {
@@ -418,8 +418,8 @@ namespace FI.FIC.Models
                                 p.SelectedValues = new[] { value };
                             }
                         }
+                        continue;
                     }
-                    continue;
                 }
                 if (IsPivotNull(p) || p.SelectedValues == null || p.SelectedValues.Length == 0)
                 {
