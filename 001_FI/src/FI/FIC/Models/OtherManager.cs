@@ -236,11 +236,12 @@ namespace FI.FIC.Models {
                     }
                 }
                 if (pivotFields != null && pivotFields.Count > 0) {
-                    // sourceIID is declared outside the loop, so a pivot that finds no source
-                    // keeps the previous pivot's IID and reads that source.
+                    // sourceIID is reset for each pivot, so a pivot that finds no source
+                    // gets a null entry.
                     Guid sourceIID = Guid.Empty;
                     foreach (ChartPivotStructure chartPivot in pivotFields) {
                         if (chartPivot.UseDataSource == 1) {
+                            sourceIID = Guid.Empty;
                             if (chartPivot.IsFieldPivot == 1) {
                                 sourceIID = helper.GetSourceDataIID(chartPivot.FieldName);
                             }
@@ -385,6 +386,7 @@ namespace FI.FIC.Models {
                     Guid sourceIID = Guid.Empty;
                     foreach (ChartPivotStructure chartPivot in pivotFields) {
                         if (chartPivot.UseDataSource == 1) {
+                            sourceIID = Guid.Empty;
                             if (chartPivot.IsFieldPivot == 1)
                                 sourceIID = helper.GetSourceDataIID(chartPivot.FieldName);
                             else {
