@@ -165,8 +165,8 @@ namespace FI.FIC.Models.Package
                                             foreach (DataRow dr in drs)
                                             {
                                                 // 注意：不删除boardid对应的关系对象ChartIID=empty  重要；
-                                                dtWR.Select(string.Format("BoardIID='{0}' AND  ChartIID='{1}'", itemBoard.Value,  Guid.Empty)); //工作状态数据
-                                                if (drs.Length > 0)
+                                                DataRow[] dbDrs = dtWR.Select(string.Format("BoardIID='{0}' AND  ChartIID='{1}'", itemBoard.Value,  itemChart.Value)); //工作状态数据
+                                                if (dbDrs.Length > 0)
                                                 {
                                                     WpR.Rows.Remove(dr);  //如果两个表有重复数据  首先将导入包中的重复数据移除
                                                 }
@@ -201,8 +201,8 @@ namespace FI.FIC.Models.Package
                                 {
                                     foreach (DataRow dr in drs)
                                     {
-                                        dtWR.Select(string.Format("BoardIID='{0}' AND (ChartIID='{1}' OR ChartIID is null)",  itemBoard.Value, Guid.Empty)); //工作状态数据
-                                        if (drs.Length > 0)
+                                        DataRow[] dbDrs = dtWR.Select(string.Format("BoardIID='{0}' AND (ChartIID='{1}' OR ChartIID is null)",  itemBoard.Value, Guid.Empty)); //工作状态数据
+                                        if (dbDrs.Length > 0)
                                         {
                                             WpR.Rows.Remove(dr);  //如果两个表有重复数据  首先将导入包中的重复数据移除
 
