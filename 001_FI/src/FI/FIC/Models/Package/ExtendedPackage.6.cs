@@ -246,20 +246,19 @@ namespace FI.FIC.Models.Package
                                 c = dp["Caption"].ToString();
                                 strNiID = dp["IID"].ToString();
                                 // Pivot names are replaced only when the expression holds a
-                                // "-Pivot]" token; every replacement starts from the original
-                                // oldstr, so with several matches only the last one written stays
-                                // in the row.
+                                // "-Pivot]" token; every replacement builds on the previous one,
+                                // so with several matches all of them stay in the row.
                                 if (oldstr.IndexOf("-Pivot]", StringComparison.OrdinalIgnoreCase) >= 0)
                                 {//是统计图透视表，才做处理，if条件成立
                                     if (oldstr.IndexOf("[" + n + "-pivot]", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
-                                        datad["ParamExpression"] = FICUtility.Replace(oldstr, "[" + n + "-Pivot]", "[" + strNiID + "-Pivot]");
+                                        datad["ParamExpression"] = oldstr = FICUtility.Replace(oldstr, "[" + n + "-Pivot]", "[" + strNiID + "-Pivot]");
                                         isFoundp = true;
                                     }
 
                                     if (oldstr.IndexOf("[" + c + "-pivot]", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
-                                        datad["ParamExpression"] = FICUtility.Replace(oldstr, "[" + c + "-Pivot]", "[" + strNiID + "-Pivot]");
+                                        datad["ParamExpression"] = oldstr = FICUtility.Replace(oldstr, "[" + c + "-Pivot]", "[" + strNiID + "-Pivot]");
                                         isFoundp = true;
                                     }
                                 }
@@ -304,23 +303,23 @@ namespace FI.FIC.Models.Package
                                     // become IIDs below.
                                     if (oldstr.IndexOf("[" + c + "-x]", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
-                                        datad["ParamExpression"] = FICUtility.Replace(oldstr, "[" + c + "-x]", "[" + n + "-X]");
+                                        datad["ParamExpression"] = oldstr = FICUtility.Replace(oldstr, "[" + c + "-x]", "[" + n + "-X]");
                                     }
                                     else if (oldstr.IndexOf("[" + c + "-xlevel]", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
-                                        datad["ParamExpression"] = FICUtility.Replace(oldstr, "[" + c + "-xlevel]", "[" + n + "-XLevel]");
+                                        datad["ParamExpression"] = oldstr = FICUtility.Replace(oldstr, "[" + c + "-xlevel]", "[" + n + "-XLevel]");
                                     }
                                     else if (oldstr.IndexOf("[" + c + "-z]", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
-                                        datad["ParamExpression"] = FICUtility.Replace(oldstr, "[" + c + "-z]", "[" + n + "-Z]");
+                                        datad["ParamExpression"] = oldstr = FICUtility.Replace(oldstr, "[" + c + "-z]", "[" + n + "-Z]");
                                     }
                                     else if (oldstr.IndexOf("[" + c + "-zlevel]", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
-                                        datad["ParamExpression"] = FICUtility.Replace(oldstr, "[" + c + "-zlevel]", "[" + n + "-ZLevel]");
+                                        datad["ParamExpression"] = oldstr = FICUtility.Replace(oldstr, "[" + c + "-zlevel]", "[" + n + "-ZLevel]");
                                     }
                                     else if (oldstr.IndexOf("[" + c + "-y]", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
-                                        datad["ParamExpression"] = FICUtility.Replace(oldstr, "[" + c + "-y]", "[" + n + "-Y]");
+                                        datad["ParamExpression"] = oldstr = FICUtility.Replace(oldstr, "[" + c + "-y]", "[" + n + "-Y]");
                                     }
 
                                     // Line data is both an X and a Y component, so both "[name-y]"
@@ -329,12 +328,12 @@ namespace FI.FIC.Models.Package
                                     {
                                         if (oldstr.IndexOf("[" + n + "-y]", StringComparison.OrdinalIgnoreCase) >= 0)
                                         {
-                                            datad["ParamExpression"] = FICUtility.Replace(oldstr, "[" + n + "-y]", "[" + strNiID + "-Y]");
+                                            datad["ParamExpression"] = oldstr = FICUtility.Replace(oldstr, "[" + n + "-y]", "[" + strNiID + "-Y]");
                                         }
 
                                         if (oldstr.IndexOf("[" + n + "]", StringComparison.OrdinalIgnoreCase) >= 0)
                                         {
-                                            datad["ParamExpression"] = FICUtility.Replace(oldstr, "[" + n + "]", "[" + strNiID + "-Y]");
+                                            datad["ParamExpression"] = oldstr = FICUtility.Replace(oldstr, "[" + n + "]", "[" + strNiID + "-Y]");
                                         }
                                     }
 
@@ -412,13 +411,13 @@ namespace FI.FIC.Models.Package
                             {
                                 if (oldstr.IndexOf("[" + n + "-pivot]", StringComparison.OrdinalIgnoreCase) >= 0)
                                 {
-                                    dr["DrilldownValue"] = FICUtility.Replace(oldstr, "[" + n + "-Pivot]", "[" + strNiID + "-Pivot]");
+                                    dr["DrilldownValue"] = oldstr = FICUtility.Replace(oldstr, "[" + n + "-Pivot]", "[" + strNiID + "-Pivot]");
                                     isFoundp = true;
                                 }
 
                                 if (oldstr.IndexOf("[" + c + "-pivot]", StringComparison.OrdinalIgnoreCase) >= 0)
                                 {
-                                    dr["DrilldownValue"] = FICUtility.Replace(oldstr, "[" + c + "-Pivot]", "[" + strNiID + "-Pivot]");
+                                    dr["DrilldownValue"] = oldstr = FICUtility.Replace(oldstr, "[" + c + "-Pivot]", "[" + strNiID + "-Pivot]");
                                     isFoundp = true;
                                 }
                             }
@@ -460,23 +459,23 @@ namespace FI.FIC.Models.Package
                                 {
                                     if (oldstr.IndexOf("[" + c + "-x]", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
-                                        dr["DrilldownValue"] = FICUtility.Replace(oldstr, "[" + c + "-x]", "[" + n + "-X]");
+                                        dr["DrilldownValue"] = oldstr = FICUtility.Replace(oldstr, "[" + c + "-x]", "[" + n + "-X]");
                                     }
                                     else if (oldstr.IndexOf("[" + c + "-xlevel]", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
-                                        dr["DrilldownValue"] = FICUtility.Replace(oldstr, "[" + c + "-xlevel]", "[" + n + "-XLevel]");
+                                        dr["DrilldownValue"] = oldstr = FICUtility.Replace(oldstr, "[" + c + "-xlevel]", "[" + n + "-XLevel]");
                                     }
                                     else if (oldstr.IndexOf("[" + c + "-z]", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
-                                        dr["DrilldownValue"] = FICUtility.Replace(oldstr, "[" + c + "-z]", "[" + n + "-Z]");
+                                        dr["DrilldownValue"] = oldstr = FICUtility.Replace(oldstr, "[" + c + "-z]", "[" + n + "-Z]");
                                     }
                                     else if (oldstr.IndexOf("[" + c + "-zlevel]", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
-                                        dr["DrilldownValue"] = FICUtility.Replace(oldstr, "[" + c + "-zlevel]", "[" + n + "-ZLevel]");
+                                        dr["DrilldownValue"] = oldstr = FICUtility.Replace(oldstr, "[" + c + "-zlevel]", "[" + n + "-ZLevel]");
                                     }
                                     else if (oldstr.IndexOf("[" + c + "-y]", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
-                                        dr["DrilldownValue"] = FICUtility.Replace(oldstr, "[" + c + "-y]", "[" + n + "-Y]");
+                                        dr["DrilldownValue"] = oldstr = FICUtility.Replace(oldstr, "[" + c + "-y]", "[" + n + "-Y]");
                                     }
                                 }
                                 else
@@ -497,7 +496,7 @@ namespace FI.FIC.Models.Package
                                     {
                                         if (oldstr.IndexOf("[" + n + "-y]", StringComparison.OrdinalIgnoreCase) >= 0)
                                         {
-                                            dr["DrilldownValue"] = FICUtility.Replace(oldstr, "[" + n + "-y]", "[" + strNiID + "-Y]");
+                                            dr["DrilldownValue"] = oldstr = FICUtility.Replace(oldstr, "[" + n + "-y]", "[" + strNiID + "-Y]");
                                         }
                                     }
                                     else
