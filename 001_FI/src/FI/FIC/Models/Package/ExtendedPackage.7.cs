@@ -817,13 +817,14 @@ namespace FI.FIC.Models.Package
             Dictionary<string, int> mapTID = new Dictionary<string, int>();
 
             Action<IEnumerable<string>> InsertTID = null;
-            // The recursion has no check for already-visited entries. A cycle in TableRelation or
-            // TransformationTable would recurse without end and overflow the stack.
+            // Entries already visited are skipped, so a cycle in TableRelation or
+            // TransformationTable is walked only once.
             InsertTID = (lst) =>
             {
                 foreach (var v in lst)
                 {
-                    if (!string.Equals(v, Guid.Empty.ToString(), StringComparison.OrdinalIgnoreCase))
+                    if (!string.Equals(v, Guid.Empty.ToString(), StringComparison.OrdinalIgnoreCase)
+                        && !mapTID.ContainsKey(v))
                     {
                         // A dictionary keyed by IID removes duplicates, but only for IIDs written
                         // identically. Case is not ignored here.
