@@ -79,6 +79,18 @@ namespace FI.FIC.Models.Package
             {
                 return SqlDbType.UniqueIdentifier;
             }
+            else if (t == typeof(byte[]))
+            {
+                return SqlDbType.VarBinary;
+            }
+            else if (t == typeof(DateTime))
+            {
+                return SqlDbType.DateTime2;
+            }
+            else if (t == typeof(decimal))
+            {
+                return SqlDbType.Decimal;
+            }
             return SqlDbType.NVarChar;
         }
         public static int SaveDataTable(this FISqlTransaction db, DataTable table, params string[] ignores)
