@@ -376,7 +376,7 @@ namespace FI.FIC.Models
                 }
                 else
                 {
-                    Result = DistinctDataTable(Result, "ID");
+                    Result = Result == null ? null : DistinctDataTable(Result, "ID");
                 }
 
                 #endregion
