@@ -451,9 +451,12 @@ namespace FI.FIC.Models
                     IsOver = false
                 };
 
-                // Added without taking the lock that ClearExecQueue and GetResult use on the
+                // Added under the same lock that ClearExecQueue and GetResult use on the
                 // dictionary.
-                _executeQueue.Add(r, pair);
+                lock (_executeQueue)
+                {
+                    _executeQueue.Add(r, pair);
+                }
                 try
                 {
                     // Third argument 0 is passed as given; the scheduled path in ScheduleService
@@ -569,7 +572,10 @@ namespace FI.FIC.Models
                     Error = null,
                     IsOver = false
                 };
-                _executeQueue.Add(r, pair);
+                lock (_executeQueue)
+                {
+                    _executeQueue.Add(r, pair);
+                }
                 try
                 {
                     var worker = new JobScheduleWorker(_InfoManager.GetJobScheduleDetailedInfo(scheduleID),0);
