@@ -131,11 +131,15 @@ namespace FI.FIC.Models
                     }
                     else
                     {
-                        dbconnection.Open();
-                        dbCommand.CommandText = sqlText;
-                        using (DbDataReader dr = dbCommand.ExecuteReader(System.Data.CommandBehavior.CloseConnection))
+                        using (dbconnection)
+                        using (dbCommand)
                         {
-                            dr.GetSchemaTable();
+                            dbconnection.Open();
+                            dbCommand.CommandText = sqlText;
+                            using (DbDataReader dr = dbCommand.ExecuteReader(System.Data.CommandBehavior.CloseConnection))
+                            {
+                                dr.GetSchemaTable();
+                            }
                         }
                     }
                 }
