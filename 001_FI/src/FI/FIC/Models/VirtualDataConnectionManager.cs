@@ -293,6 +293,7 @@ namespace FI.FIC.Models
                         {
                             throw new FormatException("The package data is broken.");
                         }
+                        CheckPackageDataTypes(buffer);
                         DataSet packageData = new DataSet();
                         packageData.ReadXml(new MemoryStream(buffer), XmlReadMode.ReadSchema);
                         package.PackageData = packageData;
@@ -303,6 +304,25 @@ namespace FI.FIC.Models
             catch (Exception ex)
             {
                 throw ErrorManager.AnalyzeException(ObjectCommon.GetExceptionCode(ex), 1694660616u, ex);
+            }
+        }
+
+        private static void CheckPackageDataTypes(byte[] buffer)
+        {
+            XNamespace msdata = "urn:schemas-microsoft-com:xml-msdata";
+            string[] allowedTypes = { "System.Guid", "System.TimeSpan", "System.DateTimeOffset", "System.Char", "System.Byte[]", "System.Object" };
+            XDocument doc;
+            using (MemoryStream ms = new MemoryStream(buffer))
+            {
+                doc = XDocument.Load(ms);
+            }
+            foreach (XAttribute attr in doc.Descendants().Attributes())
+            {
+                if (attr.Name != msdata + "DataType" && attr.Name != msdata + "InstanceType") continue;
+                string[] parts = attr.Value.Split(',');
+                string assembly = parts.Length > 1 ? parts[1].Trim() : "mscorlib";
+                if (!allowedTypes.Contains(parts[0].Trim()) || (assembly != "mscorlib" && assembly != "System.Private.CoreLib"))
+                    throw new FormatException("The package data is broken.");
             }
         }
 
