@@ -53,12 +53,12 @@ namespace FI.FIC
                 {
                     continue;
                 }
-                // Any generic property type is handled as a collection. It is built with its
-                // parameterless constructor and filled through its Add method. Its first type
-                // argument must also have a parameterless constructor, because each item is cloned
-                // into a new instance. For Dictionary<K,V> or Nullable<T> this path throws or
-                // produces the wrong result.
-                if (property.PropertyType.IsGenericType)
+                // Any generic property type other than Nullable<T> is handled as a collection. It is
+                // built with its parameterless constructor and filled through its Add method. Unless
+                // it is a value type or string, its first type argument must also have a
+                // parameterless constructor, because each such item is cloned into a new instance.
+                // For Dictionary<K,V> this path throws or produces the wrong result.
+                if (property.PropertyType.IsGenericType && Nullable.GetUnderlyingType(property.PropertyType) == null)
                 {
                     var cloneValue = Activator.CreateInstance(property.PropertyType);
                     var type = property.PropertyType.GetGenericArguments()[0];
@@ -68,12 +68,20 @@ namespace FI.FIC
                     var valueEnumerator = (System.Collections.IEnumerator)property.PropertyType.GetMethod("GetEnumerator").Invoke(value, null);
                     while (valueEnumerator.MoveNext())
                     {
-                        var cloneGenericItemValue = Activator.CreateInstance(type);
-                        // The recursion runs on every element, including strings and value types,
-                        // each cloned into a fresh instance of the item type. The type check at
+                        object cloneGenericItemValue;
+                        // Strings and value types are added as they are. Every other element is
+                        // cloned into a fresh instance of the item type. The type check at
                         // the top of DeepClone throws for any element whose runtime type differs
                         // from that type and does not derive from it.
-                        DeepClone(valueEnumerator.Current, cloneGenericItemValue);
+                        if (type.IsValueType || type == typeof(string))
+                        {
+                            cloneGenericItemValue = valueEnumerator.Current;
+                        }
+                        else
+                        {
+                            cloneGenericItemValue = Activator.CreateInstance(type);
+                            DeepClone(valueEnumerator.Current, cloneGenericItemValue);
+                        }
                         property.PropertyType.InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, cloneValue, new object[] { cloneGenericItemValue });
                     }
                     property.SetValue(desObj, cloneValue, null);
