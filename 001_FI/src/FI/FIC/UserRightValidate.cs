@@ -362,8 +362,8 @@ namespace FI.FIC
         }
 
         /// <summary>
-        /// Only levels 0 and 1 can ever be saved through this rule. At level 0, a null owner that
-        /// is not the empty GUID throws on OwnerId.ToString().
+        /// Only levels 0 and 1 can ever be saved through this rule. At level 0, a null owner is
+        /// allowed in the same way as the empty GUID.
         /// </summary>
         private static bool CanSaveAccess(UserParameters userParameter, string OwnerId, int Level)
         {
@@ -373,7 +373,7 @@ namespace FI.FIC
                 #region Level
                 if (Level == 0)
                 {
-                    if (OwnerId == Guid.Empty.ToString())
+                    if (OwnerId == Guid.Empty.ToString() || OwnerId == null)
                     {
                         ret = true;
                     }
