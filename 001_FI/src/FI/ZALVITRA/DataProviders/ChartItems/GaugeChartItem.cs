@@ -777,7 +777,7 @@ namespace FI.FIC.DataProviders.ChartItems
             }
             // The Last type ignores the filtered rows' own values and reads every field from the
             // default row.
-            if (GaugeValueSetting.GuageValueType == GuageScaleValueType.Last)
+            if (GaugeValueSetting.GuageValueType == GuageScaleValueType.Last && table.Rows.Count > 0)
             {
                 defaultScaleRow = FindDefaultScaleRow(table);
             }
