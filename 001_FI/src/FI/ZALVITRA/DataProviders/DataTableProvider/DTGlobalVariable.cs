@@ -178,11 +178,13 @@ namespace FI.FIC.DataProviders.DataTableProvider
                     DateTime.Parse(LastUpdateTime.AddDays(1).ToShortDateString() + " 00:00:00"))
                 {
                     // The date check runs outside the lock, so concurrent readers can each trigger
-                    // a reload; the returned dictionary is the shared live instance and may be
-                    // cleared while a caller reads it.
+                    // a reload; callers receive a copy taken under the lock.
                     ReLoadGlobalVariable();
                 }
-                return Varibles;
+                lock (SycObj)
+                {
+                    return new Dictionary<string, string>(Varibles);
+                }
             }
         }
 
