@@ -292,7 +292,7 @@ namespace FI.FIC.DataProviders.HelpClass
             {
                 // Whole tokens are compared ignoring case. With data 5, replacing A1 in "A1+A10"
                 // gives "5+A10" and leaves A10 alone.
-                if (items[i].Equals(name, StringComparison.OrdinalIgnoreCase))
+                if (items[i].Trim().Equals(name, StringComparison.OrdinalIgnoreCase))
                 {
                     items[i] = data;
                 }
