@@ -65,7 +65,7 @@ namespace FI.FIC
             List<object> parameters = obj as List<object>;
             string uid = parameters[0].ToString();
             ChartResultBase cb = (ChartResultBase)parameters[1];
-            string languageCode = parameters[2].ToString();
+            string languageCode = (string)parameters[2];
             string[] OrderColumnNames = (string[])parameters[3];
             string[] CustomColumnNames = (string[])parameters[4];
             bool showRefreshTime = (bool)parameters[5];
