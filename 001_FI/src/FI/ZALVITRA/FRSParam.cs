@@ -277,9 +277,13 @@ namespace FI.FIC
         /// </summary>
         public static bool FrsMailWhenImportExcelFailed
         {
-            // Only "YES" in any case counts as true, so this can disagree with
-            // MailWhenImportExcelFailed, which also accepts "1" and "true".
-            get { return GetFrsStringParameter("MailWhenImportExcelFailed").Equals("YES", StringComparison.OrdinalIgnoreCase); }
+            // "YES" in any case counts as true, as do the values MailWhenImportExcelFailed
+            // accepts, such as "1" and "true".
+            get
+            {
+                string s = GetFrsStringParameter("MailWhenImportExcelFailed");
+                return s.Equals("YES", StringComparison.OrdinalIgnoreCase) || GetBooleanValue(s);
+            }
         }
 
         /// <summary>
