@@ -191,7 +191,7 @@ namespace FI.FIC.FrsCalculator
             InitDataTable();
 
             // The DATASOURCE row was inserted above, before this transaction began, so a rollback
-            // here does not remove it.
+            // here does not remove it; it is deleted separately when the merge fails.
             using (FISqlTransaction tran = FRPTService.BeginDataDbTransaction())
             {
                 try
@@ -214,6 +214,11 @@ namespace FI.FIC.FrsCalculator
                         tran.Rollback();
                     }
                     catch (Exception) { }                 
+                    try
+                    {
+                        FRPTService.ExecSQL(@"DELETE FROM DATASOURCE WHERE TableName={0}", tableName);
+                    }
+                    catch (Exception) { }
                     // The original exception is rethrown after rollback. A failure during rollback
                     // is ignored so it cannot replace that exception.
                     throw ex;
