@@ -730,7 +730,7 @@ namespace FI.FIC.FrsCalculator
             try
             {
                 render = ReportRender.CreateInstance(calcid, lgid);
-                rptId = render.Report.InnerID.ToString();
+                rptId = render?.Report.InnerID.ToString();
             }
             catch (Exception ex)
             {
@@ -846,10 +846,12 @@ namespace FI.FIC.FrsCalculator
                 min = DateTime.Today.Year;
                 max = min;
             }
-            // As in the overload above, this read happens even when no rows came back, and then
-            // dt.Rows[0] throws.
-            min = FIDbAccess.GetFieldInt(dt.Rows[0][0], 0);
-            max = FIDbAccess.GetFieldInt(dt.Rows[0][1], 0);
+            else
+            {
+                // This read happens only when a row came back.
+                min = FIDbAccess.GetFieldInt(dt.Rows[0][0], 0);
+                max = FIDbAccess.GetFieldInt(dt.Rows[0][1], 0);
+            }
             int curfiscalyear = FRPTService.GetCurrentFiscalYear();
             if (max < curfiscalyear) max = curfiscalyear;
             int defmin = DateTime.Today.Year - FRSParam.FrsYearsToCalcBeforeCurrentYear+1;  //防止过长时间的数据影响计算速度
