@@ -91,9 +91,9 @@ namespace FI.FIC.FrsCalculator.RPTCache
                     {
                         config.UsersAllPatchConfigLocs.Add("admin");
                     }
-                    // The same dicUserAcl instance is handed to every queued plan. Entries added
-                    // for later plans go into that same dictionary.
-                    var p = new CalcPreformationClass { Config = config, DicUserAcl = dicUserAcl };
+                    // Each queued plan gets its own copy of dicUserAcl. Entries added for later
+                    // plans go only into the original dictionary.
+                    var p = new CalcPreformationClass { Config = config, DicUserAcl = new Dictionary<string, FrsACL>(dicUserAcl) };
                     ThreadPool.QueueUserWorkItem(new WaitCallback(CalcPreformation), p);
                 }
 
@@ -175,10 +175,10 @@ namespace FI.FIC.FrsCalculator.RPTCache
                 // 指定部门和机构列表订阅的用户进行缓存
                 if (config.UsersWithThisConfig.Count > 0)
                 {
-                    // The returned list has the users whose drill-down differs from the first
-                    // user, plus that first user. Users with identical sorted drill-down
-                    // departments and locations are dropped, and the first user's render is saved
-                    // for each remaining user.
+                    // The returned list has the first user plus the users whose sorted drill-down
+                    // departments and locations equal that user's. Users with a different
+                    // drill-down are dropped, and the first user's render is saved for each
+                    // remaining user.
                     var lstFirstUserHaveAcl = RemoveUsersByEqualDrillDown(config, dicUserAcl);
 
                     string firstUserHaveAcl = lstFirstUserHaveAcl[0];
@@ -470,6 +470,7 @@ namespace FI.FIC.FrsCalculator.RPTCache
                         {
                             dic.Add(userReportKey, new List<string>());
                             firstKeys.Add(userReportKey);
+                            userReportList.Remove(user);
                             continue;
                         }
                         var firstLocs = string.Join(",", firstAcl.DrilldownLocations.OrderBy(s => s).ToArray());
@@ -478,13 +479,13 @@ namespace FI.FIC.FrsCalculator.RPTCache
                         {
                             dic.Add(userReportKey, new List<string>());
                             firstKeys.Add(userReportKey);
+                            userReportList.Remove(user);
                             continue;
                         }
                         // 跟第一个drillDown acl相同的将用户加入进去
                         dic[firstKeys[0]].Add(user);
-                        // The user is removed from the result by value. The first user of a group
-                        // is never removed because it is never compared with itself.
-                        userReportList.Remove(user);
+                        // The user stays in the result. Users whose drill-down differs are removed
+                        // by value; the first user is never removed because it is never compared.
                     }
                 }
             }
