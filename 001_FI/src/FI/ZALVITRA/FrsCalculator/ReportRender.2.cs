@@ -134,13 +134,13 @@ namespace FI.FIC.FrsCalculator
         }
 
         /// <summary>
-        /// selectedLoc must be non-null here, or Split throws. Blank entries are skipped, and if
+        /// A null selectedLoc is treated as empty. Blank entries are skipped, and if
         /// none remain the result is "All".
         /// </summary>
         private string GetTitleLocation(string selectedLoc)
         {
             string retString = "";
-            string[] locations = selectedLoc.Split(',');
+            string[] locations = (selectedLoc ?? "").Split(',');
             foreach (string id in locations)
             {
                 if (id.Trim() != "")
@@ -203,7 +203,7 @@ namespace FI.FIC.FrsCalculator
         private string GetTitleDepartment(string selectedDept)
         {
             string retString = "";
-            string[] departments = selectedDept.Split(',');
+            string[] departments = (selectedDept ?? "").Split(',');
             foreach (string id in departments)
             {
                 if (id.Trim() != "")
@@ -621,9 +621,9 @@ namespace FI.FIC.FrsCalculator
 
         private string GetTodayString()
         {
-            // Today is converted to UTC and then shifted by TimeZoneOffset minutes, which is
+            // The current UTC time is shifted by TimeZoneOffset minutes, which is
             // subtracted, to get the viewer's date.
-            DateTime dt = DateTime.Today.ToUniversalTime();
+            DateTime dt = DateTime.UtcNow;
             dt = dt.AddMinutes(-1 * TimeZoneOffset);
             string month = RptDateConvert.GetMonthString(dt.Month);
             return string.Format("{0} {1}, {2}", month, dt.Day, dt.Year);
