@@ -174,6 +174,8 @@ namespace FI.FIC.Models.FRPT.Budget
         {
             var args = new List<object> { budgetIID, dep ?? "" };
             string strloc = GetListParameters(loc, args);
+            if (strloc.Length == 0)
+                strloc = "NULL";
             return FRPTService.GetDatatableFromData("SELECT * FROM BudgetDataEntry WHERE BUDGETIID={0} AND BudgetDepartment={1} AND BudgetLocation in (" + strloc + ")", args.ToArray());
         }
 
