@@ -642,6 +642,7 @@ namespace FI.FIC.Models.FRPT.Budget
                     {
                         decimal val = BudgetFormula.CalcFormula(_budget, _currentRow, _currentCol, 100, cache);
                         col.DisplayFormat = DigitalFormat.Percentage;
+                        val = val * 100;
                         td.InnerHtml = string.Format("<div style='width:{0}px'>{1}</div>", col.Width, GetFormattedValue(val, cell, col));
                     }
                     else if (col.ColumnType == BudgetColumnType.EnterValue)
