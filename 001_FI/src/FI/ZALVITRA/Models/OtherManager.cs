@@ -99,7 +99,7 @@ public partial class OtherManager : ManagerBase
             if (connection.ConnectionType == DataConnectionType.CubeService)
             {                
                 string url = null; ;
-                string siteURL = "";
+                string siteURL = connection.DetailProperties.ServerName;
                 // The scheme comes from IsCAAuthentication, not from ServerName: https when it is
                 // set, http otherwise.
                 if (connection.ExtendedInfo.IsCAAuthentication)
