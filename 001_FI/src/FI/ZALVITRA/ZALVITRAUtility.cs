@@ -260,9 +260,9 @@ namespace FI.FIC
                 {
                     string strCol = GetColumn(li_Schemata.Rows[i]["ColumnName"].ToString(),
                         (Type)li_Schemata.Rows[i]["DataType"],
-                        (int)li_Schemata.Rows[i]["ColumnSize"],
-                        (int)li_Schemata.Rows[i]["NumericPrecision"],
-                        (int)li_Schemata.Rows[i]["NumericScale"]);
+                        ConvertToInt(li_Schemata.Rows[i]["ColumnSize"], 0),
+                        ConvertToInt(li_Schemata.Rows[i]["NumericPrecision"], 0),
+                        ConvertToInt(li_Schemata.Rows[i]["NumericScale"], 0));
 
                     if (i == li_Schemata.Rows.Count - 1)
                     {
@@ -699,7 +699,28 @@ namespace FI.FIC
                     {
                         DataColumn dc = json.Columns[column.Key];
                         var value = ((JValue)column.Value).Value;
-                        if (dc.DataType != typeof(string))
+                        if (dc.DataType == typeof(DateTime) || dc.DataType == typeof(Guid))
+                        {
+                            DateTime d;
+                            Guid g;
+                            if (value is DateTime || value is Guid)
+                            {
+                                dr[column.Key] = value;
+                            }
+                            else if (value != null && dc.DataType == typeof(DateTime) && DateTime.TryParse(value.ToString(), out d))
+                            {
+                                dr[column.Key] = d;
+                            }
+                            else if (value != null && dc.DataType == typeof(Guid) && Guid.TryParse(value.ToString(), out g))
+                            {
+                                dr[column.Key] = g;
+                            }
+                            else
+                            {
+                                dr[column.Key] = DBNull.Value;
+                            }
+                        }
+                        else if (dc.DataType != typeof(string))
                         {
                             decimal val = 0;
                             if (value is decimal)
@@ -785,10 +806,22 @@ namespace FI.FIC
                             }
 
                             dataTable = new DataTable();
-                            foreach (XElement Cell in Row.Descendants(xmlns + "Data"))
+                            foreach (XElement Cell in Row.Elements(xmlns + "Cell"))
                             {
+                                // A header Cell's ss:Index and a Cell without Data place the
+                                // columns as in data rows.
+                                XAttribute indexAttribute = Cell.Attribute(xmlns + "Index");
+                                while (indexAttribute != null && columnOffset < int.Parse(indexAttribute.Value) - 1)
+                                {
+                                    dataTable.Columns.Add(new DataColumn());
+                                    columnOffset++;
+                                }
                                 DataColumn column = new DataColumn();
-                                column.ColumnName = Cell.Value;
+                                XElement data = Cell.Element(xmlns + "Data");
+                                if (data != null)
+                                {
+                                    column.ColumnName = data.Value;
+                                }
                                 dataTable.Columns.Add(column);
                                 columnOffset++;
                             }
@@ -803,14 +836,23 @@ namespace FI.FIC
                         {
                             DataRow dataTableRow = dataTable.NewRow();
 
-                            foreach (XElement Cell in Row.Descendants(xmlns + "Data"))
+                            foreach (XElement Cell in Row.Elements(xmlns + "Cell"))
                             {
+                                XAttribute indexAttribute = Cell.Attribute(xmlns + "Index");
+                                if (indexAttribute != null && !string.IsNullOrEmpty(indexAttribute.Value))
+                                {
+                                    columnOffset = int.Parse(indexAttribute.Value) - 1;
+                                }
                                 //handle missing columns
-                                if (columnOffset == dataTable.Columns.Count)
+                                while (columnOffset >= dataTable.Columns.Count)
                                 {
                                     dataTable.Columns.Add(new DataColumn());
                                 }
-                                dataTableRow[columnOffset] = Cell.Value;
+                                XElement data = Cell.Element(xmlns + "Data");
+                                if (data != null)
+                                {
+                                    dataTableRow[columnOffset] = data.Value;
+                                }
                                 columnOffset++;
                             }
                             dataTable.Rows.Add(dataTableRow);
@@ -1101,13 +1143,16 @@ namespace FI.FIC
         private static Action<object, object> PropertySetter(PropertyInfo property)
         {
             Action<object, object> setter;
-            if (_propertySetters == null)
+            lock (_propertySettersLock)
             {
-                _propertySetters = new Dictionary<PropertyInfo, Action<object, object>>();
-            }
-            else if (_propertySetters.TryGetValue(property, out setter))
-            {
-                return setter;
+                if (_propertySetters == null)
+                {
+                    _propertySetters = new Dictionary<PropertyInfo, Action<object, object>>();
+                }
+                else if (_propertySetters.TryGetValue(property, out setter))
+                {
+                    return setter;
+                }
             }
 
             ParameterExpression instance = Expression.Parameter(typeof(object), "instance");
@@ -1116,10 +1161,15 @@ namespace FI.FIC
             var valueCast = Expression.Convert(param, property.PropertyType);
             setter = Expression.Lambda<Action<object, object>>(Expression.Call(instanceCast, property.GetSetMethod(), valueCast), instance, param).Compile();
 
-            _propertySetters.Add(property, setter);
+            lock (_propertySettersLock)
+            {
+                _propertySetters[property] = setter;
+            }
             return setter;
         }
 
         static Dictionary<PropertyInfo, Action<object, object>> _propertySetters = null;
+
+        private static readonly object _propertySettersLock = new object();
     }
 }
