@@ -151,7 +151,8 @@ namespace FRPTAccount
                             table = new DataTable();
                             foreach (DataRow row in schema.Rows)
                             {
-                                table.Columns.Add(row["ColumnName"].ToString(), (Type)row["DataType"]);
+                                var columnName = row["ColumnName"].ToString();
+                                table.Columns.Add(table.Columns.Contains(columnName) ? null : columnName, (Type)row["DataType"]);
                             }
                         }
                         if (table != null)
@@ -160,7 +161,7 @@ namespace FRPTAccount
                             {
                                 DataRow newRow = table.NewRow();
                                 foreach (DataColumn column in table.Columns)
-                                    newRow[column] = reader[column.ColumnName];
+                                    newRow[column] = reader[column.Ordinal];
                                 table.Rows.Add(newRow);
                             }
                         }
