@@ -133,7 +133,7 @@ namespace FI.FIC.Email
 			}
 			else if (item.Frequency == ScheduleFrequencies.Yearly) // yearly
 			{
-				DateTime dt = DateTime.Now;
+				DateTime dt = now;
 				if (item.MonthOfYear != dt.Month)
 					return false;
 
@@ -169,7 +169,7 @@ namespace FI.FIC.Email
 			{
 				DateTime dt = item.Daily.OcurrsOnceAt;
 				TimeSpan interval = now.TimeOfDay - dt.TimeOfDay;
-				if (interval.TotalMinutes < 0 || interval.TotalMinutes > 1.0)
+				if (interval.TotalMinutes < 0 || interval.TotalMinutes > 2 * OFFSET_MINUTES || last >= now.Date + dt.TimeOfDay)
 				{
 					return false;
 				}
@@ -771,7 +771,7 @@ table { font-size: 12px; }
 						foreach (var col in gridChart.Columns)
 						{
 							if (gws.FirstOrDefault(c => c.ColumnKey == (col.IID ?? col.Caption)) == null)
-								gws.Add(new ChartGridWidth { ColumnKey = col.Caption, OrderIndex = gws.Count, Sort = col.Sort, Width = col.Width, Visible = col.Visible == true ? 1 : 0 });
+								gws.Add(new ChartGridWidth { ColumnKey = col.IID ?? col.Caption, OrderIndex = gws.Count, Sort = col.Sort, Width = col.Width, Visible = col.Visible == true ? 1 : 0 });
 						}
 
 						if (gridChart.EColumns != null)
@@ -779,7 +779,7 @@ table { font-size: 12px; }
 							foreach (var ext in gridChart.EColumns)
 							{
 								if (gws.FirstOrDefault(c => c.ColumnKey == ext.IID) == null)
-									gws.Add(new ChartGridWidth { ColumnKey = ext.ColumnHeader, OrderIndex = gws.Count, Sort = 0, Width = ext.Width, Visible = 1 });
+									gws.Add(new ChartGridWidth { ColumnKey = ext.IID, OrderIndex = gws.Count, Sort = 0, Width = ext.Width, Visible = 1 });
 							}
 						}
 
@@ -1097,13 +1097,14 @@ table { font-size: 12px; }
 					}
 				}
 				// pivots
+				bool mailSent = false;
 				try
 				{
 					if (!item.Schedule.OnlySendAttachment)
 					{
 						html.Append("<br/><p>");
 						string allstring = ResManager.GetLanguage(user.UserLanguage, "VALRITRA_FIC_CHARTS_COMMONCHART_A007");
-						foreach (Pivot p in chart.Pivots)
+						foreach (Pivot p in chart.Pivots ?? Enumerable.Empty<Pivot>())
 						{
 							if (p.Type != PivotType.All)
 								continue;
@@ -1189,6 +1190,7 @@ table { font-size: 12px; }
 						}
 
 						FICHostEnvironment.SendMail(message);
+						mailSent = true;
 
 						// record it
 						using (stream)
@@ -1202,6 +1204,9 @@ table { font-size: 12px; }
 				catch (Exception ex)
 				{
 					FICHostEnvironment.WriteLog("ERROR", "Email Sending", "DoLoadData.SendMail", ex.Message, ex.ToString());
+					// Once the mail is out, a failed success log must not make the caller send it again.
+					if (!mailSent)
+						throw;
 				}
 
 				lock (syncObject)
@@ -1372,7 +1377,7 @@ table { font-size: 12px; }
 					{
 						if (w.Sort > 0)
 						{
-							sortIndex = k;
+							sortIndex = Array.IndexOf(cols, w);
 							ss = w.Sort;
 						}
 						k++;
@@ -1466,7 +1471,7 @@ table { font-size: 12px; }
 								}
 
 								var cell = row.Values[w.Key];
-								if (!string.IsNullOrEmpty(cell.Color))
+								if (cell != null && !string.IsNullOrEmpty(cell.Color))
 								{
 									style += "color: " + HttpUtility.HtmlAttributeEncode(cell.Color);
 								}
@@ -1518,7 +1523,7 @@ table { font-size: 12px; }
 							}
 
 							var cell = t.Values[w.Key];
-							if (!string.IsNullOrEmpty(cell.Color))
+							if (cell != null && !string.IsNullOrEmpty(cell.Color))
 							{
 								style += " color: " + HttpUtility.HtmlAttributeEncode(cell.Color);
 							}
@@ -1853,7 +1858,7 @@ table { font-size: 12px; }
 				}
 				try
 				{
-					decimal d = (decimal)cell.Value;
+					decimal d = cell.Value is float ? (decimal)(float)cell.Value : (decimal)cell.Value;
 					if (cell.DisplayType == ECellDisplayType.Percentage)
 					{
 						d = d * 100;
