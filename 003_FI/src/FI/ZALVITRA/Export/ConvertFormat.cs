@@ -88,9 +88,9 @@ namespace FI.FIC.Export
 
             if (mc.Count > 0)
             {
-                for (int i = 1; i < mc.Count; i++)
+                for (int i = mc.Count - 1; i >= 1; i--)
                 {
-                    excelFormat = excelFormat.Replace(mc[i].Value, "");
+                    excelFormat = excelFormat.Remove(mc[i].Index, mc[i].Length);
                 }
                 if (string.Equals(mc[0].Value, "{0}", StringComparison.OrdinalIgnoreCase))
                 {
