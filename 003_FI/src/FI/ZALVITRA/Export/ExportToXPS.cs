@@ -65,7 +65,7 @@ namespace FI.FIC.Export
                 }
 
                 reportData.Title = frptObj.DataTitle;
-                int[] pages = GetFRPTPageCount(xpsObj, reportData.DisplayRows.Count);
+                int[] pages = GetFRPTPageCount(xpsObj, reportData.DisplayRows == null ? 0 : reportData.DisplayRows.Count);
                 pageCount = pages.Length;
                 fPages = new FixedPage[pageCount];
 
@@ -693,7 +693,7 @@ namespace FI.FIC.Export
                         for (int q = p + 1; q < row.DisplayCells.Count; q++)
                         {
                             ECellDisplayData ctrl2 = row.DisplayCells[q];
-                            if (ctrl.Value.Equals(ctrl2.Value))
+                            if (object.Equals(ctrl.Value, ctrl2.Value))
                             {
                                 curCol = q;
                             }
@@ -1018,7 +1018,7 @@ namespace FI.FIC.Export
             else if (xpsObj is XpsFRPTObject)
             {
                 XpsFRPTObject rptObj = xpsObj as XpsFRPTObject;
-                height = rptObj.RowHeights.Sum() + 100;
+                height = (rptObj.RowHeights == null ? 0 : rptObj.RowHeights.Sum()) + 100;
             }
             else if (xpsObj is XpsFreeChartObject)
             {
@@ -1393,7 +1393,7 @@ namespace FI.FIC.Export
                     specifyFieldName = cellProperty.CellValue.Substring(cellProperty.CellValue.IndexOf('.') + 1);
                 }
 
-                if (xpsObj.SpecifyFieldName.Equals(specifyFieldName))
+                if (!string.IsNullOrEmpty(xpsObj.SpecifyFieldName) && xpsObj.SpecifyFieldName.Equals(specifyFieldName))
                 {
                     int index = -1;
                     if (int.TryParse(displayData.Data.ToString(), out index) && index >= 0 && index < xpsObj.ImageNames.Length)
@@ -1427,14 +1427,14 @@ namespace FI.FIC.Export
                         }
                         catch (Exception)
                         {
-                            valueColumn = displayData.Data.ToString();
+                            valueColumn = displayData.Data == null ? "" : displayData.Data.ToString();
                         }
 
                         cell.Value = valueColumn;
                     }
                     else
                     {
-                        cell.Value = displayData.Data.ToString();
+                        cell.Value = displayData.Data == null ? "" : displayData.Data.ToString();
                     }
                 }
                 else if (displayData.Data != null)
