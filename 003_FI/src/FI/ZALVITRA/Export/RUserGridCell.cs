@@ -32,6 +32,8 @@ namespace FI.FIC.Export
                     // and ColumnIndex setters below pass values through unclamped.
                     Content.SetValue(Grid.RowProperty, _RowIndex >= 0 ? _RowIndex : 0);
                     Content.SetValue(Grid.ColumnProperty, _ColumnIndex >= 0 ? _ColumnIndex : 0);
+                    Content.SetValue(Grid.RowSpanProperty, _RowSpan);
+                    Content.SetValue(Grid.ColumnSpanProperty, _ColumnSpan);
                 }
             }
         }
