@@ -100,7 +100,7 @@ namespace FI.FIC.Export
                             // Channel values outside 0 to 255 or non-numeric parts throw, and the
                             // catch below turns that into the fallback colour.
                             string html = System.Drawing.ColorTranslator.ToHtml(System.Drawing.Color.FromArgb(
-                                Convert.ToInt32(parts[3]), Convert.ToInt32(parts[0]), Convert.ToInt32(parts[1]), Convert.ToInt32(parts[2])));
+                                Convert.ToInt32(Math.Floor(Convert.ToDouble(parts[3], CultureInfo.InvariantCulture))), Convert.ToInt32(parts[0]), Convert.ToInt32(parts[1]), Convert.ToInt32(parts[2])));
                             // The HTML form carries only RGB, so the alpha part is dropped and the
                             // result is always opaque. For example, "rgba(255,0,0,0.5)" gives FF
                             // FF 00 00.
