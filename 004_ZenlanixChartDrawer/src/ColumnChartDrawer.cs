@@ -208,7 +208,7 @@ namespace Zenlanix.Chart.Drawer
                 var halfCount = (float)seriesCount/ 2;
                 // The running stack heights are kept separately for negative and positive values,
                 // indexed by category.
-                var yMaxStackLines = columns.Max(s => s.DataPoints.Length);
+                var yMaxStackLines = columns.Select(s => s.DataPoints.Length).DefaultIfEmpty(0).Max();
                 double?[] minStackedLines = new double?[yMaxStackLines];
                 double?[] maxStackedLines = new double?[yMaxStackLines];
                 Font stackedFont;
