@@ -223,10 +223,10 @@ namespace Zenlanix.Chart.Drawer
                     g.RotateTransform(180f);
                     brush = Brushes.Black;
                     //绘制表盘文字                   
-                    for (int i = 0; i < 6; i++)
+                    for (int i = 0; i < 6 && Gauge.Labels != null && i < Gauge.Labels.Length; i++)
                     {
-                        // Exactly six labels are read here, one every 36 degrees; fewer than six
-                        // throws.
+                        // Up to six labels are read here, one every 36 degrees; missing labels
+                        // are not drawn.
                         string s = Gauge.Labels[i];
                         double rad = Radians(i * 36);
                         float px = Round(-(radius + -50 * ratio) * (float)Math.Cos(rad));
