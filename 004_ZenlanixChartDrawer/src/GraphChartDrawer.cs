@@ -654,6 +654,13 @@ namespace Zenlanix.Chart.Drawer
                 }
             }
 
+            if (maxValue == double.MinValue || minValue == double.MaxValue)
+            {
+                xmax = 1;
+                xmin = 0;
+                return 1;
+            }
+
             if (maxValue == minValue)
             {
                 if (minValue > 0)
