@@ -48,6 +48,11 @@ namespace FI.FIC
             // "ZH-CHS\REPORT.XML" share one cached document.
             string key = relativepath.ToUpper();
 
+            XmlDocument d = null;
+            bool found;
+
+            lock (_sycresload)
+            {
             if (_Documents.ContainsKey(key) == false)
             {
                 // The check is repeated inside the lock so two threads cannot both load and Add
@@ -64,10 +69,10 @@ namespace FI.FIC
                     }
                 }
             }
+            found = _Documents.TryGetValue(key, out d);
+            }
 
-            XmlDocument d = null;
-
-            if(_Documents.TryGetValue(key, out d))
+            if(found)
             {
                 if (d != null)
                 {
@@ -137,7 +142,7 @@ namespace FI.FIC
         private static Dictionary<string, XmlDocument> _Documents = new Dictionary<string, XmlDocument>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
-        /// Guards only the loading of documents and adding them to _Documents.
+        /// Guards all access to _Documents.
         /// </summary>
         private static object _sycresload = new object();
     }
