@@ -126,6 +126,8 @@ namespace Zenlanix.Data
         /// </summary>
         private void ConvertRowToBuffer(BinaryWriter bw, object[] row)
         {
+            if (row.Length < _Columns.Count)
+                Array.Resize(ref row, _Columns.Count);
             for (int i = 0; i < row.Length; i++)
             {
                 var datatype = _Columns[i].DataType;
