@@ -70,8 +70,9 @@ namespace Zenlanix.Net
             }
             else
             {
-                // When the wait times out the request is not aborted, so the callbacks may still
+                // When the wait times out the request is aborted, but the callbacks may still
                 // run later and write the shared fields.
+                myHttpWebRequest.Abort();
                 throw new FINetworkException(5u, "Access network timed out.", null);
             }
         }
@@ -98,7 +99,16 @@ namespace Zenlanix.Net
 
             // The response is only requested after the whole body has been written, so the
             // callbacks run in that order.
-            rs.Request.BeginGetResponse(new AsyncCallback(GetResponseCallback), rs);
+            try
+            {
+                rs.Request.BeginGetResponse(new AsyncCallback(GetResponseCallback), rs);
+            }
+            catch (Exception ex)
+            {
+                // Abort() after a timeout makes BeginGetResponse throw here.
+                _Exception = ex;
+                allDone.Set();
+            }
         }
 
 
