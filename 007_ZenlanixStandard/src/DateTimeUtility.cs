@@ -84,8 +84,8 @@ namespace Zenlanix.Standard
             {
                 if (!tz.SupportsDaylightSavingTime)
                 {
-                    // Hours drops minutes, so a +5:30 zone matches 5.
-                    if (tz.BaseUtcOffset.Hours == temp)
+                    // The offset must be whole hours, so a +5:30 zone does not match 5.
+                    if (tz.BaseUtcOffset == TimeSpan.FromHours(temp))
                         return tz;
                 }
             }
