@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace Zenlanix.Standard
@@ -163,11 +164,11 @@ namespace Zenlanix.Standard
         }   
         public Position(string latlon)
         {
-            // Expects "lat,lon"; Double.Parse follows the current culture, so a comma decimal
-            // separator would break the split.
+            // Expects "lat,lon"; Double.Parse uses the invariant culture, so the decimal
+            // separator is always a dot and does not clash with the split.
             var v = latlon.Split(',');
-            Latitude = Double.Parse(v[0]);
-            Longtitude = Double.Parse(v[1]);
+            Latitude = Double.Parse(v[0], CultureInfo.InvariantCulture);
+            Longtitude = Double.Parse(v[1], CultureInfo.InvariantCulture);
         }
         public Position Move(double offset_lat, double offset_lon)
         {
@@ -176,8 +177,8 @@ namespace Zenlanix.Standard
 
         public override string ToString()
         {
-            // Formatted with the current culture, paired with the culture-dependent parsing above.
-            return string.Format("{0},{1}", Latitude, Longtitude);
+            // Formatted with the invariant culture, paired with the invariant parsing above.
+            return string.Format(CultureInfo.InvariantCulture, "{0},{1}", Latitude, Longtitude);
         }
 
 
