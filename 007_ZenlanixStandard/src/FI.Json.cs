@@ -261,9 +261,8 @@ namespace Zenlanix.Standard
             }
             if (je.ValueKind == JsonValueKind.Number)
             {
-                // Goes through double, so large integers can lose digits and the text follows the
-                // current culture.
-                return je.GetDouble().ToString();
+                // Returns the number's text exactly as written in the JSON.
+                return je.GetRawText();
             }
             if (je.ValueKind == JsonValueKind.True || je.ValueKind == JsonValueKind.False)
             {
