@@ -47,6 +47,18 @@ namespace Zenlanix.Standard
             return request;
         }
 
+        private static async Task<WebResponse> GetResponseWithTimeoutAsync(HttpWebRequest req)
+        {
+            using (CancellationTokenSource cts = new CancellationTokenSource())
+            {
+                Task<WebResponse> task = req.GetResponseAsync();
+                if (await Task.WhenAny(task, Task.Delay(req.Timeout, cts.Token)) != task)
+                    req.Abort();
+                cts.Cancel();
+                return await task;
+            }
+        }
+
         public HttpWebRequestTransferChannel(string url)
             : base(url)
         {
@@ -158,7 +170,7 @@ namespace Zenlanix.Standard
                 }
             }
 
-            var r = await req.GetResponseAsync();
+            var r = await GetResponseWithTimeoutAsync(req);
             using (HttpWebResponse response = (HttpWebResponse)r)
             {
                 using (Stream sr = response.GetResponseStream())
@@ -181,7 +193,7 @@ namespace Zenlanix.Standard
                     zip.Close();
                 }
             }
-            var s = await req.GetResponseAsync();
+            var s = await GetResponseWithTimeoutAsync(req);
             using (HttpWebResponse response = (HttpWebResponse)s)
             {
                 using (Stream sr = response.GetResponseStream())
@@ -273,7 +285,7 @@ namespace Zenlanix.Standard
                     req.Timeout = (int)timeout.TotalMilliseconds;
                     req.Proxy = null;
                     req.UserAgent = "FI HttpWebRequest";
-                    var r = await req.GetResponseAsync();
+                    var r = await GetResponseWithTimeoutAsync(req);
                     using (HttpWebResponse response = (HttpWebResponse)r)
                     {
                         using (Stream stream = response.GetResponseStream())
