@@ -98,6 +98,7 @@ namespace Zenlanix.Standard.Net
                 catch (Exception er)
                 {
                     ex = er;
+                    (er as WebException)?.Response?.Close();
                 }
                 currindex = StepOne(ServerAddresses.Length, currindex);
             } while (currindex != startindex);
