@@ -155,19 +155,25 @@ namespace Zenlanix.Standard
             {
                 Exception lastEx = null;
                 var serverIndices = this.GetServerAddressIndices();
+                long startPos = dest.CanSeek ? dest.Position : 0;
 
                 for (int i = 0; i < serverIndices.Length; i++)
                 {
                     try
                     {
-                        // Every server writes into the same dest. A server that fails partway may
-                        // already have written bytes there before the next server is tried.
+                        // Every server writes into the same dest. When dest is seekable, bytes left
+                        // by a server that fails partway are dropped before the next server is tried.
                         this.PostToServer(this.ServerAddresses[serverIndices[i]], data, dest);
                         return;
                     }
                     catch (Exception ex)
                     {
                         lastEx = ex;
+                        if (dest.CanSeek)
+                        {
+                            dest.SetLength(startPos);
+                            dest.Position = startPos;
+                        }
                     }
                 }
 
@@ -227,6 +233,7 @@ namespace Zenlanix.Standard
                 Exception lastEx = null;
 
                 var serverIndices = this.GetServerAddressIndices();
+                long startPos = dest.CanSeek ? dest.Position : 0;
 
                 for (int i = 0; i < serverIndices.Length; i++)
                 {
@@ -240,6 +247,11 @@ namespace Zenlanix.Standard
                     catch (Exception ex)
                     {
                         lastEx = ex;
+                        if (dest.CanSeek)
+                        {
+                            dest.SetLength(startPos);
+                            dest.Position = startPos;
+                        }
                     }
                 }
 
