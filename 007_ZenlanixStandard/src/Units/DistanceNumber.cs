@@ -212,11 +212,11 @@ namespace Zenlanix.Standard.Units
         /// any label stored in JSON is ignored.
         /// </summary>
         [JsonConstructor]
-        public DistanceNumber(DistanceUnits units, double value)
+        public DistanceNumber(DistanceUnits unit, double value)
         {
             Value = value;
-            Unit = units;
-            Lable = UnitsToString(units);
+            Unit = unit;
+            Lable = UnitsToString(unit);
         }
 
         /// <summary>
@@ -373,7 +373,7 @@ namespace Zenlanix.Standard.Units
 
         public string ToString(IFormatProvider provider)
         {
-            return Value.ToString();
+            return Value.ToString(provider);
         }
 
         public object ToType(Type conversionType, IFormatProvider provider)
