@@ -9,8 +9,7 @@ namespace Zenlanix.Standard.Units
     {
         /// <summary>
         /// Bare distance names such as "km" and "kilometre" are read as speeds per hour. Only
-        /// "meter", "meters" and "metre" map to m/s, because the singular "metre" appears twice in
-        /// that list.
+        /// "meter", "meters", "metre" and "metres" map to m/s.
         /// </summary>
         private static readonly string[] KPH_Names = new[]
         {
@@ -20,7 +19,7 @@ namespace Zenlanix.Standard.Units
 
         private static readonly string[] MPS_Names = new[]
         {
-            "m/s", "m.s", "metre/s", "metres/s", "meter/s", "meters/s", "meter", "meters", "metre", "metre"
+            "m/s", "m.s", "metre/s", "metres/s", "meter/s", "meters/s", "meter", "meters", "metre", "metres"
         };
 
         /// <summary>
@@ -289,7 +288,7 @@ namespace Zenlanix.Standard.Units
 
         public string ToString(IFormatProvider provider)
         {
-            return Value.ToString();
+            return Value.ToString(provider);
         }
 
         public object ToType(Type conversionType, IFormatProvider provider)
