@@ -701,6 +701,10 @@ namespace Zenlanix.Data
 						return FIDbAccess.GetFieldBytes(value);
 					}
 					return FIDbAccess.GetFieldString(value,string.Empty);
+				case TypeCode.Single:
+					return Convert.ToSingle(FIDbAccess.GetFieldDouble(value,0d));
+				case TypeCode.SByte:
+					return Convert.ToSByte(FIDbAccess.GetFieldInt(value,0));
 				default:
 					return FIDbAccess.GetFieldString(value,string.Empty);
 			}
