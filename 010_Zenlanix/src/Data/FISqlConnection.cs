@@ -112,8 +112,16 @@ namespace Zenlanix.Data
         {
 
             SqlConnection db = new SqlConnection(ConnectionString);
-            db.Open();
-            return GetCommand(db, sql, values).ExecuteReader(CommandBehavior.SingleResult | CommandBehavior.CloseConnection);
+            try
+            {
+                db.Open();
+                return GetCommand(db, sql, values).ExecuteReader(CommandBehavior.SingleResult | CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                db.Dispose();
+                throw;
+            }
         }
 
         
@@ -130,35 +138,39 @@ namespace Zenlanix.Data
         {
             // Opens its own connection from the connection string, so rows are written outside any
             // caller transaction.
-            SqlBulkCopy bulkcopy = new SqlBulkCopy(ConnectionString);
-            bulkcopy.BatchSize = 1000; //one thousand rows of batch
-            bulkcopy.BulkCopyTimeout = CommandTimeout;
-            bulkcopy.DestinationTableName = desttablename;
-            // Columns are mapped by name, so the source column names must exist in the destination
-            // table; their order does not matter.
-            for (int i=0;i<reader.FieldCount;i++)
+            using (SqlBulkCopy bulkcopy = new SqlBulkCopy(ConnectionString))
             {
-                string columnname = reader.GetName(i);
-                bulkcopy.ColumnMappings.Add(columnname, columnname);
+                bulkcopy.BatchSize = 1000; //one thousand rows of batch
+                bulkcopy.BulkCopyTimeout = CommandTimeout;
+                bulkcopy.DestinationTableName = desttablename;
+                // Columns are mapped by name, so the source column names must exist in the destination
+                // table; their order does not matter.
+                for (int i=0;i<reader.FieldCount;i++)
+                {
+                    string columnname = reader.GetName(i);
+                    bulkcopy.ColumnMappings.Add(columnname, columnname);
+                }
+                
+                // The source reader is not closed here; the caller still owns it.
+                bulkcopy.WriteToServer(reader);
             }
-            
-            // The source reader is not closed here; the caller still owns it.
-            bulkcopy.WriteToServer(reader);
         }
 
         public override void BulkCopy(DataTable srctable, string desttablename)
         {
-            SqlBulkCopy bulkcopy = new SqlBulkCopy(ConnectionString);
-            bulkcopy.BatchSize = 1000; //one thousand rows of batch
-            bulkcopy.BulkCopyTimeout = CommandTimeout;
-            bulkcopy.DestinationTableName = desttablename;
-
-            for (int i = 0; i < srctable.Columns.Count; i++)
+            using (SqlBulkCopy bulkcopy = new SqlBulkCopy(ConnectionString))
             {
-                bulkcopy.ColumnMappings.Add(srctable.Columns[i].ColumnName, srctable.Columns[i].ColumnName);
-            }
+                bulkcopy.BatchSize = 1000; //one thousand rows of batch
+                bulkcopy.BulkCopyTimeout = CommandTimeout;
+                bulkcopy.DestinationTableName = desttablename;
 
-            bulkcopy.WriteToServer(srctable);
+                for (int i = 0; i < srctable.Columns.Count; i++)
+                {
+                    bulkcopy.ColumnMappings.Add(srctable.Columns[i].ColumnName, srctable.Columns[i].ColumnName);
+                }
+
+                bulkcopy.WriteToServer(srctable);
+            }
         }
 
 
