@@ -43,8 +43,8 @@ namespace Zenlanix.Net.FileDownload
 
         public static byte[] GetFileData(string baseurl, string foldername, string filename)
         {
-            // Base64 can hold '+', '/' and '=', which are also added to the URL unencoded.
-            var fn = Convert.ToBase64String(Encoding.UTF8.GetBytes(filename));//to skip spec char
+            // Base64 can hold '+', '/' and '=', which are escaped before being added to the URL.
+            var fn = Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(filename)));//to skip spec char
             var url = CombinURL(baseurl, FILESVC_PAGE + foldername) + "&tp=1&fn=" + fn;
             return GetDataFromServer(url);
         }
