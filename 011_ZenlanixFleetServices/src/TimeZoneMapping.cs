@@ -154,7 +154,7 @@ namespace Zenlanix.Fleet.Services
         private static readonly string[] TimeZones = new string[] {
 "Dateline Standard Time,,",
 "UTC-11,Pacific/Pago_Pago,Pacific/Samoa",
-"Hawaiian Standard Time,America/Adak,US/Hawaii",
+"Hawaiian Standard Time,Pacific/Honolulu,US/Hawaii",
 "Aleutian Standard Time,America/Adak,US/Aleutian",
 "Marquesas Standard Time,Pacific/Marquesas,Pacific/Marquesas",
 "UTC-09,America/Metlakatla,America/Metlakatla",
@@ -172,7 +172,7 @@ namespace Zenlanix.Fleet.Services
 "Central Standard Time (Mexico),America/Monterrey,America/Monterrey",
 "Canada Central Standard Time,America/Regina,America/Regina",
 "Eastern Standard Time,America/New_York,America/New_York",
-"Eastern Standard Time (Mexico),America/New_York,America/New_York",
+"Eastern Standard Time (Mexico),America/Cancun,America/Cancun",
 "US Eastern Standard Time,America/Indiana/Indianapolis,America/Indiana/Indianapolis",
 "Cuba Standard Time,America/Havana,America/Havana",
 "SA Pacific Standard Time,America/Eirunepe,America/Eirunepe",
