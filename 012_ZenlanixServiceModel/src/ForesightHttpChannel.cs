@@ -114,25 +114,37 @@ namespace Zenlanix.ServiceModel
             webrequest.ContentLength = zipdata.Length;
             // The asynchronous calls are polled every 10 ms rather than awaited, so the calling
             // thread stays blocked until each step completes.
+            DateTime Start = DateTime.Now;
             var result = webrequest.BeginGetRequestStream(null, null);
             while (!result.IsCompleted)
             {
+                if ((DateTime.Now - Start).TotalMilliseconds > webrequest.Timeout)
+                {
+                    webrequest.Abort();
+                    throw new WebException("Access network timed out", WebExceptionStatus.Timeout);
+                }
                 Thread.Sleep(10);
             }
             using (Stream reqStream = webrequest.EndGetRequestStream(result))
             {
+                Start = DateTime.Now;
                 var asyncWrite = reqStream.BeginWrite(zipdata, 0, (int)zipdata.Length, null, null);
                 while (!asyncWrite.IsCompleted)
                 {
+                    if ((DateTime.Now - Start).TotalMilliseconds > webrequest.Timeout)
+                    {
+                        webrequest.Abort();
+                        throw new WebException("Access network timed out", WebExceptionStatus.Timeout);
+                    }
                     Thread.Sleep(10);
                 }
                 reqStream.EndWrite(asyncWrite);
                 reqStream.Flush();
             }
 
-            // Only the wait for the response is checked against the timeout. Opening the request
-            // stream and writing the body are polled without any limit.
-            DateTime Start = DateTime.Now;
+            // Opening the request stream, writing the body and waiting for the response are each
+            // checked against the timeout.
+            Start = DateTime.Now;
             var getResponse = webrequest.BeginGetResponse(null, null);
             while (!getResponse.IsCompleted)
             {
