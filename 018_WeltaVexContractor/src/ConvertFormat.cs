@@ -89,11 +89,11 @@ namespace WeltaVex.Contractor
             var formatStringInWord = myRegex.Matches(csharpFormat);
             if (formatStringInWord.Count > 0)
             {
-                for (var i = 1; i < formatStringInWord.Count; i++)
+                for (var i = formatStringInWord.Count - 1; i >= 1; i--)
                 {
                     // Only the first placeholder is converted. Later ones are removed so that the
                     // index lookups below find just the first.
-                    perceivedFormat = perceivedFormat.Replace(formatStringInWord[i].Value, "");
+                    perceivedFormat = perceivedFormat.Remove(formatStringInWord[i].Index, formatStringInWord[i].Length);
 
                 }
                 if(string.Equals (formatStringInWord[0].Value , "{0}",StringComparison.OrdinalIgnoreCase)  )
