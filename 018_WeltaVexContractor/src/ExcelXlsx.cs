@@ -78,6 +78,8 @@ namespace WeltaVex.Contractor
                     cellData.CFill = openXmlCell.CFill;
                     cellData.CFont = openXmlCell.CFont;
 
+                    cellData.FormatCode = openXmlCell.FormatCode;
+
                     // 将C#的格式代码，转换成EXCEL能显示的格式代码
                     if (openXmlCell.FormatType == CellFormatType.CSharp)
                     {
@@ -412,15 +414,15 @@ namespace WeltaVex.Contractor
         {
             StringBuilder valueBuilder = new StringBuilder();
 
-            // Records only which sides are present, not their style or color, so two borders with
-            // the same sides share one key and one stylesheet entry.
+            // Records each present side together with its full markup, including style and
+            // color, so only borders with identical sides share one key and one stylesheet entry.
             if (border != null)
             {
-                if (border.LeftBorder != null) valueBuilder.AppendLine("left");
-                if (border.RightBorder != null) valueBuilder.AppendLine("right");
-                if (border.TopBorder != null) valueBuilder.AppendLine("top");
-                if (border.BottomBorder != null) valueBuilder.AppendLine("bottom");
-                if (border.DialogalBorder != null) valueBuilder.AppendLine("dialogal");
+                if (border.LeftBorder != null) valueBuilder.AppendLine("left" + border.LeftBorder.OuterXml);
+                if (border.RightBorder != null) valueBuilder.AppendLine("right" + border.RightBorder.OuterXml);
+                if (border.TopBorder != null) valueBuilder.AppendLine("top" + border.TopBorder.OuterXml);
+                if (border.BottomBorder != null) valueBuilder.AppendLine("bottom" + border.BottomBorder.OuterXml);
+                if (border.DialogalBorder != null) valueBuilder.AppendLine("dialogal" + border.DialogalBorder.OuterXml);
             }
 
             string hashString = GetHashString(valueBuilder.ToString());
