@@ -4,6 +4,7 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -74,23 +75,40 @@ namespace WeltaVex.Contractor.ExportExcel
                             {
                                 cellValue = GetCellValue(cell, stringTablePart);
                                 dataTable.Columns.Add(cellValue, GetCellDataType(cell));
+                                if (cell.CellReference != null)
+                                {
+                                    dataTable.Columns[dataTable.Columns.Count - 1].Caption = Regex.Replace(cell.CellReference.Value, @"\d", "");
+                                }
                             }
+                            bool headerHasRefs = headerRow.Elements<Cell>().Any(c => c.CellReference != null);
 
                             foreach (Row row in rows)
                             {
-                                // Skips by RowIndex, not position, so if the first stored row is
-                                // not row 1 it is both the header and a data row.
-                                if (row.RowIndex == 1)
+                                // Skips the row taken as the header, whatever its row number.
+                                if (row == headerRow)
                                 {
                                     continue;
                                 }
                                 DataRow dataRow = dataTable.NewRow();
                                 int i = 0;
-                                // Cells are placed by position, not by column letter, so a row
-                                // missing a cell shifts later values one column left.
+                                // Cells are placed by column letter when the header has cell
+                                // references, otherwise by position; cells with no column are dropped.
                                 foreach (Cell cell in row)
                                 {
-                                    dataRow[i] = GetCellValue(cell, stringTablePart);
+                                    int target = i;
+                                    if (headerHasRefs && cell.CellReference != null)
+                                    {
+                                        string colStr = Regex.Replace(cell.CellReference.Value, @"\d", "");
+                                        target = -1;
+                                        for (int c = 0; c < dataTable.Columns.Count; c++)
+                                        {
+                                            if (dataTable.Columns[c].Caption == colStr) { target = c; break; }
+                                        }
+                                    }
+                                    if (target >= 0 && target < dataTable.Columns.Count)
+                                    {
+                                        dataRow[target] = GetCellValue(cell, stringTablePart);
+                                    }
                                     i++;
                                 }
                                 dataTable.Rows.Add(dataRow);
@@ -193,10 +211,10 @@ namespace WeltaVex.Contractor.ExportExcel
                                 {
                                     string colStr = Regex.Replace(cell.CellReference.Value, @"\d", "");
 
-                                    // Searches forward from the cell's position, so a row with
-                                    // gaps still lands each cell under its own column letter; a
-                                    // letter with no header column is dropped.
-                                    int nextindex = i;
+                                    // Searches all header columns, so a row with gaps still
+                                    // lands each cell under its own column letter; a letter with
+                                    // no header column is dropped.
+                                    int nextindex = 0;
                                     while (nextindex < dataTable.Columns.Count && dataTable.Columns[nextindex].Caption != colStr)
                                     {
                                         nextindex++;
@@ -268,7 +286,7 @@ namespace WeltaVex.Contractor.ExportExcel
                 {
 
                     double vdate = 0;
-                    if (double.TryParse(value, out vdate))
+                    if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out vdate))
                     {
                         value = vdate.ToString();
                         var fmt = stylepart.Stylesheet.CellFormats.ElementAt((int)cell.StyleIndex.Value) as CellFormat;
