@@ -349,6 +349,9 @@ namespace WeltaVex.Contractor
             // marginsarray stays null.
             if (layoutColumns.Length > 0)
             {
+                // Layout entries whose key names no column in the table are ignored.
+                layoutColumns = layoutColumns.Where(c => dt.Columns.Cast<DataColumn>().Any(dc => dc.ColumnName == c.ColumnKey)).ToArray();
+
                 // REMOVE all columns that don't exist in layoutcolumns
                 for (int ci = dt.Columns.Count - 1; ci >= 0; ci--)
                 {
