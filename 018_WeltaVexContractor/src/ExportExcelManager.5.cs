@@ -377,9 +377,11 @@ namespace WeltaVex.Contractor
             var layouts = JsonConvert.DeserializeObject<LayoutColumn[]>(colsLayout);
             // Action columns in the on-screen grid carry no exportable data.
             layouts = layouts.Where(x => x.ColumnKey != "Edit" && x.ColumnKey != "ONotes" && x.ColumnKey != "ChangeContractor").ToArray();
-            // This compares user types by their enum order, not by equality.
-            if (user.UserType < Zenlanix.Fleet.Services.User.UserTypes.FIAdmin)
-                layouts = layouts.Where(x => x.ColumnKey != "AssetGroup" && x.ColumnKey != "ChangeContractor").ToArray();
+            // Admin-only columns are dropped for anyone who is not an FIAdmin, matching the table
+            // built below.
+            if (user.UserType != Zenlanix.Fleet.Services.User.UserTypes.FIAdmin)
+                layouts = layouts.Where(x => x.ColumnKey != "AssetGroup" && x.ColumnKey != "ChangeContractor"
+                    && x.ColumnKey != "FIInstalltion" && x.ColumnKey != "Installer" && x.ColumnKey != "SalesOrderNumber").ToArray();
 
 
             ExportToExcel excel = new ExportToExcel();
