@@ -91,8 +91,8 @@ namespace WeltaVex.Contractor.FilterQ
                 task.CumulativeHours = FIDbAccess.GetFieldDouble(row["CUMULATIVE_HOURS"], 0);
                 task.MachineTaskHourCheck = FIDbAccess.GetFieldInt(row["MACHINETASKHOURCHECK"], 0);
                 task.DiffToService = FIDbAccess.GetFieldDouble(row["DIFFTOSERVICE"], 0);
-                // Null dates come back as DateTime.MinValue. When these are saved back through
-                // SaveByDealer, they are written as that value rather than NULL.
+                // Null dates come back as DateTime.MinValue. SaveByDealer writes a MinValue
+                // service-needed date back as NULL.
                 task.ESTServiceNeededBy = FIDbAccess.GetFieldDateTime(row["ESTSERVICENEEDEDBY"], DateTime.MinValue);
                 task.ESTShopDate = FIDbAccess.GetFieldDateTime(row["ESTSHIPDATE"], DateTime.MinValue);
                 task.UPSTrackingNumber = FIDbAccess.GetFieldString(row["UPSTRACKINGNUMBER"], string.Empty);
@@ -196,7 +196,7 @@ namespace WeltaVex.Contractor.FilterQ
                 task.AlternateAddressCity, task.AlternateAddressState, task.AlternateAddressZip, task.ShipNotes, task.UPSTrackingNumber,
                 task.TaskComplete, task.TaskCompletedHours, task.JobAddress1, task.JobAddress2, task.JobAddressCity, task.JobAddressState,
                 task.JobAddressZip, task.OrgMachineCode, task.ManufactuerMake, task.Model, task.CumulativeHours, task.MachineTaskHourCheck, task.DiffToService,
-                task.ESTServiceNeededBy, task.ESTShopDate, task.JobContactNumber, task.JobContact, task.OrganizationName, task.TaskID, task.AltJob,
+                (task.ESTServiceNeededBy == DateTime.MinValue ? (object)DBNull.Value : task.ESTServiceNeededBy), task.ESTShopDate, task.JobContactNumber, task.JobContact, task.OrganizationName, task.TaskID, task.AltJob,
                 task.AltJobSiteContact, (task.Approved ? useriid : Guid.Empty.ToString()));
 
                         tran.Commit();
@@ -245,9 +245,9 @@ namespace WeltaVex.Contractor.FilterQ
                             // The stored approval is read before the transaction starts. Only a
                             // task with no approver yet gets APPROVEDBY and APPROVEDDATETIME set,
                             // so re-saving an approved task keeps the first approver and
-                            // timestamp. A stored Guid.Empty string counts as an approver here,
-                            // although the read side treats it as not approved.
-                            if (string.IsNullOrWhiteSpace(approvedby))
+                            // timestamp. A stored Guid.Empty string counts as no approver here,
+                            // matching the read side.
+                            if (string.IsNullOrWhiteSpace(approvedby) || approvedby == Guid.Empty.ToString())
                             {
                                 tran.ExecSQL(@"update MACHINETASKS set REQUESTJRETOSERVICE={0},LASTUPDATEDBY={1},PRIORITY={2},CUSTOMERPO={3},CUSTOMERWO={4},ALTERNATEMAILSHIPADDRESS1={5},ALTERNATEMAILSHIPADDRESS2={6},
                 ALTERNATEMAILSHIPADDRESSCITY={7},ALTERNATEMAILSHIPADDRESSSTATE={8},ALTERNATEMAILSHIPADDRESSZIP={9},SHIPNOTES={10}, LASTUPDATEDON=GETUTCDATE(), RECVER=isnull(RECVER,0)+1,APPROVEDBY={1},
