@@ -182,7 +182,7 @@ namespace WeltaVex.Contractor
             if (String.IsNullOrEmpty(user.IID))
             {
                 // add operation, adding admin should be carefully executed by only super admin.
-                if (!IsAdminOrSuper(current.UserType) && user.UserType == FI.FIC.Contracts.DataObjects.Enumeration.FICUserTypes.Administrator)
+                if (!IsAdminOrSuper(current.UserType) && IsAdminOrSuper(user.UserType))
                 {
                     illegal = true;
                 }
@@ -190,7 +190,7 @@ namespace WeltaVex.Contractor
             else
             {
                 var target = FICHostEnvironment.GetUserByIID(user.IID);
-                if (current.UserType < user.UserType)
+                if (current.UserType < user.UserType || (target != null && current.UserType < target.UserType))
                 {
                     illegal = true;
                 }
