@@ -4,8 +4,7 @@ using System;
 namespace WeltaVex.Contractor.Machines
 {
     /// <summary>
-    /// Device record for display. Active has a getter only, so it stays at its default unless it is
-    /// set inside the class.
+    /// Device record for display.
     /// </summary>
     public class DeviceItem
     {
@@ -28,7 +27,7 @@ namespace WeltaVex.Contractor.Machines
         public string AlternativeSerialNumber { get; set; }
         public string SerialNumber { get; set; }
         public long Id { get; set; }
-        public bool Active { get; }
+        public bool Active { get; set; }
         public long DeviceID { get; set; }
         public bool FIInstalltion { get; set; }
         public string Installer { get; set; }
