@@ -235,6 +235,7 @@ namespace WeltaVex.Contractor.Machines
             {
                 return AdjustmentTime.ToString("M/d/yyyy h:mm tt");
             }
+            private set { }
         }
         [DataMember]
         public DateTime OdometerTime { get; set; }
@@ -245,6 +246,7 @@ namespace WeltaVex.Contractor.Machines
             {
                 return OdometerTime.ToString("M/d/yyyy h:mm tt");
             }
+            private set { }
         }
         [DataMember]
         public DateTime AdjustmentLocalTime { get; set; }
@@ -255,6 +257,7 @@ namespace WeltaVex.Contractor.Machines
             {
                 return AdjustmentLocalTime.ToString("M/d/yyyy h:mm tt");
             }
+            private set { }
         }
 
         [DataMember]
@@ -266,6 +269,7 @@ namespace WeltaVex.Contractor.Machines
             {
                 return OdometerLocalTime.ToString("M/d/yyyy h:mm tt");
             }
+            private set { }
         }
         [DataMember]
         public double Odometer
