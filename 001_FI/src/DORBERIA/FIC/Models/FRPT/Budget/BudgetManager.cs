@@ -165,12 +165,15 @@ namespace FI.FIC.Models.FRPT.Budget
                 // processed by exactly one worker thread.
                 Stack<string> _DepAndLocList = new Stack<string>(depAndLocList);
                 List<object[]> _Entries = new List<object[]>();
+                Exception _threadError = null;
                 BudgetInfo _TMPBUDGET = GetBudgetStructureByIID(budgetIID.ToString());
                 //启动10个线程执行线程任务
                 for (int i = 0; i < 10; i++)
                 {
                     Thread thread = new Thread(new ThreadStart(() =>
                     {
+                        try
+                        {
                         // Reading the count outside the lock is only a hint; the check is repeated
                         // inside the lock before popping.
                         while (_DepAndLocList.Count > 0)
@@ -252,6 +255,14 @@ namespace FI.FIC.Models.FRPT.Budget
                             }
 
                         }
+                        }
+                        catch (Exception threadEx)
+                        {
+                            lock (_DepAndLocList)
+                            {
+                                if (_threadError == null) _threadError = threadEx;
+                            }
+                        }
                     }));
                     thread.Name = "calcEntry" + i.ToString();
                     thread.Start();
@@ -263,6 +274,7 @@ namespace FI.FIC.Models.FRPT.Budget
                 {
                     threadPool.Pop().Join();
                 }
+                if (_threadError != null) throw _threadError;
                 // Existing rows for each pair are deleted and the new rows are bulk-inserted in
                 // one transaction, so a failed copy leaves the old data in place.
                 using (FIDbTransaction tran = FRPTService.BeginDataDbTransaction())
