@@ -80,6 +80,7 @@ namespace FI.FIC.Export
                     cellData.CBorder = openXmlCell.CBorder;
                     cellData.CFill = openXmlCell.CFill;
                     cellData.CFont = openXmlCell.CFont;
+                    cellData.FormatCode = openXmlCell.FormatCode;
                     //获得cellData的格式化字符串
                     if (openXmlCell.FormatType == CellFormatType.CSharp)
                     {
@@ -471,23 +472,23 @@ namespace FI.FIC.Export
             {
                 if (border.LeftBorder != null)
                 {
-                    sb.AppendLine("left");
+                    sb.AppendLine("left" + border.LeftBorder.OuterXml);
                 }
                 if (border.RightBorder != null)
                 {
-                    sb.AppendLine("right");
+                    sb.AppendLine("right" + border.RightBorder.OuterXml);
                 }
                 if (border.TopBorder != null)
                 {
-                    sb.AppendLine("top");
+                    sb.AppendLine("top" + border.TopBorder.OuterXml);
                 }
                 if (border.BottomBorder != null)
                 {
-                    sb.AppendLine("bottom");
+                    sb.AppendLine("bottom" + border.BottomBorder.OuterXml);
                 }
                 if (border.DialogalBorder != null)
                 {
-                    sb.AppendLine("dialogal");
+                    sb.AppendLine("dialogal" + border.DialogalBorder.OuterXml);
                 }
 
             }
