@@ -127,9 +127,17 @@ namespace Zenlanix.Data
             // No using block here: the reader owns the connection, and CloseConnection closes it
             // when the reader is disposed, so callers must dispose the reader.
             OracleConnection db = new OracleConnection(this.ConnectionString);
-            db.Open();
-            OracleCommand cmd1 = GetCommand(db, sql, values);
-            return cmd1.ExecuteReader(CommandBehavior.SingleResult | CommandBehavior.CloseConnection);
+            try
+            {
+                db.Open();
+                OracleCommand cmd1 = GetCommand(db, sql, values);
+                return cmd1.ExecuteReader(CommandBehavior.SingleResult | CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                db.Dispose();
+                throw;
+            }
         }
 
         public override void TestConnection()

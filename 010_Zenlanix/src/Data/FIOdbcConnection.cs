@@ -108,11 +108,19 @@ namespace Zenlanix.Data
         protected override IDataReader GetReaderBySQL(string sql, params object[] values)
         {
 
-            // The connection is not disposed here; CloseConnection ties it to the reader, which
+            // On success the connection is not disposed here; CloseConnection ties it to the reader, which
             // the caller must close.
             OdbcConnection db = new OdbcConnection(ConnectionString);
-            db.Open();
-            return GetCommand(db, sql, values).ExecuteReader(CommandBehavior.SingleResult | CommandBehavior.CloseConnection);
+            try
+            {
+                db.Open();
+                return GetCommand(db, sql, values).ExecuteReader(CommandBehavior.SingleResult | CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                db.Dispose();
+                throw;
+            }
 
         }
 
