@@ -287,7 +287,7 @@ namespace Zenlanix.Standard.Units
 
         public string ToString(IFormatProvider provider)
         {
-            return Value.ToString();
+            return Value.ToString(provider);
         }
 
         public object ToType(Type conversionType, IFormatProvider provider)
