@@ -186,13 +186,13 @@ namespace WeltaVex.Contractor.Maintenance
             ht.Append(WorkorderAlertsFormart(woid, lang, sessionid));
 
 
-            var items = wp.GetWOInspectItems(SystemParams.CompanyID, woid);
+            var items = wp.GetWOInspectItems(companyid, woid);
             if (items != null && items.Length > 0)
             {
                 foreach (var item in items)
                 {
                     // Each inspection item is fetched with its own service call, by the item's Id.
-                    var report = FleetServiceClientHelper.CreateClient<AssetInspectClient>(sessionid).GetInspection(SystemParams.CompanyID, item.Id);
+                    var report = FleetServiceClientHelper.CreateClient<AssetInspectClient>(companyid, sessionid).GetInspection(companyid, item.Id);
 
                     ht.Append(GenerateInspectionHtml(report, lang));
                 }
@@ -243,7 +243,7 @@ namespace WeltaVex.Contractor.Maintenance
             ht.AppendLine("");
             // The text is encoded first and then newlines become <br>, so the inserted tags are
             // not escaped.
-            ht.AppendFormat("<tr><td class='label'>" + SystemParams.GetTextByKey(lang, "P_WO_DESCRIPTION", "Description") + "</td><td>{0}</td></tr>", HttpUtility.HtmlEncode(wo.Description).Replace("\n", "<br>"));
+            ht.AppendFormat("<tr><td class='label'>" + SystemParams.GetTextByKey(lang, "P_WO_DESCRIPTION", "Description") + "</td><td>{0}</td></tr>", HttpUtility.HtmlEncode(wo.Description ?? "").Replace("\n", "<br>"));
             ht.AppendLine("");
 
             // Meter, cost, billing and completion fields print only for completed work orders.
@@ -282,7 +282,7 @@ namespace WeltaVex.Contractor.Maintenance
                 ht.AppendFormat("<tr><td class='label'>Bill To Job</td><td>{0}</td></tr>", HttpUtility.HtmlEncode(wo.BillToJobName));
                 ht.AppendLine("");
             }
-            ht.AppendFormat("<tr><td class='label'>" + SystemParams.GetTextByKey(lang, "P_WO_NOTES", "Notes") + "</td><td>{0}</td></tr>", HttpUtility.HtmlEncode(wo.Notes).Replace("\n", "<br>"));
+            ht.AppendFormat("<tr><td class='label'>" + SystemParams.GetTextByKey(lang, "P_WO_NOTES", "Notes") + "</td><td>{0}</td></tr>", HttpUtility.HtmlEncode(wo.Notes ?? "").Replace("\n", "<br>"));
             ht.AppendLine("");
             ht.AppendFormat("</table>");
             var workOrderInfoHtml = ht.ToString();
@@ -312,7 +312,7 @@ namespace WeltaVex.Contractor.Maintenance
             ht.AppendFormat("<tr><td class='label'>Billable</td><td>{0}</td></tr>", se.Billable ? "Yes" : "No");
             ht.AppendFormat("<tr><td class='label'>" + SystemParams.GetTextByKey(lang, "P_WO_DESCRIPTION", "Description") + "</td><td>{0}</td></tr>", HttpUtility.HtmlEncode(se.Description));
             ht.AppendLine("");
-            ht.AppendFormat("<tr><td class='label'>" + SystemParams.GetTextByKey(lang, "P_WO_NOTES", "Notes") + "</td><td>{0}</td></tr>", HttpUtility.HtmlEncode(se.Notes).Replace("\n", "<br>"));
+            ht.AppendFormat("<tr><td class='label'>" + SystemParams.GetTextByKey(lang, "P_WO_NOTES", "Notes") + "</td><td>{0}</td></tr>", HttpUtility.HtmlEncode(se.Notes ?? "").Replace("\n", "<br>"));
             ht.AppendLine("");
             ht.AppendLine("</table>");
             ht.AppendLine("</div>");
