@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Globalization;
 using System.Xml;
 
 namespace WeltaVex.Contractor.Shape
@@ -380,9 +381,9 @@ namespace WeltaVex.Contractor.Shape
             string[] slines = s.Split(',');
             MapPoint pt = new MapPoint();
             double ddd = 0;
-            if (double.TryParse(slines[0], out ddd))
+            if (double.TryParse(slines[0], NumberStyles.Float, CultureInfo.InvariantCulture, out ddd))
                 pt.Longitude = ddd;
-            if (double.TryParse(slines[1], out ddd))
+            if (double.TryParse(slines[1], NumberStyles.Float, CultureInfo.InvariantCulture, out ddd))
                 pt.Latitude = ddd;
             mpoints.Points.Add(pt);
         }
@@ -400,16 +401,16 @@ namespace WeltaVex.Contractor.Shape
             poly.Parts.Add(mpoints);
 
             string s = nodecoordinates.InnerText.Trim();
-            string[] slines = s.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] slines = s.Split(new char[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
             double ddd = 0;
             foreach (var sline in slines)
             {
                 string[] ss = sline.Split(',');
                 MapPoint pt = new MapPoint();
-                if (double.TryParse(ss[0], out ddd))
+                if (double.TryParse(ss[0], NumberStyles.Float, CultureInfo.InvariantCulture, out ddd))
                     pt.Longitude = ddd;
-                if (double.TryParse(ss[1], out ddd))
+                if (double.TryParse(ss[1], NumberStyles.Float, CultureInfo.InvariantCulture, out ddd))
                     pt.Latitude = ddd;
                 mpoints.Points.Add(pt);
             }
@@ -432,16 +433,16 @@ namespace WeltaVex.Contractor.Shape
             polygon.Rings.Add(mpoints);
 
             string s = nodecoordinates.InnerText.Trim();
-            string[] slines = s.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] slines = s.Split(new char[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
             double ddd = 0;
             foreach (var sline in slines)
             {
                 string[] ss = sline.Split(',');
                 MapPoint pt = new MapPoint();
-                if (double.TryParse(ss[0], out ddd))
+                if (double.TryParse(ss[0], NumberStyles.Float, CultureInfo.InvariantCulture, out ddd))
                     pt.Longitude = ddd;
-                if (double.TryParse(ss[1], out ddd))
+                if (double.TryParse(ss[1], NumberStyles.Float, CultureInfo.InvariantCulture, out ddd))
                     pt.Latitude = ddd;
                 mpoints.Points.Add(pt);
             }
