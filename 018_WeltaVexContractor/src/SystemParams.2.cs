@@ -79,8 +79,10 @@ namespace WeltaVex.Contractor
         internal static string GetCompanyDbString(string companyid)
         {
             string dbstr = null;
-            // This cache is a plain Dictionary, shared across threads without a lock.
-            if (_CompanyDbString.TryGetValue(companyid, out dbstr))
+            // This cache is a plain Dictionary shared across threads, so each access takes its lock.
+            bool cached;
+            lock (_CompanyDbString) cached = _CompanyDbString.TryGetValue(companyid, out dbstr);
+            if (cached)
             {
                 return dbstr;
             }
@@ -94,7 +96,7 @@ namespace WeltaVex.Contractor
                     // and is retried on the next call.
                     if (!string.IsNullOrWhiteSpace(str))
                     {
-                        _CompanyDbString[companyid] = str;
+                        lock (_CompanyDbString) _CompanyDbString[companyid] = str;
                         return str;
                     }
                 }
@@ -443,9 +445,10 @@ namespace WeltaVex.Contractor
             {
                 if (string.IsNullOrEmpty(companyid))
                     companyid = CompanyID;
-                // The cached report string ignores companyid once it is set, so every later call
-                // returns the first company's string.
-                if (!string.IsNullOrWhiteSpace(_ReportDbString))
+                // Only the site's own company string is cached. Other companies are looked up on
+                // every call.
+                bool own = string.Compare(companyid, CompanyID, true) == 0;
+                if (own && !string.IsNullOrWhiteSpace(_ReportDbString))
                 {
                     return _ReportDbString;
                 }
@@ -453,8 +456,8 @@ namespace WeltaVex.Contractor
                 string str = customer.ReportDataDbString;
                 if (!string.IsNullOrEmpty(str))
                 {
-                    _ReportDbString = str;
-                    return _ReportDbString;
+                    if (own) _ReportDbString = str;
+                    return str;
                 }
                 return string.Empty;
             }
@@ -509,12 +512,15 @@ namespace WeltaVex.Contractor
             // The key is the id joined directly to the type. Whatever dbtype is, the master data
             // string is always the one stored.
             string key = companyid + dbtype;
-            if (_CompanyDBStrings.ContainsKey(key)) return _CompanyDBStrings[key];
+            string cached;
+            bool found;
+            lock (_CompanyDBStrings) found = _CompanyDBStrings.TryGetValue(key, out cached);
+            if (found) return cached;
             else
             {
                 Zenlanix.Fleet.Services.Customer.CustomerDetail customer = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Customer.CustomerProvider>(companyid, string.Empty).GetCustomerDetail(companyid);
                 string str = customer.MasterDataDbString;
-                _CompanyDBStrings[key] = str;
+                lock (_CompanyDBStrings) _CompanyDBStrings[key] = str;
                 return str;
             }
         }
@@ -633,13 +639,17 @@ namespace WeltaVex.Contractor
         {
             if (string.IsNullOrWhiteSpace(id)) return null;
             // A null result is cached too, so an id that is not found is never queried again.
-            if (!_DealerConttactors.ContainsKey(id))
+            Zenlanix.Fleet.Services.Customer.CustomerInfo cached;
+            bool found;
+            lock (_DealerConttactors) found = _DealerConttactors.TryGetValue(id, out cached);
+            if (!found)
             {
                 var cp = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Customer.CustomerProvider>(id);
                 var cinfo = cp.GetCustomerByID(id);
-                _DealerConttactors[id] = cinfo;
+                lock (_DealerConttactors) _DealerConttactors[id] = cinfo;
+                cached = cinfo;
             }
-            return _DealerConttactors[id];
+            return cached;
         }
 
         /// <summary>
