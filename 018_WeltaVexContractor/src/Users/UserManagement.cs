@@ -113,12 +113,12 @@ namespace WeltaVex.Contractor.Users
                 {
                     // A blank filter returns every active user. Otherwise the filter is a
                     // case-insensitive substring match on ID, Name or FOB; a null FOB or Name on a
-                    // user would throw here.
+                    // user simply does not match.
                     if(string.IsNullOrWhiteSpace(filter))
                         retlist.Add(ConvertUserItem(item));
                     else if (item.ID.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0 ||
-                        item.Name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0 ||
-                        item.FOB.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0)
+                        (item.Name != null && item.Name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0) ||
+                        (item.FOB != null && item.FOB.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0))
                         retlist.Add(ConvertUserItem(item));
                 }                
                     
