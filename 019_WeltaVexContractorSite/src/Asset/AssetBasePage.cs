@@ -458,6 +458,10 @@ namespace WeltaVex.Contractor.Site.Asset
                 {
                     return "Failed";
                 }
+                if (!CheckRight(SystemParams.CompanyID, 600, Zenlanix.Fleet.Services.User.Permissions.CanEditAssetInformation))
+                {
+                    return "Failed";
+                }
                 var text = base.Request.Form["ClientData"];
                 var array = JsonConvert.DeserializeObject<string[]>(text);
                 var text2 = array[0];
