@@ -18,7 +18,7 @@ namespace WeltaVex.Contractor.Site
         public const char SPLIT_CHAR181 = 'µ';
         public const char SPLIT_CHAR182 = '¶';
         public const char SPLIT_CHAR183 = '·';
-        public const char SPLIT_CHAR184 = '¶';
+        public const char SPLIT_CHAR184 = '¸';
 
         Zenlanix.Fleet.Services.Style.MainStyle _MainStyleObj = null;
 
