@@ -589,6 +589,12 @@ namespace WeltaVex.Contractor.Site.Customer
                     long[] MachineIds = JsonConvert.DeserializeObject<long[]>(data[1]);
 
 
+                    if (session.User.UserType < Zenlanix.Fleet.Services.User.UserTypes.FIAdmin)
+                    {
+                        var allmachines = CreateClient<AssetQueryClient>(SystemParams.CompanyID).GetAssetBasicInfoByUser(SystemParams.CompanyID, "", session.User.UID, 0);
+                        var allassetids = allmachines.Select(a => a.ID).ToList();
+                        MachineIds = MachineIds.Where(id => allassetids.Contains(id)).ToArray();
+                    }
                     CreateClient<BusinessPartnerProvider>().AssignMachines(SystemParams.CompanyID, PartnerId, MachineIds);
                     return "OK";
                 }
@@ -618,6 +624,12 @@ namespace WeltaVex.Contractor.Site.Customer
                     long[] MachineIds = JsonConvert.DeserializeObject<long[]>(data[1]);
 
 
+                    if (session.User.UserType < Zenlanix.Fleet.Services.User.UserTypes.FIAdmin)
+                    {
+                        var allmachines = CreateClient<AssetQueryClient>(SystemParams.CompanyID).GetAssetBasicInfoByUser(SystemParams.CompanyID, "", session.User.UID, 0);
+                        var allassetids = allmachines.Select(a => a.ID).ToList();
+                        MachineIds = MachineIds.Where(id => allassetids.Contains(id)).ToArray();
+                    }
                     CreateClient<BusinessPartnerProvider>().RemoveAssignedMachines(SystemParams.CompanyID, PartnerId, MachineIds);
                     return "OK";
                 }
