@@ -861,7 +861,7 @@ namespace WeltaVex.Contractor.Site.JobSite
                     }
                     catch (Exception)
                     {
-
+                        throw;
                     }
 
                     return "OK";
