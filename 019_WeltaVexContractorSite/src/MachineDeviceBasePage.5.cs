@@ -794,7 +794,7 @@ namespace WeltaVex.Contractor.Site
                 {
                     var s = Request.Params["ClientData"];
                     var id = Convert.ToInt64(HttpUtility.HtmlDecode(s));
-                    return CreateClient<DeviceProvider>(loginSession.User.UID).GetPairingSignature(id);
+                    return CreateClient<DeviceProvider>(SystemParams.CompanyID).GetPairingSignature(id);
                 }
                 return null;
             }
