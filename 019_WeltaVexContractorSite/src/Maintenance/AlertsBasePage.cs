@@ -398,8 +398,9 @@ namespace WeltaVex.Contractor.Site.Maintenance
                                             changeitem.AlertType = mappinginfo.AlertType;
                                             changeitem.Category = mappinginfo.Category;
                                             AddAlertMappingItem(client, all_source, changeitem);
+                                            successCount++;
                                         }
-                                        successCount++;
+                                        else { result.Datas.Add(mappinginfo); }
                                     }
                                     else { result.Datas.Add(mappinginfo); }
                                 }
