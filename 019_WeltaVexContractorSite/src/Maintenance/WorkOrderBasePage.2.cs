@@ -642,7 +642,6 @@ namespace WeltaVex.Contractor.Site.Maintenance
                         Helper.CloneProperty(wr, _aaInfo);
                         wr.Description = wr.FormatDescription(wr.Description);
                         wr.AlertTime = wr.AlertTime.ToLocalTime();
-                        wr.CompletedDate = wr.AlertTime.ToLocalTime();
                         r.Add(wr);
                     }
 
