@@ -194,7 +194,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                             sb2.Append(i.ToString());
                     }
 
-                    var sb3 = string.Join('´'.ToString(), responses);
+                    var sb3 = responses == null ? "" : string.Join('´'.ToString(), responses);
 
                     StringBuilder sb4 = new StringBuilder();
                     var ss6 = kvs.OrderBy(m => m.Value).ToArray();
