@@ -202,6 +202,9 @@ namespace WeltaVex.Contractor.Site.Security
 
         private object[] GetSelectedAssets()
         {
+            var session = GetCurrentLoginSession();
+            if (session == null)
+                return new object[0];
             string parameter = this.Request.Form["ClientData"];
             var param = parameter.Split('ª');
             var companyId = HttpUtility.HtmlDecode(param[0]);
