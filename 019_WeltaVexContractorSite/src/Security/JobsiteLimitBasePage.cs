@@ -82,7 +82,7 @@ namespace WeltaVex.Contractor.Site.Security
                     {
                         var obj = new JobsiteLimitInfo();
                         Helper.CloneProperty(obj, item);
-                        var t = obj.AssetTypes.Split(',');
+                        var t = (obj.AssetTypes ?? string.Empty).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                         if (t != null)
                         {
                             foreach (var tyid in t)
