@@ -175,7 +175,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
 
                     List<StringKeyValue> typeKvs = new List<StringKeyValue>();
                     WorkOrderProvider woProvider = CreateClient<WorkOrderProvider>();
-                    string[] orderTypes = woProvider.GetWorkOrderTypes(SystemParams.CompanyID);
+                    string[] orderTypes = woProvider.GetWorkOrderTypes(SystemParams.CompanyID) ?? new string[0];
                     foreach (string woType in orderTypes)
                     {
                         StringKeyValue kv = new StringKeyValue();
