@@ -230,6 +230,19 @@ namespace Tests.WeltaVexContractorSite.Pages
             Assert.Equal(id + "|77|07:00|17:00|2|5|9701|op gate", string.Join("|", new[] { "ID", "JobSiteID", "StartTime", "EndTime", "MinTrucks", "MaxTrucks", "AssetTypes", "Notes" }.Select(k => (string)saved[k])));
         }
 
+        // A job site limit saved with no asset types (empty or none) is still listed, not an error message.
+        [Fact]
+        public void JobsiteLimitWithNoAssetTypesIsListed()
+        {
+            string sid = SignIn("op-admin", Fleet.UserTypes.Admin);
+            foreach (var types in new[] { "\"AssetTypes\":\"\",", "" })
+                Run<JobsiteLimitPage>(p => p.Load(), sid, "MethodName=SaveJobsiteLimit", "ClientData",
+                    Company + "\u00aa{\"ID\":-1,\"JobSiteID\":78,\"Active\":false,\"MinTrucks\":1,\"MaxTrucks\":3," + types + "\"Notes\":\"op no types\"}");
+            var listed = JToken.Parse(Run<JobsiteLimitPage>(p => p.Load(), sid, "MethodName=GetJobsiteLimits", "ClientData", Company + "\u00aaop no types"));
+            Assert.Equal(JTokenType.Array, listed.Type);
+            Assert.Equal(2, listed.Count(l => (string)l["Notes"] == "op no types"));
+        }
+
         public class OTRConfigPage : S.OTRConfig.OTRConfigBasePage { public void Load() { if (CheckLoginSession()) ProcessRequest(M(this)); } }
 
         // The speeding list reads its time range but applies none: always empty.
