@@ -24,6 +24,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using DataTableProvider = FI.FIC.DataProviders.DataTableProvider;
+using ChartClassDefines = FI.FIC.Contracts.DataObjects.ChartClassDefines;
 using FigureType = FI.FIC.Contracts.DataObjects.Chart.FigureType;
 using FreeChartCell = FI.FIC.Contracts.DataObjects.Chart.FreeChartCell;
 using FreeChartColumn = FI.FIC.Contracts.DataObjects.Chart.FreeChartColumn;
@@ -528,46 +529,46 @@ namespace FI.FIC.Email
 			{
 				switch (chart.ClassIID.ToUpper())
 				{
-					case "FD555BDE-8BAC-4F89-99CC-09C5D9C11F58":
+					case ChartClassDefines.GaugeIID:
 						var gchart = chart as GaugeResult;
 						if (gchart != null && !gchart.HasData)
 						{
 							return true;
 						}
 						break;
-					case "7F8C5164-5960-4A65-9501-3DF88F90F4E5":
+					case ChartClassDefines.FreeChartIID:
 						var schart = chart as ScorecardResult;
 						if (schart != null && !schart.HasData)
 						{
 							return true;
 						}
 						break;
-					case "0C0D543E-C659-4E9F-B408-CE9392A495AD":
-					case "10FDC141-4F5E-4EA8-AD69-1D1040CD3A5F":
-					case "A570F4BD-79A9-488B-8D26-7D3871061718":
-					case "DD84F196-0028-4E38-A36D-27C214F65C53":
+					case ChartClassDefines.ListIID:
+					case ChartClassDefines.Grid3DIID:
+					case ChartClassDefines.Grid2DIID:
+					case ChartClassDefines.AlertIID:
 						var gridchart = chart as GridResult;
 						if (gridchart != null && !gridchart.HasData)
 						{
 							return true;
 						}
 						break;
-					case "3E47D021-F7E6-42EC-96E3-C4626C7E176B":
+					case ChartClassDefines.ScatterPlotIID:
 						var scatterchart = chart as ScatterplotResult;
 						if (scatterchart != null && !scatterchart.HasData)
 						{
 							return true;
 						}
 						break;
-					case "DFEB1C9A-10A3-4BA3-BAD1-DA5108C703EA": // FrptChartDataResult
+					case ChartClassDefines.FRPTIID: // FrptChartDataResult
 						var fifrschart = chart as FrptChartDataResult;
 						if (fifrschart != null && !fifrschart.HasData)
 						{
 							return true;
 						}
 						break;
-					case "0C71443C-49B5-474D-B1CD-1A53030DEC53": // Geomap
-					case "6F35DB66-32A8-43AE-8B4E-FB74FC8BA971": // Heat Map
+					case ChartClassDefines.MapViewIID: // Geomap
+					case ChartClassDefines.WebFormIID: // Heat Map
 						return true;
 					default:
 						var cchart = chart as ChartResult;
@@ -666,12 +667,12 @@ table { font-size: 12px; }
 				// selected values
 				if (!item.Schedule.OnlySendAttachment)
 				{
-					bool isSelectY = "F7233BA2-B13C-4062-9E68-F2AE102B2ED2".Equals(chart.ClassIID, StringComparison.OrdinalIgnoreCase)
-						|| "228D7392-9BE7-4D22-87A0-61444B48F7D2".Equals(chart.ClassIID, StringComparison.OrdinalIgnoreCase) // Spider chart
-						|| "10FDC141-4F5E-4EA8-AD69-1D1040CD3A5F".Equals(chart.ClassIID, StringComparison.OrdinalIgnoreCase) // Data table
-						|| "9A6CBBEA-9108-4FC1-9A2E-1411139F41CF".Equals(chart.ClassIID, StringComparison.OrdinalIgnoreCase) // Line chart
-						|| "18923B34-9288-4079-B16A-C04ED1E09A63".Equals(chart.ClassIID, StringComparison.OrdinalIgnoreCase) // Pie chart
-						|| "DFEB1C9A-10A3-4BA3-BAD1-DA5108C703EA".Equals(chart.ClassIID, StringComparison.OrdinalIgnoreCase); // FIFRS
+					bool isSelectY = ChartClassDefines.Bar3DIID.Equals(chart.ClassIID, StringComparison.OrdinalIgnoreCase)
+						|| ChartClassDefines.Column3DIID.Equals(chart.ClassIID, StringComparison.OrdinalIgnoreCase) // Spider chart
+						|| ChartClassDefines.Grid3DIID.Equals(chart.ClassIID, StringComparison.OrdinalIgnoreCase) // Data table
+						|| ChartClassDefines.Line3DIID.Equals(chart.ClassIID, StringComparison.OrdinalIgnoreCase) // Line chart
+						|| ChartClassDefines.PieIID.Equals(chart.ClassIID, StringComparison.OrdinalIgnoreCase) // Pie chart
+						|| ChartClassDefines.FRPTIID.Equals(chart.ClassIID, StringComparison.OrdinalIgnoreCase); // FIFRS
 
 					html.Append("<p>");
 					if (chart.Pivots != null)
@@ -697,8 +698,8 @@ table { font-size: 12px; }
 
 							if (isSelectY && p.Type == PivotType.Y_Pivot)
 							{
-								string assel = isFifrs ? "Selected Report" : "Selected Y";
-								html.Append(string.Format(@"<b>{0}</b>: <span class=""val""> {1} </span>&nbsp;&nbsp;", assel, show));
+								string selectionLabel = isFifrs ? "Selected Report" : "Selected Y";
+								html.Append(string.Format(@"<b>{0}</b>: <span class=""val""> {1} </span>&nbsp;&nbsp;", selectionLabel, show));
 							}
 							else if (p.Type == PivotType.Fifrs_Level)
 							{
@@ -1136,7 +1137,7 @@ table { font-size: 12px; }
 					}
 
 					using (Stream logo = GetLogoStream())
-					using (var poredForeightStream = new MemoryStream(Properties.Resources.powered))
+					using (var poweredImageStream = new MemoryStream(Properties.Resources.powered))
 					{
 						// send it!
 						MailMessage message = new MailMessage();
@@ -1161,7 +1162,7 @@ table { font-size: 12px; }
 						{
 							AppendImage(view, stream, "img001", "image/jpeg");
 						}
-						AppendImage(view, poredForeightStream, "powered", "image/png");
+						AppendImage(view, poweredImageStream, "powered", "image/png");
 
 						message.AlternateViews.Add(view);
 
@@ -1326,7 +1327,7 @@ table { font-size: 12px; }
 			string pincolumn = "", string contentcolumn = "", string createcolumn = "")
 		{
 			int sortIndex;
-			bool isMessage = "DD84F196-0028-4E38-A36D-27C214F65C53".Equals(grid.ClassIID, StringComparison.OrdinalIgnoreCase);
+			bool isMessage = ChartClassDefines.AlertIID.Equals(grid.ClassIID, StringComparison.OrdinalIgnoreCase);
 
 			// prepare an html table
 			if (!string.IsNullOrEmpty(title))
@@ -2336,11 +2337,11 @@ table { font-size: 12px; }
 		private Zenlanix.Chart.Drawer.GraphChartDrawer GetChartDrawer(ChartResultBase dt)
 		{
 			var ClassIID = dt.ClassIID.ToUpper();
-			if (ClassIID == "FD555BDE-8BAC-4F89-99CC-09C5D9C11F58")
+			if (ClassIID == ChartClassDefines.GaugeIID)
 			{
 				return GetGaugeDrawer((GaugeResult)dt);
 			}
-			else if (ClassIID == "3E47D021-F7E6-42EC-96E3-C4626C7E176B")
+			else if (ClassIID == ChartClassDefines.ScatterPlotIID)
 			{
 				return GetScatterplotDrawer((ScatterplotResult)dt);
 			}
@@ -2432,7 +2433,7 @@ table { font-size: 12px; }
 					}
 				}
 
-				if (yAxis == null && (ClassIID == "2EF390CC-AB7A-402B-8624-6B38ECCC1440" || ClassIID == "04941378-D5B2-462A-8A5F-C92BC344F1F1"))
+				if (yAxis == null && (ClassIID == ChartClassDefines.Bar2DIID || ClassIID == ChartClassDefines.Line2DIID))
 				{
 					yAxis = cr.Series[0].Caption;
 				}
@@ -2456,17 +2457,17 @@ table { font-size: 12px; }
 
 				switch (ClassIID)
 				{
-					case "04941378-D5B2-462A-8A5F-C92BC344F1F1":
-					case "9A6CBBEA-9108-4FC1-9A2E-1411139F41CF":
+					case ChartClassDefines.Line2DIID:
+					case ChartClassDefines.Line3DIID:
 						return new Zenlanix.Chart.Drawer.LineChartDrawer { Data = data };
-					case "2EF390CC-AB7A-402B-8624-6B38ECCC1440":
-					case "F7233BA2-B13C-4062-9E68-F2AE102B2ED2":
+					case ChartClassDefines.Bar2DIID:
+					case ChartClassDefines.Bar3DIID:
 						return new Zenlanix.Chart.Drawer.BarChartDrawer { Data = data };
-					case "18923B34-9288-4079-B16A-C04ED1E09A63":
+					case ChartClassDefines.PieIID:
 						return new Zenlanix.Chart.Drawer.PieChartDrawer { Data = data };
-					case "3E47D021-F7E6-42EC-96E3-C4626C7E176B":
+					case ChartClassDefines.ScatterPlotIID:
 						return new Zenlanix.Chart.Drawer.ScatterChartDrawer { Data = data };
-					case "2254A334-3C12-4F1C-A12C-82FADA556BA4":
+					case ChartClassDefines.ColumnLineIID:
 						return new Zenlanix.Chart.Drawer.ColumnChartDrawer { Data = data, IsColumnLine = true };
 					default:
 						return new Zenlanix.Chart.Drawer.ColumnChartDrawer { Data = data };

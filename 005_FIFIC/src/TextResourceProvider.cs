@@ -51,13 +51,13 @@ namespace FI.FIC
             XmlDocument d = null;
             bool found;
 
-            lock (_sycresload)
+            lock (_documentsLock)
             {
             if (_Documents.ContainsKey(key) == false)
             {
                 // The check is repeated inside the lock so two threads cannot both load and Add
                 // the same key. Add would throw on a duplicate.
-                lock (_sycresload)
+                lock (_documentsLock)
                 {
                     if (_Documents.ContainsKey(key) == false)
                     {
@@ -144,6 +144,6 @@ namespace FI.FIC
         /// <summary>
         /// Guards all access to _Documents.
         /// </summary>
-        private static object _sycresload = new object();
+        private static object _documentsLock = new object();
     }
 }
