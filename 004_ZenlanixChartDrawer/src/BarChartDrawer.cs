@@ -27,10 +27,10 @@ namespace Zenlanix.Chart.Drawer
             {
                 //绘标题
                 height -= DrawTitle(g, Data.Title);
-                g.TranslateTransform(0, 10);
-                height -= 10;
+                g.TranslateTransform(0, Definitions.PADDING_BORDER);
+                height -= Definitions.PADDING_BORDER;
 
-                Font font = new Font("Segoe UI", 10f);
+                Font font = new Font(Definitions.DEFAULT_FONT, Definitions.AXIS_FONT_SIZE);
                 int count;
                 float minY;
                 float maxY;
@@ -122,7 +122,7 @@ namespace Zenlanix.Chart.Drawer
                 if (Data.DisplayIndividualValues)
                 {
                     // The value font is never smaller than 16 points, whatever the bar width.
-                    valueFont = new Font("Segoe UI", Math.Max(barWidth / 3, 16f));
+                    valueFont = new Font(Definitions.DEFAULT_FONT, Math.Max(barWidth / 3, 16f));
                     valueFormat = new StringFormat() { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
                 }
                 else

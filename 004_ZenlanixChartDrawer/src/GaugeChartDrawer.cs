@@ -77,7 +77,7 @@ namespace Zenlanix.Chart.Drawer
                     radius = width / 2 - 40;
                 }
 
-                Font font = new Font("Segoe UI", 12f);
+                Font font = new Font(Definitions.DEFAULT_FONT, 12f);
                 if (Gauge.Labels != null && Gauge.Labels.Length != 0)
                 {
                     float w1 = g.MeasureString(Gauge.Labels[Gauge.Labels.Length - 1], font).Width;
@@ -91,8 +91,8 @@ namespace Zenlanix.Chart.Drawer
                 int labelOffset = 35;
 
                 float titleWidth = 0, unitWidth = 0;
-                Font unitFont = new Font("Segoe UI", 14);
-                Font titleFont = new Font("Segoe UI", 14, FontStyle.Bold);
+                Font unitFont = new Font(Definitions.DEFAULT_FONT, 14);
+                Font titleFont = new Font(Definitions.DEFAULT_FONT, Definitions.TITLE_FONT_SIZE, FontStyle.Bold);
                 if (!string.IsNullOrEmpty(Gauge.Title))
                 {
                     titleWidth = g.MeasureString(Gauge.Title, titleFont).Width;

@@ -28,8 +28,8 @@ namespace Zenlanix.Chart.Drawer
         /// </summary>
         public virtual Image DrawChart(out bool result, int width = 0, int height = 0)
         {
-            if (width < 842) width = 842;
-            if (height < 595) height = 595;
+            if (width < Definitions.A4_WIDTH) width = Definitions.A4_WIDTH;
+            if (height < Definitions.A4_HEIGHT) height = Definitions.A4_HEIGHT;
             var bmp = new Bitmap(width, height);
             result = DrawChart(bmp);
             return bmp;
@@ -61,7 +61,7 @@ namespace Zenlanix.Chart.Drawer
                 LineAlignment = StringAlignment.Near
             };
 
-            var font = new Font("Segoe UI", 14f);
+            var font = new Font(Definitions.DEFAULT_FONT, Definitions.TITLE_FONT_SIZE);
             if (!String.IsNullOrEmpty(title))
             {
                 g.DrawString(title, font, Brushes.Black, g.VisibleClipBounds.Width / 2, 0, sf);

@@ -45,7 +45,7 @@ namespace Zenlanix.Chart.Drawer
                 }
 
                 var start = 0f;
-                var font = new Font("Segoe UI", 11f);
+                var font = new Font(Definitions.DEFAULT_FONT, 11f);
                 var r1 = new List<RectangleF>();
                 var r2 = new List<RectangleF>();
                 float prev = 0;

@@ -34,10 +34,10 @@ namespace Zenlanix.Chart.Drawer
             {
                 //绘标题
                 height -= DrawTitle(g, Scatter.Title);
-                g.TranslateTransform(0, 10);
-                height -= 10;
+                g.TranslateTransform(0, Definitions.PADDING_BORDER);
+                height -= Definitions.PADDING_BORDER;
 
-                Font font = new Font("Segoe UI", 10f);
+                Font font = new Font(Definitions.DEFAULT_FONT, Definitions.AXIS_FONT_SIZE);
                 bool displayValue = true;
 
                 //生成坐标
@@ -87,7 +87,7 @@ namespace Zenlanix.Chart.Drawer
 
                 //绘辅助线
                 StringFormat sf = new StringFormat() { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Far };
-                Font smallFont = new Font(font.FontFamily, 8f);
+                Font smallFont = new Font(font.FontFamily, Definitions.TARGET_FONT_SIZE);
                 SolidBrush brush = new SolidBrush(Definitions.TARGET_COLOR);
                 for (int i = 0; i < Scatter.Targets.Length; i++)
                 {
@@ -124,7 +124,7 @@ namespace Zenlanix.Chart.Drawer
                         color = Definitions.COLORS[j % Definitions.COLORS.Length];
 
                     SolidBrush drawBrush = new SolidBrush(color);
-                    Pen drawPen = new Pen(color, 2);
+                    Pen drawPen = new Pen(color, Definitions.PEN_WIDTH);
                     for (int i = 0; i < col.DataPoints.Length; i++)
                     {
                         DataPoint p = col.DataPoints[i];

@@ -961,9 +961,9 @@ namespace FI.FIC.Export
             }
             if (xpsObj.IsGrid)
             {
-                if (xpsObj.PageSize.Width + xpsObj.PageMargin.Left + xpsObj.PageMargin.Right < 816)
+                if (xpsObj.PageSize.Width + xpsObj.PageMargin.Left + xpsObj.PageMargin.Right < ConstVariable.A4Width)
                 {
-                    xpsObj.PageSize.Width = 816 - xpsObj.PageMargin.Left - xpsObj.PageMargin.Right;
+                    xpsObj.PageSize.Width = ConstVariable.A4Width - xpsObj.PageMargin.Left - xpsObj.PageMargin.Right;
                 }
             }
             else
@@ -984,9 +984,9 @@ namespace FI.FIC.Export
                 double totalHeight = 0;
                 totalHeight = this.GetTotalHeight(xpsObj);
                 totalHeight += xpsObj.PageMargin.Top + xpsObj.PageMargin.Bottom + (xpsObj.TitleHeight * 2) + _topPivotHeight + _bottomPivotHeight + GetWrapPanelMargin() + 40;
-                if (totalHeight > 1056)
+                if (totalHeight > ConstVariable.A4Height)
                 {
-                    totalHeight = 1056;
+                    totalHeight = ConstVariable.A4Height;
                 }
                 size.Height = totalHeight - xpsObj.PageMargin.Top - xpsObj.PageMargin.Bottom - (xpsObj.TitleHeight * 2) - _topPivotHeight - _bottomPivotHeight - GetWrapPanelMargin();
                 xpsObj.PageSize.Height = totalHeight;

@@ -307,8 +307,8 @@ namespace FI.FIC.Export
             if (xto.PageSize.Width < 535.5)
                 xto.PageSize.Width = 535.5;
 
-            if (xto.PageSize.Height < 1056)
-                xto.PageSize.Height = 1056;
+            if (xto.PageSize.Height < ConstVariable.A4Height)
+                xto.PageSize.Height = ConstVariable.A4Height;
 
             return xto;
         }
@@ -408,8 +408,8 @@ namespace FI.FIC.Export
             if (xto.PageSize.Width < 535.5)
                 xto.PageSize.Width = 535.5;
 
-            if (xto.PageSize.Height < 1056)
-                xto.PageSize.Height = 1056;
+            if (xto.PageSize.Height < ConstVariable.A4Height)
+                xto.PageSize.Height = ConstVariable.A4Height;
 
             return xto;
         }
