@@ -2,7 +2,7 @@ using Zenlanix.Fleet.Services.Customer;
 using Zenlanix.Fleet.Services.Styles;
 using Zenlanix.Standard.Units;
 using WeltaVex.Contractor.Users;
-using WeltaVex.Contractor.solrotor;
+using WeltaVex.Contractor.Web;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

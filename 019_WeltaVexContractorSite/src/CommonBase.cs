@@ -17,7 +17,7 @@ namespace WeltaVex.Contractor.Site
         protected virtual StyleInfo GetUIStyle()
         {
 
-            var sessionid = solrotor.WeltaVexBasePage.GetLoginSessionID(Request);
+            var sessionid = Web.WeltaVexBasePage.GetLoginSessionID(Request);
             var user = Users.UserManagement.GetUserBySessionID(sessionid);
 
             Zenlanix.Fleet.Services.Styles.CustUIStyle style = null;

@@ -11,7 +11,7 @@ using UserTypes = Zenlanix.Fleet.Services.User.UserTypes;
 
 namespace WeltaVex.Contractor.Site
 {
-    public class CommonHttpRequestHandler : solrotor.WeltaVexHttpHandlerBase
+    public class CommonHttpRequestHandler : Web.WeltaVexHttpHandlerBase
     {
         public static byte[] GetCompanyLOGO(string companyid)
         {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Web;
 using WeltaVex.Contractor.Users;
-using WeltaVex.Contractor.solrotor;
+using WeltaVex.Contractor.Web;
 using Zenlanix.Standard;
 using Zenlanix.Fleet.Services.User;
 using WeltaVex.Contractor;

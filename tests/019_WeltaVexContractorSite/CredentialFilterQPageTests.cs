@@ -7,7 +7,7 @@ using System.Web;
 using Newtonsoft.Json.Linq;
 using Tests.WeltaVexContractor.A;
 using WeltaVex.Contractor;
-using WeltaVex.Contractor.solrotor;
+using WeltaVex.Contractor.Web;
 using WeltaVex.Services.Database;
 using Xunit;
 using Zenlanix.Fleet.Services.Customer;

@@ -108,7 +108,7 @@ namespace Tests.WeltaVexContractorSite.Pages
 
             string copy = JsonConvert.DeserializeObject<string>(Run<SecurityPageTests.UserManagePage>(p => p.Load(), Admin,
                 "MethodName=CopyUserByIID", "CopyUserIID", src, "UserID", "fs-copy", "UserName", "fs copy", "PWD", "copy-pw").body);
-            Assert.Equal(copy, FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>().GetNewLoginSession("fs-copy:copy-pw", WeltaVex.Contractor.solrotor.WeltaVexBasePage.APPNAME).User.UID);
+            Assert.Equal(copy, FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>().GetNewLoginSession("fs-copy:copy-pw", WeltaVex.Contractor.Web.WeltaVexBasePage.APPNAME).User.UID);
             Assert.Contains(JArray.Parse(User("GetFeaturesDefinedOnUser", copy)).SelectMany(m => m["Features"]), f => (int)f["Item1"]["Id"] == 210 && f["Item2"].Any());
             Assert.Equal(new[] { "fs crew" }, JArray.Parse(User("GetGroupsByUser", copy)).Select(g => (string)g["Name"]));
             Assert.Equal(new[] { "fs copied" }, JArray.Parse(User("GetSelectedAssetGroups", copy)).Select(g => (string)g["GroupName"]));

@@ -6,7 +6,7 @@ using WeltaVex.Contractor;
 using WeltaVex.Contractor.Site.Customer;
 using WeltaVex.Contractor.Site.JobSite;
 using WeltaVex.Contractor.Site.Maintenance;
-using WeltaVex.Contractor.solrotor;
+using WeltaVex.Contractor.Web;
 using Xunit;
 using Zenlanix.Fleet.Services.Asset;
 using Zenlanix.Fleet.Services.AssetHealth;

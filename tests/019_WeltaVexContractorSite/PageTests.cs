@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 using Tests.WeltaVexContractor.A;
 using WeltaVex.Contractor;
 using WeltaVex.Contractor.Site.JobSite;
-using WeltaVex.Contractor.solrotor;
+using WeltaVex.Contractor.Web;
 using Xunit;
 using Zenlanix.Fleet.Services.Asset;
 using Zenlanix.Fleet.Services.JobSite;

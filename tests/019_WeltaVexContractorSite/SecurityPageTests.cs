@@ -6,7 +6,7 @@ using System.Web;
 using Newtonsoft.Json.Linq;
 using Tests.WeltaVexContractor.A;
 using WeltaVex.Contractor;
-using WeltaVex.Contractor.solrotor;
+using WeltaVex.Contractor.Web;
 using Xunit;
 using Zenlanix.Fleet.Services.JobSite;
 using Zenlanix.Standard;

@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 using Tests.WeltaVexContractor.A;
 using WeltaVex.Contractor;
 using WeltaVex.Contractor.Site.Asset;
-using WeltaVex.Contractor.solrotor;
+using WeltaVex.Contractor.Web;
 using Xunit;
 using Zenlanix.Fleet.Services.Asset;
 using Zenlanix.Standard;

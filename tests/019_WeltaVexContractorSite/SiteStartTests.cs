@@ -5,7 +5,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Xml.Linq;
-using WeltaVex.Contractor.solrotor;
+using WeltaVex.Contractor.Web;
 using Xunit;
 using Zenlanix.Fleet.Services.User;
 using Zenlanix.ServiceModel;

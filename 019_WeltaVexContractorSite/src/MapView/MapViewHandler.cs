@@ -16,7 +16,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Web;
 using Zenlanix;
-using WeltaVex.Contractor.solrotor;
+using WeltaVex.Contractor.Web;
 
 namespace WeltaVex.Contractor.Site.MapView
 {

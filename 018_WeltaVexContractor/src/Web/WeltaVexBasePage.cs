@@ -13,7 +13,7 @@ using Zenlanix.Fleet.Services.Asset;
 
 using Zenlanix.Security;
 using Zenlanix.Data;
-namespace WeltaVex.Contractor.solrotor
+namespace WeltaVex.Contractor.Web
 {
     public class WeltaVexBasePage : Page
     {
