@@ -68,21 +68,21 @@ namespace WeltaVex.Contractor.Shape
 
                 switch (sheptype)
                 {
-                    case 1:    //  Point
-                    case 11:   //  PointZ
-                    case 21:   //  PointM
+                    case ShapeTypes.Point:
+                    case ShapeTypes.PointZ:
+                    case ShapeTypes.PointM:
                         MapPoints points = new MapPoints();
                         shape.Points.Add(points);
                         ParsePoints(br, points);
                         break;
-                    case 3:    //  PolyLine
-                    case 13:   //  PolyLineZ
-                    case 23:   //  PolyLineM
+                    case ShapeTypes.PolyLine:
+                    case ShapeTypes.PolyLineZ:
+                    case ShapeTypes.PolyLineM:
                         ParsePolylines(br, shape.Polylines);
                         break;
-                    case 5:    //  Polygon
-                    case 15:   //  PolygonZ
-                    case 25:   //  PolygonM
+                    case ShapeTypes.Polygon:
+                    case ShapeTypes.PolygonZ:
+                    case ShapeTypes.PolygonM:
                         ParsePolygons(br, shape.Polygons);
                         break;
                     case 2:    //  Undefined

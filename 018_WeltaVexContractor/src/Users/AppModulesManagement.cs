@@ -140,8 +140,8 @@ namespace WeltaVex.Contractor.Users
 
         public static SecurityNavigateItem[] GetSecurityNavigateItems(UserInfo user)
         {
-            // User type 0, Common users and a null user get an empty array and no query runs.
-            if (user == null || (int)user.UserType == 0 || user.UserType == UserTypes.Common)
+            // Read-only and common users and a null user get an empty array and no query runs.
+            if (user == null || user.UserType == UserTypes.Readonly || user.UserType == UserTypes.Common)
                 return new SecurityNavigateItem[0];
 
             var db = SystemParams.GetDbInstance();
