@@ -154,8 +154,7 @@ namespace WeltaVex.Contractor
                 lst.Add(kv);
             }
             // Tag3 is a formatted string, so this sort is textual and not chronological.
-            var ret = lst.OrderBy(s => s.Tag3).ToArray();
-            return ret;
+            return lst.OrderBy(s => s.Tag3).ToArray();
 
         }
 
@@ -180,8 +179,7 @@ namespace WeltaVex.Contractor
                 custid = SystemParams.CompanyID;
             var fsc = FleetServiceClientHelper.CreateClient<global::Zenlanix.Fleet.Services.AttachmentProvider>(custid, sessionid);
 
-            var tp = fsc.GetAttachmentData(custid, attid);
-            return tp;
+            return fsc.GetAttachmentData(custid, attid);
         }
     }
 

@@ -390,9 +390,7 @@ namespace WeltaVex.Contractor
                 }
             }
 
-            string hashString = GetHashString(valueBuilder.ToString());
-
-            return hashString;
+            return GetHashString(valueBuilder.ToString());
         }
 
         private string GetFillHashString(CellFill fill)
@@ -405,9 +403,7 @@ namespace WeltaVex.Contractor
                 valueBuilder.AppendLine(fill.FillColor.ToArgb().ToString());
             }
 
-            string hashString = GetHashString(valueBuilder.ToString());
-
-            return hashString;
+            return GetHashString(valueBuilder.ToString());
         }
 
         private string GetBorderHashString(CellBorder border)
@@ -425,9 +421,7 @@ namespace WeltaVex.Contractor
                 if (border.DialogalBorder != null) valueBuilder.AppendLine("dialogal" + border.DialogalBorder.OuterXml);
             }
 
-            string hashString = GetHashString(valueBuilder.ToString());
-
-            return hashString;
+            return GetHashString(valueBuilder.ToString());
         }
 
         /// <summary>
@@ -459,9 +453,7 @@ namespace WeltaVex.Contractor
             // Included so cells that differ only in format code get separate cell formats.
             valueBuilder.AppendLine(formateCode);
 
-            string hashString = GetHashString(valueBuilder.ToString());
-
-            return hashString;
+            return GetHashString(valueBuilder.ToString());
         }
 
         private string GetHashString(string str)

@@ -101,8 +101,7 @@ namespace WeltaVex.Contractor
             // Widths are matched to columns by position, one per column added above, so adding,
             // removing or reordering a column means changing this array in step with it.
             double[] wds = new double[] { 120, 140, 180, 120, 120, 180, 120, 120, 120, 240, 80, 150, 130 };
-            byte[] xslxhas = exp.CreateExcel(dt, null, wds, null);
-            return xslxhas;
+            return exp.CreateExcel(dt, null, wds, null);
         }
         public static byte[] ExportAssetView(string clientdata, string sessionid, string useriid, string lang)
         {
@@ -198,8 +197,7 @@ namespace WeltaVex.Contractor
                 dt.Rows.Add(dr);
             }
             double[] wds = new double[] { 150, 120, 120, 200, 150, 80, 80, 120, 120, 200 };
-            byte[] xslxhas = exp.CreateExcel(dt, null, wds, null);
-            return xslxhas;
+            return exp.CreateExcel(dt, null, wds, null);
         }
         public static byte[] ExportAcknowledgedAlerts(string clientdata, string sessionid, string useriid, string lang)
         {
@@ -258,8 +256,7 @@ namespace WeltaVex.Contractor
                 dt.Rows.Add(dr);
             }
             double[] wds = new double[] { 150, 150, 150, 180, 120, 120, 180, 120, 120, 180, 240, 200, 240 };
-            byte[] xslxhas = exp.CreateExcel(dt, null, wds, null);
-            return xslxhas;
+            return exp.CreateExcel(dt, null, wds, null);
         }
         public static byte[] ExportAutoAcknowledChangeHistory(string sessionid, string useriid, string lang)
         {
@@ -299,8 +296,7 @@ namespace WeltaVex.Contractor
                 dt.Rows.Add(dr);
             }
             double[] wds = new double[] { 300, 150, 250, 180 };
-            byte[] xslxhas = exp.CreateExcel(dt, null, wds, null);
-            return xslxhas;
+            return exp.CreateExcel(dt, null, wds, null);
         }
         public static byte[] ExportAlertMappings(string lang, string sessionid,string searchtxt)
         {
@@ -398,8 +394,7 @@ namespace WeltaVex.Contractor
             // This array holds ten widths for nine columns. Widths are applied by position, so the
             // last entry does not match any column.
             double[] wds = new double[] { 200, 200, 200, 200, 200, 180, 200, 200, 200, 200 };
-            byte[] xslxhas = exp.CreateExcel(dt, null, wds, null);
-            return xslxhas;
+            return exp.CreateExcel(dt, null, wds, null);
         }
     }
 }

@@ -250,8 +250,7 @@ namespace WeltaVex.Contractor
                 widths = layoutCols.Select(x => x.Width).ToArray();
             }
             // widths is null when there was no layout.
-            byte[] buffer = excel.CreateExcel(dt, null, widths, null);
-            return buffer;
+            return excel.CreateExcel(dt, null, widths, null);
         }
 
         public static byte[] ExportAssetGroups(string lang, string sessionid, string useriid,
@@ -320,8 +319,7 @@ namespace WeltaVex.Contractor
 
                 widths = layouts.Select(p => p.Width).ToArray();
             }
-            byte[] buffer = excel.CreateExcel(dt, null, widths, null);
-            return buffer;
+            return excel.CreateExcel(dt, null, widths, null);
         }
 
         public static byte[] ExportManageDevices(string lang, string sessionid, 
@@ -489,8 +487,7 @@ namespace WeltaVex.Contractor
 
                 widths = layouts.Select(x => x.Width).ToArray();
             }
-            byte[] buffer = excel.CreateExcel(dt, null, widths, null);
-            return buffer;
+            return excel.CreateExcel(dt, null, widths, null);
         }
     }
 }

@@ -87,9 +87,7 @@ namespace WeltaVex.Contractor
             }
             // Twelve widths, one for each column above, in the same order.
             double[] marginsarray = new double[] { 180, 120, 120, 180, 120, 120, 180, 180, 80, 80, 80, 80 };
-            byte[] bt = eExcel.CreateExcel(dtExport, null, marginsarray, null);
-
-            return bt;
+            return eExcel.CreateExcel(dtExport, null, marginsarray, null);
         }
 
         public static byte[] ExportWorkOrders(string lang, Zenlanix.Fleet.Services.User.UserInfo user, string sessionid, string clientdata, string layout)
@@ -435,9 +433,7 @@ namespace WeltaVex.Contractor
             }
 
 
-            byte[] bt = eExcel.CreateExcel(dt, null,marginsarray , null);
-
-            return bt;
+            return eExcel.CreateExcel(dt, null,marginsarray , null);
         }
 
         /// <summary>

@@ -197,8 +197,7 @@ namespace WeltaVex.Contractor
                 widths = headerSetting.Select(h => (double)h.Width).ToArray();
             }
 
-            byte[] exportBytes = exporter.CreateExcel(exportTable, null, widths, null);
-            return exportBytes;
+            return exporter.CreateExcel(exportTable, null, widths, null);
         }
 
         /// <summary>
@@ -309,8 +308,7 @@ namespace WeltaVex.Contractor
                 widths = headerSetting.Select(h => (double)h.Width).ToArray();
             }
 
-            byte[] exportBytes = exporter.CreateExcel(exportTable, null, widths, null);
-            return exportBytes;
+            return exporter.CreateExcel(exportTable, null, widths, null);
         }
 
         /// <summary>
@@ -404,7 +402,7 @@ namespace WeltaVex.Contractor
 
             // The category is switched on its integer value. Codes 0 to 48 and 97 to 99 have
             // labels, and every other value, including 49 to 96, falls to "Other".
-            switch ((int)r.Category)
+            switch (r.Category)
             {
                 case 0:
                     category = SystemParams.GetTextByKey(lang, "P_WO_WORKORDERSTATUS", "Work Order Status");

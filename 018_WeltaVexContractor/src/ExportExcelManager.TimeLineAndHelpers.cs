@@ -349,9 +349,7 @@ namespace WeltaVex.Contractor
             double[] colWidth = { 180, 160, 100, 100,
                 94, 94, 94, 94, 94, 94, 94, 94, 94, 94, 94, 94, 94, 94, 94,
                 94, 94, 94, 94, 94, 94, 94, 94, 94 };
-            var fileContent = excelExport.CreateExcel(dataTable, date.ToShortDateString(), colWidth, null);
-
-            return fileContent;
+            return excelExport.CreateExcel(dataTable, date.ToShortDateString(), colWidth, null);
         }
         private static readonly string[] INSPECT = new[] { "Red-Inspect", "Yellow-Inspect", "Green-Inspect", "Info-Inspect" };
         private static AlertInfo ConvertAlertObj(AssetAlertGridViewItem item)

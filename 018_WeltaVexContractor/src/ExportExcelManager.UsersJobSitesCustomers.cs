@@ -134,13 +134,12 @@ namespace WeltaVex.Contractor
                 // ToTable copies the rows in the view's sorted order and keeps the new column
                 // order, so the workbook gets the sorted rows. Writing the original table instead
                 // would lose the sort.
-                dt = ((DataView)dt.DefaultView).ToTable();
+                dt = dt.DefaultView.ToTable();
                 // There is one width per visible layout entry, in layout order, so widths line up
                 // with columns only when every visible key matched a column.
                 widths = layoutColumns.Select(r => r.Width).ToArray();
             }
-            byte[] bytes = export.CreateExcel(dt, null, widths);
-            return bytes;
+            return export.CreateExcel(dt, null, widths);
         }
 
         /// <summary>
@@ -298,12 +297,10 @@ namespace WeltaVex.Contractor
                 }
                 // The sorted view is materialized here. Without this step, the layout sort would
                 // not reach the workbook.
-                dt = ((DataView)dt.DefaultView).ToTable();
+                dt = dt.DefaultView.ToTable();
                 widths = layoutColumns.Select(r => r.Width).ToArray();
             }
-            byte[] bytes = export.CreateExcel(dt, null, widths);
-
-            return bytes;
+            return export.CreateExcel(dt, null, widths);
         }
 
         /// <summary>
@@ -372,8 +369,7 @@ namespace WeltaVex.Contractor
             // There are eleven widths, one per column in the order above. They must stay the same
             // length as the column list when columns are added or removed.
             double[] widths = new[] { 150d, 150d, 150d, 120d, 120d, 120d, 150d, 180d, 180d, 150d, 150d };
-            var bytes = export.CreateExcel(dt, null, widths);
-            return bytes;
+            return export.CreateExcel(dt, null, widths);
         }
 
         /// <summary>
@@ -407,8 +403,7 @@ namespace WeltaVex.Contractor
             }
             // There are six widths, matching the six columns above.
             double[] widths = new[] { 150d, 150d, 150d, 150d, 150d, 180d };
-            var bytes = export.CreateExcel(dt, null, widths);
-            return bytes;
+            return export.CreateExcel(dt, null, widths);
         }
 
         /// <summary>
@@ -463,8 +458,7 @@ namespace WeltaVex.Contractor
             }
             // There are eleven widths, matching the eleven dispatch columns in order.
             double[] widths = new[] { 100d, 200d, 180d, 180d, 120d, 120d, 100d, 120d, 200d, 200d, 200d };
-            var bytes = export.CreateExcel(dt, null, widths);
-            return bytes;
+            return export.CreateExcel(dt, null, widths);
         }
     }
 }

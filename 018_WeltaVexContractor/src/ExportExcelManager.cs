@@ -130,8 +130,7 @@ namespace WeltaVex.Contractor
             }
             // There is one width per column, 13 in total, in header order.
             var widths = new double[] { 180.0, 180.0, 180.0, 150.0, 150.0, 150.0, 150.0, 150.0, 150.0, 150.0, 150.0, 150.0, 200.0 };
-            var data = export.CreateExcel(dt, null, widths);
-            return data;
+            return export.CreateExcel(dt, null, widths);
         }
 
         /// <summary>
@@ -218,8 +217,7 @@ namespace WeltaVex.Contractor
             }
             // There are 16 widths, one per header. The first three match the history-only columns.
             var widths = new double[] { 120.0, 150.0, 150.0, 180, 180, 180.0, 150.0, 150.0, 150.0, 150.0, 150.0, 150.0, 150.0, 150.0, 150.0, 200.0 };
-            var data = export.CreateExcel(dt, null, widths);
-            return data;
+            return export.CreateExcel(dt, null, widths);
 
         }
 
@@ -272,8 +270,7 @@ namespace WeltaVex.Contractor
             }
             // There are eight widths, one per header. The last, wider column holds the notes.
             var widths = new double[] { 200.0, 200.0, 200.0, 150, 150, 150, 150, 300 };
-            var data = export.CreateExcel(dt, null, widths);
-            return data;
+            return export.CreateExcel(dt, null, widths);
 
         }
 
@@ -322,8 +319,7 @@ namespace WeltaVex.Contractor
             }
             // There are seven widths, one per header, with notes last.
             var widths = new double[] { 200.0, 200.0, 200.0, 150, 150, 150, 300 };
-            var data = export.CreateExcel(dt, null, widths);
-            return data;
+            return export.CreateExcel(dt, null, widths);
 
         }
     }

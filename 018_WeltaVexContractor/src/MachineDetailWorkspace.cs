@@ -42,8 +42,7 @@ namespace WeltaVex.Contractor
 
             var wspPivots = JsonConvert.SerializeObject(pivots);
             wspPivots = HttpUtility.UrlEncode(wspPivots);
-            var url = string.Format(Path, wsp.WorkspaceIID, wspPivots);
-            return url;
+            return string.Format(Path, wsp.WorkspaceIID, wspPivots);
         }
 
         public static MachineDetailWorkspaceConfig GetConfig()

@@ -737,16 +737,14 @@ namespace WeltaVex.Contractor
             if (string.IsNullOrEmpty(userstyle) || !int.TryParse(userstyle, out stid)) stid = -1;
 
             var styleprovider = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Styles.StyleProvider>();
-            var style = styleprovider.GetDefaultUIStyle(CompanyID, stid);
-            return style;
+            return styleprovider.GetDefaultUIStyle(CompanyID, stid);
         }
 
         public static TimeZoneInfo GetTimeZoneInfo(string custid)
         {
             string tzName = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Customer.CustomerProvider>(custid, string.Empty).GetCustomerTimeZoneName(custid);
             // A null time zone name throws here. An unknown name throws TimeZoneNotFoundException.
-            TimeZoneInfo tz = TimeZoneInfo.FindSystemTimeZoneById(tzName.Trim());
-            return tz;
+            return TimeZoneInfo.FindSystemTimeZoneById(tzName.Trim());
         }
 
         public static Zenlanix.ServiceModel.StringKeyValue[] GetTimeZones()

@@ -386,9 +386,9 @@ namespace WeltaVex.Contractor.Maintenance
             var client = FleetServiceClientHelper.CreateClient<AssetQueryClient>(sessionid);
             WeltaVex.Contractor.Users.UserInfo userInfo = WeltaVex.Contractor.Users.UserManagement.GetUserByIID(useriid);
 
-            // Only user types below 2 are limited to their available assets. The check in the loop
+            // Only user types below Admin are limited to their available assets. The check in the loop
             // relies on availabeassetids having been loaded under this same condition.
-            if((int)userInfo.UserType<2)
+            if(userInfo.UserType < Users.UserTypes.Admin)
                 availabeassetids = client.GetAvailableAssetsForUsers(SystemParams.CompanyID, useriid);
 
             // The base data is refreshed before lookup so that the make, model and type names
@@ -403,7 +403,7 @@ namespace WeltaVex.Contractor.Maintenance
                 long machid = FIDbAccess.GetFieldInt64(dr["MACHINEID"], 0);
 
                 // Rows for assets the user cannot see are dropped after the query, not in SQL.
-                if ((int)userInfo.UserType < 2 && !availabeassetids.Contains(machid))
+                if (userInfo.UserType < Users.UserTypes.Admin && !availabeassetids.Contains(machid))
                     continue;
 
                 MaintenanceLogInfo mli = ConvertToMaintenanceLogInfo(dr, makes, models, types);
@@ -447,8 +447,7 @@ namespace WeltaVex.Contractor.Maintenance
             AssetMake[] makes = MachineManagement.GetMachineMakes();
             AssetModel[] models = MachineManagement.GetMachineModels();
             AssetType[] types = MachineManagement.GetMachineTypes();
-            MaintenanceLogInfo mli = ConvertToMaintenanceLogInfo(dt.Rows[0], makes, models, types);
-            return mli;
+            return ConvertToMaintenanceLogInfo(dt.Rows[0], makes, models, types);
         }
 
         public static MaintenanceLogInfo[] GetMaintenanceLogByMachineID(long MachineID,string maintenanceType)
@@ -492,8 +491,7 @@ namespace WeltaVex.Contractor.Maintenance
             AssetMake[] makes = MachineManagement.GetMachineMakes();
             AssetModel[] models = MachineManagement.GetMachineModels();
             AssetType[] types = MachineManagement.GetMachineTypes();
-            MaintenanceLogInfo mli = ConvertToMaintenanceLogInfo(dt.Rows[0], makes, models, types);
-            return mli;
+            return ConvertToMaintenanceLogInfo(dt.Rows[0], makes, models, types);
         }
 
         public static void UpdateMaintenanceLog(MaintenanceLogInfo ml, string addedby)
@@ -710,9 +708,9 @@ namespace WeltaVex.Contractor.Maintenance
             var client = FleetServiceClientHelper.CreateClient<Zenlanix.Fleet.Services.Asset.AssetQueryClient>(companyid, sessionid);
             WeltaVex.Contractor.Users.UserInfo userInfo = WeltaVex.Contractor.Users.UserManagement.GetUserByIID(useriid);
 
-            // Only user types below 2 pass a list of their available assets. For other types, null
+            // Only user types below Admin pass a list of their available assets. For other types, null
             // is passed.
-            if ((int)userInfo.UserType < 2)
+            if (userInfo.UserType < Users.UserTypes.Admin)
                 availabeassetids = client.GetAvailableAssetsForUsers(companyid, useriid);
 
             AssetBasicInfo[] amsMachines = client.GetAssetBasicInfo(companyid, searchtxt, availabeassetids, 0);

@@ -285,8 +285,7 @@ namespace WeltaVex.Contractor.Maintenance
             ht.AppendFormat("<tr><td class='label'>" + SystemParams.GetTextByKey(lang, "P_WO_NOTES", "Notes") + "</td><td>{0}</td></tr>", HttpUtility.HtmlEncode(wo.Notes ?? "").Replace("\n", "<br>"));
             ht.AppendLine("");
             ht.AppendFormat("</table>");
-            var workOrderInfoHtml = ht.ToString();
-            return workOrderInfoHtml;
+            return ht.ToString();
         }
         private static string GenerateSegmentHtml(WorkOrderSegmentInfo se, int index, string lang)
         {
@@ -316,8 +315,7 @@ namespace WeltaVex.Contractor.Maintenance
             ht.AppendLine("");
             ht.AppendLine("</table>");
             ht.AppendLine("</div>");
-            var segmentHtml = ht.ToString();
-            return segmentHtml;
+            return ht.ToString();
         }
         private static string GenerateInspectionHtml(InspectReportInfo report, string lang)
         {
@@ -504,8 +502,7 @@ namespace WeltaVex.Contractor.Maintenance
             }
             ht.AppendLine("</table>");
             ht.AppendLine("</div>");
-            var inspectionHtml = ht.ToString();
-            return inspectionHtml;
+            return ht.ToString();
         }
         /// <summary>
         /// Maps known lowercase unit spellings to display names. "kilometre" and "gal" fold into

@@ -345,8 +345,7 @@ namespace WeltaVex.Contractor.Users
                 var searches = MapViewSearcheHelper.FromXML(searchString);
                 // Default search first, then the rest by name. SaveMapViewSearch and
                 // DeleteMapViewSearch return the same order.
-                var result = searches.OrderByDescending(s => s.IsDefault).ThenBy(s => s.Name).ToArray();
-                return result;
+                return searches.OrderByDescending(s => s.IsDefault).ThenBy(s => s.Name).ToArray();
             }
             catch
             {
@@ -375,8 +374,7 @@ namespace WeltaVex.Contractor.Users
             // The whole list is read, changed and written back as one XML value. Two saves for the
             // same user at the same time can overwrite each other's changes.
             client.SetUserParam(SystemParams.CompanyID, useriid, _MapViewSearches, MapViewSearcheHelper.ToXml(searches).InnerXml);
-            var result = searches.OrderByDescending(s => s.IsDefault).ThenBy(s => s.Name).ToArray();
-            return result;
+            return searches.OrderByDescending(s => s.IsDefault).ThenBy(s => s.Name).ToArray();
         }
 
         /// <summary>
@@ -403,8 +401,7 @@ namespace WeltaVex.Contractor.Users
                 }
             }
             list.Add(new MapViewSearchItem { Name = search, IsDefault = isDefault });
-            var result = list.ToArray();
-            return result;
+            return list.ToArray();
         }
     
         public static MapViewSearchItem[] DeleteMapViewSearch(string sessionid,string useriid, string searchName)
@@ -416,8 +413,7 @@ namespace WeltaVex.Contractor.Users
             // Deleting a name that does not exist still writes the list back unchanged.
             if (old != null) searches.Remove(old);
             client.SetUserParam(SystemParams.CompanyID, useriid, _MapViewSearches, MapViewSearcheHelper.ToXml(searches).InnerXml);
-            var result = searches.OrderByDescending(s => s.IsDefault).ThenBy(s => s.Name).ToArray();
-            return result;
+            return searches.OrderByDescending(s => s.IsDefault).ThenBy(s => s.Name).ToArray();
         }
 
         /// <summary>
