@@ -287,7 +287,7 @@ namespace WeltaVex.Contractor.Site
             }
         }
         /// <summary>
-        /// Writes the user's name wrapped in ao&lt;string&gt; as JSON, or an empty body when there
+        /// Writes the user's name wrapped in ValueObject&lt;string&gt; as JSON, or an empty body when there
         /// is no logged-in user.
         /// </summary>
         private void GetUserData()
@@ -297,7 +297,7 @@ namespace WeltaVex.Contractor.Site
             if (session != null && session.User != null)
             {
                 string userName = session.User.Name;
-                var item = new ao<string>(userName);
+                var item = new ValueObject<string>(userName);
                 retStr = JsonConvert.SerializeObject(item);
             }
             Response.Write(retStr);

@@ -45,7 +45,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                         break;
                     case "GETMACHINETYPES":
                         Machines.MachineManagement.RefreshMachineTypes();
-                        result = Machines.MachineManagement.GetMachineTypes().OrderBy(m => m.Name).Select(t => new al<int, string>(t.ID, t.Name));
+                        result = Machines.MachineManagement.GetMachineTypes().OrderBy(m => m.Name).Select(t => new KeyValueObject<int, string>(t.ID, t.Name));
                         break;
                     case "GETSELECTEDMACHINES":
                         result = GetSelectedMachines();

@@ -3,9 +3,9 @@ namespace WeltaVex.Contractor.Site
     /// <summary>
     /// One value that a page writes as a JSON object ({"Value": ...}) instead of a bare string.
     /// </summary>
-    public class ao<T>
+    public class ValueObject<T>
     {
-        public ao(T value)
+        public ValueObject(T value)
         {
             Value = value;
         }

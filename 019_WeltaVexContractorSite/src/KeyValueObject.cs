@@ -4,9 +4,9 @@ namespace WeltaVex.Contractor.Site
     /// A key and its value that a page writes as a JSON object ({"Key": ..., "Value": ...}),
     /// e.g. a machine type's id and name.
     /// </summary>
-    public class al<TKey, TValue>
+    public class KeyValueObject<TKey, TValue>
     {
-        public al(TKey key, TValue value)
+        public KeyValueObject(TKey key, TValue value)
         {
             Key = key;
             Value = value;
