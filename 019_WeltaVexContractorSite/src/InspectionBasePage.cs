@@ -254,7 +254,7 @@ namespace WeltaVex.Contractor.Site
             var itemResult = client.GetInspectItem(SystemParams.CompanyID, inspectionid, loginSession.User.UID);
             if (itemResult != null)
             {
-                if (!CheckRight(SystemParams.CompanyID, 1101, Permissions.View)) return null;
+                if (!CheckRight(SystemParams.CompanyID, ProductRights.AccessInspection, Permissions.View)) return null;
                 return itemResult;
             }
                 
@@ -540,8 +540,7 @@ namespace WeltaVex.Contractor.Site
                     InspectMobileClient client = this.CreateClient<InspectMobileClient>();
                     List<AssetItem> items = new List<AssetItem>();
 
-                    var assets = Download((startid) => { return client.DownloadAssets(companyid, loginSession.User.UID, startid, 20000); }).OrderBy(e => e.Name).ToArray();
-                    return assets;
+                    return Download((startid) => { return client.DownloadAssets(companyid, loginSession.User.UID, startid, 20000); }).OrderBy(e => e.Name).ToArray();
                 }
                 else
                 {
@@ -1161,7 +1160,7 @@ namespace WeltaVex.Contractor.Site
                         }
                     }
                   
-                    if ((int)user.UserType < 3 && !i.Editable)
+                    if (user.UserType < WeltaVex.Contractor.Users.UserTypes.WeltaVexAdmin && !i.Editable)
                     {
                         if (IsTeam)
                         {
@@ -2130,7 +2129,7 @@ namespace WeltaVex.Contractor.Site
             var reportItem = client.GetFuelReport(SystemParams.CompanyID, reportid);
             if (reportItem != null)
             {
-                bool hasRight = this.CheckRight(SystemParams.CompanyID, 1101, Permissions.View);
+                bool hasRight = this.CheckRight(SystemParams.CompanyID, ProductRights.AccessInspection, Permissions.View);
                 if (hasFuelLogLicense && (isSys || loginSession.User.UserType == UserTypes.Admin && hasRight)) return reportItem;
                 else return null;
             }

@@ -418,7 +418,7 @@ namespace WeltaVex.Contractor.Site
                     DateTime odometerdateUser = SystemParams.ConvertToUserTimeFromUtc(session.User, odometerdate);
                     bool hasRight = false;
                     if (!session.User.IsForesightUser)
-                        hasRight = CheckRight(SystemParams.CompanyID, 602, Permissions.Write);
+                        hasRight = CheckRight(SystemParams.CompanyID, (int)ModuleImplementationID.AssetEditRequestCorrectionData, Permissions.Write);
                     if (session.User.IsForesightUser || hasRight)
                         CreateClient<AssetDataAdjustClient>(info.CustomerID).AdjustOdometer(info.CustomerID,
                             info.AssetID, info.DataSource, odometerdateUser, odometerdate, info.Odometer, info.UOM, info.Notes, session.User.UID);
@@ -446,7 +446,7 @@ namespace WeltaVex.Contractor.Site
                     DateTime odometerdate = info.OdometerDate.AddMinutes(-info.OffsetMinute);
                     bool hasRight = false;
                     if (!session.User.IsForesightUser)
-                        hasRight = CheckRight(SystemParams.CompanyID, 602, Permissions.Write);
+                        hasRight = CheckRight(SystemParams.CompanyID, (int)ModuleImplementationID.AssetEditRequestCorrectionData, Permissions.Write);
                     if (session.User.IsForesightUser || hasRight)
                         CreateClient<AssetDataAdjustClient>(info.CustomerID).AddManuallyInputOdometer(info.CustomerID,
                             info.AssetID, session.User.UID, info.Odometer, info.UOM, odometerdate, info.Notes);

@@ -23,7 +23,7 @@ namespace WeltaVex.Contractor.Site
         {
             if (this.GetCurrentLoginSession() != null)
             {
-                if (this.CheckRight(SystemParams.CompanyID, 600, Zenlanix.Fleet.Services.User.Permissions.FleetStatus_Write) == false)
+                if (this.CheckRight(SystemParams.CompanyID, (int)FeatureTypes.AssetMgmt, Zenlanix.Fleet.Services.User.Permissions.FleetStatus_Write) == false)
                     return "";
 
                 var clientData = this.Request.Form["ClientData"];
@@ -522,7 +522,7 @@ namespace WeltaVex.Contractor.Site
             try
             {
                 var user = GetCurrentUser();
-                var canSyncToFleet = CheckRight(SystemParams.CompanyID, 600, Zenlanix.Fleet.Services.User.Permissions.FleetStatus_Write);
+                var canSyncToFleet = CheckRight(SystemParams.CompanyID, (int)FeatureTypes.AssetMgmt, Zenlanix.Fleet.Services.User.Permissions.FleetStatus_Write);
                 if (user != null && (user.UserType == UserTypes.SuperAdmin || user.UserType == UserTypes.Admin))
                 {
                     var clientData = this.Request.Form["ClientData"];

@@ -154,9 +154,7 @@ namespace WeltaVex.Contractor.Site
                     var data = new AssetRentalInfo();
                     Helper.CloneProperty(data, rental);
                     data.RentalRate = (double)rental.RentalRate;
-                    var id=CreateClient<AssetQueryClient>(companyid).SaveAssetRental(companyid, data, loginSession.User.UID);
-
-                    return id;
+                    return CreateClient<AssetQueryClient>(companyid).SaveAssetRental(companyid, data, loginSession.User.UID);
                 } else {
                     return "Failed";
                 }
@@ -219,7 +217,7 @@ namespace WeltaVex.Contractor.Site
             try {
                 var loginSession = GetCurrentLoginSession();
                 if (loginSession != null) {
-                    if (!CheckRight(SystemParams.CompanyID, 601, Zenlanix.Fleet.Services.User.Permissions.add))
+                    if (!CheckRight(SystemParams.CompanyID, (int)ModuleImplementationID.DeviceManagement, Zenlanix.Fleet.Services.User.Permissions.add))
                         return "";
 
                     string clientdata = Request.Form["ClientData"];

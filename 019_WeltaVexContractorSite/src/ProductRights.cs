@@ -1,7 +1,7 @@
 namespace WeltaVex.Contractor.Site
 {
     /// <summary>
-    /// Feature ids of the work order widgets, as the other pages check them by number:
+    /// Feature ids of the work order widgets, also checked by the other pages:
     /// the customer record (nav_customerrecord, 235), messaging the customer's contacts (245)
     /// and viewing inspections (1101).
     /// </summary>

@@ -300,7 +300,7 @@ namespace WeltaVex.Contractor.Site.Asset
                 {
                     return "Failed";
                 }
-                if (!CheckRight(SystemParams.CompanyID, 600, Zenlanix.Fleet.Services.User.Permissions.CanEditAssetInformation))
+                if (!CheckRight(SystemParams.CompanyID, (int)Zenlanix.Fleet.Services.User.FeatureTypes.AssetMgmt, Zenlanix.Fleet.Services.User.Permissions.CanEditAssetInformation))
                 {
                     return "";
                 }
@@ -458,7 +458,7 @@ namespace WeltaVex.Contractor.Site.Asset
                 {
                     return "Failed";
                 }
-                if (!CheckRight(SystemParams.CompanyID, 600, Zenlanix.Fleet.Services.User.Permissions.CanEditAssetInformation))
+                if (!CheckRight(SystemParams.CompanyID, (int)Zenlanix.Fleet.Services.User.FeatureTypes.AssetMgmt, Zenlanix.Fleet.Services.User.Permissions.CanEditAssetInformation))
                 {
                     return "Failed";
                 }

@@ -134,9 +134,9 @@ namespace WeltaVex.Contractor.Site.Maintenance
                 if (user == null) return "";
 
                 var isCompanyHasContact = SystemParams.HasLicense("CustomerRecord");
-                var initCustomerContract = CheckRight(SystemParams.CompanyID, 235, Permissions.advanced);
+                var initCustomerContract = CheckRight(SystemParams.CompanyID, ProductRights.CustomerInfoViewDlg, Permissions.advanced);
                 var hasContact = isCompanyHasContact && initCustomerContract;
-                var canSendContactMessage = isCompanyHasContact && CheckRight(SystemParams.CompanyID, 245, Permissions.advanced);
+                var canSendContactMessage = isCompanyHasContact && CheckRight(SystemParams.CompanyID, ProductRights.AccessChat, Permissions.advanced);
                 if (!canSendContactMessage) return "";
 
                 var workorderId = Convert.ToInt64(Request.Form["WorkorderId"]);
@@ -342,8 +342,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
 				if (login != null)
 				{
 					var client = CreateClient<WorkOrderProvider>();
-					var types = client.GetWorkOrderTypes(SystemParams.CompanyID);
-					return types;
+					return client.GetWorkOrderTypes(SystemParams.CompanyID);
 				}
 				return null;
 			}
@@ -361,8 +360,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
 				if (login != null)
 				{
 					var client = CreateClient<WorkOrderProvider>();
-					var statuses = client.GetPartsStatuses(SystemParams.CompanyID);
-					return statuses;
+					return client.GetPartsStatuses(SystemParams.CompanyID);
 				}
 				return null;
 			}
@@ -380,8 +378,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
 				if (login != null)
 				{
 					var client = CreateClient<WorkOrderProvider>();
-					var statuses = client.GetWorkOrderNumbers(SystemParams.CompanyID);
-					return statuses;
+					return client.GetWorkOrderNumbers(SystemParams.CompanyID);
 				}
 				return null;
 			}

@@ -12,8 +12,8 @@ namespace WeltaVex.Contractor.Site.Maintenance
     {
         #region ProcessRequest
         /// <summary>
-        /// Size limit in bytes for attachments. It is not read anywhere in the code shown here, so
-        /// check the attachment handlers before changing it.
+        /// Size limit in bytes for attachments, checked by the attachment handlers in the other parts
+        /// of this class.
         /// </summary>
         private const int MaxAttachmentSize = 1258291;
         /// <summary>

@@ -62,8 +62,8 @@ namespace WeltaVex.Contractor.Site.Security
                 return false;
 
             UserInfo user = UserManagement.GetUserByIID(currentLoginSession.User.UID);
-            // Only users whose UserType value is 2 or higher may use these handlers.
-            return user != null && (int)user.UserType >= 2;
+            // Only users of type Admin or higher may use these handlers.
+            return user != null && user.UserType >= WeltaVex.Contractor.Users.UserTypes.Admin;
         }
 
 
@@ -71,8 +71,7 @@ namespace WeltaVex.Contractor.Site.Security
 
 		public UserGroupInfo[] GetGroups()
         {
-            UserGroupInfo[] groups = UserManagement.GetGroups().ToArray();
-            return groups;
+            return UserManagement.GetGroups().ToArray();
         }
 
         public GroupDetail GetGroupInfo() {

@@ -51,8 +51,8 @@ namespace WeltaVex.Contractor.Site.Security
                 return false;
 
             UserInfo user = UserManagement.GetUserByIID(currentLoginSession.User.UID);
-            // Same rule as the group pages: UserType 2 or higher.
-            return user != null && (int)user.UserType >= 2;
+            // Same rule as the group pages: Admin or higher.
+            return user != null && user.UserType >= WeltaVex.Contractor.Users.UserTypes.Admin;
         }
 
         private void GetUsers()
