@@ -328,8 +328,7 @@ namespace WeltaVex.Contractor.Site
                 LoginSession session = GetCurrentLoginSession();
                 if (session != null)
                 {
-                    StringKeyValue[] zones = SystemParams.GetTimeZones();
-                    return zones;
+                    return SystemParams.GetTimeZones();
                 }
 
                 throw new Exception("not login.");

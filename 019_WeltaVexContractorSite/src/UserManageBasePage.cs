@@ -218,8 +218,7 @@ namespace WeltaVex.Contractor.Site
                 {
                     string clientData = System.Web.HttpUtility.HtmlDecode(Request.Form["ClientData"]);
                     UserQueryClient client = CreateClient<UserQueryClient>(SystemParams.CompanyID);
-                    var result = client.GetUserAdditionalAttribute(clientData);
-                    return result;
+                    return client.GetUserAdditionalAttribute(clientData);
                 }
                 catch (Exception ex)
                 {
@@ -1758,8 +1757,7 @@ namespace WeltaVex.Contractor.Site
             var login = GetCurrentLoginSession();
             if (login != null)
             {
-                Users.UserGroupInfo[] groups = Users.UserManagement.GetGroups();
-                return groups;
+                return Users.UserManagement.GetGroups();
             }
             else
                 return "Failed";
@@ -1772,8 +1770,7 @@ namespace WeltaVex.Contractor.Site
             {
                 string clientData = Request.Form["ClientData"];
                 clientData = System.Web.HttpUtility.HtmlDecode(clientData);
-                Users.UserGroupInfo[] groups = Users.UserManagement.GetGroupsByUser(clientData);
-                return groups;
+                return Users.UserManagement.GetGroupsByUser(clientData);
             }
             else
                 return "Failed";
@@ -2248,8 +2245,7 @@ namespace WeltaVex.Contractor.Site
 			var login = GetCurrentLoginSession();
 			string clientData = Request.Form["ClientData"];
 			StringKeyValue skv = JsonConvert.DeserializeObject<StringKeyValue>(clientData);
-			WeltaVex.Contractor.Maintenance.MaintenanceMachineInfo[] machines = WeltaVex.Contractor.Maintenance.MaintenanceManagement.GetMaintenanceMachines(login.SessionID, Int32.Parse(skv.Key), skv.Value, login.User.UID).OrderBy(m => m.DisplayName).ToArray();
-			return machines;
+			return WeltaVex.Contractor.Maintenance.MaintenanceManagement.GetMaintenanceMachines(login.SessionID, Int32.Parse(skv.Key), skv.Value, login.User.UID).OrderBy(m => m.DisplayName).ToArray();
 		}
 
 		private object GetFeaturesMoudules()

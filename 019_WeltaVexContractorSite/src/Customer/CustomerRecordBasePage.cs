@@ -124,9 +124,7 @@ namespace WeltaVex.Contractor.Site.Customer
 
                     sClientData = HttpUtility.HtmlDecode(sClientData);
 
-                    BusinessPartnerInfo[] partners = CreateClient<BusinessPartnerProvider>().GetPartners(SystemParams.CompanyID, sClientData);
-
-                    return partners;
+                    return CreateClient<BusinessPartnerProvider>().GetPartners(SystemParams.CompanyID, sClientData);
                 }
                 else
                 {
@@ -184,9 +182,7 @@ namespace WeltaVex.Contractor.Site.Customer
 
                     string data = HttpUtility.HtmlDecode(sClientData);
 
-                    BusinessPartnerInfo[] partners = CreateClient<BusinessPartnerProvider>().GetAssignedPartnersByMachine(SystemParams.CompanyID, Convert.ToInt64(data));
-
-                    return partners;
+                    return CreateClient<BusinessPartnerProvider>().GetAssignedPartnersByMachine(SystemParams.CompanyID, Convert.ToInt64(data));
                 }
                 else
                 {
@@ -371,8 +367,7 @@ namespace WeltaVex.Contractor.Site.Customer
 
                 if (session != null)
                 {
-                    UserInfo[] users = UserManagement.GetAllFollowers(session.SessionID, null);
-                    return users;
+                    return UserManagement.GetAllFollowers(session.SessionID, null);
                 }
                 else
                 {

@@ -829,8 +829,7 @@ namespace WeltaVex.Contractor.Site.JobSite
                     var assets = JsonConvert.DeserializeObject<DispatchAssetInfo[]>(assdata);
 
                     var client = CreateClient<JobSiteDispatchProvider>();
-                    var result = client.AddDispatch(SystemParams.CompanyID, Convert.ToInt64(objectid), dispatchs, assets);
-                    return result;
+                    return client.AddDispatch(SystemParams.CompanyID, Convert.ToInt64(objectid), dispatchs, assets);
                 }
                 return new long[0];
             }
@@ -1037,8 +1036,7 @@ namespace WeltaVex.Contractor.Site.JobSite
                     string clientdata = HttpUtility.HtmlDecode(Request.Form["ClientData"]);
                     long[] assetids = JsonConvert.DeserializeObject<long[]>(clientdata);
 
-                    UserInfo[] infos = UserManagement.GetUsersByAssets(contractorLoginSession.SessionID, assetids, SystemParams.CompanyID);
-                    return infos;
+                    return UserManagement.GetUsersByAssets(contractorLoginSession.SessionID, assetids, SystemParams.CompanyID);
                 }
                 return new UserInfo[0];
             }

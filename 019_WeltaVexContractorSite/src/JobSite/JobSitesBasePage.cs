@@ -395,8 +395,7 @@ namespace WeltaVex.Contractor.Site.JobSite
             var session = GetCurrentLoginSession();
             if (session != null)
             {
-                var arrMachines = AssetMapViewManagement.GetAssets(session.SessionID, SystemParams.CompanyID, session.User.UID, "", -1, null, false, 0);
-                return arrMachines;
+                return AssetMapViewManagement.GetAssets(session.SessionID, SystemParams.CompanyID, session.User.UID, "", -1, null, false, 0);
             }
             return new AssetMapViewPinItem[] { };
         }

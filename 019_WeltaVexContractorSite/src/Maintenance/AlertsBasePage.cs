@@ -114,8 +114,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                 string str_obj = HttpUtility.HtmlDecode(Request.Form["ClientData"]);
                 AlertMappingInfo item = JsonConvert.DeserializeObject<AlertMappingInfo>(str_obj);
                 var client = CreateClient<AlertProvider>();
-                var id = client.SaveAlertMapping(SystemParams.CompanyID, item);
-                return id;
+                return client.SaveAlertMapping(SystemParams.CompanyID, item);
             }
             catch (BusinessException) { return -1; }
             catch (Exception ex) { return ex.Message; }
@@ -149,8 +148,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                 string str_obj = HttpUtility.HtmlDecode(Request.Form["ClientData"]);
                 AlertMappingItem item = JsonConvert.DeserializeObject<AlertMappingItem>(str_obj);
                 var client = CreateClient<AlertProvider>();
-                var id = client.SaveAlertMappingItem(SystemParams.CompanyID, item);
-                return id;
+                return client.SaveAlertMappingItem(SystemParams.CompanyID, item);
             }
             catch (BusinessException) { return -1; }
             catch (Exception ex) { return ex.Message; }
@@ -184,8 +182,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                 string str_obj = HttpUtility.HtmlDecode(Request.Form["ClientData"]);
                 AlertMappingSourceInfo item = JsonConvert.DeserializeObject<AlertMappingSourceInfo>(str_obj);
                 var client = CreateClient<AlertProvider>();
-                var id = client.AddAlertMappingSource(SystemParams.CompanyID, item);
-                return id;
+                return client.AddAlertMappingSource(SystemParams.CompanyID, item);
             }
             catch (Exception ex)
             {
@@ -1062,9 +1059,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                 if (session != null)
                 {
                     var client = CreateClient<WorkOrderProvider>();
-                    var alerttypes = client.GetAutoAcknowledgeAlertTypes(SystemParams.CompanyID, session.User.UID);
-
-                    return alerttypes;
+                    return client.GetAutoAcknowledgeAlertTypes(SystemParams.CompanyID, session.User.UID);
                 }
 
                 return new string[0];

@@ -194,9 +194,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                     string clientData = Request.Form["ClientData"];
 
 
-                    MaintenanceLogInfo result = MaintenanceManagement.GetMaintenanceInfo(clientData);
-
-                    return result;
+                    return MaintenanceManagement.GetMaintenanceInfo(clientData);
                 }
 
             }
@@ -387,9 +385,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
 
                     string sId = clientData[1];
 
-                    var pmAlerts = MaintenanceManagement.GetUnCompletedPMAlerts(assetId, sId);
-
-                    return pmAlerts;
+                    return MaintenanceManagement.GetUnCompletedPMAlerts(assetId, sId);
                 }
                 else
                 {
@@ -428,9 +424,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                     string referenceID = HttpUtility.HtmlDecode(clientData[1]);
 
 
-                    var attachList = AttachmentsManagement.GetAttachList(moduleName, referenceID);
-
-                    return attachList;
+                    return AttachmentsManagement.GetAttachList(moduleName, referenceID);
                 }
                 else
                 {

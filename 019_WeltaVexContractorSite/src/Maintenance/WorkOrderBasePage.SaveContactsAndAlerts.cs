@@ -39,8 +39,8 @@ namespace WeltaVex.Contractor.Site.Maintenance
                     var sClientDatas = Request.Form["ClientData"];
                     long assetid = 0;
                     long.TryParse(sClientDatas,out assetid);
-                    var _bspClient = CreateClient<WorkOrderProvider>(null);
-                    var workOrders = _bspClient.GetWorkOrderItemsByAsset(SystemParams.CompanyID, assetid);
+                    var workOrderClient = CreateClient<WorkOrderProvider>(null);
+                    var workOrders = workOrderClient.GetWorkOrderItemsByAsset(SystemParams.CompanyID, assetid);
                     List<string> wkOrderNumber = new List<string>();
                     foreach (var item in workOrders)
                     {
@@ -77,30 +77,30 @@ namespace WeltaVex.Contractor.Site.Maintenance
                 if (sessionInfo != null)
                 {
                     string[] paramse = Request.Form["ClientData"].Split('ª');
-                    var sStaffInfoJSON = HttpUtility.HtmlDecode(paramse[0]);
-                    var sLocationInoJSON = HttpUtility.HtmlDecode(paramse[1]);
+                    var workOrderJson = HttpUtility.HtmlDecode(paramse[0]);
+                    var alertIDsJson = HttpUtility.HtmlDecode(paramse[1]);
 
-                    long[] sAlertIDs = JsonConvert.DeserializeObject<long[]>(sLocationInoJSON);
+                    long[] sAlertIDs = JsonConvert.DeserializeObject<long[]>(alertIDsJson);
 
-                    WorkOrderInfoClient _userInfo = JsonConvert.DeserializeObject<WorkOrderInfoClient>(sStaffInfoJSON);
+                    WorkOrderInfoClient workOrder = JsonConvert.DeserializeObject<WorkOrderInfoClient>(workOrderJson);
 
-                    if (_userInfo.Completed)
+                    if (workOrder.Completed)
                     {
-                        if (!_userInfo.CompleteDate.HasValue)
-                            _userInfo.CompleteDate = DateTime.Now;
+                        if (!workOrder.CompleteDate.HasValue)
+                            workOrder.CompleteDate = DateTime.Now;
                     }
                     else
                     {
-                        _userInfo.CompleteDate = null;
+                        workOrder.CompleteDate = null;
                     }
 
-                    var _woID = _userInfo.Id;
-                    var _woNum = _userInfo.WorkOrderNumber;
+                    var _woID = workOrder.Id;
+                    var _woNum = workOrder.WorkOrderNumber;
 
-                    WorkOrderProvider _bspClient = CreateClient<WorkOrderProvider>(SystemParams.CompanyID);
+                    WorkOrderProvider workOrderClient = CreateClient<WorkOrderProvider>(SystemParams.CompanyID);
 
 
-                    if (_userInfo.Id == -1)
+                    if (workOrder.Id == -1)
                     {
                         //add, returns -1 when there is no permission
                         bool flag = CheckRight(SystemParams.CompanyID, (int)ForesightRight.EditWorkorder, Permissions.Create);
@@ -108,23 +108,23 @@ namespace WeltaVex.Contractor.Site.Maintenance
                             return -1;
 
                         //add customer contact
-                        if (_userInfo.CustomerId > 0 && _userInfo.ContactsClient != null && _userInfo.ContactsClient.Length > 0)
+                        if (workOrder.CustomerId > 0 && workOrder.ContactsClient != null && workOrder.ContactsClient.Length > 0)
                         {
-                            var _vdbClient = CreateClient<BusinessPartnerProvider>();
-                            for (int i = 0; i < _userInfo.ContactsClient.Length; i++)
+                            var partnerClient = CreateClient<BusinessPartnerProvider>();
+                            for (int i = 0; i < workOrder.ContactsClient.Length; i++)
                             {
-                                var m = _userInfo.ContactsClient[i];
+                                var m = workOrder.ContactsClient[i];
                                 if (m.SaveToCustomer > 0)
                                 {
                                     Zenlanix.Fleet.Services.Partner.ContactInfo sf = new Zenlanix.Fleet.Services.Partner.ContactInfo();
                                     Helper.CloneProperty(sf, m);
                                     sf.Active = true;
                                     if (m.Id > 0)
-                                        _vdbClient.UpdateContact(SystemParams.CompanyID, _userInfo.CustomerId, sf);
+                                        partnerClient.UpdateContact(SystemParams.CompanyID, workOrder.CustomerId, sf);
                                     else
                                     {
-                                        m.Id = _vdbClient.AddContact(SystemParams.CompanyID, _userInfo.CustomerId, sf);
-                                        _userInfo.Contacts[i].Id = m.Id;
+                                        m.Id = partnerClient.AddContact(SystemParams.CompanyID, workOrder.CustomerId, sf);
+                                        workOrder.Contacts[i].Id = m.Id;
                                     }
 
                                 }
@@ -132,23 +132,23 @@ namespace WeltaVex.Contractor.Site.Maintenance
                         }
 
                         WorkOrderInfo wrwk = new WorkOrderInfo();
-                        Helper.CloneProperty(wrwk, _userInfo);
-                        _woID = _bspClient.AddNewWorkOrder(SystemParams.CompanyID, wrwk, sAlertIDs);
+                        Helper.CloneProperty(wrwk, workOrder);
+                        _woID = workOrderClient.AddNewWorkOrder(SystemParams.CompanyID, wrwk, sAlertIDs);
                         _woNum = _woID.ToString();
 
                         //Add followers
-                        if (_userInfo.Followers != null)
+                        if (workOrder.Followers != null)
                         {
-                            _bspClient.AddWorkOrderFollower(SystemParams.CompanyID, _woID, _userInfo.Followers);
+                            workOrderClient.AddWorkOrderFollower(SystemParams.CompanyID, _woID, workOrder.Followers);
                         }
                     }
                     else
                     {
                         var wr = new WorkOrderInfo();
-                        Helper.CloneProperty(wr, _userInfo);
+                        Helper.CloneProperty(wr, workOrder);
 
                         //find wo by _woid
-                        var _wk = _bspClient.GetWorkOrderInfo(SystemParams.CompanyID, _woID);
+                        var existingWorkOrder = workOrderClient.GetWorkOrderInfo(SystemParams.CompanyID, _woID);
 
                         var _thisUser = UserManagement.GetUserByIID(sessionInfo.User.UID);
 
@@ -157,15 +157,15 @@ namespace WeltaVex.Contractor.Site.Maintenance
 
                       
 
-                        if (_wk.Completed && _thisUser.UserType < UserTypes.Administrator && !flag)
+                        if (existingWorkOrder.Completed && _thisUser.UserType < UserTypes.Administrator && !flag)
                         {
                             return "You cannot edit a Completed Work Order.";
                         }
 
-                        wr.WorkOrderNumber = _wk.WorkOrderNumber;
+                        wr.WorkOrderNumber = existingWorkOrder.WorkOrderNumber;
 
-                        _bspClient.UpdateWorkOrder(SystemParams.CompanyID, wr);
-                        _woNum = _wk.WorkOrderNumber;
+                        workOrderClient.UpdateWorkOrder(SystemParams.CompanyID, wr);
+                        _woNum = existingWorkOrder.WorkOrderNumber;
                     }
 
 
@@ -193,27 +193,27 @@ namespace WeltaVex.Contractor.Site.Maintenance
                 var sessionInfo = GetCurrentLoginSession();
                 if (sessionInfo != null)
                 {
-                    var currentStatus = HttpUtility.HtmlDecode(Request.Form["ClientData"]); ;
+                    var workOrderJson = HttpUtility.HtmlDecode(Request.Form["ClientData"]); ;
 
-                    currentStatus = HttpUtility.HtmlDecode(currentStatus);
+                    workOrderJson = HttpUtility.HtmlDecode(workOrderJson);
 
-                    WorkOrderInfo _userInfo = JsonConvert.DeserializeObject<WorkOrderInfo>(currentStatus);
+                    WorkOrderInfo workOrder = JsonConvert.DeserializeObject<WorkOrderInfo>(workOrderJson);
 
-                    if (_userInfo.Completed)
+                    if (workOrder.Completed)
                     {
-                        if (!_userInfo.CompleteDate.HasValue)
-                            _userInfo.CompleteDate = DateTime.Now;
+                        if (!workOrder.CompleteDate.HasValue)
+                            workOrder.CompleteDate = DateTime.Now;
                     }
                     else
                     {
-                        _userInfo.CompleteDate = null;
+                        workOrder.CompleteDate = null;
                     }
 
-                    WorkOrderProvider _bspClient = CreateClient<WorkOrderProvider>(null);
-                    _bspClient.UpdateWorkOrderList(SystemParams.CompanyID, _userInfo);
+                    WorkOrderProvider workOrderClient = CreateClient<WorkOrderProvider>(null);
+                    workOrderClient.UpdateWorkOrderList(SystemParams.CompanyID, workOrder);
                    
                     var wr = new WorkOrderInfoClient();
-                    Helper.CloneProperty(wr, _userInfo);
+                    Helper.CloneProperty(wr, workOrder);
                     return wr;
                 }
                 return FailedResult;
@@ -237,10 +237,10 @@ namespace WeltaVex.Contractor.Site.Maintenance
 
                 if (sessionInfo != null)
                 {
-                    var sSelPartnerName = Request.Form["ClientData"];
-                    long woID = Convert.ToInt64(HttpUtility.HtmlDecode(sSelPartnerName));
-                    var _bspClient = CreateClient<WorkOrderProvider>(null);
-                    var woContacts =_bspClient.GetWorkOrderContacts(SystemParams.CompanyID, woID);
+                    var sWorkOrderId = Request.Form["ClientData"];
+                    long woID = Convert.ToInt64(HttpUtility.HtmlDecode(sWorkOrderId));
+                    var workOrderClient = CreateClient<WorkOrderProvider>(null);
+                    var woContacts =workOrderClient.GetWorkOrderContacts(SystemParams.CompanyID, woID);
 
                     if (woContacts == null || woContacts.Length == 0)
                         return new ContactInfoClient[0];
@@ -297,7 +297,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
 
                     if (CusID > 0 && arr1 != null && arr1.Length > 0)
                     {
-                        var _vdbClient = CreateClient<BusinessPartnerProvider>();
+                        var partnerClient = CreateClient<BusinessPartnerProvider>();
                         for (int i = 0; i < arr1.Length; i++)
                         {
                             var m = arr1[i];
@@ -307,10 +307,10 @@ namespace WeltaVex.Contractor.Site.Maintenance
                                 Helper.CloneProperty(sf, m);
                                 sf.Active = true;
                                 if (m.Id > 0)
-                                    _vdbClient.UpdateContact(SystemParams.CompanyID, CusID, sf);
+                                    partnerClient.UpdateContact(SystemParams.CompanyID, CusID, sf);
                                 else
                                 {
-                                    m.Id = _vdbClient.AddContact(SystemParams.CompanyID, CusID, sf);
+                                    m.Id = partnerClient.AddContact(SystemParams.CompanyID, CusID, sf);
                                     arry[i].Id = m.Id;
                                 }
 
@@ -319,8 +319,8 @@ namespace WeltaVex.Contractor.Site.Maintenance
                     }
                             
 
-                    var _bspClient = CreateClient<WorkOrderProvider>(null);
-                    _bspClient.SaveWorkOrderContact(SystemParams.CompanyID, _woId, CusID, arry);
+                    var workOrderClient = CreateClient<WorkOrderProvider>(null);
+                    workOrderClient.SaveWorkOrderContact(SystemParams.CompanyID, _woId, CusID, arry);
 
 
 
@@ -359,8 +359,8 @@ namespace WeltaVex.Contractor.Site.Maintenance
                     var arry = JsonConvert.DeserializeObject<WorkOrderFollowerInfo[]>(infos[1]);
 
                     
-                    var _bspClient = CreateClient<WorkOrderProvider>(null);
-                    _bspClient.AddWorkOrderFollower(SystemParams.CompanyID, _woId, arry);
+                    var workOrderClient = CreateClient<WorkOrderProvider>(null);
+                    workOrderClient.AddWorkOrderFollower(SystemParams.CompanyID, _woId, arry);
                     return OkResult;
                 }
                 return FailedResult;
@@ -387,8 +387,8 @@ namespace WeltaVex.Contractor.Site.Maintenance
 
                     int followerId = Convert.ToInt32(HttpUtility.HtmlDecode(sClientData));
                   
-                    var _bspClient = CreateClient<WorkOrderProvider>(null);
-                    _bspClient.DeleteWorkOrderFollower(SystemParams.CompanyID, followerId);
+                    var workOrderClient = CreateClient<WorkOrderProvider>(null);
+                    workOrderClient.DeleteWorkOrderFollower(SystemParams.CompanyID, followerId);
                     return OkResult;
                 }
                 return FailedResult;
@@ -416,8 +416,8 @@ namespace WeltaVex.Contractor.Site.Maintenance
 
                     long woId = Convert.ToInt64(HttpUtility.HtmlDecode(sClientData));
 
-                    var _bspClient = CreateClient<WorkOrderProvider>(null);
-                    _bspClient.DeleteWorkOrder(SystemParams.CompanyID, woId, string.Empty);
+                    var workOrderClient = CreateClient<WorkOrderProvider>(null);
+                    workOrderClient.DeleteWorkOrder(SystemParams.CompanyID, woId, string.Empty);
                     return OkResult;
                 }
                 return FailedResult;
@@ -444,8 +444,8 @@ namespace WeltaVex.Contractor.Site.Maintenance
 
                     long woId = Convert.ToInt64(HttpUtility.HtmlDecode(sClientData));
 
-                    var _bspClient = CreateClient<WorkOrderProvider>(null);
-                    _bspClient.RestoreDeleteWorkOrder(SystemParams.CompanyID, woId);
+                    var workOrderClient = CreateClient<WorkOrderProvider>(null);
+                    workOrderClient.RestoreDeleteWorkOrder(SystemParams.CompanyID, woId);
                     return OkResult;
                 }
                 return FailedResult;
@@ -537,7 +537,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
         private object GetMachines()
         {
             var sessionInfo = GetCurrentLoginSession();
-            MachineItem[] cfxNames = null;
+            MachineItem[] machines = null;
 
             if (GetCurrentLoginSession() != null)
             {
@@ -559,8 +559,8 @@ namespace WeltaVex.Contractor.Site.Maintenance
             }
             else
             {
-                cfxNames = new MachineItem[0];
-                return cfxNames.Where(m => !m.Hide).OrderBy(m => m.DisplayName).ToArray();
+                machines = new MachineItem[0];
+                return machines.Where(m => !m.Hide).OrderBy(m => m.DisplayName).ToArray();
             }
         }
 
@@ -600,10 +600,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                         _devOwner = SystemParams.CompanyID;
 
                     var _aqClient = CreateClient<AssetQueryClient>(_devOwner);
-                    var _devInfo = _aqClient.GetAssetDetailInfo(_devOwner, _iid);
-                    
-
-                    return _devInfo;
+                    return _aqClient.GetAssetDetailInfo(_devOwner, _iid);
                 }
                 return null;
             }
@@ -626,11 +623,11 @@ namespace WeltaVex.Contractor.Site.Maintenance
                 var sessionInfo = GetCurrentLoginSession();
                 if (sessionInfo != null)
                 {
-                    var woJSON = Request.Form["ClientData"];
+                    var sAssetId = Request.Form["ClientData"];
 
-                    long iid = Convert.ToInt64(woJSON);
-                    var _bspClient = CreateClient<WorkOrderProvider>();
-                    var _aaInfos = _bspClient.GetNoneAssignedAlerts(SystemParams.CompanyID,iid);
+                    long iid = Convert.ToInt64(sAssetId);
+                    var workOrderClient = CreateClient<WorkOrderProvider>();
+                    var _aaInfos = workOrderClient.GetNoneAssignedAlerts(SystemParams.CompanyID,iid);
 
                     if (_aaInfos == null || _aaInfos.Length == 0)
                         return new AssetAlertInfo[0];
@@ -674,8 +671,8 @@ namespace WeltaVex.Contractor.Site.Maintenance
                         long _iid =0;
                         long.TryParse(adInfo, out _iid);
 
-                        var _hpmClient = CreateClient<PMClient>(sessionInfo.SessionID);
-                        var pmSchedules = _hpmClient.GetPMScheduleItemsByAssetID(SystemParams.CompanyID, _iid, string.Empty, string.Empty, false);
+                        var pmClient = CreateClient<PMClient>(sessionInfo.SessionID);
+                        var pmSchedules = pmClient.GetPMScheduleItemsByAssetID(SystemParams.CompanyID, _iid, string.Empty, string.Empty, false);
                         if (pmSchedules == null)
                             return new PMScheduleItem[0];
                         return pmSchedules;
@@ -720,11 +717,9 @@ namespace WeltaVex.Contractor.Site.Maintenance
 
                     var param = JsonConvert.DeserializeObject<string[]>(_arrs[2]);
 
-                    PMClient _bspClient = CreateClient<PMClient>();
+                    PMClient pmClient = CreateClient<PMClient>();
                    
-                    var pR = _bspClient.GenerateManualPMAlerts(SystemParams.CompanyID, _assetid, _pmid, param, sessionInfo.User.UID);
-
-                    return pR;
+                    return pmClient.GenerateManualPMAlerts(SystemParams.CompanyID, _assetid, _pmid, param, sessionInfo.User.UID);
                 }
                 return new string[0];
             }
@@ -749,15 +744,15 @@ namespace WeltaVex.Contractor.Site.Maintenance
                 {
                     string[] paramse = Request.Form["ClientData"].Split('ª');
                     var sWOID = HttpUtility.HtmlDecode(paramse[0]);
-                    var sLocationInoJSON = HttpUtility.HtmlDecode(paramse[1]);
+                    var alertIDsJson = HttpUtility.HtmlDecode(paramse[1]);
                     var sAdd = HttpUtility.HtmlDecode(paramse[2]);
 
                     bool bAdd = Helper.IsTrue(sAdd);
 
-                    long[] sAlertIDs = JsonConvert.DeserializeObject<long[]>(sLocationInoJSON);
+                    long[] sAlertIDs = JsonConvert.DeserializeObject<long[]>(alertIDsJson);
 
-                    WorkOrderProvider _bspClient = CreateClient<WorkOrderProvider>(null);
-                    _bspClient.AddOrRemoveAlertsFromWorkOrder(SystemParams.CompanyID,Convert.ToInt64(sWOID), sAlertIDs, bAdd);
+                    WorkOrderProvider workOrderClient = CreateClient<WorkOrderProvider>(null);
+                    workOrderClient.AddOrRemoveAlertsFromWorkOrder(SystemParams.CompanyID,Convert.ToInt64(sWOID), sAlertIDs, bAdd);
 
                     return OkResult;
                 }
@@ -784,8 +779,8 @@ namespace WeltaVex.Contractor.Site.Maintenance
                     long wkID = Convert.ToInt64(infos[0]);
                     bool bFlag = Helper.IsTrue(infos[1]);
 
-                    WorkOrderProvider _bspClient = CreateClient<WorkOrderProvider>(null);
-                    _bspClient.UpdateCommunicationAcknowledged(SystemParams.CompanyID, wkID, bFlag);
+                    WorkOrderProvider workOrderClient = CreateClient<WorkOrderProvider>(null);
+                    workOrderClient.UpdateCommunicationAcknowledged(SystemParams.CompanyID, wkID, bFlag);
                     return OkResult;
                 }
                 return FailedResult;
@@ -811,8 +806,8 @@ namespace WeltaVex.Contractor.Site.Maintenance
                     long wkID = Convert.ToInt64(infos[0]);
                     bool bFlag = Helper.IsTrue(infos[1]);
 
-                    WorkOrderProvider _bspClient = CreateClient<WorkOrderProvider>(null);
-                    _bspClient.UpdateEstimateAcknowledged(SystemParams.CompanyID, wkID, bFlag);
+                    WorkOrderProvider workOrderClient = CreateClient<WorkOrderProvider>(null);
+                    workOrderClient.UpdateEstimateAcknowledged(SystemParams.CompanyID, wkID, bFlag);
                     return OkResult;
                 }
                 return FailedResult;
@@ -836,14 +831,12 @@ namespace WeltaVex.Contractor.Site.Maintenance
                 var sessionInfo = GetCurrentLoginSession();
                 if (sessionInfo != null)
                 {
-                    var sSelvin = Request.Form["ClientData"];
+                    var assetTypeText = Request.Form["ClientData"];
                     int sAssetTypeID = 0;
-                    int.TryParse(HttpUtility.HtmlDecode(sSelvin), out sAssetTypeID);
+                    int.TryParse(HttpUtility.HtmlDecode(assetTypeText), out sAssetTypeID);
 
                     var _woClient = CreateClient<WorkOrderProvider>(null);
-                    var wr = _woClient.GetComponents(SystemParams.CompanyID, sAssetTypeID);
-
-                    return wr;
+                    return _woClient.GetComponents(SystemParams.CompanyID, sAssetTypeID);
                 }
                 return new SegmentClient();
             }

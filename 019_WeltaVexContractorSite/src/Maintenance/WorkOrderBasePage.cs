@@ -185,8 +185,8 @@ namespace WeltaVex.Contractor.Site.Maintenance
                     }
 
                     StringBuilder sb2 = new StringBuilder();
-                    var ss5 = lstStatuses.OrderBy(s => s.Name).ToArray();
-                    foreach (var i in ss5)
+                    var sortedStatuses = lstStatuses.OrderBy(s => s.Name).ToArray();
+                    foreach (var i in sortedStatuses)
                     {
                         if (sb2.Length > 0)
                             sb2.Append("´" + i.ToString());
@@ -194,11 +194,11 @@ namespace WeltaVex.Contractor.Site.Maintenance
                             sb2.Append(i.ToString());
                     }
 
-                    var sb3 = responses == null ? "" : string.Join('´'.ToString(), responses);
+                    var responsesText = responses == null ? "" : string.Join('´'.ToString(), responses);
 
                     StringBuilder sb4 = new StringBuilder();
-                    var ss6 = kvs.OrderBy(m => m.Value).ToArray();
-                    foreach (var i in ss6)
+                    var sortedTechnicians = kvs.OrderBy(m => m.Value).ToArray();
+                    foreach (var i in sortedTechnicians)
                     {
                         var p = i.Key + "¯" + i.Value;
                         if (sb4.Length > 0)
@@ -213,7 +213,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                     StringBuilder sf = new StringBuilder();
                     sf.Append(sb.ToString());
                     sf.Append("µ" + sb2.ToString());
-                    sf.Append("µ" + sb3);
+                    sf.Append("µ" + responsesText);
                     sf.Append("µ" + sb4.ToString());
                     sf.Append("µ" + s1);
 

@@ -678,8 +678,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                 LoginSession ls = GetCurrentLoginSession();
                 if (ls != null)
                 {
-                    var followers = UserManagement.GetAllFollowers(ls.SessionID);
-                    return followers;
+                    return UserManagement.GetAllFollowers(ls.SessionID);
                 }
                 else
                 {
@@ -736,9 +735,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
                 {
                     var setting = SystemParams.GetStringParam("SurveyAutomation");
 
-                    var surveyAutomation = Newtonsoft.Json.JsonConvert.DeserializeObject<SurveyAutomationItem>(setting);
-
-                    return surveyAutomation;
+                    return Newtonsoft.Json.JsonConvert.DeserializeObject<SurveyAutomationItem>(setting);
                 }
                 else
                 {
@@ -921,8 +918,7 @@ namespace WeltaVex.Contractor.Site.Maintenance
             string param = Request.Params["ClientData"];
             var textMessageId = Convert.ToInt64(param);
             var wpClient = CreateClient<WorkOrderProvider>();
-            var d = wpClient.GetTextMessageStatusHistory(SystemParams.CompanyID, textMessageId).OrderByDescending(h => h.UpdatedOn).Select(h => new TextMessageParticipatorHistoryClient(h)).ToArray();
-            return d;
+            return wpClient.GetTextMessageStatusHistory(SystemParams.CompanyID, textMessageId).OrderByDescending(h => h.UpdatedOn).Select(h => new TextMessageParticipatorHistoryClient(h)).ToArray();
         }
         #endregion
 

@@ -146,8 +146,7 @@ namespace WeltaVex.Contractor.Site.MapView
 
         private string GetServerVersion()
         {
-            var result = SystemParams.GetVersion();
-            return result;
+            return SystemParams.GetVersion();
         }
 
         private object GetAssets()
@@ -455,8 +454,7 @@ namespace WeltaVex.Contractor.Site.MapView
                 if (string.IsNullOrEmpty(contractorid))
                     contractorid = SystemParams.CompanyID;
                 var provider = FleetServiceClientHelper.CreateClient<AssetLocationQueryClient>(contractorid, LoginSession.SessionID);
-                var psource = provider.GetLocationPrimaryDataSource(contractorid, long.Parse(items[0]));
-                return psource;
+                return provider.GetLocationPrimaryDataSource(contractorid, long.Parse(items[0]));
             }
             else
             {

@@ -216,8 +216,7 @@ namespace WeltaVex.Contractor.Site.Security
                 companyId = SystemParams.CompanyID;
             var id = HttpUtility.HtmlDecode(param[1]);
             var assetinfos = CreateClient<Zenlanix.Fleet.Services.AssetHealth.CurfewClient>(companyId).GetAssetsAssignedToCurfew(companyId, id);
-            var assets = assetinfos.OrderBy(m => m.VIN).Select(m => new { k = m.Id, v1 = string.IsNullOrEmpty(m.Name2) ? m.Name : m.Name2, v2 = m.VIN, v3 = m.MakeName, v4 = m.ModelName, v5 = m.TypeName }).ToArray();
-            return assets;
+            return assetinfos.OrderBy(m => m.VIN).Select(m => new { k = m.Id, v1 = string.IsNullOrEmpty(m.Name2) ? m.Name : m.Name2, v2 = m.VIN, v3 = m.MakeName, v4 = m.ModelName, v5 = m.TypeName }).ToArray();
         }
 
         private string AssignAssetsToUser()

@@ -188,8 +188,7 @@ namespace WeltaVex.Contractor.Site.SystemSettings
             try {
                 LoginSession ls = GetCurrentLoginSession();
                 if (ls != null) {
-                    UserParamInfo rt = WeltaVex.Contractor.Users.UserParams.GetUserParams(ls.SessionID, ls.User.UID);
-                    return rt;
+                    return WeltaVex.Contractor.Users.UserParams.GetUserParams(ls.SessionID, ls.User.UID);
                 }else {
                     throw new Exception("not login.");
                 }
@@ -318,8 +317,7 @@ namespace WeltaVex.Contractor.Site.SystemSettings
             try {
                 LoginSession ls = GetCurrentLoginSession();
                 if (ls != null) {
-                    var timeZones = SystemParams.GetTimeZones();
-                    return timeZones;
+                    return SystemParams.GetTimeZones();
                 } else {
                     throw new Exception("not login.");
                 }
@@ -333,8 +331,7 @@ namespace WeltaVex.Contractor.Site.SystemSettings
             try {
                 LoginSession ls = GetCurrentLoginSession();
                 if (ls != null) {
-                    var str = SystemParams.GetStringParam("UnitOfOdometer");
-                    return str;
+                    return SystemParams.GetStringParam("UnitOfOdometer");
                 } else {
                     throw new Exception("not login.");
                 }
