@@ -2,7 +2,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Tests.WeltaVexContractor.B;
+using Tests.WeltaVexContractor.Management;
 using WeltaVex.Contractor.Maintenance;
 using WeltaVex.Contractor.Shape;
 using WeltaVex.Contractor.Users;
@@ -12,34 +12,35 @@ using Zenlanix.Fleet.Services.AssetHealth.WorkOrder;
 
 namespace Tests.WeltaVexContractor
 {
-    // Mends 46 (group A): cases that fail without the mends of WorkOrderManager, UserManagement and ShapeFileParser.
+    // WorkOrderManager's print of a work order and UserManagement's salesperson search, on the Fleet server stand-in.
     [Collection("WeltaVexContractor Fleet")]
-    public class Mends46AFleetTests
+    public class WorkOrderPrintAndSalespersonTests
     {
-        public Mends46AFleetTests(A.ContractorFleetFixture fx) { Site018.Join(fx); }
+        public WorkOrderPrintAndSalespersonTests(Fixture.ContractorFleetFixture fx) { SiteUsers.Join(fx); }
 
         [Fact]
         public void WorkOrderWithoutDescriptionOrNotesPrints()
         {
-            Site018.Host.Store.Put(new AssetDetailInfo2 { ID = 4601, Name = "m46-dozer" });
-            long wo = Site018.Client<WorkOrderProvider>().AddNewWorkOrder(Site018.Company, new WorkOrderInfo { AssetID = 4601 }, new long[0]);
+            SiteUsers.Host.Store.Put(new AssetDetailInfo2 { ID = 4601, Name = "notes-dozer" });
+            long wo = SiteUsers.Client<WorkOrderProvider>().AddNewWorkOrder(SiteUsers.Company, new WorkOrderInfo { AssetID = 4601 }, new long[0]);
 
-            string html = WorkOrderManager.GenerateWorkOrderPrintHtml(null, Site018.Company, wo, "en-us");
-            Assert.Contains("m46-dozer", html);
+            string html = WorkOrderManager.GenerateWorkOrderPrintHtml(null, SiteUsers.Company, wo, "en-us");
+            Assert.Contains("notes-dozer", html);
             Assert.Contains(">Notes</td><td></td>", html);
         }
 
         [Fact]
         public void SalespersonSearchSkipsUsersWithoutAFob()
         {
-            // The users of Site018 have no FOB; the filter matches neither their ID nor their name.
-            Site018.Host.Store.Put(new Zenlanix.Fleet.Services.User.UserInfo { UID = "U-46", ID = "m46-sales", Name = "Sales 46", FOB = "FOB46", CompanyID = Site018.Company, Active = true, IsUser = true });
+            // The users SiteUsers puts in have no FOB; the filter matches neither their ID nor their name.
+            SiteUsers.Host.Store.Put(new Zenlanix.Fleet.Services.User.UserInfo { UID = "U-FOB", ID = "fob-sales", Name = "Fob Sales", FOB = "FOBSALES", CompanyID = SiteUsers.Company, Active = true, IsUser = true });
 
-            Assert.Equal(new[] { "m46-sales" }, UserManagement.GetSalespersons(null, Site018.Company, "fob46").Select(u => u.ID));
+            Assert.Equal(new[] { "fob-sales" }, UserManagement.GetSalespersons(null, SiteUsers.Company, "fobsales").Select(u => u.ID));
         }
     }
 
-    public class Mends46ATests
+    // ShapeFileParser reading KML coordinates.
+    public class KmlCoordinatesTests
     {
         [Fact]
         public void KmlCoordinatesOnSeveralLinesAreReadInAnyCulture()

@@ -9,7 +9,7 @@ using System.Text;
 using System.Threading.Tasks;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using Tests.WeltaVexContractor.A;
+using Tests.WeltaVexContractor.Fixture;
 using WeltaVex.Contractor;
 using WeltaVex.Contractor.ExportExcel;
 using Xunit;
@@ -20,26 +20,26 @@ using Zenlanix.Net.FileDownload;
 
 namespace Tests.WeltaVexContractor
 {
-    // Mends F2: cases that fail without the mends of ExportExcelManager.5, ConvertFormat, ImportFromExcel,
-    // FISqlConnection, DataHelper and FileDownloadWebClient.
+    // The device export (ExportExcelManager) as a user who is no admin; below, without the Fleet server: ConvertFormat,
+    // ImportFromExcel, FISqlConnection's pooled connections, DataHelper's mapping and FileDownloadWebClient's file names.
     [Collection("WeltaVexContractor Fleet")]
-    public class MendsF2FleetTests
+    public class DeviceExportTests
     {
         [Fact]
         public void DeviceExportByANonAdminUserIsWritten()
         {
             FleetServiceClientHelper.CreateClient<DeviceProvider>(ContractorFleetFixture.Company, null)
-                .AddNewDevice(ContractorFleetFixture.Company, new DeviceInfo { SerialNumber = "F2-SN-1", DeviceType = "GPS", Status = 1 });
-            var user = new Zenlanix.Fleet.Services.User.UserInfo { UID = "F2-U", ID = "f2", CompanyID = ContractorFleetFixture.Company, UserType = UserTypes.Admin };
+                .AddNewDevice(ContractorFleetFixture.Company, new DeviceInfo { SerialNumber = "EXPORT-SN-1", DeviceType = "GPS", Status = 1 });
+            var user = new Zenlanix.Fleet.Services.User.UserInfo { UID = "U-EXPORT", ID = "export-user", CompanyID = ContractorFleetFixture.Company, UserType = UserTypes.Admin };
 
-            byte[] xlsx = ExportExcelManager.ExportManageDevices("en-us", null, "[\"" + ContractorFleetFixture.Company + "\",\"F2-SN\"]", user);
+            byte[] xlsx = ExportExcelManager.ExportManageDevices("en-us", null, "[\"" + ContractorFleetFixture.Company + "\",\"EXPORT-SN\"]", user);
 
             var dt = new ImportFromExcel().LoadExcelData(xlsx, 1);
-            Assert.Equal("F2-SN-1", dt.Rows.Cast<DataRow>().Single()[0]);
+            Assert.Equal("EXPORT-SN-1", dt.Rows.Cast<DataRow>().Single()[0]);
         }
     }
 
-    public class MendsF2Tests
+    public class ExportImportAndDataAccessTests
     {
         [Fact]
         public void FormatRepeatingThePlainPlaceholderConvertsTheFirst()
@@ -74,7 +74,7 @@ namespace Tests.WeltaVexContractor
         [Fact]
         public void AFailedReaderQueryReleasesItsPooledConnection()
         {
-            var db = new FISqlConnection(SqlServer.NewDatabase("f2pool") + ";Max Pool Size=1");
+            var db = new FISqlConnection(SqlServer.NewDatabase("failedquerypool") + ";Max Pool Size=1");
             Assert.ThrowsAny<Exception>(() => db.GetFIDataTableBySQL(-1, "select * from NO_SUCH_TABLE"));
             Assert.Throws<FormatException>(() => db.GetFIDataTableBySQL(-1, "select {1}", 5));
             Assert.Equal(1, Convert.ToInt32(db.GetRC1BySQL("select 1")));

@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests.FIDataProviders
 {
     [Collection("FICHostEnvironment")]
-    public class MendsBTests
+    public class ChartCalculationTests
     {
         const BindingFlags Inst = BindingFlags.NonPublic | BindingFlags.Instance;
 
@@ -37,7 +37,7 @@ namespace Tests.FIDataProviders
         [InlineData("ColumnLine")]
         public void ChartGroupsKeepXCombinationsApart(string kind)
         {
-            string db = Tests.SqlServer.NewDatabase("mendsb");
+            string db = Tests.SqlServer.NewDatabase("chartgroups");
             var conn = new Zenlanix.Data.FISqlConnection(db);
             conn.ExecSQL("create table SystemParams(IID nvarchar(50), ParamType int, ParamCode nvarchar(100), ParamName nvarchar(100), ParamValue nvarchar(200), ParamMemo nvarchar(200))");
             conn.ExecSQL("insert into SystemParams(IID,ParamType,ParamCode,ParamName,ParamValue,ParamMemo) values({0},0,'ChartMaxRecords','ChartMaxRecords','100000','')", Guid.NewGuid().ToString());

@@ -6,7 +6,7 @@ using System.Web;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Newtonsoft.Json.Linq;
-using Tests.WeltaVexContractor.A;
+using Tests.WeltaVexContractor.Fixture;
 using WeltaVex.Contractor;
 using Xunit;
 using Zenlanix.Fleet.Services.AssetHealth;
@@ -15,13 +15,13 @@ using static Tests.WeltaVexContractorSite.Pages.PageTests;
 
 namespace Tests.WeltaVexContractorSite.Pages
 {
-    // Mends 46 C: cases that fail without the mends of AlertsBasePage (import count) and WorkOrderBasePage.2 (completed date).
+    // The alert mapping import's count (AlertsBasePage) and the completed date of alerts not on a work order (WorkOrderBasePage).
     [Collection("WeltaVexContractor Fleet")]
-    public class Mends46CTests
+    public class AlertImportAndUnassignedAlertPageTests
     {
         const string Company = ContractorFleetFixture.Company;
         readonly FleetStub.FleetServerHost Host;
-        public Mends46CTests(ContractorFleetFixture fx) { Host = fx.Host; }
+        public AlertImportAndUnassignedAlertPageTests(ContractorFleetFixture fx) { Host = fx.Host; }
 
         static readonly string[] Columns = { "Source", "SPN", "FMI", "Description", "Make", "Models", "AlertType" };
 
@@ -50,15 +50,15 @@ namespace Tests.WeltaVexContractorSite.Pages
         [Fact]
         public void AlertMappingImportCountsOnlyTheRowsSaved()
         {
-            string sid = SignIn("m46c-admin", Fleet.UserTypes.Admin);
-            MaintenancePageTests.Grant("m46c-admin", 200, Fleet.Permissions.Update);   // the import writes with 200 at Update
+            string sid = SignIn("alerts-admin", Fleet.UserTypes.Admin);
+            MaintenancePageTests.Grant("alerts-admin", 200, Fleet.Permissions.Update);   // the import writes with 200 at Update
             FleetServiceClientHelper.CreateClient<AlertProvider>(Company, sid).SaveAlertMapping(Company, new AlertMappingInfo
             {
-                Source = "M46C", SPN = "100", FMI = "1", Description = "Low oil pressure",
+                Source = "IMPORTSRC", SPN = "100", FMI = "1", Description = "Low oil pressure",
                 Items = { new AlertMappingItem { Make = -1, Models = new[] { -1 }, AlertType = "Info", CategoryId = -1 } }
             });
-            byte[] xlsx = Sheet(new[] { "M46C", "100", "1", "Low oil pressure", "(All)", "(All)", "Red" },
-                                new[] { "M46C", "100", "1", "Low oil pressure", "(All)", "No Such Model", "Red" });
+            byte[] xlsx = Sheet(new[] { "IMPORTSRC", "100", "1", "Low oil pressure", "(All)", "(All)", "Red" },
+                                new[] { "IMPORTSRC", "100", "1", "Low oil pressure", "(All)", "No Such Model", "Red" });
             string kvs = new JArray(Columns.Select(c => new JObject { ["Key"] = c, ["Value"] = c })).ToString();
             var r = Run<MaintenancePageTests.AlertsPage>(p =>
             {
@@ -76,7 +76,7 @@ namespace Tests.WeltaVexContractorSite.Pages
         [Fact]
         public void UnassignedAlertHasNoCompletedDate()
         {
-            string sid = SignIn("m46c-admin", Fleet.UserTypes.Admin);
+            string sid = SignIn("alerts-admin", Fleet.UserTypes.Admin);
             var t = new DateTime(2026, 4, 2, 10, 30, 0, DateTimeKind.Utc);
             Host.Store.Put(new AssetAlertItem { ID = 46301, AssetID = 46300, AlertType = "Red", Description = "Low oil pressure", AlertTime = t });
             var r = Run<MaintenancePageTests.WorkOrderPage>(p => p.Load(), sid, "MethodName=GetNoneAssignedAlerts", "ClientData", "46300");

@@ -16,7 +16,7 @@ using static Tests.ChartDrawer.ChartImage;
 
 namespace Tests.ChartDrawer
 {
-    public class MendsF1Tests
+    public class DrawerEdgeCaseAndWireTests
     {
         [Fact]
         public void ScatterChart_SeriesWithoutPoints_DrawsInsteadOfHanging()

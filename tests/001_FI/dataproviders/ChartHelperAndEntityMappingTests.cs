@@ -11,9 +11,9 @@ using Xunit;
 namespace Tests.FIDataProviders
 {
     /// <summary>
-    /// Cases for the mended chart helpers and the FRPT entity mapping.
+    /// Cases for the chart helpers and the FRPT entity mapping.
     /// </summary>
-    public class MendsATests
+    public class ChartHelperAndEntityMappingTests
     {
         // Chart rows sorted by two ascending fields: the first field decides whenever it differs.
         [Fact]

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json;
-using Tests.WeltaVexContractor.A;
+using Tests.WeltaVexContractor.Fixture;
 using WeltaVex.Contractor;
 using Xunit;
 using Zenlanix.Fleet.Services.Asset;
@@ -12,11 +12,11 @@ using static Tests.WeltaVexContractorSite.Pages.PageTests;
 
 namespace Tests.WeltaVexContractorSite.Pages
 {
-    // Issue 46 mends of the asset and customer pages, run in-process as PageTests runs its pages.
+    // The rights and the asset scope of the asset and customer pages, run in-process as PageTests runs its pages.
     [Collection("WeltaVexContractor Fleet")]
-    public class Mends46BTests
+    public class AssetFlagAndCustomerMachinePageTests
     {
-        public Mends46BTests(ContractorFleetFixture fx) { }
+        public AssetFlagAndCustomerMachinePageTests(ContractorFleetFixture fx) { }
 
         const string Company = ContractorFleetFixture.Company;
 
@@ -25,14 +25,14 @@ namespace Tests.WeltaVexContractorSite.Pages
         public void AssetFlagIsChangedOnlyWithTheEditAssetRight()
         {
             var assets = FleetServiceClientHelper.CreateClient<AssetDataAdjustClient>();
-            long id = assets.UpdateAssetInfo(Company, new AssetDetailInfo2 { Name = "m46 loader", VIN = "M46-L" }, new string[0], new string[0], "");
-            string sid = SignIn("m46-asset", Fleet.UserTypes.Normal);
+            long id = assets.UpdateAssetInfo(Company, new AssetDetailInfo2 { Name = "hideflag loader", VIN = "HIDEFLAG-L" }, new string[0], new string[0], "");
+            string sid = SignIn("hideflag-asset", Fleet.UserTypes.Normal);
             Func<string> hide = () => Run<AssetsPage>(p => p.Load(), sid, "MethodName=CHANGEASSETPROPERTY", "ClientData", JsonConvert.SerializeObject(new[] { "", id.ToString(), "Hide", "true" })).body;
             Func<bool> hidden = () => FleetServiceClientHelper.CreateClient<AssetQueryClient>().GetAssetBasicInfoByID(Company, id).Hide;
 
             Assert.Equal("\"Failed\"", hide());
             Assert.False(hidden());
-            Grant("m46-asset", 600, Fleet.Permissions.CanEditAssetInformation);
+            Grant("hideflag-asset", 600, Fleet.Permissions.CanEditAssetInformation);
             Assert.Equal("\"OK\"", hide());
             Assert.True(hidden());
         }
@@ -42,12 +42,12 @@ namespace Tests.WeltaVexContractorSite.Pages
         public void CustomerMachinesAreAssignedAndRemovedOnlyAmongTheUsersAssets()
         {
             var assets = FleetServiceClientHelper.CreateClient<AssetDataAdjustClient>();
-            var ids = new[] { "m46 mine", "m46 other" }.Select(n => assets.UpdateAssetInfo(Company, new AssetDetailInfo2 { Name = n, VIN = n }, new string[0], new string[0], "")).ToArray();
-            string sid = SignIn("m46-cust", Fleet.UserTypes.Normal);
-            string uid = FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>().GetUserByUserID("m46-cust").UID;
+            var ids = new[] { "custscope mine", "custscope other" }.Select(n => assets.UpdateAssetInfo(Company, new AssetDetailInfo2 { Name = n, VIN = n }, new string[0], new string[0], "")).ToArray();
+            string sid = SignIn("custscope-cust", Fleet.UserTypes.Normal);
+            string uid = FleetServiceClientHelper.CreateClient<Fleet.UserQueryClient>().GetUserByUserID("custscope-cust").UID;
             assets.AssignAssetsToUser(Company, uid, new[] { ids[0] });
             var partners = FleetServiceClientHelper.CreateClient<BusinessPartnerProvider>();
-            int partner = partners.AddNewPartner(Company, new BusinessPartnerInfo { Name = "m46 Acme" });
+            int partner = partners.AddNewPartner(Company, new BusinessPartnerInfo { Name = "custscope Acme" });
             Func<string, string> cust = m => Run<CustomerPage>(p => p.Load(), sid, "MethodName=" + m, "ClientData", JsonConvert.SerializeObject(new[] { partner.ToString(), JsonConvert.SerializeObject(ids) })).body;
             Func<long[]> assigned = () => partners.GetAssignedMachines(Company, partner).Select(m => m.Id).OrderBy(i => i).ToArray();
 

@@ -17,9 +17,9 @@ using Xunit;
 
 namespace Tests.FrsCalculator
 {
-    /// <summary>Cases for the reviewed mends of FIC's data providers and FRS calculator.</summary>
+    /// <summary>Cases for FRS formulas, chart and FRPT filters and the report render.</summary>
     [Collection("FICHostEnvironment")]
-    public class MendsCTests
+    public class FormulaFilterAndRenderTests
     {
         /// <summary>The test host, with no FRS database configured (as in ReportRunTests).</summary>
         private sealed class NoFrsDbHost : RealProxy

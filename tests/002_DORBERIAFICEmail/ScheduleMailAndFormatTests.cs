@@ -17,7 +17,7 @@ using Xunit;
 namespace Tests.FICEmail
 {
     [Collection("FICHostEnvironment")]
-    public class MendsETests
+    public class ScheduleMailAndFormatTests
     {
         private static readonly BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
         private static DateTime At(string s) => DateTime.Parse(s, CultureInfo.InvariantCulture);

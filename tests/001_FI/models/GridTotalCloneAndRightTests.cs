@@ -8,12 +8,12 @@ using FI.FIC.Contracts.DataObjects.BLObject;
 using FI.FIC.Contracts.DataObjects.Chart;
 using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.Models;
-using Tests.FIRoot;
+using Tests.FIC;
 using Xunit;
 
 namespace Tests.FIModels
 {
-    public class MendsD2Tests
+    public class GridTotalCloneAndRightTests
     {
         /// <summary>The grid total's expression evaluation (OtherManager.GetExpressValue).</summary>
         private static object ExpressValue(string expression, DataTable table, List<ChartGridColumn> columns, out string format)
@@ -87,10 +87,10 @@ namespace Tests.FIModels
     }
 
     [Collection("FIC site")]
-    public class MendsD2SiteTests
+    public class PivotDeduplicationTests
     {
         private readonly FICSiteFixture Site;
-        public MendsD2SiteTests(FICSiteFixture site) { Site = site; }
+        public PivotDeduplicationTests(FICSiteFixture site) { Site = site; }
 
         [Fact]
         public void DeduplicationPivots_PivotWithoutSelectionOrDefault_KeepsNoSelection()

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Tests.FIModels
 {
-    public class MendsD1Tests
+    public class SpreadsheetImportAndTreeTests
     {
         // An .xlsx whose sheets are given as rows of (cell reference, text); a sheet with no rows is empty.
         static byte[] Workbook(params (string name, (string r, string v)[][] rows)[] sheets)
