@@ -1,6 +1,6 @@
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using Tests.WeltaVexContractor.A;
+using Tests.WeltaVexContractor.Fixture;
 using WeltaVex.Contractor;
 using Xunit;
 using Zenlanix.Fleet.Services.JobSite;

@@ -3,7 +3,7 @@ using System.Linq;
 using FI.FIC;
 using FI.FIC.Contracts.DataObjects.BLObject;
 using Newtonsoft.Json.Linq;
-using Tests.FIRoot;
+using Tests.FIC;
 using Xunit;
 using static Tests.WeltaVexContractorSite.Pages.PageTests;
 

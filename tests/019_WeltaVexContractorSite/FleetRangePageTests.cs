@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Tests.WeltaVexContractor.A;
+using Tests.WeltaVexContractor.Fixture;
 using Xunit;
 using Fleet = Zenlanix.Fleet.Services.User;
 using static Tests.WeltaVexContractorSite.Pages.PageTests;

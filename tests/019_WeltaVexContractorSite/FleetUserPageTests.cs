@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Tests.WeltaVexContractor.A;
+using Tests.WeltaVexContractor.Fixture;
 using WeltaVex.Contractor;
 using Xunit;
 using Fleet = Zenlanix.Fleet.Services.User;

@@ -1,7 +1,7 @@
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Tests.WeltaVexContractor.A;
+using Tests.WeltaVexContractor.Fixture;
 using Xunit;
 using Fleet = Zenlanix.Fleet.Services.User;
 using static Tests.WeltaVexContractorSite.Pages.MaintenancePageTests;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Tests.WeltaVexContractor.A;
+using Tests.WeltaVexContractor.Fixture;
 using FleetStub;
 using WeltaVex.Contractor;
 using Xunit;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Web;
 using Newtonsoft.Json.Linq;
-using Tests.WeltaVexContractor.A;
+using Tests.WeltaVexContractor.Fixture;
 using WeltaVex.Contractor;
 using WeltaVex.Contractor.Web;
 using Xunit;

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Tests.WeltaVexContractor.A;
+using Tests.WeltaVexContractor.Fixture;
 using WeltaVex.Contractor;
 using WeltaVex.Contractor.Site.Asset;
 using WeltaVex.Contractor.Web;

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Tests.WeltaVexContractor.A;
+using Tests.WeltaVexContractor.Fixture;
 using Xunit;
 using Zenlanix.Fleet.Services.Inspection;
 using Fleet = Zenlanix.Fleet.Services.User;

@@ -11,7 +11,7 @@ using FI.FIC.Models;
 using FI.FIC.Models.Schedule;
 using Xunit;
 
-namespace Tests.FIRoot
+namespace Tests.FIC
 {
     /// <summary>
     /// FIC's management jobs through /fic/FICService.ashx as the site joins them: the host's data

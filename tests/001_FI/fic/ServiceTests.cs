@@ -11,7 +11,7 @@ using Tests.FIFIC;
 using Xunit;
 using Zenlanix.ServiceModel;
 
-namespace Tests.FIRoot
+namespace Tests.FIC
 {
     /// <summary>
     /// The FIC service entry: the deflate framing of FICServiceHandler and the service and method

@@ -7,23 +7,23 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using FleetStub;
-using Tests.WeltaVexContractor.B;
+using Tests.WeltaVexContractor.Management;
 using WeltaVex.Contractor;
 using WeltaVex.Contractor.OTRConfig;
 using Xunit;
 using Zenlanix.Fleet.Services;
 using Zenlanix.Fleet.Services.Inspection.Package;
 
-namespace Tests.WeltaVexContractor.C
+namespace Tests.WeltaVexContractor.Managers
 {
     // 018's managers that call the Fleet server (its stand-in, shared through ContractorFleetFixture).
     // Contacts (src/Contact), security limits (src/Security) and the ATTACHES rows of AttachmentsManagement
     // are SQL Server only and have no test here; the harsh-driving list and MapViewer.GetContractors (a site
-    // that is no dealer) are in B.AssetsAndSitesTests.
+    // that is no dealer) are in Management.AssetsAndSitesTests.
     [Collection("WeltaVexContractor Fleet")]
     public class ManagersTests
     {
-        public ManagersTests(A.ContractorFleetFixture fx) { Site018.Join(fx); }
+        public ManagersTests(Fixture.ContractorFleetFixture fx) { SiteUsers.Join(fx); }
 
         // A package as the Fleet service keeps it: its list item and its file.
         public class PackageFile : InspectPackageItem { public byte[] Content { get; set; } }
@@ -34,13 +34,13 @@ namespace Tests.WeltaVexContractor.C
             foreach (var n in new[] { "Daily", "Weekly" })
             {
                 var file = new InspectPackage { PackageId = "PKG-" + n, PackageName = n + " walkaround", Notes = n }.ToString();
-                Site018.Host.Store.Put(new PackageFile { PackageId = "PKG-" + n, PackageName = n + " walkaround", Content = Encoding.UTF8.GetBytes(file) });
+                SiteUsers.Host.Store.Put(new PackageFile { PackageId = "PKG-" + n, PackageName = n + " walkaround", Content = Encoding.UTF8.GetBytes(file) });
             }
             string name;
-            var buf = InspectionManager.GetInspectionPackage(null, Site018.Company, "PKG-Weekly", out name);
+            var buf = InspectionManager.GetInspectionPackage(null, SiteUsers.Company, "PKG-Weekly", out name);
             Assert.Equal("Weekly walkaround.ins", name);
             Assert.Equal("Weekly", InspectPackage.FromBuffer(buf).Notes);
-            InspectionManager.GetInspectionPackage(null, Site018.Company, "PKG-Daily", out name);
+            InspectionManager.GetInspectionPackage(null, SiteUsers.Company, "PKG-Daily", out name);
             Assert.Equal("Daily walkaround.ins", name);
         }
 
@@ -52,7 +52,7 @@ namespace Tests.WeltaVexContractor.C
         {
             var ms = new MemoryStream();
             using (var w = new BinaryWriter(ms, Encoding.UTF8)) { w.Write(file); w.Write(bytes.Length); w.Write(bytes); }
-            Site018.Host.Store.Put(new StoredAttachment { ID = id, FileName = file, Source = AttachmentType.WorkOrder, SourceID = "WO-1", Data = ms.ToArray() });
+            SiteUsers.Host.Store.Put(new StoredAttachment { ID = id, FileName = file, Source = AttachmentType.WorkOrder, SourceID = "WO-1", Data = ms.ToArray() });
             return id;
         }
 
@@ -62,9 +62,9 @@ namespace Tests.WeltaVexContractor.C
             long a1 = PutAttachment(8101, "oil.jpg", new byte[] { 1, 2, 3 }), a2 = PutAttachment(8102, "filter.pdf", new byte[] { 9, 8 });
             var t = AttachmentsManagement.GetAttachment(null, null, a1);   // no company: the site's own
             Assert.Equal(new object[] { "oil.jpg", new byte[] { 1, 2, 3 } }, new object[] { t.Item1, t.Item2 });
-            Assert.Equal("filter.pdf", AttachmentsManagement.GetAttachment(null, Site018.Company, a2).Item1);
+            Assert.Equal("filter.pdf", AttachmentsManagement.GetAttachment(null, SiteUsers.Company, a2).Item1);
 
-            Site018.Client<AttachmentProvider>().DeleteAttachment(Site018.Company, a1);
+            SiteUsers.Client<AttachmentProvider>().DeleteAttachment(SiteUsers.Company, a1);
             Assert.Null(AttachmentsManagement.GetAttachment(null, null, a1));
             Assert.NotNull(AttachmentsManagement.GetAttachment(null, null, a2));
         }
@@ -89,8 +89,8 @@ namespace Tests.WeltaVexContractor.C
                 addresses.SetValue(null, own.Urls);
                 try
                 {
-                    HarshDrivingManagement.ExcludedHarshDrivingEvents(null, new HarshDrivintClient { LogID = 7101, AssetID = 41, Excluded = false, Notes = "sensor fault" }, Site018.Sys);
-                    HarshDrivingManagement.ExcludedHarshDrivingEvents(null, new HarshDrivintClient { LogID = 7101, AssetID = 41, Excluded = true }, Site018.Sys);
+                    HarshDrivingManagement.ExcludedHarshDrivingEvents(null, new HarshDrivintClient { LogID = 7101, AssetID = 41, Excluded = false, Notes = "sensor fault" }, SiteUsers.Sys);
+                    HarshDrivingManagement.ExcludedHarshDrivingEvents(null, new HarshDrivintClient { LogID = 7101, AssetID = 41, Excluded = true }, SiteUsers.Sys);
                 }
                 finally { addresses.SetValue(null, shared); }
             }

@@ -21,7 +21,7 @@ using Xunit;
 using Zenlanix.Fleet.Services.Partner;
 using Zenlanix.Standard;
 
-namespace Tests.WeltaVexContractor.A
+namespace Tests.WeltaVexContractor.Fixture
 {
     // The Fleet server stand-in on a free port, joined to 018 as the site joins it: FleetServiceClientHelper's
     // addresses (the appSetting FleetAssetServiceAddress, read once) and the site's database (the appSetting

@@ -4,12 +4,12 @@ using WeltaVex.Contractor.Maintenance;
 using Xunit;
 using Zenlanix.Fleet.Services.AssetHealth;
 
-namespace Tests.WeltaVexContractor.B
+namespace Tests.WeltaVexContractor.Management
 {
     [Collection("WeltaVexContractor Fleet")]
     public class MaintenanceTests
     {
-        public MaintenanceTests(Tests.WeltaVexContractor.A.ContractorFleetFixture fx) { Site018.Join(fx); }
+        public MaintenanceTests(Tests.WeltaVexContractor.Fixture.ContractorFleetFixture fx) { SiteUsers.Join(fx); }
 
         // An alert as the Fleet service files it under a work order.
         public class WorkOrderAlert : AssetAlertItem { public long WorkOrderID { get; set; } }
@@ -19,7 +19,7 @@ namespace Tests.WeltaVexContractor.B
             // "500" recurring every 500, "250n" once at 250; the priority is the position.
             var items = intervals.Split(',').Select((s, i) => new PmIntervalItem { ServiceName = "S" + s, Interval = int.Parse(s.TrimEnd('n')), Recurring = !s.EndsWith("n"), Priority = i + 1, PmIntervalID = Guid.NewGuid().ToString() });
             var si = new PmScheduleInfo { PmScheduleID = Guid.NewGuid().ToString(), PmScheduleName = type + " " + intervals, PmScheduleType = type, PmScheduleUom = "Hour", Intervals = items.ToArray() };
-            MaintenanceManagement.UpdatePmSchedule(null, si, Site018.Admin);
+            MaintenanceManagement.UpdatePmSchedule(null, si, SiteUsers.Admin);
             return si.PmScheduleID;
         }
 
@@ -33,7 +33,7 @@ namespace Tests.WeltaVexContractor.B
             Assert.Equal(id, pm.Intervals[0].ScheduleId);
             Assert.Equal(new[] { id }, MaintenanceManagement.GetPmSchedule(null, "HM", id, null).Select(p => p.PmScheduleID));
 
-            Site018.Host.Store.Put(new PMAssetAlertItem { AssetId = 77, PMScheduleId = id, PMIntervalId = pm.Intervals[1].PmIntervalID, StartHours = 120 });
+            SiteUsers.Host.Store.Put(new PMAssetAlertItem { AssetId = 77, PMScheduleId = id, PMIntervalId = pm.Intervals[1].PmIntervalID, StartHours = 120 });
             var byAsset = MaintenanceManagement.GetPmScheduleByAsset(null, 77, true);
             var mine = byAsset.Single(p => p.PmScheduleID == id);
             Assert.Equal(new object[] { true, 77L, pm.Intervals[1].PmIntervalID, 120.0 }, new object[] { mine.Selected, mine.AssetId, mine.PmIntervalId, mine.StartHours });
@@ -61,7 +61,7 @@ namespace Tests.WeltaVexContractor.B
             long wo = 900;
             var t = new DateTime(2024, 5, 1);
             Action<long, AssetAlertCategory, string, int, string, int, bool, double> put = (id, cat, desc, hours, sch, prio, rec, cost) =>
-                Site018.Host.Store.Put(new WorkOrderAlert { WorkOrderID = wo, ID = id, AssetID = 5, Category = cat, Description = desc, AlertTime = t.AddHours(hours), ScheduleID = sch, Priority = prio, Recurring = rec, ExpectedCost = cost });
+                SiteUsers.Host.Store.Put(new WorkOrderAlert { WorkOrderID = wo, ID = id, AssetID = 5, Category = cat, Description = desc, AlertTime = t.AddHours(hours), ScheduleID = sch, Priority = prio, Recurring = rec, ExpectedCost = cost });
             put(9001, AssetAlertCategory.PM, "Oil change", 1, "S1", 1, true, 120);
             put(9002, AssetAlertCategory.PM, "Filters", 2, "S1", 2, true, 80);
             put(9003, AssetAlertCategory.PM, "Tyres", 3, "S1", 3, false, 50);
@@ -86,10 +86,10 @@ namespace Tests.WeltaVexContractor.B
         public void WorkOrdersAreOpenToAdminsAndToUsersOfTheAsset()
         {
             var wm = new WorkOrderManager("");
-            Assert.True(wm.CanAccessWorkOrder(null, "1", "5", Site018.Admin));
-            Assert.False(wm.CanAccessWorkOrder(null, "1", "5", Site018.Other));
+            Assert.True(wm.CanAccessWorkOrder(null, "1", "5", SiteUsers.Admin));
+            Assert.False(wm.CanAccessWorkOrder(null, "1", "5", SiteUsers.Other));
             // Someone of another company (and no Foresight user) sees no maintenance work orders.
-            Assert.Empty(MaintenanceManagement.GetMaintenanceWorkOrders(null, Site018.Company, null, null, null, Site018.Other));
+            Assert.Empty(MaintenanceManagement.GetMaintenanceWorkOrders(null, SiteUsers.Company, null, null, null, SiteUsers.Other));
         }
 
         [Fact]

@@ -9,18 +9,18 @@ using Xunit;
 using Zenlanix.Fleet.Services.Asset;
 using Zenlanix.Fleet.Services.OTRConfig;
 
-namespace Tests.WeltaVexContractor.B
+namespace Tests.WeltaVexContractor.Management
 {
     [Collection("WeltaVexContractor Fleet")]
     public class AssetsAndSitesTests
     {
-        public AssetsAndSitesTests(Tests.WeltaVexContractor.A.ContractorFleetFixture fx) { Site018.Join(fx); }
+        public AssetsAndSitesTests(Tests.WeltaVexContractor.Fixture.ContractorFleetFixture fx) { SiteUsers.Join(fx); }
 
         [Fact]
         public void MakesAreNamedFromTheFleetService()
         {
-            var classes = Site018.Client<AssetClassProvider>();
-            var make = classes.UpdateOrCreateMake(0, "Komatsu", Site018.Admin);
+            var classes = SiteUsers.Client<AssetClassProvider>();
+            var make = classes.UpdateOrCreateMake(0, "Komatsu", SiteUsers.Admin);
             // Not cached yet: a miss reloads the names once.
             Assert.Equal("Komatsu", MachineManagement.GetMachineMakeName(make.ID));
             Assert.Equal("", MachineManagement.GetMachineMakeName(-42));
@@ -56,24 +56,24 @@ namespace Tests.WeltaVexContractor.B
         public void HarshDrivingEventsAreListedAndSearched()
         {
             var t = DateTime.UtcNow.Date;
-            Site018.Host.Store.Put(new HarshDrivingInfo { LogID = 7001, AssetID = 31, Name = "Truck 31", VIN = "1FT31", City = "Tampa", AsofTime = t });
-            Site018.Host.Store.Put(new HarshDrivingInfo { LogID = 7002, AssetID = 32, Name = "Truck 32", VIN = "1FT32", City = "Miami", AsofTime = t });
-            var all = HarshDrivingManagement.GetHarshDrivingEvents(null, t.AddDays(-1), t.AddDays(1), null, Site018.Sys);
+            SiteUsers.Host.Store.Put(new HarshDrivingInfo { LogID = 7001, AssetID = 31, Name = "Truck 31", VIN = "1FT31", City = "Tampa", AsofTime = t });
+            SiteUsers.Host.Store.Put(new HarshDrivingInfo { LogID = 7002, AssetID = 32, Name = "Truck 32", VIN = "1FT32", City = "Miami", AsofTime = t });
+            var all = HarshDrivingManagement.GetHarshDrivingEvents(null, t.AddDays(-1), t.AddDays(1), null, SiteUsers.Sys);
             Assert.Equal(new long[] { 7001, 7002 }, all.Select(e => e.LogID).OrderBy(i => i));
-            Assert.Equal(new long[] { 7002 }, HarshDrivingManagement.GetHarshDrivingEvents(null, t.AddDays(-1), t.AddDays(1), "miami", Site018.Sys).Select(e => e.LogID));
+            Assert.Equal(new long[] { 7002 }, HarshDrivingManagement.GetHarshDrivingEvents(null, t.AddDays(-1), t.AddDays(1), "miami", SiteUsers.Sys).Select(e => e.LogID));
         }
 
         [Fact]
         public void TrackerMessagesArePostedAndRead()
         {
-            var sent = FITrackerManagement.PostMessage(null, "DEV-9", Site018.Admin, "Admin", "Back to the yard", 1);
+            var sent = FITrackerManagement.PostMessage(null, "DEV-9", SiteUsers.Admin, "Admin", "Back to the yard", 1);
             Assert.Contains(FITrackerManagement.GetMessages(null, "DEV-9", 0), m => m.ID == sent.ID && m.SenderName == "Admin" && m.MessageType == 1);
         }
 
         [Fact]
         public void ASiteThatIsNoDealerOffersNoContractorsOnTheMap()
         {
-            Assert.Empty(WeltaVex.Contractor.MapView.MapViewer.GetContractors(Site018.Admin));
+            Assert.Empty(WeltaVex.Contractor.MapView.MapViewer.GetContractors(SiteUsers.Admin));
         }
     }
 }

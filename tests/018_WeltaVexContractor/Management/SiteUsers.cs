@@ -1,13 +1,13 @@
 using FleetStub;
-using Tests.WeltaVexContractor.A;
+using Tests.WeltaVexContractor.Fixture;
 using Zenlanix.Fleet.Services.User;
 
-namespace Tests.WeltaVexContractor.B
+namespace Tests.WeltaVexContractor.Management
 {
     // 018's tests share one Fleet server stand-in (ContractorFleetFixture, collection "WeltaVexContractor Fleet"),
     // since the addresses and the company id it gives 018 are process-wide. These are the users the tests
     // here act as.
-    public static class Site018
+    public static class SiteUsers
     {
         public const string Company = ContractorFleetFixture.Company, Admin = "U-ADMIN", Other = "U-OTHER", Sys = "U-SYS";
         public static FleetServerHost Host { get; private set; }

@@ -7,7 +7,7 @@ using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Models;
 using Xunit;
 
-namespace Tests.FIRoot
+namespace Tests.FIC
 {
     [Collection("FIC site")]
     public class DataTableGroupDeleteTests

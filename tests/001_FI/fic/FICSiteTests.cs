@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
-namespace Tests.FIRoot
+namespace Tests.FIC
 {
     /// <summary>
     /// FIC's jobs through /fic/FICService.ashx as the site joins them: a user signed in through the

@@ -13,7 +13,7 @@ using Xunit;
 using Zenlanix.Fleet.Services.User;
 using Zenlanix.ServiceModel;
 
-namespace Tests.FIRoot
+namespace Tests.FIC
 {
     /// <summary>
     /// FIC as the site joins it: the contractor database (SYSPARAMS CompanyID, FICSysDBName) and the

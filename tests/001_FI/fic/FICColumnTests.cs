@@ -8,7 +8,7 @@ using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.Models;
 using Xunit;
 
-namespace Tests.FIRoot
+namespace Tests.FIC
 {
     /// <summary>
     /// FIC's values read under the column that the first commit's SQL writes them to, through

@@ -10,7 +10,7 @@ using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.Models;
 using Xunit;
 
-namespace Tests.FIRoot
+namespace Tests.FIC
 {
     /// <summary>
     /// FIC's jobs that write in one transaction, through /fic/FICService.ashx: nothing of them reads

@@ -7,7 +7,7 @@ using FI.FIC.ChartCalc.Snapshot;
 using FI.FIC.Contracts.DataObjects.Enumeration;
 using Xunit;
 
-namespace Tests.FIRoot
+namespace Tests.FIC
 {
     /// <summary>
     /// The expression helpers of FICUtility, the value formats with their samples, the error code
