@@ -368,8 +368,7 @@ namespace SqlServerStub.Engine
                 if (Null(a[0])) return DBNull.Value;
                 var toks = TSqlLexer.Tokenize(S(a[0])).Where(t => t.IsIdentifier).ToList();
                 if (toks.Count == 0) return S(a[0]);
-                var n = toks[toks.Count - 1].Text;
-                return n;
+                return toks[toks.Count - 1].Text;
             }
         }
 
