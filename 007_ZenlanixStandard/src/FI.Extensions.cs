@@ -207,7 +207,7 @@ namespace Zenlanix.Standard
                 // i. Equal items are not swapped.
                 for (int j = i; j < list.Count; j++)
                 {
-                    int result = (list[i] as IComparable).CompareTo(list[j]);
+                    int result = list[i].CompareTo(list[j]);
                     if (!asc)
                         result = -1 * result;
                     if (result > 0)
@@ -290,7 +290,7 @@ namespace Zenlanix.Standard
             while (remainlength > 0)
             {
                 byte[] buff = new byte[blocksize];
-                int r = src.Read(buff, 0, (int)blocksize);
+                int r = src.Read(buff, 0, blocksize);
                 remainlength -= r;
                 // Stops early if the stream ends before Length bytes were read, avoiding an
                 // endless loop.

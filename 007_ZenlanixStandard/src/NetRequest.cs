@@ -109,7 +109,7 @@ namespace Zenlanix.Standard
 				}
 				if (Parameters == null)
 				{
-					bw.Write((Int32)(-1));
+					bw.Write(-1);
 				}
 				else
 				{

@@ -47,7 +47,7 @@ namespace Zenlanix.Standard
             // Delegates to the value's own CompareTo, so both values must be of mutually
             // comparable types. Mixing types on one member, such as boxed object values, can throw
             // ArgumentException.
-            return ifca.CompareTo((object)ifcb);
+            return ifca.CompareTo(ifcb);
             }
         private bool _isascend = true;
         private string _fieldname = string.Empty;

@@ -128,7 +128,7 @@ namespace Zenlanix.ServiceModel
             using (Stream reqStream = webrequest.EndGetRequestStream(result))
             {
                 Start = DateTime.Now;
-                var asyncWrite = reqStream.BeginWrite(zipdata, 0, (int)zipdata.Length, null, null);
+                var asyncWrite = reqStream.BeginWrite(zipdata, 0, zipdata.Length, null, null);
                 while (!asyncWrite.IsCompleted)
                 {
                     if ((DateTime.Now - Start).TotalMilliseconds > webrequest.Timeout)

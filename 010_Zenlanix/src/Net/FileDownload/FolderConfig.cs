@@ -24,7 +24,7 @@ namespace Zenlanix.Net.FileDownload
             {
                 // ToString runs on the stored value; an attribute left out defaults to an empty
                 // string.
-                return (string)this["name"].ToString();
+                return this["name"].ToString();
             }
             set
             {
@@ -37,7 +37,7 @@ namespace Zenlanix.Net.FileDownload
         {
             get
             {
-                return (string)this["location"].ToString();
+                return this["location"].ToString();
             }
             set
             {

@@ -77,9 +77,9 @@ namespace Zenlanix.Net.Ldap
         public FILdapConnection(String username, String password)
         {
             // A null identifier leaves server selection to the library.
-            LdapDirectoryIdentifier id = new LdapDirectoryIdentifier(null as string);
+            LdapDirectoryIdentifier id = new LdapDirectoryIdentifier(null);
             NetworkCredential ncredential = new NetworkCredential(username, password);
-            this._Ldap = new LdapConnection(id as LdapDirectoryIdentifier, ncredential);
+            this._Ldap = new LdapConnection(id, ncredential);
             // Bind throws when the credentials are rejected, so a constructed instance is always
             // bound.
             this._Ldap.Bind();
@@ -91,14 +91,14 @@ namespace Zenlanix.Net.Ldap
             LdapDirectoryIdentifier id = null;
             if (String.IsNullOrEmpty(server))
             {
-                id = new LdapDirectoryIdentifier(null as String);
+                id = new LdapDirectoryIdentifier(null);
             }
             else
             {
                 id = new LdapDirectoryIdentifier(server);
             }
             NetworkCredential ncredential = new NetworkCredential(username, password);
-            this._Ldap = new LdapConnection(id as LdapDirectoryIdentifier, ncredential);
+            this._Ldap = new LdapConnection(id, ncredential);
             this._Ldap.Bind();
             LoadRootDSE();
         }
@@ -231,7 +231,7 @@ namespace Zenlanix.Net.Ldap
             LdapDirectoryIdentifier id = null;
             if (String.IsNullOrEmpty(server))
             {
-                id = new LdapDirectoryIdentifier(null as String);
+                id = new LdapDirectoryIdentifier(null);
             }
             else
             {
@@ -318,12 +318,12 @@ namespace Zenlanix.Net.Ldap
         // 指定用户名和密码和范围进行验证
         public static LdapUser Authenticate(String username, String password, String searchpath)
         {
-            return Authenticate(null as String, username, password, searchpath);
+            return Authenticate(null, username, password, searchpath);
         }
 
         public static LdapUser Authenticate(String username, String password, String[] searchpath)
         {
-            return Authenticate(null as String, username, password, searchpath);
+            return Authenticate(null, username, password, searchpath);
         }
 
         // --------------------------------------------------------------------------------

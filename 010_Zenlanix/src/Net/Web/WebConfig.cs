@@ -125,7 +125,7 @@ namespace Zenlanix.Net.Web
         {
             // 自定义配置信息
             // <appSettings> <add key="" value="" /></appSettings>
-            XmlNode appsettingsnode = (XmlNode)FindChild(Document.DocumentElement, "appSettings");
+            XmlNode appsettingsnode = FindChild(Document.DocumentElement, "appSettings");
             if (appsettingsnode != null)
             {
                 return FindChild(appsettingsnode, "add", "key", key);
@@ -159,8 +159,8 @@ namespace Zenlanix.Net.Web
         public void UpdateAppSettingItemValue(String key, String value)
         {
             // 更新配置项的值，不存在则创建该项
-            XmlNode appsettingsnode = (XmlNode)FindChild(Document.DocumentElement, "appSettings", true);
-            XmlNode childnode = (XmlNode)FindChild(appsettingsnode, "add", "key", key, true);
+            XmlNode appsettingsnode = FindChild(Document.DocumentElement, "appSettings", true);
+            XmlNode childnode = FindChild(appsettingsnode, "add", "key", key, true);
             UpdateAttribute(childnode, "value", value);
         }
 
