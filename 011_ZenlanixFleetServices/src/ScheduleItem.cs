@@ -433,8 +433,7 @@ namespace Zenlanix.Fleet.Services
         private static DateTime ConvertTimeToToday(DateTime src)
         {
             // The date part of src is dropped, and its milliseconds too.
-            DateTime ret = new DateTime(DateTime.Today.Year, DateTime.Today.Month, DateTime.Today.Day, src.Hour, src.Minute, src.Second);
-            return ret;
+            return new DateTime(DateTime.Today.Year, DateTime.Today.Month, DateTime.Today.Day, src.Hour, src.Minute, src.Second);
         }
 
         

@@ -648,8 +648,7 @@ namespace Zenlanix.Data
 		static int GetFieldIndex(IDataReader reader, string fieldname)
 		{
 			try {
-				int index = reader.GetOrdinal(fieldname);
-				return index;
+				return reader.GetOrdinal(fieldname);
 			} catch {
 				return -1;
 			}
