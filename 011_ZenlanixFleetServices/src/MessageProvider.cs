@@ -162,8 +162,7 @@ namespace Zenlanix.Fleet.Services
 
 
     /// <summary>
-    /// The integer constants must match the Ids in MessageTypes; the table repeats the numbers
-    /// literally instead of using these constants.
+    /// The integer constants are the Ids of the message types listed in MessageTypes.
     /// </summary>
     public class MessageType
     {
@@ -206,17 +205,17 @@ namespace Zenlanix.Fleet.Services
 
         public static readonly MessageType[] MessageTypes = new MessageType[]
         {
-            new MessageType(10, "Estimate Approval/Rejection"),
-            new MessageType(20, "Customer Communication"),
-            new MessageType(30, "Internal Messages"),
-            new MessageType(40, "Invoice Paid"),
-            new MessageType(50, "Inspection Completed"),
-            new MessageType(60, "Status Update"),
-            new MessageType(70, "Attachment Added"),
-            new MessageType(80, "Attachment Deleted"),
-            new MessageType(90, "Past Follow Up Date"),
-            new MessageType(100, "Past Due Date"),
-            new MessageType(110, "Past Parts Expected Date")
+            new MessageType(EstimateApprovalOrRejection, "Estimate Approval/Rejection"),
+            new MessageType(CustomerCommunication, "Customer Communication"),
+            new MessageType(InternalMessages, "Internal Messages"),
+            new MessageType(InvoicePaid, "Invoice Paid"),
+            new MessageType(InspectionCompleted, "Inspection Completed"),
+            new MessageType(StatusUpdate, "Status Update"),
+            new MessageType(AttachmentAdded, "Attachment Added"),
+            new MessageType(AttachmentDeleted, "Attachment Deleted"),
+            new MessageType(PastFollowUpDate, "Past Follow Up Date"),
+            new MessageType(PastDueDate, "Past Due Date"),
+            new MessageType(PastPartsExpectedDate, "Past Parts Expected Date")
         };
     }
 }
