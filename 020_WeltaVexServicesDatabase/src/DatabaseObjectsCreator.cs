@@ -267,10 +267,10 @@ namespace WeltaVex.Services.Database
         /// </summary>
         protected void ExecSQL(SqlCommand cmd, int retrytimes)
         {
-            var threshold = 0;
+            var attempts = 0;
             while (true)
             {
-                threshold++;
+                attempts++;
 
                 try
                 {
@@ -279,7 +279,7 @@ namespace WeltaVex.Services.Database
                 }
                 catch
                 {
-                    if (threshold >= retrytimes)
+                    if (attempts >= retrytimes)
                     {
                         throw;
                     }
