@@ -68,19 +68,19 @@ namespace FI.FIC.FrsCalculator
                 if (g.Year < 1900 || g.Year > 2050)
                 {
                     result.Result = false;
-                    result.ErrorCode = 0x65030001;
+                    result.ErrorCode = FRPTErrorCode.InvalidYear;
                     return result;
                 }
                 if (g.Month < 1 || g.Month > 12)
                 {
                     result.Result = false;
-                    result.ErrorCode = 0x65030002;
+                    result.ErrorCode = FRPTErrorCode.InvalidMonth;
                     return result;
                 }
                 if (string.IsNullOrEmpty(g.Account) || string.Compare(g.Account.Trim(), "") == 0)
                 {
                     result.Result = false;
-                    result.ErrorCode = 0x65030003;
+                    result.ErrorCode = FRPTErrorCode.InvalidAccount;
                     return result;
                 }
             }
@@ -94,7 +94,7 @@ namespace FI.FIC.FrsCalculator
             catch (Exception ex)
             {
                 result.Result = false;
-                result.ErrorCode = 0x65030006;
+                result.ErrorCode = FRPTErrorCode.DBAccessError;
                 result.ErrorMessage = ex.Message;
                 return result;
             }
@@ -120,7 +120,7 @@ namespace FI.FIC.FrsCalculator
                     catch (Exception ex)
                     {
                         result.Result = false;
-                        result.ErrorCode = 0x65030006;
+                        result.ErrorCode = FRPTErrorCode.DBAccessError;
                         result.ErrorMessage = ex.Message;
                         return result;
                     }
@@ -144,7 +144,7 @@ namespace FI.FIC.FrsCalculator
             catch (Exception ex)
             {
                 result.Result = false;
-                result.ErrorCode = 0x65030006;
+                result.ErrorCode = FRPTErrorCode.DBAccessError;
                 result.ErrorMessage = ex.Message;
                 return result;
             }
@@ -241,14 +241,14 @@ namespace FI.FIC.FrsCalculator
                 if (g.Year < 1900 || g.Year > 2050)
                 {
                     result.Result = false;
-                    result.ErrorCode = 0x65030001;
+                    result.ErrorCode = FRPTErrorCode.InvalidYear;
                     return result;
                 }
 
                 if (string.IsNullOrEmpty(g.Account) || string.Compare(g.Account.Trim(), "") == 0)
                 {
                     result.Result = false;
-                    result.ErrorCode = 0x65030003;
+                    result.ErrorCode = FRPTErrorCode.InvalidAccount;
                     return result;
                 }
             }
@@ -261,7 +261,7 @@ namespace FI.FIC.FrsCalculator
             catch (Exception ex)
             {
                 result.Result = false;
-                result.ErrorCode = 0x65030006;
+                result.ErrorCode = FRPTErrorCode.DBAccessError;
                 result.ErrorMessage = ex.Message;
                 return result;
             }
@@ -286,7 +286,7 @@ namespace FI.FIC.FrsCalculator
                     catch (Exception ex)
                     {
                         result.Result = false;
-                        result.ErrorCode = 0x65030006;
+                        result.ErrorCode = FRPTErrorCode.DBAccessError;
                         result.ErrorMessage = ex.Message;
                         return result;
                     }
@@ -310,7 +310,7 @@ namespace FI.FIC.FrsCalculator
             catch (Exception ex)
             {
                 result.Result = false;
-                result.ErrorCode = 0x65030006;
+                result.ErrorCode = FRPTErrorCode.DBAccessError;
                 result.ErrorMessage = ex.Message;
                 return result;
             }
@@ -546,7 +546,7 @@ namespace FI.FIC.FrsCalculator
             catch (Exception ex)
             {
                 result.Result = false;
-                result.ErrorCode = 0x65030006;
+                result.ErrorCode = FRPTErrorCode.DBAccessError;
                 result.ErrorMessage = ex.Message;
                 return result;
             }
@@ -563,31 +563,31 @@ namespace FI.FIC.FrsCalculator
                 using (SqlConnection sqlcon = new SqlConnection(FRSParam.FrsDataDbConnectionString))
                 {
                     sqlcon.Open();
-                    using (SqlTransaction tarn = sqlcon.BeginTransaction())
+                    using (SqlTransaction tran = sqlcon.BeginTransaction())
                     {
                         try
                         {
                             foreach (FI.FRPT.ExtAppConstData d in data)
                             {
-                                SetConstData(d, src, tarn);
+                                SetConstData(d, src, tran);
                             }
                         }
                         catch (Exception ex)
                         {
-                            tarn.Rollback();
+                            tran.Rollback();
                             result.Result = false;
-                            result.ErrorCode = 0x65030006;
+                            result.ErrorCode = FRPTErrorCode.DBAccessError;
                             result.ErrorMessage = ex.Message;
                             return result;
                         }
-                        tarn.Commit();
+                        tran.Commit();
                     }
                 }
             }
             catch (Exception ex)
             {
                 result.Result = false;
-                result.ErrorCode = 0x65030006;
+                result.ErrorCode = FRPTErrorCode.DBAccessError;
                 result.ErrorMessage = ex.Message;
                 return result;
             }
@@ -702,7 +702,7 @@ namespace FI.FIC.FrsCalculator
             }
             catch (Exception ex)
             {
-                result.ErrorCode = 0x65030006;
+                result.ErrorCode = FRPTErrorCode.DBAccessError;
                 result.ErrorMessage = ex.Message;
                 result.Result = false;
             }

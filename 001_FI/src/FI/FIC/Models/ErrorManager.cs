@@ -98,7 +98,7 @@ namespace FI.FIC.Models
                 case 1696595974u:
                 case 1696595975u:
                 case 1696595976u:
-                case 1696595986u:
+                case (uint)FICErrorCode.Fic_Error_DataProvider_ConnectorError:
                 case 1696595987u:
                 case 1696595988u:
                 case 1696595989u:
