@@ -67,8 +67,7 @@ namespace FI.FIC
         public Plugin[] GetPluginAllList()
         {
             PluginManager manager = new PluginManager();
-            Plugin[] plugins = manager.GetPluginList();
-            return plugins;
+            return manager.GetPluginList();
         }
 
         public DataTableClass[] GetDataTableClass()
@@ -304,7 +303,7 @@ namespace FI.FIC
 
         #endregion
 
-        #region Feenh Report
+        #region Free Report
 
         public DataTable GetDataTableListForFreeReport(string categoryIID)
         {
@@ -1561,7 +1560,7 @@ namespace FI.FIC
             UserParametersInfo.SaveUserDefaultParameterOne(EMUserDefaultInfoType.DefaultWorkspace, this.CurrentUserIID, ws.SelectBoardIID);
         }
 
-        // bug #4580 single click for workspace favorite
+        // Single click for workspace favorite: saves the workspace's pinned-board setting.
         public void SaveWorkspacePinBoardPersonalData(long pinned, string wsIID)
         {
             var thePD = new WorkSpacePinBoards();

@@ -77,14 +77,12 @@ namespace FI.FIC
 
         public Board[] GetBoards(string wspiid)
         {
-            var boards = BoardManager.GetBoardByWSPIID(wspiid, this.CurrentUserIID, this.ClientLanguage, false).ToArray();
-            return boards;
+            return BoardManager.GetBoardByWSPIID(wspiid, this.CurrentUserIID, this.ClientLanguage, false).ToArray();
         }
 
         public BoardClient[] GetBoardsClient(string wspiid)
         {
-            var boards = BoardManager.GetBoardByWSPIID(wspiid, this.CurrentUserIID, this.ClientLanguage, false).ToArray();
-            return boards;
+            return BoardManager.GetBoardByWSPIID(wspiid, this.CurrentUserIID, this.ClientLanguage, false).ToArray();
         }
 
         public BoardInfo GetBoardByIID(string boardiid)

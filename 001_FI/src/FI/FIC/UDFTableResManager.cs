@@ -32,7 +32,7 @@ namespace FI.FIC
             // The destination must have the same runtime type as the source or derive from it. The
             // type names are compared as strings, so two types sharing a full name but loaded from
             // different assemblies pass this check.
-            if (sourceObj.GetType().ToString() != desObj.GetType().ToString() && !(bool)desObj.GetType().IsSubclassOf(sourceObj.GetType()))
+            if (sourceObj.GetType().ToString() != desObj.GetType().ToString() && !desObj.GetType().IsSubclassOf(sourceObj.GetType()))
             {
                 throw new ArgumentException(string.Format("DeepClone:the type isn't equal between source object and destination object.  Source object type is {0} and Destination object type is {1}.", sourceObj.GetType().ToString(), desObj.GetType().ToString()));
             }

@@ -132,7 +132,7 @@ namespace FI.FIC.DataProviders
                                 pivotField = pivot.FieldName;
                             }
 
-                            result = ProcessDataTableColumn(result, pivotField, ((BoardPivot)(args.item)).Caption, isDS,pvtusetype);
+                            result = ProcessDataTableColumn(result, pivotField, args.item.Caption, isDS,pvtusetype);
                         }
                         else
                         {
@@ -149,7 +149,7 @@ namespace FI.FIC.DataProviders
                                 pivotField = pivot.FieldName;
                             }
 
-                            tmpdt = ProcessDataTableColumn(tmpdt, pivotField, ((BoardPivot)(args.item)).Caption, isDS, pvtusetype);
+                            tmpdt = ProcessDataTableColumn(tmpdt, pivotField, args.item.Caption, isDS, pvtusetype);
 
                             MergeDataTable(result, tmpdt);
                         }
@@ -456,8 +456,8 @@ namespace FI.FIC.DataProviders
                     IsDrilldownChart = args.IsDrilldownChart,
                     PivotValues = new List<PivotValue>(),
                     Filter = new List<ChartFilter>(),
-                    DrillDown = args.DrillDown as ChartDrillDown,
-                    OriginalChartData = args.OriginalChartData as DrillDownParameter
+                    DrillDown = args.DrillDown,
+                    OriginalChartData = args.OriginalChartData
                 };
 
                 IChartItem ici = ChartItemFactory.GetChartItem(args.BaseItem);

@@ -1369,7 +1369,7 @@ namespace FI.FIC.DataProviders
         {
             get
             {
-                lock ((object)_lock)
+                lock (_lock)
                 {
                     if (_maxWait == 0)
                     {

@@ -108,7 +108,7 @@ namespace FI.FIC.EquipService
             }
             try
             {
-                response.Result = method.Invoke(service, (object[])req.Parameters);
+                response.Result = method.Invoke(service, req.Parameters);
                 return response;
             }
             catch (TargetInvocationException ex)

@@ -289,8 +289,7 @@ namespace FI.FIC.EquipService
                 return null;
             }
             SHA1Managed sh1 = new SHA1Managed();
-            byte[] hash = sh1.ComputeHash(bf);
-            return hash;
+            return sh1.ComputeHash(bf);
         }
     }
 }

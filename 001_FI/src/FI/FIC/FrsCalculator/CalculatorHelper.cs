@@ -45,8 +45,7 @@ namespace FI.FIC.FrsCalculator
             }
             string str = value.ToString(strfmt);
             // The parse uses the current culture, the same one ToString used.
-            decimal d = System.Convert.ToDecimal(str);
-            return d;
+            return System.Convert.ToDecimal(str);
         }
 
         public static string ConvertStringArraySQLCondition(string fieldname, string[] values)

@@ -376,8 +376,7 @@ namespace FI.FIC.FrsCalculator
                         fm = fm.Replace(item.Key, item.Value.ToString());
                     }
                 }
-                var val = CalcUseDataTable(fm);
-                return val;
+                return CalcUseDataTable(fm);
             }
             catch (Exception ex)
             {
@@ -398,8 +397,7 @@ namespace FI.FIC.FrsCalculator
             DataTable dt = new DataTable();
             // Evaluation uses the DataTable expression engine, so the text must follow its syntax;
             // a null result makes the decimal conversion throw.
-            var val = Convert.ToDecimal(dt.Compute(fm, ""));
-            return val;
+            return Convert.ToDecimal(dt.Compute(fm, ""));
         }
 
         /// <summary>

@@ -600,9 +600,9 @@ namespace FI.FIC.FrsCalculator
                 // match per call, and a second call finds nothing.
                 HideCommentWithZeroLine(removeErowList, l, displayHideRows, rowdisplaylist);
 
-                foreach (ERowDisplayData ereo in removeErowList)
+                foreach (ERowDisplayData removedRow in removeErowList)
                 {
-                    l.Remove(ereo);
+                    l.Remove(removedRow);
                 }
                 // DisplayRows stays unset when no rows were produced at all.
                 rpt.DisplayRows = l;

@@ -182,8 +182,7 @@ namespace FI.FIC.FrsCalculator
             // column-header level, so it returns a list rather than a single row.
             if (rptrow.RowType == RPTRowType.W_Header)
             {
-                List<ERowDisplayData> rets = CreateHeaderRowDisplayData(rptrow, selectedDept, selectedLoc, fromFIC,_Report.HeaderBold1, _Report.HeaderBold2, _Report.HeaderBold3);
-                return rets;
+                return CreateHeaderRowDisplayData(rptrow, selectedDept, selectedLoc, fromFIC,_Report.HeaderBold1, _Report.HeaderBold2, _Report.HeaderBold3);
             }
 
 
@@ -538,7 +537,7 @@ namespace FI.FIC.FrsCalculator
                 }
                 else
                 {
-                    celldata.Value = (decimal)cellvalue;
+                    celldata.Value = cellvalue;
                     if (!cellvalueIsBeneathZero)
                     {
                         hasValue = true;
@@ -567,8 +566,8 @@ namespace FI.FIC.FrsCalculator
                     else if (celldata.DisplayType != ECellDisplayType.Percent)
                     {
                         //----报表小数处理----------------
-                        int vole = System.Math.Abs((int)_Report.ValueUnit);
-                        celldata.Value = (decimal)celldata.Value / vole;
+                        int unitDivisor = System.Math.Abs((int)_Report.ValueUnit);
+                        celldata.Value = (decimal)celldata.Value / unitDivisor;
                         if (Report.Columns[i].DisplayFormat == RPTDigitalFormat.FormatCurrency || rptrow.ShowMoneySymbol)
                             celldata.Currency = " $";
                     }

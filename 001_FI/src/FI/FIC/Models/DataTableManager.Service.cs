@@ -350,7 +350,7 @@ namespace FI.FIC.Models
         /// </summary>
         public void DeleteDataTable(FIDbTransaction tran, string dataTableIID, bool force)
         {
-            if (!force && Convert.ToInt32((tran ?? (FIDbAccess)FICDbAccess).GetRC1BySQL("select count(1) from Chart where DataTableIID={0}", dataTableIID)) > 0)
+            if (!force && Convert.ToInt32((tran ?? FICDbAccess).GetRC1BySQL("select count(1) from Chart where DataTableIID={0}", dataTableIID)) > 0)
             {
                 throw new InvalidOperationException("The data table is used by charts.");
             }

@@ -349,7 +349,7 @@ namespace FI.FIC.Models
             Dictionary<object, object> dicTotalCount = new Dictionary<object, object>();
             for (int j = 0; j < ZColumns.Length; j++)
             {
-                int tmp = (int)ZColumns[j];
+                int tmp = ZColumns[j];
                 if (row.Values != null && row.Values.Length > tmp)
                 {
                     object value = row.Values[tmp].Value;
@@ -371,7 +371,7 @@ namespace FI.FIC.Models
             List<Decimal> total = new List<Decimal>();
             for (int j = 0; j < ZColumns.Length; j++)
             {
-                int tmp = (int)ZColumns[j];
+                int tmp = ZColumns[j];
                 if (row.Values != null && row.Values.Length > tmp)
                 {
                     Decimal num = new Decimal();

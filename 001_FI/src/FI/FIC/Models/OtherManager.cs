@@ -144,7 +144,7 @@ namespace FI.FIC.Models {
             // Converts to milliseconds since 1970-01-01 UTC; 621355968000000000 is the tick count
             // of that epoch and 10000 ticks make one millisecond. Example: 1970-01-02 00:00 UTC
             // gives 864000000000 ticks past the epoch, so 86400000.
-            return (long)(time.ToUniversalTime().Ticks - 621355968000000000L) / 10000L;
+            return (time.ToUniversalTime().Ticks - 621355968000000000L) / 10000L;
         }
 
         public static DateTime Now {
@@ -454,8 +454,7 @@ namespace FI.FIC.Models {
         /// <returns></returns>
         public static Dictionary<string, FIDataTable> GetFRPTReportList(string languageCode) {
             // Always returns an empty dictionary; languageCode is not used.
-            Dictionary<string, FIDataTable> dic = new Dictionary<string, FIDataTable>();
-            return dic;
+            return new Dictionary<string, FIDataTable>();
         }
 
         public static bool IsTheObjectThirdParty(DataTable constructorObject, string objIID) {

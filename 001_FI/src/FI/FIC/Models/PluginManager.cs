@@ -467,7 +467,7 @@ namespace FI.FIC.Models
         {
             System.Data.DataTable Result = dt2.Copy();
             Dictionary<string, DataRow> tdic  = new Dictionary<string, DataRow>();
-            var                         dellr = new List<DataRow>();
+            var                         duplicateRows = new List<DataRow>();
             foreach (DataRow dr in Result.Rows)
             {
                 var tkey = (dr[keyfield] == null ? "" : dr[keyfield].ToString()).TrimEnd();
@@ -486,14 +486,14 @@ namespace FI.FIC.Models
                     tkey = "@null";
                 if (ContainKey(tdic, tkey))
                 {
-                    dellr.Add(dr);
+                    duplicateRows.Add(dr);
                     continue;
                 }
                 tdic.Add(tkey, dr);
             }
             // Rows are removed after the loop because a DataRowCollection cannot be changed while
             // it is being enumerated.
-            foreach (var dr in dellr)
+            foreach (var dr in duplicateRows)
                 Result.Rows.Remove(dr);
             return Result;
         }
@@ -740,7 +740,7 @@ namespace FI.FIC.Models
                     for (int j = 0; j < dataTable.Columns.Count; j++)
                     {
                         foreach (PropertyInfo info in properties)
-                        { dbRow[info.Name] = (((PropertyInfo)info).GetValue(myobj, null)); }
+                        { dbRow[info.Name] = (info.GetValue(myobj, null)); }
                     }
                     dataTable.Rows.Add(dbRow);
                 }

@@ -1795,8 +1795,8 @@ left join ChartLanguage cll on c.IID = cll.ChartIID and cll.LanguageCode = '{2}'
             {
                 // Board pin states are keyed by user IID, then board IID, then the numeric pin
                 // type, all joined into one string.
-                var haomap = BoardManager.GetAllPinnedStatus();
-                var charthaomap = ChartManager.GetAllPinnedStatus(currentUserIID);
+                var boardPins = BoardManager.GetAllPinnedStatus();
+                var chartPins = ChartManager.GetAllPinnedStatus(currentUserIID);
                 foreach (DataRow dr in dt.Rows)
                 {
                     string DataType = dr["Type"].ToString();
@@ -1809,31 +1809,31 @@ left join ChartLanguage cll on c.IID = cll.ChartIID and cll.LanguageCode = '{2}'
                             dr["IsMyCreate"] = dr["Creater"].ToString().Equals(currentUserIID, StringComparison.OrdinalIgnoreCase);
                             //检查组边框
                             var bs = dr["IID"] == null ? null : dr["IID"].ToString();
-                            bool ishaoe, ishao;
-                            if (haomap.TryGetValue(currentUserIID + bs + (int)EMUserDefaultInfoType.BoardBorderPin, out ishaoe))
+                            bool borderPinned, pinned;
+                            if (boardPins.TryGetValue(currentUserIID + bs + (int)EMUserDefaultInfoType.BoardBorderPin, out borderPinned))
                             {
-                                dr["PinnedBorder"] = ishaoe;
+                                dr["PinnedBorder"] = borderPinned;
                             }
                             //检查组Params
-                            if (haomap.TryGetValue(currentUserIID + dr["IID"] + (int)EMUserDefaultInfoType.BoardParamPin, out ishao))
+                            if (boardPins.TryGetValue(currentUserIID + dr["IID"] + (int)EMUserDefaultInfoType.BoardParamPin, out pinned))
                             {
-                                dr["PinnedPivot"] = ishao;
+                                dr["PinnedPivot"] = pinned;
                             }
                             break;
                         case "3":
                             dr["ChartClassName"] = ChartClassDefines.GetNameByChartClassID(dr["ChartClassIID"].ToString());
                             //检查图表边框
-                            Dictionary<EMUserDefaultInfoType, bool> boo;
-                            if (charthaomap != null && charthaomap.TryGetValue(dr["IID"].ToString(), out boo))
+                            Dictionary<EMUserDefaultInfoType, bool> pinStates;
+                            if (chartPins != null && chartPins.TryGetValue(dr["IID"].ToString(), out pinStates))
                             {
-                                if (boo.TryGetValue(EMUserDefaultInfoType.ChartBorderPin, out ishao))
+                                if (pinStates.TryGetValue(EMUserDefaultInfoType.ChartBorderPin, out pinned))
                                 {
-                                    dr["PinnedBorder"] = ishao;
+                                    dr["PinnedBorder"] = pinned;
                                 }
                                 //检查组Pivots
-                                if (boo.TryGetValue(EMUserDefaultInfoType.ChartPivotPin, out ishao))
+                                if (pinStates.TryGetValue(EMUserDefaultInfoType.ChartPivotPin, out pinned))
                                 {
-                                    dr["PinnedPivot"] = ishao;
+                                    dr["PinnedPivot"] = pinned;
                                 }
                             }
                             break;
@@ -1993,7 +1993,7 @@ left join ChartLanguage cll on c.IID = cll.ChartIID and cll.LanguageCode = '{2}'
                     Caption = wsp.Caption,
                     AllowMultiSelect = wsp.IsMutiSelect,
                     PivotType = wsp.ValueMode,
-                    DataType = (int)wsp.InputType,
+                    DataType = wsp.InputType,
                     DataSourceIID = wsp.DataSoruceIID,
                     ShowAll = wsp.IsAll,
                     ShowIDValue = wsp.ShowIDValue,

@@ -693,8 +693,7 @@ namespace FI.FIC.ChartCalc.Snapshot
                manager.GetDataTableStructure(tableID);
             DataProviders.DataTableProvider.FDataTableProvider provider =
                 DataProviders.DataTableProvider.FDataTableProvider.Create(structure, new Guid(Models.UserManager.GetAdminIID()));
-            DataTable result = provider.GetNullDataTable();//数据源必须要存在;
-            return result;
+            return provider.GetNullDataTable();//数据源必须要存在;
         }
 
         private bool CheckBackupDTExist(string DTName, Guid DCIID)

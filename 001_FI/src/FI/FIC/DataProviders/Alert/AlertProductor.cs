@@ -444,8 +444,7 @@ namespace FI.FIC.DataProviders.Alert
             try
             {
                 FiltersHelper dtHelper = new FiltersHelper(new Guid(UserID), FICDataTable, MessageID, false, true);
-                DataTable dt = dtHelper.GetDataTable("", null, -1, true, FICUtility.DefaultLanguageCode);
-                return dt;
+                return dtHelper.GetDataTable("", null, -1, true, FICUtility.DefaultLanguageCode);
             }
             catch (Exception ex)
             {

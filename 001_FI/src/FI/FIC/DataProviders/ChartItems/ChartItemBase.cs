@@ -147,15 +147,13 @@ namespace FI.FIC.DataProviders.ChartItems
         public ChartResultData LoadData()
         {
             if (!_prepared) throw FIError.Exception(1694662672u);
-            ChartResultData crd = this.DoLoadData();
-            return crd;
+            return this.DoLoadData();
         }
 
         public DataTable GetDataTable()
         {
             if (!_prepared) throw FIError.Exception(1694662672u);
-            DataTable crd = this.DoLoadDataTable();
-            return crd;
+            return this.DoLoadDataTable();
         }
 
         public string GetWaitToken()

@@ -877,7 +877,7 @@ namespace FI.FIC.DataProviders.ChartItems
                             field = cy.FieldName;
                             // Field-type Y columns are named FieldName plus the 1-based order, for
                             // example "Sales" at OrderIndex 2 becomes "Sales3".
-                            temp = field + (((ChartY)cy.Y).OrderIndex + 1).ToString();  //目标数据列名称
+                            temp = field + (cy.Y.OrderIndex + 1).ToString();  //目标数据列名称
                             if (!(tableRow[temp] is DBNull))
                             {
                                 // The value is divided by the unit's numeric value. DBNull cells
@@ -982,7 +982,7 @@ namespace FI.FIC.DataProviders.ChartItems
             {
                 // Only field-type Y columns with Avg are weighted. The names use the same
                 // FieldName+order form as the result columns.
-                if (y.YType == ChartYType.FieldType && (y.Y as ChartY).CalcYType == FI.FIC.Contracts.DataObjects.BaseObject.CalcYTypeOption.Avg)
+                if (y.YType == ChartYType.FieldType && y.Y.CalcYType == FI.FIC.Contracts.DataObjects.BaseObject.CalcYTypeOption.Avg)
                 {
                     yield return y.FieldName + (y.Y.OrderIndex + 1).ToString();
                 }

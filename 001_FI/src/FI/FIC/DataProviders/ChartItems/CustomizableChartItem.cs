@@ -856,7 +856,7 @@ namespace FI.FIC.DataProviders.ChartItems
                     else
                     {
                         DBDataType typ = DBDataType.String;
-                        typ = pi.Pivot.IsFieldPivot == 1 ? (DBDataType)_filterHelper.GetTableParamsForChart(pi.Pivot.FieldName).DataType : _filterHelper.GetColumnDataType(pi.Pivot.FieldName);
+                        typ = pi.Pivot.IsFieldPivot == 1 ? _filterHelper.GetTableParamsForChart(pi.Pivot.FieldName).DataType : _filterHelper.GetColumnDataType(pi.Pivot.FieldName);
                         pi.PivotValue.PivotValue.DefaultValue = Convert.ToString(_filterHelper.ValidateValue(typ, defval, pi.PivotValue.PivotValue.Operator, pi.Pivot.IsFieldPivot == 1));
                     }
                 }
@@ -1864,15 +1864,15 @@ namespace FI.FIC.DataProviders.ChartItems
             }
             else
             {
-                FDataTableProviderFilter fdtpfLeron = ConvertLogicTreeToFDTPF(tree.LOperand, cfs);
-                FDataTableProviderFilter fdftpfRoron = ConvertLogicTreeToFDTPF(tree.ROperand, cfs);
+                FDataTableProviderFilter leftFilter = ConvertLogicTreeToFDTPF(tree.LOperand, cfs);
+                FDataTableProviderFilter rightFilter = ConvertLogicTreeToFDTPF(tree.ROperand, cfs);
 
                 fdtpf = new FDataTableProviderFilter
                 {
                     IsAndLogical = ConvertLogicOperator(tree.Operator)
                 };
-                fdtpf.Items.Add(fdtpfLeron);
-                fdtpf.Items.Add(fdftpfRoron);
+                fdtpf.Items.Add(leftFilter);
+                fdtpf.Items.Add(rightFilter);
             }
             return fdtpf;
 

@@ -95,8 +95,7 @@ namespace FI.FIC.DataProviders.ChartItems
             var gentity = (Gauge)entity;
             var targetXValue = CreateDynamicX(gentity);
             List<string> targetFields = CreateDynamicFields(gentity.GaugeValueSetting);
-            var dt = DynamicYDataOP.GetGaugeDynamicData(gentity, Guid.Empty, targetXValue, targetFields);
-            return dt;
+            return DynamicYDataOP.GetGaugeDynamicData(gentity, Guid.Empty, targetXValue, targetFields);
         }
 
 
@@ -603,11 +602,11 @@ namespace FI.FIC.DataProviders.ChartItems
                                     aV2 = "0";
                                 }
                                 var aValue = Convert.ToDecimal(aV2);
-                                if ((decimal)value == (decimal)aValue)
+                                if ((decimal)value == aValue)
                                 {
                                     res = 0;
                                 }
-                                else if ((decimal)value < (decimal)aValue)
+                                else if ((decimal)value < aValue)
                                 {
                                     res = -1;
                                 }
@@ -629,7 +628,7 @@ namespace FI.FIC.DataProviders.ChartItems
                             {
                                 value = A.Value[0] == null || A.Value[0] is DBNull ? "" : A.Value[0].ToString();
                                 var aValue = B.Value[0] == null || B.Value[0] is DBNull ? "" : B.Value[0].ToString();
-                                res = string.Compare((string)value, (string)aValue, true);
+                                res = string.Compare((string)value, aValue, true);
                             }
                         }
                         else
@@ -651,11 +650,11 @@ namespace FI.FIC.DataProviders.ChartItems
                                         aV2 = "0";
                                     }
                                     var aValue = Convert.ToDecimal(aV2);
-                                    if ((decimal)value == (decimal)aValue)
+                                    if ((decimal)value == aValue)
                                     {
                                         res = 0;
                                     }
-                                    else if ((decimal)value < (decimal)aValue)
+                                    else if ((decimal)value < aValue)
                                     {
                                         res = -1;
                                     }
@@ -675,7 +674,7 @@ namespace FI.FIC.DataProviders.ChartItems
                                 {
                                     value = A.Value[pvtindex] == null || A.Value[pvtindex] is DBNull ? "" : A.Value[pvtindex].ToString();
                                     var aValue = B.Value[pvtindex] == null || B.Value[pvtindex] is DBNull ? "" : B.Value[pvtindex].ToString();
-                                    res = string.Compare((string)value, (string)aValue, true);
+                                    res = string.Compare((string)value, aValue, true);
                                 }
 
                                 if (!isAsc[pvtindex])

@@ -47,7 +47,7 @@ namespace FI.FIC.DataProviders.DataSource
                 DataView tView = new DataView(pivotValues, "PID is null or PID=''", "", DataViewRowState.CurrentRows);
                 if (pivotValues.Columns.Count > 0 && tView.Count > 0)
                 {
-                    result = (string)tView[0][0].ToString();
+                    result = tView[0][0].ToString();
                 }
             }
             return result;
@@ -60,7 +60,7 @@ namespace FI.FIC.DataProviders.DataSource
                 // Same filter as GetFirstPivotValue, but takes the last top-level row.
                 DataView tView = new DataView(pivotValues, "PID is null or PID=''", "", DataViewRowState.CurrentRows);
                 if (pivotValues.Columns.Count > 0 && tView.Count > 0)
-                    result = (string)tView[tView.Count - 1][0].ToString();
+                    result = tView[tView.Count - 1][0].ToString();
             }
             return result;
         }

@@ -153,8 +153,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
         {
             get
             {
-                bool isSQLBlock = this.TwoPhasesExecute || this.DTStructure.IsAdvancedSql;
-                return isSQLBlock;
+                return this.TwoPhasesExecute || this.DTStructure.IsAdvancedSql;
             }
         }
 

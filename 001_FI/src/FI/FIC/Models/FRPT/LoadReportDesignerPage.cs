@@ -521,8 +521,7 @@ namespace FI.FIC.Models.FRPT
             {
                 b = string.Format(@"<input type='button' value='{0}' onclick='OnShowEmbedAcctFilter(this)' style='display:none' />", "...");
             }
-            LiteralControl ltlBtn = new LiteralControl(b);
-            return ltlBtn;
+            return new LiteralControl(b);
         }
         private LiteralControl CreateAcctDelButton(bool visible)
         {
@@ -531,8 +530,7 @@ namespace FI.FIC.Models.FRPT
             {
                 b = @"<img src='img/delete.gif' style='cursor:pointer;display:none' onclick='OnEmbedAcctFilterDeleteClick(this)' />";
             }
-            LiteralControl ltlBtn = new LiteralControl(b);
-            return ltlBtn;
+            return new LiteralControl(b);
         }
         private LiteralControl CreateAcctTextBox(string v, string width, bool ficlinked, bool issubacct)
         {
@@ -549,8 +547,7 @@ namespace FI.FIC.Models.FRPT
             {
                 cls = string.Format(@"<input type='text' value=""{0}"" style='width:{1}' maxlength='{2}' class='textboxFICLinked'  />", HttpUtility.HtmlEncode(v), width, maxlength);
             }
-            LiteralControl ltl = new LiteralControl(cls);
-            return ltl;
+            return new LiteralControl(cls);
         }
         private HtmlTableRow CreateAccountEmbedTableRow(string from, string fromsub, string toacct, string tosub, bool showelp, bool ficlinked)
         {

@@ -281,7 +281,7 @@ namespace FI.FIC.Models.Package
             string sql = "insert into " + tableName + "(" + string.Join(",", fields) + ") values(" + string.Join(",", values) + ")";
             cmd.CommandText = sql;
             cmd.CommandTimeout = db.CommandTimeout;
-            return (int)cmd.ExecuteNonQuery();
+            return cmd.ExecuteNonQuery();
         }
         /// <summary>
         /// 在事务中删除一个对象
@@ -303,7 +303,7 @@ namespace FI.FIC.Models.Package
             }
             cmd.Parameters.AddWithValue("@p0", pi.GetValue(entity));
             cmd.CommandText = "delete from [" + tableName + "] where [" + pk.FieldName + "]=@p0";
-            return (int)cmd.ExecuteNonQuery();
+            return cmd.ExecuteNonQuery();
         }
                
         /// <summary>
@@ -340,7 +340,7 @@ namespace FI.FIC.Models.Package
                 string sql = "insert into " + tableName + "(" + string.Join(",", fields) + ") values(" + string.Join(",", values) + ")";
                 cmd.CommandText = sql;
                 cmd.CommandTimeout = db.CommandTimeout;
-                return (int)cmd.ExecuteNonQuery();
+                return cmd.ExecuteNonQuery();
             }
             return 0;
         }
@@ -386,7 +386,7 @@ namespace FI.FIC.Models.Package
             string sql = "update [" + tableName + "] set " + string.Join(",", fieldValues) + " where [" + pk.FieldName + "]=@pid";
             cmd.CommandText = sql;
             cmd.CommandTimeout = db.CommandTimeout;
-            return (int)cmd.ExecuteNonQuery();
+            return cmd.ExecuteNonQuery();
         }
         public static int Save<T>(this FISqlTransaction db, string tableName, T entity) where T : Zenlanix.ServiceModel.DataTransferObject2
         {

@@ -161,7 +161,7 @@ namespace FI.FIC.Models.FRPT.Budget
                         if (cell.CellType == BudgetCellType.Data || column.IsStaticColumn && cell.CellType == BudgetCellType.FormulaMask)
                         {
                             // Constant multiplier of 1 applied to every figure.
-                            int wertz = 1;
+                            int multiplier = 1;
                             foreach (DataRow dr in dtData.Rows)
                             {
                                 var loc = dr["LocationID"].ToString();
@@ -170,18 +170,18 @@ namespace FI.FIC.Models.FRPT.Budget
                                 // recalculation, which uses the entry's department, location,
                                 // column and cell. Otherwise the imported value is silently not
                                 // applied.
-                                var sql = GetDicKey(dep, loc, column.IID.ToString(), cell.IID.ToString());
+                                var dataKey = GetDicKey(dep, loc, column.IID.ToString(), cell.IID.ToString());
                                 decimal data;
                                 if (column.IsStaticColumn)
                                 {
                                     // Static columns ignore weightedValue. For example, MTD 250.5
                                     // gives 250.5000 here, but with weight 1.1 on a normal column
                                     // it gives 275.5500.
-                                    data = MathExt.Round(Convert.ToDecimal(dr["MTD"]) * decimal.One * wertz, 4);
+                                    data = MathExt.Round(Convert.ToDecimal(dr["MTD"]) * decimal.One * multiplier, 4);
                                 }
                                 else
                                 {
-                                    data = MathExt.Round(Convert.ToDecimal(dr["MTD"]) * weightedValue * wertz, 4);
+                                    data = MathExt.Round(Convert.ToDecimal(dr["MTD"]) * weightedValue * multiplier, 4);
                                 }
                                 if (budgetRegionMngment && locRegion != null)
                                 {
@@ -215,13 +215,13 @@ namespace FI.FIC.Models.FRPT.Budget
                                 }
                                 // The same dep/loc/column/cell can appear in several rows, so
                                 // values are accumulated rather than overwritten.
-                                if (_colMonthData.ContainsKey(sql))
+                                if (_colMonthData.ContainsKey(dataKey))
                                 {
-                                    _colMonthData[sql] += data;
+                                    _colMonthData[dataKey] += data;
                                 }
                                 else
                                 {
-                                    _colMonthData.Add(sql, data);
+                                    _colMonthData.Add(dataKey, data);
                                 }
                                 var degandloc = dep + "|" + loc;
                                 // Each department|location pair becomes one unit of work for the
