@@ -76,10 +76,11 @@ namespace FI.FIC.Models.FRPT
             catch (Exception)
             {
             }
-            // Decrement and release run after the try/catch so the waiting loop and the semaphore
-            // are freed even when loading throws.
-            System.Threading.Interlocked.Decrement(ref ThreadCount);
+            // Release and decrement run after the try/catch so the semaphore and the waiting loop
+            // are freed even when loading throws; release comes first because LoadPackage closes
+            // the semaphore once the counter reaches zero.
             ThreadPool.Release();
+            System.Threading.Interlocked.Decrement(ref ThreadCount);
         }
         /// <summary>
         /// Returns null when the report id is not found; type 0 marks an FReport, type 1 any other

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Web;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using FI.FIC.Contracts.DataObjects.FRS;
 using FI.FIC.Contracts;
@@ -261,7 +262,7 @@ namespace FI.FIC.Models.FRPT.Budget
                 {
                     ms.Write(bytesUnpackage, 0, bytesUnpackage.Length);
                     ms.Position = 0;
-                    BinaryFormatter b = new BinaryFormatter();
+                    BinaryFormatter b = new BinaryFormatter { Binder = new FRPTPackageBinder() };
                     return (VALRITRA.FRPT.FRPTPackage)b.Deserialize(ms);
                 }
             }
@@ -294,7 +295,7 @@ namespace FI.FIC.Models.FRPT.Budget
                 {
                     ms.Write(bytesUnpackage, 0, bytesUnpackage.Length);
                     ms.Position = 0;
-                    BinaryFormatter b = new BinaryFormatter();
+                    BinaryFormatter b = new BinaryFormatter { Binder = new FRPTPackageBinder() };
                     VALRITRA.FRPT.FRPTPackage package = (VALRITRA.FRPT.FRPTPackage)b.Deserialize(ms);
                     if (string.Compare(password, package.Password, false) != 0)
                     {
@@ -615,8 +616,8 @@ namespace FI.FIC.Models.FRPT.Budget
             }
             catch (Exception) { }
 
-            Interlocked.Decrement(ref ThreadCount);
             this.ThreadPool.Release();
+            Interlocked.Decrement(ref ThreadCount);
         }
 
         private VALRITRA.FRPT.FRPTReportPackageValue GetBudgetPackage(CExportReportParameter exportParameter)
@@ -638,6 +639,27 @@ namespace FI.FIC.Models.FRPT.Budget
                 return rptPackageValue;
             }
             return null;
+        }
+    }
+
+    /// <summary>
+    /// A package holds only these types (GetBudgetBinaryReportPackage and
+    /// ReportConvertor.GetFRPTBinaryReportPackage serialize an FRPTPackage), so an uploaded file
+    /// naming any other type is refused before the formatter builds it.
+    /// </summary>
+    class FRPTPackageBinder : SerializationBinder
+    {
+        private static readonly Type[] PackageTypes = { typeof(VALRITRA.FRPT.FRPTPackage), typeof(VALRITRA.FRPT.FRPTReportPackageValue),
+            typeof(List<VALRITRA.FRPT.FRPTReportPackageValue>), typeof(List<string>), typeof(Guid) };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (Array.IndexOf(PackageTypes, type) < 0)
+            {
+                throw new SerializationException("A package does not hold the type " + typeName);
+            }
+            return type;
         }
     }
 }
