@@ -1,4 +1,5 @@
 using System.Data;
+using System.Data.SqlClient;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +9,7 @@ using System.Timers;
 using System.Web;
 using FI.FIC.Models.FRPT;
 using FI.FIC.FrsCalculator.RPTCache;
+using Zenlanix.Data;
 
 namespace FI.FIC.FrsCalculator.FRTCache
 {
@@ -29,21 +31,18 @@ namespace FI.FIC.FrsCalculator.FRTCache
         /// <summary>
         /// 增加配置
         /// </summary>
-        public int AddConfig(List<RPTPresentCacheConfig> addEntities)
+        public int AddConfig(List<RPTPresentCacheConfig> addEntities, FIDbTransaction tran)
         {
             int rc = 0;
             if (addEntities.Count > 0)
             {
-                string sql = string.Empty;
                 foreach (var entity in addEntities)
                 {
-                    if (!ProcessSqlStr(entity.Department) && !ProcessSqlStr(entity.DepartmentKeys)
-                        && !ProcessSqlStr(entity.Location) && !ProcessSqlStr(entity.LocationKeys))
-                        sql += string.Format(@" insert RPTPresentCacheConfig(IID,RptInnerID,BasePeriod,Offset,Department,DepartmentKeys,Location,LocationKeys,CreateTime) 
-                                            values('{0}','{1}',N'{8}',{2},N'{3}',N'{4}',N'{5}',N'{6}','{7}')", entity.IID.ToString(), entity.RptInnerID, entity.Offset, EscapeSqlValue(entity.Department),
-                                                            EscapeSqlValue(entity.DepartmentKeys), EscapeSqlValue(entity.Location), EscapeSqlValue(entity.LocationKeys), entity.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"), EscapeSqlValue(entity.BasePeriod));
+                    FRPTService.ExecSQL(@" insert RPTPresentCacheConfig(IID,RptInnerID,BasePeriod,Offset,Department,DepartmentKeys,Location,LocationKeys,CreateTime) 
+                                            values({0},{1},{8},{2},{3},{4},{5},{6},{7})", tran, entity.IID.ToString(), entity.RptInnerID.ToString(), entity.Offset, entity.Department,
+                                                            entity.DepartmentKeys, entity.Location, entity.LocationKeys, entity.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"), entity.BasePeriod);
+                    rc++;
                 }
-                if (!string.IsNullOrEmpty(sql)) rc = FRPTService.ExecDataSQL(sql);
             }
 
             return rc;
@@ -52,36 +51,31 @@ namespace FI.FIC.FrsCalculator.FRTCache
         /// <summary>
         /// 编辑配置
         /// </summary>
-        public int EditConfig(List<RPTPresentCacheConfig> editEntities)
+        public int EditConfig(List<RPTPresentCacheConfig> editEntities, FIDbTransaction tran)
         {
             int rc = 0;
             if (editEntities.Count > 0)
             {
-                string sql = string.Empty;
                 foreach (var entity in editEntities)
                 {
-                    if (!ProcessSqlStr(entity.Department) && !ProcessSqlStr(entity.DepartmentKeys)
-                        && !ProcessSqlStr(entity.Location) && !ProcessSqlStr(entity.LocationKeys))
-                    {
-                        string sqlFragement = " delete RPTPresentCacheConfig where IID = '{0}';";
-                        sqlFragement += @" insert RPTPresentCacheConfig(IID,RptInnerID,Offset,Department,DepartmentKeys,Location,LocationKeys,BasePeriod,CreateTime,LastCacheTime) ";
-                        sqlFragement += @" values('{0}','{1}',{2},N'{3}',N'{4}',N'{5}',N'{6}',N'{7}','{8}',{9});";
-                        if (entity.BasePeriod != entity.OldBasePeriod
-                            && entity.DepartmentKeys == entity.OldDepartmentKeys
-                            && entity.LocationKeys == entity.OldLocationKeys)
-                            sqlFragement += @" delete from [RPTPresentCache] where ConfigIID = '{0}' and CacheType = 0;";
-                        else
-                            sqlFragement += @" delete from [RPTPresentCache] where ConfigIID = '{0}';";
+                    string sqlFragement = " delete RPTPresentCacheConfig where IID = {0};";
+                    sqlFragement += @" insert RPTPresentCacheConfig(IID,RptInnerID,Offset,Department,DepartmentKeys,Location,LocationKeys,BasePeriod,CreateTime,LastCacheTime) ";
+                    sqlFragement += @" values({0},{1},{2},{3},{4},{5},{6},{7},{8},{9});";
+                    if (entity.BasePeriod != entity.OldBasePeriod
+                        && entity.DepartmentKeys == entity.OldDepartmentKeys
+                        && entity.LocationKeys == entity.OldLocationKeys)
+                        sqlFragement += @" delete from [RPTPresentCache] where ConfigIID = {0} and CacheType = 0;";
+                    else
+                        sqlFragement += @" delete from [RPTPresentCache] where ConfigIID = {0};";
 
-                        string lastCacheTime = @entity.LastCacheTime != null && @entity.LastCacheTime > DateTime.MinValue
-                            ? "'" + @entity.LastCacheTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'"
-                            : "NULL";
-                        sql += string.Format(sqlFragement, entity.IID.ToString(), entity.RptInnerID.ToString(), entity.Offset,
-                                                            EscapeSqlValue(entity.Department), EscapeSqlValue(entity.DepartmentKeys), EscapeSqlValue(entity.Location), EscapeSqlValue(entity.LocationKeys),
-                                                            EscapeSqlValue(entity.BasePeriod), entity.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"), lastCacheTime);
-                    }
+                    string lastCacheTime = @entity.LastCacheTime != null && @entity.LastCacheTime > DateTime.MinValue
+                        ? @entity.LastCacheTime.Value.ToString("yyyy-MM-dd HH:mm:ss")
+                        : null;
+                    FRPTService.ExecSQL(sqlFragement, tran, entity.IID.ToString(), entity.RptInnerID.ToString(), entity.Offset,
+                                                        entity.Department, entity.DepartmentKeys, entity.Location, entity.LocationKeys,
+                                                        entity.BasePeriod, entity.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"), lastCacheTime);
+                    rc++;
                 }
-                if (!string.IsNullOrEmpty(sql)) rc = FRPTService.ExecDataSQL(sql);
             }
 
             return rc;
@@ -144,10 +138,8 @@ namespace FI.FIC.FrsCalculator.FRTCache
                 string sql = string.Empty;
                 foreach (var entity in delEntities)
                 {
-                    if (!ProcessSqlStr(entity.Department) && !ProcessSqlStr(entity.DepartmentKeys)
-                        && !ProcessSqlStr(entity.Location) && !ProcessSqlStr(entity.LocationKeys))
-                        sql += string.Format(@" delete RPTPresentCacheConfig where IID = '{0}'   delete from [{1}] where ConfigIID = '{0}'",
-                        entity.IID.ToString(), RPTPresentCache);
+                    sql += string.Format(@" delete RPTPresentCacheConfig where IID = '{0}'   delete from [{1}] where ConfigIID = '{0}'",
+                    entity.IID.ToString(), RPTPresentCache);
                 }
                 if (!string.IsNullOrEmpty(sql)) rc = FRPTService.ExecDataSQL(sql);
             }
@@ -158,30 +150,25 @@ namespace FI.FIC.FrsCalculator.FRTCache
         /// <summary>
         /// 编辑配置输入参数已存在时，将原先的覆盖更新
         /// </summary>
-        public int CoverEditConfig(List<RPTPresentCacheConfig> coverEditEntities)
+        public int CoverEditConfig(List<RPTPresentCacheConfig> coverEditEntities, FIDbTransaction tran)
         {
             int rc = 0;
             if (coverEditEntities.Count > 0)
             {
-                string sql = string.Empty;
                 foreach (var entity in coverEditEntities)
                 {
-                    if (!ProcessSqlStr(entity.Department) && !ProcessSqlStr(entity.DepartmentKeys)
-                        && !ProcessSqlStr(entity.Location) && !ProcessSqlStr(entity.LocationKeys))
-                    {
-                        string sqlFragement = " delete RPTPresentCacheConfig where IID = '{0}';";
-                        sqlFragement += @" insert RPTPresentCacheConfig(IID,RptInnerID,Offset,Department,DepartmentKeys,Location,LocationKeys,BasePeriod,CreateTime,LastCacheTime) ";
-                        sqlFragement += @" values('{0}','{1}',{2},N'{3}',N'{4}',N'{5}',N'{6}',N'{7}','{8}',{9});";
+                    string sqlFragement = " delete RPTPresentCacheConfig where IID = {0};";
+                    sqlFragement += @" insert RPTPresentCacheConfig(IID,RptInnerID,Offset,Department,DepartmentKeys,Location,LocationKeys,BasePeriod,CreateTime,LastCacheTime) ";
+                    sqlFragement += @" values({0},{1},{2},{3},{4},{5},{6},{7},{8},{9});";
 
-                        string lastCacheTime = @entity.LastCacheTime != null && @entity.LastCacheTime > DateTime.MinValue
-                            ? "'" + @entity.LastCacheTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'"
-                            : "NULL";
-                        sql += string.Format(sqlFragement, entity.IID.ToString(), entity.RptInnerID.ToString(), entity.Offset, EscapeSqlValue(entity.Department),
-                                                            EscapeSqlValue(entity.DepartmentKeys), EscapeSqlValue(entity.Location), EscapeSqlValue(entity.LocationKeys),
-                                                            EscapeSqlValue(entity.BasePeriod), entity.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"), lastCacheTime);
-                    }
+                    string lastCacheTime = @entity.LastCacheTime != null && @entity.LastCacheTime > DateTime.MinValue
+                        ? @entity.LastCacheTime.Value.ToString("yyyy-MM-dd HH:mm:ss")
+                        : null;
+                    FRPTService.ExecSQL(sqlFragement, tran, entity.IID.ToString(), entity.RptInnerID.ToString(), entity.Offset, entity.Department,
+                                                        entity.DepartmentKeys, entity.Location, entity.LocationKeys,
+                                                        entity.BasePeriod, entity.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"), lastCacheTime);
+                    rc++;
                 }
-                if (!string.IsNullOrEmpty(sql)) rc = FRPTService.ExecDataSQL(sql);
             }
 
             return rc;
@@ -190,11 +177,11 @@ namespace FI.FIC.FrsCalculator.FRTCache
         /// <summary>
         /// 取消以前的配置信息
         /// </summary>
-        public int ClearAllConfig()
+        public int ClearAllConfig(FIDbTransaction tran)
         {
             int rc = 0;
             string sql = @"delete from RPTPresentCacheConfig";
-            if (!string.IsNullOrEmpty(sql)) rc = FRPTService.ExecDataSQL(sql);
+            if (!string.IsNullOrEmpty(sql)) rc = FRPTService.ExecDataSQL(sql, (SqlTransaction)tran.Transaction);
 
             return rc;
         }
@@ -774,10 +761,15 @@ namespace FI.FIC.FrsCalculator.FRTCache
                 }
             }
 
-            this.ClearAllConfig();
-            this.AddConfig(addList);
-            this.EditConfig(editList);
-            this.CoverEditConfig(coverEditList);
+            // 先删后插在同一事务中，任何一条失败都回滚并抛出，原有配置保持不变
+            using (FIDbTransaction tran = FRPTService.BeginDataDbTransaction())
+            {
+                this.ClearAllConfig(tran);
+                this.AddConfig(addList, tran);
+                this.EditConfig(editList, tran);
+                this.CoverEditConfig(coverEditList, tran);
+                tran.Commit();
+            }
             this.ClearCacheNotInConfig();
             this.EditConfigReportInfo(_reportConfigs);
 

@@ -12,6 +12,7 @@ using System.IO.Compression;
 using Zenlanix.Data;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using System.Data.Common;
+using System.Data.SqlClient;
 using FI.FIC.Models.Chart;
 
 namespace FI.FIC.Models.FRPT.Budget
@@ -304,17 +305,16 @@ namespace FI.FIC.Models.FRPT.Budget
                 // stay as they are.
                 var cols = string.Join(",", budgetInfo.Columns.Where(m => m.IsActual == 1)
                       .Select(m => $"'{EscapeSqlLiteral(Convert.ToString(m.IID))}'").ToArray());
-                // The delete runs outside the transaction below, with a 120-second timeout. If the
-                // save then fails, the old actual rows are already gone.
-                FRPTService.ExecDataSQL(string.Format("delete from BudgetDataEntry where BudgetDepartment='{0}' and BudgetLocation='{1}' and " +
-                    " BudgetColumnIID in ({2});", EscapeSqlLiteral(dep), EscapeSqlLiteral(loc), cols)
-                    , 120);
                 using (FIDbTransaction conn = FRPTService.BeginDataDbTransaction())
                 {
                     try
                     {
-                        // The rollback covers only the inserts from SaveBudgetData, and the
+                        // The delete runs in the transaction, with a 120-second timeout, so if the
+                        // save then fails, the rollback brings the old actual rows back. The
                         // connection is closed in every case.
+                        FRPTService.ExecDataSQL(string.Format("delete from BudgetDataEntry where BudgetDepartment='{0}' and BudgetLocation='{1}' and " +
+                            " BudgetColumnIID in ({2});", EscapeSqlLiteral(dep), EscapeSqlLiteral(loc), cols)
+                            , (SqlTransaction)conn.Transaction, 120);
                         SaveBudgetData(lstData, conn);
                         conn.Commit();
                     }

@@ -233,8 +233,6 @@ namespace FI.FIC.Models.FRPT.Budget
                         tran.BulkCopy(copyTable, copyTable.TableName);
                     }
 
-                    // This call takes no transaction, so a later rollback does not undo it.
-                    this.SaveBudgetFixedEntryIntoDB(fixedEntrySQL);
                     // Data entries live in a separate data database with its own transaction. It
                     // commits before the structure transaction, so a failure at tran.Commit can
                     // leave new data next to the old structure.
@@ -242,6 +240,7 @@ namespace FI.FIC.Models.FRPT.Budget
                     {
                         try
                         {
+                            this.SaveBudgetFixedEntryIntoDB(fixedEntrySQL, dataTran);
                             // deleteAll is true, so all of this budget's entries are removed,
                             // whatever the department and location.
                             this.DeleteBudgetDataEntrys(budget.IID, dataTran, true, null, null);

@@ -157,13 +157,13 @@ namespace FI.FIC.Models.FRPT.Budget
         }
 
         /// <summary>
-        /// Runs the fixed-entry script on the data database, outside any transaction.
+        /// Runs the fixed-entry script in the given data database transaction.
         /// </summary>
-        private void SaveBudgetFixedEntryIntoDB(string fixedEntrySQL)
+        private void SaveBudgetFixedEntryIntoDB(string fixedEntrySQL, FIDbTransaction tran)
         {
             if (!string.IsNullOrEmpty(fixedEntrySQL))
             {
-                FRPTService.ExecDataSQL(fixedEntrySQL);
+                FRPTService.ExecDataSQL(fixedEntrySQL, (System.Data.SqlClient.SqlTransaction)tran.Transaction);
             }
         }
 
