@@ -1178,8 +1178,9 @@ namespace FI.FIC.Models
         }
 
         /// <summary>
-        /// Replaces the child rows instead of updating them: the old data table, import settings,
-        /// captions and lookup values are deleted, then written again from the entity.
+        /// Replaces the child rows instead of updating them: the old data table, import settings
+        /// and captions are deleted, then written again from the entity; lookup values only when
+        /// the entity supplies them.
         /// </summary>
         public void UpdatePlugin(PluginStructure entity)
         {
@@ -1188,9 +1189,9 @@ namespace FI.FIC.Models
                 CheckBeforeSave(entity);
                 tran.ExecSQL(@"delete from PluginDataTable where IID in(select DataTableIID from Plugin where IID={0})", entity.IID);
 
-                // LookupData is deleted here as well. When LookDatas is null, SaveSourceData
-                // writes nothing, so the source ends up with no stored values.
-                DeleteChildrenInfomation(tran, entity.IID.ToString());
+                // LookupData is left to SaveSourceData, which keeps the stored values when
+                // LookDatas is null.
+                tran.ExecSQL(@"delete from PluginDataImport where PluginIID={0}; delete from PlugInCaption where PluginIID={0};", entity.IID);
 
                 tran.ExecSQL("update Plugin set PluginName={1},Description={2},PluginCode={3},DataTableIID={4},PKField={5},Flags={6},IsInnerDataSource={7},IsFlat={8},DSIDDataType={9},Creater={10},PublishType={11},SecretType={12} where IID={0}",
                     entity.IID, entity.PluginName, entity.Description, entity.PluginCode, entity.DataTableIID, entity.PKField, entity.Flags, entity.IsInnerDataSource, entity.IsFlat, entity.DSIDDataType, entity.Creater, entity.PublishType, entity.SecretType);
