@@ -166,5 +166,39 @@ namespace Tests.FIDataProviders
             MethodInfo m = typeof(FIFRSChartItem).GetMethod("GetFirstOrLastValue", Inst);
             Assert.Equal("", m.Invoke(item, new object[] { dt, value, isTree, true, "asc" }));
         }
+
+        // A two-phase connector table read from the data service's copy, with a chart filter
+        // set: only the rows the filter lets through come back. (Preview keeps the copy set here;
+        // the connector and the data service themselves are not on this machine.)
+        [Fact]
+        public void TwoPhaseConnectorTableFromTheServiceCopyIsFiltered()
+        {
+            string fic = Tests.SqlServer.NewDatabase("connfilter"), store = Tests.SqlServer.NewDatabase("conncopy");
+            var conn = new Zenlanix.Data.FISqlConnection(fic);
+            conn.ExecSQL("create table SystemParams(IID nvarchar(50), ParamType int, ParamCode nvarchar(100), ParamName nvarchar(100), ParamValue nvarchar(400), ParamMemo nvarchar(200))");
+            conn.ExecSQL("insert into SystemParams(IID,ParamType,ParamCode,ParamName,ParamValue,ParamMemo) values({0},0,'FICDataServiceDestDbString','FICDataServiceDestDbString',{1},'')", Guid.NewGuid().ToString(), store);
+            var copy = new Zenlanix.Data.FISqlConnection(store);
+            copy.ExecSQL("create table DTCopy(Region nvarchar(20), Qty int)");
+            copy.ExecSQL("insert into DTCopy(Region,Qty) values('East',5)");
+            copy.ExecSQL("insert into DTCopy(Region,Qty) values('West',50)");
+            FI.FIC.FICHostEnvironment.SetHost((FI.FIC.IFICHost)new ChartHost(fic).GetTransparentProxy());
+            var structure = new DataTableStructure
+            {
+                IID = Guid.NewGuid().ToString(), Type = EMDataTableType.Common, TwoPhasesExecute = true, DataTableSQL = "select Region, Qty from Sales",
+                DataConnection = new FDataConnection { ConnectionType = DataConnectionType.CONNECTOR, ConnectionString = "A1@D1@T1@1" },
+                TableParams = new List<TableParams>()
+            };
+            var provider = new FI.FIC.DataProviders.DataTableProvider.ConnectorDataTableProvider(structure, Guid.Empty);
+            var service = new FI.FIC.DataProviders.DataTableProvider.FICDataServiceManager(false, structure.IID) { CopyTableName = "DTCopy" };
+            typeof(FI.FIC.DataProviders.DataTableProvider.ConnectorDataTableProvider).GetField("dsm", Inst).SetValue(provider, service);
+            provider.ChartFilter = new FI.FIC.DataProviders.DataTableProvider.FiltersHelper().ConvertFixedFilterToDTFDPF(new List<ChartFilter>
+            {
+                new ChartFilter { ColumnName = "Region", OperationString = "=", FilterValue = "'East'" }
+            });
+
+            var rows = (DataTable)provider.GetType().GetMethod("LoadDataTable", Inst).Invoke(provider, new object[] { false, true });
+
+            Assert.Equal(new[] { "East" }, rows.Rows.Cast<DataRow>().Select(r => (string)r["Region"]).ToArray());
+        }
     }
 }

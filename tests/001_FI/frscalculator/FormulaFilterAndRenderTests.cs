@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
+using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Web.UI.HtmlControls;
 using FI.FIC;
 using FI.FIC.Contracts.DataObjects.BaseObject;
 using FI.FIC.Contracts.DataObjects.Enumeration;
@@ -35,6 +38,28 @@ namespace Tests.FrsCalculator
             public static FICUserInfo UseWithAdmin()
             {
                 var proxy = new NoFrsDbHost();
+                var admin = new FICUserInfo { IID = "u1", ID = "admin", UserType = FICUserTypes.Admin, Enabled = true };
+                proxy._host.Users.Add(admin.IID, admin);
+                FICHostEnvironment.SetHost((IFICHost)proxy.GetTransparentProxy());
+                return admin;
+            }
+        }
+
+        /// <summary>The test host, with its FRS database on the SQL Server stand-in.</summary>
+        private sealed class FrsDbHost : RealProxy
+        {
+            private readonly FakeFICHost _host = new FakeFICHost();
+            private readonly string _frsDb;
+            public FrsDbHost(string frsDb) : base(typeof(IFICHost)) { _frsDb = frsDb; }
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                object ret = call.MethodName == "get_FrsDbConnectionString" ? _frsDb : call.MethodBase.Invoke(_host, call.Args);
+                return new ReturnMessage(ret, null, 0, call.LogicalCallContext, call);
+            }
+            public static FICUserInfo UseWithAdmin(string frsDb)
+            {
+                var proxy = new FrsDbHost(frsDb);
                 var admin = new FICUserInfo { IID = "u1", ID = "admin", UserType = FICUserTypes.Admin, Enabled = true };
                 proxy._host.Users.Add(admin.IID, admin);
                 FICHostEnvironment.SetHost((IFICHost)proxy.GetTransparentProxy());
@@ -110,6 +135,52 @@ namespace Tests.FrsCalculator
             Assert.Equal(0, shown.ErrorCode);
             string[] texts = shown.DisplayRows.ConvertAll(r => string.Join("|", r.DisplayCells.ConvertAll(c => Convert.ToString(c.Value, CultureInfo.InvariantCulture)))).ToArray();
             Assert.Equal(new[] { "Sales|5", "Rent|5", "Other|5" }, texts);
+        }
+
+        // A ParentLocation column shows the top location above the row's location (Oslo under
+        // North), not the row description.
+        [Fact]
+        public void RenderTable_ParentLocationColumn_ShowsTheTopLocationOfTheRow()
+        {
+            string frs = Tests.SqlServer.NewDatabase("frsparentloc");
+            var conn = new Zenlanix.Data.FISqlConnection(frs);
+            conn.ExecSQL("create table sysParams(Parameter nvarchar(100), Value nvarchar(400))");
+            conn.ExecSQL("create table Location(ID nvarchar(50), PID nvarchar(50), Description nvarchar(100))");
+            conn.ExecSQL("insert into Location(ID,PID,Description) values('L1','','North')");
+            conn.ExecSQL("insert into Location(ID,PID,Description) values('L2','L1','Oslo')");
+            conn.ExecSQL("create function dbo.GetAllParentLocation(@id nvarchar(50)) returns table as return "
+                + "(select ID, PID, Description from Location where ID = @id or ID in (select PID from Location where ID = @id))");
+            FICUserInfo admin = FrsDbHost.UseWithAdmin(frs);
+            var rpt = new RegularReportInfo { Name = "P&L", Title = "Result", Digits = 2 };
+            rpt.AddColumn().ColumnType = RPTColumnType.ParentLocation;
+            ReportRow row = rpt.AddRow();
+            row.RowType = RPTRowType.AccountRow;
+            row.Description = "Sales";
+            row.BranchFilter = "L2";
+            ReportRender render = ReportRender.CreateInstance(rpt, admin, false);
+            MethodInfo createRow = typeof(ReportRender).GetMethod("CreateTableRow", BindingFlags.NonPublic | BindingFlags.Instance, null,
+                new[] { typeof(HtmlTable).MakeByRefType(), typeof(ReportRow), typeof(bool), typeof(bool), typeof(List<string>),
+                    typeof(List<DataTable>), typeof(List<DataTable>), typeof(bool), typeof(bool[]).MakeByRefType() }, null);
+            object[] args = { new HtmlTable(), row, true, false, new List<string>(), new List<DataTable>(), new List<DataTable>(), false, new bool[1] };
+
+            createRow.Invoke(render, args);
+
+            Assert.Equal("L1", ((HtmlTable)args[0]).Rows[0].Cells[0].InnerHtml);
+        }
+
+        // The last additional filter may leave its join word empty.
+        [Fact]
+        public void AdditionalFilters_LastRowWithoutAJoinWord_AreValid()
+        {
+            var info = new FI.FIC.Contracts.DataObjects.BLObject.ChartUserSelfInfo
+            {
+                UserChartFilter = new List<ChartFilter>
+                {
+                    new ChartFilter { ColumnName = "Region", OperationString = "=", FilterValue = "East", JoinChar = "and", ColumnType = (int)DBDataType.String },
+                    new ChartFilter { ColumnName = "Grade", OperationString = "=", FilterValue = "A", JoinChar = "", ColumnType = (int)DBDataType.String }
+                }
+            };
+            Assert.Equal("", FI.FIC.Models.ChartFilterHandle.AdditionalFilterValidate(info, "en-us"));
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Reflection;
 using FI.FIC.Contracts.DataObjects.FRS;
 using FI.FIC.Models.FRPT;
 using Xunit;
@@ -120,6 +122,21 @@ namespace Tests.FrsCalculator
             Assert.Equal("500000007|500000012", sub.From + "|" + sub.To);
             Assert.Equal(2, sales.AccountFilters.Count);
             Assert.True(new AccountFilter().IsEmpty);
+        }
+
+        // A saved cell's display flags come back when the cell is loaded again.
+        [Fact]
+        public void CellDisplayFlags_AreReadBackAsSaved()
+        {
+            RegularReportInfo rpt = BuildReport();
+            var cell = new ReportCell(rpt) { Row = rpt.GetRow(1), Column = rpt.GetColumn(2), Percentages = 1, Bold = 1, UnderLine = 2, DisplayAsRed = 1 };
+            DataTable saved = ReportCell.CreateCellDatatable();
+            cell.FillSaveTable(saved);
+            var loaded = new ReportCell(rpt);
+
+            typeof(ReportCell).GetMethod("InitObjData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(loaded, new object[] { saved.Rows[0] });
+
+            Assert.Equal(new[] { 1, 1, 2, 1 }, new[] { loaded.Percentages, loaded.Bold, loaded.UnderLine, loaded.DisplayAsRed });
         }
 
         [Fact]

@@ -75,6 +75,25 @@ namespace Tests.FIModels
             Assert.NotSame(source.Numbers, copy.Numbers);
         }
 
+        public class CloneOwner
+        {
+            public string Name { get; set; }
+            public CloneEntity Inner { get; set; }
+        }
+
+        // A nested object is copied, so editing the copy leaves the source (a cached entity) as it was.
+        [Fact]
+        public void DeepClone_CopiesNestedObjects()
+        {
+            var source = new CloneOwner { Name = "o", Inner = new CloneEntity { Count = 3 } };
+            var copy = new CloneOwner();
+            ObjectAssistance.DeepClone(source, copy);
+            copy.Inner.Count = 9;
+            Assert.Equal("o", copy.Name);
+            Assert.NotSame(source.Inner, copy.Inner);
+            Assert.Equal(3, source.Inner.Count);
+        }
+
         [Fact]
         public void SaveRight_PersonalLevel0ObjectWithoutCreator_IsAllowed()
         {

@@ -86,7 +86,7 @@ namespace FI.FIC
                     }
                     property.SetValue(desObj, cloneValue, null);
                 }
-                else if(property.PropertyType.IsByRef && property.PropertyType.IsClass)
+                else if(property.PropertyType != typeof(string) && property.PropertyType.IsClass)
                 {
                     
                     var cloneValue = Activator.CreateInstance(property.PropertyType);
@@ -95,8 +95,8 @@ namespace FI.FIC
                 }
                 else
                 {
-                    // This is a plain assignment. Value types are copied by value, and reference
-                    // types end up referenced by both objects.
+                    // This is a plain assignment. Value types are copied by value; strings and
+                    // interface-typed values end up referenced by both objects.
                     property.SetValue(desObj, value, null);
                 }
 

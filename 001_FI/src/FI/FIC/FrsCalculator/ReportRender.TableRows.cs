@@ -280,11 +280,11 @@ namespace FI.FIC.FrsCalculator
                     }
                     else if (_Report.Columns[colidx].ColumnType == RPTColumnType.ParentLocation)
                     {
-                        string locid = _Report.GetDepartmentColumnDepartmentID(rptrow.OrderIndex, _Report.Columns[colidx].OrderIndex);
+                        string locid = _Report.GetLocationColumnLocationID(rptrow.OrderIndex, _Report.Columns[colidx].OrderIndex);
                         if (string.IsNullOrEmpty(locid) == false)
                         {
                             celltxt = "";
-                            DataTable dtdept = FRPTService.GetAllParentDepartment(locid);
+                            DataTable dtdept = FRPTService.GetDatatable("select * from dbo.GetAllParentLocation({0})", locid);
                             if (dtdept != null && dtdept.Rows.Count > 0 && dtdept.Columns.Count > 0)
                             {
                                 DataRow[] comlst = dtdept.Select("PID=''");

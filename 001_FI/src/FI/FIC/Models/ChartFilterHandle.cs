@@ -81,17 +81,16 @@ namespace FI.FIC.Models
                     return feedBack;
                 }
 
-                // Every row except the last needs a join word. The last row may leave it empty at
-                // this check, but the and/or check below still applies to it.
+                // Every row except the last needs a join word. The last row may leave it empty.
                 if (string.IsNullOrEmpty(filters[i].JoinChar) && (i < (filters.Length - 1)))
                 {
                     feedBack = ResManager.GetLanguage(languageCode, "VALRITRA_FIC_CLIENT_WIZARD_CHARTWIZARDHELPER_A219");
                     return feedBack;
                 }
 
-                // The join word must be "and" or "or" in any case. This check runs for every row,
-                // including the last one.
-                if (!string.Equals(filters[i].JoinChar, "and", StringComparison.OrdinalIgnoreCase) && !string.Equals(filters[i].JoinChar, "or", StringComparison.OrdinalIgnoreCase))
+                // A join word that is given must be "and" or "or" in any case, on the last row
+                // too.
+                if (!string.IsNullOrEmpty(filters[i].JoinChar) && !string.Equals(filters[i].JoinChar, "and", StringComparison.OrdinalIgnoreCase) && !string.Equals(filters[i].JoinChar, "or", StringComparison.OrdinalIgnoreCase))
                 {
                     feedBack = ResManager.GetLanguage(languageCode, "VALRITRA_FIC_CLIENT_WIZARD_CHARTWIZARDHELPER_A220");
                     return feedBack;

@@ -333,7 +333,9 @@ namespace FI.FIC.DataProviders.DataTableProvider
                 }
 
                 //两段计算数据表之下的数据过滤功能
-                dt = this.ProcessTwoPhasesExecuteForFilter(dt, mode);
+                // No reader ran on this path, whatever the mode: the rows were filled as a whole,
+                // so they are filtered and limited as adapter results.
+                dt = this.ProcessTwoPhasesExecuteForFilter(dt, FillDataMode.DataAdapter);
                 // SpecialGlobalFilter can run twice on the connector path, once above and once
                 // here.
                 if (SpecialGlobalFilter != null)

@@ -157,6 +157,10 @@ namespace FI.FIC.Models.FRPT
             this._Negative = RPTPubFun.GetFieldIntValue(dr["Negative"]);
             this._DecimalPoints = RPTPubFun.GetFieldIntValue(dr["Digits"]);
             this._LeaveZeroBlank = RPTPubFun.GetFieldIntValue(dr["LeaveZeroCellBlank"]);
+            this.Percentages = RPTPubFun.GetFieldIntValue(dr["Percentages"]);
+            this.Bold = RPTPubFun.GetFieldIntValue(dr["Bold"]);
+            this.UnderLine = RPTPubFun.GetFieldIntValue(dr["UnderLine"]);
+            this.DisplayAsRed = RPTPubFun.GetFieldIntValue(dr["DisplayAsRed"]);
         }
         protected override void DoOtherDataLoad()
         {
@@ -206,8 +210,8 @@ namespace FI.FIC.Models.FRPT
 
         
         /// <summary>
-        /// Writes every field, but the display flags Percentages, Bold, UnderLine and DisplayAsRed
-        /// are not read back in InitObjData.
+        /// Writes every field, the display flags Percentages, Bold, UnderLine and DisplayAsRed
+        /// included; InitObjData reads them back.
         /// </summary>
         internal protected override void FillSaveTable(DataTable dest)
         {
