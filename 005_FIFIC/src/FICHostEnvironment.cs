@@ -429,9 +429,8 @@ namespace FI.FIC
             // Reads the host each call, so a change in configuration takes effect at once.
             TimeZoneInfo tzone = FICHostEnvironment.CustomerTimeZoneInfo;
 
-            // When no zone is configured, or the zone is the very TimeZoneInfo.Local instance, the
-            // value is returned unchanged. TimeZoneInfo compares by reference here.
-            if (tzone == null || tzone == TimeZoneInfo.Local)
+            // When no zone is configured, the value is returned unchanged.
+            if (tzone == null)
             {
                 return utc;
             }
@@ -448,10 +447,10 @@ namespace FI.FIC
         /// <returns></returns>
         public static DateTime CustomerToUtcTime(DateTime customerTime)
         {
-            // Counterpart of UtcToCustomerTime; the same two cases skip conversion.
+            // Counterpart of UtcToCustomerTime; the same case skips conversion.
             TimeZoneInfo tzone = FICHostEnvironment.CustomerTimeZoneInfo;
 
-            if (tzone == null || tzone == TimeZoneInfo.Local)
+            if (tzone == null)
             {
                 return customerTime;
             }

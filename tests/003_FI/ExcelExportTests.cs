@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
+using FI.FIC.Contracts.DataObjects.Chart;
+using FI.FIC.Contracts.DataObjects.Enumeration;
 using FI.FIC.Export;
 using Xunit;
 
@@ -61,6 +64,42 @@ namespace Tests.FIExport
 
                 Column[] columns = sheet.Descendants<Column>().ToArray();
                 Assert.Equal(120 * 0.16933333333333334, columns[0].Width.Value, 6);
+            }
+        }
+
+        [Fact]
+        public void MessageGridExportsCreateTimeAsMinutesThenSeconds_AndAnEmptyDateCellAsBlank()
+        {
+            var languages = new Dictionary<string, string> { { "Pin", "Pin" }, { "Create Time", "Create Time" }, { "Message Content", "Message Content" } };
+            var grid = new GridResult
+            {
+                ClassIID = "DD84F196-0028-4E38-A36D-27C214F65C53",
+                Name = "Messages",
+                Columns = new[]
+                {
+                    new ChartGridColumn { FieldName = "lock", Caption = "lock", Visible = true, Width = 50 },
+                    new ChartGridColumn { FieldName = "CreateTime", Caption = "CreateTime", Visible = true, Width = 100, DBDataType = DBDataType.Date },
+                    new ChartGridColumn { FieldName = "Content", Caption = "Content", Visible = true, Width = 200 },
+                },
+                Rows = new[]
+                {
+                    new ChartGridRow { Values = new[] { new DisplayData { Value = "1" }, new DisplayData { Value = "2024-03-01 10:20:30", DisplayValue = "2024-03-01 10:20:30" }, new DisplayData { Value = "Hello" } } },
+                    new ChartGridRow { Values = new[] { new DisplayData { Value = "0" }, null, new DisplayData { Value = "No time" } } },
+                },
+            };
+            byte[] xlsx = new WeltaRelor(languages, new[] { "CreateTime", "Content" }, new[] { "Created", "Message" }).ConvertToExcel(grid);
+
+            using (var doc = SpreadsheetDocument.Open(new MemoryStream(xlsx), false))
+            {
+                WorkbookPart book = doc.WorkbookPart;
+                Stylesheet styles = book.WorkbookStylesPart.Stylesheet;
+                List<Row> rows = book.WorksheetParts.Single().Worksheet.Descendants<Row>().ToList();
+                Assert.Equal(2 + 1 + 2, rows.Count);
+                Cell created = rows[3].Elements<Cell>().First();
+                Assert.Equal(new DateTime(2024, 3, 1, 10, 20, 30).ToOADate().ToString(), created.CellValue.Text);
+                Assert.Equal("\"\"MM/dd/yyyy HH:mm:ss\"\"", NumberFormatCode(styles, created));
+                string[] shared = book.SharedStringTablePart.SharedStringTable.Elements<SharedStringItem>().Select(i => i.InnerText).ToArray();
+                Assert.Equal("No time", shared[int.Parse(rows[4].Elements<Cell>().ElementAt(1).CellValue.Text)]);
             }
         }
 

@@ -48,6 +48,27 @@ namespace Tests.FIFIC
         }
 
         [Fact]
+        public void CustomerTime_ConvertsWhenTheHostZoneIsTheServerLocalZone()
+        {
+            // Mono takes the local zone from TZ, so the server's zone is +08:00 whatever the machine's is.
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Shanghai");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.Equal(TimeSpan.FromHours(8), TimeZoneInfo.Local.BaseUtcOffset);
+                FICHostEnvironment.SetHost(new FakeFICHost { Zone = TimeZoneInfo.Local });
+                Assert.Equal(16, FICHostEnvironment.UtcToCustomerTime(new DateTime(2024, 3, 1, 8, 0, 0, DateTimeKind.Utc)).Hour);
+                Assert.Equal(8, FICHostEnvironment.CustomerToUtcTime(new DateTime(2024, 3, 1, 16, 0, 0)).Hour);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public void WriteLog_PassesHostErrorsOn_WriteLogAsyc_SwallowsThem()
         {
             var host = new FakeFICHost { LogError = new InvalidOperationException("log store down") };

@@ -573,7 +573,7 @@ namespace FI.FIC.Export
                     else if (chart.Columns[ci].FieldName.Equals("CreateTime", StringComparison.OrdinalIgnoreCase))
                     {
                         chart.Columns[ci].Caption = Languages["Create Time"];
-                        chart.Columns[ci].Format = "{0:MM/dd/yyyy HH:ss:mm}";
+                        chart.Columns[ci].Format = "{0:MM/dd/yyyy HH:mm:ss}";
                     }
                     else if (chart.Columns[ci].FieldName.Equals("Content", StringComparison.OrdinalIgnoreCase))
                     {
@@ -1046,7 +1046,7 @@ namespace FI.FIC.Export
                     {
                         formatedData.Value = dy == null ? "" : dy.Value ?? dy.DisplayValue;
 
-                        if (cci.DBDataType == DBDataType.Date)
+                        if (dy != null && cci.DBDataType == DBDataType.Date)
                         {
                             formatedData.Value = dy.DisplayValue ?? dy.Value;
                         }
