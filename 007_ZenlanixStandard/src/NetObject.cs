@@ -611,9 +611,9 @@ namespace Zenlanix.Standard
 			string tpname = br.ReadString();
 			int count = br.ReadInt32();
 			ITextableObject[] res = (ITextableObject[])Activator.CreateInstance(tp, count);
-			if (count == 0 || string.IsNullOrWhiteSpace(tpname)) return res;
+			if (count == 0) return res;
 
-			Type itmtype = GetDTOType(tpname, tp.GetElementType());
+			Type itmtype = string.IsNullOrWhiteSpace(tpname) ? null : GetDTOType(tpname, tp.GetElementType());
 
 			for (int i = 0; i < count; i++)
 			{
@@ -679,9 +679,9 @@ namespace Zenlanix.Standard
 			int itmCount = br.ReadInt32();
 
 			DTO[] res = (DTO[])Activator.CreateInstance(restype, itmCount);
-			if (itmCount == 0 || string.IsNullOrWhiteSpace(tpname)) return res;
+			if (itmCount == 0) return res;
 
-			Type itmtype = GetDTOType(tpname, restype.GetElementType());
+			Type itmtype = string.IsNullOrWhiteSpace(tpname) ? null : GetDTOType(tpname, restype.GetElementType());
 
 			for (int i = 0; i < itmCount; i++)
 			{

@@ -144,7 +144,7 @@ namespace WeltaVex.Contractor
 
                         colStyleAndData = (ChartFormatedData)row[(Convert.ToInt32(rg[0]) - 1)];
                         colStyleAndData.Value = MergeTitles[i];
-                        colStyleAndData.MergedCellsPosition = ConvertColNumber(Convert.ToInt32(rg[0])) + "3:" + ConvertColNumber(Convert.ToInt32(rg[1])) + "3";
+                        colStyleAndData.MergedCellsPosition = ConvertColNumber(Convert.ToInt32(rg[0])) + (rowHeightIndex + 1) + ":" + ConvertColNumber(Convert.ToInt32(rg[1])) + (rowHeightIndex + 1);
                     }
                     
                     rowHeightIndex++;

@@ -155,9 +155,9 @@ namespace WeltaVex.Contractor
                 using (System.IO.MemoryStream sm = new System.IO.MemoryStream(buff))
                 {
                     sm.Position = 0;
-                    System.Drawing.Image img = RotateImage(sm);
+                    using System.Drawing.Image img = RotateImage(sm);
                     Tuple<int, int> t = Scale(img.Width, img.Height, width, height);
-                    System.Drawing.Image thumb = new System.Drawing.Bitmap(img, t.Item1, t.Item2);
+                    using System.Drawing.Image thumb = new System.Drawing.Bitmap(img, t.Item1, t.Item2);
                     using (System.IO.MemoryStream output = new System.IO.MemoryStream())
                     {
                         thumb.Save(output, System.Drawing.Imaging.ImageFormat.Png);

@@ -94,6 +94,18 @@ public class WireAndDtoTests
     }
 
     [Fact]
+    public void NetRequest_ArraysOfOnlyNullsKeepTheParametersAfterThem()
+    {
+        var req = new NetRequest { ServiceClassName = "S", MethodName = "M",
+            Parameters = new object[] { new TextableDTO[] { null, null }, new DTO[] { null, null }, "after" } };
+        var back = new NetRequest();
+        back.Deserialize(req.Serialize());
+        Assert.Equal(new TextableDTO[] { null, null }, back.Parameters[0]);
+        Assert.Equal(new DTO[] { null, null }, back.Parameters[1]);
+        Assert.Equal("after", back.Parameters[2]);
+    }
+
+    [Fact]
     public void NetRequest_KeepsNullParametersAndNullHeaderValues()
     {
         var req = new NetRequest { ServiceClassName = "S", MethodName = "M", Parameters = null, LanguageId = null };

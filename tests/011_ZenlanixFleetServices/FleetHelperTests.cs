@@ -145,6 +145,23 @@ namespace Tests.ZenlanixFleetServices
         }
 
         [Fact]
+        public void TimeZoneMappingKeepsEachWindowsZonesDaylightSaving()
+        {
+            var rows = ((string[])typeof(TimeZoneMapping).GetField("TimeZones", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .GetValue(null)).Select(r => r.Split(',')).ToDictionary(r => r[0]);
+            // Windows zone -> UTC offset in hours in January and in July
+            var expected = new (string Zone, double Jan, double Jul)[] {
+                ("Pacific Standard Time", -8, -7), ("UTC-08", -8, -8), ("UTC-09", -9, -9), ("GMT Standard Time", 0, 1), ("UTC+12", 12, 12) };
+            foreach (var e in expected)
+                for (int c = 1; c <= 2; c++)
+                {
+                    var tz = TimeZoneInfo.FindSystemTimeZoneById(rows[e.Zone][c]);
+                    Assert.Equal((e.Zone, c, e.Jan, e.Jul), (e.Zone, c, tz.GetUtcOffset(new DateTime(2024, 1, 15, 12, 0, 0, DateTimeKind.Utc)).TotalHours,
+                        tz.GetUtcOffset(new DateTime(2024, 7, 15, 12, 0, 0, DateTimeKind.Utc)).TotalHours));
+                }
+        }
+
+        [Fact]
         public void SiteListsOfCountriesAndLanguagesLoad()
         {
             Assert.Equal(new[] { "US", "CA", "BZ", "AU", "FR", "GB" }, CountryAndRegionCode.CountryAndRegions.Select(r => r.TwoLetterISORegionName));

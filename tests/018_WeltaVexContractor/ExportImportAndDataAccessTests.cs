@@ -72,6 +72,24 @@ namespace Tests.WeltaVexContractor
         }
 
         [Fact]
+        public void MergeTitlesAreMergedOnTheRowTheyAreWrittenTo()
+        {
+            var data = new DataTable();
+            data.Columns.Add("A");
+            data.Columns.Add("B");
+            data.Rows.Add("1", "2");
+            Func<string, string[]> merges = caption =>
+            {
+                byte[] xlsx = new ExportToExcel().CreateExcel(data, caption, new double[] { 10, 10 }, new[] { "Group", "1-2" });
+                using (var doc = SpreadsheetDocument.Open(new MemoryStream(xlsx), false))
+                    return doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<MergeCell>().Select(m => m.Reference.Value).ToArray();
+            };
+
+            Assert.Equal(new[] { "A1:B1" }, merges(""));
+            Assert.Equal(new[] { "A1:B1", "A2:B2", "A3:B3" }, merges("Caption"));
+        }
+
+        [Fact]
         public void AFailedReaderQueryReleasesItsPooledConnection()
         {
             var db = new FISqlConnection(SqlServer.NewDatabase("failedquerypool") + ";Max Pool Size=1");
