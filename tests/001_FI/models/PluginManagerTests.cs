@@ -36,5 +36,21 @@ namespace Tests.FIModels
             Assert.Equal("Sales regions", mgr.GetPluginStructure(entity.IID).Description);
             Assert.Equal(new[] { "North", "South" }, mgr.GetPluginData(entity.IID).Rows.Cast<System.Data.DataRow>().Select(r => r["Description"].ToString()).ToArray());
         }
+
+        // An internal data source saved through FIC's service opens again with its two lookup values.
+        [Fact]
+        public void GetPluginStructure_InternalSource_ReturnsLookupValues()
+        {
+            var entity = new PluginStructure
+            {
+                IID = System.Guid.NewGuid().ToString(), PluginName = "Service regions", IsInnerDataSource = (int)DataSourceType.DataContainer,
+                DataImport = new PluginDataImport { ValueField = "ID", DisplayField = "Description" },
+                LookDatas = new[] { new LookupData { ID = "1", Description = "North", SortOrder = 0 }, new LookupData { ID = "2", Description = "South", SortOrder = 1 } }
+            };
+            Site.Result(typeof(FI.FIC.IFICManagement), "SavePluginStructure", entity);
+
+            var loaded = (PluginStructure)Site.Result(typeof(FI.FIC.IFICManagement), "GetPluginStructure", entity.IID);
+            Assert.Equal(new[] { "1:North", "2:South" }, loaded.LookDatas.Select(l => l.ID + ":" + l.Description).ToArray());
+        }
     }
 }

@@ -16,7 +16,7 @@ namespace FI.FIC.Contracts.DataObjects.BLObject
         public bool IsAdvancedSql { get; set; }
         public decimal RefreshTimeSpan { get; set; }
         public string DataTableIndexes { get; set; }
-        public List<TableParams> TableParams { get; set; }
+        public List<TableParams> TableParams { get; set; } = new List<TableParams>();
         public string AsOfSource { get; set; }
         public bool IsActive { get; set; }
         public EmbedExtendedDataTable EmbedDataTable { get; set; }
