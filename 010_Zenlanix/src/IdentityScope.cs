@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
 using System.Security.Principal;
+using Zenlanix.Data;
 
 namespace Zenlanix
 {
