@@ -167,6 +167,18 @@ namespace Tests.FIDataProviders
             Assert.Equal("", m.Invoke(item, new object[] { dt, value, isTree, true, "asc" }));
         }
 
+        // A connector data load with a DateTime parameter left unset and without a default sends it as null.
+        [Fact]
+        public void ConnectorLoad_UnsetDateTimeParameterWithoutDefault_IsSentAsNull()
+        {
+            Type type = typeof(FI.FIC.DataProviders.DataTableProvider.ConnectorDataTableProvider);
+            object provider = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+            type.BaseType.GetProperty("Parameters").SetValue(provider, new List<FI.FIC.DataProviders.DataTableProvider.FParameter> { new FI.FIC.DataProviders.DataTableProvider.FParameter { Name = "From", DataType = DBDataType.DateTime } });
+            var cmd = new Zenlanix.Data.Connector.DataObjects.QueryCommand();
+            type.GetMethod("AssignParameterValue", Inst).Invoke(provider, new object[] { cmd, false });
+            Assert.Null(Assert.Single(cmd.Parameters).Value);
+        }
+
         // A two-phase connector table read from the data service's copy, with a chart filter
         // set: only the rows the filter lets through come back. (Preview keeps the copy set here;
         // the connector and the data service themselves are not on this machine.)

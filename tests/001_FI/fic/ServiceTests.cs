@@ -73,6 +73,14 @@ namespace Tests.FIC
             Assert.Contains(host.Logs, l => l.StartsWith("Error|"));
         }
 
+        // A user the host does not know may not save a level 1 object.
+        [Fact]
+        public void CanSave_UnknownUserAtLevel1_IsRefused()
+        {
+            SetHost();
+            Assert.False(FI.FIC.Models.UserManager.CanSave(Guid.NewGuid().ToString(), 1, "creator"));
+        }
+
         /// <summary>
         /// The request as FICServiceHandler reads it (deflated XML) and its deflated XML answer.
         /// </summary>

@@ -139,6 +139,19 @@ namespace Tests.FrsCalculator
             Assert.Equal(new[] { 1, 1, 2, 1 }, new[] { loaded.Percentages, loaded.Bold, loaded.UnderLine, loaded.DisplayAsRed });
         }
 
+        // A text saved on a cell copied to another report leaves the source cell's text as it was.
+        [Fact]
+        public void CopyToOtherReport_TextSavedOnTheCopy_LeavesTheSourceText()
+        {
+            RegularReportInfo rpt = BuildReport(), other = BuildReport();
+            var cell = new ReportCell(rpt) { Row = rpt.GetRow(1), Column = rpt.GetColumn(2) };
+            cell.Resources.Add("fr-fr", new ReportCellRes { LGID = "fr-fr", Description = "Ventes" });
+            ReportCell copy = cell.CopyToOtherReport(other, other.GetRow(1), other.GetColumn(2));
+            copy.Description = "Chiffre";
+            copy.BeforeSave("fr-fr");
+            Assert.Equal("Ventes|Chiffre", cell.Resources["fr-fr"].Description + "|" + copy.Resources["fr-fr"].Description);
+        }
+
         [Fact]
         public void SetLGID_ShowsTheTextsOfTheLanguage()
         {

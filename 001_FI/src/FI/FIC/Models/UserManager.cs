@@ -554,12 +554,12 @@ namespace FI.FIC.Models
 
         internal static bool CanSave(string userIID, int level, string creator)
         {
-            // At level 1, anyone whose user type is not Disable may save.
+            // At level 1, any known user whose user type is not Disable may save.
             if (level == 1)
             {
                 bool ret = true;
                 UserItem ui_ = GetUser(userIID);
-                if (ui_.UserType == FICUserTypes.Disable)
+                if (ui_ == null || ui_.UserType == FICUserTypes.Disable)
                     ret = false;
 
                 return ret;

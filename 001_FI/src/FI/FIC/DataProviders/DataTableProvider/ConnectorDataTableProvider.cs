@@ -691,20 +691,21 @@ namespace FI.FIC.DataProviders.DataTableProvider
                         cmd.Parameters.Add(new QueryParam(param.Name, Convert.ToInt32(GetParamValue(schemaTable, param)).ToString(), QueryPramTypes.Int32));
                         break;
                     case DBDataType.DateTime:
-                        cmd.Parameters.Add(new QueryParam(param.Name, GetParamValue(schemaTable, param).ToString(), QueryPramTypes.DateTime));
+                        // An unset parameter with no default is sent as null.
+                        cmd.Parameters.Add(new QueryParam(param.Name, GetParamValue(schemaTable, param)?.ToString(), QueryPramTypes.DateTime));
                         break;
                     case DBDataType.Decimal:
-                        cmd.Parameters.Add(new QueryParam(param.Name, GetParamValue(schemaTable, param).ToString(), QueryPramTypes.Double));
+                        cmd.Parameters.Add(new QueryParam(param.Name, GetParamValue(schemaTable, param)?.ToString(), QueryPramTypes.Double));
                         break;
                     case DBDataType.UniqueIdentifier:
-                        cmd.Parameters.Add(new QueryParam(param.Name, GetParamValue(schemaTable, param).ToString(), QueryPramTypes.String));
+                        cmd.Parameters.Add(new QueryParam(param.Name, GetParamValue(schemaTable, param)?.ToString(), QueryPramTypes.String));
                         break;
                     case DBDataType.BigInt:
                         // BigInt is sent with the Int32 type tag, as unconverted text.
-                        cmd.Parameters.Add(new QueryParam(param.Name, GetParamValue(schemaTable, param).ToString(), QueryPramTypes.Int32));
+                        cmd.Parameters.Add(new QueryParam(param.Name, GetParamValue(schemaTable, param)?.ToString(), QueryPramTypes.Int32));
                         break;
                     case DBDataType.Bit:
-                        cmd.Parameters.Add(new QueryParam(param.Name, GetParamValue(schemaTable, param).ToString(), QueryPramTypes.String));
+                        cmd.Parameters.Add(new QueryParam(param.Name, GetParamValue(schemaTable, param)?.ToString(), QueryPramTypes.String));
                         break;
                     // Parameters of any other data type are not sent to the connector.
                     default:
@@ -757,9 +758,8 @@ namespace FI.FIC.DataProviders.DataTableProvider
                 case DBDataType.UniqueIdentifier:
                     if (!schemaTable)
                     {
-                        // The ToString here throws if the chosen value is null, for example an
-                        // unset parameter with a null default.
-                        return (!param.ValueSetted || (param.Value == null)) ? param.DefaultValue.ToString() : param.Value.ToString();
+                        // An unset parameter with a null default gives null.
+                        return (!param.ValueSetted || (param.Value == null)) ? param.DefaultValue?.ToString() : param.Value.ToString();
                     }
                     else
                     {
@@ -777,7 +777,7 @@ namespace FI.FIC.DataProviders.DataTableProvider
                 case DBDataType.Bit:
                     if (!schemaTable)
                     {
-                        return (!param.ValueSetted || (param.Value == null)) ? param.DefaultValue.ToString() : param.Value.ToString();
+                        return (!param.ValueSetted || (param.Value == null)) ? param.DefaultValue?.ToString() : param.Value.ToString();
                     }
                     else
                     {

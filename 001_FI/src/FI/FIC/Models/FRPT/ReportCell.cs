@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using FI.FIC;
 using FI.FIC.Contracts.DataObjects.FRS;
 using FI.FIC.FrsCalculator;
@@ -299,9 +300,8 @@ namespace FI.FIC.Models.FRPT
             rcell.Bold=Bold;
             rcell.UnderLine=UnderLine;
             rcell.DisplayAsRed=DisplayAsRed;
-            // The language dictionary is shared, not copied, so a text edited on the copy also
-            // changes on the source cell.
-            rcell.Resources = this.Resources;
+            // The language texts are copied, so a text edited on the copy leaves the source cell's unchanged.
+            rcell.Resources = this.Resources?.ToDictionary(m => m.Key, m => new ReportCellRes { LGID = m.Value.LGID, Description = m.Value.Description });
             return rcell;
         }
 
