@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using FI.FIC.Contracts.DataObjects.FRS;
 using FI.FIC.Export;
 using Xunit;
 
@@ -31,6 +32,16 @@ namespace Tests.FIExport
             Assert.Contains("Margin|", pages[1]);
             Assert.Contains("25.0%|", pages[1]);
             Assert.DoesNotContain("Margin|", pages[0]);
+        }
+
+        [Fact]
+        public void ReportCombinedRowWithAnEmptyCellExportsToPdf()
+        {
+            var data = ExportTestData.Report();
+            var empty = new ECellDisplayData { DisplayType = ECellDisplayType.Text, FontColor = "#000000" };
+            data.DisplayRows.Insert(0, new ERowDisplayData { Combination = true, DisplayCells = new List<ECellDisplayData> { empty, empty, new ECellDisplayData { DisplayType = ECellDisplayType.Text, Value = "2024", FontColor = "#000000" } } });
+
+            Assert.Contains("2024|", ExportTestData.PdfPageTexts(new WeltaRelor().ConvertReportToPdf(data, 1))[0]);
         }
 
         [Fact]

@@ -72,6 +72,25 @@ namespace Tests.WeltaVexContractor
         }
 
         [Fact]
+        public void AllSheetsReadGivesNoPartialListWhenALaterSheetFails()
+        {
+            var ms = new MemoryStream();
+            using (var doc = SpreadsheetDocument.Create(ms, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
+            {
+                var wb = doc.AddWorkbookPart();
+                wb.Workbook = new Workbook(new Sheets());
+                uint id = 1;
+                foreach (var header in new[] { new[] { "A", "B" }, new[] { "A", "A" } })   // the second sheet repeats a header
+                {
+                    var ws = wb.AddNewPart<WorksheetPart>();
+                    ws.Worksheet = new Worksheet(new SheetData(new Row(header.Select(h => new Cell { CellValue = new CellValue(h) }))));
+                    wb.Workbook.Sheets.AppendChild(new Sheet { Id = wb.GetIdOfPart(ws), SheetId = id, Name = "S" + id++ });
+                }
+            }
+            Assert.Empty(new ImportFromExcel().LoadAllExcelData(ms.ToArray()));
+        }
+
+        [Fact]
         public void MergeTitlesAreMergedOnTheRowTheyAreWrittenTo()
         {
             var data = new DataTable();

@@ -40,8 +40,7 @@ namespace WeltaVex.Contractor.ExportExcel
 
             MemoryStream memoryStream = null;
             List<DataTable> returnTable = new List<DataTable>();
-            // Any failure in any sheet ends the whole read, and the tables built so far are
-            // returned.
+            // Any failure in any sheet ends the whole read, and no table is returned.
             try
             {
                 memoryStream = new MemoryStream(excelBytes);
@@ -62,8 +61,8 @@ namespace WeltaVex.Contractor.ExportExcel
 
                             // Create the header row in our datatable; a sheet with no rows yields an empty table.
                             Row headerRow = rows.FirstOrDefault();
-                            // Columns.Add throws on a duplicate header text, which drops this
-                            // sheet and every later one.
+                            // Columns.Add throws on a duplicate header text, which drops every
+                            // sheet.
                             DataTable dataTable = new DataTable(sheet.Name);
                             if (headerRow == null)
                             {
@@ -120,7 +119,7 @@ namespace WeltaVex.Contractor.ExportExcel
             }
             catch
             {
-
+                returnTable.Clear();
             }
             finally
             {
@@ -128,7 +127,7 @@ namespace WeltaVex.Contractor.ExportExcel
                     memoryStream.Close();
             }
 
-            // An unreadable file gives an empty array, not null.
+            // An unreadable file or sheet gives an empty array, not null.
             return returnTable.ToArray();
 
         }

@@ -70,6 +70,13 @@ namespace Tests.FIModels
         }
 
         [Fact]
+        public void ExcelSheetThatFailsToLoadGivesNoPartialSheetList()
+        {
+            var dup = new[] { new[] { ("A1", "ID"), ("B1", "ID") } };   // duplicate header text
+            Assert.Empty(new ImportFromExcel().LoadAllExcelData(Workbook(("Lookup", LookupRows), ("Bad", dup))));
+        }
+
+        [Fact]
         public void XmlSpreadsheetCellIndexGapPlacesValueInItsColumn()
         {
             var doc = XDocument.Parse(@"<Workbook xmlns=""urn:schemas-microsoft-com:office:spreadsheet"" xmlns:ss=""urn:schemas-microsoft-com:office:spreadsheet"">

@@ -31,9 +31,8 @@ namespace FI.FIC
         /// <returns></returns>
         public DataTable[] LoadAllExcelData(byte[] excelBytes)
         {
-            // Returns one table per sheet, in workbook order. Any failure is swallowed, so a bad
-            // file or a bad sheet ends the loop and returns only the tables read so far, possibly
-            // an empty array.
+            // Returns one table per sheet, in workbook order. Any failure is swallowed: a bad
+            // file or a bad sheet returns an empty array, never only the tables read so far.
             MemoryStream excelMemoryStream = null;
             List<DataTable> dts = new List<DataTable>();
             try
@@ -98,6 +97,7 @@ namespace FI.FIC
             }
             catch
             {
+                dts.Clear();
             }
             finally
             {

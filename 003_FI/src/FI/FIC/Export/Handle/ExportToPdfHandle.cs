@@ -1545,7 +1545,7 @@ namespace FI.FIC.Export.Handle
                     {
                         ECellDisplayData nxtCell = TmpFRSCellProps[k];
 
-                        if (!cellAtts.Value.Equals(nxtCell.Value))
+                        if (!object.Equals(cellAtts.Value, nxtCell.Value))
                         {
                             break;
                         }
@@ -1976,7 +1976,7 @@ namespace FI.FIC.Export.Handle
                     {
                         ECellDisplayData nxtCell = TmpFrptCellProps[k];
 
-                        if (!cellAtts.Value.Equals(nxtCell.Value))
+                        if (!object.Equals(cellAtts.Value, nxtCell.Value))
                         {
                             break;
                         }
