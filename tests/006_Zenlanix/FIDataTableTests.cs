@@ -47,6 +47,24 @@ namespace Tests.ZenlanixCore
         }
 
         [Fact]
+        public void Binary_UnsignedZero_StaysZero_AndVersion0NullsStillRead()
+        {
+            var t = new FIDataTable();
+            t.AddColumn("u", FIDataTableColumnTypes.UInt32);
+            t.Rows.Add(new object[] { 0u });
+            t.Rows.Add(new object[] { null });
+            var buf = t.ToArray();
+            Assert.Equal(new object[] { 0u, null }, ServiceModelSerializationTests.RoundTrip(t, DataTransFormat.Binary).Rows.Select(r => r[0]));
+
+            // version 0 (table version at offset 1) wrote null as zero
+            buf[1] = 0;
+            Array.Copy(BitConverter.GetBytes(0u), 0, buf, buf.Length - 4, 4);
+            var old = new FIDataTable();
+            old.FillFromBuffer(buf);
+            Assert.Null(old.Rows[1][0]);
+        }
+
+        [Fact]
         public void Cells_MustHoldTheColumnsExactType()
         {
             var t = new FIDataTable();

@@ -86,10 +86,8 @@ namespace Tests.ZenlanixCore
             Assert.Equal(f == DataTransFormat.Binary ? null : "", p[20]);
             Assert.Equal("after-unsupported", p[21]);
 
-            if (f == DataTransFormat.Binary)
-                Assert.Equal("user-1", r.LoginIID);
-            else
-                Assert.Equal("1", r.Headers.Single(h => h.Key == "H").Value);
+            Assert.Equal("user-1", r.LoginIID);
+            Assert.Equal("1", r.Headers.Single(h => h.Key == "H").Value);
 
             // null and empty parameter lists stay apart
             Assert.Null(RoundTrip(new NetRequestObject { Parameters = null }, f).Parameters);
@@ -125,6 +123,19 @@ namespace Tests.ZenlanixCore
             var t = Assert.IsType<FIDataTable>(RoundTrip(new NetResponseObject { Result = table }, f).Result);
             Assert.Equal(new[] { "name", "qty" }, t.Columns.Select(c => c.Name));
             Assert.Equal(new object[] { "bolt", 12 }, t.Rows.Single());
+        }
+
+        [Fact]
+        public void XmlArrays_EmptyOnes_AndDecimalCommaCulture_RoundTrip()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                foreach (var a in new object[] { new int[0], new ulong[0], new double[0], new decimal[0], new DateTime[0], new bool[0], new[] { 1.5, -2.25 }, new[] { 0.1m, 3m } })
+                    Assert.Equal(a, RoundTrip(new NetResponseObject { Result = a }, DataTransFormat.Xml).Result);
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]

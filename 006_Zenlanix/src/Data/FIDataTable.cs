@@ -24,12 +24,12 @@ namespace Zenlanix.Data
         const int NULL_INT32 = int.MinValue;
         const long NULL_INT64 = long.MinValue;
         /// <summary>
-        /// Unsigned types reuse zero as the null marker, so a stored zero reads back from binary as
-        /// null.
+        /// Unsigned types use their largest value as the null marker, so a stored maximum reads
+        /// back from binary as null; version 0 used zero, so there a stored zero reads back as null.
         /// </summary>
-        const ushort NULL_UINT16 = 0;
-        const uint NULL_UINT32 = 0;
-        const ulong NULL_UINT64 = 0;
+        const ushort NULL_UINT16 = ushort.MaxValue;
+        const uint NULL_UINT32 = uint.MaxValue;
+        const ulong NULL_UINT64 = ulong.MaxValue;
         /// <summary>
         /// Double and decimal nulls are odd fixed values; a cell equal to them reads back from
         /// binary as null.
@@ -39,10 +39,10 @@ namespace Zenlanix.Data
         const string DATE_TIME_FMT = "yyyy-MM-dd HH:mm:ss.fff";
 
         /// <summary>
-        /// Format version written first after the base data, both in binary and in XML; the reader
-        /// takes it but never branches on it.
+        /// Format version written first after the base data, both in binary and in XML; the binary
+        /// reader uses it only to pick the unsigned null marker.
         /// </summary>
-        const byte VER = 0;
+        const byte VER = 1;
 
         List<FIDataTableColumn> _Columns = new List<FIDataTableColumn>();
         [DataMember]
@@ -262,7 +262,7 @@ namespace Zenlanix.Data
             _Rows = new List<object[]>();
             for (int i = 0; i < rows; i++)
             {
-                var row = GetRowFromBuffer(br);
+                var row = GetRowFromBuffer(br, ver);
                 this.Rows.Add(row);
             }
         }
@@ -484,7 +484,7 @@ namespace Zenlanix.Data
         /// Reads one cell per column in column order; each reader returns null when it meets its
         /// type's sentinel.
         /// </summary>
-        private object[] GetRowFromBuffer(BinaryReader br)
+        private object[] GetRowFromBuffer(BinaryReader br, byte ver)
         {
             object[] row = new object[this._Columns.Count];
             for (int i = 0; i < this._Columns.Count; i++)
@@ -507,13 +507,13 @@ namespace Zenlanix.Data
                         row[i] = ReadInt64(br);
                         break;
                     case FIDataTableColumnTypes.UInt16:
-                        row[i] = ReadUInt16(br);
+                        row[i] = ReadUInt16(br, ver);
                         break;
                     case FIDataTableColumnTypes.UInt32:
-                        row[i] = ReadUInt32(br);
+                        row[i] = ReadUInt32(br, ver);
                         break;
                     case FIDataTableColumnTypes.UInt64:
-                        row[i] = ReadUInt64(br);
+                        row[i] = ReadUInt64(br, ver);
                         break;
                     case FIDataTableColumnTypes.Double:
                         row[i] = ReadDouble(br);
@@ -553,10 +553,10 @@ namespace Zenlanix.Data
                 return null;
             return v;
         }
-        private static object ReadUInt16(BinaryReader br)
+        private static object ReadUInt16(BinaryReader br, byte ver = VER)
         {
             ushort v = br.ReadUInt16();
-            if (v == NULL_UINT16)
+            if (v == (ver == 0 ? (ushort)0 : NULL_UINT16))
                 return null;
             return v;
         }
@@ -567,10 +567,10 @@ namespace Zenlanix.Data
                 return null;
             return v;
         }
-        private static object ReadUInt32(BinaryReader br)
+        private static object ReadUInt32(BinaryReader br, byte ver = VER)
         {
             uint v = br.ReadUInt32();
-            if (v == NULL_UINT32)
+            if (v == (ver == 0 ? 0u : NULL_UINT32))
                 return null;
             return v;
         }
@@ -595,10 +595,10 @@ namespace Zenlanix.Data
                 return null;
             return v;
         }
-        private static object ReadUInt64(BinaryReader br)
+        private static object ReadUInt64(BinaryReader br, byte ver = VER)
         {
             ulong v = br.ReadUInt64();
-            if (v == NULL_UINT64)
+            if (v == (ver == 0 ? 0UL : NULL_UINT64))
                 return null;
             return v;
         }

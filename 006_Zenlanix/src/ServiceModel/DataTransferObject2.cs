@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Globalization;
 using System.Runtime.Serialization;  
 
 namespace Zenlanix.ServiceModel
@@ -1643,9 +1644,9 @@ namespace Zenlanix.ServiceModel
             foreach (double v in items)
             {
                 if (string.IsNullOrEmpty(s))
-                    s = v.ToString();
+                    s = v.ToString(CultureInfo.InvariantCulture);
                 else
-                    s = s + "," + v.ToString();
+                    s = s + "," + v.ToString(CultureInfo.InvariantCulture);
             }
             return s;
         }
@@ -1656,9 +1657,9 @@ namespace Zenlanix.ServiceModel
             foreach (decimal v in items)
             {
                 if (string.IsNullOrEmpty(s))
-                    s = v.ToString();
+                    s = v.ToString(CultureInfo.InvariantCulture);
                 else
-                    s = s + "," + v.ToString();
+                    s = s + "," + v.ToString(CultureInfo.InvariantCulture);
             }
             return s;
         }
@@ -1693,10 +1694,9 @@ namespace Zenlanix.ServiceModel
 
         private static Int16[] ConvertToInt16Array( string s )
         {
-            // An empty array produces an empty string, and Split then yields a single "" that
-            // Parse rejects. An empty numeric array therefore throws when read back instead of
-            // returning an empty array.
-            string[] ss = s.Split(new char[] { ',' }); 
+            // An empty array produces an empty string, which Split turns into no items, so it
+            // reads back as an empty array.
+            string[] ss = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries); 
             List<Int16> items = new List<short>(); 
             foreach (string v in ss)
             {
@@ -1707,7 +1707,7 @@ namespace Zenlanix.ServiceModel
 
         private static Int32[] ConvertToInt32Array(string s)
         {
-            string[] ss = s.Split(new char[] { ',' });
+            string[] ss = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             List<Int32> items = new List<int>();
             foreach (string v in ss)
             {
@@ -1718,7 +1718,7 @@ namespace Zenlanix.ServiceModel
 
         private static Int64[] ConvertToInt64Array(string s)
         {
-            string[] ss = s.Split(new char[] { ',' });
+            string[] ss = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             List<Int64> items = new List<Int64>();
             foreach (string v in ss)
             {
@@ -1729,7 +1729,7 @@ namespace Zenlanix.ServiceModel
 
         private static UInt16[] ConvertToUInt16Array(string s)
         {
-            string[] ss = s.Split(new char[] { ',' });
+            string[] ss = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             List<UInt16> items = new List<UInt16>();
             foreach (string v in ss)
             {
@@ -1740,7 +1740,7 @@ namespace Zenlanix.ServiceModel
 
         private static UInt32[] ConvertToUInt32Array(string s)
         {
-            string[] ss = s.Split(new char[] { ',' });
+            string[] ss = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             List<UInt32> items = new List<UInt32>();
             foreach (string v in ss)
             {
@@ -1751,7 +1751,7 @@ namespace Zenlanix.ServiceModel
 
         private static UInt64[] ConvertToUInt64Array(string s)
         {
-            string[] ss = s.Split(new char[] { ',' });
+            string[] ss = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             List<UInt64> items = new List<UInt64>();
             foreach (string v in ss)
             {
@@ -1762,34 +1762,32 @@ namespace Zenlanix.ServiceModel
 
         private static double[] ConvertToDoubleArray(string s)
         {
-            string[] ss = s.Split(new char[] { ',' });
+            string[] ss = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             List<double> items = new List<double>();
             foreach (string v in ss)
             {
-                items.Add(double.Parse(v));
+                items.Add(double.Parse(v, CultureInfo.InvariantCulture));
             }
             return items.ToArray();
         }
 
         private static decimal[] ConvertToDecimalArray(string s)
         {
-            string[] ss = s.Split(new char[] { ',' });
+            string[] ss = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             List<decimal> items = new List<decimal>();
             foreach (string v in ss)
             {
-                items.Add(decimal.Parse(v));
+                items.Add(decimal.Parse(v, CultureInfo.InvariantCulture));
             }
             return items.ToArray();
         }
 
         private static bool[] ConvertToBoolArray(string s)
         {
-            string[] ss = s.Split(new char[] { ',' });
+            string[] ss = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             List<bool> items = new List<bool>();
             foreach (string v in ss)
             {
-                // An empty string gives a one-item array containing false, so an empty bool array
-                // reads back with one element.
                 items.Add(IsTrue(v));
             }
             return items.ToArray();
@@ -1797,7 +1795,7 @@ namespace Zenlanix.ServiceModel
 
         private static DateTime[] ConvertToDateTimeArray(string s)
         {
-            string[] ss = s.Split(new char[] { ',' });
+            string[] ss = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             List<DateTime> items = new List<DateTime>();
             foreach (string v in ss)
             {

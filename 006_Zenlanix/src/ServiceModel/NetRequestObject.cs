@@ -36,6 +36,7 @@ namespace Zenlanix.ServiceModel
         public object[] Parameters = null;
 
         private const string MSG_VER = "Ver";
+        private const string MSG_LOGINIID = "LoginIID";
         private const string MSG_SESSIONID = "SessionID";
         private const string MSG_LANGUAGEID = "LanguageID";
         private const string MSG_UTCOFFSET = "UtcOffset";
@@ -53,7 +54,7 @@ namespace Zenlanix.ServiceModel
         private const string KEY = "Key";
         private const string VAL = "Val";
 
-        private const byte DATA_VER = 0;
+        private const byte DATA_VER = 1;
 
         private List<KeyValuePair<string, string>> _Headers = new List<KeyValuePair<string, string>>();
         #endregion
@@ -71,7 +72,7 @@ namespace Zenlanix.ServiceModel
         protected override void OnDeserialize(BinaryReader br)
         {
             base.OnDeserialize(br);
-            // Version byte consumed for alignment only.
+            // Version 0 messages end after the parameters; from version 1 the headers follow them.
             byte ver = br.ReadByte();
 
             this.LoginIID = br.ReadString();
@@ -86,6 +87,12 @@ namespace Zenlanix.ServiceModel
             // A count of -1 restores null, while 0 yields an empty array, so null and empty stay
             // distinct.
             this.Parameters = DeserializeParameters(br);
+            if (ver > 0)
+            {
+                int count = br.ReadInt32();
+                for (int i = 0; i < count; i++)
+                    _Headers.Add(new KeyValuePair<string, string>(br.ReadString(), br.ReadString()));
+            }
         }
         protected override void OnSerialize(BinaryWriter bw)
         {
@@ -102,6 +109,12 @@ namespace Zenlanix.ServiceModel
             WriteString(bw, this.ServiceType);
             WriteString(bw, this.MethodName);
             SerializeParameters(bw, this.Parameters);
+            bw.Write(_Headers.Count);
+            foreach (var kv in _Headers)
+            {
+                WriteString(bw, kv.Key);
+                WriteString(bw, kv.Value);
+            }
         }
         /// <summary>
         /// Writes -1 for null so the reader can tell null from an empty array.
@@ -180,6 +193,7 @@ namespace Zenlanix.ServiceModel
 
                 // Version element is read and discarded.
                 if (IsEqual(name, MSG_VER)) ReadInt16(e);
+                else if (IsEqual(name, MSG_LOGINIID)) LoginIID = ReadString(e);
                 else if (IsEqual(name, MSG_SESSIONID)) SessionID = ReadString(e);
                 else if (IsEqual(name, MSG_LANGUAGEID)) LanguageID = ReadString(e);
                 else if (IsEqual(name, MSG_UTCOFFSET)) UtcOffset = ReadInt32(e);
@@ -208,6 +222,7 @@ namespace Zenlanix.ServiceModel
             base.OnXmlSerialize(node);
 
             WriteString(node, MSG_VER, DATA_VER.ToString());
+            WriteString(node, MSG_LOGINIID, LoginIID);
             WriteString(node, MSG_SESSIONID, SessionID);
             WriteString(node, MSG_LANGUAGEID, LanguageID);
             WriteInteger(node, MSG_UTCOFFSET, UtcOffset);
