@@ -178,8 +178,10 @@ namespace Zenlanix.Standard
 			settings.OmitXmlDeclaration = true;
 			settings.Indent = false;
 			XDocument xmlDoc = ToXml();
-			XmlWriter writer = XmlWriter.Create(sb, settings);
-			xmlDoc.Save(writer);
+			using (XmlWriter writer = XmlWriter.Create(sb, settings))
+			{
+				xmlDoc.Save(writer);
+			}
 		}
 
 		//
@@ -676,11 +678,11 @@ namespace Zenlanix.Standard
 			}
 			else if (obj is Double[])
 			{
-				SerializeSingleObject(node, SupportedTypes.DoubleArray, false, string.Join(",", obj as Double[]));
+				SerializeSingleObject(node, SupportedTypes.DoubleArray, false, string.Join(",", Array.ConvertAll(obj as Double[], ToString)));
 			}
 			else if (obj is Decimal[])
 			{
-				SerializeSingleObject(node, SupportedTypes.DecimalArray, false, string.Join(",", obj as Decimal[]));
+				SerializeSingleObject(node, SupportedTypes.DecimalArray, false, string.Join(",", Array.ConvertAll(obj as Decimal[], ToString)));
 			}
 			else if (obj is DateTime[])
 			{
@@ -902,7 +904,7 @@ namespace Zenlanix.Standard
 			List<double> values = new List<double>(100);
 			foreach (string val in array)
 			{
-				values.Add(double.Parse(val));
+				values.Add(ParseDouble(val));
 			}
 			return values.ToArray();
 		}
@@ -915,7 +917,7 @@ namespace Zenlanix.Standard
 			List<decimal> values = new List<decimal>(100);
 			foreach (string val in array)
 			{
-				values.Add(decimal.Parse(val));
+				values.Add(ParseDecimal(val));
 			}
 			return values.ToArray();
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using System.IO.Compression;
@@ -472,13 +473,15 @@ namespace Zenlanix.Standard
 			}
 			if (objtype.IsEnum)
 			{
-				var ev = (int)obj;
+				var ev = Convert.ToInt32(obj);
 				bw.Write(TP_ENUM);
 				bw.Write(objtype.FullName);
 				bw.Write(ev);
 				return;
 			}
-
+			// Any other type goes as its invariant text, so the reader still finds a type tag.
+			bw.Write(TP_STRING);
+			bw.Write(Convert.ToString(obj, CultureInfo.InvariantCulture));
 		}
 
 		protected static object DeserializeObject(BinaryReader br)

@@ -30,6 +30,8 @@ public class ValuesDto : DTO
 
 public class UnregisteredDto : DTO { }
 public enum UnregisteredKind { A, B }
+public enum ByteKind : byte { A, B }
+public enum LongKind : long { A, B }
 
 // A textable object only the known-types registry can find (it lives outside 007).
 public class PointText : TextableDTO
@@ -50,7 +52,7 @@ public class PointText : TextableDTO
 
 public class WireAndDtoTests
 {
-    static WireAndDtoTests() => DTO.RegisterKnownTypes(new[] { typeof(ValuesDto), typeof(ValuesDto[]) });
+    static WireAndDtoTests() => DTO.RegisterKnownTypes(new[] { typeof(ValuesDto), typeof(ValuesDto[]), typeof(ByteKind), typeof(LongKind) });
 
     static NetResponse RoundTrip(object result)
     {
@@ -106,6 +108,16 @@ public class WireAndDtoTests
     }
 
     [Fact]
+    public void NetRequest_EnumsOfAnyWidthAndUnhandledTypesKeepTheParametersAfterThem()
+    {
+        var req = new NetRequest { ServiceClassName = "S", MethodName = "M",
+            Parameters = new object[] { ByteKind.B, LongKind.B, 1.5f, 'c', "after" } };
+        var back = new NetRequest();
+        back.Deserialize(req.Serialize());
+        Assert.Equal(new object[] { ByteKind.B, LongKind.B, "1.5", "c", "after" }, back.Parameters);
+    }
+
+    [Fact]
     public void NetRequest_KeepsNullParametersAndNullHeaderValues()
     {
         var req = new NetRequest { ServiceClassName = "S", MethodName = "M", Parameters = null, LanguageId = null };
@@ -144,6 +156,22 @@ public class WireAndDtoTests
         var arr = (ValuesDto[])v[18];
         Assert.Equal(new object[] { 9L }, arr[0].Values);
         Assert.Null(arr[1]);
+    }
+
+    [Fact]
+    public void DTO_ToStringBuilderAndCommaCultureArrays_ReadBack()
+    {
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var sb = new StringBuilder();
+            new ValuesDto { Values = new object[] { new[] { 1.5, 2 }, new[] { 0.25m } } }.ToString(sb);
+            var back = new ValuesDto();
+            back.FromXmlString(sb.ToString());
+            Assert.Equal(new object[] { new[] { 1.5, 2 }, new[] { 0.25m } }, back.Values);
+        }
+        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
     }
 
     [Fact]
