@@ -19,7 +19,10 @@ namespace Tests.FIModels
     public class SpreadsheetImportAndTreeTests
     {
         // An .xlsx whose sheets are given as rows of (cell reference, text); a sheet with no rows is empty.
-        static byte[] Workbook(params (string name, (string r, string v)[][] rows)[] sheets)
+        static byte[] Workbook(params (string name, (string r, string v)[][] rows)[] sheets) => Workbook(1, sheets);
+
+        // The same, with each sheet's first row at the row number given (rows above it left out of the file, as blank rows are).
+        static byte[] Workbook(uint firstRow, params (string name, (string r, string v)[][] rows)[] sheets)
         {
             var ms = new MemoryStream();
             using (var doc = SpreadsheetDocument.Create(ms, SpreadsheetDocumentType.Workbook))
@@ -31,7 +34,7 @@ namespace Tests.FIModels
                 {
                     var part = wb.AddNewPart<WorksheetPart>();
                     var data = new SheetData();
-                    uint rowIndex = 1;
+                    uint rowIndex = firstRow;
                     foreach (var cells in sheet.rows)
                     {
                         var row = new Row { RowIndex = rowIndex++ };
@@ -59,6 +62,13 @@ namespace Tests.FIModels
             Assert.Equal("7", dt.Rows[0]["ID"]);
             Assert.Equal("P1", dt.Rows[0]["ParentID"]);
             Assert.True(dt.Rows[0].IsNull("Description"));
+        }
+
+        [Fact]
+        public void ExcelSheetStartingBelowRowOneReadsItsHeaderOnlyAsColumns()
+        {
+            DataTable dt = new ImportFromExcel().LoadExcelData(Workbook(2, ("Lookup", LookupRows)));
+            Assert.Equal("7", Assert.Single(dt.Rows.Cast<DataRow>())["ID"]);
         }
 
         [Fact]

@@ -155,7 +155,8 @@ namespace FI.FIC
                         //数据行
                         foreach (var itemRow in rows)
                         {
-                            if (itemRow.RowIndex != 1)
+                            // Skips the row taken as the header, whatever its row number.
+                            if (itemRow != headerRow)
                             {
                                 var row = sheetTable.NewRow();
                                 int i = 0;
